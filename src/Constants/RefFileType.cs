@@ -1,0 +1,20 @@
+namespace Briraria.Delo.Platform.Storage.Constants
+{
+    /// <summary>
+    /// Attachment kinds as long constants. Because they are const, callers compile the numbers into
+    /// their own assemblies, so changing a value requires rebuilding those callers.
+    /// </summary>
+    public static class RefFileType
+    {
+        public const long RefFileDoc = 1;
+        public const long RefFileResolution = 2;
+        public const long RefFileReply = 3;
+        public const long RefFilePrj = 4;
+        public const long RefFileVisaSign = 5;
+        public const long RefFilePrjVersion = 6;
+        public const long RefFileTempRc = 7;
+        public const long RefFileUserAudit = 8;
+        public const long RefFileBufMessage = 9;
+        public const long RefFileVisaSignVersion = 10;
+    }
+}

@@ -1,0 +1,13 @@
+using Briraria.Delo.Platform.Storage.Exceptions;
+using Briraria.Platform.Storage;
+
+namespace Briraria.Delo.Platform.Storage.CustomArguments
+{
+    /// <summary>
+    /// Has no members; only its presence matters.
+    /// </summary>
+    internal class CustomArgumentIgnoreEdsDeleteDenied
+    {
+
+    }
+}

@@ -1,0 +1,12 @@
+using Briraria.Platform.Storage;
+
+namespace Briraria.Delo.Platform.Storage.CustomArguments
+{
+    /// <summary>
+    /// Has no members; only its presence matters.
+    /// </summary>
+    public class CustomArgumentPrintReestr2Journal
+    {
+
+    }
+}

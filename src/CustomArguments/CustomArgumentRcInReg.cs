@@ -1,0 +1,11 @@
+using Briraria.Platform.Storage;
+
+namespace Briraria.Delo.Platform.Storage.CustomArguments
+{
+    /// <summary>
+    /// Аргумент регистрации РКПД
+    /// </summary>
+    public class CustomArgumentRcInReg
+    {
+    }
+}

@@ -1,0 +1,43 @@
+using System.Collections.Generic;
+using Briraria.Delo.Platform.Storage.Model;
+
+namespace Briraria.Delo.Platform.Storage.Services.Caching.Model
+{
+  /// <summary>
+  /// Cached document group with its file constraints by category, project and document defaults,
+  /// and two IArDocgroup lists.
+  /// </summary>
+  public class Docgroup
+  {
+    public IDocgroupCl DocgroupCl { get; private set; }
+
+    public IReadOnlyDictionary<string, IDgFileConstraint> DgFileConstraintsByCategory { get; private set; }
+
+    public PrjDefaultValues PrjDefaultValues { get; private set; }
+
+    public DocDefaultValues DocDefaultValues { get; private set; }
+    
+    public IReadOnlyList<IArDocgroup> ArDocgroups { get; private set; }
+    
+    public IReadOnlyList<IArDocgroup> ArRubricDocgroups { get; private set; }
+
+    /// <summary>
+    /// The dictionaries and lists are stored as given, so the caller must not change them after
+    /// construction.
+    /// </summary>
+    public Docgroup(IDocgroupCl docgroupCl,
+      Dictionary<string, IDgFileConstraint> dgFileConstraintsByCategory,
+      Dictionary<string, string> prjDefaultValuesById,
+      Dictionary<string, string> docDefaultValuesById,
+      List<IArDocgroup> arDocgroups,
+      List<IArDocgroup> arRubricDocgroups)
+    {
+      DocgroupCl = docgroupCl;
+      DgFileConstraintsByCategory = dgFileConstraintsByCategory;
+      PrjDefaultValues = new PrjDefaultValues(prjDefaultValuesById);
+      DocDefaultValues = new DocDefaultValues(docDefaultValuesById);
+      ArDocgroups = arDocgroups;
+      ArRubricDocgroups = arRubricDocgroups;
+    }
+  }
+}
