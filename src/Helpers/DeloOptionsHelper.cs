@@ -1,11 +1,7 @@
-using Briraria.Delo.Api.Services.Caching.Repositories;
-using Briraria.Delo.Platform.Abstractions;
 using Briraria.Delo.Platform.Storage.Helpers.Rights;
 using Briraria.Delo.Platform.Storage.License;
-using Briraria.Delo.Platform.Storage.Processing;
 using Briraria.Delo.Platform.Storage.Services.Caching;
 using Briraria.Delo.Platform.Storage.Services.Caching.Model;
-using Briraria.Delo.Service;
 using Briraria.Platform.AppCache;
 using Briraria.Platform.Storage;
 using System;

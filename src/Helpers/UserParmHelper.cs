@@ -1,8 +1,4 @@
-using Briraria.Delo.Api.Services.Caching.Repositories;
-using Briraria.Delo.Platform.Abstractions;
-using Briraria.Delo.Platform.Storage.Processing;
 using Briraria.Delo.Platform.Storage.Services.Caching.Model;
-using Briraria.Delo.Service;
 using Briraria.Platform.Storage;
 using System;
 using Microsoft.EntityFrameworkCore;

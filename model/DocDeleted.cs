@@ -1,0 +1,15 @@
+using Briraria.Platform.Storage;
+using System.ComponentModel.DataAnnotations;
+
+namespace Briraria.Delo.Platform.Storage.Model;
+
+public interface IDocDeleted : IKeyedEntity
+{
+    long IsnDoc { get; set; }
+}
+
+public class DocDeleted : KeyedEntity, IDocDeleted
+{
+    [Key]
+    public long IsnDoc { get; set; }
+}

@@ -1,0 +1,41 @@
+namespace Briraria.Delo.Platform.Storage.Model;
+
+/// <summary>
+/// Who may reach a file. Each personal mode directly follows its counterpart without the
+/// personal part, and the modes after All restrict access.
+/// </summary>
+public enum FileAccessMode
+{
+    NotSet = 0,
+    All = 1,
+    Private = 2,
+    Cabinet = 3,
+    CabinetAndDocStr = 4,
+    SetAccess = 5,
+    WorkPersonal = 6,
+    ViewDistributionsAndSetAccess = 7,
+    ViewDistributionsAndWorkPersonal = 8,
+    ReadWriteExecute = 9,
+}
+
+/// <summary>
+/// Where a file's contents are kept.
+/// </summary>
+public enum FileContentStorageType
+{
+    SqlServer,
+    Database2,
+    FileSystem,
+    S3,
+    LibraryFile,
+}
+
+public enum ResolutionKind
+{
+    Resolution,
+    Item,
+    Project,
+    Registration,
+    Task,
+    TempResolution,
+}

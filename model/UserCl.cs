@@ -1,0 +1,31 @@
+using Briraria.Platform.Storage;
+using System.ComponentModel.DataAnnotations;
+
+namespace Briraria.Delo.Platform.Storage.Model;
+
+public interface IUserCl : IKeyedEntity
+{
+    long? IsnLclassif { get; set; }
+
+    string DeloRights { get; set; }
+
+    string TechRights { get; set; }
+
+    string StreamScanRights { get; set; }
+
+    string AvSystems { get; set; }
+}
+
+public class UserCl : KeyedEntity, IUserCl
+{
+    [Key]
+    public long? IsnLclassif { get; set; }
+
+    public string DeloRights { get; set; }
+
+    public string TechRights { get; set; }
+
+    public string StreamScanRights { get; set; }
+
+    public string AvSystems { get; set; }
+}

@@ -1,0 +1,20 @@
+// Stand-in for the host platform's IDbContext (Briraria.Platform.Storage): the EF Core context
+// surface that the module calls.
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.ChangeTracking;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+
+namespace Briraria.Platform.Storage;
+
+public interface IDbContext : IDisposable, IAsyncDisposable
+{
+    ChangeTracker ChangeTracker { get; }
+
+    DatabaseFacade Database { get; }
+
+    EntityEntry Entry(object entity);
+
+    EntityEntry<TEntity> Entry<TEntity>(TEntity entity) where TEntity : class;
+
+    Task<int> SaveChangesAsync(CancellationToken cancellationToken = default);
+}

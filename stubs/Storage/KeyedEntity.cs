@@ -1,0 +1,38 @@
+// Stand-in for the host platform's entity base class (Briraria.Platform.Storage): property access by
+// name, key values (the properties marked [Key]) and modified flags, implemented once by reflection.
+using System.Collections.Concurrent;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+using System.Reflection;
+
+namespace Briraria.Platform.Storage;
+
+public abstract class KeyedEntity : IKeyedEntity
+{
+    private static readonly ConcurrentDictionary<Type, PropertyInfo[]> KeyProperties = new();
+    private readonly HashSet<string> _modified = new();
+
+    [NotMapped]
+    public object this[string propertyName]
+    {
+        get => Property(propertyName).GetValue(this);
+        set
+        {
+            Property(propertyName).SetValue(this, value);
+            _modified.Add(propertyName);
+        }
+    }
+
+    [NotMapped]
+    public object[] KeyValues => KeyProperties
+        .GetOrAdd(GetType(), t => t.GetProperties().Where(p => p.IsDefined(typeof(KeyAttribute))).ToArray())
+        .Select(p => p.GetValue(this))
+        .ToArray();
+
+    public bool IsModified(string propertyName) => _modified.Contains(propertyName);
+
+    public void ResetModifiedFlags() => _modified.Clear();
+
+    private PropertyInfo Property(string name)
+        => GetType().GetProperty(name) ?? throw new ArgumentException($"{GetType().Name} has no property {name}", nameof(name));
+}

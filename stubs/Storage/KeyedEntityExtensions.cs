@@ -1,0 +1,11 @@
+// Stand-in for the host platform's entity extensions (Briraria.Platform.Storage).
+namespace Briraria.Platform.Storage;
+
+public static class KeyedEntityExtensions
+{
+    /// <summary>
+    /// The model's interface of an entity: IX for the class X.
+    /// </summary>
+    public static Type GetMainInterface(this IKeyedEntity entity)
+        => entity.GetType().GetInterface("I" + entity.GetType().Name) ?? entity.GetType();
+}
