@@ -39,3 +39,24 @@ public enum ResolutionKind
     Task,
     TempResolution,
 }
+
+/// <summary>
+/// How an organization's execution term is counted.
+/// </summary>
+public enum TermExecType
+{
+    WorkingTerm,
+    EndDayBefore,
+    EndHoliday,
+}
+
+public enum MarkKind
+{
+    Specimen,
+}
+
+public enum ControlState
+{
+    Undefined,
+    Closed,
+}
