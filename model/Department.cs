@@ -1,5 +1,6 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Briraria.Delo.Platform.Storage.Model;
 
@@ -10,9 +11,12 @@ public interface IDepartment : IKeyedEntity
     string Surname { get; set; }
 
     string Duty { get; set; }
+
+    string DepartmentDue { get; set; }
 }
 
-public class Department : KeyedEntity, IDepartment
+[Table("department")]
+public class DepartmentEntity : KeyedEntity, IDepartment
 {
     [Key]
     public string Due { get; set; }
@@ -20,4 +24,6 @@ public class Department : KeyedEntity, IDepartment
     public string Surname { get; set; }
 
     public string Duty { get; set; }
+
+    public string DepartmentDue { get; set; }
 }

@@ -60,3 +60,49 @@ public enum ControlState
     Undefined,
     Closed,
 }
+
+public enum CalendarDateType
+{
+    NoData,
+    WorkingDay,
+    Weekend,
+}
+
+/// <summary>
+/// The unit of a term.
+/// </summary>
+public enum PeriodType
+{
+    WorkingDay,
+    Day,
+    Hour,
+}
+
+/// <summary>
+/// Where a term starts counting.
+/// </summary>
+public enum StartTermOn
+{
+    BeginCurDay,
+    BeginNextDay,
+    BeginNextWorkingDay,
+}
+
+/// <summary>
+/// Where a term that ends on a day off is moved.
+/// </summary>
+public enum FinishTermOn
+{
+    FinishTermAtCurDay,
+    FinishTermAtNextWorkingDay,
+    FinishTermAtPrevWorkingDay,
+}
+
+/// <summary>
+/// The values of a yes/no flag stored as a number.
+/// </summary>
+public static class NullableBool
+{
+    public const long False = 0;
+    public const long True = 1;
+}

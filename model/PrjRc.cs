@@ -1,15 +1,42 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IPrjRc : IKeyedEntity
 {
-    long IsnPrj { get; set; }
+    long? IsnPrj { get; set; }
+
+    IArPrjValue ArPrjValue { get; set; }
+
+    long? IsnPrjBatch { get; set; }
+
+    long? PrjStage { get; set; }
+
+    long? CurrentFlag { get; set; }
+
+    long? Securlevel { get; set; }
+
+    string DueDocgroup { get; set; }
 }
 
 public class PrjRc : KeyedEntity, IPrjRc
 {
     [Key]
-    public long IsnPrj { get; set; }
+    public long? IsnPrj { get; set; }
+
+    public ArPrjValue ArPrjValue { get; set; }
+
+    IArPrjValue IPrjRc.ArPrjValue { get => ArPrjValue; set => ArPrjValue = (ArPrjValue)value; }
+
+    public long? IsnPrjBatch { get; set; }
+
+    public long? PrjStage { get; set; }
+
+    public long? CurrentFlag { get; set; }
+
+    public long? Securlevel { get; set; }
+
+    public string DueDocgroup { get; set; }
 }

@@ -14,6 +14,8 @@ public interface IRefFile : IKeyedEntity
     string Name { get; set; }
 
     string Description { get; set; }
+
+    long? IsnRefDoc { get; set; }
 }
 
 public class RefFile : KeyedEntity, IRefFile
@@ -28,4 +30,6 @@ public class RefFile : KeyedEntity, IRefFile
     public string Name { get; set; }
 
     public string Description { get; set; }
+
+    public long? IsnRefDoc { get; set; }
 }

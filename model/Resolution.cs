@@ -10,6 +10,8 @@ public interface IResolution : IKeyedEntity
     ResolutionKind KindResolution { get; set; }
 
     DateTime? SendDate { get; set; }
+
+    long? IsnRefDoc { get; set; }
 }
 
 public class Resolution : KeyedEntity, IResolution
@@ -20,4 +22,6 @@ public class Resolution : KeyedEntity, IResolution
     public ResolutionKind KindResolution { get; set; }
 
     public DateTime? SendDate { get; set; }
+
+    public long? IsnRefDoc { get; set; }
 }

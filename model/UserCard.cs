@@ -1,24 +1,36 @@
 using Briraria.Platform.Storage;
+using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IUserCard : IKeyedEntity
 {
-    long IsnLclassif { get; set; }
+    long? IsnLclassif { get; set; }
 
     string Due { get; set; }
 
     string Funclist { get; set; }
+
+    long? HomeCard { get; set; }
+
+    ICollection<IUserCardDocgroup> UserCardDocgroups { get; }
 }
 
+[PrimaryKey(nameof(IsnLclassif), nameof(Due))]
 public class UserCard : KeyedEntity, IUserCard
 {
-    [Key]
-    public long IsnLclassif { get; set; }
+    public long? IsnLclassif { get; set; }
 
-    [Key]
     public string Due { get; set; }
 
     public string Funclist { get; set; }
+
+    public long? HomeCard { get; set; }
+
+    [ForeignKey("IsnLclassif,DueCard")]
+    public List<UserCardDocgroup> UserCardDocgroups { get; set; } = new();
+
+    ICollection<IUserCardDocgroup> IUserCard.UserCardDocgroups => new CollectionAdapter<UserCardDocgroup, IUserCardDocgroup>(UserCardDocgroups);
 }

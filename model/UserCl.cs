@@ -14,6 +14,8 @@ public interface IUserCl : IKeyedEntity
     string StreamScanRights { get; set; }
 
     string AvSystems { get; set; }
+
+    string Due { get; set; }
 }
 
 public class UserCl : KeyedEntity, IUserCl
@@ -28,4 +30,6 @@ public class UserCl : KeyedEntity, IUserCl
     public string StreamScanRights { get; set; }
 
     public string AvSystems { get; set; }
+
+    public string Due { get; set; }
 }

@@ -1,7 +1,6 @@
 using Briraria.Delo.Platform.Storage.Constants;
 using Briraria.Delo.Platform.Storage.Middlewares;
 using Briraria.Platform.Storage;
-using Briraria.Platform.Storage.Services.Cache.Abstractions;
 
 using System.Diagnostics.CodeAnalysis;
 

@@ -9,7 +9,6 @@ using Briraria.Delo.Platform.Storage.Model;
 using Briraria.Delo.Platform.Storage.Model.Common;
 using Briraria.Delo.Platform.Storage.Services;
 using Briraria.Delo.Platform.Storage.Services.Caching.Model;
-using Briraria.Platform.DbDateTime.Defaults;
 using Briraria.Platform.Storage;
 using Briraria.Platform.Storage.Extensions;
 using Briraria.Platform.Storage.Middleware;

@@ -1,5 +1,18 @@
+using Briraria.Delo.Platform.Storage.Helpers;
 using Briraria.Delo.Platform.Storage.Helpers.Rights;
 using Briraria.Delo.Platform.Storage.License;
+using Briraria.Delo.Platform.Storage.Middlewares;
+using Briraria.Delo.Platform.Storage.Model;
+using Briraria.Delo.Platform.Storage.Services;
+using Briraria.Delo.Platform.Storage.Services.Caching;
+using Briraria.Delo.Platform.Storage.Services.Rights;
+using Briraria.Delo.Platform.Storage.Services.Rights.QueryCheckers;
+using Briraria.Platform.AppCache;
+using Briraria.Platform.Metadata;
+using Briraria.Platform.Storage;
+using Briraria.Platform.Storage.Middleware;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -24,7 +37,47 @@ namespace Briraria.Delo.Platform.Storage.Extensions
         {
             // The registries throw on a second Init, and a process may build several providers.
             _ = Registries.Value;
+
+            if (configuration.GetDbProvider() != HbmProviderType.PostgreSQL)
+                throw new NotSupportedException("The module runs on PostgreSQL (Briraria:DbProvider).");
+            var connectionString = configuration.GetConnectionString("Default");
+            services.AddDbContext<DataContext>(DbContextOptionsHelper.DefaultOptionsAction((_, options) => options
+                .UseNpgsql(connectionString)
+                .ReplaceService<IModelCustomizer, DeloModelCustomizer>()));
+            services.AddScoped<IDataContext>(sp => sp.GetRequiredService<DataContext>());
+            services.AddScoped<IDataContextCaching>(sp => sp.GetRequiredService<DataContext>());
+            services.AddScoped<IDbContext>(sp => sp.GetRequiredService<DataContext>());
+
+            services.AddSingleton<SysParmsCachingService>();
+            services.AddSingleton<UserCachingService>();
+            services.AddSingleton<ICachingServiceInvalidator<IDataContext>>(sp => sp.GetRequiredService<SysParmsCachingService>());
+            services.AddSingleton<ICachingServiceInvalidator<IDataContext>>(sp => sp.GetRequiredService<UserCachingService>());
+            services.AddSingleton<RefFileTypeMap>();
+
+            services.AddScoped<DataContextHelperService>();
+            services.AddScoped<IMiddlewareContextFactory, MiddlewareContextFactoryDelo>();
+
+            services.AddSingleton<IVisitStoreCache, VisitStoreCache>();
+            services.AddScoped<RefLinkVisitedNodesHelperService>();
+            services.AddScoped<IRefFileQueryRightsChecker, RefFileQueryRightsCheckerDelo>();
+            services.AddSingleton<IQueryRightsCheckerMapPart, QueryRightsCheckerMapPartDelo>();
+            services.AddSingleton<IQueryRightsCheckerMapPart, QueryRightsCheckerMapPartAppSettings>();
+            services.AddSingleton<QueryRightsCheckerMap>();
+            services.AddScoped<QueryRightsCheckerFactory>();
+            services.AddQueryMiddleware(typeof(QueryAuthorizationWare<>));
             return services;
+        }
+
+        /// <summary>
+        /// Applies the module's model defaults after the data context has built its model.
+        /// </summary>
+        private sealed class DeloModelCustomizer(ModelCustomizerDependencies dependencies) : RelationalModelCustomizer(dependencies)
+        {
+            public override void Customize(ModelBuilder modelBuilder, DbContext context)
+            {
+                base.Customize(modelBuilder, context);
+                modelBuilder.DefaultModelBuilderAction(HbmProviderType.PostgreSQL);
+            }
         }
     }
 }

@@ -1,7 +1,5 @@
-using Briraria.Carma.Metadata.Model;
 using Briraria.Delo.Platform.Storage.Services;
 using Briraria.Delo.Platform.Storage.Services.Caching.Model;
-using Briraria.Platform.Storage.Services.Caching.Model;
 using System.Diagnostics.CodeAnalysis;
 
 namespace Briraria.Delo.Platform.Storage.Extensions;

@@ -95,7 +95,7 @@ namespace Briraria.Delo.Platform.Storage.Extensions
             {
                 // Having no department or docgroup restrictions recorded for this function means
                 // the right covers everything.
-                if (!user.UserTechByFuncNum.TryGetValue(techRigh, out var userTechs))
+                if (!user.UserTechByFuncNum.TryGetValue((long)techRigh, out var userTechs))
                     return true;
 
                 // Coverage is "for all" only when every restriction entry is allowed. A single
@@ -132,10 +132,10 @@ namespace Briraria.Delo.Platform.Storage.Extensions
 
             // The Funclist is positional and the right value is a 1-based index. For example,
             // right 3 needs a length of at least 3 and reads Funclist[2].
-            if (userCard.Funclist.Length < right)
+            if (userCard.Funclist.Length < (int)right)
                 return '0';
 
-            var flag = userCard.Funclist[right - 1];
+            var flag = userCard.Funclist[(int)right - 1];
             // A blank position counts as no right, the same as '0'.
             return flag == ' ' ? '0' : flag;
         }
@@ -156,7 +156,7 @@ namespace Briraria.Delo.Platform.Storage.Extensions
 
                 // The most specific match wins. Due codes are hierarchical prefixes, so for
                 // "0.1.2." an entry "0.1." beats "0.", and the longest matching Due decides.
-                var ucdg = userCard.UserCardDocgroups.Where(ucdg => ucdg.FuncNum == right && dueDocgroup.StartsWith(ucdg.Due))
+                var ucdg = userCard.UserCardDocgroups.Where(ucdg => ucdg.FuncNum == (long)right && dueDocgroup.StartsWith(ucdg.Due))
                     .OrderByDescending(ucdg => ucdg.Due.Length)
                     .FirstOrDefault();
                 // If no docgroup entry covers the group, the right is denied.
@@ -234,7 +234,7 @@ namespace Briraria.Delo.Platform.Storage.Extensions
             // First throws if the query returned no row for that Uisn.
             System.Collections.Concurrent.ConcurrentDictionary<IWapiSession, IWapiSessionAcl> result = new(
                 sources.Distinct().ToDictionary(p => p,
-                    w => new WapiSessionAcl()
+                    w => (IWapiSessionAcl)new WapiSessionAcl()
                     {
                         CanTech = canTechList.First(p => p.id == w.Uisn).canTech
                     }));
@@ -302,7 +302,7 @@ namespace Briraria.Delo.Platform.Storage.Extensions
 
             // Unlike HasTechRightForAll, having no docgroup list for this right means denied, not
             // unrestricted.
-            if (!user.UserRightDocgroupsByFuncNum.TryGetValue(right, out var urd))
+            if (!user.UserRightDocgroupsByFuncNum.TryGetValue((long)right, out var urd))
                 return false;
 
             // The nearest ancestor entry by Due prefix length decides, and Allowed 0 there denies.
@@ -326,7 +326,7 @@ namespace Briraria.Delo.Platform.Storage.Extensions
                 return false;
 
             // No department restriction entries means sending registries is unrestricted.
-            if (!user.UserDepsByFuncNum.TryGetValue(AbsoluteRightDelo.SendRegistry, out var uds))
+            if (!user.UserDepsByFuncNum.TryGetValue((long)AbsoluteRightDelo.SendRegistry, out var uds))
                 return true;
 
             // The right is unlimited only when every entry is allowed and targets "0.", the root

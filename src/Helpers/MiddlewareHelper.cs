@@ -1,4 +1,3 @@
-using Briraria.Delo.Platform.Abstractions;
 using Briraria.Delo.Platform.Storage.Constants;
 using Briraria.Delo.Platform.Storage.Middlewares;
 using Briraria.Delo.Platform.Storage.Model;

@@ -1,9 +1,10 @@
 // Stand-in for the host platform's entity base class (Briraria.Platform.Storage): property access by
-// name, key values (the properties marked [Key]) and modified flags, implemented once by reflection.
+// name, key values (the properties of [PrimaryKey] or [Key]) and modified flags, implemented once by reflection.
 using System.Collections.Concurrent;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Reflection;
+using Microsoft.EntityFrameworkCore;
 
 namespace Briraria.Platform.Storage;
 
@@ -25,7 +26,9 @@ public abstract class KeyedEntity : IKeyedEntity
 
     [NotMapped]
     public object[] KeyValues => KeyProperties
-        .GetOrAdd(GetType(), t => t.GetProperties().Where(p => p.IsDefined(typeof(KeyAttribute))).ToArray())
+        .GetOrAdd(GetType(), t => t.GetCustomAttribute<PrimaryKeyAttribute>() is { } key
+            ? key.PropertyNames.Select(t.GetProperty).ToArray()
+            : t.GetProperties().Where(p => p.IsDefined(typeof(KeyAttribute))).ToArray())
         .Select(p => p.GetValue(this))
         .ToArray();
 

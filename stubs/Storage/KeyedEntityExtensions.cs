@@ -4,8 +4,10 @@ namespace Briraria.Platform.Storage;
 public static class KeyedEntityExtensions
 {
     /// <summary>
-    /// The model's interface of an entity: IX for the class X.
+    /// The model's interface of an entity: IX for the class X, else the entity interface that it
+    /// implements.
     /// </summary>
     public static Type GetMainInterface(this IKeyedEntity entity)
-        => entity.GetType().GetInterface("I" + entity.GetType().Name) ?? entity.GetType();
+        => entity.GetType().GetInterface("I" + entity.GetType().Name)
+            ?? entity.GetType().GetInterfaces().First(i => i != typeof(IKeyedEntity) && typeof(IKeyedEntity).IsAssignableFrom(i));
 }

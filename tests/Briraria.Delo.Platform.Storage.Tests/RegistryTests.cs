@@ -2,7 +2,6 @@ using Briraria.Delo.Platform.Storage.Extensions;
 using Briraria.Delo.Platform.Storage.Helpers.Rights;
 using Briraria.Delo.Platform.Storage.License;
 using Briraria.Delo.Platform.Storage.Model;
-using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace Briraria.Delo.Platform.Storage.Tests;
@@ -11,13 +10,13 @@ public class RegistryTests
 {
     public RegistryTests()
     {
-        new ServiceCollection().AddDeloStorage(new ConfigurationBuilder().Build());
+        new ServiceCollection().AddDeloStorage(Database.Configuration);
     }
 
     [Fact]
     public void StartInitialisesEveryRegistryOnce()
     {
-        new ServiceCollection().AddDeloStorage(new ConfigurationBuilder().Build());
+        new ServiceCollection().AddDeloStorage(Database.Configuration);
 
         Assert.Same(AbsoluteRightDelo.Admin, AbsoluteRightBase.GetInstance(1));
         Assert.Same(TechRightDelo.Users, TechRightBase.GetInstance((int)TechRightDelo.Users));

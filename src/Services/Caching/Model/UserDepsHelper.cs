@@ -34,7 +34,7 @@ public class UserDepsHelper(IReadOnlyList<IUserDep> userDeps)
         // "0.1." then "0.1.2."; only Deep 1 entries cover descendants.
         for (var i = 2; i < dueParts.Length - 1; i++)
         {
-            var parentDue = string.Join(".", new ArraySegment<string>(dueParts, 0, i)) + ".";
+            var parentDue = string.Join(".", (IEnumerable<string>)new ArraySegment<string>(dueParts, 0, i)) + ".";
             var userDep = _userDeps.BinarySearch(parentDue, "Due");
             if (userDep is { Deep: 1 })
                 return true;
@@ -63,7 +63,7 @@ public class UserDepsHelper(IReadOnlyList<IUserDep> userDeps)
             // is tried last.
             for (var i = dueParts.Length - 2; i >= 2; i--)
             {
-                var parentDue = string.Join(".", new ArraySegment<string>(dueParts, 0, i)) + ".";
+                var parentDue = string.Join(".", (IEnumerable<string>)new ArraySegment<string>(dueParts, 0, i)) + ".";
                 userDep = _userDeps.BinarySearch(parentDue, "Due");
                 if (userDep is { Deep: 1 })
                     return userDep;

@@ -26,7 +26,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Rights.QueryCheckers
         }
 
         /// <inheritdoc />
-        protected override void AddRightsCheckInner<T>(QueryContext<T> context) where T : class
+        protected override void AddRightsCheckInner<T>(QueryContext<T> context)
         {
             // Only the Admin absolute right is checked. A user without it gets an exception
             // instead of an empty result, so the query is rejected outright rather than filtered.

@@ -1,5 +1,4 @@
 using Briraria.Delo.Platform.Storage.Model;
-using Briraria.Delo.Platform.Storage.Model.Extensions;
 using Briraria.Delo.Platform.Storage.Model.Localization;
 using Briraria.Delo.Platform.Storage.Exceptions;
 using Briraria.Delo.Platform.Storage.Services.Caching.Model;
@@ -8,7 +7,6 @@ using System.Runtime.CompilerServices;
 using Briraria.Delo.Platform.Storage.Extensions;
 
 using Microsoft.Extensions.DependencyInjection;
-using Briraria.Platform.Logging;
 
 namespace Briraria.Delo.Platform.Storage.Services.Rights.QueryCheckers;
 

@@ -27,7 +27,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Rights.QueryCheckers
         /// Called for any T, including types missing from SupportedTypes. Nothing here checks that
         /// list, so it does not limit what this method will leave unfiltered.
         /// </summary>
-        protected override void AddRightsCheckInner<T>(QueryContext<T> context) where T : class
+        protected override void AddRightsCheckInner<T>(QueryContext<T> context)
         {
             // No filter or predicate is added, so every row of the queried type stays visible to
             // the user this checker was built for. Put type-specific restrictions in another

@@ -1,5 +1,4 @@
 using Briraria.Delo.Platform.Storage.Extensions;
-using Briraria.Delo.Platform.Storage.Middleware.Context;
 using Briraria.Delo.Platform.Storage.Model;
 using Briraria.Delo.Platform.Storage.Services.Caching;
 using Briraria.Delo.Platform.Storage.Services.Caching.Model;

@@ -3,7 +3,6 @@ using Briraria.Delo.Platform.Storage.Model;
 using Briraria.Delo.Platform.Storage.Services.Caching.Model;
 using Briraria.Platform.Storage.Extensions;
 using Briraria.Platform.Storage.Middleware;
-using Briraria.Platform.Storage.Model;
 
 namespace Briraria.Delo.Platform.Storage.Services.Rights.QueryCheckers;
 

@@ -1,0 +1,56 @@
+using Briraria.Platform.Storage;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace Briraria.Delo.Platform.Storage.Model;
+
+public interface IArDescript : IKeyedEntity
+{
+    long? IsnArDescript { get; set; }
+
+    string Owner { get; set; }
+
+    string ApiName { get; set; }
+
+    string GqlApiName { get; set; }
+
+    string UiName { get; set; }
+
+    string ArType { get; set; }
+
+    long? UseListFlag { get; set; }
+
+    decimal? MinVal { get; set; }
+
+    decimal? MaxVal { get; set; }
+
+    ICollection<IArValueList> ArValueLists { get; }
+}
+
+[Table("ar_descript")]
+public class ArDescriptEntity : KeyedEntity, IArDescript
+{
+    [Key]
+    public long? IsnArDescript { get; set; }
+
+    public string Owner { get; set; }
+
+    public string ApiName { get; set; }
+
+    public string GqlApiName { get; set; }
+
+    public string UiName { get; set; }
+
+    public string ArType { get; set; }
+
+    public long? UseListFlag { get; set; }
+
+    public decimal? MinVal { get; set; }
+
+    public decimal? MaxVal { get; set; }
+
+    [ForeignKey("IsnArDescript")]
+    public List<ArValueList> ArValueLists { get; set; } = new();
+
+    ICollection<IArValueList> IArDescript.ArValueLists => new CollectionAdapter<ArValueList, IArValueList>(ArValueLists);
+}

@@ -1,0 +1,14 @@
+using Briraria.Platform.Storage;
+using System.ComponentModel.DataAnnotations;
+
+namespace Briraria.Delo.Platform.Storage.Model;
+
+public interface IBufRule : IKeyedEntity
+{
+    long? IsnFolder { get; set; }
+}
+
+public class BufRule : KeyedEntity, IBufRule
+{
+    public long? IsnFolder { get; set; }
+}

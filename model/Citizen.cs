@@ -1,0 +1,22 @@
+using Briraria.Platform.Storage;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace Briraria.Delo.Platform.Storage.Model;
+
+public interface ICitizen : IKeyedEntity
+{
+    long? IsnCitizen { get; set; }
+
+    IArCitizenValue ArCitizenValue { get; set; }
+}
+
+public class Citizen : KeyedEntity, ICitizen
+{
+    [Key]
+    public long? IsnCitizen { get; set; }
+
+    public ArCitizenValue ArCitizenValue { get; set; }
+
+    IArCitizenValue ICitizen.ArCitizenValue { get => ArCitizenValue; set => ArCitizenValue = (ArCitizenValue)value; }
+}

@@ -1,0 +1,52 @@
+using System.Text.RegularExpressions;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Metadata;
+using Microsoft.EntityFrameworkCore.Metadata.Conventions;
+
+namespace Briraria.Delo.Platform.Storage.Model;
+
+/// <summary>
+/// The EF Core context of the module's tables. Tables and columns are named in lower-case snake
+/// case (DocRc.IsnDoc -> doc_rc.isn_doc) unless a class names its table.
+/// </summary>
+public partial class DataContext : DbContext, IDataContext, IDataContextCaching
+{
+    public DataContext(DbContextOptions<DataContext> options) : base(options)
+    {
+    }
+
+    /// <summary>
+    /// Text columns may be empty unless a key or the schema says otherwise.
+    /// </summary>
+    protected override void ConfigureConventions(ModelConfigurationBuilder configurationBuilder)
+        => configurationBuilder.Conventions.Remove<NonNullableReferencePropertyConvention>();
+
+    protected override void OnModelCreating(ModelBuilder modelBuilder)
+    {
+        foreach (var type in EntityTypes)
+            modelBuilder.Entity(type);
+
+        foreach (var entityType in modelBuilder.Model.GetEntityTypes())
+        {
+            if (entityType.FindPrimaryKey() == null)
+                entityType.IsKeyless = true;
+            if (entityType.FindAnnotation(RelationalAnnotationNames.TableName) == null)
+                entityType.SetTableName(SnakeCase(entityType.ClrType.Name));
+            foreach (var property in entityType.GetProperties())
+                property.SetColumnName(SnakeCase(property.Name));
+            foreach (var key in entityType.GetKeys())
+                foreach (var property in key.Properties)
+                    property.ValueGenerated = ValueGenerated.Never;
+        }
+    }
+
+    private static string SnakeCase(string name)
+        => Regex.Replace(name, "(?<=[a-z0-9])(?=[A-Z])", "_").ToLowerInvariant();
+}
+
+/// <summary>
+/// The context that the caching services read through, in a scope of their own.
+/// </summary>
+public interface IDataContextCaching : IDataContext
+{
+}

@@ -1,0 +1,14 @@
+using Briraria.Platform.Storage;
+using System.ComponentModel.DataAnnotations;
+
+namespace Briraria.Delo.Platform.Storage.Model;
+
+public interface IDocExe : IKeyedEntity
+{
+    long? IsnDoc { get; set; }
+}
+
+public class DocExe : KeyedEntity, IDocExe
+{
+    public long? IsnDoc { get; set; }
+}

@@ -1,0 +1,14 @@
+using Briraria.Platform.Storage;
+using System.ComponentModel.DataAnnotations;
+
+namespace Briraria.Delo.Platform.Storage.Model;
+
+public interface IDocSign : IKeyedEntity
+{
+    long? IsnDoc { get; set; }
+}
+
+public class DocSign : KeyedEntity, IDocSign
+{
+    public long? IsnDoc { get; set; }
+}

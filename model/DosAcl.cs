@@ -1,0 +1,19 @@
+using Briraria.Platform.Storage;
+using System.ComponentModel.DataAnnotations;
+
+namespace Briraria.Delo.Platform.Storage.Model;
+
+public interface IDosAcl : IKeyedEntity
+{
+    long? IsnDossier { get; set; }
+
+    long? IsnDosAcl { get; set; }
+}
+
+public class DosAcl : KeyedEntity, IDosAcl
+{
+    public long? IsnDossier { get; set; }
+
+    [Key]
+    public long? IsnDosAcl { get; set; }
+}

@@ -1,0 +1,14 @@
+using Briraria.Platform.Storage;
+using System.ComponentModel.DataAnnotations;
+
+namespace Briraria.Delo.Platform.Storage.Model;
+
+public interface IDosJournal : IKeyedEntity
+{
+    long? IsnDossier { get; set; }
+}
+
+public class DosJournal : KeyedEntity, IDosJournal
+{
+    public long? IsnDossier { get; set; }
+}

@@ -1,0 +1,14 @@
+using Briraria.Platform.Storage;
+using System.ComponentModel.DataAnnotations;
+
+namespace Briraria.Delo.Platform.Storage.Model;
+
+public interface IDosRubric : IKeyedEntity
+{
+    long? IsnDossier { get; set; }
+}
+
+public class DosRubric : KeyedEntity, IDosRubric
+{
+    public long? IsnDossier { get; set; }
+}

@@ -1,0 +1,15 @@
+using Briraria.Platform.Storage;
+using System.ComponentModel.DataAnnotations;
+
+namespace Briraria.Delo.Platform.Storage.Model;
+
+public interface IDossier : IKeyedEntity
+{
+    long? IsnDossier { get; set; }
+}
+
+public class Dossier : KeyedEntity, IDossier
+{
+    [Key]
+    public long? IsnDossier { get; set; }
+}

@@ -1,0 +1,83 @@
+using Briraria.Platform.Storage;
+
+namespace Briraria.Delo.Platform.Storage.Model;
+
+/// <summary>
+/// The module's view of the database: a query per table and a factory per entity that the code
+/// creates.
+/// </summary>
+public interface IDataContext : IDbContext
+{
+    IQueryable<IUserCl> UserCls { get; }
+
+    IQueryable<IUserCard> UserCards { get; }
+
+    IQueryable<IRefFile> RefFiles { get; }
+
+    IQueryable<IResolution> Resolutions { get; }
+
+    IQueryable<IPrjRc> PrjRcs { get; }
+
+    IQueryable<IDepartment> Departments { get; }
+
+    IQueryable<IUserParms> UserParms { get; }
+
+    IQueryable<IUserSecur> UserSecurs { get; }
+
+    IQueryable<IUserFilesecur> UserFilesecurs { get; }
+
+    IQueryable<IUserCabinet> UserCabinets { get; }
+
+    IQueryable<IUserDocgroupAccess> UserDocgroupAccesses { get; }
+
+    IQueryable<IUserDep> UserDeps { get; }
+
+    IQueryable<IUserTech> UserTeches { get; }
+
+    IQueryable<IUserOrganiz> UserOrganizs { get; }
+
+    IQueryable<IUserRightDocgroup> UserRightDocgroups { get; }
+
+    IQueryable<ICustomStorage> CustomStorages { get; }
+
+    IQueryable<IDocRc> DocRcs { get; }
+
+    IQueryable<IBufFolder> BufFolders { get; }
+
+    IQueryable<IBufMessage> BufMessages { get; }
+
+    IQueryable<IBufUserFolder> BufUserFolders { get; }
+
+    IQueryable<IDossier> Dossiers { get; }
+
+    IQueryable<IPrjVisaSign> PrjVisaSigns { get; }
+
+    IQueryable<IRefLink> RefLinks { get; }
+
+    IQueryable<IResolutionReadShortView> ResolutionReadShortViews { get; }
+
+    IQueryable<IDocRcReadView> DocRcReadViews { get; }
+
+    IQueryable<IPrjRcReadView> PrjRcReadViews { get; }
+
+    IQueryable<IRefFilePrjReadView> RefFilePrjReadViews { get; }
+
+    IQueryable<IRefFileListTempRcReadView> RefFileListTempRcReadViews { get; }
+
+    IQueryable<IRefFileListResolutionReadView> RefFileListResolutionReadViews { get; }
+
+    IQueryable<IRefFileListBufMessageReadView> RefFileListBufMessageReadViews { get; }
+
+    IQueryable<IDossierReadView> DossierReadViews { get; }
+
+    IQueryable<IUfolder> Ufolders { get; }
+
+    IQueryable<IUfolderAccess> UfolderAccesses { get; }
+
+    IQueryable<IUserLists> UserLists { get; }
+    IUserParms CreateUserParms();
+
+    ICustomStorage CreateCustomStorage();
+
+    IProtWrite CreateProtWrite();
+}

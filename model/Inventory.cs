@@ -1,0 +1,18 @@
+using Briraria.Platform.Storage;
+using System.ComponentModel.DataAnnotations;
+
+namespace Briraria.Delo.Platform.Storage.Model;
+
+public interface IInventory : IKeyedEntity
+{
+    long? KindDoc { get; set; }
+
+    long? IsnDocRc { get; set; }
+}
+
+public class Inventory : KeyedEntity, IInventory
+{
+    public long? KindDoc { get; set; }
+
+    public long? IsnDocRc { get; set; }
+}

@@ -1,0 +1,14 @@
+using Briraria.Platform.Storage;
+using System.ComponentModel.DataAnnotations;
+
+namespace Briraria.Delo.Platform.Storage.Model;
+
+public interface IListItems : IKeyedEntity
+{
+    long? IsnList { get; set; }
+}
+
+public class ListItems : KeyedEntity, IListItems
+{
+    public long? IsnList { get; set; }
+}

@@ -1,0 +1,14 @@
+using Briraria.Platform.Storage;
+using System.ComponentModel.DataAnnotations;
+
+namespace Briraria.Delo.Platform.Storage.Model;
+
+public interface INtfyIndSubscription : IKeyedEntity
+{
+    long? IsnUser { get; set; }
+}
+
+public class NtfyIndSubscription : KeyedEntity, INtfyIndSubscription
+{
+    public long? IsnUser { get; set; }
+}

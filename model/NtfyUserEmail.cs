@@ -1,0 +1,14 @@
+using Briraria.Platform.Storage;
+using System.ComponentModel.DataAnnotations;
+
+namespace Briraria.Delo.Platform.Storage.Model;
+
+public interface INtfyUserEmail : IKeyedEntity
+{
+    long? IsnUser { get; set; }
+}
+
+public class NtfyUserEmail : KeyedEntity, INtfyUserEmail
+{
+    public long? IsnUser { get; set; }
+}

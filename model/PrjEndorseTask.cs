@@ -1,0 +1,18 @@
+using Briraria.Platform.Storage;
+using System.ComponentModel.DataAnnotations;
+
+namespace Briraria.Delo.Platform.Storage.Model;
+
+public interface IPrjEndorseTask : IKeyedEntity
+{
+    long? KindObj { get; set; }
+
+    long? IsnObj { get; set; }
+}
+
+public class PrjEndorseTask : KeyedEntity, IPrjEndorseTask
+{
+    public long? KindObj { get; set; }
+
+    public long? IsnObj { get; set; }
+}

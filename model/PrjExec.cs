@@ -1,0 +1,14 @@
+using Briraria.Platform.Storage;
+using System.ComponentModel.DataAnnotations;
+
+namespace Briraria.Delo.Platform.Storage.Model;
+
+public interface IPrjExec : IKeyedEntity
+{
+    long? IsnPrj { get; set; }
+}
+
+public class PrjExec : KeyedEntity, IPrjExec
+{
+    public long? IsnPrj { get; set; }
+}

@@ -1,0 +1,14 @@
+using Briraria.Platform.Storage;
+using System.ComponentModel.DataAnnotations;
+
+namespace Briraria.Delo.Platform.Storage.Model;
+
+public interface IPrjForum : IKeyedEntity
+{
+    long? IsnPrj { get; set; }
+}
+
+public class PrjForum : KeyedEntity, IPrjForum
+{
+    public long? IsnPrj { get; set; }
+}

@@ -1,0 +1,14 @@
+using Briraria.Platform.Storage;
+using System.ComponentModel.DataAnnotations;
+
+namespace Briraria.Delo.Platform.Storage.Model;
+
+public interface IPrjRefRubric : IKeyedEntity
+{
+    long? IsnRefPrj { get; set; }
+}
+
+public class PrjRefRubric : KeyedEntity, IPrjRefRubric
+{
+    public long? IsnRefPrj { get; set; }
+}

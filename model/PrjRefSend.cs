@@ -1,0 +1,14 @@
+using Briraria.Platform.Storage;
+using System.ComponentModel.DataAnnotations;
+
+namespace Briraria.Delo.Platform.Storage.Model;
+
+public interface IPrjRefSend : IKeyedEntity
+{
+    long? IsnRefDoc { get; set; }
+}
+
+public class PrjRefSend : KeyedEntity, IPrjRefSend
+{
+    public long? IsnRefDoc { get; set; }
+}

@@ -1,0 +1,14 @@
+using Briraria.Platform.Storage;
+using System.ComponentModel.DataAnnotations;
+
+namespace Briraria.Delo.Platform.Storage.Model;
+
+public interface IPrjReturn : IKeyedEntity
+{
+    long? IsnPrj { get; set; }
+}
+
+public class PrjReturn : KeyedEntity, IPrjReturn
+{
+    public long? IsnPrj { get; set; }
+}

@@ -1,0 +1,25 @@
+using Briraria.Platform.Storage;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace Briraria.Delo.Platform.Storage.Model;
+
+public interface IPrjVisaSign : IKeyedEntity
+{
+    long? IsnPrj { get; set; }
+
+    long? Kind { get; set; }
+
+    IDepartment PersonDepartment { get; set; }
+}
+
+public class PrjVisaSign : KeyedEntity, IPrjVisaSign
+{
+    public long? IsnPrj { get; set; }
+
+    public long? Kind { get; set; }
+
+    public DepartmentEntity PersonDepartment { get; set; }
+
+    IDepartment IPrjVisaSign.PersonDepartment { get => PersonDepartment; set => PersonDepartment = (DepartmentEntity)value; }
+}

@@ -1,0 +1,23 @@
+using Briraria.Platform.Storage;
+using System.ComponentModel.DataAnnotations;
+
+namespace Briraria.Delo.Platform.Storage.Model;
+
+public interface IProcessTask : IKeyedEntity
+{
+    long? KindObj { get; set; }
+
+    long? IsnObj { get; set; }
+
+    long? IsnProcessTask { get; set; }
+}
+
+public class ProcessTask : KeyedEntity, IProcessTask
+{
+    public long? KindObj { get; set; }
+
+    public long? IsnObj { get; set; }
+
+    [Key]
+    public long? IsnProcessTask { get; set; }
+}

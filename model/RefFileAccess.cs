@@ -1,0 +1,14 @@
+using Briraria.Platform.Storage;
+using System.ComponentModel.DataAnnotations;
+
+namespace Briraria.Delo.Platform.Storage.Model;
+
+public interface IRefFileAccess : IKeyedEntity
+{
+    long? IsnRefFile { get; set; }
+}
+
+public class RefFileAccess : KeyedEntity, IRefFileAccess
+{
+    public long? IsnRefFile { get; set; }
+}

@@ -1,0 +1,30 @@
+using Briraria.Platform.Storage;
+using System.ComponentModel.DataAnnotations;
+
+namespace Briraria.Delo.Platform.Storage.Model;
+
+public interface IRefLink : IKeyedEntity
+{
+    long? IsnLinkedDoc { get; set; }
+
+    long? Transparent { get; set; }
+
+    long? IsnRefDoc { get; set; }
+
+    long? KindLinkedDoc { get; set; }
+
+    long? KindDoc { get; set; }
+}
+
+public class RefLink : KeyedEntity, IRefLink
+{
+    public long? IsnLinkedDoc { get; set; }
+
+    public long? Transparent { get; set; }
+
+    public long? IsnRefDoc { get; set; }
+
+    public long? KindLinkedDoc { get; set; }
+
+    public long? KindDoc { get; set; }
+}

@@ -1,0 +1,26 @@
+using Briraria.Platform.Storage;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace Briraria.Delo.Platform.Storage.Model;
+
+public interface IRefRubric : IKeyedEntity
+{
+    long? IsnRefRubric { get; set; }
+
+    IArRubricValue ArRubricValue { get; set; }
+
+    long? IsnRefDoc { get; set; }
+}
+
+public class RefRubric : KeyedEntity, IRefRubric
+{
+    [Key]
+    public long? IsnRefRubric { get; set; }
+
+    public ArRubricValue ArRubricValue { get; set; }
+
+    IArRubricValue IRefRubric.ArRubricValue { get => ArRubricValue; set => ArRubricValue = (ArRubricValue)value; }
+
+    public long? IsnRefDoc { get; set; }
+}

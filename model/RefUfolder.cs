@@ -1,0 +1,15 @@
+using Briraria.Platform.Storage;
+using System.ComponentModel.DataAnnotations;
+
+namespace Briraria.Delo.Platform.Storage.Model;
+
+public interface IRefUfolder : IKeyedEntity
+{
+    long? IsnRefUfolder { get; set; }
+}
+
+public class RefUfolder : KeyedEntity, IRefUfolder
+{
+    [Key]
+    public long? IsnRefUfolder { get; set; }
+}

@@ -1,0 +1,14 @@
+using Briraria.Platform.Storage;
+using System.ComponentModel.DataAnnotations;
+
+namespace Briraria.Delo.Platform.Storage.Model;
+
+public interface IRepeatRes : IKeyedEntity
+{
+    long? IsnActiveResolution { get; set; }
+}
+
+public class RepeatRes : KeyedEntity, IRepeatRes
+{
+    public long? IsnActiveResolution { get; set; }
+}

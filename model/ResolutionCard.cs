@@ -1,0 +1,14 @@
+using Briraria.Platform.Storage;
+using System.ComponentModel.DataAnnotations;
+
+namespace Briraria.Delo.Platform.Storage.Model;
+
+public interface IResolutionCard : IKeyedEntity
+{
+    long? IsnResolution { get; set; }
+}
+
+public class ResolutionCard : KeyedEntity, IResolutionCard
+{
+    public long? IsnResolution { get; set; }
+}

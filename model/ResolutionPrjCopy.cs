@@ -1,0 +1,14 @@
+using Briraria.Platform.Storage;
+using System.ComponentModel.DataAnnotations;
+
+namespace Briraria.Delo.Platform.Storage.Model;
+
+public interface IResolutionPrjCopy : IKeyedEntity
+{
+    long? IsnResolution { get; set; }
+}
+
+public class ResolutionPrjCopy : KeyedEntity, IResolutionPrjCopy
+{
+    public long? IsnResolution { get; set; }
+}

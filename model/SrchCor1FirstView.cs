@@ -1,0 +1,12 @@
+using Briraria.Platform.Storage;
+using System.ComponentModel.DataAnnotations;
+
+namespace Briraria.Delo.Platform.Storage.Model;
+
+public interface ISrchCor1FirstView : IKeyedEntity
+{
+}
+
+public class SrchCor1FirstView : KeyedEntity, ISrchCor1FirstView
+{
+}

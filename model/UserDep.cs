@@ -1,0 +1,32 @@
+using Briraria.Platform.Storage;
+using Microsoft.EntityFrameworkCore;
+using System.ComponentModel.DataAnnotations;
+
+namespace Briraria.Delo.Platform.Storage.Model;
+
+public interface IUserDep : IKeyedEntity
+{
+    long? IsnLclassif { get; set; }
+
+    long? FuncNum { get; set; }
+
+    string Due { get; set; }
+
+    int? Deep { get; set; }
+
+    long? Allowed { get; set; }
+}
+
+[PrimaryKey(nameof(IsnLclassif), nameof(FuncNum), nameof(Due))]
+public class UserDep : KeyedEntity, IUserDep
+{
+    public long? IsnLclassif { get; set; }
+
+    public long? FuncNum { get; set; }
+
+    public string Due { get; set; }
+
+    public int? Deep { get; set; }
+
+    public long? Allowed { get; set; }
+}

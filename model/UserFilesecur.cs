@@ -1,0 +1,20 @@
+using Briraria.Platform.Storage;
+using Microsoft.EntityFrameworkCore;
+using System.ComponentModel.DataAnnotations;
+
+namespace Briraria.Delo.Platform.Storage.Model;
+
+public interface IUserFilesecur : IKeyedEntity
+{
+    long? IsnLclassif { get; set; }
+
+    long? Securlevel { get; set; }
+}
+
+[PrimaryKey(nameof(IsnLclassif), nameof(Securlevel))]
+public class UserFilesecur : KeyedEntity, IUserFilesecur
+{
+    public long? IsnLclassif { get; set; }
+
+    public long? Securlevel { get; set; }
+}

@@ -1,0 +1,30 @@
+using Briraria.Platform.Storage;
+using Microsoft.EntityFrameworkCore;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace Briraria.Delo.Platform.Storage.Model;
+
+public interface IUserParms : IKeyedEntity
+{
+    long? IsnUserOwner { get; set; }
+
+    string ParmName { get; set; }
+
+    string ParmValue { get; set; }
+
+    string ParmGroup { get; set; }
+}
+
+[Table("user_parms")]
+[PrimaryKey(nameof(IsnUserOwner), nameof(ParmName))]
+public class UserParmsEntity : KeyedEntity, IUserParms
+{
+    public long? IsnUserOwner { get; set; }
+
+    public string ParmName { get; set; }
+
+    public string ParmValue { get; set; }
+
+    public string ParmGroup { get; set; }
+}

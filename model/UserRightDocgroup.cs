@@ -1,0 +1,28 @@
+using Briraria.Platform.Storage;
+using Microsoft.EntityFrameworkCore;
+using System.ComponentModel.DataAnnotations;
+
+namespace Briraria.Delo.Platform.Storage.Model;
+
+public interface IUserRightDocgroup : IKeyedEntity
+{
+    long? IsnLclassif { get; set; }
+
+    long? FuncNum { get; set; }
+
+    string Due { get; set; }
+
+    long? Allowed { get; set; }
+}
+
+[PrimaryKey(nameof(IsnLclassif), nameof(FuncNum), nameof(Due))]
+public class UserRightDocgroup : KeyedEntity, IUserRightDocgroup
+{
+    public long? IsnLclassif { get; set; }
+
+    public long? FuncNum { get; set; }
+
+    public string Due { get; set; }
+
+    public long? Allowed { get; set; }
+}

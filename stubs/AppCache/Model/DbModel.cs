@@ -1,0 +1,70 @@
+// Stand-in for the host platform's DbModel (Briraria.Platform.AppCache.Model): tables, keys and
+// columns of the data model by entity interface, read from the EF Core model.
+using Briraria.Platform.Storage;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Metadata;
+
+namespace Briraria.Platform.AppCache.Model;
+
+public class DbModel
+{
+    private readonly Dictionary<Type, IEntityType> _byInterface = new();
+
+    public DbModel(IModel model)
+    {
+        foreach (var entityType in model.GetEntityTypes().Where(e => typeof(IKeyedEntity).IsAssignableFrom(e.ClrType)))
+        {
+            var type = entityType.ClrType;
+            var mainInterface = type.GetInterface("I" + type.Name)
+                ?? type.GetInterfaces().FirstOrDefault(i => i != typeof(IKeyedEntity) && typeof(IKeyedEntity).IsAssignableFrom(i));
+            if (mainInterface != null)
+                _byInterface[mainInterface] = entityType;
+        }
+    }
+
+    public Type GetTableInterfaceByName(string tableName)
+        => _byInterface.First(p => string.Equals(p.Value.GetTableName(), tableName, StringComparison.OrdinalIgnoreCase)).Key;
+
+    public string GetTableDbNameByInterface(Type type) => Entity(type).GetTableName();
+
+    public bool TryGetPrimaryKeys(Type type, out IList<string> keys)
+    {
+        keys = _byInterface.TryGetValue(type, out var entity) && entity.FindPrimaryKey() is { } key
+            ? key.Properties.Select(p => p.Name).ToList()
+            : null;
+        return keys != null;
+    }
+
+    public bool TryGetPrimaryKey(Type type, out string key)
+    {
+        key = TryGetPrimaryKeys(type, out var keys) && keys.Count == 1 ? keys[0] : null;
+        return key != null;
+    }
+
+    public IReadOnlyList<string> GetTableColumns(Type type) => Entity(type).GetProperties().Select(p => p.Name).ToList();
+
+    public IReadOnlyDictionary<string, string> GetTableDbColumns(Type type)
+        => Entity(type).GetProperties().ToDictionary(p => p.Name, p => p.GetColumnName());
+
+    /// <summary>
+    /// The longest value a text column takes; int.MaxValue when it has no limit.
+    /// </summary>
+    public int GetColumnLengthByTypeAndColumnName(Type type, string columnName)
+        => Entity(type).FindProperty(columnName)?.GetMaxLength() ?? int.MaxValue;
+
+    /// <summary>
+    /// The first text value of the entity that is longer than its column allows.
+    /// </summary>
+    public (string propName, int length, int realLength)? ValidateColumnsLength(IKeyedEntity entity)
+    {
+        foreach (var property in Entity(entity.GetMainInterface()).GetProperties())
+        {
+            if (property.GetMaxLength() is { } length && entity[property.Name] is string value && value.Length > length)
+                return (property.Name, length, value.Length);
+        }
+        return null;
+    }
+
+    private IEntityType Entity(Type type)
+        => _byInterface.TryGetValue(type, out var entity) ? entity : throw new KeyNotFoundException($"{type.Name} is not in the data model.");
+}

@@ -1,0 +1,32 @@
+// Stand-in for the host platform's own registrations (Briraria.Platform): what the host gives every
+// module: the pipelines, the shared cache, the model cache, the database clock and the shared
+// connection holder, and logging.
+using System.Data.Common;
+using Briraria.Platform.AppCache;
+using Briraria.Platform.DbDateTime;
+using Briraria.Platform.Logging;
+using Briraria.Platform.Storage;
+using Briraria.Platform.Storage.Middleware;
+using LazyCache;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace Briraria.Platform;
+
+public static class HostServiceCollectionExtensions
+{
+    public static IServiceCollection AddStorageHost(this IServiceCollection services)
+    {
+        services.AddSingleton<IAppCache>(new CachingService());
+        services.AddSingleton<BaseCachingServiceDependencies>();
+        services.AddSingleton(typeof(DbModelCachingService<>));
+        services.AddScoped<IDbDateTime, DbDateTime.DbDateTime>();
+        services.AddScoped<Reference<DbConnection>>();
+        services.AddLogging();
+        services.AddSingleton(typeof(TimeLogger<>));
+        services.AddScoped<MutationPipeline>();
+        services.AddScoped<QueryPipeline>();
+        if (!services.Any(d => d.ServiceType == typeof(QueryMiddlewareTypes)))
+            services.AddSingleton(new QueryMiddlewareTypes());
+        return services;
+    }
+}

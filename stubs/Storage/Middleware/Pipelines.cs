@@ -1,0 +1,68 @@
+// Stand-in for the host platform's operation pipelines (Briraria.Platform.Storage.Middleware): a
+// mutation runs the registered IMiddleware<MutationContext> in registration order around the save;
+// a query runs the registered query middlewares around reading Source into Result.
+using Briraria.Platform.Middleware;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace Briraria.Platform.Storage.Middleware;
+
+public class MutationPipeline(IEnumerable<IMiddleware<MutationContext>> middlewares)
+{
+    public Task ExecuteAsync(MutationContext context)
+    {
+        Delegate<MutationContext> next = c => c.Db.SaveChangesAsync(c.CancellationToken);
+        foreach (var middleware in middlewares.Reverse())
+        {
+            var rest = next;
+            next = c => middleware.InvokeAsync(c, rest);
+        }
+        return next(context);
+    }
+}
+
+/// <summary>
+/// The open generic query middlewares (each an IMiddleware&lt;QueryContext&lt;T&gt;&gt; for its T),
+/// in pipeline order.
+/// </summary>
+public class QueryMiddlewareTypes : List<Type>
+{
+}
+
+public class QueryPipeline(IServiceProvider serviceProvider, QueryMiddlewareTypes middlewareTypes)
+{
+    public async Task<object> ExecuteAsync<T>(QueryContext<T> context)
+    {
+        Delegate<QueryContext<T>> next = async c => c.Result = c.QueryType switch
+        {
+            QueryType.ToArrayAsync => await c.Source.ToArrayAsync(c.CancellationToken),
+            QueryType.FirstAsync => await c.Source.FirstAsync(c.CancellationToken),
+            QueryType.FirstOrDefaultAsync => await c.Source.FirstOrDefaultAsync(c.CancellationToken),
+            QueryType.LastAsync => await c.Source.LastAsync(c.CancellationToken),
+            QueryType.LastOrDefaultAsync => await c.Source.LastOrDefaultAsync(c.CancellationToken),
+            QueryType.SingleAsync => await c.Source.SingleAsync(c.CancellationToken),
+            QueryType.SingleOrDefaultAsync => await c.Source.SingleOrDefaultAsync(c.CancellationToken),
+            _ => await c.Source.ToListAsync(c.CancellationToken),
+        };
+        foreach (var type in Enumerable.Reverse(middlewareTypes))
+        {
+            var middleware = (IMiddleware<QueryContext<T>>)ActivatorUtilities.CreateInstance(serviceProvider, type.MakeGenericType(typeof(T)));
+            var rest = next;
+            next = c => middleware.InvokeAsync(c, rest);
+        }
+        await next(context);
+        return context.Result;
+    }
+}
+
+public static class PipelineServiceCollectionExtensions
+{
+    public static IServiceCollection AddQueryMiddleware(this IServiceCollection services, Type openGenericMiddleware)
+    {
+        var types = (QueryMiddlewareTypes)services.FirstOrDefault(d => d.ServiceType == typeof(QueryMiddlewareTypes))?.ImplementationInstance;
+        if (types == null)
+            services.AddSingleton(types = new QueryMiddlewareTypes());
+        types.Add(openGenericMiddleware);
+        return services;
+    }
+}
