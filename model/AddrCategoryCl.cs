@@ -7,6 +7,6 @@ public interface IAddrCategoryCl : IKeyedEntity
 {
 }
 
-public class AddrCategoryCl : KeyedEntity, IAddrCategoryCl
+internal class AddrCategoryCl : KeyedEntity, IAddrCategoryCl
 {
 }

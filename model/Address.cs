@@ -10,7 +10,7 @@ public interface IAddress : IKeyedEntity
     long? IsnOwner { get; set; }
 }
 
-public class Address : KeyedEntity, IAddress
+internal class Address : KeyedEntity, IAddress
 {
     [Key]
     public long? IsnAddress { get; set; }

@@ -7,6 +7,6 @@ public interface IAddressVidCl : IKeyedEntity
 {
 }
 
-public class AddressVidCl : KeyedEntity, IAddressVidCl
+internal class AddressVidCl : KeyedEntity, IAddressVidCl
 {
 }

@@ -7,6 +7,6 @@ public interface IAppHost : IKeyedEntity
 {
 }
 
-public class AppHost : KeyedEntity, IAppHost
+internal class AppHost : KeyedEntity, IAppHost
 {
 }

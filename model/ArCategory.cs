@@ -7,6 +7,6 @@ public interface IArCategory : IKeyedEntity
 {
 }
 
-public class ArCategory : KeyedEntity, IArCategory
+internal class ArCategory : KeyedEntity, IArCategory
 {
 }

@@ -11,7 +11,7 @@ public interface IArCitizenValue : IKeyedEntity
     ICitizen Citizen { get; set; }
 }
 
-public class ArCitizenValue : KeyedEntity, IArCitizenValue
+internal class ArCitizenValue : KeyedEntity, IArCitizenValue
 {
     [Key]
     public long? IsnCitizen { get; set; }

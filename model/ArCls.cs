@@ -7,6 +7,6 @@ public interface IArCls : IKeyedEntity
 {
 }
 
-public class ArCls : KeyedEntity, IArCls
+internal class ArCls : KeyedEntity, IArCls
 {
 }

@@ -7,6 +7,6 @@ public interface IArClsControl : IKeyedEntity
 {
 }
 
-public class ArClsControl : KeyedEntity, IArClsControl
+internal class ArClsControl : KeyedEntity, IArClsControl
 {
 }

@@ -7,6 +7,6 @@ public interface IArClsField : IKeyedEntity
 {
 }
 
-public class ArClsField : KeyedEntity, IArClsField
+internal class ArClsField : KeyedEntity, IArClsField
 {
 }

@@ -27,8 +27,7 @@ public interface IArDescript : IKeyedEntity
     ICollection<IArValueList> ArValueLists { get; }
 }
 
-[Table("ar_descript")]
-public class ArDescriptEntity : KeyedEntity, IArDescript
+internal class ArDescript : KeyedEntity, IArDescript
 {
     [Key]
     public long? IsnArDescript { get; set; }

@@ -16,7 +16,7 @@ public interface IArDocgroup : IKeyedEntity
 }
 
 [PrimaryKey(nameof(DueDocgroup), nameof(IsnArDescript))]
-public class ArDocgroup : KeyedEntity, IArDocgroup
+internal class ArDocgroup : KeyedEntity, IArDocgroup
 {
     public string DueDocgroup { get; set; }
 

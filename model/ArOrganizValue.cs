@@ -11,7 +11,7 @@ public interface IArOrganizValue : IKeyedEntity
     IOrganizCl OrganizCl { get; set; }
 }
 
-public class ArOrganizValue : KeyedEntity, IArOrganizValue
+internal class ArOrganizValue : KeyedEntity, IArOrganizValue
 {
     [Key]
     public long? IsnNode { get; set; }

@@ -11,7 +11,7 @@ public interface IArPrjValue : IKeyedEntity
     IPrjRc PrjRc { get; set; }
 }
 
-public class ArPrjValue : KeyedEntity, IArPrjValue
+internal class ArPrjValue : KeyedEntity, IArPrjValue
 {
     [Key]
     public long? IsnPrj { get; set; }

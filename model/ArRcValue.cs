@@ -13,7 +13,7 @@ public interface IArRcValue : IKeyedEntity
     IDocRc DocRc { get; set; }
 }
 
-public class ArRcValue : KeyedEntity, IArRcValue
+internal class ArRcValue : KeyedEntity, IArRcValue
 {
     [Key]
     public long? IsnRc { get; set; }

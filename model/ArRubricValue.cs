@@ -11,7 +11,7 @@ public interface IArRubricValue : IKeyedEntity
     IRefRubric RefRubric { get; set; }
 }
 
-public class ArRubricValue : KeyedEntity, IArRubricValue
+internal class ArRubricValue : KeyedEntity, IArRubricValue
 {
     [Key]
     public long? IsnRefRubric { get; set; }

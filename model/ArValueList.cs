@@ -12,7 +12,7 @@ public interface IArValueList : IKeyedEntity
     string Value { get; set; }
 }
 
-public class ArValueList : KeyedEntity, IArValueList
+internal class ArValueList : KeyedEntity, IArValueList
 {
     [Key]
     public long? IsnArValueList { get; set; }

@@ -7,6 +7,6 @@ public interface IBankRecvisit : IKeyedEntity
 {
 }
 
-public class BankRecvisit : KeyedEntity, IBankRecvisit
+internal class BankRecvisit : KeyedEntity, IBankRecvisit
 {
 }

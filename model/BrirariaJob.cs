@@ -7,6 +7,6 @@ public interface IBrirariaJob : IKeyedEntity
 {
 }
 
-public class BrirariaJob : KeyedEntity, IBrirariaJob
+internal class BrirariaJob : KeyedEntity, IBrirariaJob
 {
 }

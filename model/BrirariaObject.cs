@@ -1,6 +1,5 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
-using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Briraria.Delo.Platform.Storage.Model;
 
@@ -8,7 +7,6 @@ public interface IBrirariaObject : IKeyedEntity
 {
 }
 
-[Table("briraria_object")]
-public class BrirariaObjectEntity : KeyedEntity, IBrirariaObject
+internal class BrirariaObject : KeyedEntity, IBrirariaObject
 {
 }

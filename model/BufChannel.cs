@@ -11,7 +11,7 @@ public interface IBufChannel : IKeyedEntity
     long? IsnFolder { get; set; }
 }
 
-public class BufChannel : KeyedEntity, IBufChannel
+internal class BufChannel : KeyedEntity, IBufChannel
 {
     [ForeignKey(nameof(IsnFolder))]
     public BufFolder BufFolder { get; set; }

@@ -12,7 +12,7 @@ public interface IBufFolder : IKeyedEntity
     long? IsnFolder { get; set; }
 }
 
-public class BufFolder : KeyedEntity, IBufFolder
+internal class BufFolder : KeyedEntity, IBufFolder
 {
     public long? KindFolder { get; set; }
 

@@ -10,7 +10,7 @@ public interface IBufMessage : IKeyedEntity
     long? IsnMessage { get; set; }
 }
 
-public class BufMessage : KeyedEntity, IBufMessage
+internal class BufMessage : KeyedEntity, IBufMessage
 {
     public long? IsnFolder { get; set; }
 

@@ -8,7 +8,7 @@ public interface IBufMessageFields : IKeyedEntity
     long? IsnMessage { get; set; }
 }
 
-public class BufMessageFields : KeyedEntity, IBufMessageFields
+internal class BufMessageFields : KeyedEntity, IBufMessageFields
 {
     public long? IsnMessage { get; set; }
 }

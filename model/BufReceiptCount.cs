@@ -7,6 +7,6 @@ public interface IBufReceiptCount : IKeyedEntity
 {
 }
 
-public class BufReceiptCount : KeyedEntity, IBufReceiptCount
+internal class BufReceiptCount : KeyedEntity, IBufReceiptCount
 {
 }

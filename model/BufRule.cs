@@ -8,7 +8,7 @@ public interface IBufRule : IKeyedEntity
     long? IsnFolder { get; set; }
 }
 
-public class BufRule : KeyedEntity, IBufRule
+internal class BufRule : KeyedEntity, IBufRule
 {
     public long? IsnFolder { get; set; }
 }

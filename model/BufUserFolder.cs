@@ -10,7 +10,7 @@ public interface IBufUserFolder : IKeyedEntity
     long? IsnUser { get; set; }
 }
 
-public class BufUserFolder : KeyedEntity, IBufUserFolder
+internal class BufUserFolder : KeyedEntity, IBufUserFolder
 {
     public long? IsnFolder { get; set; }
 

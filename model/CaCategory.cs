@@ -7,6 +7,6 @@ public interface ICaCategory : IKeyedEntity
 {
 }
 
-public class CaCategory : KeyedEntity, ICaCategory
+internal class CaCategory : KeyedEntity, ICaCategory
 {
 }

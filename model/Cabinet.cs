@@ -7,6 +7,6 @@ public interface ICabinet : IKeyedEntity
 {
 }
 
-public class Cabinet : KeyedEntity, ICabinet
+internal class Cabinet : KeyedEntity, ICabinet
 {
 }

@@ -7,6 +7,6 @@ public interface ICalendarCl : IKeyedEntity
 {
 }
 
-public class CalendarCl : KeyedEntity, ICalendarCl
+internal class CalendarCl : KeyedEntity, ICalendarCl
 {
 }

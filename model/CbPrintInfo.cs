@@ -7,6 +7,6 @@ public interface ICbPrintInfo : IKeyedEntity
 {
 }
 
-public class CbPrintInfo : KeyedEntity, ICbPrintInfo
+internal class CbPrintInfo : KeyedEntity, ICbPrintInfo
 {
 }

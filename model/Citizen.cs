@@ -11,7 +11,7 @@ public interface ICitizen : IKeyedEntity
     IArCitizenValue ArCitizenValue { get; set; }
 }
 
-public class Citizen : KeyedEntity, ICitizen
+internal class Citizen : KeyedEntity, ICitizen
 {
     [Key]
     public long? IsnCitizen { get; set; }

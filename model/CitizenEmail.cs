@@ -7,6 +7,6 @@ public interface ICitizenEmail : IKeyedEntity
 {
 }
 
-public class CitizenEmail : KeyedEntity, ICitizenEmail
+internal class CitizenEmail : KeyedEntity, ICitizenEmail
 {
 }

@@ -7,6 +7,6 @@ public interface ICitizenStatus : IKeyedEntity
 {
 }
 
-public class CitizenStatus : KeyedEntity, ICitizenStatus
+internal class CitizenStatus : KeyedEntity, ICitizenStatus
 {
 }

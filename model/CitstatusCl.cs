@@ -7,6 +7,6 @@ public interface ICitstatusCl : IKeyedEntity
 {
 }
 
-public class CitstatusCl : KeyedEntity, ICitstatusCl
+internal class CitstatusCl : KeyedEntity, ICitstatusCl
 {
 }

@@ -7,6 +7,6 @@ public interface IClassifItemTag : IKeyedEntity
 {
 }
 
-public class ClassifItemTag : KeyedEntity, IClassifItemTag
+internal class ClassifItemTag : KeyedEntity, IClassifItemTag
 {
 }

@@ -7,6 +7,6 @@ public interface IClassifTagCl : IKeyedEntity
 {
 }
 
-public class ClassifTagCl : KeyedEntity, IClassifTagCl
+internal class ClassifTagCl : KeyedEntity, IClassifTagCl
 {
 }

@@ -7,6 +7,6 @@ public interface IClassifTagView : IKeyedEntity
 {
 }
 
-public class ClassifTagView : KeyedEntity, IClassifTagView
+internal class ClassifTagView : KeyedEntity, IClassifTagView
 {
 }

@@ -7,6 +7,6 @@ public interface IContact : IKeyedEntity
 {
 }
 
-public class Contact : KeyedEntity, IContact
+internal class Contact : KeyedEntity, IContact
 {
 }

@@ -18,7 +18,7 @@ public interface ICustomStorage : IKeyedEntity
 }
 
 [PrimaryKey(nameof(ValueId), nameof(Ordernum))]
-public class CustomStorage : KeyedEntity, ICustomStorage
+internal class CustomStorage : KeyedEntity, ICustomStorage
 {
     public string ValueId { get; set; }
 

@@ -14,9 +14,9 @@ public partial class DataContext
 
     IQueryable<IPrjRc> IDataContext.PrjRcs => Set<PrjRc>();
 
-    IQueryable<IDepartment> IDataContext.Departments => Set<DepartmentEntity>();
+    IQueryable<IDepartment> IDataContext.Departments => Set<Department>();
 
-    IQueryable<IUserParms> IDataContext.UserParms => Set<UserParmsEntity>();
+    IQueryable<IUserParms> IDataContext.UserParms => Set<UserParms>();
 
     IQueryable<IUserSecur> IDataContext.UserSecurs => Set<UserSecur>();
 
@@ -71,7 +71,7 @@ public partial class DataContext
     IQueryable<IUfolderAccess> IDataContext.UfolderAccesses => Set<UfolderAccess>();
 
     IQueryable<IUserLists> IDataContext.UserLists => Set<UserLists>();
-    IUserParms IDataContext.CreateUserParms() => new UserParmsEntity();
+    IUserParms IDataContext.CreateUserParms() => new UserParms();
 
     ICustomStorage IDataContext.CreateCustomStorage() => new CustomStorage();
 
@@ -86,16 +86,16 @@ public partial class DataContext
         typeof(PrjRc),
         typeof(LibFilelink),
         typeof(DocDeleted),
-        typeof(DepartmentEntity),
+        typeof(Department),
         typeof(RefFileAccess),
-        typeof(ArDescriptEntity),
-        typeof(UserParmsEntity),
-        typeof(BrirariaObjectEntity),
+        typeof(ArDescript),
+        typeof(UserParms),
+        typeof(BrirariaObject),
         typeof(DocgroupCl),
         typeof(DgFileConstraint),
         typeof(ArDocgroup),
         typeof(FileCategoryCl),
-        typeof(LibLibraryEntity),
+        typeof(LibLibrary),
         typeof(RegionCl),
         typeof(RubricCl),
         typeof(UserSecur),

@@ -1,4 +1,5 @@
 using System.Text.RegularExpressions;
+using Briraria.Platform.Storage;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Metadata;
 using Microsoft.EntityFrameworkCore.Metadata.Conventions;
@@ -39,6 +40,9 @@ public partial class DataContext : DbContext, IDataContext, IDataContextCaching
                     property.ValueGenerated = ValueGenerated.Never;
         }
     }
+
+    public IKeyedEntity Create(Type entityInterface)
+        => (IKeyedEntity)Activator.CreateInstance(EntityTypes.Single(entityInterface.IsAssignableFrom), nonPublic: true);
 
     private static string SnakeCase(string name)
         => Regex.Replace(name, "(?<=[a-z0-9])(?=[A-Z])", "_").ToLowerInvariant();

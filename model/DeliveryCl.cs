@@ -7,6 +7,6 @@ public interface IDeliveryCl : IKeyedEntity
 {
 }
 
-public class DeliveryCl : KeyedEntity, IDeliveryCl
+internal class DeliveryCl : KeyedEntity, IDeliveryCl
 {
 }

@@ -7,6 +7,6 @@ public interface IDeloOwner : IKeyedEntity
 {
 }
 
-public class DeloOwner : KeyedEntity, IDeloOwner
+internal class DeloOwner : KeyedEntity, IDeloOwner
 {
 }

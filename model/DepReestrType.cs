@@ -7,6 +7,6 @@ public interface IDepReestrType : IKeyedEntity
 {
 }
 
-public class DepReestrType : KeyedEntity, IDepReestrType
+internal class DepReestrType : KeyedEntity, IDepReestrType
 {
 }

@@ -7,6 +7,6 @@ public interface IDepReplace : IKeyedEntity
 {
 }
 
-public class DepReplace : KeyedEntity, IDepReplace
+internal class DepReplace : KeyedEntity, IDepReplace
 {
 }

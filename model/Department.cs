@@ -1,6 +1,5 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
-using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Briraria.Delo.Platform.Storage.Model;
 
@@ -15,8 +14,7 @@ public interface IDepartment : IKeyedEntity
     string DepartmentDue { get; set; }
 }
 
-[Table("department")]
-public class DepartmentEntity : KeyedEntity, IDepartment
+internal class Department : KeyedEntity, IDepartment
 {
     [Key]
     public string Due { get; set; }

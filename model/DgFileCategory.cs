@@ -7,6 +7,6 @@ public interface IDgFileCategory : IKeyedEntity
 {
 }
 
-public class DgFileCategory : KeyedEntity, IDgFileCategory
+internal class DgFileCategory : KeyedEntity, IDgFileCategory
 {
 }

@@ -7,6 +7,6 @@ public interface IDgFileConstraint : IKeyedEntity
 {
 }
 
-public class DgFileConstraint : KeyedEntity, IDgFileConstraint
+internal class DgFileConstraint : KeyedEntity, IDgFileConstraint
 {
 }

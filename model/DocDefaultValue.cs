@@ -7,6 +7,6 @@ public interface IDocDefaultValue : IKeyedEntity
 {
 }
 
-public class DocDefaultValue : KeyedEntity, IDocDefaultValue
+internal class DocDefaultValue : KeyedEntity, IDocDefaultValue
 {
 }

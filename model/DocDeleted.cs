@@ -8,7 +8,7 @@ public interface IDocDeleted : IKeyedEntity
     long IsnDoc { get; set; }
 }
 
-public class DocDeleted : KeyedEntity, IDocDeleted
+internal class DocDeleted : KeyedEntity, IDocDeleted
 {
     [Key]
     public long IsnDoc { get; set; }

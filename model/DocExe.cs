@@ -8,7 +8,7 @@ public interface IDocExe : IKeyedEntity
     long? IsnDoc { get; set; }
 }
 
-public class DocExe : KeyedEntity, IDocExe
+internal class DocExe : KeyedEntity, IDocExe
 {
     public long? IsnDoc { get; set; }
 }

@@ -18,7 +18,7 @@ public interface IDocRc : IKeyedEntity
 }
 
 [Table("doc_rc_")]
-public class DocRc : KeyedEntity, IDocRc
+internal class DocRc : KeyedEntity, IDocRc
 {
     [Key]
     public long? IsnDoc { get; set; }

@@ -12,7 +12,7 @@ public interface IDocRcReadView : IKeyedEntity
 }
 
 [PrimaryKey(nameof(IsnLclassif), nameof(IsnDoc))]
-public class DocRcReadView : KeyedEntity, IDocRcReadView
+internal class DocRcReadView : KeyedEntity, IDocRcReadView
 {
     public long? IsnLclassif { get; set; }
 

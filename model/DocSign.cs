@@ -8,7 +8,7 @@ public interface IDocSign : IKeyedEntity
     long? IsnDoc { get; set; }
 }
 
-public class DocSign : KeyedEntity, IDocSign
+internal class DocSign : KeyedEntity, IDocSign
 {
     public long? IsnDoc { get; set; }
 }

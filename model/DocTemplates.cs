@@ -7,6 +7,6 @@ public interface IDocTemplates : IKeyedEntity
 {
 }
 
-public class DocTemplates : KeyedEntity, IDocTemplates
+internal class DocTemplates : KeyedEntity, IDocTemplates
 {
 }

@@ -8,7 +8,7 @@ public interface IDocWho : IKeyedEntity
     long? IsnDoc { get; set; }
 }
 
-public class DocWho : KeyedEntity, IDocWho
+internal class DocWho : KeyedEntity, IDocWho
 {
     public long? IsnDoc { get; set; }
 }

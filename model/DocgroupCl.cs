@@ -7,6 +7,6 @@ public interface IDocgroupCl : IKeyedEntity
 {
 }
 
-public class DocgroupCl : KeyedEntity, IDocgroupCl
+internal class DocgroupCl : KeyedEntity, IDocgroupCl
 {
 }

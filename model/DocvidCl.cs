@@ -7,6 +7,6 @@ public interface IDocvidCl : IKeyedEntity
 {
 }
 
-public class DocvidCl : KeyedEntity, IDocvidCl
+internal class DocvidCl : KeyedEntity, IDocvidCl
 {
 }

@@ -10,7 +10,7 @@ public interface IDosAcl : IKeyedEntity
     long? IsnDosAcl { get; set; }
 }
 
-public class DosAcl : KeyedEntity, IDosAcl
+internal class DosAcl : KeyedEntity, IDosAcl
 {
     public long? IsnDossier { get; set; }
 

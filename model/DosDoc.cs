@@ -8,7 +8,7 @@ public interface IDosDoc : IKeyedEntity
     long? IsnDossier { get; set; }
 }
 
-public class DosDoc : KeyedEntity, IDosDoc
+internal class DosDoc : KeyedEntity, IDosDoc
 {
     public long? IsnDossier { get; set; }
 }

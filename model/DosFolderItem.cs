@@ -11,7 +11,7 @@ public interface IDosFolderItem : IKeyedEntity
     IDosAcl DosAcl { get; set; }
 }
 
-public class DosFolderItem : KeyedEntity, IDosFolderItem
+internal class DosFolderItem : KeyedEntity, IDosFolderItem
 {
     public long? IsnDosAcl { get; set; }
 

@@ -8,7 +8,7 @@ public interface IDosJournal : IKeyedEntity
     long? IsnDossier { get; set; }
 }
 
-public class DosJournal : KeyedEntity, IDosJournal
+internal class DosJournal : KeyedEntity, IDosJournal
 {
     public long? IsnDossier { get; set; }
 }

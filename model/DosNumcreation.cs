@@ -7,6 +7,6 @@ public interface IDosNumcreation : IKeyedEntity
 {
 }
 
-public class DosNumcreation : KeyedEntity, IDosNumcreation
+internal class DosNumcreation : KeyedEntity, IDosNumcreation
 {
 }

@@ -8,7 +8,7 @@ public interface IDosPrj : IKeyedEntity
     long? IsnDossier { get; set; }
 }
 
-public class DosPrj : KeyedEntity, IDosPrj
+internal class DosPrj : KeyedEntity, IDosPrj
 {
     public long? IsnDossier { get; set; }
 }

@@ -8,7 +8,7 @@ public interface IDosRubric : IKeyedEntity
     long? IsnDossier { get; set; }
 }
 
-public class DosRubric : KeyedEntity, IDosRubric
+internal class DosRubric : KeyedEntity, IDosRubric
 {
     public long? IsnDossier { get; set; }
 }

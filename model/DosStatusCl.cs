@@ -7,6 +7,6 @@ public interface IDosStatusCl : IKeyedEntity
 {
 }
 
-public class DosStatusCl : KeyedEntity, IDosStatusCl
+internal class DosStatusCl : KeyedEntity, IDosStatusCl
 {
 }

@@ -8,7 +8,7 @@ public interface IDossier : IKeyedEntity
     long? IsnDossier { get; set; }
 }
 
-public class Dossier : KeyedEntity, IDossier
+internal class Dossier : KeyedEntity, IDossier
 {
     [Key]
     public long? IsnDossier { get; set; }

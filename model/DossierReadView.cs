@@ -12,7 +12,7 @@ public interface IDossierReadView : IKeyedEntity
 }
 
 [PrimaryKey(nameof(IsnLclassif), nameof(IsnDossier))]
-public class DossierReadView : KeyedEntity, IDossierReadView
+internal class DossierReadView : KeyedEntity, IDossierReadView
 {
     public long? IsnLclassif { get; set; }
 

@@ -7,6 +7,6 @@ public interface IEdsCategoryCl : IKeyedEntity
 {
 }
 
-public class EdsCategoryCl : KeyedEntity, IEdsCategoryCl
+internal class EdsCategoryCl : KeyedEntity, IEdsCategoryCl
 {
 }

@@ -7,6 +7,6 @@ public interface IEvntFeed : IKeyedEntity
 {
 }
 
-public class EvntFeed : KeyedEntity, IEvntFeed
+internal class EvntFeed : KeyedEntity, IEvntFeed
 {
 }

@@ -7,6 +7,6 @@ public interface IExtProt : IKeyedEntity
 {
 }
 
-public class ExtProt : KeyedEntity, IExtProt
+internal class ExtProt : KeyedEntity, IExtProt
 {
 }

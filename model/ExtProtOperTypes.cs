@@ -7,6 +7,6 @@ public interface IExtProtOperTypes : IKeyedEntity
 {
 }
 
-public class ExtProtOperTypes : KeyedEntity, IExtProtOperTypes
+internal class ExtProtOperTypes : KeyedEntity, IExtProtOperTypes
 {
 }

@@ -7,6 +7,6 @@ public interface IFileCategoryCl : IKeyedEntity
 {
 }
 
-public class FileCategoryCl : KeyedEntity, IFileCategoryCl
+internal class FileCategoryCl : KeyedEntity, IFileCategoryCl
 {
 }

@@ -7,6 +7,6 @@ public interface IFileTypeCl : IKeyedEntity
 {
 }
 
-public class FileTypeCl : KeyedEntity, IFileTypeCl
+internal class FileTypeCl : KeyedEntity, IFileTypeCl
 {
 }

@@ -7,6 +7,6 @@ public interface IFolder : IKeyedEntity
 {
 }
 
-public class Folder : KeyedEntity, IFolder
+internal class Folder : KeyedEntity, IFolder
 {
 }

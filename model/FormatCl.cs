@@ -7,6 +7,6 @@ public interface IFormatCl : IKeyedEntity
 {
 }
 
-public class FormatCl : KeyedEntity, IFormatCl
+internal class FormatCl : KeyedEntity, IFormatCl
 {
 }

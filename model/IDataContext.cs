@@ -80,4 +80,9 @@ public interface IDataContext : IDbContext
     ICustomStorage CreateCustomStorage();
 
     IProtWrite CreateProtWrite();
+
+    /// <summary>
+    /// A new, untracked entity of the class that implements the entity interface.
+    /// </summary>
+    IKeyedEntity Create(Type entityInterface);
 }

@@ -10,7 +10,7 @@ public interface IInventory : IKeyedEntity
     long? IsnDocRc { get; set; }
 }
 
-public class Inventory : KeyedEntity, IInventory
+internal class Inventory : KeyedEntity, IInventory
 {
     public long? KindDoc { get; set; }
 

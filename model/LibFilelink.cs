@@ -10,7 +10,7 @@ public interface ILibFilelink : IKeyedEntity
     string Path { get; set; }
 }
 
-public class LibFilelink : KeyedEntity, ILibFilelink
+internal class LibFilelink : KeyedEntity, ILibFilelink
 {
     [Key]
     public string Id { get; set; }

@@ -1,6 +1,5 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
-using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Briraria.Delo.Platform.Storage.Model;
 
@@ -8,7 +7,6 @@ public interface ILibLibrary : IKeyedEntity
 {
 }
 
-[Table("lib_library")]
-public class LibLibraryEntity : KeyedEntity, ILibLibrary
+internal class LibLibrary : KeyedEntity, ILibLibrary
 {
 }

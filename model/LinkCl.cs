@@ -7,6 +7,6 @@ public interface ILinkCl : IKeyedEntity
 {
 }
 
-public class LinkCl : KeyedEntity, ILinkCl
+internal class LinkCl : KeyedEntity, ILinkCl
 {
 }

@@ -8,7 +8,7 @@ public interface IListItems : IKeyedEntity
     long? IsnList { get; set; }
 }
 
-public class ListItems : KeyedEntity, IListItems
+internal class ListItems : KeyedEntity, IListItems
 {
     public long? IsnList { get; set; }
 }

@@ -7,6 +7,6 @@ public interface IMedoDispatcherProt : IKeyedEntity
 {
 }
 
-public class MedoDispatcherProt : KeyedEntity, IMedoDispatcherProt
+internal class MedoDispatcherProt : KeyedEntity, IMedoDispatcherProt
 {
 }

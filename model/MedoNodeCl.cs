@@ -7,6 +7,6 @@ public interface IMedoNodeCl : IKeyedEntity
 {
 }
 
-public class MedoNodeCl : KeyedEntity, IMedoNodeCl
+internal class MedoNodeCl : KeyedEntity, IMedoNodeCl
 {
 }

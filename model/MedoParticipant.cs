@@ -7,6 +7,6 @@ public interface IMedoParticipant : IKeyedEntity
 {
 }
 
-public class MedoParticipant : KeyedEntity, IMedoParticipant
+internal class MedoParticipant : KeyedEntity, IMedoParticipant
 {
 }

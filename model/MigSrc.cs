@@ -7,6 +7,6 @@ public interface IMigSrc : IKeyedEntity
 {
 }
 
-public class MigSrc : KeyedEntity, IMigSrc
+internal class MigSrc : KeyedEntity, IMigSrc
 {
 }

@@ -7,6 +7,6 @@ public interface IMipaDigest : IKeyedEntity
 {
 }
 
-public class MipaDigest : KeyedEntity, IMipaDigest
+internal class MipaDigest : KeyedEntity, IMipaDigest
 {
 }

@@ -7,6 +7,6 @@ public interface INomenklCl : IKeyedEntity
 {
 }
 
-public class NomenklCl : KeyedEntity, INomenklCl
+internal class NomenklCl : KeyedEntity, INomenklCl
 {
 }

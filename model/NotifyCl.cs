@@ -7,6 +7,6 @@ public interface INotifyCl : IKeyedEntity
 {
 }
 
-public class NotifyCl : KeyedEntity, INotifyCl
+internal class NotifyCl : KeyedEntity, INotifyCl
 {
 }

@@ -7,6 +7,6 @@ public interface INtfyEvent : IKeyedEntity
 {
 }
 
-public class NtfyEvent : KeyedEntity, INtfyEvent
+internal class NtfyEvent : KeyedEntity, INtfyEvent
 {
 }

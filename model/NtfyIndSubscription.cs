@@ -8,7 +8,7 @@ public interface INtfyIndSubscription : IKeyedEntity
     long? IsnUser { get; set; }
 }
 
-public class NtfyIndSubscription : KeyedEntity, INtfyIndSubscription
+internal class NtfyIndSubscription : KeyedEntity, INtfyIndSubscription
 {
     public long? IsnUser { get; set; }
 }

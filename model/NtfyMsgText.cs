@@ -7,6 +7,6 @@ public interface INtfyMsgText : IKeyedEntity
 {
 }
 
-public class NtfyMsgText : KeyedEntity, INtfyMsgText
+internal class NtfyMsgText : KeyedEntity, INtfyMsgText
 {
 }

@@ -7,6 +7,6 @@ public interface INtfyOperation : IKeyedEntity
 {
 }
 
-public class NtfyOperation : KeyedEntity, INtfyOperation
+internal class NtfyOperation : KeyedEntity, INtfyOperation
 {
 }

@@ -7,6 +7,6 @@ public interface INtfyPeriodicity : IKeyedEntity
 {
 }
 
-public class NtfyPeriodicity : KeyedEntity, INtfyPeriodicity
+internal class NtfyPeriodicity : KeyedEntity, INtfyPeriodicity
 {
 }

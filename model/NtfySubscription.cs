@@ -7,6 +7,6 @@ public interface INtfySubscription : IKeyedEntity
 {
 }
 
-public class NtfySubscription : KeyedEntity, INtfySubscription
+internal class NtfySubscription : KeyedEntity, INtfySubscription
 {
 }

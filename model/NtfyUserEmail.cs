@@ -8,7 +8,7 @@ public interface INtfyUserEmail : IKeyedEntity
     long? IsnUser { get; set; }
 }
 
-public class NtfyUserEmail : KeyedEntity, INtfyUserEmail
+internal class NtfyUserEmail : KeyedEntity, INtfyUserEmail
 {
     public long? IsnUser { get; set; }
 }

@@ -7,6 +7,6 @@ public interface INumcreation : IKeyedEntity
 {
 }
 
-public class Numcreation : KeyedEntity, INumcreation
+internal class Numcreation : KeyedEntity, INumcreation
 {
 }

@@ -7,6 +7,6 @@ public interface IObjTemplate : IKeyedEntity
 {
 }
 
-public class ObjTemplate : KeyedEntity, IObjTemplate
+internal class ObjTemplate : KeyedEntity, IObjTemplate
 {
 }

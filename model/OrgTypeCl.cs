@@ -7,6 +7,6 @@ public interface IOrgTypeCl : IKeyedEntity
 {
 }
 
-public class OrgTypeCl : KeyedEntity, IOrgTypeCl
+internal class OrgTypeCl : KeyedEntity, IOrgTypeCl
 {
 }

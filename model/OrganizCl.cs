@@ -11,7 +11,7 @@ public interface IOrganizCl : IKeyedEntity
     IArOrganizValue ArOrganizValue { get; set; }
 }
 
-public class OrganizCl : KeyedEntity, IOrganizCl
+internal class OrganizCl : KeyedEntity, IOrganizCl
 {
     [Key]
     public long? IsnNode { get; set; }

@@ -7,6 +7,6 @@ public interface IPackItems : IKeyedEntity
 {
 }
 
-public class PackItems : KeyedEntity, IPackItems
+internal class PackItems : KeyedEntity, IPackItems
 {
 }

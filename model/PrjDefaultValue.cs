@@ -7,6 +7,6 @@ public interface IPrjDefaultValue : IKeyedEntity
 {
 }
 
-public class PrjDefaultValue : KeyedEntity, IPrjDefaultValue
+internal class PrjDefaultValue : KeyedEntity, IPrjDefaultValue
 {
 }

@@ -10,7 +10,7 @@ public interface IPrjEndorseTask : IKeyedEntity
     long? IsnObj { get; set; }
 }
 
-public class PrjEndorseTask : KeyedEntity, IPrjEndorseTask
+internal class PrjEndorseTask : KeyedEntity, IPrjEndorseTask
 {
     public long? KindObj { get; set; }
 

@@ -8,7 +8,7 @@ public interface IPrjExec : IKeyedEntity
     long? IsnPrj { get; set; }
 }
 
-public class PrjExec : KeyedEntity, IPrjExec
+internal class PrjExec : KeyedEntity, IPrjExec
 {
     public long? IsnPrj { get; set; }
 }

@@ -8,7 +8,7 @@ public interface IPrjFolderItem : IKeyedEntity
     long? IsnPrj { get; set; }
 }
 
-public class PrjFolderItem : KeyedEntity, IPrjFolderItem
+internal class PrjFolderItem : KeyedEntity, IPrjFolderItem
 {
     public long? IsnPrj { get; set; }
 }

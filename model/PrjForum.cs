@@ -8,7 +8,7 @@ public interface IPrjForum : IKeyedEntity
     long? IsnPrj { get; set; }
 }
 
-public class PrjForum : KeyedEntity, IPrjForum
+internal class PrjForum : KeyedEntity, IPrjForum
 {
     public long? IsnPrj { get; set; }
 }

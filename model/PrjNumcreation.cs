@@ -7,6 +7,6 @@ public interface IPrjNumcreation : IKeyedEntity
 {
 }
 
-public class PrjNumcreation : KeyedEntity, IPrjNumcreation
+internal class PrjNumcreation : KeyedEntity, IPrjNumcreation
 {
 }

@@ -10,7 +10,7 @@ public interface IPrjPrepTask : IKeyedEntity
     long? IsnObj { get; set; }
 }
 
-public class PrjPrepTask : KeyedEntity, IPrjPrepTask
+internal class PrjPrepTask : KeyedEntity, IPrjPrepTask
 {
     public long? KindObj { get; set; }
 

@@ -21,7 +21,7 @@ public interface IPrjRc : IKeyedEntity
     string DueDocgroup { get; set; }
 }
 
-public class PrjRc : KeyedEntity, IPrjRc
+internal class PrjRc : KeyedEntity, IPrjRc
 {
     [Key]
     public long? IsnPrj { get; set; }

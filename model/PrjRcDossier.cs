@@ -7,6 +7,6 @@ public interface IPrjRcDossier : IKeyedEntity
 {
 }
 
-public class PrjRcDossier : KeyedEntity, IPrjRcDossier
+internal class PrjRcDossier : KeyedEntity, IPrjRcDossier
 {
 }

@@ -12,7 +12,7 @@ public interface IPrjRcReadView : IKeyedEntity
 }
 
 [PrimaryKey(nameof(IsnLclassif), nameof(IsnPrj))]
-public class PrjRcReadView : KeyedEntity, IPrjRcReadView
+internal class PrjRcReadView : KeyedEntity, IPrjRcReadView
 {
     public long? IsnLclassif { get; set; }
 

@@ -8,7 +8,7 @@ public interface IPrjRefRubric : IKeyedEntity
     long? IsnRefPrj { get; set; }
 }
 
-public class PrjRefRubric : KeyedEntity, IPrjRefRubric
+internal class PrjRefRubric : KeyedEntity, IPrjRefRubric
 {
     public long? IsnRefPrj { get; set; }
 }

@@ -8,7 +8,7 @@ public interface IPrjRefSend : IKeyedEntity
     long? IsnRefDoc { get; set; }
 }
 
-public class PrjRefSend : KeyedEntity, IPrjRefSend
+internal class PrjRefSend : KeyedEntity, IPrjRefSend
 {
     public long? IsnRefDoc { get; set; }
 }

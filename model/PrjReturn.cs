@@ -8,7 +8,7 @@ public interface IPrjReturn : IKeyedEntity
     long? IsnPrj { get; set; }
 }
 
-public class PrjReturn : KeyedEntity, IPrjReturn
+internal class PrjReturn : KeyedEntity, IPrjReturn
 {
     public long? IsnPrj { get; set; }
 }

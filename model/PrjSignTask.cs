@@ -10,7 +10,7 @@ public interface IPrjSignTask : IKeyedEntity
     long? IsnObj { get; set; }
 }
 
-public class PrjSignTask : KeyedEntity, IPrjSignTask
+internal class PrjSignTask : KeyedEntity, IPrjSignTask
 {
     public long? KindObj { get; set; }
 

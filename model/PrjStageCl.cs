@@ -7,6 +7,6 @@ public interface IPrjStageCl : IKeyedEntity
 {
 }
 
-public class PrjStageCl : KeyedEntity, IPrjStageCl
+internal class PrjStageCl : KeyedEntity, IPrjStageCl
 {
 }

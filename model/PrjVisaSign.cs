@@ -13,13 +13,13 @@ public interface IPrjVisaSign : IKeyedEntity
     IDepartment PersonDepartment { get; set; }
 }
 
-public class PrjVisaSign : KeyedEntity, IPrjVisaSign
+internal class PrjVisaSign : KeyedEntity, IPrjVisaSign
 {
     public long? IsnPrj { get; set; }
 
     public long? Kind { get; set; }
 
-    public DepartmentEntity PersonDepartment { get; set; }
+    public Department PersonDepartment { get; set; }
 
-    IDepartment IPrjVisaSign.PersonDepartment { get => PersonDepartment; set => PersonDepartment = (DepartmentEntity)value; }
+    IDepartment IPrjVisaSign.PersonDepartment { get => PersonDepartment; set => PersonDepartment = (Department)value; }
 }

@@ -12,7 +12,7 @@ public interface IProcessTask : IKeyedEntity
     long? IsnProcessTask { get; set; }
 }
 
-public class ProcessTask : KeyedEntity, IProcessTask
+internal class ProcessTask : KeyedEntity, IProcessTask
 {
     public long? KindObj { get; set; }
 

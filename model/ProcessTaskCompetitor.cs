@@ -11,7 +11,7 @@ public interface IProcessTaskCompetitor : IKeyedEntity
     IProcessTask ProcessTask { get; set; }
 }
 
-public class ProcessTaskCompetitor : KeyedEntity, IProcessTaskCompetitor
+internal class ProcessTaskCompetitor : KeyedEntity, IProcessTaskCompetitor
 {
     public long? IsnProcessTask { get; set; }
 

@@ -8,7 +8,7 @@ public interface IProlongation : IKeyedEntity
     long? IsnResolution { get; set; }
 }
 
-public class Prolongation : KeyedEntity, IProlongation
+internal class Prolongation : KeyedEntity, IProlongation
 {
     public long? IsnResolution { get; set; }
 }

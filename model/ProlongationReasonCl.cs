@@ -7,6 +7,6 @@ public interface IProlongationReasonCl : IKeyedEntity
 {
 }
 
-public class ProlongationReasonCl : KeyedEntity, IProlongationReasonCl
+internal class ProlongationReasonCl : KeyedEntity, IProlongationReasonCl
 {
 }

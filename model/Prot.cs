@@ -7,6 +7,6 @@ public interface IProt : IKeyedEntity
 {
 }
 
-public class Prot : KeyedEntity, IProt
+internal class Prot : KeyedEntity, IProt
 {
 }

@@ -7,6 +7,6 @@ public interface IProtFileSscan : IKeyedEntity
 {
 }
 
-public class ProtFileSscan : KeyedEntity, IProtFileSscan
+internal class ProtFileSscan : KeyedEntity, IProtFileSscan
 {
 }

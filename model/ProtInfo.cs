@@ -7,6 +7,6 @@ public interface IProtInfo : IKeyedEntity
 {
 }
 
-public class ProtInfo : KeyedEntity, IProtInfo
+internal class ProtInfo : KeyedEntity, IProtInfo
 {
 }

@@ -7,6 +7,6 @@ public interface IProtName : IKeyedEntity
 {
 }
 
-public class ProtName : KeyedEntity, IProtName
+internal class ProtName : KeyedEntity, IProtName
 {
 }

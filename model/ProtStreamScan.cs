@@ -7,6 +7,6 @@ public interface IProtStreamScan : IKeyedEntity
 {
 }
 
-public class ProtStreamScan : KeyedEntity, IProtStreamScan
+internal class ProtStreamScan : KeyedEntity, IProtStreamScan
 {
 }

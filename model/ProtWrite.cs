@@ -24,7 +24,7 @@ public interface IProtWrite : IKeyedEntity
     long? IsnProtInfo { get; set; }
 }
 
-public class ProtWrite : KeyedEntity, IProtWrite
+internal class ProtWrite : KeyedEntity, IProtWrite
 {
     [Key]
     public Guid Id { get; set; }

@@ -7,6 +7,6 @@ public interface IReestrNew : IKeyedEntity
 {
 }
 
-public class ReestrNew : KeyedEntity, IReestrNew
+internal class ReestrNew : KeyedEntity, IReestrNew
 {
 }

@@ -7,6 +7,6 @@ public interface IReestrtypeCl : IKeyedEntity
 {
 }
 
-public class ReestrtypeCl : KeyedEntity, IReestrtypeCl
+internal class ReestrtypeCl : KeyedEntity, IReestrtypeCl
 {
 }

@@ -18,7 +18,7 @@ public interface IRefFile : IKeyedEntity
     long? IsnRefDoc { get; set; }
 }
 
-public class RefFile : KeyedEntity, IRefFile
+internal class RefFile : KeyedEntity, IRefFile
 {
     [Key]
     public long IsnRefFile { get; set; }

@@ -8,7 +8,7 @@ public interface IRefFileAccess : IKeyedEntity
     long? IsnRefFile { get; set; }
 }
 
-public class RefFileAccess : KeyedEntity, IRefFileAccess
+internal class RefFileAccess : KeyedEntity, IRefFileAccess
 {
     public long? IsnRefFile { get; set; }
 }

@@ -8,7 +8,7 @@ public interface IRefFileEds : IKeyedEntity
     long? IsnRefFile { get; set; }
 }
 
-public class RefFileEds : KeyedEntity, IRefFileEds
+internal class RefFileEds : KeyedEntity, IRefFileEds
 {
     public long? IsnRefFile { get; set; }
 }

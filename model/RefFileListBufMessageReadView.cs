@@ -12,7 +12,7 @@ public interface IRefFileListBufMessageReadView : IKeyedEntity
 }
 
 [PrimaryKey(nameof(IsnLclassif), nameof(IsnRefFile))]
-public class RefFileListBufMessageReadView : KeyedEntity, IRefFileListBufMessageReadView
+internal class RefFileListBufMessageReadView : KeyedEntity, IRefFileListBufMessageReadView
 {
     public long? IsnLclassif { get; set; }
 

@@ -12,7 +12,7 @@ public interface IRefFileListResolutionReadView : IKeyedEntity
 }
 
 [PrimaryKey(nameof(IsnLclassif), nameof(IsnRefFile))]
-public class RefFileListResolutionReadView : KeyedEntity, IRefFileListResolutionReadView
+internal class RefFileListResolutionReadView : KeyedEntity, IRefFileListResolutionReadView
 {
     public long? IsnLclassif { get; set; }
 

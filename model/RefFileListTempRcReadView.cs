@@ -12,7 +12,7 @@ public interface IRefFileListTempRcReadView : IKeyedEntity
 }
 
 [PrimaryKey(nameof(IsnLclassif), nameof(IsnRefFile))]
-public class RefFileListTempRcReadView : KeyedEntity, IRefFileListTempRcReadView
+internal class RefFileListTempRcReadView : KeyedEntity, IRefFileListTempRcReadView
 {
     public long? IsnLclassif { get; set; }
 

@@ -12,7 +12,7 @@ public interface IRefFilePrjReadView : IKeyedEntity
 }
 
 [PrimaryKey(nameof(IsnLclassif), nameof(IsnRefFile))]
-public class RefFilePrjReadView : KeyedEntity, IRefFilePrjReadView
+internal class RefFilePrjReadView : KeyedEntity, IRefFilePrjReadView
 {
     public long? IsnLclassif { get; set; }
 

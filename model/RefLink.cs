@@ -16,7 +16,7 @@ public interface IRefLink : IKeyedEntity
     long? KindDoc { get; set; }
 }
 
-public class RefLink : KeyedEntity, IRefLink
+internal class RefLink : KeyedEntity, IRefLink
 {
     public long? IsnLinkedDoc { get; set; }
 

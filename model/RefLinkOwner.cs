@@ -7,6 +7,6 @@ public interface IRefLinkOwner : IKeyedEntity
 {
 }
 
-public class RefLinkOwner : KeyedEntity, IRefLinkOwner
+internal class RefLinkOwner : KeyedEntity, IRefLinkOwner
 {
 }

@@ -13,7 +13,7 @@ public interface IRefRubric : IKeyedEntity
     long? IsnRefDoc { get; set; }
 }
 
-public class RefRubric : KeyedEntity, IRefRubric
+internal class RefRubric : KeyedEntity, IRefRubric
 {
     [Key]
     public long? IsnRefRubric { get; set; }

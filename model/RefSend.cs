@@ -8,7 +8,7 @@ public interface IRefSend : IKeyedEntity
     long? IsnRefDoc { get; set; }
 }
 
-public class RefSend : KeyedEntity, IRefSend
+internal class RefSend : KeyedEntity, IRefSend
 {
     public long? IsnRefDoc { get; set; }
 }

@@ -8,7 +8,7 @@ public interface IRefUfolder : IKeyedEntity
     long? IsnRefUfolder { get; set; }
 }
 
-public class RefUfolder : KeyedEntity, IRefUfolder
+internal class RefUfolder : KeyedEntity, IRefUfolder
 {
     [Key]
     public long? IsnRefUfolder { get; set; }

@@ -7,6 +7,6 @@ public interface IRegionCl : IKeyedEntity
 {
 }
 
-public class RegionCl : KeyedEntity, IRegionCl
+internal class RegionCl : KeyedEntity, IRegionCl
 {
 }

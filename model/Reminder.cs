@@ -11,7 +11,7 @@ public interface IReminder : IKeyedEntity
     IReply Reply { get; set; }
 }
 
-public class Reminder : KeyedEntity, IReminder
+internal class Reminder : KeyedEntity, IReminder
 {
     public long? IsnReply { get; set; }
 

@@ -8,7 +8,7 @@ public interface IRepeatRes : IKeyedEntity
     long? IsnActiveResolution { get; set; }
 }
 
-public class RepeatRes : KeyedEntity, IRepeatRes
+internal class RepeatRes : KeyedEntity, IRepeatRes
 {
     public long? IsnActiveResolution { get; set; }
 }

@@ -7,6 +7,6 @@ public interface IRepeatResult : IKeyedEntity
 {
 }
 
-public class RepeatResult : KeyedEntity, IRepeatResult
+internal class RepeatResult : KeyedEntity, IRepeatResult
 {
 }

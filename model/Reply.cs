@@ -10,7 +10,7 @@ public interface IReply : IKeyedEntity
     long? IsnReply { get; set; }
 }
 
-public class Reply : KeyedEntity, IReply
+internal class Reply : KeyedEntity, IReply
 {
     public long? IsnResolution { get; set; }
 

@@ -7,6 +7,6 @@ public interface IReportClaim : IKeyedEntity
 {
 }
 
-public class ReportClaim : KeyedEntity, IReportClaim
+internal class ReportClaim : KeyedEntity, IReportClaim
 {
 }

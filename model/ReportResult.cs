@@ -7,6 +7,6 @@ public interface IReportResult : IKeyedEntity
 {
 }
 
-public class ReportResult : KeyedEntity, IReportResult
+internal class ReportResult : KeyedEntity, IReportResult
 {
 }

@@ -14,7 +14,7 @@ public interface IResolution : IKeyedEntity
     long? IsnRefDoc { get; set; }
 }
 
-public class Resolution : KeyedEntity, IResolution
+internal class Resolution : KeyedEntity, IResolution
 {
     [Key]
     public long IsnResolution { get; set; }

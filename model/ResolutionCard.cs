@@ -8,7 +8,7 @@ public interface IResolutionCard : IKeyedEntity
     long? IsnResolution { get; set; }
 }
 
-public class ResolutionCard : KeyedEntity, IResolutionCard
+internal class ResolutionCard : KeyedEntity, IResolutionCard
 {
     public long? IsnResolution { get; set; }
 }

@@ -7,6 +7,6 @@ public interface IResolutionCategoryCl : IKeyedEntity
 {
 }
 
-public class ResolutionCategoryCl : KeyedEntity, IResolutionCategoryCl
+internal class ResolutionCategoryCl : KeyedEntity, IResolutionCategoryCl
 {
 }

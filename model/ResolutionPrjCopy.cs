@@ -8,7 +8,7 @@ public interface IResolutionPrjCopy : IKeyedEntity
     long? IsnResolution { get; set; }
 }
 
-public class ResolutionPrjCopy : KeyedEntity, IResolutionPrjCopy
+internal class ResolutionPrjCopy : KeyedEntity, IResolutionPrjCopy
 {
     public long? IsnResolution { get; set; }
 }

@@ -7,6 +7,6 @@ public interface IResolutionReadShortView : IKeyedEntity
 {
 }
 
-public class ResolutionReadShortView : KeyedEntity, IResolutionReadShortView
+internal class ResolutionReadShortView : KeyedEntity, IResolutionReadShortView
 {
 }

@@ -7,6 +7,6 @@ public interface IResprjPriorityCl : IKeyedEntity
 {
 }
 
-public class ResprjPriorityCl : KeyedEntity, IResprjPriorityCl
+internal class ResprjPriorityCl : KeyedEntity, IResprjPriorityCl
 {
 }

@@ -7,6 +7,6 @@ public interface IResprjStatusCl : IKeyedEntity
 {
 }
 
-public class ResprjStatusCl : KeyedEntity, IResprjStatusCl
+internal class ResprjStatusCl : KeyedEntity, IResprjStatusCl
 {
 }

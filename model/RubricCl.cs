@@ -7,6 +7,6 @@ public interface IRubricCl : IKeyedEntity
 {
 }
 
-public class RubricCl : KeyedEntity, IRubricCl
+internal class RubricCl : KeyedEntity, IRubricCl
 {
 }

@@ -7,6 +7,6 @@ public interface ISecurityCl : IKeyedEntity
 {
 }
 
-public class SecurityCl : KeyedEntity, ISecurityCl
+internal class SecurityCl : KeyedEntity, ISecurityCl
 {
 }

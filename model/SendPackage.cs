@@ -7,6 +7,6 @@ public interface ISendPackage : IKeyedEntity
 {
 }
 
-public class SendPackage : KeyedEntity, ISendPackage
+internal class SendPackage : KeyedEntity, ISendPackage
 {
 }

@@ -7,6 +7,6 @@ public interface ISevAssociation : IKeyedEntity
 {
 }
 
-public class SevAssociation : KeyedEntity, ISevAssociation
+internal class SevAssociation : KeyedEntity, ISevAssociation
 {
 }

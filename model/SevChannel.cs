@@ -7,6 +7,6 @@ public interface ISevChannel : IKeyedEntity
 {
 }
 
-public class SevChannel : KeyedEntity, ISevChannel
+internal class SevChannel : KeyedEntity, ISevChannel
 {
 }

@@ -7,6 +7,6 @@ public interface ISevCollision : IKeyedEntity
 {
 }
 
-public class SevCollision : KeyedEntity, ISevCollision
+internal class SevCollision : KeyedEntity, ISevCollision
 {
 }

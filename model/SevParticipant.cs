@@ -7,6 +7,6 @@ public interface ISevParticipant : IKeyedEntity
 {
 }
 
-public class SevParticipant : KeyedEntity, ISevParticipant
+internal class SevParticipant : KeyedEntity, ISevParticipant
 {
 }

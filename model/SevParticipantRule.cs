@@ -7,6 +7,6 @@ public interface ISevParticipantRule : IKeyedEntity
 {
 }
 
-public class SevParticipantRule : KeyedEntity, ISevParticipantRule
+internal class SevParticipantRule : KeyedEntity, ISevParticipantRule
 {
 }

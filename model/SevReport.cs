@@ -7,6 +7,6 @@ public interface ISevReport : IKeyedEntity
 {
 }
 
-public class SevReport : KeyedEntity, ISevReport
+internal class SevReport : KeyedEntity, ISevReport
 {
 }

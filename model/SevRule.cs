@@ -7,6 +7,6 @@ public interface ISevRule : IKeyedEntity
 {
 }
 
-public class SevRule : KeyedEntity, ISevRule
+internal class SevRule : KeyedEntity, ISevRule
 {
 }

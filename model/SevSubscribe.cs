@@ -7,6 +7,6 @@ public interface ISevSubscribe : IKeyedEntity
 {
 }
 
-public class SevSubscribe : KeyedEntity, ISevSubscribe
+internal class SevSubscribe : KeyedEntity, ISevSubscribe
 {
 }

@@ -7,6 +7,6 @@ public interface ISevSyncReport : IKeyedEntity
 {
 }
 
-public class SevSyncReport : KeyedEntity, ISevSyncReport
+internal class SevSyncReport : KeyedEntity, ISevSyncReport
 {
 }

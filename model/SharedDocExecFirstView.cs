@@ -7,6 +7,6 @@ public interface ISharedDocExecFirstView : IKeyedEntity
 {
 }
 
-public class SharedDocExecFirstView : KeyedEntity, ISharedDocExecFirstView
+internal class SharedDocExecFirstView : KeyedEntity, ISharedDocExecFirstView
 {
 }

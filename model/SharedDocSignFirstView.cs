@@ -7,6 +7,6 @@ public interface ISharedDocSignFirstView : IKeyedEntity
 {
 }
 
-public class SharedDocSignFirstView : KeyedEntity, ISharedDocSignFirstView
+internal class SharedDocSignFirstView : KeyedEntity, ISharedDocSignFirstView
 {
 }

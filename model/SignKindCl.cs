@@ -7,6 +7,6 @@ public interface ISignKindCl : IKeyedEntity
 {
 }
 
-public class SignKindCl : KeyedEntity, ISignKindCl
+internal class SignKindCl : KeyedEntity, ISignKindCl
 {
 }

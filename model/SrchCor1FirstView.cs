@@ -7,6 +7,6 @@ public interface ISrchCor1FirstView : IKeyedEntity
 {
 }
 
-public class SrchCor1FirstView : KeyedEntity, ISrchCor1FirstView
+internal class SrchCor1FirstView : KeyedEntity, ISrchCor1FirstView
 {
 }

@@ -7,6 +7,6 @@ public interface ISrchGroup : IKeyedEntity
 {
 }
 
-public class SrchGroup : KeyedEntity, ISrchGroup
+internal class SrchGroup : KeyedEntity, ISrchGroup
 {
 }

@@ -7,6 +7,6 @@ public interface ISrchGroupItem : IKeyedEntity
 {
 }
 
-public class SrchGroupItem : KeyedEntity, ISrchGroupItem
+internal class SrchGroupItem : KeyedEntity, ISrchGroupItem
 {
 }

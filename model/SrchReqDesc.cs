@@ -7,6 +7,6 @@ public interface ISrchReqDesc : IKeyedEntity
 {
 }
 
-public class SrchReqDesc : KeyedEntity, ISrchReqDesc
+internal class SrchReqDesc : KeyedEntity, ISrchReqDesc
 {
 }

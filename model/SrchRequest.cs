@@ -7,6 +7,6 @@ public interface ISrchRequest : IKeyedEntity
 {
 }
 
-public class SrchRequest : KeyedEntity, ISrchRequest
+internal class SrchRequest : KeyedEntity, ISrchRequest
 {
 }

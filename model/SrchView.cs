@@ -7,6 +7,6 @@ public interface ISrchView : IKeyedEntity
 {
 }
 
-public class SrchView : KeyedEntity, ISrchView
+internal class SrchView : KeyedEntity, ISrchView
 {
 }

@@ -7,6 +7,6 @@ public interface ISrchViewDesc : IKeyedEntity
 {
 }
 
-public class SrchViewDesc : KeyedEntity, ISrchViewDesc
+internal class SrchViewDesc : KeyedEntity, ISrchViewDesc
 {
 }

@@ -7,6 +7,6 @@ public interface IStatusExecCl : IKeyedEntity
 {
 }
 
-public class StatusExecCl : KeyedEntity, IStatusExecCl
+internal class StatusExecCl : KeyedEntity, IStatusExecCl
 {
 }

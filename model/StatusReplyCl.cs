@@ -7,6 +7,6 @@ public interface IStatusReplyCl : IKeyedEntity
 {
 }
 
-public class StatusReplyCl : KeyedEntity, IStatusReplyCl
+internal class StatusReplyCl : KeyedEntity, IStatusReplyCl
 {
 }

@@ -7,6 +7,6 @@ public interface ISttext : IKeyedEntity
 {
 }
 
-public class Sttext : KeyedEntity, ISttext
+internal class Sttext : KeyedEntity, ISttext
 {
 }

@@ -7,6 +7,6 @@ public interface ISttextControl : IKeyedEntity
 {
 }
 
-public class SttextControl : KeyedEntity, ISttextControl
+internal class SttextControl : KeyedEntity, ISttextControl
 {
 }

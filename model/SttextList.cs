@@ -7,6 +7,6 @@ public interface ISttextList : IKeyedEntity
 {
 }
 
-public class SttextList : KeyedEntity, ISttextList
+internal class SttextList : KeyedEntity, ISttextList
 {
 }

@@ -7,6 +7,6 @@ public interface ISupportInfo : IKeyedEntity
 {
 }
 
-public class SupportInfo : KeyedEntity, ISupportInfo
+internal class SupportInfo : KeyedEntity, ISupportInfo
 {
 }

@@ -7,6 +7,6 @@ public interface ITempRc : IKeyedEntity
 {
 }
 
-public class TempRc : KeyedEntity, ITempRc
+internal class TempRc : KeyedEntity, ITempRc
 {
 }

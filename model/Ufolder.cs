@@ -10,7 +10,7 @@ public interface IUfolder : IKeyedEntity
     long? IsnRefUfolder { get; set; }
 }
 
-public class Ufolder : KeyedEntity, IUfolder
+internal class Ufolder : KeyedEntity, IUfolder
 {
     public long? IsnUser { get; set; }
 

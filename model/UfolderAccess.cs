@@ -12,7 +12,7 @@ public interface IUfolderAccess : IKeyedEntity
 }
 
 [PrimaryKey(nameof(IsnUfolder), nameof(IsnGrantee))]
-public class UfolderAccess : KeyedEntity, IUfolderAccess
+internal class UfolderAccess : KeyedEntity, IUfolderAccess
 {
     public long? IsnUfolder { get; set; }
 

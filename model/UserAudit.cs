@@ -7,6 +7,6 @@ public interface IUserAudit : IKeyedEntity
 {
 }
 
-public class UserAudit : KeyedEntity, IUserAudit
+internal class UserAudit : KeyedEntity, IUserAudit
 {
 }

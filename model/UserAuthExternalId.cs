@@ -7,6 +7,6 @@ public interface IUserAuthExternalId : IKeyedEntity
 {
 }
 
-public class UserAuthExternalId : KeyedEntity, IUserAuthExternalId
+internal class UserAuthExternalId : KeyedEntity, IUserAuthExternalId
 {
 }

@@ -16,7 +16,7 @@ public interface IUserCabinet : IKeyedEntity
 }
 
 [PrimaryKey(nameof(IsnLclassif), nameof(IsnCabinet))]
-public class UserCabinet : KeyedEntity, IUserCabinet
+internal class UserCabinet : KeyedEntity, IUserCabinet
 {
     public long? IsnLclassif { get; set; }
 

@@ -19,7 +19,7 @@ public interface IUserCard : IKeyedEntity
 }
 
 [PrimaryKey(nameof(IsnLclassif), nameof(Due))]
-public class UserCard : KeyedEntity, IUserCard
+internal class UserCard : KeyedEntity, IUserCard
 {
     public long? IsnLclassif { get; set; }
 

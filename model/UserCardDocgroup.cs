@@ -18,7 +18,7 @@ public interface IUserCardDocgroup : IKeyedEntity
 }
 
 [PrimaryKey(nameof(IsnLclassif), nameof(DueCard), nameof(FuncNum), nameof(Due))]
-public class UserCardDocgroup : KeyedEntity, IUserCardDocgroup
+internal class UserCardDocgroup : KeyedEntity, IUserCardDocgroup
 {
     public long? IsnLclassif { get; set; }
 

@@ -7,6 +7,6 @@ public interface IUserCertProfile : IKeyedEntity
 {
 }
 
-public class UserCertProfile : KeyedEntity, IUserCertProfile
+internal class UserCertProfile : KeyedEntity, IUserCertProfile
 {
 }

@@ -7,6 +7,6 @@ public interface IUserCertificate : IKeyedEntity
 {
 }
 
-public class UserCertificate : KeyedEntity, IUserCertificate
+internal class UserCertificate : KeyedEntity, IUserCertificate
 {
 }

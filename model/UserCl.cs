@@ -18,7 +18,7 @@ public interface IUserCl : IKeyedEntity
     string Due { get; set; }
 }
 
-public class UserCl : KeyedEntity, IUserCl
+internal class UserCl : KeyedEntity, IUserCl
 {
     [Key]
     public long? IsnLclassif { get; set; }

@@ -18,7 +18,7 @@ public interface IUserDep : IKeyedEntity
 }
 
 [PrimaryKey(nameof(IsnLclassif), nameof(FuncNum), nameof(Due))]
-public class UserDep : KeyedEntity, IUserDep
+internal class UserDep : KeyedEntity, IUserDep
 {
     public long? IsnLclassif { get; set; }
 

@@ -14,7 +14,7 @@ public interface IUserDocgroupAccess : IKeyedEntity
 }
 
 [PrimaryKey(nameof(IsnLclassif), nameof(Due))]
-public class UserDocgroupAccess : KeyedEntity, IUserDocgroupAccess
+internal class UserDocgroupAccess : KeyedEntity, IUserDocgroupAccess
 {
     public long? IsnLclassif { get; set; }
 

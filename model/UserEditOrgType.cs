@@ -7,6 +7,6 @@ public interface IUserEditOrgType : IKeyedEntity
 {
 }
 
-public class UserEditOrgType : KeyedEntity, IUserEditOrgType
+internal class UserEditOrgType : KeyedEntity, IUserEditOrgType
 {
 }

@@ -12,7 +12,7 @@ public interface IUserFilesecur : IKeyedEntity
 }
 
 [PrimaryKey(nameof(IsnLclassif), nameof(Securlevel))]
-public class UserFilesecur : KeyedEntity, IUserFilesecur
+internal class UserFilesecur : KeyedEntity, IUserFilesecur
 {
     public long? IsnLclassif { get; set; }
 

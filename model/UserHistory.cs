@@ -7,6 +7,6 @@ public interface IUserHistory : IKeyedEntity
 {
 }
 
-public class UserHistory : KeyedEntity, IUserHistory
+internal class UserHistory : KeyedEntity, IUserHistory
 {
 }

@@ -10,7 +10,7 @@ public interface IUserLists : IKeyedEntity
     long? IsnList { get; set; }
 }
 
-public class UserLists : KeyedEntity, IUserLists
+internal class UserLists : KeyedEntity, IUserLists
 {
     public long? IsnLclassif { get; set; }
 

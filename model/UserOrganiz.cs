@@ -14,7 +14,7 @@ public interface IUserOrganiz : IKeyedEntity
 }
 
 [PrimaryKey(nameof(IsnLclassif), nameof(FuncNum), nameof(Due))]
-public class UserOrganiz : KeyedEntity, IUserOrganiz
+internal class UserOrganiz : KeyedEntity, IUserOrganiz
 {
     public long? IsnLclassif { get; set; }
 

@@ -1,7 +1,6 @@
 using Briraria.Platform.Storage;
 using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.DataAnnotations;
-using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Briraria.Delo.Platform.Storage.Model;
 
@@ -16,9 +15,8 @@ public interface IUserParms : IKeyedEntity
     string ParmGroup { get; set; }
 }
 
-[Table("user_parms")]
 [PrimaryKey(nameof(IsnUserOwner), nameof(ParmName))]
-public class UserParmsEntity : KeyedEntity, IUserParms
+internal class UserParms : KeyedEntity, IUserParms
 {
     public long? IsnUserOwner { get; set; }
 

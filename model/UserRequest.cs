@@ -7,6 +7,6 @@ public interface IUserRequest : IKeyedEntity
 {
 }
 
-public class UserRequest : KeyedEntity, IUserRequest
+internal class UserRequest : KeyedEntity, IUserRequest
 {
 }

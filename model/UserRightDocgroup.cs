@@ -16,7 +16,7 @@ public interface IUserRightDocgroup : IKeyedEntity
 }
 
 [PrimaryKey(nameof(IsnLclassif), nameof(FuncNum), nameof(Due))]
-public class UserRightDocgroup : KeyedEntity, IUserRightDocgroup
+internal class UserRightDocgroup : KeyedEntity, IUserRightDocgroup
 {
     public long? IsnLclassif { get; set; }
 

@@ -12,7 +12,7 @@ public interface IUserSecur : IKeyedEntity
 }
 
 [PrimaryKey(nameof(IsnLclassif), nameof(Securlevel))]
-public class UserSecur : KeyedEntity, IUserSecur
+internal class UserSecur : KeyedEntity, IUserSecur
 {
     public long? IsnLclassif { get; set; }
 

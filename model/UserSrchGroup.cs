@@ -7,6 +7,6 @@ public interface IUserSrchGroup : IKeyedEntity
 {
 }
 
-public class UserSrchGroup : KeyedEntity, IUserSrchGroup
+internal class UserSrchGroup : KeyedEntity, IUserSrchGroup
 {
 }

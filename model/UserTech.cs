@@ -16,7 +16,7 @@ public interface IUserTech : IKeyedEntity
 }
 
 [PrimaryKey(nameof(IsnLclassif), nameof(FuncNum), nameof(Due))]
-public class UserTech : KeyedEntity, IUserTech
+internal class UserTech : KeyedEntity, IUserTech
 {
     public long? IsnLclassif { get; set; }
 

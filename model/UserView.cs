@@ -7,6 +7,6 @@ public interface IUserView : IKeyedEntity
 {
 }
 
-public class UserView : KeyedEntity, IUserView
+internal class UserView : KeyedEntity, IUserView
 {
 }

@@ -7,6 +7,6 @@ public interface IVisaTypeCl : IKeyedEntity
 {
 }
 
-public class VisaTypeCl : KeyedEntity, IVisaTypeCl
+internal class VisaTypeCl : KeyedEntity, IVisaTypeCl
 {
 }

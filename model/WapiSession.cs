@@ -8,7 +8,7 @@ public interface IWapiSession : IKeyedEntity
     long Uisn { get; set; }
 }
 
-public class WapiSession : KeyedEntity, IWapiSession
+internal class WapiSession : KeyedEntity, IWapiSession
 {
     [Key]
     public long Uisn { get; set; }

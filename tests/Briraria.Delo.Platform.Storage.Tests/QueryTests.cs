@@ -36,11 +36,9 @@ public class QueryTests(Database database)
         await database.AddUserAsync(11, "1");
         await using (var scope = database.Provider.CreateAsyncScope())
         {
-            var db = scope.ServiceProvider.GetRequiredService<DataContext>();
-            db.AddRange(
-                new CustomStorage { ValueId = "DeloWeb.Hotkeys", Ordernum = 1, Value = "Ctrl+S" },
-                new CustomStorage { ValueId = "EnabledGroups.Main", Ordernum = 1, Value = "1" },
-                new CustomStorage { ValueId = "Private.Note", Ordernum = 1, Value = "x" });
+            var db = scope.ServiceProvider.GetRequiredService<IDataContext>();
+            foreach (var valueId in new[] { "DeloWeb.Hotkeys", "EnabledGroups.Main", "Private.Note" })
+                Database.Add<ICustomStorage>(db, p => { p.ValueId = valueId; p.Ordernum = 1; p.Value = "x"; });
             await db.SaveChangesAsync();
         }
 

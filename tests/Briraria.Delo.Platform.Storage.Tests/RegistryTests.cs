@@ -6,13 +6,9 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace Briraria.Delo.Platform.Storage.Tests;
 
-public class RegistryTests
+[Collection(nameof(Database))]
+public class RegistryTests(Database database)
 {
-    public RegistryTests()
-    {
-        new ServiceCollection().AddDeloStorage(Database.Configuration);
-    }
-
     [Fact]
     public void StartInitialisesEveryRegistryOnce()
     {
@@ -40,7 +36,10 @@ public class RegistryTests
     [Fact]
     public void RightFlagsArePositional()
     {
-        var user = new UserCl { DeloRights = "1 0", AvSystems = "01" };
+        using var scope = database.Provider.CreateScope();
+        var user = (IUserCl)scope.ServiceProvider.GetRequiredService<IDataContext>().Create(typeof(IUserCl));
+        user.DeloRights = "1 0";
+        user.AvSystems = "01";
 
         Assert.True(user.HasDeloRight(AbsoluteRightDelo.Admin));
         Assert.False(user.HasDeloRight(AbsoluteRightDelo.SearchInAllCards));
