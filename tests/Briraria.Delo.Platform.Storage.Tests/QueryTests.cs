@@ -1,4 +1,5 @@
 using Briraria.Delo.Platform.Storage.Exceptions;
+using Briraria.Delo.Platform.Storage.Extensions;
 using Briraria.Delo.Platform.Storage.Model;
 using Briraria.Delo.Platform.Storage.Services.Rights;
 using Briraria.Platform.Storage.Middleware;
@@ -9,14 +10,6 @@ namespace Briraria.Delo.Platform.Storage.Tests;
 [Collection(nameof(Database))]
 public class QueryTests(Database database)
 {
-    private async Task<List<T>> QueryAsync<T>(string userId, Func<IDataContext, IQueryable<T>> source)
-    {
-        await using var scope = database.Provider.CreateAsyncScope();
-        var query = await scope.ServiceProvider.GetRequiredService<IMiddlewareContextFactory>().CreateQueryContextAsync<T>(userId);
-        query.Source = source(scope.ServiceProvider.GetRequiredService<IDataContext>());
-        return (List<T>)await scope.ServiceProvider.GetRequiredService<QueryPipeline>().ExecuteAsync(query);
-    }
-
     [Fact]
     public async Task StartResolvesTheHostFacingParts()
     {
@@ -34,16 +27,14 @@ public class QueryTests(Database database)
     {
         await database.AddUserAsync(10, "0");
         await database.AddUserAsync(11, "1");
-        await using (var scope = database.Provider.CreateAsyncScope())
+        await database.SeedAsync(db =>
         {
-            var db = scope.ServiceProvider.GetRequiredService<IDataContext>();
             foreach (var valueId in new[] { "DeloWeb.Hotkeys", "EnabledGroups.Main", "Private.Note" })
                 Database.Add<ICustomStorage>(db, p => { p.ValueId = valueId; p.Ordernum = 1; p.Value = "x"; });
-            await db.SaveChangesAsync();
-        }
+        });
 
-        var user = await QueryAsync("10", db => db.CustomStorages);
-        var admin = await QueryAsync("11", db => db.CustomStorages);
+        var user = await database.QueryAsync("10", db => db.CustomStorages);
+        var admin = await database.QueryAsync("11", db => db.CustomStorages);
 
         Assert.Equal(["DeloWeb.Hotkeys"], user.Select(p => p.ValueId));
         Assert.Equal(["DeloWeb.Hotkeys", "EnabledGroups.Main"], admin.Select(p => p.ValueId).Order());
@@ -54,7 +45,29 @@ public class QueryTests(Database database)
     {
         await database.AddUserAsync(12, "1");
 
-        await Assert.ThrowsAsync<DeniedEntityAccessException>(() => QueryAsync("12", _ => Array.Empty<IProtWrite>().AsQueryable()));
+        await Assert.ThrowsAsync<DeniedEntityAccessException>(() => database.QueryAsync("12", _ => Array.Empty<IProtWrite>().AsQueryable()));
+    }
+
+    [Fact]
+    public async Task ContextCarriesTheUsersHomeCardAndCabinet()
+    {
+        await database.SeedAsync(db =>
+        {
+            Database.Add<IUserCl>(db, p => { p.IsnLclassif = 13; p.Due = "0.13."; });
+            Database.Add<IUserCard>(db, p => { p.IsnLclassif = 13; p.Due = "0.13.1."; p.HomeCard = 0; });
+            Database.Add<IUserCard>(db, p => { p.IsnLclassif = 13; p.Due = "0.13.2."; p.HomeCard = 1; });
+            Database.Add<IUserCabinet>(db, p => { p.IsnLclassif = 13; p.Due = "0.13.2."; p.IsnCabinet = 131; p.HomeCabinet = 0; });
+            Database.Add<IUserCabinet>(db, p => { p.IsnLclassif = 13; p.Due = "0.13.2."; p.IsnCabinet = 132; p.HomeCabinet = 1; });
+            Database.Add<IUserCl>(db, p => { p.IsnLclassif = 14; p.Due = "0.14."; });
+        });
+        await using var scope = database.Provider.CreateAsyncScope();
+        var factory = scope.ServiceProvider.GetRequiredService<IMiddlewareContextFactory>();
+
+        var withCards = (await factory.CreateMutationContextAsync("13")).GetDeloContext().ViewContext;
+        var withoutCards = (await factory.CreateQueryContextAsync<IDepartment>("14")).GetDeloContext().ViewContext;
+
+        Assert.Equal(("0.13.2.", 132L), (withCards.CurrentCardDue, withCards.CurrentCabIsn));
+        Assert.Equal(("0.", 0L), (withoutCards.CurrentCardDue, withoutCards.CurrentCabIsn));
     }
 
     [Fact]
