@@ -24,7 +24,7 @@ public interface IArDescript : IKeyedEntity
 
     decimal? MaxVal { get; set; }
 
-    ICollection<IArValueList> ArValueLists { get; }
+    ICollection<IArValueList> ArValueLists { get; set; }
 }
 
 internal class ArDescript : KeyedEntity, IArDescript
@@ -51,5 +51,5 @@ internal class ArDescript : KeyedEntity, IArDescript
     [ForeignKey("IsnArDescript")]
     public List<ArValueList> ArValueLists { get; set; } = new();
 
-    ICollection<IArValueList> IArDescript.ArValueLists => new CollectionAdapter<ArValueList, IArValueList>(ArValueLists);
+    ICollection<IArValueList> IArDescript.ArValueLists { get => new CollectionAdapter<ArValueList, IArValueList>(ArValueLists); set => ArValueLists = value?.Cast<ArValueList>().ToList(); }
 }

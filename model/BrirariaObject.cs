@@ -5,8 +5,15 @@ namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IBrirariaObject : IKeyedEntity
 {
+    long? IsnBrirariaObjects { get; set; }
+
+    string ObjectName { get; set; }
 }
 
 internal class BrirariaObject : KeyedEntity, IBrirariaObject
 {
+    [Key]
+    public long? IsnBrirariaObjects { get; set; }
+
+    public string ObjectName { get; set; }
 }

@@ -1,12 +1,27 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IContact : IKeyedEntity
 {
+    long? IsnContact { get; set; }
+
+    long? IsnOrganiz { get; set; }
+
+    IOrganizCl OrganizCl { get; set; }
 }
 
 internal class Contact : KeyedEntity, IContact
 {
+    [Key]
+    public long? IsnContact { get; set; }
+
+    public long? IsnOrganiz { get; set; }
+
+    [ForeignKey(nameof(IsnOrganiz))]
+    public OrganizCl OrganizCl { get; set; }
+
+    IOrganizCl IContact.OrganizCl { get => OrganizCl; set => OrganizCl = (OrganizCl)value; }
 }

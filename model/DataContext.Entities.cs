@@ -16,7 +16,25 @@ public partial class DataContext
 
     IQueryable<IDepartment> IDataContext.Departments => Set<Department>();
 
+    IQueryable<IArDescript> IDataContext.ArDescripts => Set<ArDescript>();
+
     IQueryable<IUserParms> IDataContext.UserParms => Set<UserParms>();
+
+    IQueryable<IBrirariaObject> IDataContext.BrirariaObjects => Set<BrirariaObject>();
+
+    IQueryable<IDocgroupCl> IDataContext.DocgroupCls => Set<DocgroupCl>();
+
+    IQueryable<IDgFileConstraint> IDataContext.DgFileConstraints => Set<DgFileConstraint>();
+
+    IQueryable<IArDocgroup> IDataContext.ArDocgroups => Set<ArDocgroup>();
+
+    IQueryable<IFileCategoryCl> IDataContext.FileCategoryCls => Set<FileCategoryCl>();
+
+    IQueryable<ILibLibrary> IDataContext.LibLibraries => Set<LibLibrary>();
+
+    IQueryable<IRegionCl> IDataContext.RegionCls => Set<RegionCl>();
+
+    IQueryable<IRubricCl> IDataContext.RubricCls => Set<RubricCl>();
 
     IQueryable<IUserSecur> IDataContext.UserSecurs => Set<UserSecur>();
 
@@ -35,6 +53,20 @@ public partial class DataContext
     IQueryable<IUserRightDocgroup> IDataContext.UserRightDocgroups => Set<UserRightDocgroup>();
 
     IQueryable<ICustomStorage> IDataContext.CustomStorages => Set<CustomStorage>();
+
+    IQueryable<IDgFileCategory> IDataContext.DgFileCategory => Set<DgFileCategory>();
+
+    IQueryable<IArValueList> IDataContext.ArValueLists => Set<ArValueList>();
+
+    IQueryable<ICalendarCl> IDataContext.CalendarCls => Set<CalendarCl>();
+
+    IQueryable<IContact> IDataContext.Contacts => Set<Contact>();
+
+    IQueryable<IPrjDefaultValue> IDataContext.PrjDefaultValues => Set<PrjDefaultValue>();
+
+    IQueryable<IDocDefaultValue> IDataContext.DocDefaultValues => Set<DocDefaultValue>();
+
+    IQueryable<IOrganizCl> IDataContext.OrganizCls => Set<OrganizCl>();
 
     IQueryable<IDocRc> IDataContext.DocRcs => Set<DocRc>();
 
@@ -71,6 +103,8 @@ public partial class DataContext
     IQueryable<IUfolderAccess> IDataContext.UfolderAccesses => Set<UfolderAccess>();
 
     IQueryable<IUserLists> IDataContext.UserLists => Set<UserLists>();
+
+    IQueryable<ILibParam> IDataContext.LibParams => Set<LibParam>();
     IUserParms IDataContext.CreateUserParms() => new UserParms();
 
     ICustomStorage IDataContext.CreateCustomStorage() => new CustomStorage();
@@ -287,5 +321,6 @@ public partial class DataContext
         typeof(RefUfolder),
         typeof(UserLists),
         typeof(ListItems),
+        typeof(LibParam),
     ];
 }

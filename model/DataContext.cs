@@ -27,6 +27,10 @@ public partial class DataContext : DbContext, IDataContext, IDataContextCaching
         foreach (var type in EntityTypes)
             modelBuilder.Entity(type);
 
+        // A department is linked to its organization by the organization's code, not its key.
+        modelBuilder.Entity<Department>().HasOne(p => p.LinkOrganizCl).WithMany()
+            .HasForeignKey(p => p.DueLinkOrganiz).HasPrincipalKey(p => p.Due);
+
         foreach (var entityType in modelBuilder.Model.GetEntityTypes())
         {
             if (entityType.FindPrimaryKey() == null)

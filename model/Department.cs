@@ -1,5 +1,6 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Briraria.Delo.Platform.Storage.Model;
 
@@ -12,6 +13,10 @@ public interface IDepartment : IKeyedEntity
     string Duty { get; set; }
 
     string DepartmentDue { get; set; }
+
+    string DueLinkOrganiz { get; set; }
+
+    IOrganizCl LinkOrganizCl { get; set; }
 }
 
 internal class Department : KeyedEntity, IDepartment
@@ -24,4 +29,10 @@ internal class Department : KeyedEntity, IDepartment
     public string Duty { get; set; }
 
     public string DepartmentDue { get; set; }
+
+    public string DueLinkOrganiz { get; set; }
+
+    public OrganizCl LinkOrganizCl { get; set; }
+
+    IOrganizCl IDepartment.LinkOrganizCl { get => LinkOrganizCl; set => LinkOrganizCl = (OrganizCl)value; }
 }

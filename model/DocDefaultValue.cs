@@ -1,12 +1,24 @@
 using Briraria.Platform.Storage;
+using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.DataAnnotations;
 
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IDocDefaultValue : IKeyedEntity
 {
+    long? IsnDocgroup { get; set; }
+
+    string DefaultId { get; set; }
+
+    string Value { get; set; }
 }
 
+[PrimaryKey(nameof(IsnDocgroup), nameof(DefaultId))]
 internal class DocDefaultValue : KeyedEntity, IDocDefaultValue
 {
+    public long? IsnDocgroup { get; set; }
+
+    public string DefaultId { get; set; }
+
+    public string Value { get; set; }
 }

@@ -1,12 +1,31 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IDocgroupCl : IKeyedEntity
 {
+    long? IsnNode { get; set; }
+
+    string Due { get; set; }
+
+    long? IsnHighNode { get; set; }
+
+    IDocgroupCl ParentNode { get; set; }
 }
 
 internal class DocgroupCl : KeyedEntity, IDocgroupCl
 {
+    [Key]
+    public long? IsnNode { get; set; }
+
+    public string Due { get; set; }
+
+    public long? IsnHighNode { get; set; }
+
+    [ForeignKey(nameof(IsnHighNode))]
+    public DocgroupCl ParentNode { get; set; }
+
+    IDocgroupCl IDocgroupCl.ParentNode { get => ParentNode; set => ParentNode = (DocgroupCl)value; }
 }

@@ -20,7 +20,25 @@ public interface IDataContext : IDbContext
 
     IQueryable<IDepartment> Departments { get; }
 
+    IQueryable<IArDescript> ArDescripts { get; }
+
     IQueryable<IUserParms> UserParms { get; }
+
+    IQueryable<IBrirariaObject> BrirariaObjects { get; }
+
+    IQueryable<IDocgroupCl> DocgroupCls { get; }
+
+    IQueryable<IDgFileConstraint> DgFileConstraints { get; }
+
+    IQueryable<IArDocgroup> ArDocgroups { get; }
+
+    IQueryable<IFileCategoryCl> FileCategoryCls { get; }
+
+    IQueryable<ILibLibrary> LibLibraries { get; }
+
+    IQueryable<IRegionCl> RegionCls { get; }
+
+    IQueryable<IRubricCl> RubricCls { get; }
 
     IQueryable<IUserSecur> UserSecurs { get; }
 
@@ -39,6 +57,20 @@ public interface IDataContext : IDbContext
     IQueryable<IUserRightDocgroup> UserRightDocgroups { get; }
 
     IQueryable<ICustomStorage> CustomStorages { get; }
+
+    IQueryable<IDgFileCategory> DgFileCategory { get; }
+
+    IQueryable<IArValueList> ArValueLists { get; }
+
+    IQueryable<ICalendarCl> CalendarCls { get; }
+
+    IQueryable<IContact> Contacts { get; }
+
+    IQueryable<IPrjDefaultValue> PrjDefaultValues { get; }
+
+    IQueryable<IDocDefaultValue> DocDefaultValues { get; }
+
+    IQueryable<IOrganizCl> OrganizCls { get; }
 
     IQueryable<IDocRc> DocRcs { get; }
 
@@ -75,6 +107,8 @@ public interface IDataContext : IDbContext
     IQueryable<IUfolderAccess> UfolderAccesses { get; }
 
     IQueryable<IUserLists> UserLists { get; }
+
+    IQueryable<ILibParam> LibParams { get; }
     IUserParms CreateUserParms();
 
     ICustomStorage CreateCustomStorage();

@@ -9,6 +9,10 @@ public interface IOrganizCl : IKeyedEntity
     long? IsnNode { get; set; }
 
     IArOrganizValue ArOrganizValue { get; set; }
+
+    ICollection<IContact> Contacts { get; set; }
+
+    string Due { get; set; }
 }
 
 internal class OrganizCl : KeyedEntity, IOrganizCl
@@ -19,4 +23,11 @@ internal class OrganizCl : KeyedEntity, IOrganizCl
     public ArOrganizValue ArOrganizValue { get; set; }
 
     IArOrganizValue IOrganizCl.ArOrganizValue { get => ArOrganizValue; set => ArOrganizValue = (ArOrganizValue)value; }
+
+    [InverseProperty("OrganizCl")]
+    public List<Contact> Contacts { get; set; } = new();
+
+    ICollection<IContact> IOrganizCl.Contacts { get => new CollectionAdapter<Contact, IContact>(Contacts); set => Contacts = value?.Cast<Contact>().ToList(); }
+
+    public string Due { get; set; }
 }

@@ -5,8 +5,15 @@ namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IRegionCl : IKeyedEntity
 {
+    long? IsnNode { get; set; }
+
+    string Due { get; set; }
 }
 
 internal class RegionCl : KeyedEntity, IRegionCl
 {
+    [Key]
+    public long? IsnNode { get; set; }
+
+    public string Due { get; set; }
 }

@@ -5,8 +5,15 @@ namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IRubricCl : IKeyedEntity
 {
+    long? IsnNode { get; set; }
+
+    string Due { get; set; }
 }
 
 internal class RubricCl : KeyedEntity, IRubricCl
 {
+    [Key]
+    public long? IsnNode { get; set; }
+
+    public string Due { get; set; }
 }

@@ -15,7 +15,7 @@ public interface IUserCard : IKeyedEntity
 
     long? HomeCard { get; set; }
 
-    ICollection<IUserCardDocgroup> UserCardDocgroups { get; }
+    ICollection<IUserCardDocgroup> UserCardDocgroups { get; set; }
 }
 
 [PrimaryKey(nameof(IsnLclassif), nameof(Due))]
@@ -32,5 +32,5 @@ internal class UserCard : KeyedEntity, IUserCard
     [ForeignKey("IsnLclassif,DueCard")]
     public List<UserCardDocgroup> UserCardDocgroups { get; set; } = new();
 
-    ICollection<IUserCardDocgroup> IUserCard.UserCardDocgroups => new CollectionAdapter<UserCardDocgroup, IUserCardDocgroup>(UserCardDocgroups);
+    ICollection<IUserCardDocgroup> IUserCard.UserCardDocgroups { get => new CollectionAdapter<UserCardDocgroup, IUserCardDocgroup>(UserCardDocgroups); set => UserCardDocgroups = value?.Cast<UserCardDocgroup>().ToList(); }
 }

@@ -48,10 +48,18 @@ namespace Briraria.Delo.Platform.Storage.Extensions
             services.AddScoped<IDataContextCaching>(sp => sp.GetRequiredService<DataContext>());
             services.AddScoped<IDbContext>(sp => sp.GetRequiredService<DataContext>());
 
-            services.AddSingleton<SysParmsCachingService>();
-            services.AddSingleton<UserCachingService>();
-            services.AddSingleton<ICachingServiceInvalidator<IDataContext>>(sp => sp.GetRequiredService<SysParmsCachingService>());
-            services.AddSingleton<ICachingServiceInvalidator<IDataContext>>(sp => sp.GetRequiredService<UserCachingService>());
+            AddCachingService<SysParmsCachingService>(services);
+            AddCachingService<UserCachingService>(services);
+            AddCachingService<ArDescriptCachingService>(services);
+            AddCachingService<BrirariaObjectCachingService>(services);
+            AddCachingService<CalendarCachingService>(services);
+            AddCachingService<DocgroupCachingService>(services);
+            AddCachingService<FileCategoryCachingService>(services);
+            AddCachingService<LibLibraryCachingService>(services);
+            AddCachingService<LinkedDepartmentsCachingService>(services);
+            AddCachingService<OrganizContactCachingService>(services);
+            AddCachingService<RegionCachingService>(services);
+            AddCachingService<RubricCachingService>(services);
             services.AddSingleton<RefFileTypeMap>();
 
             services.AddScoped<DataContextHelperService>();
@@ -66,6 +74,16 @@ namespace Briraria.Delo.Platform.Storage.Extensions
             services.AddScoped<QueryRightsCheckerFactory>();
             services.AddQueryMiddleware(typeof(QueryAuthorizationWare<>));
             return services;
+        }
+
+        /// <summary>
+        /// A caching service is one instance, asked by the invalidation for the entries that a
+        /// changed row touches.
+        /// </summary>
+        private static void AddCachingService<T>(IServiceCollection services) where T : class, ICachingServiceInvalidator<IDataContext>
+        {
+            services.AddSingleton<T>();
+            services.AddSingleton<ICachingServiceInvalidator<IDataContext>>(sp => sp.GetRequiredService<T>());
         }
 
         /// <summary>

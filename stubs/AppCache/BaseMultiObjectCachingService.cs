@@ -1,6 +1,6 @@
 // Stand-in for the host platform's keyed caching base (Briraria.Platform.AppCache): one LazyCache
 // entry per key, loaded through a context of its own scope, and found again by the rows that
-// change it.
+// change it, directly by the key or through an alternative key that the service remembered.
 using Briraria.Platform.Storage;
 using LazyCache;
 using Microsoft.Extensions.Caching.Memory;
@@ -60,8 +60,16 @@ public abstract class BaseMultiObjectCachingService<TDbContext, TDbContextCachin
     public bool TryGetCacheKey(string interfaceName, object value, out string cacheKey)
     {
         cacheKey = null;
-        if (!_entityInterfaces.ContainsKey(interfaceName) || value == null)
+        if (!_entityInterfaces.TryGetValue(interfaceName, out var entity) || value == null)
             return false;
+        if (entity.lessAsFull)
+        {
+            // The column holds an alternative key: the entry is found through AddAltCacheKey.
+            if (!LazyCache.TryGetValue<TKey>("##" + GetCacheKey(altKey: value), out var mainKey))
+                return false;
+            cacheKey = GetCacheKey(mainKey);
+            return true;
+        }
         var key = typeof(TKey) == typeof(string) ? value.ToString() : Convert.ChangeType(value, Nullable.GetUnderlyingType(typeof(TKey)) ?? typeof(TKey));
         cacheKey = GetCacheKey((TKey)key);
         return true;

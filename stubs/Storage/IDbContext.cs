@@ -3,6 +3,7 @@
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.ChangeTracking;
 using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Metadata;
 
 namespace Briraria.Platform.Storage;
 
@@ -11,6 +12,8 @@ public interface IDbContext : IDisposable, IAsyncDisposable
     ChangeTracker ChangeTracker { get; }
 
     DatabaseFacade Database { get; }
+
+    IModel Model { get; }
 
     EntityEntry Entry(object entity);
 

@@ -1,0 +1,54 @@
+using Briraria.Delo.Platform.Storage.Model;
+using Briraria.Delo.Platform.Storage.Services.Caching;
+using Briraria.Platform.AppCache;
+using LazyCache;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace Briraria.Delo.Platform.Storage.Tests;
+
+[Collection(nameof(Database))]
+public class CachingTests(Database database)
+{
+    /// <summary>
+    /// What the invalidation does for a changed row: every caching service names the entry that the
+    /// row touches, and that entry is dropped.
+    /// </summary>
+    private void Invalidate(string interfaceName, object value)
+    {
+        var cache = database.Provider.GetRequiredService<IAppCache>();
+        foreach (var invalidator in database.Provider.GetServices<ICachingServiceInvalidator<IDataContext>>())
+            if (invalidator.TryGetCacheKey(interfaceName, value, out var key))
+                cache.Remove(key);
+    }
+
+    private Task SetDefaultAsync(string value) => database.SeedAsync(db =>
+        db.PrjDefaultValues.Where(p => p.IsnDocgroup == 40 && p.DefaultId == "TERM").ExecuteUpdate(p => p.SetProperty(v => v.Value, value)));
+
+    [Fact]
+    public async Task DocgroupIsCachedUntilARowOfItChanges()
+    {
+        await database.SeedAsync(db =>
+        {
+            Database.Add<IDocgroupCl>(db, p => { p.IsnNode = 40; p.Due = "0.40."; });
+            Database.Add<IPrjDefaultValue>(db, p => { p.IsnDocgroup = 40; p.DefaultId = "TERM"; p.Value = "10"; });
+            Database.Add<IDgFileConstraint>(db, p => { p.IsnDocgroup = 40; p.Category = "Main"; });
+        });
+        var docgroups = database.Provider.GetRequiredService<DocgroupCachingService>();
+
+        var loaded = await docgroups.GetDocgroupAsync("0.40.");
+        await SetDefaultAsync("20");
+        var cached = await docgroups.GetDocgroupAsync("0.40.");
+        Invalidate(nameof(IPrjDefaultValue), 40L);
+        var reloaded = await docgroups.GetDocgroupAsync("0.40.");
+        await SetDefaultAsync("30");
+        Invalidate(nameof(IDocgroupCl), "0.40.");
+        var reloadedByCode = await docgroups.GetDocgroupAsync("0.40.");
+
+        Assert.Equal(["Main"], loaded.DgFileConstraintsByCategory.Keys);
+        Assert.Equal("10", loaded.PrjDefaultValues.GetValue("TERM"));
+        Assert.Equal("10", cached.PrjDefaultValues.GetValue("TERM"));
+        Assert.Equal("20", reloaded.PrjDefaultValues.GetValue("TERM"));
+        Assert.Equal("30", reloadedByCode.PrjDefaultValues.GetValue("TERM"));
+    }
+}
