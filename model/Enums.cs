@@ -106,3 +106,16 @@ public static class NullableBool
     public const long False = 0;
     public const long True = 1;
 }
+
+/// <summary>
+/// How a card is sent.
+/// </summary>
+public enum SendingType
+{
+    Unknown = 0,
+    ByPost = 1,
+    DepToOut = 2,
+    DepToDepOut = 3,
+    CitToOut = 4,
+    NotChosen = 5,
+}

@@ -8,6 +8,7 @@ using Briraria.Delo.Platform.Storage.Services.Caching;
 using Briraria.Delo.Platform.Storage.Services.Rights;
 using Briraria.Delo.Platform.Storage.Services.Rights.QueryCheckers;
 using Briraria.Platform.AppCache;
+using Briraria.Platform.Host.Module;
 using Briraria.Platform.Metadata;
 using Briraria.Platform.Storage;
 using Briraria.Platform.Storage.Middleware;
@@ -63,6 +64,8 @@ namespace Briraria.Delo.Platform.Storage.Extensions
             services.AddSingleton<RefFileTypeMap>();
 
             services.AddScoped<DataContextHelperService>();
+            services.AddSingleton<ISystemNameService, DeloSystemNameService>();
+            services.AddSingleton<ICultureSelectionService, CultureSelectionService>();
             services.AddScoped<IMiddlewareContextFactory, MiddlewareContextFactoryDelo>();
 
             services.AddSingleton<IVisitStoreCache, VisitStoreCache>();

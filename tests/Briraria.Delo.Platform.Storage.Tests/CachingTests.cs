@@ -1,7 +1,5 @@
 using Briraria.Delo.Platform.Storage.Model;
 using Briraria.Delo.Platform.Storage.Services.Caching;
-using Briraria.Platform.AppCache;
-using LazyCache;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -10,18 +8,6 @@ namespace Briraria.Delo.Platform.Storage.Tests;
 [Collection(nameof(Database))]
 public class CachingTests(Database database)
 {
-    /// <summary>
-    /// What the invalidation does for a changed row: every caching service names the entry that the
-    /// row touches, and that entry is dropped.
-    /// </summary>
-    private void Invalidate(string interfaceName, object value)
-    {
-        var cache = database.Provider.GetRequiredService<IAppCache>();
-        foreach (var invalidator in database.Provider.GetServices<ICachingServiceInvalidator<IDataContext>>())
-            if (invalidator.TryGetCacheKey(interfaceName, value, out var key))
-                cache.Remove(key);
-    }
-
     private Task SetDefaultAsync(string value) => database.SeedAsync(db =>
         db.PrjDefaultValues.Where(p => p.IsnDocgroup == 40 && p.DefaultId == "TERM").ExecuteUpdate(p => p.SetProperty(v => v.Value, value)));
 
@@ -39,10 +25,10 @@ public class CachingTests(Database database)
         var loaded = await docgroups.GetDocgroupAsync("0.40.");
         await SetDefaultAsync("20");
         var cached = await docgroups.GetDocgroupAsync("0.40.");
-        Invalidate(nameof(IPrjDefaultValue), 40L);
+        database.Invalidate(nameof(IPrjDefaultValue), 40L);
         var reloaded = await docgroups.GetDocgroupAsync("0.40.");
         await SetDefaultAsync("30");
-        Invalidate(nameof(IDocgroupCl), "0.40.");
+        database.Invalidate(nameof(IDocgroupCl), "0.40.");
         var reloadedByCode = await docgroups.GetDocgroupAsync("0.40.");
 
         Assert.Equal(["Main"], loaded.DgFileConstraintsByCategory.Keys);
