@@ -16,6 +16,8 @@ public interface IUserCl : IKeyedEntity
     string AvSystems { get; set; }
 
     string Due { get; set; }
+
+    long? Deleted { get; set; }
 }
 
 internal class UserCl : KeyedEntity, IUserCl
@@ -32,4 +34,6 @@ internal class UserCl : KeyedEntity, IUserCl
     public string AvSystems { get; set; }
 
     public string Due { get; set; }
+
+    public long? Deleted { get; set; }
 }

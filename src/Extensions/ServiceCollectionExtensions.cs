@@ -9,6 +9,7 @@ using Briraria.Delo.Platform.Storage.Services.Rights;
 using Briraria.Delo.Platform.Storage.Services.Rights.QueryCheckers;
 using Briraria.Platform.AppCache;
 using Briraria.Platform.Host.Module;
+using Briraria.Platform.Licensing.Services;
 using Briraria.Platform.Metadata;
 using Briraria.Platform.Storage;
 using Briraria.Platform.Storage.Middleware;
@@ -61,6 +62,8 @@ namespace Briraria.Delo.Platform.Storage.Extensions
             AddCachingService<OrganizContactCachingService>(services);
             AddCachingService<RegionCachingService>(services);
             AddCachingService<RubricCachingService>(services);
+            AddCachingService<LicensedDeloOptionsCachingService>(services);
+            services.AddSingleton<LicenseStatisticsBase, LicenseStatisticsDelo>();
             services.AddSingleton<RefFileTypeMap>();
 
             services.AddScoped<DataContextHelperService>();

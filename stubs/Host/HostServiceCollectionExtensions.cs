@@ -1,9 +1,10 @@
 // Stand-in for the host platform's own registrations (Briraria.Platform): what the host gives every
-// module: the pipelines, the shared cache, the model cache, the database clock and the shared
+// module: the pipelines, the shared cache, the model cache, the licence checker, the database clock and the shared
 // connection holder, and logging.
 using System.Data.Common;
 using Briraria.Platform.AppCache;
 using Briraria.Platform.DbDateTime;
+using Briraria.Platform.Licensing.Abstractions;
 using Briraria.Platform.Logging;
 using Briraria.Platform.Storage;
 using Briraria.Platform.Storage.Middleware;
@@ -19,6 +20,7 @@ public static class HostServiceCollectionExtensions
         services.AddSingleton<IAppCache>(new CachingService());
         services.AddSingleton<BaseCachingServiceDependencies>();
         services.AddSingleton(typeof(DbModelCachingService<>));
+        services.AddSingleton<ILicenseComplianceChecker, LicenseComplianceChecker>();
         services.AddScoped<IDbDateTime, DbDateTime.DbDateTime>();
         services.AddScoped<Reference<DbConnection>>();
         services.AddLogging();

@@ -1,7 +1,9 @@
 using System.Security.Claims;
+using Briraria.Delo.Platform.Storage.License;
 using Briraria.Delo.Platform.Storage.Model;
 using Briraria.Delo.Platform.Storage.Services;
 using Briraria.Platform.Host.Module;
+using Briraria.Platform.Licensing.Services;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -12,6 +14,28 @@ public class HostServicesTests(Database database)
 {
     private static HttpContext Request(string userId)
         => new DefaultHttpContext { User = new ClaimsPrincipal(new ClaimsIdentity([new Claim(ClaimTypes.NameIdentifier, userId)], "test")) };
+
+    [Fact]
+    public async Task WithoutALicenceTheTrialStatisticsCountTheUsersOfEachOption()
+    {
+        await database.SeedAsync(db =>
+        {
+            Database.Add<IUserCl>(db, p => { p.IsnLclassif = 51; p.Due = "0.51."; p.Deleted = 0; p.AvSystems = "011"; });
+            Database.Add<IUserCl>(db, p => { p.IsnLclassif = 52; p.Due = "0.52."; p.Deleted = 0; p.AvSystems = "01"; });
+            Database.Add<IUserCl>(db, p => { p.IsnLclassif = 53; p.Due = "0.53."; p.Deleted = 1; p.AvSystems = "011"; });
+        });
+        database.Invalidate(nameof(IUserCl), 51L);
+
+        var statistics = await database.Provider.GetRequiredService<LicenseStatisticsBase>().GetLicenseStatisticsAsync();
+        var options = statistics.Options.ToDictionary(p => p.OptionCode);
+
+        Assert.Equal(2, options[SubSystemDelo.DeloWeb.Code].UsedCount);
+        Assert.Equal(1, options[SubSystemDelo.Scan.Code].UsedCount);
+        Assert.Equal(0, options[SubSystemDelo.Eds.Code].UsedCount);
+        Assert.Null(options[SubSystemDelo.DeloWebSrv.Code].UsedCount);
+        Assert.DoesNotContain(statistics.Options, p => p.IsOptionAvailable);
+        Assert.Equal(string.Empty, statistics.SerialNumber);
+    }
 
     [Fact]
     public async Task CultureIsTheUsersLanguageElseTheSystems()
