@@ -25,6 +25,12 @@ public interface IArDescript : IKeyedEntity
     decimal? MaxVal { get; set; }
 
     ICollection<IArValueList> ArValueLists { get; set; }
+
+    long? MaxLen { get; set; }
+
+    long? ArPrecision { get; set; }
+
+    string Status { get; set; }
 }
 
 internal class ArDescript : KeyedEntity, IArDescript
@@ -52,4 +58,10 @@ internal class ArDescript : KeyedEntity, IArDescript
     public List<ArValueList> ArValueLists { get; set; } = new();
 
     ICollection<IArValueList> IArDescript.ArValueLists { get => new CollectionAdapter<ArValueList, IArValueList>(ArValueLists); set => ArValueLists = value?.Cast<ArValueList>().ToList(); }
+
+    public long? MaxLen { get; set; }
+
+    public long? ArPrecision { get; set; }
+
+    public string Status { get; set; }
 }
