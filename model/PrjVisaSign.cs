@@ -10,6 +10,8 @@ public interface IPrjVisaSign : IKeyedEntity
 
     long? Kind { get; set; }
 
+    string DuePerson { get; set; }
+
     IDepartment PersonDepartment { get; set; }
 }
 
@@ -19,6 +21,9 @@ internal class PrjVisaSign : KeyedEntity, IPrjVisaSign
 
     public long? Kind { get; set; }
 
+    public string DuePerson { get; set; }
+
+    [ForeignKey(nameof(DuePerson))]
     public Department PersonDepartment { get; set; }
 
     IDepartment IPrjVisaSign.PersonDepartment { get => PersonDepartment; set => PersonDepartment = (Department)value; }
