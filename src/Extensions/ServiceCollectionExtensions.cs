@@ -5,6 +5,9 @@ using Briraria.Delo.Platform.Storage.Middlewares;
 using Briraria.Delo.Platform.Storage.Model;
 using Briraria.Delo.Platform.Storage.Services;
 using Briraria.Delo.Platform.Storage.Services.Caching;
+using Briraria.Delo.Platform.Storage.Services.Logic.AspectLogic;
+using Briraria.Delo.Platform.Storage.Services.Logic.Registration;
+using Briraria.Delo.Platform.Storage.Services.Overrides;
 using Briraria.Delo.Platform.Storage.Services.Rights;
 using Briraria.Delo.Platform.Storage.Services.Rights.QueryCheckers;
 using Briraria.Platform.AppCache;
@@ -67,6 +70,15 @@ namespace Briraria.Delo.Platform.Storage.Extensions
             services.AddSingleton<RefFileTypeMap>();
 
             services.AddScoped<DataContextHelperService>();
+            services.AddSingleton<ISystemIdentityCfgDelo, SystemIdentityCfgDeloBase>();
+            services.AddSingleton<IDocRcSecurityServiceOverride, DocRcSecurityServiceOverrideDelo>();
+            services.AddSingleton<IPosFunctionsOverride, PosFunctionOverrideDelo>();
+            services.AddSingleton<IResolutionFunctionsOverride, ResolutionFunctionsOverrideDelo>();
+            services.AddSingleton<ISstuFunctionsOverride, SstuFunctionsOverrideDelo>();
+            services.AddSingleton<IUserClFunctionsOverride, UserClFunctionsOverrideDelo>();
+            services.AddSingleton<IProtocolFieldsGenerationLogicTypes, ProtocolFieldsGenerationLogicTypesDelo>();
+            services.AddSingleton<MutationLogicOrderMap>();
+            services.AddSingleton<SequenceMapRules>();
             services.AddSingleton<ISystemNameService, DeloSystemNameService>();
             services.AddSingleton<ICultureSelectionService, CultureSelectionService>();
             services.AddScoped<IMiddlewareContextFactory, MiddlewareContextFactoryDelo>();
