@@ -78,6 +78,12 @@ public partial class DataContext
 
     IQueryable<IDossier> IDataContext.Dossiers => Set<Dossier>();
 
+    IQueryable<IPrjExec> IDataContext.PrjExecs => Set<PrjExec>();
+
+    IQueryable<IPrjRefRubric> IDataContext.PrjRefRubrics => Set<PrjRefRubric>();
+
+    IQueryable<IPrjRefSend> IDataContext.PrjRefSends => Set<PrjRefSend>();
+
     IQueryable<IPrjVisaSign> IDataContext.PrjVisaSigns => Set<PrjVisaSign>();
 
     IQueryable<IRefLink> IDataContext.RefLinks => Set<RefLink>();
@@ -97,6 +103,8 @@ public partial class DataContext
     IQueryable<IRefFileListBufMessageReadView> IDataContext.RefFileListBufMessageReadViews => Set<RefFileListBufMessageReadView>();
 
     IQueryable<IDossierReadView> IDataContext.DossierReadViews => Set<DossierReadView>();
+
+    IQueryable<IProt> IDataContext.Prots => Set<Prot>();
 
     IQueryable<IUfolder> IDataContext.Ufolders => Set<Ufolder>();
 

@@ -82,6 +82,12 @@ public interface IDataContext : IDbContext
 
     IQueryable<IDossier> Dossiers { get; }
 
+    IQueryable<IPrjExec> PrjExecs { get; }
+
+    IQueryable<IPrjRefRubric> PrjRefRubrics { get; }
+
+    IQueryable<IPrjRefSend> PrjRefSends { get; }
+
     IQueryable<IPrjVisaSign> PrjVisaSigns { get; }
 
     IQueryable<IRefLink> RefLinks { get; }
@@ -101,6 +107,8 @@ public interface IDataContext : IDbContext
     IQueryable<IRefFileListBufMessageReadView> RefFileListBufMessageReadViews { get; }
 
     IQueryable<IDossierReadView> DossierReadViews { get; }
+
+    IQueryable<IProt> Prots { get; }
 
     IQueryable<IUfolder> Ufolders { get; }
 

@@ -6,9 +6,14 @@ namespace Briraria.Delo.Platform.Storage.Model;
 public interface IPrjRefRubric : IKeyedEntity
 {
     long? IsnRefPrj { get; set; }
+
+    long? IsnPrjRefRubric { get; set; }
 }
 
 internal class PrjRefRubric : KeyedEntity, IPrjRefRubric
 {
     public long? IsnRefPrj { get; set; }
+
+    [Key]
+    public long? IsnPrjRefRubric { get; set; }
 }

@@ -6,9 +6,14 @@ namespace Briraria.Delo.Platform.Storage.Model;
 public interface IPrjRefSend : IKeyedEntity
 {
     long? IsnRefDoc { get; set; }
+
+    long? IsnPrjRefSend { get; set; }
 }
 
 internal class PrjRefSend : KeyedEntity, IPrjRefSend
 {
     public long? IsnRefDoc { get; set; }
+
+    [Key]
+    public long? IsnPrjRefSend { get; set; }
 }

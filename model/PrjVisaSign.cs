@@ -13,6 +13,8 @@ public interface IPrjVisaSign : IKeyedEntity
     string DuePerson { get; set; }
 
     IDepartment PersonDepartment { get; set; }
+
+    long? IsnPrjVisaSign { get; set; }
 }
 
 internal class PrjVisaSign : KeyedEntity, IPrjVisaSign
@@ -27,4 +29,7 @@ internal class PrjVisaSign : KeyedEntity, IPrjVisaSign
     public Department PersonDepartment { get; set; }
 
     IDepartment IPrjVisaSign.PersonDepartment { get => PersonDepartment; set => PersonDepartment = (Department)value; }
+
+    [Key]
+    public long? IsnPrjVisaSign { get; set; }
 }

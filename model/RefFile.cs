@@ -16,6 +16,8 @@ public interface IRefFile : IKeyedEntity
     string Description { get; set; }
 
     long? IsnRefDoc { get; set; }
+
+    long? KindDoc { get; set; }
 }
 
 internal class RefFile : KeyedEntity, IRefFile
@@ -32,4 +34,6 @@ internal class RefFile : KeyedEntity, IRefFile
     public string Description { get; set; }
 
     public long? IsnRefDoc { get; set; }
+
+    public long? KindDoc { get; set; }
 }

@@ -14,6 +14,8 @@ public interface IRefLink : IKeyedEntity
     long? KindLinkedDoc { get; set; }
 
     long? KindDoc { get; set; }
+
+    long? IsnRefLink { get; set; }
 }
 
 internal class RefLink : KeyedEntity, IRefLink
@@ -27,4 +29,7 @@ internal class RefLink : KeyedEntity, IRefLink
     public long? KindLinkedDoc { get; set; }
 
     public long? KindDoc { get; set; }
+
+    [Key]
+    public long? IsnRefLink { get; set; }
 }
