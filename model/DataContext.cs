@@ -12,6 +12,12 @@ namespace Briraria.Delo.Platform.Storage.Model;
 /// </summary>
 public partial class DataContext : DbContext, IDataContext, IDataContextCaching
 {
+    /// <summary>
+    /// Dates are stored without time zone, whatever the kind of the DateTime, as the module's code
+    /// expects of its databases.
+    /// </summary>
+    static DataContext() => AppContext.SetSwitch("Npgsql.EnableLegacyTimestampBehavior", true);
+
     public DataContext(DbContextOptions<DataContext> options) : base(options)
     {
     }

@@ -5,8 +5,15 @@ namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IProtInfo : IKeyedEntity
 {
+    long? IsnProtInfo { get; set; }
+
+    long? IsnChannel { get; set; }
 }
 
 internal class ProtInfo : KeyedEntity, IProtInfo
 {
+    [Key]
+    public long? IsnProtInfo { get; set; }
+
+    public long? IsnChannel { get; set; }
 }

@@ -1,5 +1,6 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Briraria.Delo.Platform.Storage.Model;
 
@@ -18,6 +19,18 @@ public interface IRefFile : IKeyedEntity
     long? IsnRefDoc { get; set; }
 
     long? KindDoc { get; set; }
+
+    DateTime? InsDate { get; set; }
+
+    long? InsWho { get; set; }
+
+    IUserCl UserIns { get; set; }
+
+    DateTime? UpdDate { get; set; }
+
+    long? UpdWho { get; set; }
+
+    IUserCl UserUpd { get; set; }
 }
 
 internal class RefFile : KeyedEntity, IRefFile
@@ -36,4 +49,22 @@ internal class RefFile : KeyedEntity, IRefFile
     public long? IsnRefDoc { get; set; }
 
     public long? KindDoc { get; set; }
+
+    public DateTime? InsDate { get; set; }
+
+    public long? InsWho { get; set; }
+
+    [ForeignKey(nameof(InsWho))]
+    public UserCl UserIns { get; set; }
+
+    IUserCl IRefFile.UserIns { get => UserIns; set => UserIns = (UserCl)value; }
+
+    public DateTime? UpdDate { get; set; }
+
+    public long? UpdWho { get; set; }
+
+    [ForeignKey(nameof(UpdWho))]
+    public UserCl UserUpd { get; set; }
+
+    IUserCl IRefFile.UserUpd { get => UserUpd; set => UserUpd = (UserCl)value; }
 }

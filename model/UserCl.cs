@@ -18,6 +18,8 @@ public interface IUserCl : IKeyedEntity
     string Due { get; set; }
 
     long? Deleted { get; set; }
+
+    string SurnamePatron { get; set; }
 }
 
 internal class UserCl : KeyedEntity, IUserCl
@@ -36,4 +38,6 @@ internal class UserCl : KeyedEntity, IUserCl
     public string Due { get; set; }
 
     public long? Deleted { get; set; }
+
+    public string SurnamePatron { get; set; }
 }

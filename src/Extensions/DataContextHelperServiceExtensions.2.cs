@@ -1,7 +1,5 @@
-using Briraria.Delo.Platform.Storage.Middleware;
 using Briraria.Delo.Platform.Storage.Model;
 using Briraria.Delo.Platform.Storage.Model.Localization;
-using Briraria.Delo.Platform.Storage.Models;
 using Briraria.Delo.Platform.Storage.Services;
 using Briraria.Platform.Storage;
 using Briraria.Platform.Storage.Middleware;

@@ -40,4 +40,33 @@ public class ProtocolTests(Database database)
         Assert.False(context.GetVerifyRights());
         Assert.Throws<InvalidOperationException>(() => helper.GetProt("A", [], context));
     }
+
+    private sealed record ProtViewInput(long? Kind, long IsnObj) : IProtViewInput;
+
+    [Fact]
+    public async Task FileProtocolViewJoinsCreationEditsAndEntriesOfReadableFiles()
+    {
+        await database.SeedAsync(db =>
+        {
+            Database.Add<IUserCl>(db, p => { p.IsnLclassif = 71; p.Due = "0.71."; p.SurnamePatron = "Ivanova A."; });
+            Database.Add<IUserCard>(db, p => { p.IsnLclassif = 71; p.Due = "0.71."; p.HomeCard = 1; });
+            Database.Add<IRefFile>(db, p => { p.IsnRefFile = 7101; p.KindDoc = 7; p.InsDate = new DateTime(2026, 1, 1); p.InsWho = 71; p.UpdDate = new DateTime(2026, 1, 2); p.UpdWho = 71; });
+            Database.Add<IRefFile>(db, p => { p.IsnRefFile = 7102; p.KindDoc = 7; p.InsDate = new DateTime(2026, 1, 1); p.InsWho = 71; });
+            Database.Add<IRefFilePrjReadView>(db, p => { p.IsnLclassif = 71; p.IsnRefFile = 7101; });
+            Database.Add<IProtName>(db, p => { p.TableId = "F"; p.OperId = "U"; p.SuboperId = "E"; p.Describtion = "File renamed"; });
+        });
+        await using var scope = database.Provider.CreateAsyncScope();
+        await scope.ServiceProvider.GetRequiredService<IDataContext>().Database
+            .ExecuteSqlInterpolatedAsync($"INSERT INTO prot (table_id, oper_id, suboper_id, ref_isn, user_isn) VALUES ({"F"}, {"U"}, {"E"}, {7101L}, {71L})");
+        var context = await scope.ServiceProvider.GetRequiredService<IMiddlewareContextFactory>().CreateQueryContextAsync<IProtView>("71");
+        var helper = scope.ServiceProvider.GetRequiredService<DataContextHelperService>();
+
+        var view = await helper.GetProtView("PFIL", [new ProtViewInput(128, 7101), new ProtViewInput(128, 7102)], context).ToListAsync();
+
+        Assert.Equal(3, view.Count);
+        Assert.All(view, p => Assert.Equal(7101L, p.RefIsn));
+        Assert.All(view, p => Assert.Equal("Ivanova A.", p.UserName));
+        Assert.Equal("File renamed", Assert.Single(view, p => p.TableId == "F").Description);
+        Assert.Throws<InvalidOperationException>(() => helper.GetProtView("PDOC", [new ProtViewInput(128, 7101)], context));
+    }
 }
