@@ -56,6 +56,8 @@ public partial class DataContext
 
     IQueryable<IDgFileCategory> IDataContext.DgFileCategory => Set<DgFileCategory>();
 
+    IQueryable<IEvntFeed> IDataContext.EvntFeeds => Set<EvntFeed>();
+
     IQueryable<IArValueList> IDataContext.ArValueLists => Set<ArValueList>();
 
     IQueryable<ICalendarCl> IDataContext.CalendarCls => Set<CalendarCl>();

@@ -60,6 +60,8 @@ public interface IDataContext : IDbContext
 
     IQueryable<IDgFileCategory> DgFileCategory { get; }
 
+    IQueryable<IEvntFeed> EvntFeeds { get; }
+
     IQueryable<IArValueList> ArValueLists { get; }
 
     IQueryable<ICalendarCl> CalendarCls { get; }

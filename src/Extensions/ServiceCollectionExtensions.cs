@@ -69,6 +69,11 @@ namespace Briraria.Delo.Platform.Storage.Extensions
             AddCachingService<LicensedDeloOptionsCachingService>(services);
             services.AddSingleton<LicenseStatisticsBase, LicenseStatisticsDelo>();
             services.AddSingleton<RefFileTypeMap>();
+            services.AddSingleton<Services.EventCache.EventCachingService>();
+            services.AddSingleton<IEventCachingService>(sp => sp.GetRequiredService<Services.EventCache.EventCachingService>());
+            services.AddSingleton<Services.EventCache.IEventCachingRefreshableService>(sp => sp.GetRequiredService<Services.EventCache.EventCachingService>());
+            services.AddSingleton<Services.EventCache.EventCacheRefreshOptions>();
+            services.AddHostedService<Services.EventCache.EventCacheRefreshDaemon>();
 
             services.AddScoped<DataContextHelperService>();
             services.AddSingleton<ISystemIdentityCfgDelo, SystemIdentityCfgDeloBase>();

@@ -1,9 +1,10 @@
 // Stand-in for the host platform's own registrations (Briraria.Platform): what the host gives every
 // module: the pipelines, the shared cache, the model cache, the licence checker, the database clock and the shared
-// connection holder, and logging.
+// connection holder, logging and the daemons' dependencies.
 using System.Data.Common;
 using Briraria.Platform.AppCache;
 using Briraria.Platform.DbDateTime;
+using Briraria.Platform.Host.Module.Daemons;
 using Briraria.Platform.Licensing.Abstractions;
 using Briraria.Platform.Logging;
 using Briraria.Platform.Storage;
@@ -25,6 +26,7 @@ public static class HostServiceCollectionExtensions
         services.AddScoped<Reference<DbConnection>>();
         services.AddLogging();
         services.AddSingleton(typeof(TimeLogger<>));
+        services.AddSingleton<DaemonDependencies>();
         services.AddScoped<MutationPipeline>();
         services.AddScoped<QueryPipeline>();
         if (!services.Any(d => d.ServiceType == typeof(QueryMiddlewareTypes)))

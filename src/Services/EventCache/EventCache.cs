@@ -1,6 +1,7 @@
 using System.Collections;
 using System.Threading;
 
+using Briraria.Delo.Platform.Storage.Model;
 using Briraria.Delo.Platform.Storage.Model.Localization;
 
 namespace Briraria.Delo.Platform.Storage.Services.EventCache;

@@ -1,3 +1,5 @@
+using Briraria.Delo.Platform.Storage.Model;
+
 namespace Briraria.Delo.Platform.Storage.Services.EventCache;
 
 /// <summary>

@@ -1,5 +1,7 @@
 using System.Collections;
 
+using Briraria.Delo.Platform.Storage.Model;
+
 namespace Briraria.Delo.Platform.Storage.Services.EventCache;
 
 /// <summary>
