@@ -121,6 +121,8 @@ public partial class DataContext
 
     IProtWrite IDataContext.CreateProtWrite() => new ProtWrite();
 
+    IEvntQueueItem IDataContext.CreateEvntQueueItem() => new EvntQueueItem();
+
     private static readonly Type[] EntityTypes =
     [
         typeof(UserCl),
@@ -332,5 +334,7 @@ public partial class DataContext
         typeof(UserLists),
         typeof(ListItems),
         typeof(LibParam),
+        typeof(EvntSubscription),
+        typeof(EvntQueueItem),
     ];
 }

@@ -49,6 +49,8 @@ public partial class DataContext : DbContext, IDataContext, IDataContextCaching
                 foreach (var property in key.Properties)
                     property.ValueGenerated = ValueGenerated.Never;
         }
+        // The event queue is written by many sessions at once: its rows are numbered by the database.
+        modelBuilder.Entity<EvntQueueItem>().Property(p => p.IsnEvntQueueItem).ValueGeneratedOnAdd();
     }
 
     public IKeyedEntity Create(Type entityInterface)

@@ -125,6 +125,8 @@ public interface IDataContext : IDbContext
 
     IProtWrite CreateProtWrite();
 
+    IEvntQueueItem CreateEvntQueueItem();
+
     /// <summary>
     /// A new, untracked entity of the class that implements the entity interface.
     /// </summary>

@@ -76,6 +76,7 @@ namespace Briraria.Delo.Platform.Storage.Extensions
             services.AddHostedService<Services.EventCache.EventCacheRefreshDaemon>();
 
             services.AddScoped<DataContextHelperService>();
+            services.AddScoped<Services.Event.EvntQueueItemWriter>();
             services.AddSingleton<ISystemIdentityCfgDelo, SystemIdentityCfgDeloBase>();
             services.AddSingleton<IDocRcSecurityServiceOverride, DocRcSecurityServiceOverrideDelo>();
             services.AddSingleton<IPosFunctionsOverride, PosFunctionOverrideDelo>();

@@ -2,8 +2,13 @@ using System.Security.Claims;
 using Briraria.Delo.Platform.Storage.Extensions;
 using Briraria.Delo.Platform.Storage.Middlewares;
 using Briraria.Delo.Platform.Storage.Model;
+using Briraria.Delo.Platform.Storage.Services.Caching;
 using Briraria.Delo.Platform.Storage.Services.Caching.Model;
+using Briraria.Platform.AppCache;
+using Briraria.Platform.AppCache.Model;
+using Briraria.Platform.Storage.Caching;
 using Briraria.Platform.Storage.Middleware;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace Briraria.Delo.Platform.Storage.Services
 {
@@ -28,6 +33,14 @@ namespace Briraria.Delo.Platform.Storage.Services
         public DeloContext DeloContext { get; private set; }
 
         public User User => DeloContext?.User;
+
+        public IMemoryCacheService<IDataContext> Cache => ServiceProvider.GetRequiredService<IMemoryCacheService<IDataContext>>();
+
+        public BrirariaObjectCachingService BrirariaObjectCachingService => ServiceProvider.GetRequiredService<BrirariaObjectCachingService>();
+
+        public DbModelCachingService<IDataContext> DbModelCachingService => ServiceProvider.GetRequiredService<DbModelCachingService<IDataContext>>();
+
+        public Task<DbModel> GetDbModelAsync(CancellationToken cancellationToken = default) => DbModelCachingService.GetOrAddAsync(cancellationToken);
 
         /// <summary>
         /// The web session of the operation's user (its Sid claim), when it has one.

@@ -1,5 +1,5 @@
 // Stand-in for the host platform's own registrations (Briraria.Platform): what the host gives every
-// module: the pipelines, the shared cache, the model cache, the licence checker, the database clock and the shared
+// module: the pipelines, the shared cache, the model and table caches, the licence checker, the database clock and the shared
 // connection holder, logging and the daemons' dependencies.
 using System.Data.Common;
 using Briraria.Platform.AppCache;
@@ -8,6 +8,7 @@ using Briraria.Platform.Host.Module.Daemons;
 using Briraria.Platform.Licensing.Abstractions;
 using Briraria.Platform.Logging;
 using Briraria.Platform.Storage;
+using Briraria.Platform.Storage.Caching;
 using Briraria.Platform.Storage.Middleware;
 using LazyCache;
 using Microsoft.Extensions.DependencyInjection;
@@ -21,6 +22,7 @@ public static class HostServiceCollectionExtensions
         services.AddSingleton<IAppCache>(new CachingService());
         services.AddSingleton<BaseCachingServiceDependencies>();
         services.AddSingleton(typeof(DbModelCachingService<>));
+        services.AddSingleton(typeof(IMemoryCacheService<>), typeof(MemoryCacheService<>));
         services.AddSingleton<ILicenseComplianceChecker, LicenseComplianceChecker>();
         services.AddScoped<IDbDateTime, DbDateTime.DbDateTime>();
         services.AddScoped<Reference<DbConnection>>();

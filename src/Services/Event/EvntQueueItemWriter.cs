@@ -1,4 +1,8 @@
+using Briraria.Delo.Platform.Storage.Extensions;
+using Briraria.Delo.Platform.Storage.Model;
+using Briraria.Platform.Storage;
 using Briraria.Platform.Storage.Middleware;
+using JetBrains.Annotations;
 
 using Microsoft.EntityFrameworkCore;
 
