@@ -1,5 +1,6 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Briraria.Delo.Platform.Storage.Model;
 
@@ -8,6 +9,12 @@ public interface IAddress : IKeyedEntity
     long? IsnAddress { get; set; }
 
     long? IsnOwner { get; set; }
+
+    IKeyedEntity Owner { get; set; }
+
+    long? KindOwner { get; set; }
+
+    long? Ordernum { get; set; }
 }
 
 internal class Address : KeyedEntity, IAddress
@@ -16,4 +23,11 @@ internal class Address : KeyedEntity, IAddress
     public long? IsnAddress { get; set; }
 
     public long? IsnOwner { get; set; }
+
+    [NotMapped]
+    public IKeyedEntity Owner { get; set; }
+
+    public long? KindOwner { get; set; }
+
+    public long? Ordernum { get; set; }
 }

@@ -5,8 +5,10 @@ namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IArCls : IKeyedEntity
 {
+    long? IsnLclassif { get; set; }
 }
 
 internal class ArCls : KeyedEntity, IArCls
 {
+    public long? IsnLclassif { get; set; }
 }

@@ -5,8 +5,14 @@ namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IArClsField : IKeyedEntity
 {
+    long? IsnField { get; set; }
+
+    long? IsnClsObject { get; set; }
 }
 
 internal class ArClsField : KeyedEntity, IArClsField
 {
+    public long? IsnField { get; set; }
+
+    public long? IsnClsObject { get; set; }
 }

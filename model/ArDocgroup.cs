@@ -16,6 +16,8 @@ public interface IArDocgroup : IKeyedEntity
     string DefValue { get; set; }
 
     IArDescript ArDescript { get; set; }
+
+    long? IsnArDocgroup { get; set; }
 }
 
 [PrimaryKey(nameof(IsnDocgroup), nameof(IsnArDescript))]
@@ -33,4 +35,6 @@ internal class ArDocgroup : KeyedEntity, IArDocgroup
     public ArDescript ArDescript { get; set; }
 
     IArDescript IArDocgroup.ArDescript { get => ArDescript; set => ArDescript = (ArDescript)value; }
+
+    public long? IsnArDocgroup { get; set; }
 }

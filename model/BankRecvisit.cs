@@ -5,8 +5,10 @@ namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IBankRecvisit : IKeyedEntity
 {
+    long? IsnBankRecv { get; set; }
 }
 
 internal class BankRecvisit : KeyedEntity, IBankRecvisit
 {
+    public long? IsnBankRecv { get; set; }
 }

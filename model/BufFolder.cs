@@ -10,6 +10,8 @@ public interface IBufFolder : IKeyedEntity
     string Name { get; set; }
 
     long? IsnFolder { get; set; }
+
+    long? Weight { get; set; }
 }
 
 internal class BufFolder : KeyedEntity, IBufFolder
@@ -20,4 +22,6 @@ internal class BufFolder : KeyedEntity, IBufFolder
 
     [Key]
     public long? IsnFolder { get; set; }
+
+    public long? Weight { get; set; }
 }

@@ -5,8 +5,11 @@ namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface ICaCategory : IKeyedEntity
 {
+    long? IsnCaCategory { get; set; }
 }
 
 internal class CaCategory : KeyedEntity, ICaCategory
 {
+    [Key]
+    public long? IsnCaCategory { get; set; }
 }

@@ -5,8 +5,11 @@ namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface ICabinet : IKeyedEntity
 {
+    long? IsnCabinet { get; set; }
 }
 
 internal class Cabinet : KeyedEntity, ICabinet
 {
+    [Key]
+    public long? IsnCabinet { get; set; }
 }

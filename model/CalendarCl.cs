@@ -9,6 +9,8 @@ public interface ICalendarCl : IKeyedEntity
     DateTime DateCalendar { get; set; }
 
     CalendarDateType? DateType { get; set; }
+
+    long? IsnCalendar { get; set; }
 }
 
 [PrimaryKey(nameof(DateCalendar), nameof(DateType))]
@@ -17,4 +19,6 @@ internal class CalendarCl : KeyedEntity, ICalendarCl
     public DateTime DateCalendar { get; set; }
 
     public CalendarDateType? DateType { get; set; }
+
+    public long? IsnCalendar { get; set; }
 }

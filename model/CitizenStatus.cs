@@ -5,8 +5,10 @@ namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface ICitizenStatus : IKeyedEntity
 {
+    long? IsnCitStat { get; set; }
 }
 
 internal class CitizenStatus : KeyedEntity, ICitizenStatus
 {
+    public long? IsnCitStat { get; set; }
 }

@@ -5,8 +5,22 @@ namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface ICitstatusCl : IKeyedEntity
 {
+    long? IsnNode { get; set; }
+
+    string Due { get; set; }
+
+    long? IsnHighNode { get; set; }
+
+    long? Weight { get; set; }
 }
 
 internal class CitstatusCl : KeyedEntity, ICitstatusCl
 {
+    public long? IsnNode { get; set; }
+
+    public string Due { get; set; }
+
+    public long? IsnHighNode { get; set; }
+
+    public long? Weight { get; set; }
 }

@@ -11,6 +11,8 @@ public interface IContact : IKeyedEntity
     long? IsnOrganiz { get; set; }
 
     IOrganizCl OrganizCl { get; set; }
+
+    long? Ordernum { get; set; }
 }
 
 internal class Contact : KeyedEntity, IContact
@@ -24,4 +26,6 @@ internal class Contact : KeyedEntity, IContact
     public OrganizCl OrganizCl { get; set; }
 
     IOrganizCl IContact.OrganizCl { get => OrganizCl; set => OrganizCl = (OrganizCl)value; }
+
+    public long? Ordernum { get; set; }
 }

@@ -4,73 +4,13 @@ namespace Briraria.Delo.Platform.Storage.Model;
 
 public partial class DataContext
 {
-    IQueryable<IUserCl> IDataContext.UserCls => Set<UserCl>();
-
-    IQueryable<IUserCard> IDataContext.UserCards => Set<UserCard>();
-
-    IQueryable<IRefFile> IDataContext.RefFiles => Set<RefFile>();
-
-    IQueryable<IResolution> IDataContext.Resolutions => Set<Resolution>();
-
-    IQueryable<IPrjRc> IDataContext.PrjRcs => Set<PrjRc>();
-
-    IQueryable<IDepartment> IDataContext.Departments => Set<Department>();
-
     IQueryable<IArDescript> IDataContext.ArDescripts => Set<ArDescript>();
-
-    IQueryable<IUserParms> IDataContext.UserParms => Set<UserParms>();
-
-    IQueryable<IBrirariaObject> IDataContext.BrirariaObjects => Set<BrirariaObject>();
-
-    IQueryable<IDocgroupCl> IDataContext.DocgroupCls => Set<DocgroupCl>();
-
-    IQueryable<IDgFileConstraint> IDataContext.DgFileConstraints => Set<DgFileConstraint>();
 
     IQueryable<IArDocgroup> IDataContext.ArDocgroups => Set<ArDocgroup>();
 
-    IQueryable<IFileCategoryCl> IDataContext.FileCategoryCls => Set<FileCategoryCl>();
-
-    IQueryable<ILibLibrary> IDataContext.LibLibraries => Set<LibLibrary>();
-
-    IQueryable<IRegionCl> IDataContext.RegionCls => Set<RegionCl>();
-
-    IQueryable<IRubricCl> IDataContext.RubricCls => Set<RubricCl>();
-
-    IQueryable<IUserSecur> IDataContext.UserSecurs => Set<UserSecur>();
-
-    IQueryable<IUserFilesecur> IDataContext.UserFilesecurs => Set<UserFilesecur>();
-
-    IQueryable<IUserCabinet> IDataContext.UserCabinets => Set<UserCabinet>();
-
-    IQueryable<IUserDocgroupAccess> IDataContext.UserDocgroupAccesses => Set<UserDocgroupAccess>();
-
-    IQueryable<IUserDep> IDataContext.UserDeps => Set<UserDep>();
-
-    IQueryable<IUserTech> IDataContext.UserTeches => Set<UserTech>();
-
-    IQueryable<IUserOrganiz> IDataContext.UserOrganizs => Set<UserOrganiz>();
-
-    IQueryable<IUserRightDocgroup> IDataContext.UserRightDocgroups => Set<UserRightDocgroup>();
-
-    IQueryable<ICustomStorage> IDataContext.CustomStorages => Set<CustomStorage>();
-
-    IQueryable<IDgFileCategory> IDataContext.DgFileCategory => Set<DgFileCategory>();
-
-    IQueryable<IEvntFeed> IDataContext.EvntFeeds => Set<EvntFeed>();
-
     IQueryable<IArValueList> IDataContext.ArValueLists => Set<ArValueList>();
 
-    IQueryable<ICalendarCl> IDataContext.CalendarCls => Set<CalendarCl>();
-
-    IQueryable<IContact> IDataContext.Contacts => Set<Contact>();
-
-    IQueryable<IPrjDefaultValue> IDataContext.PrjDefaultValues => Set<PrjDefaultValue>();
-
-    IQueryable<IDocDefaultValue> IDataContext.DocDefaultValues => Set<DocDefaultValue>();
-
-    IQueryable<IOrganizCl> IDataContext.OrganizCls => Set<OrganizCl>();
-
-    IQueryable<IDocRc> IDataContext.DocRcs => Set<DocRc>();
+    IQueryable<IBrirariaObject> IDataContext.BrirariaObjects => Set<BrirariaObject>();
 
     IQueryable<IBufFolder> IDataContext.BufFolders => Set<BufFolder>();
 
@@ -78,9 +18,67 @@ public partial class DataContext
 
     IQueryable<IBufUserFolder> IDataContext.BufUserFolders => Set<BufUserFolder>();
 
+    IQueryable<ICalendarCl> IDataContext.CalendarCls => Set<CalendarCl>();
+
+    IQueryable<IContact> IDataContext.Contacts => Set<Contact>();
+
+    IQueryable<ICustomStorage> IDataContext.CustomStorages => Set<CustomStorage>();
+
+    IQueryable<IDepartment> IDataContext.Departments => Set<Department>();
+
+    IQueryable<IDgFileCategory> IDataContext.DgFileCategory => Set<DgFileCategory>();
+
+    IQueryable<IDgFileConstraint> IDataContext.DgFileConstraints => Set<DgFileConstraint>();
+
+    IQueryable<IDocDefaultValue> IDataContext.DocDefaultValues => Set<DocDefaultValue>();
+
+    IQueryable<IDocFolderItem> IDataContext.DocFolderItems => Set<DocFolderItem>();
+
+    IQueryable<IDocRc> IDataContext.DocRcs => Set<DocRc>();
+
+    IQueryable<IDocRcReadView> IDataContext.DocRcReadViews => Set<DocRcReadView>();
+
+    IQueryable<IDocTemplates> IDataContext.DocTemplates => Set<DocTemplates>();
+
+    IQueryable<IDocgroupCl> IDataContext.DocgroupCls => Set<DocgroupCl>();
+
+    IQueryable<IDosAcl> IDataContext.DosAcls => Set<DosAcl>();
+
+    IQueryable<IDosDoc> IDataContext.DosDocs => Set<DosDoc>();
+
+    IQueryable<IDosFolderItem> IDataContext.DosFolderItems => Set<DosFolderItem>();
+
+    IQueryable<IDosJournal> IDataContext.DosJournals => Set<DosJournal>();
+
     IQueryable<IDossier> IDataContext.Dossiers => Set<Dossier>();
 
+    IQueryable<IDossierReadView> IDataContext.DossierReadViews => Set<DossierReadView>();
+
+    IQueryable<IEvntFeed> IDataContext.EvntFeeds => Set<EvntFeed>();
+
+    IQueryable<IExtProt> IDataContext.ExtProts => Set<ExtProt>();
+
+    IQueryable<IFileCategoryCl> IDataContext.FileCategoryCls => Set<FileCategoryCl>();
+
+    IQueryable<IFolder> IDataContext.Folders => Set<Folder>();
+
+    IQueryable<ILibFilelink> IDataContext.LibFilelinks => Set<LibFilelink>();
+
+    IQueryable<ILibLibrary> IDataContext.LibLibraries => Set<LibLibrary>();
+
+    IQueryable<ILibParam> IDataContext.LibParams => Set<LibParam>();
+
+    IQueryable<IOrganizCl> IDataContext.OrganizCls => Set<OrganizCl>();
+
+    IQueryable<IPrjDefaultValue> IDataContext.PrjDefaultValues => Set<PrjDefaultValue>();
+
     IQueryable<IPrjExec> IDataContext.PrjExecs => Set<PrjExec>();
+
+    IQueryable<IPrjFolderItem> IDataContext.PrjFolderItems => Set<PrjFolderItem>();
+
+    IQueryable<IPrjRc> IDataContext.PrjRcs => Set<PrjRc>();
+
+    IQueryable<IPrjRcReadView> IDataContext.PrjRcReadViews => Set<PrjRcReadView>();
 
     IQueryable<IPrjRefRubric> IDataContext.PrjRefRubrics => Set<PrjRefRubric>();
 
@@ -88,253 +86,305 @@ public partial class DataContext
 
     IQueryable<IPrjVisaSign> IDataContext.PrjVisaSigns => Set<PrjVisaSign>();
 
-    IQueryable<IRefLink> IDataContext.RefLinks => Set<RefLink>();
+    IQueryable<IProt> IDataContext.Prots => Set<Prot>();
 
-    IQueryable<IResolutionReadShortView> IDataContext.ResolutionReadShortViews => Set<ResolutionReadShortView>();
-
-    IQueryable<IDocRcReadView> IDataContext.DocRcReadViews => Set<DocRcReadView>();
-
-    IQueryable<IPrjRcReadView> IDataContext.PrjRcReadViews => Set<PrjRcReadView>();
-
-    IQueryable<IRefFilePrjReadView> IDataContext.RefFilePrjReadViews => Set<RefFilePrjReadView>();
-
-    IQueryable<IRefFileListTempRcReadView> IDataContext.RefFileListTempRcReadViews => Set<RefFileListTempRcReadView>();
-
-    IQueryable<IRefFileListResolutionReadView> IDataContext.RefFileListResolutionReadViews => Set<RefFileListResolutionReadView>();
+    IQueryable<IRefFile> IDataContext.RefFiles => Set<RefFile>();
 
     IQueryable<IRefFileListBufMessageReadView> IDataContext.RefFileListBufMessageReadViews => Set<RefFileListBufMessageReadView>();
 
-    IQueryable<IDossierReadView> IDataContext.DossierReadViews => Set<DossierReadView>();
+    IQueryable<IRefFileListResolutionReadView> IDataContext.RefFileListResolutionReadViews => Set<RefFileListResolutionReadView>();
 
-    IQueryable<IProt> IDataContext.Prots => Set<Prot>();
+    IQueryable<IRefFileListTempRcReadView> IDataContext.RefFileListTempRcReadViews => Set<RefFileListTempRcReadView>();
+
+    IQueryable<IRefFilePrjReadView> IDataContext.RefFilePrjReadViews => Set<RefFilePrjReadView>();
+
+    IQueryable<IRefLink> IDataContext.RefLinks => Set<RefLink>();
+
+    IQueryable<IRefSend> IDataContext.RefSends => Set<RefSend>();
+
+    IQueryable<IRegionCl> IDataContext.RegionCls => Set<RegionCl>();
+
+    IQueryable<IResolution> IDataContext.Resolutions => Set<Resolution>();
+
+    IQueryable<IResolutionReadShortView> IDataContext.ResolutionReadShortViews => Set<ResolutionReadShortView>();
+
+    IQueryable<IRubricCl> IDataContext.RubricCls => Set<RubricCl>();
+
+    IQueryable<ISendPackage> IDataContext.SendPackages => Set<SendPackage>();
 
     IQueryable<IUfolder> IDataContext.Ufolders => Set<Ufolder>();
 
     IQueryable<IUfolderAccess> IDataContext.UfolderAccesses => Set<UfolderAccess>();
 
+    IQueryable<IUserCabinet> IDataContext.UserCabinets => Set<UserCabinet>();
+
+    IQueryable<IUserCard> IDataContext.UserCards => Set<UserCard>();
+
+    IQueryable<IUserCl> IDataContext.UserCls => Set<UserCl>();
+
+    IQueryable<IUserDep> IDataContext.UserDeps => Set<UserDep>();
+
+    IQueryable<IUserDocgroupAccess> IDataContext.UserDocgroupAccesses => Set<UserDocgroupAccess>();
+
+    IQueryable<IUserFilesecur> IDataContext.UserFilesecurs => Set<UserFilesecur>();
+
     IQueryable<IUserLists> IDataContext.UserLists => Set<UserLists>();
 
-    IQueryable<ILibParam> IDataContext.LibParams => Set<LibParam>();
-    IUserParms IDataContext.CreateUserParms() => new UserParms();
+    IQueryable<IUserOrganiz> IDataContext.UserOrganizs => Set<UserOrganiz>();
 
+    IQueryable<IUserParms> IDataContext.UserParms => Set<UserParms>();
+
+    IQueryable<IUserRightDocgroup> IDataContext.UserRightDocgroups => Set<UserRightDocgroup>();
+
+    IQueryable<IUserSecur> IDataContext.UserSecurs => Set<UserSecur>();
+
+    IQueryable<IUserTech> IDataContext.UserTeches => Set<UserTech>();
+
+    IQueryable<IWapiSessionStore> IDataContext.WapiSessionStores => Set<WapiSessionStore>();
     ICustomStorage IDataContext.CreateCustomStorage() => new CustomStorage();
 
-    IProtWrite IDataContext.CreateProtWrite() => new ProtWrite();
+    IDosFolderItem IDataContext.CreateDosFolderItem() => new DosFolderItem();
 
     IEvntQueueItem IDataContext.CreateEvntQueueItem() => new EvntQueueItem();
 
+    IPrjFolderItem IDataContext.CreatePrjFolderItem() => new PrjFolderItem();
+
+    IPrjReturn IDataContext.CreatePrjReturn() => new PrjReturn();
+
+    IProtInfo IDataContext.CreateProtInfo() => new ProtInfo();
+
+    IProtWrite IDataContext.CreateProtWrite() => new ProtWrite();
+
+    IRefFile IDataContext.CreateRefFile() => new RefFile();
+
+    IUserParms IDataContext.CreateUserParms() => new UserParms();
+
+    IWapiSessionStore IDataContext.CreateWapiSessionStore() => new WapiSessionStore();
+
     private static readonly Type[] EntityTypes =
     [
-        typeof(UserCl),
-        typeof(UserCard),
-        typeof(RefFile),
-        typeof(Resolution),
-        typeof(PrjRc),
-        typeof(LibFilelink),
-        typeof(DocDeleted),
-        typeof(Department),
-        typeof(RefFileAccess),
-        typeof(ArDescript),
-        typeof(UserParms),
-        typeof(BrirariaObject),
-        typeof(DocgroupCl),
-        typeof(DgFileConstraint),
-        typeof(ArDocgroup),
-        typeof(FileCategoryCl),
-        typeof(LibLibrary),
-        typeof(RegionCl),
-        typeof(RubricCl),
-        typeof(UserSecur),
-        typeof(UserFilesecur),
-        typeof(UserCabinet),
-        typeof(UserDocgroupAccess),
-        typeof(UserDep),
-        typeof(UserTech),
-        typeof(UserOrganiz),
-        typeof(UserRightDocgroup),
-        typeof(UserCardDocgroup),
-        typeof(CustomStorage),
-        typeof(ResolutionCategoryCl),
-        typeof(ResprjPriorityCl),
-        typeof(ResprjStatusCl),
-        typeof(SecurityCl),
-        typeof(SevChannel),
-        typeof(SevCollision),
-        typeof(SevParticipant),
-        typeof(SevSyncReport),
-        typeof(SevParticipantRule),
-        typeof(SevRule),
-        typeof(SignKindCl),
-        typeof(StatusExecCl),
-        typeof(StatusReplyCl),
-        typeof(VisaTypeCl),
-        typeof(DgFileCategory),
-        typeof(PrjStageCl),
-        typeof(ProtName),
-        typeof(MedoNodeCl),
-        typeof(CbPrintInfo),
-        typeof(ReestrNew),
-        typeof(SendPackage),
-        typeof(PackItems),
-        typeof(ProlongationReasonCl),
-        typeof(MedoParticipant),
-        typeof(BufReceiptCount),
-        typeof(Numcreation),
-        typeof(PrjNumcreation),
-        typeof(DosStatusCl),
-        typeof(DosNumcreation),
-        typeof(SrchCor1FirstView),
-        typeof(SharedDocExecFirstView),
-        typeof(SharedDocSignFirstView),
-        typeof(UserAudit),
-        typeof(UserAuthExternalId),
-        typeof(UserCertProfile),
-        typeof(UserCertificate),
-        typeof(UserEditOrgType),
-        typeof(UserHistory),
-        typeof(UserRequest),
-        typeof(UserView),
-        typeof(SttextControl),
-        typeof(UserSrchGroup),
-        typeof(SttextList),
-        typeof(Sttext),
-        typeof(BrirariaJob),
-        typeof(EvntFeed),
-        typeof(MigSrc),
-        typeof(MipaDigest),
-        typeof(ClassifTagView),
-        typeof(ClassifItemTag),
-        typeof(ClassifTagCl),
-        typeof(ReportClaim),
-        typeof(ReportResult),
-        typeof(SrchRequest),
-        typeof(SrchReqDesc),
-        typeof(SrchGroup),
-        typeof(SrchGroupItem),
-        typeof(MedoDispatcherProt),
-        typeof(SrchView),
-        typeof(SrchViewDesc),
-        typeof(ObjTemplate),
-        typeof(ProtStreamScan),
-        typeof(ProtFileSscan),
-        typeof(Address),
+        typeof(Acquaintance),
         typeof(AddrCategoryCl),
+        typeof(Address),
+        typeof(AddressVidCl),
+        typeof(AppHost),
         typeof(ArCategory),
         typeof(ArCitizenValue),
         typeof(ArCls),
         typeof(ArClsControl),
         typeof(ArClsField),
+        typeof(ArDescript),
+        typeof(ArDocgroup),
         typeof(ArOrganizValue),
+        typeof(ArPrjValue),
+        typeof(ArRcValue),
         typeof(ArRubricValue),
         typeof(ArValueList),
-        typeof(Cabinet),
-        typeof(Folder),
-        typeof(CaCategory),
-        typeof(CalendarCl),
-        typeof(Citizen),
-        typeof(CitizenEmail),
-        typeof(CitizenStatus),
-        typeof(CitstatusCl),
-        typeof(Contact),
-        typeof(DeliveryCl),
-        typeof(DeloOwner),
-        typeof(DepReestrType),
-        typeof(DepReplace),
-        typeof(PrjDefaultValue),
-        typeof(DocDefaultValue),
-        typeof(DocTemplates),
-        typeof(DocvidCl),
-        typeof(EdsCategoryCl),
-        typeof(FileTypeCl),
-        typeof(AddressVidCl),
-        typeof(FormatCl),
-        typeof(LinkCl),
-        typeof(NomenklCl),
-        typeof(NotifyCl),
-        typeof(OrgTypeCl),
-        typeof(OrganizCl),
         typeof(BankRecvisit),
-        typeof(ReestrtypeCl),
-        typeof(WapiSession),
-        typeof(ArRcValue),
-        typeof(ArPrjValue),
-        typeof(DocRc),
-        typeof(RefRubric),
-        typeof(ProtWrite),
-        typeof(Address),
+        typeof(BrirariaJob),
+        typeof(BrirariaObject),
         typeof(BufChannel),
         typeof(BufFolder),
         typeof(BufMessage),
         typeof(BufMessageFields),
-        typeof(BufUserFolder),
+        typeof(BufReceiptCount),
         typeof(BufRule),
-        typeof(RepeatResult),
-        typeof(Dossier),
+        typeof(BufUserFolder),
+        typeof(CaCategory),
+        typeof(Cabinet),
+        typeof(CalendarCl),
+        typeof(CbPrintInfo),
+        typeof(Citizen),
+        typeof(CitizenEmail),
+        typeof(CitizenStatus),
+        typeof(CitstatusCl),
+        typeof(ClassifItemTag),
+        typeof(ClassifTagCl),
+        typeof(ClassifTagView),
+        typeof(Contact),
+        typeof(CustomStorage),
+        typeof(DeliveryCl),
+        typeof(DeloOwner),
+        typeof(DepReestrType),
+        typeof(DepReplace),
+        typeof(Department),
+        typeof(DgFileCategory),
+        typeof(DgFileConstraint),
+        typeof(DocDefaultValue),
+        typeof(DocDeleted),
+        typeof(DocExe),
+        typeof(DocFolderItem),
+        typeof(DocRc),
+        typeof(DocRcReadView),
+        typeof(DocSign),
+        typeof(DocTemplates),
+        typeof(DocWho),
+        typeof(DocgroupCl),
+        typeof(DocvidCl),
         typeof(DosAcl),
         typeof(DosDoc),
+        typeof(DosFolderItem),
         typeof(DosJournal),
+        typeof(DosNumcreation),
         typeof(DosPrj),
         typeof(DosRubric),
-        typeof(DosFolderItem),
+        typeof(DosStatusCl),
+        typeof(Dossier),
+        typeof(DossierReadView),
+        typeof(DueGroup),
+        typeof(EdsCategoryCl),
+        typeof(EvntFeed),
+        typeof(EvntQueueItem),
+        typeof(EvntSubscription),
         typeof(ExtProt),
         typeof(ExtProtOperTypes),
+        typeof(FileCategoryCl),
+        typeof(FileTypeCl),
+        typeof(Folder),
+        typeof(FormatCl),
+        typeof(Forward),
+        typeof(Inventory),
+        typeof(Journal),
+        typeof(LibFilelink),
+        typeof(LibLibrary),
+        typeof(LibParam),
+        typeof(LinkCl),
+        typeof(ListItems),
+        typeof(MedoDispatcherProt),
+        typeof(MedoNodeCl),
+        typeof(MedoParticipant),
+        typeof(MigSrc),
+        typeof(MipaDigest),
+        typeof(NomenklCl),
+        typeof(NotifyCl),
+        typeof(NtfyEvent),
+        typeof(NtfyIndSubscription),
+        typeof(NtfyMsgText),
+        typeof(NtfyOperation),
+        typeof(NtfyPeriodicity),
+        typeof(NtfySubscription),
+        typeof(NtfyUserEmail),
+        typeof(Numcreation),
+        typeof(ObjTemplate),
+        typeof(OrgTypeCl),
+        typeof(OrganizCl),
+        typeof(PackItems),
+        typeof(PrjDefaultValue),
+        typeof(PrjEndorseTask),
         typeof(PrjExec),
         typeof(PrjFolderItem),
         typeof(PrjForum),
+        typeof(PrjNumcreation),
+        typeof(PrjPrepTask),
+        typeof(PrjRc),
+        typeof(PrjRcDossier),
+        typeof(PrjRcReadView),
         typeof(PrjRefRubric),
         typeof(PrjRefSend),
         typeof(PrjReturn),
-        typeof(PrjVisaSign),
-        typeof(PrjRcDossier),
-        typeof(RefLink),
-        typeof(PrjPrepTask),
         typeof(PrjSignTask),
-        typeof(PrjEndorseTask),
+        typeof(PrjStageCl),
+        typeof(PrjVisaSign),
         typeof(ProcessTask),
         typeof(ProcessTaskCompetitor),
-        typeof(RefFileEds),
-        typeof(Reply),
-        typeof(RefLinkOwner),
-        typeof(ResolutionReadShortView),
         typeof(Prolongation),
-        typeof(ResolutionCard),
-        typeof(ResolutionPrjCopy),
-        typeof(RepeatRes),
-        typeof(Reminder),
-        typeof(DocRcReadView),
-        typeof(SevAssociation),
-        typeof(SevReport),
-        typeof(SevSubscribe),
-        typeof(AppHost),
-        typeof(TempRc),
-        typeof(SupportInfo),
-        typeof(PrjRcReadView),
-        typeof(RefFilePrjReadView),
-        typeof(RefFileListTempRcReadView),
-        typeof(RefFileListResolutionReadView),
-        typeof(RefFileListBufMessageReadView),
-        typeof(DossierReadView),
-        typeof(RefSend),
-        typeof(DocExe),
-        typeof(DocSign),
-        typeof(DocWho),
-        typeof(Inventory),
-        typeof(NtfyPeriodicity),
-        typeof(NtfyOperation),
-        typeof(NtfyMsgText),
-        typeof(NtfyEvent),
-        typeof(NtfySubscription),
-        typeof(NtfyIndSubscription),
-        typeof(NtfyUserEmail),
+        typeof(ProlongationReasonCl),
         typeof(Prot),
+        typeof(ProtFileSscan),
         typeof(ProtInfo),
+        typeof(ProtName),
+        typeof(ProtStreamScan),
+        typeof(ProtWrite),
+        typeof(ReestrNew),
+        typeof(ReestrtypeCl),
+        typeof(RefAccessCard),
+        typeof(RefCorresp),
+        typeof(RefFile),
+        typeof(RefFileAccess),
+        typeof(RefFileEds),
+        typeof(RefFileListBufMessageReadView),
+        typeof(RefFileListResolutionReadView),
+        typeof(RefFileListTempRcReadView),
+        typeof(RefFilePrjReadView),
+        typeof(RefLetter),
+        typeof(RefLink),
+        typeof(RefLinkOwner),
+        typeof(RefRubric),
+        typeof(RefSend),
+        typeof(RefSoisp),
+        typeof(RefUfolder),
+        typeof(RefVisa),
+        typeof(RegionCl),
+        typeof(Reminder),
+        typeof(RepeatRes),
+        typeof(RepeatResult),
+        typeof(Reply),
+        typeof(ReportClaim),
+        typeof(ReportResult),
+        typeof(Resolution),
+        typeof(ResolutionCard),
+        typeof(ResolutionCategoryCl),
+        typeof(ResolutionPrjCopy),
+        typeof(ResolutionReadShortView),
+        typeof(ResprjPriorityCl),
+        typeof(ResprjStatusCl),
+        typeof(RubricCl),
+        typeof(SecurityCl),
+        typeof(SendPackage),
+        typeof(SevAssociation),
+        typeof(SevChannel),
+        typeof(SevCollision),
+        typeof(SevParticipant),
+        typeof(SevParticipantRule),
+        typeof(SevReport),
+        typeof(SevReportEvent),
+        typeof(SevRule),
+        typeof(SevSubscribe),
+        typeof(SevSyncReport),
+        typeof(SharedDocExecFirstView),
+        typeof(SharedDocSignFirstView),
+        typeof(SignKindCl),
+        typeof(SrchCategory),
+        typeof(SrchCor1FirstView),
+        typeof(SrchGroup),
+        typeof(SrchGroupItem),
+        typeof(SrchReqDesc),
+        typeof(SrchRequest),
+        typeof(SrchView),
+        typeof(SrchViewDesc),
+        typeof(StatusExecCl),
+        typeof(StatusReplyCl),
+        typeof(Sttext),
+        typeof(SttextControl),
+        typeof(SttextList),
+        typeof(SupportInfo),
+        typeof(TempRc),
         typeof(Ufolder),
         typeof(UfolderAccess),
-        typeof(RefUfolder),
+        typeof(UserAudit),
+        typeof(UserAuthExternalId),
+        typeof(UserCabinet),
+        typeof(UserCard),
+        typeof(UserCardDocgroup),
+        typeof(UserCertProfile),
+        typeof(UserCertificate),
+        typeof(UserCl),
+        typeof(UserDep),
+        typeof(UserDocgroupAccess),
+        typeof(UserEditOrgType),
+        typeof(UserFilesecur),
+        typeof(UserHistory),
         typeof(UserLists),
-        typeof(ListItems),
-        typeof(LibParam),
-        typeof(EvntSubscription),
-        typeof(EvntQueueItem),
+        typeof(UserOrganiz),
+        typeof(UserParms),
+        typeof(UserRequest),
+        typeof(UserRightDocgroup),
+        typeof(UserSecur),
+        typeof(UserSrchGroup),
+        typeof(UserTech),
+        typeof(UserView),
+        typeof(VisaTypeCl),
+        typeof(WapiSession),
+        typeof(WapiSessionStore),
     ];
 }

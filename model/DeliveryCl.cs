@@ -5,8 +5,14 @@ namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IDeliveryCl : IKeyedEntity
 {
+    long? IsnLclassif { get; set; }
+
+    long? Weight { get; set; }
 }
 
 internal class DeliveryCl : KeyedEntity, IDeliveryCl
 {
+    public long? IsnLclassif { get; set; }
+
+    public long? Weight { get; set; }
 }

@@ -17,6 +17,20 @@ public interface IDepartment : IKeyedEntity
     string DueLinkOrganiz { get; set; }
 
     IOrganizCl LinkOrganizCl { get; set; }
+
+    long? IsnNode { get; set; }
+
+    IContact Contact { get; set; }
+
+    long? IsnContact { get; set; }
+
+    long? IsnCabinet { get; set; }
+
+    long? IsnHighNode { get; set; }
+
+    long? Weight { get; set; }
+
+    long? OrderNum { get; set; }
 }
 
 internal class Department : KeyedEntity, IDepartment
@@ -35,4 +49,20 @@ internal class Department : KeyedEntity, IDepartment
     public OrganizCl LinkOrganizCl { get; set; }
 
     IOrganizCl IDepartment.LinkOrganizCl { get => LinkOrganizCl; set => LinkOrganizCl = (OrganizCl)value; }
+
+    public long? IsnNode { get; set; }
+
+    public Contact Contact { get; set; }
+
+    IContact IDepartment.Contact { get => Contact; set => Contact = (Contact)value; }
+
+    public long? IsnContact { get; set; }
+
+    public long? IsnCabinet { get; set; }
+
+    public long? IsnHighNode { get; set; }
+
+    public long? Weight { get; set; }
+
+    public long? OrderNum { get; set; }
 }

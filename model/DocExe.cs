@@ -6,9 +6,18 @@ namespace Briraria.Delo.Platform.Storage.Model;
 public interface IDocExe : IKeyedEntity
 {
     long? IsnDoc { get; set; }
+
+    long? IsnDocExe { get; set; }
+
+    long? Ordernum { get; set; }
 }
 
 internal class DocExe : KeyedEntity, IDocExe
 {
     public long? IsnDoc { get; set; }
+
+    [Key]
+    public long? IsnDocExe { get; set; }
+
+    public long? Ordernum { get; set; }
 }

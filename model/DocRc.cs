@@ -15,6 +15,44 @@ public interface IDocRc : IKeyedEntity
     string DueDocgroup { get; set; }
 
     long? Securlevel { get; set; }
+
+    ICollection<IRefFile> RefFiles { get; set; }
+
+    ICollection<IDocWho> DocWho { get; set; }
+
+    ICollection<IDocSign> DocSigns { get; set; }
+
+    ICollection<IDocExe> DocExes { get; set; }
+
+    ICollection<IDosDoc> DosDocs { get; set; }
+
+    ICollection<IJournal> Journals { get; set; }
+
+    ICollection<IForward> Forwards { get; set; }
+
+    ICollection<IAcquaintance> Acquaintances { get; set; }
+
+    ICollection<IRefAccessCard> RefAccessCards { get; set; }
+
+    ICollection<IRefCorresp> RefCorresps { get; set; }
+
+    ICollection<IRefSend> RefSends { get; set; }
+
+    ICollection<IRefRubric> RefRubrics { get; set; }
+
+    ICollection<IRefLetter> RefLetters { get; set; }
+
+    ICollection<IRefSoisp> RefSoisps { get; set; }
+
+    ICollection<IRefVisa> RefVisas { get; set; }
+
+    ICollection<IDocFolderItem> DocFolderItems { get; set; }
+
+    ICollection<IRefLink> RefLinks { get; set; }
+
+    string FreeNum { get; set; }
+
+    DateTime? DocDate { get; set; }
 }
 
 [Table("doc_rc_")]
@@ -32,4 +70,76 @@ internal class DocRc : KeyedEntity, IDocRc
     public string DueDocgroup { get; set; }
 
     public long? Securlevel { get; set; }
+
+    public List<RefFile> RefFiles { get; set; } = new();
+
+    ICollection<IRefFile> IDocRc.RefFiles { get => new CollectionAdapter<RefFile, IRefFile>(RefFiles); set => RefFiles = value?.Cast<RefFile>().ToList(); }
+
+    public List<DocWho> DocWho { get; set; } = new();
+
+    ICollection<IDocWho> IDocRc.DocWho { get => new CollectionAdapter<DocWho, IDocWho>(DocWho); set => DocWho = value?.Cast<DocWho>().ToList(); }
+
+    public List<DocSign> DocSigns { get; set; } = new();
+
+    ICollection<IDocSign> IDocRc.DocSigns { get => new CollectionAdapter<DocSign, IDocSign>(DocSigns); set => DocSigns = value?.Cast<DocSign>().ToList(); }
+
+    public List<DocExe> DocExes { get; set; } = new();
+
+    ICollection<IDocExe> IDocRc.DocExes { get => new CollectionAdapter<DocExe, IDocExe>(DocExes); set => DocExes = value?.Cast<DocExe>().ToList(); }
+
+    public List<DosDoc> DosDocs { get; set; } = new();
+
+    ICollection<IDosDoc> IDocRc.DosDocs { get => new CollectionAdapter<DosDoc, IDosDoc>(DosDocs); set => DosDocs = value?.Cast<DosDoc>().ToList(); }
+
+    public List<Journal> Journals { get; set; } = new();
+
+    ICollection<IJournal> IDocRc.Journals { get => new CollectionAdapter<Journal, IJournal>(Journals); set => Journals = value?.Cast<Journal>().ToList(); }
+
+    public List<Forward> Forwards { get; set; } = new();
+
+    ICollection<IForward> IDocRc.Forwards { get => new CollectionAdapter<Forward, IForward>(Forwards); set => Forwards = value?.Cast<Forward>().ToList(); }
+
+    public List<Acquaintance> Acquaintances { get; set; } = new();
+
+    ICollection<IAcquaintance> IDocRc.Acquaintances { get => new CollectionAdapter<Acquaintance, IAcquaintance>(Acquaintances); set => Acquaintances = value?.Cast<Acquaintance>().ToList(); }
+
+    public List<RefAccessCard> RefAccessCards { get; set; } = new();
+
+    ICollection<IRefAccessCard> IDocRc.RefAccessCards { get => new CollectionAdapter<RefAccessCard, IRefAccessCard>(RefAccessCards); set => RefAccessCards = value?.Cast<RefAccessCard>().ToList(); }
+
+    public List<RefCorresp> RefCorresps { get; set; } = new();
+
+    ICollection<IRefCorresp> IDocRc.RefCorresps { get => new CollectionAdapter<RefCorresp, IRefCorresp>(RefCorresps); set => RefCorresps = value?.Cast<RefCorresp>().ToList(); }
+
+    public List<RefSend> RefSends { get; set; } = new();
+
+    ICollection<IRefSend> IDocRc.RefSends { get => new CollectionAdapter<RefSend, IRefSend>(RefSends); set => RefSends = value?.Cast<RefSend>().ToList(); }
+
+    public List<RefRubric> RefRubrics { get; set; } = new();
+
+    ICollection<IRefRubric> IDocRc.RefRubrics { get => new CollectionAdapter<RefRubric, IRefRubric>(RefRubrics); set => RefRubrics = value?.Cast<RefRubric>().ToList(); }
+
+    public List<RefLetter> RefLetters { get; set; } = new();
+
+    ICollection<IRefLetter> IDocRc.RefLetters { get => new CollectionAdapter<RefLetter, IRefLetter>(RefLetters); set => RefLetters = value?.Cast<RefLetter>().ToList(); }
+
+    public List<RefSoisp> RefSoisps { get; set; } = new();
+
+    ICollection<IRefSoisp> IDocRc.RefSoisps { get => new CollectionAdapter<RefSoisp, IRefSoisp>(RefSoisps); set => RefSoisps = value?.Cast<RefSoisp>().ToList(); }
+
+    public List<RefVisa> RefVisas { get; set; } = new();
+
+    ICollection<IRefVisa> IDocRc.RefVisas { get => new CollectionAdapter<RefVisa, IRefVisa>(RefVisas); set => RefVisas = value?.Cast<RefVisa>().ToList(); }
+
+    public List<DocFolderItem> DocFolderItems { get; set; } = new();
+
+    ICollection<IDocFolderItem> IDocRc.DocFolderItems { get => new CollectionAdapter<DocFolderItem, IDocFolderItem>(DocFolderItems); set => DocFolderItems = value?.Cast<DocFolderItem>().ToList(); }
+
+    public List<RefLink> RefLinks { get; set; } = new();
+
+    ICollection<IRefLink> IDocRc.RefLinks { get => new CollectionAdapter<RefLink, IRefLink>(RefLinks); set => RefLinks = value?.Cast<RefLink>().ToList(); }
+
+    public string FreeNum { get; set; }
+
+    public DateTime? DocDate { get; set; }
 }

@@ -6,9 +6,18 @@ namespace Briraria.Delo.Platform.Storage.Model;
 public interface IDocSign : IKeyedEntity
 {
     long? IsnDoc { get; set; }
+
+    long? IsnDocSign { get; set; }
+
+    long? Ordernum { get; set; }
 }
 
 internal class DocSign : KeyedEntity, IDocSign
 {
     public long? IsnDoc { get; set; }
+
+    [Key]
+    public long? IsnDocSign { get; set; }
+
+    public long? Ordernum { get; set; }
 }

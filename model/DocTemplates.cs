@@ -5,8 +5,34 @@ namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IDocTemplates : IKeyedEntity
 {
+    long? IsnTemplate { get; set; }
+
+    string Filecontents { get; set; }
+
+    long? Weight { get; set; }
+
+    string NameTemplate { get; set; }
+
+    string DepartmentDue { get; set; }
+
+    long? KindTemplate { get; set; }
+
+    string Category { get; set; }
 }
 
 internal class DocTemplates : KeyedEntity, IDocTemplates
 {
+    public long? IsnTemplate { get; set; }
+
+    public string Filecontents { get; set; }
+
+    public long? Weight { get; set; }
+
+    public string NameTemplate { get; set; }
+
+    public string DepartmentDue { get; set; }
+
+    public long? KindTemplate { get; set; }
+
+    public string Category { get; set; }
 }

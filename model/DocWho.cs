@@ -6,9 +6,18 @@ namespace Briraria.Delo.Platform.Storage.Model;
 public interface IDocWho : IKeyedEntity
 {
     long? IsnDoc { get; set; }
+
+    long? IsnDocWho { get; set; }
+
+    long? Ordernum { get; set; }
 }
 
 internal class DocWho : KeyedEntity, IDocWho
 {
     public long? IsnDoc { get; set; }
+
+    [Key]
+    public long? IsnDocWho { get; set; }
+
+    public long? Ordernum { get; set; }
 }

@@ -13,6 +13,8 @@ public interface IDocgroupCl : IKeyedEntity
     long? IsnHighNode { get; set; }
 
     IDocgroupCl ParentNode { get; set; }
+
+    long? Weight { get; set; }
 }
 
 internal class DocgroupCl : KeyedEntity, IDocgroupCl
@@ -28,4 +30,6 @@ internal class DocgroupCl : KeyedEntity, IDocgroupCl
     public DocgroupCl ParentNode { get; set; }
 
     IDocgroupCl IDocgroupCl.ParentNode { get => ParentNode; set => ParentNode = (DocgroupCl)value; }
+
+    public long? Weight { get; set; }
 }

@@ -8,6 +8,12 @@ public interface IDosAcl : IKeyedEntity
     long? IsnDossier { get; set; }
 
     long? IsnDosAcl { get; set; }
+
+    string DueDep { get; set; }
+
+    string Rights { get; set; }
+
+    long? OwnerFlag { get; set; }
 }
 
 internal class DosAcl : KeyedEntity, IDosAcl
@@ -16,4 +22,10 @@ internal class DosAcl : KeyedEntity, IDosAcl
 
     [Key]
     public long? IsnDosAcl { get; set; }
+
+    public string DueDep { get; set; }
+
+    public string Rights { get; set; }
+
+    public long? OwnerFlag { get; set; }
 }

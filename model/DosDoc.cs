@@ -6,9 +6,22 @@ namespace Briraria.Delo.Platform.Storage.Model;
 public interface IDosDoc : IKeyedEntity
 {
     long? IsnDossier { get; set; }
+
+    long? IsnDosDoc { get; set; }
+
+    long? Weight { get; set; }
+
+    long? IsnDoc { get; set; }
 }
 
 internal class DosDoc : KeyedEntity, IDosDoc
 {
     public long? IsnDossier { get; set; }
+
+    [Key]
+    public long? IsnDosDoc { get; set; }
+
+    public long? Weight { get; set; }
+
+    public long? IsnDoc { get; set; }
 }

@@ -9,6 +9,12 @@ public interface IDosFolderItem : IKeyedEntity
     long? IsnDosAcl { get; set; }
 
     IDosAcl DosAcl { get; set; }
+
+    long? IsnFolder { get; set; }
+
+    long? GreenFlag { get; set; }
+
+    long? IsnFolderItem { get; set; }
 }
 
 internal class DosFolderItem : KeyedEntity, IDosFolderItem
@@ -19,4 +25,10 @@ internal class DosFolderItem : KeyedEntity, IDosFolderItem
     public DosAcl DosAcl { get; set; }
 
     IDosAcl IDosFolderItem.DosAcl { get => DosAcl; set => DosAcl = (DosAcl)value; }
+
+    public long? IsnFolder { get; set; }
+
+    public long? GreenFlag { get; set; }
+
+    public long? IsnFolderItem { get; set; }
 }

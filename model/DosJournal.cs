@@ -6,9 +6,18 @@ namespace Briraria.Delo.Platform.Storage.Model;
 public interface IDosJournal : IKeyedEntity
 {
     long? IsnDossier { get; set; }
+
+    long? IsnDosJournal { get; set; }
+
+    long? IsnDosStatus { get; set; }
 }
 
 internal class DosJournal : KeyedEntity, IDosJournal
 {
     public long? IsnDossier { get; set; }
+
+    [Key]
+    public long? IsnDosJournal { get; set; }
+
+    public long? IsnDosStatus { get; set; }
 }

@@ -5,8 +5,18 @@ namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IDosStatusCl : IKeyedEntity
 {
+    long? IsnLclassif { get; set; }
+
+    string ClearCabinet { get; set; }
+
+    long? Weight { get; set; }
 }
 
 internal class DosStatusCl : KeyedEntity, IDosStatusCl
 {
+    public long? IsnLclassif { get; set; }
+
+    public string ClearCabinet { get; set; }
+
+    public long? Weight { get; set; }
 }

@@ -119,3 +119,28 @@ public enum SendingType
     CitToOut = 4,
     NotChosen = 5,
 }
+
+/// <summary>
+/// The standard folders of a cabinet, kinds 1 to 10; every cabinet holds one of each.
+/// </summary>
+public enum CabinetFolderKind
+{
+    Initial = 1,
+    Exec = 2,
+    OnControl = 3,
+    ControlProj = 4,
+    PrjControl = 5,
+    CabinetFolderEdsSign = 6,
+    ViewingByTask = 7,
+    Unfoldered = 8,
+    MyFolder = 10,
+}
+
+/// <summary>
+/// Where a record is moved in the order of its classifier.
+/// </summary>
+public enum WeightChangeDirection
+{
+    ToBegin,
+    ToMiddle,
+}

@@ -5,8 +5,10 @@ namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IExtProt : IKeyedEntity
 {
+    string DbModeRec { get; set; }
 }
 
 internal class ExtProt : KeyedEntity, IExtProt
 {
+    public string DbModeRec { get; set; }
 }

@@ -8,73 +8,13 @@ namespace Briraria.Delo.Platform.Storage.Model;
 /// </summary>
 public interface IDataContext : IDbContext
 {
-    IQueryable<IUserCl> UserCls { get; }
-
-    IQueryable<IUserCard> UserCards { get; }
-
-    IQueryable<IRefFile> RefFiles { get; }
-
-    IQueryable<IResolution> Resolutions { get; }
-
-    IQueryable<IPrjRc> PrjRcs { get; }
-
-    IQueryable<IDepartment> Departments { get; }
-
     IQueryable<IArDescript> ArDescripts { get; }
-
-    IQueryable<IUserParms> UserParms { get; }
-
-    IQueryable<IBrirariaObject> BrirariaObjects { get; }
-
-    IQueryable<IDocgroupCl> DocgroupCls { get; }
-
-    IQueryable<IDgFileConstraint> DgFileConstraints { get; }
 
     IQueryable<IArDocgroup> ArDocgroups { get; }
 
-    IQueryable<IFileCategoryCl> FileCategoryCls { get; }
-
-    IQueryable<ILibLibrary> LibLibraries { get; }
-
-    IQueryable<IRegionCl> RegionCls { get; }
-
-    IQueryable<IRubricCl> RubricCls { get; }
-
-    IQueryable<IUserSecur> UserSecurs { get; }
-
-    IQueryable<IUserFilesecur> UserFilesecurs { get; }
-
-    IQueryable<IUserCabinet> UserCabinets { get; }
-
-    IQueryable<IUserDocgroupAccess> UserDocgroupAccesses { get; }
-
-    IQueryable<IUserDep> UserDeps { get; }
-
-    IQueryable<IUserTech> UserTeches { get; }
-
-    IQueryable<IUserOrganiz> UserOrganizs { get; }
-
-    IQueryable<IUserRightDocgroup> UserRightDocgroups { get; }
-
-    IQueryable<ICustomStorage> CustomStorages { get; }
-
-    IQueryable<IDgFileCategory> DgFileCategory { get; }
-
-    IQueryable<IEvntFeed> EvntFeeds { get; }
-
     IQueryable<IArValueList> ArValueLists { get; }
 
-    IQueryable<ICalendarCl> CalendarCls { get; }
-
-    IQueryable<IContact> Contacts { get; }
-
-    IQueryable<IPrjDefaultValue> PrjDefaultValues { get; }
-
-    IQueryable<IDocDefaultValue> DocDefaultValues { get; }
-
-    IQueryable<IOrganizCl> OrganizCls { get; }
-
-    IQueryable<IDocRc> DocRcs { get; }
+    IQueryable<IBrirariaObject> BrirariaObjects { get; }
 
     IQueryable<IBufFolder> BufFolders { get; }
 
@@ -82,9 +22,67 @@ public interface IDataContext : IDbContext
 
     IQueryable<IBufUserFolder> BufUserFolders { get; }
 
+    IQueryable<ICalendarCl> CalendarCls { get; }
+
+    IQueryable<IContact> Contacts { get; }
+
+    IQueryable<ICustomStorage> CustomStorages { get; }
+
+    IQueryable<IDepartment> Departments { get; }
+
+    IQueryable<IDgFileCategory> DgFileCategory { get; }
+
+    IQueryable<IDgFileConstraint> DgFileConstraints { get; }
+
+    IQueryable<IDocDefaultValue> DocDefaultValues { get; }
+
+    IQueryable<IDocFolderItem> DocFolderItems { get; }
+
+    IQueryable<IDocRc> DocRcs { get; }
+
+    IQueryable<IDocRcReadView> DocRcReadViews { get; }
+
+    IQueryable<IDocTemplates> DocTemplates { get; }
+
+    IQueryable<IDocgroupCl> DocgroupCls { get; }
+
+    IQueryable<IDosAcl> DosAcls { get; }
+
+    IQueryable<IDosDoc> DosDocs { get; }
+
+    IQueryable<IDosFolderItem> DosFolderItems { get; }
+
+    IQueryable<IDosJournal> DosJournals { get; }
+
     IQueryable<IDossier> Dossiers { get; }
 
+    IQueryable<IDossierReadView> DossierReadViews { get; }
+
+    IQueryable<IEvntFeed> EvntFeeds { get; }
+
+    IQueryable<IExtProt> ExtProts { get; }
+
+    IQueryable<IFileCategoryCl> FileCategoryCls { get; }
+
+    IQueryable<IFolder> Folders { get; }
+
+    IQueryable<ILibFilelink> LibFilelinks { get; }
+
+    IQueryable<ILibLibrary> LibLibraries { get; }
+
+    IQueryable<ILibParam> LibParams { get; }
+
+    IQueryable<IOrganizCl> OrganizCls { get; }
+
+    IQueryable<IPrjDefaultValue> PrjDefaultValues { get; }
+
     IQueryable<IPrjExec> PrjExecs { get; }
+
+    IQueryable<IPrjFolderItem> PrjFolderItems { get; }
+
+    IQueryable<IPrjRc> PrjRcs { get; }
+
+    IQueryable<IPrjRcReadView> PrjRcReadViews { get; }
 
     IQueryable<IPrjRefRubric> PrjRefRubrics { get; }
 
@@ -92,40 +90,80 @@ public interface IDataContext : IDbContext
 
     IQueryable<IPrjVisaSign> PrjVisaSigns { get; }
 
-    IQueryable<IRefLink> RefLinks { get; }
+    IQueryable<IProt> Prots { get; }
 
-    IQueryable<IResolutionReadShortView> ResolutionReadShortViews { get; }
-
-    IQueryable<IDocRcReadView> DocRcReadViews { get; }
-
-    IQueryable<IPrjRcReadView> PrjRcReadViews { get; }
-
-    IQueryable<IRefFilePrjReadView> RefFilePrjReadViews { get; }
-
-    IQueryable<IRefFileListTempRcReadView> RefFileListTempRcReadViews { get; }
-
-    IQueryable<IRefFileListResolutionReadView> RefFileListResolutionReadViews { get; }
+    IQueryable<IRefFile> RefFiles { get; }
 
     IQueryable<IRefFileListBufMessageReadView> RefFileListBufMessageReadViews { get; }
 
-    IQueryable<IDossierReadView> DossierReadViews { get; }
+    IQueryable<IRefFileListResolutionReadView> RefFileListResolutionReadViews { get; }
 
-    IQueryable<IProt> Prots { get; }
+    IQueryable<IRefFileListTempRcReadView> RefFileListTempRcReadViews { get; }
+
+    IQueryable<IRefFilePrjReadView> RefFilePrjReadViews { get; }
+
+    IQueryable<IRefLink> RefLinks { get; }
+
+    IQueryable<IRefSend> RefSends { get; }
+
+    IQueryable<IRegionCl> RegionCls { get; }
+
+    IQueryable<IResolution> Resolutions { get; }
+
+    IQueryable<IResolutionReadShortView> ResolutionReadShortViews { get; }
+
+    IQueryable<IRubricCl> RubricCls { get; }
+
+    IQueryable<ISendPackage> SendPackages { get; }
 
     IQueryable<IUfolder> Ufolders { get; }
 
     IQueryable<IUfolderAccess> UfolderAccesses { get; }
 
+    IQueryable<IUserCabinet> UserCabinets { get; }
+
+    IQueryable<IUserCard> UserCards { get; }
+
+    IQueryable<IUserCl> UserCls { get; }
+
+    IQueryable<IUserDep> UserDeps { get; }
+
+    IQueryable<IUserDocgroupAccess> UserDocgroupAccesses { get; }
+
+    IQueryable<IUserFilesecur> UserFilesecurs { get; }
+
     IQueryable<IUserLists> UserLists { get; }
 
-    IQueryable<ILibParam> LibParams { get; }
-    IUserParms CreateUserParms();
+    IQueryable<IUserOrganiz> UserOrganizs { get; }
 
+    IQueryable<IUserParms> UserParms { get; }
+
+    IQueryable<IUserRightDocgroup> UserRightDocgroups { get; }
+
+    IQueryable<IUserSecur> UserSecurs { get; }
+
+    IQueryable<IUserTech> UserTeches { get; }
+
+    IQueryable<IWapiSessionStore> WapiSessionStores { get; }
     ICustomStorage CreateCustomStorage();
+
+    IDosFolderItem CreateDosFolderItem();
+
+    IEvntQueueItem CreateEvntQueueItem();
+
+    IPrjFolderItem CreatePrjFolderItem();
+
+    IPrjReturn CreatePrjReturn();
+
+    IProtInfo CreateProtInfo();
 
     IProtWrite CreateProtWrite();
 
-    IEvntQueueItem CreateEvntQueueItem();
+    IRefFile CreateRefFile();
+
+    IUserParms CreateUserParms();
+
+    IWapiSessionStore CreateWapiSessionStore();
 
     /// <summary>
     /// A new, untracked entity of the class that implements the entity interface.

@@ -1,5 +1,6 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Briraria.Delo.Platform.Storage.Model;
 
@@ -8,6 +9,8 @@ public interface IInventory : IKeyedEntity
     long? KindDoc { get; set; }
 
     long? IsnDocRc { get; set; }
+
+    IKeyedEntity Doc { get; set; }
 }
 
 internal class Inventory : KeyedEntity, IInventory
@@ -15,4 +18,7 @@ internal class Inventory : KeyedEntity, IInventory
     public long? KindDoc { get; set; }
 
     public long? IsnDocRc { get; set; }
+
+    [NotMapped]
+    public IKeyedEntity Doc { get; set; }
 }

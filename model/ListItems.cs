@@ -6,9 +6,13 @@ namespace Briraria.Delo.Platform.Storage.Model;
 public interface IListItems : IKeyedEntity
 {
     long? IsnList { get; set; }
+
+    long? Weight { get; set; }
 }
 
 internal class ListItems : KeyedEntity, IListItems
 {
     public long? IsnList { get; set; }
+
+    public long? Weight { get; set; }
 }

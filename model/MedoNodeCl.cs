@@ -5,8 +5,14 @@ namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IMedoNodeCl : IKeyedEntity
 {
+    long? IsnLclassif { get; set; }
+
+    long? Weight { get; set; }
 }
 
 internal class MedoNodeCl : KeyedEntity, IMedoNodeCl
 {
+    public long? IsnLclassif { get; set; }
+
+    public long? Weight { get; set; }
 }

@@ -5,8 +5,14 @@ namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface INotifyCl : IKeyedEntity
 {
+    long? IsnLclassif { get; set; }
+
+    long? Weight { get; set; }
 }
 
 internal class NotifyCl : KeyedEntity, INotifyCl
 {
+    public long? IsnLclassif { get; set; }
+
+    public long? Weight { get; set; }
 }

@@ -5,8 +5,10 @@ namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface INtfyEvent : IKeyedEntity
 {
+    long? IsnEvent { get; set; }
 }
 
 internal class NtfyEvent : KeyedEntity, INtfyEvent
 {
+    public long? IsnEvent { get; set; }
 }

@@ -5,8 +5,10 @@ namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface INtfySubscription : IKeyedEntity
 {
+    long? IsnSubscription { get; set; }
 }
 
 internal class NtfySubscription : KeyedEntity, INtfySubscription
 {
+    public long? IsnSubscription { get; set; }
 }

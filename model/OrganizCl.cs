@@ -13,6 +13,14 @@ public interface IOrganizCl : IKeyedEntity
     ICollection<IContact> Contacts { get; set; }
 
     string Due { get; set; }
+
+    long? IsnHighNode { get; set; }
+
+    long? Weight { get; set; }
+
+    string TermExec { get; set; }
+
+    string TermExecType { get; set; }
 }
 
 internal class OrganizCl : KeyedEntity, IOrganizCl
@@ -30,4 +38,12 @@ internal class OrganizCl : KeyedEntity, IOrganizCl
     ICollection<IContact> IOrganizCl.Contacts { get => new CollectionAdapter<Contact, IContact>(Contacts); set => Contacts = value?.Cast<Contact>().ToList(); }
 
     public string Due { get; set; }
+
+    public long? IsnHighNode { get; set; }
+
+    public long? Weight { get; set; }
+
+    public string TermExec { get; set; }
+
+    public string TermExecType { get; set; }
 }

@@ -19,6 +19,10 @@ public interface IPrjRc : IKeyedEntity
     long? Securlevel { get; set; }
 
     string DueDocgroup { get; set; }
+
+    long? IsnPrjStage { get; set; }
+
+    ICollection<IPrjVisaSign> PrjVisaSigns { get; set; }
 }
 
 internal class PrjRc : KeyedEntity, IPrjRc
@@ -39,4 +43,10 @@ internal class PrjRc : KeyedEntity, IPrjRc
     public long? Securlevel { get; set; }
 
     public string DueDocgroup { get; set; }
+
+    public long? IsnPrjStage { get; set; }
+
+    public List<PrjVisaSign> PrjVisaSigns { get; set; } = new();
+
+    ICollection<IPrjVisaSign> IPrjRc.PrjVisaSigns { get => new CollectionAdapter<PrjVisaSign, IPrjVisaSign>(PrjVisaSigns); set => PrjVisaSigns = value?.Cast<PrjVisaSign>().ToList(); }
 }

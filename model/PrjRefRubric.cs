@@ -8,6 +8,8 @@ public interface IPrjRefRubric : IKeyedEntity
     long? IsnRefPrj { get; set; }
 
     long? IsnPrjRefRubric { get; set; }
+
+    long? Ordernum { get; set; }
 }
 
 internal class PrjRefRubric : KeyedEntity, IPrjRefRubric
@@ -16,4 +18,6 @@ internal class PrjRefRubric : KeyedEntity, IPrjRefRubric
 
     [Key]
     public long? IsnPrjRefRubric { get; set; }
+
+    public long? Ordernum { get; set; }
 }

@@ -8,6 +8,8 @@ public interface IPrjRefSend : IKeyedEntity
     long? IsnRefDoc { get; set; }
 
     long? IsnPrjRefSend { get; set; }
+
+    long? Ordernum { get; set; }
 }
 
 internal class PrjRefSend : KeyedEntity, IPrjRefSend
@@ -16,4 +18,6 @@ internal class PrjRefSend : KeyedEntity, IPrjRefSend
 
     [Key]
     public long? IsnPrjRefSend { get; set; }
+
+    public long? Ordernum { get; set; }
 }

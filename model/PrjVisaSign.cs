@@ -15,6 +15,8 @@ public interface IPrjVisaSign : IKeyedEntity
     IDepartment PersonDepartment { get; set; }
 
     long? IsnPrjVisaSign { get; set; }
+
+    long? Weight { get; set; }
 }
 
 internal class PrjVisaSign : KeyedEntity, IPrjVisaSign
@@ -32,4 +34,6 @@ internal class PrjVisaSign : KeyedEntity, IPrjVisaSign
 
     [Key]
     public long? IsnPrjVisaSign { get; set; }
+
+    public long? Weight { get; set; }
 }

@@ -1,5 +1,6 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Briraria.Delo.Platform.Storage.Model;
 
@@ -10,6 +11,8 @@ public interface IProcessTask : IKeyedEntity
     long? IsnObj { get; set; }
 
     long? IsnProcessTask { get; set; }
+
+    IKeyedEntity Owner { get; set; }
 }
 
 internal class ProcessTask : KeyedEntity, IProcessTask
@@ -20,4 +23,7 @@ internal class ProcessTask : KeyedEntity, IProcessTask
 
     [Key]
     public long? IsnProcessTask { get; set; }
+
+    [NotMapped]
+    public IKeyedEntity Owner { get; set; }
 }

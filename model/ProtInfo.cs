@@ -8,6 +8,10 @@ public interface IProtInfo : IKeyedEntity
     long? IsnProtInfo { get; set; }
 
     long? IsnChannel { get; set; }
+
+    string FakeInfo { get; set; }
+
+    string Info { get; set; }
 }
 
 internal class ProtInfo : KeyedEntity, IProtInfo
@@ -16,4 +20,8 @@ internal class ProtInfo : KeyedEntity, IProtInfo
     public long? IsnProtInfo { get; set; }
 
     public long? IsnChannel { get; set; }
+
+    public string FakeInfo { get; set; }
+
+    public string Info { get; set; }
 }

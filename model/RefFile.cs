@@ -31,6 +31,50 @@ public interface IRefFile : IKeyedEntity
     long? UpdWho { get; set; }
 
     IUserCl UserUpd { get; set; }
+
+    IKeyedEntity Owner { get; set; }
+
+    long? IsnObject { get; set; }
+
+    IKeyedEntity MainOwner { get; set; }
+
+    string RefFileTypeName { get; set; }
+
+    string Contents { get; set; }
+
+    long? Ordernum { get; set; }
+
+    string AccessMode { get; set; }
+
+    long? Securlevel { get; set; }
+
+    long? EpguFlag { get; set; }
+
+    string IsHidden { get; set; }
+
+    long? DontdelFlag { get; set; }
+
+    string SendEnabled { get; set; }
+
+    long? IsnRefFileBatch { get; set; }
+
+    long? LockFlag { get; set; }
+
+    string VersionNote { get; set; }
+
+    string ApplyEds { get; set; }
+
+    ICollection<IRefFileAccess> RefFileAccesses { get; set; }
+
+    ILibFilelink LibFilelink { get; set; }
+
+    IRefFileEds RefFileEds { get; set; }
+
+    string Category { get; set; }
+
+    string GrStorage { get; set; }
+
+    string EdsCnt { get; set; }
 }
 
 internal class RefFile : KeyedEntity, IRefFile
@@ -67,4 +111,56 @@ internal class RefFile : KeyedEntity, IRefFile
     public UserCl UserUpd { get; set; }
 
     IUserCl IRefFile.UserUpd { get => UserUpd; set => UserUpd = (UserCl)value; }
+
+    [NotMapped]
+    public IKeyedEntity Owner { get; set; }
+
+    public long? IsnObject { get; set; }
+
+    [NotMapped]
+    public IKeyedEntity MainOwner { get; set; }
+
+    public string RefFileTypeName { get; set; }
+
+    public string Contents { get; set; }
+
+    public long? Ordernum { get; set; }
+
+    public string AccessMode { get; set; }
+
+    public long? Securlevel { get; set; }
+
+    public long? EpguFlag { get; set; }
+
+    public string IsHidden { get; set; }
+
+    public long? DontdelFlag { get; set; }
+
+    public string SendEnabled { get; set; }
+
+    public long? IsnRefFileBatch { get; set; }
+
+    public long? LockFlag { get; set; }
+
+    public string VersionNote { get; set; }
+
+    public string ApplyEds { get; set; }
+
+    public List<RefFileAccess> RefFileAccesses { get; set; } = new();
+
+    ICollection<IRefFileAccess> IRefFile.RefFileAccesses { get => new CollectionAdapter<RefFileAccess, IRefFileAccess>(RefFileAccesses); set => RefFileAccesses = value?.Cast<RefFileAccess>().ToList(); }
+
+    public LibFilelink LibFilelink { get; set; }
+
+    ILibFilelink IRefFile.LibFilelink { get => LibFilelink; set => LibFilelink = (LibFilelink)value; }
+
+    public RefFileEds RefFileEds { get; set; }
+
+    IRefFileEds IRefFile.RefFileEds { get => RefFileEds; set => RefFileEds = (RefFileEds)value; }
+
+    public string Category { get; set; }
+
+    public string GrStorage { get; set; }
+
+    public string EdsCnt { get; set; }
 }

@@ -1,5 +1,6 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Briraria.Delo.Platform.Storage.Model;
 
@@ -16,6 +17,14 @@ public interface IRefLink : IKeyedEntity
     long? KindDoc { get; set; }
 
     long? IsnRefLink { get; set; }
+
+    IKeyedEntity Owner { get; set; }
+
+    string SetTransparentPare { get; set; }
+
+    long? Ordernum { get; set; }
+
+    ILinkCl LinkCl { get; set; }
 }
 
 internal class RefLink : KeyedEntity, IRefLink
@@ -32,4 +41,15 @@ internal class RefLink : KeyedEntity, IRefLink
 
     [Key]
     public long? IsnRefLink { get; set; }
+
+    [NotMapped]
+    public IKeyedEntity Owner { get; set; }
+
+    public string SetTransparentPare { get; set; }
+
+    public long? Ordernum { get; set; }
+
+    public LinkCl LinkCl { get; set; }
+
+    ILinkCl IRefLink.LinkCl { get => LinkCl; set => LinkCl = (LinkCl)value; }
 }

@@ -11,6 +11,8 @@ public interface IRefRubric : IKeyedEntity
     IArRubricValue ArRubricValue { get; set; }
 
     long? IsnRefDoc { get; set; }
+
+    long? Ordernum { get; set; }
 }
 
 internal class RefRubric : KeyedEntity, IRefRubric
@@ -23,4 +25,6 @@ internal class RefRubric : KeyedEntity, IRefRubric
     IArRubricValue IRefRubric.ArRubricValue { get => ArRubricValue; set => ArRubricValue = (ArRubricValue)value; }
 
     public long? IsnRefDoc { get; set; }
+
+    public long? Ordernum { get; set; }
 }

@@ -6,9 +6,22 @@ namespace Briraria.Delo.Platform.Storage.Model;
 public interface IRefSend : IKeyedEntity
 {
     long? IsnRefDoc { get; set; }
+
+    long? IsnRefSend { get; set; }
+
+    long? Ordernum { get; set; }
+
+    long? IsnReestr { get; set; }
 }
 
 internal class RefSend : KeyedEntity, IRefSend
 {
     public long? IsnRefDoc { get; set; }
+
+    [Key]
+    public long? IsnRefSend { get; set; }
+
+    public long? Ordernum { get; set; }
+
+    public long? IsnReestr { get; set; }
 }

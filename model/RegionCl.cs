@@ -8,6 +8,14 @@ public interface IRegionCl : IKeyedEntity
     long? IsnNode { get; set; }
 
     string Due { get; set; }
+
+    string FullPath { get; set; }
+
+    string ClassifName { get; set; }
+
+    long? IsnHighNode { get; set; }
+
+    long? Weight { get; set; }
 }
 
 internal class RegionCl : KeyedEntity, IRegionCl
@@ -16,4 +24,12 @@ internal class RegionCl : KeyedEntity, IRegionCl
     public long? IsnNode { get; set; }
 
     public string Due { get; set; }
+
+    public string FullPath { get; set; }
+
+    public string ClassifName { get; set; }
+
+    public long? IsnHighNode { get; set; }
+
+    public long? Weight { get; set; }
 }

@@ -1,5 +1,6 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Briraria.Delo.Platform.Storage.Model;
 
@@ -8,6 +9,10 @@ public interface IReply : IKeyedEntity
     long? IsnResolution { get; set; }
 
     long? IsnReply { get; set; }
+
+    string OrderExec { get; set; }
+
+    ICollection<IReminder> Reminders { get; set; }
 }
 
 internal class Reply : KeyedEntity, IReply
@@ -16,4 +21,10 @@ internal class Reply : KeyedEntity, IReply
 
     [Key]
     public long? IsnReply { get; set; }
+
+    public string OrderExec { get; set; }
+
+    public List<Reminder> Reminders { get; set; } = new();
+
+    ICollection<IReminder> IReply.Reminders { get => new CollectionAdapter<Reminder, IReminder>(Reminders); set => Reminders = value?.Cast<Reminder>().ToList(); }
 }

@@ -1,5 +1,6 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Briraria.Delo.Platform.Storage.Model;
 
@@ -12,6 +13,30 @@ public interface IResolution : IKeyedEntity
     DateTime? SendDate { get; set; }
 
     long? IsnRefDoc { get; set; }
+
+    ICollection<IReply> Replies { get; set; }
+
+    ICollection<IResolutionCard> ResolutionCards { get; set; }
+
+    ICollection<IResolutionPrjCopy> ResolutionPrjCopies { get; set; }
+
+    ICollection<IProlongation> Prolongations { get; set; }
+
+    ICollection<IDocFolderItem> DocFolderItems { get; set; }
+
+    ICollection<IRefFile> RefFiles { get; set; }
+
+    ICollection<IRepeatRes> RepeatRes { get; set; }
+
+    string ParentResolution { get; set; }
+
+    long? Weight { get; set; }
+
+    string Due { get; set; }
+
+    DateTime? ResolutionDate { get; set; }
+
+    string ItemNumber { get; set; }
 }
 
 internal class Resolution : KeyedEntity, IResolution
@@ -24,4 +49,42 @@ internal class Resolution : KeyedEntity, IResolution
     public DateTime? SendDate { get; set; }
 
     public long? IsnRefDoc { get; set; }
+
+    public List<Reply> Replies { get; set; } = new();
+
+    ICollection<IReply> IResolution.Replies { get => new CollectionAdapter<Reply, IReply>(Replies); set => Replies = value?.Cast<Reply>().ToList(); }
+
+    public List<ResolutionCard> ResolutionCards { get; set; } = new();
+
+    ICollection<IResolutionCard> IResolution.ResolutionCards { get => new CollectionAdapter<ResolutionCard, IResolutionCard>(ResolutionCards); set => ResolutionCards = value?.Cast<ResolutionCard>().ToList(); }
+
+    public List<ResolutionPrjCopy> ResolutionPrjCopies { get; set; } = new();
+
+    ICollection<IResolutionPrjCopy> IResolution.ResolutionPrjCopies { get => new CollectionAdapter<ResolutionPrjCopy, IResolutionPrjCopy>(ResolutionPrjCopies); set => ResolutionPrjCopies = value?.Cast<ResolutionPrjCopy>().ToList(); }
+
+    public List<Prolongation> Prolongations { get; set; } = new();
+
+    ICollection<IProlongation> IResolution.Prolongations { get => new CollectionAdapter<Prolongation, IProlongation>(Prolongations); set => Prolongations = value?.Cast<Prolongation>().ToList(); }
+
+    public List<DocFolderItem> DocFolderItems { get; set; } = new();
+
+    ICollection<IDocFolderItem> IResolution.DocFolderItems { get => new CollectionAdapter<DocFolderItem, IDocFolderItem>(DocFolderItems); set => DocFolderItems = value?.Cast<DocFolderItem>().ToList(); }
+
+    public List<RefFile> RefFiles { get; set; } = new();
+
+    ICollection<IRefFile> IResolution.RefFiles { get => new CollectionAdapter<RefFile, IRefFile>(RefFiles); set => RefFiles = value?.Cast<RefFile>().ToList(); }
+
+    public List<RepeatRes> RepeatRes { get; set; } = new();
+
+    ICollection<IRepeatRes> IResolution.RepeatRes { get => new CollectionAdapter<RepeatRes, IRepeatRes>(RepeatRes); set => RepeatRes = value?.Cast<RepeatRes>().ToList(); }
+
+    public string ParentResolution { get; set; }
+
+    public long? Weight { get; set; }
+
+    public string Due { get; set; }
+
+    public DateTime? ResolutionDate { get; set; }
+
+    public string ItemNumber { get; set; }
 }

@@ -8,6 +8,10 @@ public interface IRubricCl : IKeyedEntity
     long? IsnNode { get; set; }
 
     string Due { get; set; }
+
+    long? IsnHighNode { get; set; }
+
+    long? Weight { get; set; }
 }
 
 internal class RubricCl : KeyedEntity, IRubricCl
@@ -16,4 +20,8 @@ internal class RubricCl : KeyedEntity, IRubricCl
     public long? IsnNode { get; set; }
 
     public string Due { get; set; }
+
+    public long? IsnHighNode { get; set; }
+
+    public long? Weight { get; set; }
 }

@@ -5,8 +5,14 @@ namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface ISecurityCl : IKeyedEntity
 {
+    long? Securlevel { get; set; }
+
+    long? Weight { get; set; }
 }
 
 internal class SecurityCl : KeyedEntity, ISecurityCl
 {
+    public long? Securlevel { get; set; }
+
+    public long? Weight { get; set; }
 }

@@ -5,8 +5,14 @@ namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface ISevAssociation : IKeyedEntity
 {
+    string ObjectId { get; set; }
+
+    string ObjectName { get; set; }
 }
 
 internal class SevAssociation : KeyedEntity, ISevAssociation
 {
+    public string ObjectId { get; set; }
+
+    public string ObjectName { get; set; }
 }

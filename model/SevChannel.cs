@@ -5,8 +5,10 @@ namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface ISevChannel : IKeyedEntity
 {
+    long? IsnLclassif { get; set; }
 }
 
 internal class SevChannel : KeyedEntity, ISevChannel
 {
+    public long? IsnLclassif { get; set; }
 }

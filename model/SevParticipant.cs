@@ -5,8 +5,10 @@ namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface ISevParticipant : IKeyedEntity
 {
+    long? IsnLclassif { get; set; }
 }
 
 internal class SevParticipant : KeyedEntity, ISevParticipant
 {
+    public long? IsnLclassif { get; set; }
 }

@@ -1,12 +1,24 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface ISevReport : IKeyedEntity
 {
+    long? KindDoc { get; set; }
+
+    long? IsnDoc { get; set; }
+
+    IKeyedEntity Owner { get; set; }
 }
 
 internal class SevReport : KeyedEntity, ISevReport
 {
+    public long? KindDoc { get; set; }
+
+    public long? IsnDoc { get; set; }
+
+    [NotMapped]
+    public IKeyedEntity Owner { get; set; }
 }

@@ -5,8 +5,10 @@ namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface ISevRule : IKeyedEntity
 {
+    long? IsnLclassif { get; set; }
 }
 
 internal class SevRule : KeyedEntity, ISevRule
 {
+    public long? IsnLclassif { get; set; }
 }

@@ -5,8 +5,10 @@ namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface ISrchRequest : IKeyedEntity
 {
+    long? IsnRequest { get; set; }
 }
 
 internal class SrchRequest : KeyedEntity, ISrchRequest
 {
+    public long? IsnRequest { get; set; }
 }

@@ -5,8 +5,10 @@ namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface ISrchView : IKeyedEntity
 {
+    long? IsnView { get; set; }
 }
 
 internal class SrchView : KeyedEntity, ISrchView
 {
+    public long? IsnView { get; set; }
 }

@@ -5,8 +5,10 @@ namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface ITempRc : IKeyedEntity
 {
+    string InsWho { get; set; }
 }
 
 internal class TempRc : KeyedEntity, ITempRc
 {
+    public string InsWho { get; set; }
 }

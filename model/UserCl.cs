@@ -20,6 +20,10 @@ public interface IUserCl : IKeyedEntity
     long? Deleted { get; set; }
 
     string SurnamePatron { get; set; }
+
+    string IsSecurAdm { get; set; }
+
+    string DueDep { get; set; }
 }
 
 internal class UserCl : KeyedEntity, IUserCl
@@ -40,4 +44,8 @@ internal class UserCl : KeyedEntity, IUserCl
     public long? Deleted { get; set; }
 
     public string SurnamePatron { get; set; }
+
+    public string IsSecurAdm { get; set; }
+
+    public string DueDep { get; set; }
 }

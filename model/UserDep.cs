@@ -15,6 +15,8 @@ public interface IUserDep : IKeyedEntity
     int? Deep { get; set; }
 
     long? Allowed { get; set; }
+
+    long? Weight { get; set; }
 }
 
 [PrimaryKey(nameof(IsnLclassif), nameof(FuncNum), nameof(Due))]
@@ -29,4 +31,6 @@ internal class UserDep : KeyedEntity, IUserDep
     public int? Deep { get; set; }
 
     public long? Allowed { get; set; }
+
+    public long? Weight { get; set; }
 }

@@ -11,6 +11,8 @@ public interface IUserOrganiz : IKeyedEntity
     long? FuncNum { get; set; }
 
     string Due { get; set; }
+
+    long? Weight { get; set; }
 }
 
 [PrimaryKey(nameof(IsnLclassif), nameof(FuncNum), nameof(Due))]
@@ -21,4 +23,6 @@ internal class UserOrganiz : KeyedEntity, IUserOrganiz
     public long? FuncNum { get; set; }
 
     public string Due { get; set; }
+
+    public long? Weight { get; set; }
 }

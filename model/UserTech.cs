@@ -13,6 +13,8 @@ public interface IUserTech : IKeyedEntity
     string Due { get; set; }
 
     long? Allowed { get; set; }
+
+    string ClassifId { get; set; }
 }
 
 [PrimaryKey(nameof(IsnLclassif), nameof(FuncNum), nameof(Due))]
@@ -25,4 +27,6 @@ internal class UserTech : KeyedEntity, IUserTech
     public string Due { get; set; }
 
     public long? Allowed { get; set; }
+
+    public string ClassifId { get; set; }
 }

@@ -1,6 +1,4 @@
 using System.Linq.Expressions;
-using Briraria.Delo.Platform.Storage.BatchProcessing;
-using Briraria.Delo.Platform.Storage.Extensions.Rights;
 using Briraria.Delo.Platform.Storage.Helpers.Rights;
 using Briraria.Delo.Platform.Storage.Model;
 using Briraria.Delo.Platform.Storage.Services;

@@ -2,7 +2,6 @@ using Briraria.Delo.Platform.Storage.Model;
 using Briraria.Delo.Platform.Storage.Services;
 using Briraria.Platform.Storage;
 using Briraria.Platform.Storage.EntityFrameworkCore.TvpOperations;
-using Briraria.Platform.Storage.EntityFrameworkCore.TvpOperations.Extensions;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using System;

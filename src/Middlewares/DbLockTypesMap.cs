@@ -1,4 +1,3 @@
-using Briraria.Delo.Platform.Storage.Middlewares.Rules;
 using Briraria.Platform.Storage;
 using Microsoft.EntityFrameworkCore.ChangeTracking;
 using System;

@@ -2,7 +2,6 @@ using Briraria.Platform.Middleware;
 using Briraria.Platform.Storage.Middleware;
 using System;
 using System.Threading.Tasks;
-using Briraria.Delo.Platform.Abstractions;
 using Briraria.Delo.Platform.Storage.CustomArguments;
 using Briraria.Delo.Platform.Storage.Services;
 using Briraria.Delo.Platform.Storage.Extensions;

@@ -1,32 +1,20 @@
 using System.Linq;
 using System.Linq.Expressions;
 using System.ComponentModel.DataAnnotations;
-using Briraria.Delo.Extensions;
 
 using Briraria.Delo.Platform.Storage.CustomArguments;
 using Briraria.Delo.Platform.Storage.Extensions;
 using Briraria.Delo.Platform.Storage.Helpers;
-using Briraria.Delo.Platform.Storage.Middleware;
 using Briraria.Delo.Platform.Storage.Model;
 using Briraria.Delo.Platform.Storage.Model.Helpers;
 using Briraria.Delo.Platform.Storage.Model.Properties;
-using Briraria.Delo.Platform.Storage.Model.Security;
 using Briraria.Delo.Platform.Storage.Services.Caching.Model;
 using Briraria.Delo.Platform.Storage.Services.Logic.AspectLogic;
 using Briraria.Delo.Platform.Storage.Services.Prot;
 using Briraria.Delo.Platform.Storage.Services.Security;
-using Briraria.Delo.Platform.Storage.Services.Helpers;
-using Briraria.Delo.Security;
-using Briraria.Delo.Security.CardRights;
-using Briraria.Platform.Security;
-using Briraria.Platform.Storage.Blob;
-using Briraria.Platform.Storage.EntityFrameworkCore.Security.Extensions;
-using Briraria.Platform.Storage.EntityFrameworkCore.Security.Services;
-using Briraria.Platform.Storage.EntityFrameworkCore.Services;
 using Briraria.Platform.Storage.EntityFrameworkCore.TvpOperations;
 using Briraria.Platform.Storage.Exceptions;
 using Briraria.Platform.Storage.Middleware;
-using Briraria.Platform.Storage.Middleware.Settings;
 using Microsoft.EntityFrameworkCore.ChangeTracking;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Storage;
@@ -35,16 +23,10 @@ using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.DependencyInjection;
 
 using Briraria.Delo.Platform.Storage.Services.Logic;
-using Briraria.Delo.Platform.Storage.Common;
 using Briraria.Delo.Platform.Storage.Constants;
-using Briraria.Delo.CryptographyNew;
 using Briraria.Delo.Platform.Storage.Model.Localization;
 using Briraria.Platform.Storage;
-using Briraria.Platform.Storage.Constraints.Converters;
-using Briraria.Delo.Platform.Storage.Services.External;
 using System.Runtime.CompilerServices;
-using Briraria.Delo.Services;
-using Briraria.Platform.Storage.EntityFrameworkCore.Services.BatchUpdater.Model;
 
 namespace Briraria.Delo.Platform.Storage.Services
 {

@@ -5,7 +5,6 @@ using Briraria.Delo.Platform.Storage.Middlewares;
 using Briraria.Delo.Platform.Storage.Model;
 using Briraria.Platform.AppCache.Model;
 using Briraria.Platform.Storage;
-using Briraria.Platform.Storage.Blob;
 using Briraria.Platform.Storage.Middleware;
 using System;
 using System.Collections.Generic;

@@ -4,7 +4,6 @@ using Briraria.Delo.Platform.Storage.Helpers;
 using Briraria.Delo.Platform.Storage.Helpers.Rights;
 using Briraria.Delo.Platform.Storage.Model;
 using Briraria.Delo.Platform.Storage.Model.Helpers;
-using Briraria.Delo.Platform.Storage.Modeling.Types;
 using Briraria.Platform.AppCache;
 using Briraria.Platform.AppCache.Model;
 using Briraria.Platform.Storage;

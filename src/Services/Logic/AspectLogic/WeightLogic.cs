@@ -4,7 +4,6 @@ using Briraria.Delo.Platform.Storage.Model;
 using Briraria.Platform.DbDateTime;
 using Briraria.Platform.Storage;
 using Briraria.Platform.Storage.Middleware;
-using Briraria.Platform.Storage.Services.Extensions;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.ChangeTracking;
 using System.Threading;

@@ -1,3 +1,5 @@
+using System.Diagnostics.CodeAnalysis;
+using Briraria.Platform.Storage;
 using Briraria.Delo.Platform.Storage.Model;
 using Microsoft.EntityFrameworkCore.ChangeTracking;
 

@@ -1,14 +1,11 @@
 using Briraria.Delo.Platform.Storage.Extensions;
 using Briraria.Delo.Platform.Storage.Model;
-using Briraria.Delo.Platform.Storage.Services.Logic.JobLogic;
 using Briraria.Delo.Platform.Storage.Helpers;
 using Briraria.Delo.Platform.Storage.Helpers.Rights;
 using Briraria.Platform.Storage;
-using Briraria.Platform.Storage.Entity.Attributes;
 using Briraria.Platform.Storage.Exceptions;
 using Briraria.Platform.Storage.Extensions;
 using Briraria.Platform.Storage.Middleware;
-using Briraria.Platform.Storage.Threading;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.ChangeTracking;
 using System;
@@ -253,7 +250,7 @@ public class ClassifMutationLogic : BaseMutationLogic
                 (gj, j) => j)
           .Join(DataContext.DosAcls, j => j.IsnDossier, a => a.IsnDossier, (j, a) => a)
           .Join(DataContext.Departments.Where(d => d.IsnCabinet != null), a => a.DueDep, d => d.Due, (a, d) => new { IsnDosAcl = a.IsnDosAcl, IsnCabinet = d.IsnCabinet })
-          .Join(DataContext.Folders.Where(f => f.FolderKind == 10 && f.UserCount > 0), d => d.IsnCabinet, f => (long?)f.IsnCabinet, (d, f) => new
+          .Join(DataContext.Folders.Where(f => (int)f.FolderKind == 10 && f.UserCount > 0), d => d.IsnCabinet, f => (long?)f.IsnCabinet, (d, f) => new
           {
             IsnDosAcl = d.IsnDosAcl,
             IsnFolder = f.IsnFolder

@@ -72,6 +72,6 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
         /// Types here should also be present in ClassifGetParentMap so that both lookups succeed
         /// for the same record.
         /// </summary>
-        public Dictionary<Type, (TechRightBase Right, bool CheckAccCon)> SupportedTypes => _supportedTypes;
+        public Dictionary<Type, (TechRightBase TechRight, bool ConsiderUserGroup)> SupportedTypes => _supportedTypes;
     }
 }

@@ -7,7 +7,6 @@ using Briraria.Delo.Platform.Storage.CustomArguments;
 using Briraria.Delo.Platform.Storage.Extensions;
 using Briraria.Delo.Platform.Storage.Model;
 using Briraria.Platform.Storage;
-using Briraria.Platform.Storage.Blob;
 using Briraria.Platform.Storage.Middleware;
 using Microsoft.EntityFrameworkCore.ChangeTracking;
 

@@ -3,7 +3,6 @@ using System.Linq;
 using Briraria.Delo.Platform.Storage.Model;
 using Briraria.Delo.Platform.Storage.Extensions;
 using Briraria.Delo.Platform.Storage.Helpers;
-using Briraria.Delo.Platform.Storage.Dal;
 using Briraria.Delo.Platform.Storage.Services.Logic.AspectLogic;
 using Briraria.Platform.Storage;
 using LinqKit;

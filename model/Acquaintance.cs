@@ -1,0 +1,23 @@
+using Briraria.Platform.Storage;
+using System.ComponentModel.DataAnnotations;
+
+namespace Briraria.Delo.Platform.Storage.Model;
+
+public interface IAcquaintance : IKeyedEntity
+{
+    long? IsnAcquaintance { get; set; }
+
+    long? IsnDoc { get; set; }
+
+    long? Ordernum { get; set; }
+}
+
+internal class Acquaintance : KeyedEntity, IAcquaintance
+{
+    [Key]
+    public long? IsnAcquaintance { get; set; }
+
+    public long? IsnDoc { get; set; }
+
+    public long? Ordernum { get; set; }
+}

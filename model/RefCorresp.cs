@@ -1,0 +1,27 @@
+using Briraria.Platform.Storage;
+using System.ComponentModel.DataAnnotations;
+
+namespace Briraria.Delo.Platform.Storage.Model;
+
+public interface IRefCorresp : IKeyedEntity
+{
+    long? IsnRefCorresp { get; set; }
+
+    long? CorrespKind { get; set; }
+
+    long? IsnDocInp { get; set; }
+
+    long? Ordernum { get; set; }
+}
+
+internal class RefCorresp : KeyedEntity, IRefCorresp
+{
+    [Key]
+    public long? IsnRefCorresp { get; set; }
+
+    public long? CorrespKind { get; set; }
+
+    public long? IsnDocInp { get; set; }
+
+    public long? Ordernum { get; set; }
+}

@@ -1,0 +1,23 @@
+using Briraria.Platform.Storage;
+using System.ComponentModel.DataAnnotations;
+
+namespace Briraria.Delo.Platform.Storage.Model;
+
+public interface IRefVisa : IKeyedEntity
+{
+    long? IsnRefVisa { get; set; }
+
+    long? IsnDocOut { get; set; }
+
+    long? Ordernum { get; set; }
+}
+
+internal class RefVisa : KeyedEntity, IRefVisa
+{
+    [Key]
+    public long? IsnRefVisa { get; set; }
+
+    public long? IsnDocOut { get; set; }
+
+    public long? Ordernum { get; set; }
+}

@@ -1,0 +1,18 @@
+using Briraria.Platform.Storage;
+using System.ComponentModel.DataAnnotations;
+
+namespace Briraria.Delo.Platform.Storage.Model;
+
+public interface ISevReportEvent : IKeyedEntity
+{
+    long? IsnLclassif { get; set; }
+
+    long? Weight { get; set; }
+}
+
+internal class SevReportEvent : KeyedEntity, ISevReportEvent
+{
+    public long? IsnLclassif { get; set; }
+
+    public long? Weight { get; set; }
+}
