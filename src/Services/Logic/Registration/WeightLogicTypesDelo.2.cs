@@ -260,7 +260,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
             // the selector walks.
             var dossier = await dch.GetEntityFromReferenceAsync<IDosDoc, IDossier>(current, p => p.Dossier, ct);
             return (await dch.GetCollectionAsync(dossier, p => p.DosDocs, ct)).Where(p => p.IsnDosDoc != current.IsnDosDoc);
-          }, compareProtoWithOwner: (obj1, obj2) => ((IDosDoc)obj1).IsnDossier == ((IDosDoc)obj2).IsnDossier)
+          }, groupingExpression: (obj1, obj2) => ((IDosDoc)obj1).IsnDossier == ((IDosDoc)obj2).IsnDossier)
         }
       },
 
@@ -274,7 +274,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
             // own field.
             var dossier = await dch.GetEntityFromReferenceAsync<IDosRubric, IDossier>(current, p => p.Dossier, ct);
             return (await dch.GetCollectionAsync(dossier, p => p.DosRubrics, ct)).Where(p => p.IsnDosRubric != current.IsnDosRubric);
-          }, compareProtoWithOwner: (obj1, obj2) => ((IDosRubric)obj1).IsnDossier == ((IDosRubric)obj2).IsnDossier)
+          }, groupingExpression: (obj1, obj2) => ((IDosRubric)obj1).IsnDossier == ((IDosRubric)obj2).IsnDossier)
         }
       },
 
@@ -286,7 +286,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
             var current = (IReply)entry.Entity;
             var resolution = await dch.GetEntityFromReferenceAsync<IReply, IResolution>(current, p => p.Resolution, ct);
             return (await dch.GetCollectionAsync(resolution, p => p.Replies, ct)).Where(p => p.IsnReply != current.IsnReply);
-          }, compareProtoWithOwner: (obj1, obj2) => ((IReply)obj1).IsnResolution == ((IReply)obj2).IsnResolution)
+          }, groupingExpression: (obj1, obj2) => ((IReply)obj1).IsnResolution == ((IReply)obj2).IsnResolution)
         }
       },
 
@@ -301,7 +301,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
             // pending nodes under the same parent fall into one ordering.
             return (await dch.GetCollectionAsync(parentNode, p => p.ChildNodes, ct)).Where(p => p.IsnNode != current.IsnNode);
 
-          }, compareProtoWithOwner: (obj1, obj2) => ((IArCategory)obj1).IsnHighNode == ((IArCategory)obj2).IsnHighNode)
+          }, groupingExpression: (obj1, obj2) => ((IArCategory)obj1).IsnHighNode == ((IArCategory)obj2).IsnHighNode)
         }
       },
 
@@ -314,7 +314,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
             // The collection is read with the current entity as parent object and IsnField as both
             // keys. Rows that share the current IsnClsObject are then dropped.
             return (await dch.GetCollectionAsync<IArClsField>("IsnField", parentKey: "IsnField", parentObj: current, cacheUse: CacheUse.Normal, ct: ct)).Where(p => p.IsnClsObject != current.IsnClsObject);
-          }, compareProtoWithOwner: (obj1, obj2) => ((IArClsField)obj1).IsnClsObject == ((IArClsField)obj2).IsnClsObject)
+          }, groupingExpression: (obj1, obj2) => ((IArClsField)obj1).IsnClsObject == ((IArClsField)obj2).IsnClsObject)
         }
       },
 
@@ -327,7 +327,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
             var organiz = await dch.GetEntityFromReferenceAsync<IContact, IOrganizCl>(current, p => p.OrganizCl,ct);
             return (await dch.GetCollectionAsync(organiz, p => p.Contacts, ct))
               .Where(p => p.IsnContact != current.IsnContact);
-          }, compareProtoWithOwner: (obj1, obj2) => ((IContact)obj1).IsnOrganiz == ((IContact)obj2).IsnOrganiz, cascade:false)
+          }, groupingExpression: (obj1, obj2) => ((IContact)obj1).IsnOrganiz == ((IContact)obj2).IsnOrganiz, cascade:false)
         }
       },
 
@@ -392,7 +392,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
               return true;
 
             return false;
-          }, compareProtoWithOwner: (obj1, obj2) => ((IAddress)obj1).IsnOwner == ((IAddress)obj2).IsnOwner && ((IAddress)obj1).KindOwner == ((IAddress)obj2).KindOwner)
+          }, groupingExpression: (obj1, obj2) => ((IAddress)obj1).IsnOwner == ((IAddress)obj2).IsnOwner && ((IAddress)obj1).KindOwner == ((IAddress)obj2).KindOwner)
         }
       },
 
@@ -408,7 +408,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
             return (await dch.GetCollectionAsync(parentNode, p => p.ChildNodes, ct))
               .Where(p => p.Due != current.Due);
 
-          }, compareProtoWithOwner: (obj1, obj2) => ((IDocgroupCl)obj1).IsnHighNode == ((IDocgroupCl)obj2).IsnHighNode)
+          }, groupingExpression: (obj1, obj2) => ((IDocgroupCl)obj1).IsnHighNode == ((IDocgroupCl)obj2).IsnHighNode)
         }
       },
 
@@ -422,7 +422,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
             return (await dch.GetCollectionAsync(parentNode, p => p.ChildNodes, ct))
               .Where(p => p.Due != current.Due);
 
-          }, compareProtoWithOwner: (obj1, obj2) => ((IRubricCl)obj1).IsnHighNode == ((IRubricCl)obj2).IsnHighNode)
+          }, groupingExpression: (obj1, obj2) => ((IRubricCl)obj1).IsnHighNode == ((IRubricCl)obj2).IsnHighNode)
         }
       },
 
@@ -436,7 +436,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
             return (await dch.GetCollectionAsync(parentNode, p => p.ChildNodes, ct))
               .Where(p => p.Due != current.Due);
 
-          }, compareProtoWithOwner: (obj1, obj2) => ((IRegionCl)obj1).IsnHighNode == ((IRegionCl)obj2).IsnHighNode)
+          }, groupingExpression: (obj1, obj2) => ((IRegionCl)obj1).IsnHighNode == ((IRegionCl)obj2).IsnHighNode)
         }
       },
 
@@ -450,7 +450,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
             return (await dch.GetCollectionAsync(parentNode, p => p.ChildNodes, ct))
               .Where(p => p.Due != current.Due);
 
-          }, compareProtoWithOwner: (obj1, obj2) => ((ICitstatusCl)obj1).IsnHighNode == ((ICitstatusCl)obj2).IsnHighNode)
+          }, groupingExpression: (obj1, obj2) => ((ICitstatusCl)obj1).IsnHighNode == ((ICitstatusCl)obj2).IsnHighNode)
         }
       },
 
@@ -464,7 +464,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
             return (await dch.GetCollectionAsync(parentNode, p => p.ChildNodes, ct))
               .Where(p => p.Due != current.Due);
 
-          }, compareProtoWithOwner: (obj1, obj2) => ((IOrganizCl)obj1).IsnHighNode == ((IOrganizCl)obj2).IsnHighNode)
+          }, groupingExpression: (obj1, obj2) => ((IOrganizCl)obj1).IsnHighNode == ((IOrganizCl)obj2).IsnHighNode)
         }
       },
 
@@ -478,7 +478,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
             return (await dch.GetCollectionAsync(parentNode, p => p.ChildNodes, ct))
               .Where(p => p.IsnNode != current.IsnNode);
 
-          }, compareProtoWithOwner: (obj1, obj2) => ((ISrchCategory)obj1).IsnHighNode == ((ISrchCategory)obj2).IsnHighNode)
+          }, groupingExpression: (obj1, obj2) => ((ISrchCategory)obj1).IsnHighNode == ((ISrchCategory)obj2).IsnHighNode)
         }
       },
 
@@ -491,7 +491,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
             var srchView = await dch.GetEntityFromReferenceAsync<ISrchViewDesc, ISrchView>(current, p => p.SrchView, ct);
             return (await dch.GetCollectionAsync(srchView, p => p.SrchViewDescs, ct))
               .Where(p => p.IsnViewDesc != current.IsnViewDesc);
-          }, compareProtoWithOwner: (obj1, obj2) => ((ISrchViewDesc)obj1).IsnView == ((ISrchViewDesc)obj2).IsnView)
+          }, groupingExpression: (obj1, obj2) => ((ISrchViewDesc)obj1).IsnView == ((ISrchViewDesc)obj2).IsnView)
         }
       },
 
@@ -504,7 +504,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
             var srchGroup = await dch.GetEntityFromReferenceAsync<ISrchGroupItem, ISrchGroup>(current, p => p.SrchGroup, ct);
             return (await dch.GetCollectionAsync(srchGroup, p => p.SrchGroupItems, ct))
               .Where(p => p.IsnRequest != current.IsnRequest);
-          }, compareProtoWithOwner: (obj1, obj2) => ((ISrchGroupItem)obj1).IsnGroup == ((ISrchGroupItem)obj2).IsnGroup)
+          }, groupingExpression: (obj1, obj2) => ((ISrchGroupItem)obj1).IsnGroup == ((ISrchGroupItem)obj2).IsnGroup)
         }
       },
 
@@ -517,7 +517,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
             var sttextList = await dch.GetEntityFromReferenceAsync<ISttext, ISttextList>(current, p => p.SttextList, ct);
             return (await dch.GetCollectionAsync(sttextList, p => p.Sttexts, ct))
               .Where(p => p.IsnSttext != current.IsnSttext);
-          }, compareProtoWithOwner: (obj1, obj2) => ((ISttext)obj1).IsnSttextList == ((ISttext)obj2).IsnSttextList)
+          }, groupingExpression: (obj1, obj2) => ((ISttext)obj1).IsnSttextList == ((ISttext)obj2).IsnSttextList)
         }
       },
 
@@ -530,7 +530,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
             var userCl = await dch.GetEntityFromReferenceAsync<ISttextList, IUserCl>(current, p => p.UserCl, ct);
             return (await dch.GetCollectionAsync(userCl, p => p.SttextLists, ct))
               .Where(p => p.IsnSttextList != current.IsnSttextList);
-          }, compareProtoWithOwner: (obj1, obj2) => ((ISttextList)obj1).IsnUser == ((ISttextList)obj2).IsnUser)
+          }, groupingExpression: (obj1, obj2) => ((ISttextList)obj1).IsnUser == ((ISttextList)obj2).IsnUser)
         }
       },
 
@@ -542,7 +542,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
             var current = (IPrjExec)entry.Entity;
             var prjRc = await dch.GetEntityFromReferenceAsync<IPrjExec, IPrjRc>(current, p => p.PrjRc, ct);
             return (await dch.GetCollectionAsync(prjRc, p => p.PrjExecs, ct)).Where(p => p.IsnPrjExec != current.IsnPrjExec);
-          }, compareProtoWithOwner: (obj1, obj2) => ((IPrjExec)obj1).IsnPrj == ((IPrjExec)obj2).IsnPrj)
+          }, groupingExpression: (obj1, obj2) => ((IPrjExec)obj1).IsnPrj == ((IPrjExec)obj2).IsnPrj)
         }
       },
 
@@ -554,7 +554,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
             var current = (IPrjRefRubric)entry.Entity;
             var prjRc = await dch.GetEntityFromReferenceAsync<IPrjRefRubric, IPrjRc>(current, p => p.PrjRc, ct);
             return (await dch.GetCollectionAsync(prjRc, p => p.PrjRefRubrics, ct)).Where(p => p.IsnPrjRefRubric != current.IsnPrjRefRubric);
-          }, compareProtoWithOwner: (obj1, obj2) => ((IPrjRefRubric)obj1).IsnRefPrj == ((IPrjRefRubric)obj2).IsnRefPrj)
+          }, groupingExpression: (obj1, obj2) => ((IPrjRefRubric)obj1).IsnRefPrj == ((IPrjRefRubric)obj2).IsnRefPrj)
         }
       },
 
@@ -566,7 +566,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
             var current = (IPrjRefSend)entry.Entity;
             var prjRc = await dch.GetEntityFromReferenceAsync<IPrjRefSend, IPrjRc>(current, p => p.PrjRc, ct);
             return (await dch.GetCollectionAsync(prjRc, p => p.PrjRefSends, ct)).Where(p => p.IsnPrjRefSend != current.IsnPrjRefSend);
-          }, compareProtoWithOwner: (obj1, obj2) => ((IPrjRefSend)obj1).IsnRefDoc == ((IPrjRefSend)obj2).IsnRefDoc)
+          }, groupingExpression: (obj1, obj2) => ((IPrjRefSend)obj1).IsnRefDoc == ((IPrjRefSend)obj2).IsnRefDoc)
         }
       },
 
@@ -578,7 +578,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
             var current = (IPrjVisaSign)entry.Entity;
             var prjRc = await dch.GetEntityFromReferenceAsync<IPrjVisaSign, IPrjRc>(current, p => p.PrjRc, ct);
             return (await dch.GetCollectionAsync(prjRc, p => p.PrjVisaSigns, ct)).Where(p => p.IsnPrjVisaSign != current.IsnPrjVisaSign);
-          }, compareProtoWithOwner: (obj1, obj2) => ((IPrjVisaSign)obj1).IsnPrj == ((IPrjVisaSign)obj2).IsnPrj)
+          }, groupingExpression: (obj1, obj2) => ((IPrjVisaSign)obj1).IsnPrj == ((IPrjVisaSign)obj2).IsnPrj)
         }
       },
 
@@ -590,7 +590,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
             var current = (IRefRubric)entry.Entity;
             var docRc = await dch.GetEntityFromReferenceAsync<IRefRubric, IDocRc>(current, p => p.DocRc, ct);
             return (await dch.GetCollectionAsync(docRc, p => p.RefRubrics, ct)).Where(p => p.IsnRefRubric != current.IsnRefRubric);
-          }, compareProtoWithOwner: (obj1, obj2) => ((IRefRubric)obj1).IsnRefDoc == ((IRefRubric)obj2).IsnRefDoc)
+          }, groupingExpression: (obj1, obj2) => ((IRefRubric)obj1).IsnRefDoc == ((IRefRubric)obj2).IsnRefDoc)
         }
       },
 
@@ -602,7 +602,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
             var current = (IRefSend)entry.Entity;
             var docRc = await dch.GetEntityFromReferenceAsync<IRefSend, IDocRc>(current, p => p.DocRc, ct);
             return (await dch.GetCollectionAsync(docRc, p => p.RefSends, ct)).Where(p => p.IsnRefSend != current.IsnRefSend);
-          }, compareProtoWithOwner: (obj1, obj2) => ((IRefSend)obj1).IsnRefDoc == ((IRefSend)obj2).IsnRefDoc)
+          }, groupingExpression: (obj1, obj2) => ((IRefSend)obj1).IsnRefDoc == ((IRefSend)obj2).IsnRefDoc)
         }
       },
 
@@ -614,7 +614,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
             var current = (IAcquaintance)entry.Entity;
             var docRc = await dch.GetEntityFromReferenceAsync<IAcquaintance, IDocRc>(current, p => p.DocRc, ct);
             return (await dch.GetCollectionAsync(docRc, p => p.Acquaintances, ct)).Where(p => p.IsnAcquaintance != current.IsnAcquaintance);
-          }, compareProtoWithOwner: (obj1, obj2) => ((IAcquaintance)obj1).IsnDoc == ((IAcquaintance)obj2).IsnDoc)
+          }, groupingExpression: (obj1, obj2) => ((IAcquaintance)obj1).IsnDoc == ((IAcquaintance)obj2).IsnDoc)
         }
       },
 
@@ -631,7 +631,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
             return (await dch.GetCollectionAsync<IRefCorresp>("IsnDocInp", "DocRc", "IsnDoc",
               docRc, "RefCorresps", false, ct, CacheUse.Normal, "CorrespKind", current.CorrespKind)).Where(p => p.IsnRefCorresp != current.IsnRefCorresp);
           },
-          compareProtoWithOwner: (obj1, obj2) => ((IRefCorresp) obj1).IsnDocInp == ((IRefCorresp) obj2).IsnDocInp && ((IRefCorresp) obj1).CorrespKind == ((IRefCorresp) obj2).CorrespKind)
+          groupingExpression: (obj1, obj2) => ((IRefCorresp) obj1).IsnDocInp == ((IRefCorresp) obj2).IsnDocInp && ((IRefCorresp) obj1).CorrespKind == ((IRefCorresp) obj2).CorrespKind)
         }
       },
 
@@ -643,7 +643,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
             var current = (IRefVisa)entry.Entity;
             var docRc = await dch.GetEntityFromReferenceAsync<IRefVisa, IDocRc>(current, p => p.DocRc, ct);
             return (await dch.GetCollectionAsync(docRc, p => p.RefVisas, ct)).Where(p => p.IsnRefVisa != current.IsnRefVisa);
-          }, compareProtoWithOwner: (obj1, obj2) => ((IRefVisa)obj1).IsnDocOut == ((IRefVisa)obj2).IsnDocOut)
+          }, groupingExpression: (obj1, obj2) => ((IRefVisa)obj1).IsnDocOut == ((IRefVisa)obj2).IsnDocOut)
         }
       },
 
@@ -655,7 +655,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
             var current = (IRefSoisp)entry.Entity;
             var docRc = await dch.GetEntityFromReferenceAsync<IRefSoisp, IDocRc>(current, p => p.DocRc, ct);
             return (await dch.GetCollectionAsync(docRc, p => p.RefSoisps, ct)).Where(p => p.IsnRefSoisp != current.IsnRefSoisp);
-          }, compareProtoWithOwner: (obj1, obj2) => ((IRefSoisp)obj1).IsnDocOut == ((IRefSoisp)obj2).IsnDocOut)
+          }, groupingExpression: (obj1, obj2) => ((IRefSoisp)obj1).IsnDocOut == ((IRefSoisp)obj2).IsnDocOut)
         }
       },
 
@@ -667,7 +667,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
             var current = (IRefLetter)entry.Entity;
             var docRc = await dch.GetEntityFromReferenceAsync<IRefLetter, IDocRc>(current, p => p.DocRc, ct);
             return (await dch.GetCollectionAsync(docRc, p => p.RefLetters, ct)).Where(p => p.IsnRefLetter != current.IsnRefLetter);
-          }, compareProtoWithOwner: (obj1, obj2) => ((IRefLetter)obj1).IsnDocInp == ((IRefLetter)obj2).IsnDocInp)
+          }, groupingExpression: (obj1, obj2) => ((IRefLetter)obj1).IsnDocInp == ((IRefLetter)obj2).IsnDocInp)
         }
       },
 
@@ -679,7 +679,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
             var current = (IDocSign)entry.Entity;
             var docRc = await dch.GetEntityFromReferenceAsync<IDocSign, IDocRc>(current, p => p.DocRc, ct);
             return (await dch.GetCollectionAsync(docRc, p => p.DocSigns, ct)).Where(p => p.IsnDocSign != current.IsnDocSign);
-          }, compareProtoWithOwner: (obj1, obj2) => ((IDocSign)obj1).IsnDoc == ((IDocSign)obj2).IsnDoc)
+          }, groupingExpression: (obj1, obj2) => ((IDocSign)obj1).IsnDoc == ((IDocSign)obj2).IsnDoc)
         }
       },
 
@@ -691,7 +691,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
             var current = (IDocExe)entry.Entity;
             var docRc = await dch.GetEntityFromReferenceAsync<IDocExe, IDocRc>(current, p => p.DocRc, ct);
             return (await dch.GetCollectionAsync(docRc, p => p.DocExes, ct)).Where(p => p.IsnDocExe != current.IsnDocExe);
-          }, compareProtoWithOwner: (obj1, obj2) => ((IDocExe)obj1).IsnDoc == ((IDocExe)obj2).IsnDoc)
+          }, groupingExpression: (obj1, obj2) => ((IDocExe)obj1).IsnDoc == ((IDocExe)obj2).IsnDoc)
         }
       },
 
@@ -703,7 +703,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
             var current = (IDocWho)entry.Entity;
             var docRc = await dch.GetEntityFromReferenceAsync<IDocWho, IDocRc>(current, p => p.DocRc, ct);
             return (await dch.GetCollectionAsync(docRc, p => p.DocWho, ct)).Where(p => p.IsnDocWho != current.IsnDocWho);
-          }, compareProtoWithOwner: (obj1, obj2) => ((IDocWho)obj1).IsnDoc == ((IDocWho)obj2).IsnDoc)
+          }, groupingExpression: (obj1, obj2) => ((IDocWho)obj1).IsnDoc == ((IDocWho)obj2).IsnDoc)
         }
       },
 
@@ -718,7 +718,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
             // is left out along with it.
             return (await dch.GetCollectionAsync(userCl, p => p.NtfyUserEmails, ct))
               .Where(p => p.Email != current.Email);
-          }, compareProtoWithOwner: (obj1, obj2) => ((INtfyUserEmail)obj1).IsnUser == ((INtfyUserEmail)obj2).IsnUser)
+          }, groupingExpression: (obj1, obj2) => ((INtfyUserEmail)obj1).IsnUser == ((INtfyUserEmail)obj2).IsnUser)
         }
       },
 
@@ -732,7 +732,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
             // RefIsn is the identity within a user list. Entries sharing it with the current item
             // are left out.
             return (await dch.GetCollectionAsync(userList, p => p.ListItems, ct)).Where(p => p.RefIsn != listItem.RefIsn);
-          }, compareProtoWithOwner: (obj1, obj2) => ((IListItems)obj1).IsnList == ((IListItems)obj2).IsnList )
+          }, groupingExpression: (obj1, obj2) => ((IListItems)obj1).IsnList == ((IListItems)obj2).IsnList )
         }
       },
 
@@ -771,7 +771,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
             return (await dch.GetCollectionAsync<IRefLink>("IsnRefDoc", "Owner", parentObjKey,
               ownerObj, "RefLinks", false, ct, CacheUse.Normal, "KindDoc", refLink.KindDoc))
               .Where(p => p.IsnRefLink != refLink.IsnRefLink);
-          }, compareProtoWithOwner: (obj1, obj2) => 
+          }, groupingExpression: (obj1, obj2) => 
             ((IRefLink)obj1).IsnRefDoc == ((IRefLink)obj2).IsnRefDoc 
             && ((IRefLink)obj1).KindDoc == ((IRefLink)obj2).KindDoc)
         }
@@ -843,7 +843,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
             // current batch drops out, not only the current row.
             return (await dch.GetMainRefFileListAsync( ownerObj, parentObjKey, (long)refFile.KindDoc, ct))
               .Where(p => p.IsnRefFileBatch != refFile.IsnRefFileBatch);
-          }, compareProtoWithOwner: (obj1, obj2) => ((IRefFile)obj1).IsnRefDoc == ((IRefFile)obj2).IsnRefDoc
+          }, groupingExpression: (obj1, obj2) => ((IRefFile)obj1).IsnRefDoc == ((IRefFile)obj2).IsnRefDoc
                  && ((IRefFile)obj1).KindDoc == ((IRefFile)obj2).KindDoc,
           condition: (dataContext, entry) =>
           {
@@ -901,7 +901,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
             var reestrNew = await dch.GetEntityFromReferenceAsync<ISendPackage, IReestrNew>(current, p => p.ReestrNew, ct );
             // The filter casts entry.Entity again. That is the same object as current.
             return  (await dch.GetCollectionAsync(reestrNew, p => p.SendPackages, ct)).Where(p => p.IsnPackage != ((ISendPackage)entry.Entity).IsnPackage);
-          }, compareProtoWithOwner:(obj1, obj2) => ((ISendPackage)obj1).IsnReestr == ((ISendPackage)obj2).IsnReestr)
+          }, groupingExpression:(obj1, obj2) => ((ISendPackage)obj1).IsnReestr == ((ISendPackage)obj2).IsnReestr)
         }
       },
 
@@ -913,7 +913,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
             var current = (IPackItems)entry.Entity;
             var sendPackage = await dch.GetEntityFromReferenceAsync<IPackItems, ISendPackage>(current, p => p.SendPackage, ct );
             return  (await dch.GetCollectionAsync(sendPackage, p => p.PackItems, ct)).Where(p => p.IsnPackitem != ((IPackItems)entry.Entity).IsnPackitem);
-          }, compareProtoWithOwner:(obj1, obj2) => ((IPackItems)obj1).IsnPackage == ((IPackItems)obj2).IsnPackage)
+          }, groupingExpression:(obj1, obj2) => ((IPackItems)obj1).IsnPackage == ((IPackItems)obj2).IsnPackage)
         }
       },
 
@@ -926,7 +926,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
             var citizen = await dch.GetEntityFromReferenceAsync<ICitizenEmail, ICitizen>(current, p => p.Citizen, ct );
             return  (await dch.GetCollectionAsync(citizen, p => p.CitizenEmails, ct))
               .Where(ce => ce.IsnCitizenEmail != ((ICitizenEmail)entry.Entity).IsnCitizenEmail);
-          }, compareProtoWithOwner:(obj1, obj2) => ((ICitizenEmail)obj1).IsnCitizen == ((ICitizenEmail)obj2).IsnCitizen)
+          }, groupingExpression:(obj1, obj2) => ((ICitizenEmail)obj1).IsnCitizen == ((ICitizenEmail)obj2).IsnCitizen)
         }
       },
 
@@ -944,7 +944,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
               userCl, "UserOrganizs", false, ct, CacheUse.Normal, "FuncNum", current.FuncNum))
               .Where(p => p.Due != current.Due);
 
-          }, compareProtoWithOwner: (obj1, obj2) => ((IUserOrganiz)obj1).IsnLclassif == ((IUserOrganiz)obj2).IsnLclassif
+          }, groupingExpression: (obj1, obj2) => ((IUserOrganiz)obj1).IsnLclassif == ((IUserOrganiz)obj2).IsnLclassif
                                                 && ((IUserOrganiz)obj1).FuncNum == ((IUserOrganiz)obj2).FuncNum)
         }
       },
@@ -961,7 +961,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
               userCl, "UserDeps", false, ct, CacheUse.Normal, "FuncNum", current.FuncNum))
               .Where(p => p.Due != current.Due);
 
-          }, compareProtoWithOwner: (obj1, obj2) => ((IUserDep)obj1).IsnLclassif == ((IUserDep)obj2).IsnLclassif
+          }, groupingExpression: (obj1, obj2) => ((IUserDep)obj1).IsnLclassif == ((IUserDep)obj2).IsnLclassif
                                                 && ((IUserDep)obj1).FuncNum == ((IUserDep)obj2).FuncNum)
         }
       },
@@ -983,7 +983,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
             }
             return deps;
 
-          }, compareProtoWithOwner: (obj1, obj2) => ((IDepartment)obj1).IsnHighNode == ((IDepartment)obj2).IsnHighNode),
+          }, groupingExpression: (obj1, obj2) => ((IDepartment)obj1).IsnHighNode == ((IDepartment)obj2).IsnHighNode),
         new WeightParamsRecord("OrderNum", async (dch, entry, ct) =>
         {
           var department = (IDepartment)entry.Entity;
@@ -995,7 +995,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
             dch.DataContext.EnsureTracked(dep);
           }
           return deps;
-        }, compareProtoWithOwner: (obj1, obj2) => ((IDepartment)obj1).IsnCabinet == ((IDepartment)obj2).IsnCabinet,
+        }, groupingExpression: (obj1, obj2) => ((IDepartment)obj1).IsnCabinet == ((IDepartment)obj2).IsnCabinet,
             condition: (dataContext, entry) =>
             {
               // The condition returns true when IsnCabinet is null or 0. In that case the
@@ -1012,7 +1012,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
         new List<WeightParamsRecord>()
         {
           new WeightParamsRecord("OrderNum",
-            compareProtoWithOwner: (obj1, obj2) => ((IClassifTagCl) obj1).ClassifId == ((IClassifTagCl) obj2).ClassifId,
+            groupingExpression: (obj1, obj2) => ((IClassifTagCl) obj1).ClassifId == ((IClassifTagCl) obj2).ClassifId,
             selector: async (dch, entry, ct) =>
             {
               var tagCl = (IClassifTagCl) entry.Entity;
