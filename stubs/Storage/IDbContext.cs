@@ -21,3 +21,16 @@ public interface IDbContext : IDisposable, IAsyncDisposable
 
     Task<int> SaveChangesAsync(CancellationToken cancellationToken = default);
 }
+
+public static class DbContextExtensions
+{
+    /// <summary>
+    /// The table of the entity class that implements T, as a query of T.
+    /// </summary>
+    public static IQueryable<T> AsQueryable<T>(this IDbContext context) where T : class
+    {
+        var type = context.Model.GetEntityTypes().Select(p => p.ClrType).Single(typeof(T).IsAssignableFrom);
+        var set = typeof(DbContext).GetMethod(nameof(DbContext.Set), Type.EmptyTypes)!.MakeGenericMethod(type);
+        return (IQueryable<T>)set.Invoke(context, null)!;
+    }
+}
