@@ -66,3 +66,12 @@ public static class PipelineServiceCollectionExtensions
         return services;
     }
 }
+
+public static class MutationPipelineExtensions
+{
+    /// <summary>
+    /// Saves the context's changes through a new run of the mutation pipeline (fresh middlewares).
+    /// </summary>
+    public static Task SaveChangesAsync(this IDbContext db, IServiceProvider serviceProvider, MutationContext context)
+        => ActivatorUtilities.CreateInstance<MutationPipeline>(serviceProvider).ExecuteAsync(context);
+}

@@ -1,0 +1,166 @@
+using System.Linq.Expressions;
+using System.Reflection;
+using Briraria.Delo.Platform.Storage.Helpers;
+using Briraria.Delo.Platform.Storage.Model;
+using Briraria.Delo.Platform.Storage.Services.Caching;
+using Briraria.Platform.DbDateTime;
+using Briraria.Platform.Storage;
+using Briraria.Platform.Storage.Middleware;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace Briraria.Delo.Platform.Storage.Services
+{
+    /// <summary>
+    /// Reading entities for the business logic: by key, by columns, through a reference or a
+    /// collection, or a whole table. What the operation's context tracks wins over the database, and
+    /// rows read once are kept for the rest of the operation (CacheUse.Normal) until ClearCache.
+    /// </summary>
+    public partial class DataContextHelperService
+    {
+        private readonly Dictionary<(Type, string), List<IKeyedEntity>> _localCache = new();
+
+        /// <summary>
+        /// The temporary keys of the entities added by the operation (-10000 and lower) with the
+        /// way to read the key that each gets on save.
+        /// </summary>
+        public Dictionary<IKeyedEntity, (long? Cik, Func<IKeyedEntity, long?> GetKey, string FormulaKey, Func<IKeyedEntity, string> FormulaGetStr)> SequenceMap { get; } = new();
+
+        public IDbDateTime DbDateTime => ServiceProvider.GetRequiredService<IDbDateTime>();
+
+        public DocgroupCachingService DocgroupCachingService => ServiceProvider.GetRequiredService<DocgroupCachingService>();
+
+        public void ClearCache() => _localCache.Clear();
+
+        public UserRightsHelperService UserRightsHelper() => ActivatorUtilities.CreateInstance<UserRightsHelperService>(ServiceProvider, this);
+
+        public async Task<long> GetSeqAsync(string sequenceName, CancellationToken cancellationToken = default)
+            => (await DataContext.Database.SqlQuery<long>($"select nextval({sequenceName}) as \"Value\"").ToListAsync(cancellationToken)).Single();
+
+        public async Task<IEnumerable<T>> GetTableAsync<T>(CancellationToken cancellationToken = default, CacheUse cacheUse = CacheUse.Normal) where T : class, IKeyedEntity
+            => await ReadAsync<T>(string.Empty, null, cacheUse, cancellationToken);
+
+        public async Task<T> GetEntityByPrimaryKeyAsync<T>(object key, CancellationToken cancellationToken = default, CacheUse cacheUse = CacheUse.Normal) where T : class, IKeyedEntity
+        {
+            var model = await GetDbModelAsync(cancellationToken);
+            model.TryGetPrimaryKey(typeof(T), out var keyName);
+            return await GetEntityByKeyAsync<T>(keyName, key, cancellationToken, cacheUse);
+        }
+
+        public Task<T> GetEntityByKeyAsync<T>(string keyName, object key, CancellationToken cancellationToken = default, CacheUse cacheUse = CacheUse.Normal) where T : class, IKeyedEntity
+            => key == null ? Task.FromResult<T>(null) : GetEntityAsync<T>(cancellationToken, cacheUse, (keyName, key));
+
+        public Task<T> GetEntityAsync<T>(CancellationToken cancellationToken, params (string Column, object Value)[] columns) where T : class, IKeyedEntity
+            => GetEntityAsync<T>(cancellationToken, CacheUse.Normal, columns);
+
+        public async Task<T> GetEntityAsync<T>(CancellationToken cancellationToken, CacheUse cacheUse, params (string Column, object Value)[] columns) where T : class, IKeyedEntity
+        {
+            var cacheKey = string.Join(";", columns.Select(p => $"{p.Column}={p.Value}"));
+            return (await ReadAsync(cacheKey, Filter<T>(columns), cacheUse, cancellationToken)).SingleOrDefault();
+        }
+
+        /// <summary>
+        /// The entity that the reference of the given entity points to: the loaded one, else the one
+        /// that its foreign key names.
+        /// </summary>
+        public async Task<T2> GetEntityFromReferenceAsync<T1, T2>(T1 entity, Expression<Func<T1, T2>> reference, CancellationToken cancellationToken = default, CacheUse cacheUse = CacheUse.Normal)
+            where T1 : class, IKeyedEntity where T2 : class, IKeyedEntity
+            => reference.Compile()(entity) ?? await GetEntityFromReferenceAsync<T2>(((MemberExpression)reference.Body).Member.Name, entity, cancellationToken, cacheUse);
+
+        public async Task<T> GetEntityFromReferenceAsync<T>(string referenceName, IKeyedEntity entity, CancellationToken cancellationToken = default, CacheUse cacheUse = CacheUse.Normal) where T : class, IKeyedEntity
+        {
+            var navigation = DataContext.Model.FindEntityType(entity.GetType())?.FindNavigation(referenceName);
+            if (navigation == null)
+                return null;
+            var foreignKey = navigation.ForeignKey;
+            var columns = foreignKey.PrincipalKey.Properties.Zip(foreignKey.Properties, (principal, dependent) => (principal.Name, entity[dependent.Name])).ToArray();
+            return columns.Any(p => p.Item2 == null) ? null : await GetEntityAsync<T>(cancellationToken, cacheUse, columns);
+        }
+
+        /// <summary>
+        /// The children of a parent: the rows whose foreign key holds the parent's key.
+        /// </summary>
+        public async Task<IEnumerable<T>> GetCollectionAsync<T>(string foreignKeyName, string parentObjectName, string parentKeyName, IKeyedEntity parentObj,
+            string collectionName, bool writeSingleObjectToCache, CancellationToken cancellationToken, CacheUse cacheUse,
+            Expression<Func<T, bool>> filter, Func<IEnumerable<T>, IEnumerable<T>> select) where T : class, IKeyedEntity
+        {
+            var key = parentObj[parentKeyName];
+            var filterKey = Filter<T>((foreignKeyName, key));
+            var result = filter == null
+                ? await ReadAsync($"{foreignKeyName}={key}", filterKey, cacheUse, cancellationToken)
+                : await ReadAsync($"{foreignKeyName}={key};{filter}", filterKey, cacheUse, cancellationToken, filter);
+            return select == null ? result : select(result);
+        }
+
+        private async Task<List<T>> ReadAsync<T>(string cacheKey, Expression<Func<T, bool>> filter, CacheUse cacheUse, CancellationToken cancellationToken,
+            Expression<Func<T, bool>> filter2 = null) where T : class, IKeyedEntity
+        {
+            var key = (typeof(T), cacheKey);
+            List<T> rows;
+            if (cacheUse == CacheUse.Normal && _localCache.TryGetValue(key, out var cached))
+                rows = cached.Cast<T>().ToList();
+            else
+            {
+                var query = DataContext.AsQueryable<T>().AsNoTracking();
+                if (filter != null)
+                    query = query.Where(filter);
+                if (filter2 != null)
+                    query = query.Where(filter2);
+                rows = await query.ToListAsync(cancellationToken);
+                if (cacheUse != CacheUse.NoCache)
+                    _localCache[key] = rows.Cast<IKeyedEntity>().ToList();
+            }
+
+            // What the operation tracks replaces the stored row of the same key, and what it adds
+            // is found as well.
+            var tracked = DataContext.ChangeTracker.Entries().Where(p => p.Entity is T && p.State != EntityState.Detached).ToList();
+            if (tracked.Count == 0)
+                return rows;
+            var match1 = filter?.Compile() ?? (_ => true);
+            var match2 = filter2?.Compile() ?? (_ => true);
+            Func<T, bool> match = p => match1(p) && match2(p);
+            var deleted = tracked.Where(p => p.State == EntityState.Deleted).Select(p => (T)p.Entity).ToList();
+            var current = tracked.Where(p => p.State != EntityState.Deleted).Select(p => (T)p.Entity).Where(match).ToList();
+            return rows.Where(r => !current.Concat(deleted).Any(t => SameKey(t, r))).Concat(current).ToList();
+        }
+
+        private static bool SameKey(IKeyedEntity a, IKeyedEntity b)
+            => ReferenceEquals(a, b) || (a.KeyValues.Length > 0 && a.KeyValues.SequenceEqual(b.KeyValues));
+
+        /// <summary>
+        /// p => p.Column1 == value1 &amp;&amp; ..., with each value converted to the column's type.
+        /// </summary>
+        private static Expression<Func<T, bool>> Filter<T>(params (string Column, object Value)[] columns)
+        {
+            var parameter = Expression.Parameter(typeof(T), "p");
+            Expression body = Expression.Constant(true);
+            foreach (var (column, value) in columns)
+            {
+                var property = new[] { typeof(T) }.Concat(typeof(T).GetInterfaces()).Select(p => p.GetProperty(column)).First(p => p != null);
+                var member = Expression.Property(parameter, property);
+                var type = Nullable.GetUnderlyingType(member.Type) ?? member.Type;
+                var converted = value == null || value.GetType() == type ? value
+                    : type.IsEnum ? Enum.ToObject(type, value)
+                    : Convert.ChangeType(value, type);
+                body = Expression.AndAlso(body, Expression.Equal(member, Expression.Constant(converted, member.Type)));
+            }
+            return Expression.Lambda<Func<T, bool>>(body, parameter);
+        }
+
+        /// <summary>
+        /// Saves in a scope of its own: the data that fillData puts into the scope's data context is
+        /// saved through the mutation pipeline with the user and data of the given context.
+        /// </summary>
+        public async Task SaveScopedChangesAsync(IMiddlewareContext context, Func<IServiceProvider, Task> fillData)
+        {
+            using var scope = ServiceProvider.CreateScope();
+            var dataContext = scope.ServiceProvider.GetRequiredService<IDataContext>();
+            await fillData(scope.ServiceProvider);
+            var scopedContext = new MutationContext(context.User, context.UserData, dataContext, context.CancellationToken);
+            await dataContext.SaveChangesAsync(scope.ServiceProvider, scopedContext);
+        }
+
+        public Task SaveScopedChangesAsync(IMiddlewareContext context, Func<IDataContext, Task> fillData)
+            => SaveScopedChangesAsync(context, provider => fillData(provider.GetRequiredService<IDataContext>()));
+    }
+}
