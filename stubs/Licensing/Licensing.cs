@@ -87,6 +87,13 @@ namespace Briraria.Platform.Licensing.Models
 
         public bool IsOptionAvailable { get; init; }
     }
+
+    /// <summary>
+    /// A change refused by the licence.
+    /// </summary>
+    public class LicenseException(string message) : Exception(message)
+    {
+    }
 }
 
 namespace Briraria.Platform.Licensing.Extensions

@@ -8,3 +8,10 @@ public class BusinessLogicException : Exception
 
     public BusinessLogicException(string message, Exception innerException) : base(message, innerException) { }
 }
+
+/// <summary>
+/// A change asked for by no known user.
+/// </summary>
+public class UnauthenticatedException(string message) : BusinessLogicException(message)
+{
+}
