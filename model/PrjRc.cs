@@ -23,6 +23,12 @@ public interface IPrjRc : IKeyedEntity
     long? IsnPrjStage { get; set; }
 
     ICollection<IPrjVisaSign> PrjVisaSigns { get; set; }
+
+    string FreeNum { get; set; }
+
+    DateTime PrjDate { get; set; }
+
+    long? PrjVersion { get; set; }
 }
 
 internal class PrjRc : KeyedEntity, IPrjRc
@@ -49,4 +55,10 @@ internal class PrjRc : KeyedEntity, IPrjRc
     public List<PrjVisaSign> PrjVisaSigns { get; set; } = new();
 
     ICollection<IPrjVisaSign> IPrjRc.PrjVisaSigns { get => new CollectionAdapter<PrjVisaSign, IPrjVisaSign>(PrjVisaSigns); set => PrjVisaSigns = value?.Cast<PrjVisaSign>().ToList(); }
+
+    public string FreeNum { get; set; }
+
+    public DateTime PrjDate { get; set; }
+
+    public long? PrjVersion { get; set; }
 }

@@ -65,6 +65,29 @@ public class DbModel
         return null;
     }
 
+    /// <summary>
+    /// The name of the child's reference to its parent that the parent's collection of that name
+    /// pairs with (the collection's own name when the child has no such reference).
+    /// </summary>
+    public bool TryGetParentObjectNameByCollectionName(Type childType, Type parentType, string collectionName, out string parentObjectName)
+    {
+        var navigation = _byInterface.TryGetValue(parentType, out var parent) ? parent.FindNavigation(collectionName) : null;
+        parentObjectName = navigation == null ? null : navigation.Inverse?.Name ?? navigation.Name;
+        return navigation != null && typeof(IKeyedEntity).IsAssignableFrom(childType);
+    }
+
+    /// <summary>
+    /// The foreign key between child and parent named by the child's reference (or the parent's
+    /// collection): the child's column and the parent's key column that it holds.
+    /// </summary>
+    public bool TryGetForeignKey(Type childType, Type parentType, string parentObjectName, out (string, string) foreignKey)
+    {
+        var fk = _byInterface.TryGetValue(childType, out var child) ? child.FindNavigation(parentObjectName)?.ForeignKey : null;
+        fk ??= _byInterface.TryGetValue(parentType, out var parent) ? parent.FindNavigation(parentObjectName)?.ForeignKey : null;
+        foreignKey = fk == null ? default : (fk.Properties[0].Name, fk.PrincipalKey.Properties[0].Name);
+        return fk != null;
+    }
+
     private IEntityType Entity(Type type)
         => _byInterface.TryGetValue(type, out var entity) ? entity : throw new KeyNotFoundException($"{type.Name} is not in the data model.");
 }
