@@ -327,7 +327,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
             var organiz = await dch.GetEntityFromReferenceAsync<IContact, IOrganizCl>(current, p => p.OrganizCl,ct);
             return (await dch.GetCollectionAsync(organiz, p => p.Contacts, ct))
               .Where(p => p.IsnContact != current.IsnContact);
-          }, groupingExpression: (obj1, obj2) => ((IContact)obj1).IsnOrganiz == ((IContact)obj2).IsnOrganiz, cascade:false)
+          }, groupingExpression: (obj1, obj2) => ((IContact)obj1).IsnOrganiz == ((IContact)obj2).IsnOrganiz)
         }
       },
 
@@ -845,7 +845,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
               .Where(p => p.IsnRefFileBatch != refFile.IsnRefFileBatch);
           }, groupingExpression: (obj1, obj2) => ((IRefFile)obj1).IsnRefDoc == ((IRefFile)obj2).IsnRefDoc
                  && ((IRefFile)obj1).KindDoc == ((IRefFile)obj2).KindDoc,
-          condition: (dataContext, entry) =>
+          excludeCondition: (dataContext, entry) =>
           {
             var contextRefFile = (IRefFile) entry.Entity;
             // The condition returns true for any RefFileType outside 1 to 10. For types in that
@@ -869,7 +869,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
 
             return false;
           },
-          postProcessGroup: (dataContext, group) =>
+          whenGroupsFormed: (dataContext, group) =>
           {
             // Leave only one
             for (int i = group.Count - 1; i >= 0; i--)
@@ -887,8 +887,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
             }
 
             return group;
-          },
-          cascade:true)
+          })
         }
       },
 
@@ -996,7 +995,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
           }
           return deps;
         }, groupingExpression: (obj1, obj2) => ((IDepartment)obj1).IsnCabinet == ((IDepartment)obj2).IsnCabinet,
-            condition: (dataContext, entry) =>
+            excludeCondition: (dataContext, entry) =>
             {
               // The condition returns true when IsnCabinet is null or 0. In that case the
               // department has no cabinet for the OrderNum grouping.
@@ -1013,7 +1012,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
         {
           new WeightParamsRecord("OrderNum",
             groupingExpression: (obj1, obj2) => ((IClassifTagCl) obj1).ClassifId == ((IClassifTagCl) obj2).ClassifId,
-            selector: async (dch, entry, ct) =>
+            extractor: async (dch, entry, ct) =>
             {
               var tagCl = (IClassifTagCl) entry.Entity;
               // Siblings are queried straight by the ClassifId value, with no owner entity loaded.
