@@ -23,130 +23,130 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
         /// Registry of validated record types, keyed by the entity interface type; each type
         /// appears at most once, since a duplicate key makes the static initializer throw and the
         /// class fails to load. The first argument names the key field and the second builds the
-        /// query over that type's records. Entries that leave out needIsReferencedCheck take the
-        /// constructor's default for it.
+        /// query over that type's records. Entries without a node check pass checkIsNode: false, and
+        /// entries without extra flags pass additionalFlagsForCheck: null.
         /// </summary>
         private static readonly System.Collections.Generic.Dictionary<System.Type, ValidationLogicInfo> _supportedTypes = new()
         {
             {
-                typeof(IOrganizCl), new ValidationLogicInfo("IsnNode", db => db.AsQueryable<IOrganizCl>(), new System.Collections.Generic.List<string> { "ClassifName" }, null, new System.Collections.Generic.List<string> { "ClassifName" }, needIsDeletedCheck: true, needTrimmedZeroCheck: true, needIsReferencedCheck: true)
+                typeof(IOrganizCl), new ValidationLogicInfo("IsnNode", db => db.AsQueryable<IOrganizCl>(), new System.Collections.Generic.List<string> { "ClassifName" }, null, new System.Collections.Generic.List<string> { "ClassifName" }, checkDeleted: true, checkProtected: true, checkIsNode: true, additionalFlagsForCheck: null)
             },
             {
-                typeof(ICitstatusCl), new ValidationLogicInfo("IsnNode", db => db.AsQueryable<ICitstatusCl>(), new System.Collections.Generic.List<string> { "ClassifName" }, new System.Collections.Generic.List<string> { "ClassifName" }, needIsDeletedCheck: true, needTrimmedZeroCheck: true, needIsReferencedCheck: true)
+                typeof(ICitstatusCl), new ValidationLogicInfo("IsnNode", db => db.AsQueryable<ICitstatusCl>(), new System.Collections.Generic.List<string> { "ClassifName" }, new System.Collections.Generic.List<string> { "ClassifName" }, checkDeleted: true, checkProtected: true, checkIsNode: true, additionalFlagsForCheck: null)
             },
             {
-                typeof(IDepartment), new ValidationLogicInfo("IsnNode", db => db.AsQueryable<IDepartment>(), new System.Collections.Generic.List<string> { "ClassifName" }, null, needIsDeletedCheck: true, needTrimmedZeroCheck: true, needIsReferencedCheck: true)
+                typeof(IDepartment), new ValidationLogicInfo("IsnNode", db => db.AsQueryable<IDepartment>(), new System.Collections.Generic.List<string> { "ClassifName" }, null, checkDeleted: true, checkProtected: true, checkIsNode: true, additionalFlagsForCheck: null)
             },
             {
-                typeof(IDocgroupCl), new ValidationLogicInfo("IsnNode", db => db.AsQueryable<IDocgroupCl>(), new System.Collections.Generic.List<string> { "ClassifName" }, new System.Collections.Generic.List<string> { "ClassifName" }, needIsDeletedCheck: true, needTrimmedZeroCheck: true, needIsReferencedCheck: true)
+                typeof(IDocgroupCl), new ValidationLogicInfo("IsnNode", db => db.AsQueryable<IDocgroupCl>(), new System.Collections.Generic.List<string> { "ClassifName" }, new System.Collections.Generic.List<string> { "ClassifName" }, checkDeleted: true, checkProtected: true, checkIsNode: true, additionalFlagsForCheck: null)
             },
             {
-                typeof(IRegionCl), new ValidationLogicInfo("IsnNode", db => db.AsQueryable<IRegionCl>(), new System.Collections.Generic.List<string> { "ClassifName" }, null, needIsDeletedCheck: true, needTrimmedZeroCheck: true, needIsReferencedCheck: true)
+                typeof(IRegionCl), new ValidationLogicInfo("IsnNode", db => db.AsQueryable<IRegionCl>(), new System.Collections.Generic.List<string> { "ClassifName" }, null, checkDeleted: true, checkProtected: true, checkIsNode: true, additionalFlagsForCheck: null)
             },
             {
-                typeof(IRubricCl), new ValidationLogicInfo("IsnNode", db => db.AsQueryable<IRubricCl>(), new System.Collections.Generic.List<string> { "ClassifName", "RubricCode" }, new System.Collections.Generic.List<string> { "RubricCode" }, needIsDeletedCheck: true, needTrimmedZeroCheck: true, needIsReferencedCheck: true)
+                typeof(IRubricCl), new ValidationLogicInfo("IsnNode", db => db.AsQueryable<IRubricCl>(), new System.Collections.Generic.List<string> { "ClassifName", "RubricCode" }, new System.Collections.Generic.List<string> { "RubricCode" }, checkDeleted: true, checkProtected: true, checkIsNode: true, additionalFlagsForCheck: null)
             },
             {
-                typeof(IArDescript), new ValidationLogicInfo("IsnArDescript", db => db.AsQueryable<IArDescript>(), new System.Collections.Generic.List<string> { "UiName", "ApiName" }, null, needIsDeletedCheck: false, needTrimmedZeroCheck: false, needIsReferencedCheck: false, new System.Collections.Generic.List<string> { "IsMultiline", "UiReadonly", "NoCopy" })
+                typeof(IArDescript), new ValidationLogicInfo("IsnArDescript", db => db.AsQueryable<IArDescript>(), new System.Collections.Generic.List<string> { "UiName", "ApiName" }, null, checkDeleted: false, checkProtected: false, checkIsNode: false, new System.Collections.Generic.List<string> { "IsMultiline", "UiReadonly", "NoCopy" })
             },
             {
-                typeof(IStatusReplyCl), new ValidationLogicInfo("IsnLclassif", db => db.AsQueryable<IStatusReplyCl>(), new System.Collections.Generic.List<string> { "ClassifName" }, new System.Collections.Generic.List<string> { "ClassifName" }, needIsDeletedCheck: true, needTrimmedZeroCheck: true)
+                typeof(IStatusReplyCl), new ValidationLogicInfo("IsnLclassif", db => db.AsQueryable<IStatusReplyCl>(), new System.Collections.Generic.List<string> { "ClassifName" }, new System.Collections.Generic.List<string> { "ClassifName" }, checkDeleted: true, checkProtected: true, checkIsNode: false, additionalFlagsForCheck: null)
             },
             {
-                typeof(IStatusExecCl), new ValidationLogicInfo("IsnLclassif", db => db.AsQueryable<IStatusExecCl>(), new System.Collections.Generic.List<string> { "ClassifName" }, new System.Collections.Generic.List<string> { "ClassifName" }, needIsDeletedCheck: true, needTrimmedZeroCheck: true)
+                typeof(IStatusExecCl), new ValidationLogicInfo("IsnLclassif", db => db.AsQueryable<IStatusExecCl>(), new System.Collections.Generic.List<string> { "ClassifName" }, new System.Collections.Generic.List<string> { "ClassifName" }, checkDeleted: true, checkProtected: true, checkIsNode: false, additionalFlagsForCheck: null)
             },
             {
-                typeof(ISecurityCl), new ValidationLogicInfo("Securlevel", db => db.AsQueryable<ISecurityCl>(), new System.Collections.Generic.List<string> { "GrifName" }, new System.Collections.Generic.List<string> { "GrifName" }, needIsDeletedCheck: true, needTrimmedZeroCheck: true, needIsReferencedCheck: false, new System.Collections.Generic.List<string> { "EdsFlag", "EncryptFlag", "Confidentional" })
+                typeof(ISecurityCl), new ValidationLogicInfo("Securlevel", db => db.AsQueryable<ISecurityCl>(), new System.Collections.Generic.List<string> { "GrifName" }, new System.Collections.Generic.List<string> { "GrifName" }, checkDeleted: true, checkProtected: true, checkIsNode: false, new System.Collections.Generic.List<string> { "EdsFlag", "EncryptFlag", "Confidentional" })
             },
             {
-                typeof(IPrjStageCl), new ValidationLogicInfo("IsnLclassif", db => db.AsQueryable<IPrjStageCl>(), new System.Collections.Generic.List<string> { "ClassifName" }, new System.Collections.Generic.List<string> { "ClassifName" }, needIsDeletedCheck: false, needTrimmedZeroCheck: false)
+                typeof(IPrjStageCl), new ValidationLogicInfo("IsnLclassif", db => db.AsQueryable<IPrjStageCl>(), new System.Collections.Generic.List<string> { "ClassifName" }, new System.Collections.Generic.List<string> { "ClassifName" }, checkDeleted: false, checkProtected: false, checkIsNode: false, additionalFlagsForCheck: null)
             },
             {
-                typeof(IFileCategoryCl), new ValidationLogicInfo("IsnLclassif", db => db.AsQueryable<IFileCategoryCl>(), new System.Collections.Generic.List<string> { "Name" }, new System.Collections.Generic.List<string> { "Name" }, needIsDeletedCheck: true, needTrimmedZeroCheck: true)
+                typeof(IFileCategoryCl), new ValidationLogicInfo("IsnLclassif", db => db.AsQueryable<IFileCategoryCl>(), new System.Collections.Generic.List<string> { "Name" }, new System.Collections.Generic.List<string> { "Name" }, checkDeleted: true, checkProtected: true, checkIsNode: false, additionalFlagsForCheck: null)
             },
             {
-                typeof(IFormatCl), new ValidationLogicInfo("IsnLclassif", db => db.AsQueryable<IFormatCl>(), new System.Collections.Generic.List<string> { "FormatTname", "FormatGname" }, null, needIsDeletedCheck: true, needTrimmedZeroCheck: true)
+                typeof(IFormatCl), new ValidationLogicInfo("IsnLclassif", db => db.AsQueryable<IFormatCl>(), new System.Collections.Generic.List<string> { "FormatTname", "FormatGname" }, null, checkDeleted: true, checkProtected: true, checkIsNode: false, additionalFlagsForCheck: null)
             },
             {
-                typeof(IDocvidCl), new ValidationLogicInfo("IsnLclassif", db => db.AsQueryable<IDocvidCl>(), new System.Collections.Generic.List<string> { "ClassifName" }, null, needIsDeletedCheck: true, needTrimmedZeroCheck: true)
+                typeof(IDocvidCl), new ValidationLogicInfo("IsnLclassif", db => db.AsQueryable<IDocvidCl>(), new System.Collections.Generic.List<string> { "ClassifName" }, null, checkDeleted: true, checkProtected: true, checkIsNode: false, additionalFlagsForCheck: null)
             },
             {
-                typeof(IEdsCategoryCl), new ValidationLogicInfo("IsnLclassif", db => db.AsQueryable<IEdsCategoryCl>(), new System.Collections.Generic.List<string> { "ClassifName" }, new System.Collections.Generic.List<string> { "ClassifName" }, needIsDeletedCheck: true, needTrimmedZeroCheck: true)
+                typeof(IEdsCategoryCl), new ValidationLogicInfo("IsnLclassif", db => db.AsQueryable<IEdsCategoryCl>(), new System.Collections.Generic.List<string> { "ClassifName" }, new System.Collections.Generic.List<string> { "ClassifName" }, checkDeleted: true, checkProtected: true, checkIsNode: false, additionalFlagsForCheck: null)
             },
             {
-                typeof(IReestrtypeCl), new ValidationLogicInfo("IsnLclassif", db => db.AsQueryable<IReestrtypeCl>(), new System.Collections.Generic.List<string> { "ClassifName" }, new System.Collections.Generic.List<string> { "ClassifName" }, needIsDeletedCheck: true, needTrimmedZeroCheck: true, needIsReferencedCheck: false, new System.Collections.Generic.List<string> { "FlagType", "GroupMail" })
+                typeof(IReestrtypeCl), new ValidationLogicInfo("IsnLclassif", db => db.AsQueryable<IReestrtypeCl>(), new System.Collections.Generic.List<string> { "ClassifName" }, new System.Collections.Generic.List<string> { "ClassifName" }, checkDeleted: true, checkProtected: true, checkIsNode: false, new System.Collections.Generic.List<string> { "FlagType", "GroupMail" })
             },
             {
-                typeof(IAddrCategoryCl), new ValidationLogicInfo("IsnLclassif", db => db.AsQueryable<IAddrCategoryCl>(), new System.Collections.Generic.List<string> { "ClassifName" }, new System.Collections.Generic.List<string> { "ClassifName" }, needIsDeletedCheck: true, needTrimmedZeroCheck: true)
+                typeof(IAddrCategoryCl), new ValidationLogicInfo("IsnLclassif", db => db.AsQueryable<IAddrCategoryCl>(), new System.Collections.Generic.List<string> { "ClassifName" }, new System.Collections.Generic.List<string> { "ClassifName" }, checkDeleted: true, checkProtected: true, checkIsNode: false, additionalFlagsForCheck: null)
             },
             {
-                typeof(IFileTypeCl), new ValidationLogicInfo("IsnLclassif", db => db.AsQueryable<IFileTypeCl>(), new System.Collections.Generic.List<string> { "ClassifName" }, new System.Collections.Generic.List<string> { "ClassifName" }, needIsDeletedCheck: true, needTrimmedZeroCheck: true)
+                typeof(IFileTypeCl), new ValidationLogicInfo("IsnLclassif", db => db.AsQueryable<IFileTypeCl>(), new System.Collections.Generic.List<string> { "ClassifName" }, new System.Collections.Generic.List<string> { "ClassifName" }, checkDeleted: true, checkProtected: true, checkIsNode: false, additionalFlagsForCheck: null)
             },
             {
-                typeof(IAddressVidCl), new ValidationLogicInfo("IsnLclassif", db => db.AsQueryable<IAddressVidCl>(), new System.Collections.Generic.List<string> { "ClassifName" }, new System.Collections.Generic.List<string> { "ClassifName" }, needIsDeletedCheck: true, needTrimmedZeroCheck: true)
+                typeof(IAddressVidCl), new ValidationLogicInfo("IsnLclassif", db => db.AsQueryable<IAddressVidCl>(), new System.Collections.Generic.List<string> { "ClassifName" }, new System.Collections.Generic.List<string> { "ClassifName" }, checkDeleted: true, checkProtected: true, checkIsNode: false, additionalFlagsForCheck: null)
             },
             {
-                typeof(IUserCl), new ValidationLogicInfo("IsnLclassif", db => db.AsQueryable<IUserCl>(), new System.Collections.Generic.List<string> { "ClassifName", "SurnamePatron" }, new System.Collections.Generic.List<string> { "ClassifName" }, needIsDeletedCheck: true, needTrimmedZeroCheck: true)
+                typeof(IUserCl), new ValidationLogicInfo("IsnLclassif", db => db.AsQueryable<IUserCl>(), new System.Collections.Generic.List<string> { "ClassifName", "SurnamePatron" }, new System.Collections.Generic.List<string> { "ClassifName" }, checkDeleted: true, checkProtected: true, checkIsNode: false, additionalFlagsForCheck: null)
             },
             {
-                typeof(ILinkCl), new ValidationLogicInfo("IsnLclassif", db => db.AsQueryable<ILinkCl>(), new System.Collections.Generic.List<string> { "ClassifName" }, new System.Collections.Generic.List<string> { "ClassifName" }, needIsDeletedCheck: true, needTrimmedZeroCheck: true)
+                typeof(ILinkCl), new ValidationLogicInfo("IsnLclassif", db => db.AsQueryable<ILinkCl>(), new System.Collections.Generic.List<string> { "ClassifName" }, new System.Collections.Generic.List<string> { "ClassifName" }, checkDeleted: true, checkProtected: true, checkIsNode: false, additionalFlagsForCheck: null)
             },
             {
-                typeof(IVisaTypeCl), new ValidationLogicInfo("IsnLclassif", db => db.AsQueryable<IVisaTypeCl>(), new System.Collections.Generic.List<string> { "ClassifName" }, new System.Collections.Generic.List<string> { "ClassifName" }, needIsDeletedCheck: true, needTrimmedZeroCheck: true)
+                typeof(IVisaTypeCl), new ValidationLogicInfo("IsnLclassif", db => db.AsQueryable<IVisaTypeCl>(), new System.Collections.Generic.List<string> { "ClassifName" }, new System.Collections.Generic.List<string> { "ClassifName" }, checkDeleted: true, checkProtected: true, checkIsNode: false, additionalFlagsForCheck: null)
             },
             {
-                typeof(IResolutionCategoryCl), new ValidationLogicInfo("IsnLclassif", db => db.AsQueryable<IResolutionCategoryCl>(), new System.Collections.Generic.List<string> { "ClassifName" }, new System.Collections.Generic.List<string> { "ClassifName" }, needIsDeletedCheck: true, needTrimmedZeroCheck: true)
+                typeof(IResolutionCategoryCl), new ValidationLogicInfo("IsnLclassif", db => db.AsQueryable<IResolutionCategoryCl>(), new System.Collections.Generic.List<string> { "ClassifName" }, new System.Collections.Generic.List<string> { "ClassifName" }, checkDeleted: true, checkProtected: true, checkIsNode: false, additionalFlagsForCheck: null)
             },
             {
-                typeof(IResprjPriorityCl), new ValidationLogicInfo("IsnLclassif", db => db.AsQueryable<IResprjPriorityCl>(), new System.Collections.Generic.List<string> { "ClassifName" }, new System.Collections.Generic.List<string> { "ClassifName" }, needIsDeletedCheck: true, needTrimmedZeroCheck: true)
+                typeof(IResprjPriorityCl), new ValidationLogicInfo("IsnLclassif", db => db.AsQueryable<IResprjPriorityCl>(), new System.Collections.Generic.List<string> { "ClassifName" }, new System.Collections.Generic.List<string> { "ClassifName" }, checkDeleted: true, checkProtected: true, checkIsNode: false, additionalFlagsForCheck: null)
             },
             {
-                typeof(IResprjStatusCl), new ValidationLogicInfo("IsnLclassif", db => db.AsQueryable<IResprjStatusCl>(), new System.Collections.Generic.List<string> { "ClassifName" }, new System.Collections.Generic.List<string> { "ClassifName" }, needIsDeletedCheck: true, needTrimmedZeroCheck: true)
+                typeof(IResprjStatusCl), new ValidationLogicInfo("IsnLclassif", db => db.AsQueryable<IResprjStatusCl>(), new System.Collections.Generic.List<string> { "ClassifName" }, new System.Collections.Generic.List<string> { "ClassifName" }, checkDeleted: true, checkProtected: true, checkIsNode: false, additionalFlagsForCheck: null)
             },
             {
-                typeof(INomenklCl), new ValidationLogicInfo("IsnLclassif", db => db.AsQueryable<INomenklCl>(), new System.Collections.Generic.List<string> { "ClassifName" }, null, needIsDeletedCheck: true, needTrimmedZeroCheck: true)
+                typeof(INomenklCl), new ValidationLogicInfo("IsnLclassif", db => db.AsQueryable<INomenklCl>(), new System.Collections.Generic.List<string> { "ClassifName" }, null, checkDeleted: true, checkProtected: true, checkIsNode: false, additionalFlagsForCheck: null)
             },
             {
-                typeof(INotifyCl), new ValidationLogicInfo("IsnLclassif", db => db.AsQueryable<INotifyCl>(), new System.Collections.Generic.List<string> { "ClassifName" }, new System.Collections.Generic.List<string> { "ClassifName" }, needIsDeletedCheck: true, needTrimmedZeroCheck: true)
+                typeof(INotifyCl), new ValidationLogicInfo("IsnLclassif", db => db.AsQueryable<INotifyCl>(), new System.Collections.Generic.List<string> { "ClassifName" }, new System.Collections.Generic.List<string> { "ClassifName" }, checkDeleted: true, checkProtected: true, checkIsNode: false, additionalFlagsForCheck: null)
             },
             {
-                typeof(IDeliveryCl), new ValidationLogicInfo("IsnLclassif", db => db.AsQueryable<IDeliveryCl>(), new System.Collections.Generic.List<string> { "ClassifName" }, new System.Collections.Generic.List<string> { "ClassifName" }, needIsDeletedCheck: true, needTrimmedZeroCheck: true)
+                typeof(IDeliveryCl), new ValidationLogicInfo("IsnLclassif", db => db.AsQueryable<IDeliveryCl>(), new System.Collections.Generic.List<string> { "ClassifName" }, new System.Collections.Generic.List<string> { "ClassifName" }, checkDeleted: true, checkProtected: true, checkIsNode: false, additionalFlagsForCheck: null)
             },
             {
-                typeof(IOrgTypeCl), new ValidationLogicInfo("IsnLclassif", db => db.AsQueryable<IOrgTypeCl>(), new System.Collections.Generic.List<string> { "ClassifName" }, new System.Collections.Generic.List<string> { "ClassifName" }, needIsDeletedCheck: true, needTrimmedZeroCheck: true)
+                typeof(IOrgTypeCl), new ValidationLogicInfo("IsnLclassif", db => db.AsQueryable<IOrgTypeCl>(), new System.Collections.Generic.List<string> { "ClassifName" }, new System.Collections.Generic.List<string> { "ClassifName" }, checkDeleted: true, checkProtected: true, checkIsNode: false, additionalFlagsForCheck: null)
             },
             {
-                typeof(ISignKindCl), new ValidationLogicInfo("IsnLclassif", db => db.AsQueryable<ISignKindCl>(), new System.Collections.Generic.List<string> { "ClassifName" }, new System.Collections.Generic.List<string> { "ClassifName" }, needIsDeletedCheck: true, needTrimmedZeroCheck: true)
+                typeof(ISignKindCl), new ValidationLogicInfo("IsnLclassif", db => db.AsQueryable<ISignKindCl>(), new System.Collections.Generic.List<string> { "ClassifName" }, new System.Collections.Generic.List<string> { "ClassifName" }, checkDeleted: true, checkProtected: true, checkIsNode: false, additionalFlagsForCheck: null)
             },
             {
-                typeof(IProlongationReasonCl), new ValidationLogicInfo("IsnLclassif", db => db.AsQueryable<IProlongationReasonCl>(), new System.Collections.Generic.List<string> { "ClassifName" }, new System.Collections.Generic.List<string> { "ClassifName" }, needIsDeletedCheck: true, needTrimmedZeroCheck: true)
+                typeof(IProlongationReasonCl), new ValidationLogicInfo("IsnLclassif", db => db.AsQueryable<IProlongationReasonCl>(), new System.Collections.Generic.List<string> { "ClassifName" }, new System.Collections.Generic.List<string> { "ClassifName" }, checkDeleted: true, checkProtected: true, checkIsNode: false, additionalFlagsForCheck: null)
             },
             {
-                typeof(IClassifTagCl), new ValidationLogicInfo("IsnClassifTag", db => db.AsQueryable<IClassifTagCl>(), new System.Collections.Generic.List<string> { "Name" }, null, new System.Collections.Generic.List<string> { "Name" }, needIsDeletedCheck: true, needTrimmedZeroCheck: false)
+                typeof(IClassifTagCl), new ValidationLogicInfo("IsnClassifTag", db => db.AsQueryable<IClassifTagCl>(), new System.Collections.Generic.List<string> { "Name" }, null, new System.Collections.Generic.List<string> { "Name" }, checkDeleted: true, checkProtected: false, checkIsNode: false, additionalFlagsForCheck: null)
             },
             {
-                typeof(ICitizen), new ValidationLogicInfo("IsnCitizen", db => db.AsQueryable<ICitizen>(), null, null, needIsDeletedCheck: true, needTrimmedZeroCheck: true)
+                typeof(ICitizen), new ValidationLogicInfo("IsnCitizen", db => db.AsQueryable<ICitizen>(), null, null, checkDeleted: true, checkProtected: true, checkIsNode: false, additionalFlagsForCheck: null)
             },
             {
-                typeof(IContact), new ValidationLogicInfo("IsnContact", db => db.AsQueryable<IContact>(), null, null, needIsDeletedCheck: true, needTrimmedZeroCheck: false)
+                typeof(IContact), new ValidationLogicInfo("IsnContact", db => db.AsQueryable<IContact>(), null, null, checkDeleted: true, checkProtected: false, checkIsNode: false, additionalFlagsForCheck: null)
             },
             {
-                typeof(IAddress), new ValidationLogicInfo("IsnAddress", db => db.AsQueryable<IAddress>(), null, null, needIsDeletedCheck: true, needTrimmedZeroCheck: false)
+                typeof(IAddress), new ValidationLogicInfo("IsnAddress", db => db.AsQueryable<IAddress>(), null, null, checkDeleted: true, checkProtected: false, checkIsNode: false, additionalFlagsForCheck: null)
             },
             {
-                typeof(IBankRecvisit), new ValidationLogicInfo("IsnBankRecv", db => db.AsQueryable<IBankRecvisit>(), null, null, needIsDeletedCheck: false, needTrimmedZeroCheck: false)
+                typeof(IBankRecvisit), new ValidationLogicInfo("IsnBankRecv", db => db.AsQueryable<IBankRecvisit>(), null, null, checkDeleted: false, checkProtected: false, checkIsNode: false, additionalFlagsForCheck: null)
             },
             {
-                typeof(IDocTemplates), new ValidationLogicInfo("IsnTemplate", db => db.AsQueryable<IDocTemplates>(), new System.Collections.Generic.List<string> { "NameTemplate" }, null, needIsDeletedCheck: true, needTrimmedZeroCheck: true)
+                typeof(IDocTemplates), new ValidationLogicInfo("IsnTemplate", db => db.AsQueryable<IDocTemplates>(), new System.Collections.Generic.List<string> { "NameTemplate" }, null, checkDeleted: true, checkProtected: true, checkIsNode: false, additionalFlagsForCheck: null)
             },
             {
-                typeof(IMedoNodeCl), new ValidationLogicInfo("IsnLclassif", db => db.AsQueryable<IMedoNodeCl>(), null, new System.Collections.Generic.List<string> { "Directory" }, needIsDeletedCheck: true, needTrimmedZeroCheck: true)
+                typeof(IMedoNodeCl), new ValidationLogicInfo("IsnLclassif", db => db.AsQueryable<IMedoNodeCl>(), null, new System.Collections.Generic.List<string> { "Directory" }, checkDeleted: true, checkProtected: true, checkIsNode: false, additionalFlagsForCheck: null)
             },
             {
-                typeof(INtfyPeriodicity), new ValidationLogicInfo("IsnPeriodicity", db => db.AsQueryable<INtfyPeriodicity>(), new System.Collections.Generic.List<string> { "Name" }, new System.Collections.Generic.List<string> { "Name" }, needIsDeletedCheck: true, needTrimmedZeroCheck: false)
+                typeof(INtfyPeriodicity), new ValidationLogicInfo("IsnPeriodicity", db => db.AsQueryable<INtfyPeriodicity>(), new System.Collections.Generic.List<string> { "Name" }, new System.Collections.Generic.List<string> { "Name" }, checkDeleted: true, checkProtected: false, checkIsNode: false, additionalFlagsForCheck: null)
             },
             {
-                typeof(IDosStatusCl), new ValidationLogicInfo("IsnLclassif", db => db.AsQueryable<IDosStatusCl>(), new System.Collections.Generic.List<string> { "ClassifName" }, new System.Collections.Generic.List<string> { "ClassifName" }, needIsDeletedCheck: true, needTrimmedZeroCheck: true, needIsReferencedCheck: false, new System.Collections.Generic.List<string> { "ClearCabinet" })
+                typeof(IDosStatusCl), new ValidationLogicInfo("IsnLclassif", db => db.AsQueryable<IDosStatusCl>(), new System.Collections.Generic.List<string> { "ClassifName" }, new System.Collections.Generic.List<string> { "ClassifName" }, checkDeleted: true, checkProtected: true, checkIsNode: false, new System.Collections.Generic.List<string> { "ClearCabinet" })
             }
         };
         /// <summary>
@@ -159,7 +159,8 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
         {
             {
                 typeof(IDepartment), new ValidationLogicAdditionalInfo(
-                    (e, c, db, dch, ct) => MutationLogic.DepartmentMutationLogic.CheckAsync(e, c, db, dch, ct))
+                    (e, c, db, dch, ct) => MutationLogic.DepartmentMutationLogic.CheckAsync(e, c, db, dch, ct),
+                    null)
             },
             {
                 typeof(IContact), new ValidationLogicAdditionalInfo(
@@ -168,7 +169,8 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
             },
             {
                 typeof(IArDescript), new ValidationLogicAdditionalInfo(
-                    (e, c, db, dch, ct) => ClassifMutationLogic.CheckArDescriptAsync(e, db, dch, ct))
+                    (e, c, db, dch, ct) => ClassifMutationLogic.CheckArDescriptAsync(e, db, dch, ct),
+                    null)
             }
         };
         /// <summary>
