@@ -220,7 +220,7 @@ public class AspectLogicTypesMap
     public Dictionary<Type, Func<DataContextHelperService, IKeyedEntity, CancellationToken, Task<IKeyedEntity?>>>
         ClassifGetParentMap { get; } = new();
 
-    public Dictionary<Type, (TechRightBase RightBase, bool UseSelfKeyAsRightKey)> ClassifDueSupportedTypes { get; } =
+    public Dictionary<Type, (TechRightBase TechRight, bool ConsiderUserGroup)> ClassifDueSupportedTypes { get; } =
         new();
 
     /// <summary>

@@ -92,7 +92,7 @@ public class ClassifCheckDueLogic : MutationLogicAspectBase
             var name = ((object)entity).GetType().Name;
 
             // Проверяем право доступа на карточку ТОЛЬКО для сущностей, поддерживающих аспект валидации по обязательным полям.
-            if (classifDueSupported.AspectLogicClassifDueSupported)
+            if (classifDueSupported.ConsiderUserGroup)
             {
                 // Rights are checked against the entry's own Due by default; when a parent getter
                 // is registered and returns a parent, the parent's Due is used instead.

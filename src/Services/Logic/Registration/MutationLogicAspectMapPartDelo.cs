@@ -1,4 +1,5 @@
 using Briraria.Delo.Platform.Storage.Services.Logic.AspectLogic;
+using Briraria.Delo.Platform.Storage.Services.Logic.AspectLogic.Validation;
 
 namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
 {
