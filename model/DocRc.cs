@@ -52,7 +52,7 @@ public interface IDocRc : IKeyedEntity
 
     string FreeNum { get; set; }
 
-    DateTime? DocDate { get; set; }
+    DateTime DocDate { get; set; }
 }
 
 [Table("doc_rc_")]
@@ -141,5 +141,5 @@ internal class DocRc : KeyedEntity, IDocRc
 
     public string FreeNum { get; set; }
 
-    public DateTime? DocDate { get; set; }
+    public DateTime DocDate { get; set; }
 }

@@ -23,6 +23,12 @@ public interface IPrjRc : IKeyedEntity
     long? IsnPrjStage { get; set; }
 
     ICollection<IPrjVisaSign> PrjVisaSigns { get; set; }
+
+    ICollection<IPrjExec> PrjExecs { get; set; }
+
+    ICollection<IPrjRefRubric> PrjRefRubrics { get; set; }
+
+    ICollection<IPrjRefSend> PrjRefSends { get; set; }
 }
 
 internal class PrjRc : KeyedEntity, IPrjRc
@@ -49,4 +55,19 @@ internal class PrjRc : KeyedEntity, IPrjRc
     public List<PrjVisaSign> PrjVisaSigns { get; set; } = new();
 
     ICollection<IPrjVisaSign> IPrjRc.PrjVisaSigns { get => new CollectionAdapter<PrjVisaSign, IPrjVisaSign>(PrjVisaSigns); set => PrjVisaSigns = value?.Cast<PrjVisaSign>().ToList(); }
+
+    [InverseProperty("PrjRc")]
+    public List<PrjExec> PrjExecs { get; set; } = new();
+
+    ICollection<IPrjExec> IPrjRc.PrjExecs { get => new CollectionAdapter<PrjExec, IPrjExec>(PrjExecs); set => PrjExecs = value?.Cast<PrjExec>().ToList(); }
+
+    [InverseProperty("PrjRc")]
+    public List<PrjRefRubric> PrjRefRubrics { get; set; } = new();
+
+    ICollection<IPrjRefRubric> IPrjRc.PrjRefRubrics { get => new CollectionAdapter<PrjRefRubric, IPrjRefRubric>(PrjRefRubrics); set => PrjRefRubrics = value?.Cast<PrjRefRubric>().ToList(); }
+
+    [InverseProperty("PrjRc")]
+    public List<PrjRefSend> PrjRefSends { get; set; } = new();
+
+    ICollection<IPrjRefSend> IPrjRc.PrjRefSends { get => new CollectionAdapter<PrjRefSend, IPrjRefSend>(PrjRefSends); set => PrjRefSends = value?.Cast<PrjRefSend>().ToList(); }
 }

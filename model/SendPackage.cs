@@ -13,6 +13,8 @@ public interface ISendPackage : IKeyedEntity
     long? IsnReestr { get; set; }
 
     IPackItems PackItems { get; set; }
+
+    IReestrNew ReestrNew { get; set; }
 }
 
 internal class SendPackage : KeyedEntity, ISendPackage
@@ -26,4 +28,9 @@ internal class SendPackage : KeyedEntity, ISendPackage
     public PackItems PackItems { get; set; }
 
     IPackItems ISendPackage.PackItems { get => PackItems; set => PackItems = (PackItems)value; }
+
+    [ForeignKey(nameof(IsnReestr))]
+    public ReestrNew ReestrNew { get; set; }
+
+    IReestrNew ISendPackage.ReestrNew { get => ReestrNew; set => ReestrNew = (ReestrNew)value; }
 }
