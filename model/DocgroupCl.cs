@@ -17,6 +17,8 @@ public interface IDocgroupCl : IKeyedEntity
     long? Weight { get; set; }
 
     string ClassifName { get; set; }
+
+    ICollection<IDocgroupCl> ChildNodes { get; set; }
 }
 
 internal class DocgroupCl : KeyedEntity, IDocgroupCl
@@ -36,4 +38,9 @@ internal class DocgroupCl : KeyedEntity, IDocgroupCl
     public long? Weight { get; set; }
 
     public string ClassifName { get; set; }
+
+    [InverseProperty("ParentNode")]
+    public List<DocgroupCl> ChildNodes { get; set; } = new();
+
+    ICollection<IDocgroupCl> IDocgroupCl.ChildNodes { get => new CollectionAdapter<DocgroupCl, IDocgroupCl>(ChildNodes); set => ChildNodes = value?.Cast<DocgroupCl>().ToList(); }
 }

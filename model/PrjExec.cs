@@ -1,5 +1,6 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Briraria.Delo.Platform.Storage.Model;
 
@@ -26,6 +27,8 @@ public interface IPrjExec : IKeyedEntity
     long? CanWorkWithFiles { get; set; }
 
     long? CanWorkWithPrj { get; set; }
+
+    IPrjRc PrjRc { get; set; }
 }
 
 internal class PrjExec : KeyedEntity, IPrjExec
@@ -52,4 +55,9 @@ internal class PrjExec : KeyedEntity, IPrjExec
     public long? CanWorkWithFiles { get; set; }
 
     public long? CanWorkWithPrj { get; set; }
+
+    [ForeignKey(nameof(IsnPrj))]
+    public PrjRc PrjRc { get; set; }
+
+    IPrjRc IPrjExec.PrjRc { get => PrjRc; set => PrjRc = (PrjRc)value; }
 }

@@ -19,6 +19,8 @@ public interface IRegionCl : IKeyedEntity
     long? Weight { get; set; }
 
     IRegionCl ParentNode { get; set; }
+
+    ICollection<IRegionCl> ChildNodes { get; set; }
 }
 
 internal class RegionCl : KeyedEntity, IRegionCl
@@ -40,4 +42,9 @@ internal class RegionCl : KeyedEntity, IRegionCl
     public RegionCl ParentNode { get; set; }
 
     IRegionCl IRegionCl.ParentNode { get => ParentNode; set => ParentNode = (RegionCl)value; }
+
+    [InverseProperty("ParentNode")]
+    public List<RegionCl> ChildNodes { get; set; } = new();
+
+    ICollection<IRegionCl> IRegionCl.ChildNodes { get => new CollectionAdapter<RegionCl, IRegionCl>(ChildNodes); set => ChildNodes = value?.Cast<RegionCl>().ToList(); }
 }
