@@ -8,6 +8,8 @@ public interface IBrirariaObject : IKeyedEntity
     long? IsnBrirariaObjects { get; set; }
 
     string ObjectName { get; set; }
+
+    string Comments { get; set; }
 }
 
 internal class BrirariaObject : KeyedEntity, IBrirariaObject
@@ -16,4 +18,6 @@ internal class BrirariaObject : KeyedEntity, IBrirariaObject
     public long? IsnBrirariaObjects { get; set; }
 
     public string ObjectName { get; set; }
+
+    public string Comments { get; set; }
 }

@@ -147,6 +147,8 @@ public partial class DataContext
 
     IEvntQueueItem IDataContext.CreateEvntQueueItem() => new EvntQueueItem();
 
+    IExtProt IDataContext.CreateExtProt() => new ExtProt();
+
     IPrjFolderItem IDataContext.CreatePrjFolderItem() => new PrjFolderItem();
 
     IPrjReturn IDataContext.CreatePrjReturn() => new PrjReturn();

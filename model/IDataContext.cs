@@ -151,6 +151,8 @@ public interface IDataContext : IDbContext
 
     IEvntQueueItem CreateEvntQueueItem();
 
+    IExtProt CreateExtProt();
+
     IPrjFolderItem CreatePrjFolderItem();
 
     IPrjReturn CreatePrjReturn();

@@ -24,6 +24,8 @@ public interface IUserCl : IKeyedEntity
     string IsSecurAdm { get; set; }
 
     string DueDep { get; set; }
+
+    string ClassifName { get; set; }
 }
 
 internal class UserCl : KeyedEntity, IUserCl
@@ -48,4 +50,6 @@ internal class UserCl : KeyedEntity, IUserCl
     public string IsSecurAdm { get; set; }
 
     public string DueDep { get; set; }
+
+    public string ClassifName { get; set; }
 }

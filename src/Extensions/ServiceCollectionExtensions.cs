@@ -1,3 +1,4 @@
+using Briraria.Delo.Abstractions.ExtProt;
 using Briraria.Delo.Platform.Storage.Helpers;
 using Briraria.Delo.Platform.Storage.Helpers.Rights;
 using Briraria.Delo.Platform.Storage.License;
@@ -5,6 +6,7 @@ using Briraria.Delo.Platform.Storage.Middlewares;
 using Briraria.Delo.Platform.Storage.Model;
 using Briraria.Delo.Platform.Storage.Services;
 using Briraria.Delo.Platform.Storage.Services.Caching;
+using Briraria.Delo.Platform.Storage.Services.Caching.Daemons;
 using Briraria.Delo.Platform.Storage.Services.Logic.AspectLogic;
 using Briraria.Delo.Platform.Storage.Services.Logic.Registration;
 using Briraria.Delo.Platform.Storage.Services.Overrides;
@@ -17,10 +19,12 @@ using Briraria.Platform.Licensing.Services;
 using Briraria.Platform.Metadata;
 using Briraria.Platform.Storage;
 using Briraria.Platform.Storage.Middleware;
+using CacheExtProt.Model;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.DependencyInjection.Extensions;
 
 namespace Briraria.Delo.Platform.Storage.Extensions
 {
@@ -91,6 +95,21 @@ namespace Briraria.Delo.Platform.Storage.Extensions
             services.AddSingleton<ISystemNameService, DeloSystemNameService>();
             services.AddSingleton<ICultureSelectionService, CultureSelectionService>();
             services.AddScoped<IMiddlewareContextFactory, MiddlewareContextFactoryDelo>();
+
+            // extended protocol
+            // The settings service reads the host's configuration; a host without one gets this.
+            services.TryAddSingleton(configuration);
+            services.Configure<ApplicationInfo>(configuration.GetSection(ApplicationInfo.ApplicationInfoName));
+            services.AddHttpContextAccessor();
+            services.AddSingleton<Briraria.Delo.Abstractions.Cfg.IAppSettings, Briraria.Delo.Abstractions.Cfg.AppSettingsFromService>();
+            services.AddScoped<IDataContextExtProt, DataContextExtProt>();
+            services.AddSingleton<IExtProtOverride, ExtProtOverrideDelo>();
+            services.AddScoped<IExtProtWrite, ExtProtWriteDelo>();
+            services.AddScoped<ExtProtHelperService>();
+            services.AddSingleton<ExtProtSemReloadOptions>();
+            services.AddHostedService<ExtProtSemReloadDaemon>();
+            // Outside the authorization, so that a refused read is protocolled as failed.
+            services.AddQueryMiddleware(typeof(ExtProtQueryWare<>));
 
             services.AddSingleton<IVisitStoreCache, VisitStoreCache>();
             services.AddScoped<RefLinkVisitedNodesHelperService>();

@@ -1,5 +1,4 @@
 using Briraria.Delo.Abstractions.ExtProt;
-using Briraria.Delo.Platform.Abstractions;
 using Briraria.Delo.Platform.Storage.Constants;
 using Briraria.Delo.Platform.Storage.Extensions;
 using Briraria.Delo.Platform.Storage.Services.Caching;

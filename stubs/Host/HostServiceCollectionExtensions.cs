@@ -1,8 +1,9 @@
 // Stand-in for the host platform's own registrations (Briraria.Platform): what the host gives every
-// module: the pipelines, the shared cache, the model and table caches, the licence checker, the database clock and the shared
+// module: the pipelines, the shared cache, the model and table caches, the licence checker, the database clock, the settings and the shared
 // connection holder, logging and the daemons' dependencies.
 using System.Data.Common;
 using Briraria.Platform.AppCache;
+using Briraria.Platform.AppSettings;
 using Briraria.Platform.DbDateTime;
 using Briraria.Platform.Host.Module.Daemons;
 using Briraria.Platform.Licensing.Abstractions;
@@ -25,6 +26,7 @@ public static class HostServiceCollectionExtensions
         services.AddSingleton(typeof(IMemoryCacheService<>), typeof(MemoryCacheService<>));
         services.AddSingleton<ILicenseComplianceChecker, LicenseComplianceChecker>();
         services.AddScoped<IDbDateTime, DbDateTime.DbDateTime>();
+        services.AddSingleton<IAppSettingsService, AppSettingsService>();
         services.AddScoped<Reference<DbConnection>>();
         services.AddLogging();
         services.AddSingleton(typeof(TimeLogger<>));

@@ -1,6 +1,5 @@
 using CacheExtProt.Model;
 
-using Briraria.Delo.Abstractions.About;
 using Briraria.Delo.Abstractions.Cfg;
 using Briraria.Delo.Abstractions.ExtProt;
 using Briraria.Delo.Platform.Storage.Extensions;
@@ -11,7 +10,6 @@ using Briraria.Delo.Platform.Storage.Services.Caching.Daemons;
 using Briraria.Delo.Platform.Storage.Services.Caching.Model;
 using Briraria.Delo.Settings.ExtendedProtocol;
 using Briraria.Platform.AppCache;
-using Briraria.Platform.Converter;
 using Briraria.Platform.DbDateTime;
 using Briraria.Platform.Storage;
 

@@ -23,7 +23,7 @@ public class ExtProtSemReloadDaemon : Daemon
 
     public ExtProtSemReloadDaemon(
         DaemonDependencies deps,
-        MemoryCacheInvalidatorOptions options,
+        ExtProtSemReloadOptions options,
         IAppSettingsService appSettingsService) : base(deps, options)
     {
         _appSettingsService = appSettingsService;

@@ -1,0 +1,11 @@
+using Briraria.Platform.AppSettings;
+
+namespace Briraria.Delo.Abstractions.Cfg;
+
+/// <summary>
+/// The settings as the host's settings service gives them.
+/// </summary>
+internal class AppSettingsFromService(IAppSettingsService appSettingsService) : IAppSettings
+{
+    public T Get<T>(string name) => appSettingsService.GetAsync<T>(name).GetAwaiter().GetResult();
+}
