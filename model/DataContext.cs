@@ -1,6 +1,9 @@
 using System.Text.RegularExpressions;
 using Briraria.Platform.Storage;
+using Briraria.Platform.Storage.Blob;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.ChangeTracking;
+using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
 using Microsoft.EntityFrameworkCore.Metadata;
 using Microsoft.EntityFrameworkCore.Metadata.Conventions;
 
@@ -26,7 +29,16 @@ public partial class DataContext : DbContext, IDataContext, IDataContextCaching
     /// Text columns may be empty unless a key or the schema says otherwise.
     /// </summary>
     protected override void ConfigureConventions(ModelConfigurationBuilder configurationBuilder)
-        => configurationBuilder.Conventions.Remove<NonNullableReferencePropertyConvention>();
+    {
+        configurationBuilder.Conventions.Remove<NonNullableReferencePropertyConvention>();
+        // Contents are stored as bytes; a handle counts as changed when it gets other contents.
+        configurationBuilder.Properties<Handle>().HaveConversion<HandleConverter, HandleComparer>();
+    }
+
+    private class HandleConverter() : ValueConverter<Handle, byte[]>(p => p.Data, p => new Handle(p));
+
+    private class HandleComparer() : ValueComparer<Handle>((a, b) => a == b || (a != null && b != null && a.Data == b.Data),
+        p => p == null || p.Data == null ? 0 : p.Data.GetHashCode(), p => p == null ? null : new Handle(p.Data));
 
     protected override void OnModelCreating(ModelBuilder modelBuilder)
     {

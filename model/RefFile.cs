@@ -1,4 +1,5 @@
 using Briraria.Platform.Storage;
+using Briraria.Platform.Storage.Blob;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
@@ -40,7 +41,7 @@ public interface IRefFile : IKeyedEntity
 
     string RefFileTypeName { get; set; }
 
-    string Contents { get; set; }
+    Handle Contents { get; set; }
 
     long? Ordernum { get; set; }
 
@@ -122,7 +123,7 @@ internal class RefFile : KeyedEntity, IRefFile
 
     public string RefFileTypeName { get; set; }
 
-    public string Contents { get; set; }
+    public Handle Contents { get; set; }
 
     public long? Ordernum { get; set; }
 

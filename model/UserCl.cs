@@ -33,6 +33,8 @@ public interface IUserCl : IKeyedEntity
     ICollection<IUserOrganiz> UserOrganizs { get; set; }
 
     ICollection<IUserDep> UserDeps { get; set; }
+
+    string ClassifName { get; set; }
 }
 
 internal class UserCl : KeyedEntity, IUserCl
@@ -77,4 +79,6 @@ internal class UserCl : KeyedEntity, IUserCl
     public List<UserDep> UserDeps { get; set; } = new();
 
     ICollection<IUserDep> IUserCl.UserDeps { get => new CollectionAdapter<UserDep, IUserDep>(UserDeps); set => UserDeps = value?.Cast<UserDep>().ToList(); }
+
+    public string ClassifName { get; set; }
 }

@@ -10,4 +10,9 @@ public static class EnumerableExtensions
     /// </summary>
     public static bool NullableAny<T>(this IEnumerable<T> source, Func<T, bool> predicate = null)
         => source != null && (predicate == null ? source.Any() : source.Any(predicate));
+
+    /// <summary>
+    /// Removes the item from the collection behind the sequence (an entity's collection).
+    /// </summary>
+    public static bool Remove<T>(this IEnumerable<T> source, T item) => ((ICollection<T>)source).Remove(item);
 }

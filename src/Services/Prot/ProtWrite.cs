@@ -123,12 +123,12 @@ namespace Briraria.Delo.Platform.Storage.Services.Prot
 
             var deloContext = context.GetDeloContext();
 
-            var saveContext = _dataContext.CreateMutationContext(
+            var saveContext = MiddlewareHelper.CreateMutationContext(_dataContext,
                 deloContext.User,
                 false,
                 deloContext.ViewContext,
-                viewData: null,
-                extProtOperation: ExtProtOperationType.None,
+                userData: null,
+                extProtOperationType: ExtProtOperationType.None,
                 context.CancellationToken);
 
             var dbModel = await _dataContextHelper.GetDbModelAsync(context.CancellationToken);
@@ -159,12 +159,12 @@ namespace Briraria.Delo.Platform.Storage.Services.Prot
                 await _dataContext.SaveChangesAsync(_serviceProvider, saveContext);
 
                 // создаём новый, так как двойной Save даст двоить служебный свойствам, например DataContext
-                saveContext = _dataContext.CreateMutationContext(
+                saveContext = MiddlewareHelper.CreateMutationContext(_dataContext,
                     deloContext.User,
                     false,
                     deloContext.ViewContext,
-                    viewData: null,
-                    extProtOperation: ExtProtOperationType.None,
+                    userData: null,
+                    extProtOperationType: ExtProtOperationType.None,
                     context.CancellationToken);
             }
 

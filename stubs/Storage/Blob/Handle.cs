@@ -1,0 +1,37 @@
+// Stand-in for the host platform's blob handle (Briraria.Platform.Storage.Blob): the contents of a
+// binary column, set from a stream or from another handle and stored with the row.
+using Briraria.Platform.Storage.Middleware;
+
+namespace Briraria.Platform.Storage.Blob;
+
+public class Handle
+{
+    public Handle()
+    {
+    }
+
+    public Handle(byte[] data) => Data = data;
+
+    public byte[] Data { get; private set; }
+
+    private bool _modified;
+
+    /// <summary>
+    /// Whether the contents were set during this operation.
+    /// </summary>
+    public bool IsModified() => _modified;
+
+    public void SetSource(Stream source, IMiddlewareContext context)
+    {
+        using var buffer = new MemoryStream();
+        source.CopyTo(buffer);
+        Data = buffer.ToArray();
+        _modified = true;
+    }
+
+    public void SetSource(Handle source, IMiddlewareContext context)
+    {
+        Data = source?.Data;
+        _modified = true;
+    }
+}
