@@ -9,6 +9,10 @@ public interface ICitizen : IKeyedEntity
     long? IsnCitizen { get; set; }
 
     IArCitizenValue ArCitizenValue { get; set; }
+
+    string CitizenSurname { get; set; }
+
+    long? Deleted { get; set; }
 }
 
 internal class Citizen : KeyedEntity, ICitizen
@@ -19,4 +23,8 @@ internal class Citizen : KeyedEntity, ICitizen
     public ArCitizenValue ArCitizenValue { get; set; }
 
     IArCitizenValue ICitizen.ArCitizenValue { get => ArCitizenValue; set => ArCitizenValue = (ArCitizenValue)value; }
+
+    public string CitizenSurname { get; set; }
+
+    public long? Deleted { get; set; }
 }

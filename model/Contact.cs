@@ -13,6 +13,8 @@ public interface IContact : IKeyedEntity
     IOrganizCl OrganizCl { get; set; }
 
     long? Ordernum { get; set; }
+
+    long? Deleted { get; set; }
 }
 
 internal class Contact : KeyedEntity, IContact
@@ -28,4 +30,6 @@ internal class Contact : KeyedEntity, IContact
     IOrganizCl IContact.OrganizCl { get => OrganizCl; set => OrganizCl = (OrganizCl)value; }
 
     public long? Ordernum { get; set; }
+
+    public long? Deleted { get; set; }
 }

@@ -32,13 +32,19 @@ public partial class DataContext
 
     IQueryable<IDocDefaultValue> IDataContext.DocDefaultValues => Set<DocDefaultValue>();
 
+    IQueryable<IDocExe> IDataContext.DocExes => Set<DocExe>();
+
     IQueryable<IDocFolderItem> IDataContext.DocFolderItems => Set<DocFolderItem>();
 
     IQueryable<IDocRc> IDataContext.DocRcs => Set<DocRc>();
 
     IQueryable<IDocRcReadView> IDataContext.DocRcReadViews => Set<DocRcReadView>();
 
+    IQueryable<IDocSign> IDataContext.DocSigns => Set<DocSign>();
+
     IQueryable<IDocTemplates> IDataContext.DocTemplates => Set<DocTemplates>();
+
+    IQueryable<IDocWho> IDataContext.DocWhos => Set<DocWho>();
 
     IQueryable<IDocgroupCl> IDataContext.DocgroupCls => Set<DocgroupCl>();
 
@@ -61,6 +67,8 @@ public partial class DataContext
     IQueryable<IFileCategoryCl> IDataContext.FileCategoryCls => Set<FileCategoryCl>();
 
     IQueryable<IFolder> IDataContext.Folders => Set<Folder>();
+
+    IQueryable<IJournal> IDataContext.Journals => Set<Journal>();
 
     IQueryable<ILibFilelink> IDataContext.LibFilelinks => Set<LibFilelink>();
 
@@ -88,6 +96,8 @@ public partial class DataContext
 
     IQueryable<IProt> IDataContext.Prots => Set<Prot>();
 
+    IQueryable<IRefCorresp> IDataContext.RefCorresps => Set<RefCorresp>();
+
     IQueryable<IRefFile> IDataContext.RefFiles => Set<RefFile>();
 
     IQueryable<IRefFileListBufMessageReadView> IDataContext.RefFileListBufMessageReadViews => Set<RefFileListBufMessageReadView>();
@@ -98,9 +108,17 @@ public partial class DataContext
 
     IQueryable<IRefFilePrjReadView> IDataContext.RefFilePrjReadViews => Set<RefFilePrjReadView>();
 
+    IQueryable<IRefLetter> IDataContext.RefLetters => Set<RefLetter>();
+
     IQueryable<IRefLink> IDataContext.RefLinks => Set<RefLink>();
 
+    IQueryable<IRefRubric> IDataContext.RefRubrics => Set<RefRubric>();
+
     IQueryable<IRefSend> IDataContext.RefSends => Set<RefSend>();
+
+    IQueryable<IRefSoisp> IDataContext.RefSoisps => Set<RefSoisp>();
+
+    IQueryable<IRefVisa> IDataContext.RefVisas => Set<RefVisa>();
 
     IQueryable<IRegionCl> IDataContext.RegionCls => Set<RegionCl>();
 
@@ -143,6 +161,16 @@ public partial class DataContext
     IQueryable<IWapiSessionStore> IDataContext.WapiSessionStores => Set<WapiSessionStore>();
     ICustomStorage IDataContext.CreateCustomStorage() => new CustomStorage();
 
+    IDocExe IDataContext.CreateDocExe() => new DocExe();
+
+    IDocRc IDataContext.CreateDocRc() => new DocRc();
+
+    IDocSign IDataContext.CreateDocSign() => new DocSign();
+
+    IDocWho IDataContext.CreateDocWho() => new DocWho();
+
+    IDosDoc IDataContext.CreateDosDoc() => new DosDoc();
+
     IDosFolderItem IDataContext.CreateDosFolderItem() => new DosFolderItem();
 
     IEvntQueueItem IDataContext.CreateEvntQueueItem() => new EvntQueueItem();
@@ -155,7 +183,21 @@ public partial class DataContext
 
     IProtWrite IDataContext.CreateProtWrite() => new ProtWrite();
 
+    IRefCorresp IDataContext.CreateRefCorresp() => new RefCorresp();
+
     IRefFile IDataContext.CreateRefFile() => new RefFile();
+
+    IRefLetter IDataContext.CreateRefLetter() => new RefLetter();
+
+    IRefLink IDataContext.CreateRefLink() => new RefLink();
+
+    IRefRubric IDataContext.CreateRefRubric() => new RefRubric();
+
+    IRefSend IDataContext.CreateRefSend() => new RefSend();
+
+    IRefSoisp IDataContext.CreateRefSoisp() => new RefSoisp();
+
+    IRefVisa IDataContext.CreateRefVisa() => new RefVisa();
 
     IUserParms IDataContext.CreateUserParms() => new UserParms();
 
@@ -341,6 +383,7 @@ public partial class DataContext
         typeof(SevRule),
         typeof(SevSubscribe),
         typeof(SevSyncReport),
+        typeof(ShablonDetail),
         typeof(SharedDocExecFirstView),
         typeof(SharedDocSignFirstView),
         typeof(SignKindCl),

@@ -8,6 +8,8 @@ public interface IDeliveryCl : IKeyedEntity
     long? IsnLclassif { get; set; }
 
     long? Weight { get; set; }
+
+    long? Deleted { get; set; }
 }
 
 internal class DeliveryCl : KeyedEntity, IDeliveryCl
@@ -15,4 +17,6 @@ internal class DeliveryCl : KeyedEntity, IDeliveryCl
     public long? IsnLclassif { get; set; }
 
     public long? Weight { get; set; }
+
+    public long? Deleted { get; set; }
 }

@@ -31,6 +31,12 @@ public interface IDepartment : IKeyedEntity
     long? Weight { get; set; }
 
     long? OrderNum { get; set; }
+
+    string DepartmentIndex { get; set; }
+
+    long? Deleted { get; set; }
+
+    IDepartment ParentNode { get; set; }
 }
 
 internal class Department : KeyedEntity, IDepartment
@@ -65,4 +71,12 @@ internal class Department : KeyedEntity, IDepartment
     public long? Weight { get; set; }
 
     public long? OrderNum { get; set; }
+
+    public string DepartmentIndex { get; set; }
+
+    public long? Deleted { get; set; }
+
+    public Department ParentNode { get; set; }
+
+    IDepartment IDepartment.ParentNode { get => ParentNode; set => ParentNode = (Department)value; }
 }

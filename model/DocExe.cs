@@ -1,5 +1,6 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Briraria.Delo.Platform.Storage.Model;
 
@@ -10,6 +11,10 @@ public interface IDocExe : IKeyedEntity
     long? IsnDocExe { get; set; }
 
     long? Ordernum { get; set; }
+
+    string DuePerson { get; set; }
+
+    IDepartment Person { get; set; }
 }
 
 internal class DocExe : KeyedEntity, IDocExe
@@ -20,4 +25,11 @@ internal class DocExe : KeyedEntity, IDocExe
     public long? IsnDocExe { get; set; }
 
     public long? Ordernum { get; set; }
+
+    public string DuePerson { get; set; }
+
+    [ForeignKey(nameof(DuePerson))]
+    public Department Person { get; set; }
+
+    IDepartment IDocExe.Person { get => Person; set => Person = (Department)value; }
 }

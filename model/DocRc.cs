@@ -52,7 +52,41 @@ public interface IDocRc : IKeyedEntity
 
     string FreeNum { get; set; }
 
-    DateTime? DocDate { get; set; }
+    DateTime DocDate { get; set; }
+
+    long? IsnCardReg { get; set; }
+
+    long? IsnCabinetReg { get; set; }
+
+    long? OrderNum { get; set; }
+
+    string Specimen { get; set; }
+
+    long? EDocument { get; set; }
+
+    long? IsnNomenc { get; set; }
+
+    INomenklCl NomenklCl { get; set; }
+
+    long? IsnDocvid { get; set; }
+
+    string Consists { get; set; }
+
+    string Annotat { get; set; }
+
+    string Note { get; set; }
+
+    long? Anonim { get; set; }
+
+    long? Iscollective { get; set; }
+
+    long? IsnDelivery { get; set; }
+
+    string SenderNum { get; set; }
+
+    IDocgroupCl DocgroupCl { get; set; }
+
+    ISecurityCl SecurityCl { get; set; }
 }
 
 [Table("doc_rc_")]
@@ -141,5 +175,46 @@ internal class DocRc : KeyedEntity, IDocRc
 
     public string FreeNum { get; set; }
 
-    public DateTime? DocDate { get; set; }
+    public DateTime DocDate { get; set; }
+
+    public long? IsnCardReg { get; set; }
+
+    public long? IsnCabinetReg { get; set; }
+
+    public long? OrderNum { get; set; }
+
+    public string Specimen { get; set; }
+
+    public long? EDocument { get; set; }
+
+    public long? IsnNomenc { get; set; }
+
+    [ForeignKey(nameof(IsnNomenc))]
+    public NomenklCl NomenklCl { get; set; }
+
+    INomenklCl IDocRc.NomenklCl { get => NomenklCl; set => NomenklCl = (NomenklCl)value; }
+
+    public long? IsnDocvid { get; set; }
+
+    public string Consists { get; set; }
+
+    public string Annotat { get; set; }
+
+    public string Note { get; set; }
+
+    public long? Anonim { get; set; }
+
+    public long? Iscollective { get; set; }
+
+    public long? IsnDelivery { get; set; }
+
+    public string SenderNum { get; set; }
+
+    public DocgroupCl DocgroupCl { get; set; }
+
+    IDocgroupCl IDocRc.DocgroupCl { get => DocgroupCl; set => DocgroupCl = (DocgroupCl)value; }
+
+    public SecurityCl SecurityCl { get; set; }
+
+    ISecurityCl IDocRc.SecurityCl { get => SecurityCl; set => SecurityCl = (SecurityCl)value; }
 }

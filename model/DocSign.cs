@@ -1,5 +1,6 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Briraria.Delo.Platform.Storage.Model;
 
@@ -10,6 +11,12 @@ public interface IDocSign : IKeyedEntity
     long? IsnDocSign { get; set; }
 
     long? Ordernum { get; set; }
+
+    string DuePerson { get; set; }
+
+    IDepartment Person { get; set; }
+
+    DateTime? SignDate { get; set; }
 }
 
 internal class DocSign : KeyedEntity, IDocSign
@@ -20,4 +27,13 @@ internal class DocSign : KeyedEntity, IDocSign
     public long? IsnDocSign { get; set; }
 
     public long? Ordernum { get; set; }
+
+    public string DuePerson { get; set; }
+
+    [ForeignKey(nameof(DuePerson))]
+    public Department Person { get; set; }
+
+    IDepartment IDocSign.Person { get => Person; set => Person = (Department)value; }
+
+    public DateTime? SignDate { get; set; }
 }

@@ -1,5 +1,6 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Briraria.Delo.Platform.Storage.Model;
 
@@ -10,6 +11,10 @@ public interface IDocWho : IKeyedEntity
     long? IsnDocWho { get; set; }
 
     long? Ordernum { get; set; }
+
+    string DuePerson { get; set; }
+
+    IDepartment Person { get; set; }
 }
 
 internal class DocWho : KeyedEntity, IDocWho
@@ -20,4 +25,11 @@ internal class DocWho : KeyedEntity, IDocWho
     public long? IsnDocWho { get; set; }
 
     public long? Ordernum { get; set; }
+
+    public string DuePerson { get; set; }
+
+    [ForeignKey(nameof(DuePerson))]
+    public Department Person { get; set; }
+
+    IDepartment IDocWho.Person { get => Person; set => Person = (Department)value; }
 }

@@ -15,6 +15,22 @@ public interface IDocgroupCl : IKeyedEntity
     IDocgroupCl ParentNode { get; set; }
 
     long? Weight { get; set; }
+
+    long? IsNode { get; set; }
+
+    long? RcType { get; set; }
+
+    long? RegDateProtected { get; set; }
+
+    string Shablon { get; set; }
+
+    string DocgroupIndex { get; set; }
+
+    long? CopyNumberFlag { get; set; }
+
+    long? IsCopycount { get; set; }
+
+    ICollection<IShablonDetail> ShablonDetails { get; set; }
 }
 
 internal class DocgroupCl : KeyedEntity, IDocgroupCl
@@ -32,4 +48,22 @@ internal class DocgroupCl : KeyedEntity, IDocgroupCl
     IDocgroupCl IDocgroupCl.ParentNode { get => ParentNode; set => ParentNode = (DocgroupCl)value; }
 
     public long? Weight { get; set; }
+
+    public long? IsNode { get; set; }
+
+    public long? RcType { get; set; }
+
+    public long? RegDateProtected { get; set; }
+
+    public string Shablon { get; set; }
+
+    public string DocgroupIndex { get; set; }
+
+    public long? CopyNumberFlag { get; set; }
+
+    public long? IsCopycount { get; set; }
+
+    public List<ShablonDetail> ShablonDetails { get; set; } = new();
+
+    ICollection<IShablonDetail> IDocgroupCl.ShablonDetails { get => new CollectionAdapter<ShablonDetail, IShablonDetail>(ShablonDetails); set => ShablonDetails = value?.Cast<ShablonDetail>().ToList(); }
 }

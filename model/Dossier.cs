@@ -6,10 +6,14 @@ namespace Briraria.Delo.Platform.Storage.Model;
 public interface IDossier : IKeyedEntity
 {
     long? IsnDossier { get; set; }
+
+    string FreeNum { get; set; }
 }
 
 internal class Dossier : KeyedEntity, IDossier
 {
     [Key]
     public long? IsnDossier { get; set; }
+
+    public string FreeNum { get; set; }
 }

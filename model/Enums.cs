@@ -144,3 +144,70 @@ public enum WeightChangeDirection
     ToBegin,
     ToMiddle,
 }
+
+/// <summary>
+/// How a registration card's copy enumerator marks the rows it numbers (besides the
+/// <see cref="MarkKind"/> modes of the docgroup rules): for forwarding, or for departments copied
+/// from a project's or another card's send list, counted per original.
+/// </summary>
+public enum MarkMode
+{
+    Forward = 1,
+    PrjExecWithNameCounter = 2,
+}
+
+/// <summary>
+/// The kind of a registration card (DocRc.KindDoc): letters, citizens' appeals, the card's own
+/// (signed and executed here) documents.
+/// </summary>
+public enum DocRcKind
+{
+    Incoming = 1,
+    Outgoing = 2,
+    Internal = 3,
+}
+
+/// <summary>
+/// The kind of the object a link points at (RefLink.KindLinkedDoc): the three card kinds, and
+/// projects (7, as the code compares KindLinkedDoc with 7 for projects).
+/// </summary>
+public enum LinkedDocType
+{
+    Incoming = 1,
+    Outgoing = 2,
+    Internal = 3,
+    Task = 7,
+}
+
+/// <summary>
+/// The values of RefCorresp.CorrespKind, a number: the correspondent that sent the letter with its
+/// outgoing number (1, as the code looks up a letter's correspondent with kind 1), a covering
+/// letter, an addressee.
+/// </summary>
+public static class CorrespKind
+{
+    public const long Output = 1;
+    public const long Cover = 2;
+    public const long To = 3;
+}
+
+/// <summary>
+/// The values of PrjVisaSign.Kind, a number: signatures (1) and visas (2), as the protocol
+/// filters compare them.
+/// </summary>
+public static class VisaSignKind
+{
+    public const long Sign = 1;
+    public const long Visa = 2;
+}
+
+/// <summary>
+/// The codes of LinkCl.LinkType, a text.
+/// </summary>
+public static class LinkType
+{
+    /// <summary>
+    /// The link between a project and the card registered from it.
+    /// </summary>
+    public const string Project = "PRJ";
+}

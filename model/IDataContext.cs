@@ -36,13 +36,19 @@ public interface IDataContext : IDbContext
 
     IQueryable<IDocDefaultValue> DocDefaultValues { get; }
 
+    IQueryable<IDocExe> DocExes { get; }
+
     IQueryable<IDocFolderItem> DocFolderItems { get; }
 
     IQueryable<IDocRc> DocRcs { get; }
 
     IQueryable<IDocRcReadView> DocRcReadViews { get; }
 
+    IQueryable<IDocSign> DocSigns { get; }
+
     IQueryable<IDocTemplates> DocTemplates { get; }
+
+    IQueryable<IDocWho> DocWhos { get; }
 
     IQueryable<IDocgroupCl> DocgroupCls { get; }
 
@@ -65,6 +71,8 @@ public interface IDataContext : IDbContext
     IQueryable<IFileCategoryCl> FileCategoryCls { get; }
 
     IQueryable<IFolder> Folders { get; }
+
+    IQueryable<IJournal> Journals { get; }
 
     IQueryable<ILibFilelink> LibFilelinks { get; }
 
@@ -92,6 +100,8 @@ public interface IDataContext : IDbContext
 
     IQueryable<IProt> Prots { get; }
 
+    IQueryable<IRefCorresp> RefCorresps { get; }
+
     IQueryable<IRefFile> RefFiles { get; }
 
     IQueryable<IRefFileListBufMessageReadView> RefFileListBufMessageReadViews { get; }
@@ -102,9 +112,17 @@ public interface IDataContext : IDbContext
 
     IQueryable<IRefFilePrjReadView> RefFilePrjReadViews { get; }
 
+    IQueryable<IRefLetter> RefLetters { get; }
+
     IQueryable<IRefLink> RefLinks { get; }
 
+    IQueryable<IRefRubric> RefRubrics { get; }
+
     IQueryable<IRefSend> RefSends { get; }
+
+    IQueryable<IRefSoisp> RefSoisps { get; }
+
+    IQueryable<IRefVisa> RefVisas { get; }
 
     IQueryable<IRegionCl> RegionCls { get; }
 
@@ -147,6 +165,16 @@ public interface IDataContext : IDbContext
     IQueryable<IWapiSessionStore> WapiSessionStores { get; }
     ICustomStorage CreateCustomStorage();
 
+    IDocExe CreateDocExe();
+
+    IDocRc CreateDocRc();
+
+    IDocSign CreateDocSign();
+
+    IDocWho CreateDocWho();
+
+    IDosDoc CreateDosDoc();
+
     IDosFolderItem CreateDosFolderItem();
 
     IEvntQueueItem CreateEvntQueueItem();
@@ -159,7 +187,21 @@ public interface IDataContext : IDbContext
 
     IProtWrite CreateProtWrite();
 
+    IRefCorresp CreateRefCorresp();
+
     IRefFile CreateRefFile();
+
+    IRefLetter CreateRefLetter();
+
+    IRefLink CreateRefLink();
+
+    IRefRubric CreateRefRubric();
+
+    IRefSend CreateRefSend();
+
+    IRefSoisp CreateRefSoisp();
+
+    IRefVisa CreateRefVisa();
 
     IUserParms CreateUserParms();
 

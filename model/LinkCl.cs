@@ -9,9 +9,15 @@ public interface ILinkCl : IKeyedEntity
 
     long? Weight { get; set; }
 
-    string LinkDir { get; set; }
+    long? LinkDir { get; set; }
 
     string LinkType { get; set; }
+
+    long? Deleted { get; set; }
+
+    long IsnPareLink { get; set; }
+
+    string LinkIndex { get; set; }
 }
 
 internal class LinkCl : KeyedEntity, ILinkCl
@@ -20,7 +26,13 @@ internal class LinkCl : KeyedEntity, ILinkCl
 
     public long? Weight { get; set; }
 
-    public string LinkDir { get; set; }
+    public long? LinkDir { get; set; }
 
     public string LinkType { get; set; }
+
+    public long? Deleted { get; set; }
+
+    public long IsnPareLink { get; set; }
+
+    public string LinkIndex { get; set; }
 }

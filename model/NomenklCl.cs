@@ -1,5 +1,6 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Briraria.Delo.Platform.Storage.Model;
 
@@ -8,6 +9,12 @@ public interface INomenklCl : IKeyedEntity
     long? IsnLclassif { get; set; }
 
     long? Weight { get; set; }
+
+    string DueDep { get; set; }
+
+    IDepartment Department { get; set; }
+
+    string NomNumber { get; set; }
 }
 
 internal class NomenklCl : KeyedEntity, INomenklCl
@@ -15,4 +22,13 @@ internal class NomenklCl : KeyedEntity, INomenklCl
     public long? IsnLclassif { get; set; }
 
     public long? Weight { get; set; }
+
+    public string DueDep { get; set; }
+
+    [ForeignKey(nameof(DueDep))]
+    public Department Department { get; set; }
+
+    IDepartment INomenklCl.Department { get => Department; set => Department = (Department)value; }
+
+    public string NomNumber { get; set; }
 }

@@ -23,6 +23,32 @@ public interface IPrjRc : IKeyedEntity
     long? IsnPrjStage { get; set; }
 
     ICollection<IPrjVisaSign> PrjVisaSigns { get; set; }
+
+    ISecurityCl SecurityCl { get; set; }
+
+    IDosPrj DosPrj { get; set; }
+
+    long? EDocument { get; set; }
+
+    long? IsnNomenkl { get; set; }
+
+    long? IsnDocvid { get; set; }
+
+    string FreeNum { get; set; }
+
+    string Consists { get; set; }
+
+    string Annotat { get; set; }
+
+    string Note { get; set; }
+
+    ICollection<IPrjExec> PrjExecs { get; set; }
+
+    ICollection<IPrjRefRubric> PrjRefRubrics { get; set; }
+
+    ICollection<IRefLink> RefLinks { get; set; }
+
+    ICollection<IPrjRefSend> PrjRefSends { get; set; }
 }
 
 internal class PrjRc : KeyedEntity, IPrjRc
@@ -49,4 +75,46 @@ internal class PrjRc : KeyedEntity, IPrjRc
     public List<PrjVisaSign> PrjVisaSigns { get; set; } = new();
 
     ICollection<IPrjVisaSign> IPrjRc.PrjVisaSigns { get => new CollectionAdapter<PrjVisaSign, IPrjVisaSign>(PrjVisaSigns); set => PrjVisaSigns = value?.Cast<PrjVisaSign>().ToList(); }
+
+    public SecurityCl SecurityCl { get; set; }
+
+    ISecurityCl IPrjRc.SecurityCl { get => SecurityCl; set => SecurityCl = (SecurityCl)value; }
+
+    public DosPrj DosPrj { get; set; }
+
+    IDosPrj IPrjRc.DosPrj { get => DosPrj; set => DosPrj = (DosPrj)value; }
+
+    public long? EDocument { get; set; }
+
+    public long? IsnNomenkl { get; set; }
+
+    public long? IsnDocvid { get; set; }
+
+    public string FreeNum { get; set; }
+
+    public string Consists { get; set; }
+
+    public string Annotat { get; set; }
+
+    public string Note { get; set; }
+
+    [ForeignKey("IsnPrj")]
+    public List<PrjExec> PrjExecs { get; set; } = new();
+
+    ICollection<IPrjExec> IPrjRc.PrjExecs { get => new CollectionAdapter<PrjExec, IPrjExec>(PrjExecs); set => PrjExecs = value?.Cast<PrjExec>().ToList(); }
+
+    [ForeignKey("IsnRefPrj")]
+    public List<PrjRefRubric> PrjRefRubrics { get; set; } = new();
+
+    ICollection<IPrjRefRubric> IPrjRc.PrjRefRubrics { get => new CollectionAdapter<PrjRefRubric, IPrjRefRubric>(PrjRefRubrics); set => PrjRefRubrics = value?.Cast<PrjRefRubric>().ToList(); }
+
+    [ForeignKey("IsnRefDoc")]
+    public List<RefLink> RefLinks { get; set; } = new();
+
+    ICollection<IRefLink> IPrjRc.RefLinks { get => new CollectionAdapter<RefLink, IRefLink>(RefLinks); set => RefLinks = value?.Cast<RefLink>().ToList(); }
+
+    [ForeignKey("IsnRefDoc")]
+    public List<PrjRefSend> PrjRefSends { get; set; } = new();
+
+    ICollection<IPrjRefSend> IPrjRc.PrjRefSends { get => new CollectionAdapter<PrjRefSend, IPrjRefSend>(PrjRefSends); set => PrjRefSends = value?.Cast<PrjRefSend>().ToList(); }
 }

@@ -1,5 +1,6 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Briraria.Delo.Platform.Storage.Model;
 
@@ -10,6 +11,10 @@ public interface IPrjRefRubric : IKeyedEntity
     long? IsnPrjRefRubric { get; set; }
 
     long? Ordernum { get; set; }
+
+    string DueRubric { get; set; }
+
+    IRubricCl RubricCl { get; set; }
 }
 
 internal class PrjRefRubric : KeyedEntity, IPrjRefRubric
@@ -20,4 +25,10 @@ internal class PrjRefRubric : KeyedEntity, IPrjRefRubric
     public long? IsnPrjRefRubric { get; set; }
 
     public long? Ordernum { get; set; }
+
+    public string DueRubric { get; set; }
+
+    public RubricCl RubricCl { get; set; }
+
+    IRubricCl IPrjRefRubric.RubricCl { get => RubricCl; set => RubricCl = (RubricCl)value; }
 }

@@ -17,6 +17,14 @@ public interface IPrjVisaSign : IKeyedEntity
     long? IsnPrjVisaSign { get; set; }
 
     long? Weight { get; set; }
+
+    DateTime? RepDate { get; set; }
+
+    string RepText { get; set; }
+
+    long? IsnVisaType { get; set; }
+
+    IVisaTypeCl VisaTypeCl { get; set; }
 }
 
 internal class PrjVisaSign : KeyedEntity, IPrjVisaSign
@@ -36,4 +44,14 @@ internal class PrjVisaSign : KeyedEntity, IPrjVisaSign
     public long? IsnPrjVisaSign { get; set; }
 
     public long? Weight { get; set; }
+
+    public DateTime? RepDate { get; set; }
+
+    public string RepText { get; set; }
+
+    public long? IsnVisaType { get; set; }
+
+    public VisaTypeCl VisaTypeCl { get; set; }
+
+    IVisaTypeCl IPrjVisaSign.VisaTypeCl { get => VisaTypeCl; set => VisaTypeCl = (VisaTypeCl)value; }
 }

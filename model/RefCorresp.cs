@@ -1,5 +1,6 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Briraria.Delo.Platform.Storage.Model;
 
@@ -12,6 +13,26 @@ public interface IRefCorresp : IKeyedEntity
     long? IsnDocInp { get; set; }
 
     long? Ordernum { get; set; }
+
+    long? IsnContact { get; set; }
+
+    IContact Contact { get; set; }
+
+    string CorrespNum { get; set; }
+
+    DateTime? CorrespDate { get; set; }
+
+    string CorrespSign { get; set; }
+
+    string TelNum { get; set; }
+
+    string Annotat { get; set; }
+
+    string DocName { get; set; }
+
+    string Consists { get; set; }
+
+    string Note { get; set; }
 }
 
 internal class RefCorresp : KeyedEntity, IRefCorresp
@@ -24,4 +45,27 @@ internal class RefCorresp : KeyedEntity, IRefCorresp
     public long? IsnDocInp { get; set; }
 
     public long? Ordernum { get; set; }
+
+    public long? IsnContact { get; set; }
+
+    [ForeignKey(nameof(IsnContact))]
+    public Contact Contact { get; set; }
+
+    IContact IRefCorresp.Contact { get => Contact; set => Contact = (Contact)value; }
+
+    public string CorrespNum { get; set; }
+
+    public DateTime? CorrespDate { get; set; }
+
+    public string CorrespSign { get; set; }
+
+    public string TelNum { get; set; }
+
+    public string Annotat { get; set; }
+
+    public string DocName { get; set; }
+
+    public string Consists { get; set; }
+
+    public string Note { get; set; }
 }

@@ -1,5 +1,6 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Briraria.Delo.Platform.Storage.Model;
 
@@ -10,6 +11,14 @@ public interface IRefLetter : IKeyedEntity
     long? IsnDocInp { get; set; }
 
     long? Ordernum { get; set; }
+
+    long? IsnCitizen { get; set; }
+
+    ICitizen Citizen { get; set; }
+
+    long? Needanswer { get; set; }
+
+    string TelNum { get; set; }
 }
 
 internal class RefLetter : KeyedEntity, IRefLetter
@@ -20,4 +29,15 @@ internal class RefLetter : KeyedEntity, IRefLetter
     public long? IsnDocInp { get; set; }
 
     public long? Ordernum { get; set; }
+
+    public long? IsnCitizen { get; set; }
+
+    [ForeignKey(nameof(IsnCitizen))]
+    public Citizen Citizen { get; set; }
+
+    ICitizen IRefLetter.Citizen { get => Citizen; set => Citizen = (Citizen)value; }
+
+    public long? Needanswer { get; set; }
+
+    public string TelNum { get; set; }
 }

@@ -25,6 +25,16 @@ public interface IRefLink : IKeyedEntity
     long? Ordernum { get; set; }
 
     ILinkCl LinkCl { get; set; }
+
+    long? IsnCllink { get; set; }
+
+    string LinkedNum { get; set; }
+
+    long? RegCount { get; set; }
+
+    string UrlStr { get; set; }
+
+    long? TransparentPare { get; set; }
 }
 
 internal class RefLink : KeyedEntity, IRefLink
@@ -52,4 +62,14 @@ internal class RefLink : KeyedEntity, IRefLink
     public LinkCl LinkCl { get; set; }
 
     ILinkCl IRefLink.LinkCl { get => LinkCl; set => LinkCl = (LinkCl)value; }
+
+    public long? IsnCllink { get; set; }
+
+    public string LinkedNum { get; set; }
+
+    public long? RegCount { get; set; }
+
+    public string UrlStr { get; set; }
+
+    public long? TransparentPare { get; set; }
 }

@@ -13,6 +13,12 @@ public interface IRefRubric : IKeyedEntity
     long? IsnRefDoc { get; set; }
 
     long? Ordernum { get; set; }
+
+    string DueRubric { get; set; }
+
+    IRubricCl RubricCl { get; set; }
+
+    long? KindDoc { get; set; }
 }
 
 internal class RefRubric : KeyedEntity, IRefRubric
@@ -27,4 +33,12 @@ internal class RefRubric : KeyedEntity, IRefRubric
     public long? IsnRefDoc { get; set; }
 
     public long? Ordernum { get; set; }
+
+    public string DueRubric { get; set; }
+
+    public RubricCl RubricCl { get; set; }
+
+    IRubricCl IRefRubric.RubricCl { get => RubricCl; set => RubricCl = (RubricCl)value; }
+
+    public long? KindDoc { get; set; }
 }

@@ -1,5 +1,6 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Briraria.Delo.Platform.Storage.Model;
 
@@ -10,6 +11,16 @@ public interface IRefSoisp : IKeyedEntity
     long? IsnDocOut { get; set; }
 
     long? Ordernum { get; set; }
+
+    long? IsnContact { get; set; }
+
+    IContact Contact { get; set; }
+
+    DateTime? SoispDate { get; set; }
+
+    string SoispNum { get; set; }
+
+    string SoispPerson { get; set; }
 }
 
 internal class RefSoisp : KeyedEntity, IRefSoisp
@@ -20,4 +31,17 @@ internal class RefSoisp : KeyedEntity, IRefSoisp
     public long? IsnDocOut { get; set; }
 
     public long? Ordernum { get; set; }
+
+    public long? IsnContact { get; set; }
+
+    [ForeignKey(nameof(IsnContact))]
+    public Contact Contact { get; set; }
+
+    IContact IRefSoisp.Contact { get => Contact; set => Contact = (Contact)value; }
+
+    public DateTime? SoispDate { get; set; }
+
+    public string SoispNum { get; set; }
+
+    public string SoispPerson { get; set; }
 }

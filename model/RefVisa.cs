@@ -1,5 +1,6 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Briraria.Delo.Platform.Storage.Model;
 
@@ -10,6 +11,14 @@ public interface IRefVisa : IKeyedEntity
     long? IsnDocOut { get; set; }
 
     long? Ordernum { get; set; }
+
+    string DuePerson { get; set; }
+
+    IDepartment Person { get; set; }
+
+    DateTime? VisaDate { get; set; }
+
+    string Note { get; set; }
 }
 
 internal class RefVisa : KeyedEntity, IRefVisa
@@ -20,4 +29,15 @@ internal class RefVisa : KeyedEntity, IRefVisa
     public long? IsnDocOut { get; set; }
 
     public long? Ordernum { get; set; }
+
+    public string DuePerson { get; set; }
+
+    [ForeignKey(nameof(DuePerson))]
+    public Department Person { get; set; }
+
+    IDepartment IRefVisa.Person { get => Person; set => Person = (Department)value; }
+
+    public DateTime? VisaDate { get; set; }
+
+    public string Note { get; set; }
 }

@@ -12,6 +12,8 @@ public interface IRubricCl : IKeyedEntity
     long? IsnHighNode { get; set; }
 
     long? Weight { get; set; }
+
+    long? Deleted { get; set; }
 }
 
 internal class RubricCl : KeyedEntity, IRubricCl
@@ -24,4 +26,6 @@ internal class RubricCl : KeyedEntity, IRubricCl
     public long? IsnHighNode { get; set; }
 
     public long? Weight { get; set; }
+
+    public long? Deleted { get; set; }
 }

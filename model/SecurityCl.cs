@@ -8,6 +8,10 @@ public interface ISecurityCl : IKeyedEntity
     long? Securlevel { get; set; }
 
     long? Weight { get; set; }
+
+    string SecIndex { get; set; }
+
+    long? Deleted { get; set; }
 }
 
 internal class SecurityCl : KeyedEntity, ISecurityCl
@@ -15,4 +19,8 @@ internal class SecurityCl : KeyedEntity, ISecurityCl
     public long? Securlevel { get; set; }
 
     public long? Weight { get; set; }
+
+    public string SecIndex { get; set; }
+
+    public long? Deleted { get; set; }
 }

@@ -8,6 +8,8 @@ public interface IVisaTypeCl : IKeyedEntity
     long? IsnLclassif { get; set; }
 
     long? Weight { get; set; }
+
+    string ClassifName { get; set; }
 }
 
 internal class VisaTypeCl : KeyedEntity, IVisaTypeCl
@@ -15,4 +17,6 @@ internal class VisaTypeCl : KeyedEntity, IVisaTypeCl
     public long? IsnLclassif { get; set; }
 
     public long? Weight { get; set; }
+
+    public string ClassifName { get; set; }
 }
