@@ -15,6 +15,8 @@ public interface ILinkCl : IKeyedEntity
 
     long? Deleted { get; set; }
 
+    long? Transparent { get; set; }
+
     long IsnPareLink { get; set; }
 
     string LinkIndex { get; set; }
@@ -31,6 +33,8 @@ internal class LinkCl : KeyedEntity, ILinkCl
     public string LinkType { get; set; }
 
     public long? Deleted { get; set; }
+
+    public long? Transparent { get; set; }
 
     public long IsnPareLink { get; set; }
 

@@ -1,8 +1,14 @@
+using Briraria.Delo.Platform.Storage.Constants;
+using Briraria.Delo.Platform.Storage.Extensions;
+using Briraria.Delo.Platform.Storage.Helpers;
 using Briraria.Delo.Platform.Storage.Model;
 using Briraria.Delo.Platform.Storage.Services.Caching;
 using Briraria.Platform.AppCache;
 using Briraria.Platform.DbDateTime;
+using Briraria.Platform.Storage;
 using Briraria.Platform.Storage.Caching;
+using Briraria.Platform.Storage.Middleware;
+using Microsoft.EntityFrameworkCore;
 
 namespace Briraria.Delo.Platform.Storage.Services
 {
@@ -33,5 +39,350 @@ namespace Briraria.Delo.Platform.Storage.Services
             _dbDateTime = dbDateTime;
             _docRc = docRc;
         }
-    }
+
+        /// <summary>
+        /// The database clock.
+        /// </summary>
+        public IDbDateTime DbDateTime => _dbDateTime;
+
+        /// <summary>
+        /// Fills the card's empty fields from its docgroup's default values (both parts).
+        /// </summary>
+        public Task ApplyDefaultRulesAsync(CancellationToken cancellationToken = default)
+            => ApplyDefaultRulesAsync(ApplyDefaultRulesPart.All, cancellationToken);
+
+        /// <summary>
+        /// Fills the card's empty fields from its docgroup's default values: the properties part
+        /// sets copies (Specimen), consists and delivery; a value the card already has is kept.
+        /// </summary>
+        internal async Task ApplyDefaultRulesAsync(ApplyDefaultRulesPart part, CancellationToken cancellationToken = default)
+        {
+            var docgroup = await _docgroupCachingService.GetDocgroupAsync(_docRc.DueDocgroup, cancellationToken);
+            var rules = docgroup.DocDefaultValues;
+
+            if (part == ApplyDefaultRulesPart.All || part == ApplyDefaultRulesPart.Properties)
+            {
+                if (string.IsNullOrEmpty(_docRc.Specimen) && !string.IsNullOrEmpty(rules.Specimen()))
+                {
+                    _docRc.Specimen = rules.Specimen();
+                }
+
+                if (string.IsNullOrEmpty(_docRc.Consists) && !string.IsNullOrEmpty(rules.Consists()))
+                {
+                    _docRc.Consists = rules.Consists();
+                }
+
+                _docRc.IsnDelivery ??= rules.IsnDelivery();
+            }
+        }
+
+        /// <summary>
+        /// Adds an executor row for the person, unless the card already has one for them.
+        /// </summary>
+        public Task<IDocExe> AppendDocExeAsync(IDepartment person, CancellationToken cancellationToken = default)
+            => Task.FromResult(AppendPersonRow(_docRc.DocExes, _dataContext.CreateDocExe(), person,
+                (r, d) => { r.IsnDoc = _docRc.IsnDoc; r.DuePerson = d.Due; r.Person = d; }, r => r.DuePerson, (r, n) => r.Ordernum = n, r => r.Ordernum));
+
+        /// <summary>
+        /// Adds a signer row for the person, unless the card already has one for them.
+        /// </summary>
+        public Task<IDocSign> AppendDocSignAsync(IDepartment person, CancellationToken cancellationToken = default)
+            => Task.FromResult(AppendPersonRow(_docRc.DocSigns, _dataContext.CreateDocSign(), person,
+                (r, d) => { r.IsnDoc = _docRc.IsnDoc; r.DuePerson = d.Due; r.Person = d; }, r => r.DuePerson, (r, n) => r.Ordernum = n, r => r.Ordernum));
+
+        /// <summary>
+        /// Adds an author ("who signed" of an incoming card) row for the person, unless the card
+        /// already has one for them.
+        /// </summary>
+        public Task<IDocWho> AppendDocWhoAsync(IDepartment person, CancellationToken cancellationToken = default)
+            => Task.FromResult(AppendPersonRow(_docRc.DocWho, _dataContext.CreateDocWho(), person,
+                (r, d) => { r.IsnDoc = _docRc.IsnDoc; r.DuePerson = d.Due; r.Person = d; }, r => r.DuePerson, (r, n) => r.Ordernum = n, r => r.Ordernum));
+
+        /// <summary>
+        /// Adds a visa row for the person, unless the card already has one for them.
+        /// </summary>
+        public Task<IRefVisa> AppendRefVisaAsync(IDepartment person, CancellationToken cancellationToken = default)
+            => Task.FromResult(AppendPersonRow(_docRc.RefVisas, _dataContext.CreateRefVisa(), person,
+                (r, d) => { r.IsnDocOut = _docRc.IsnDoc; r.DuePerson = d.Due; r.Person = d; }, r => r.DuePerson, (r, n) => r.Ordernum = n, r => r.Ordernum));
+
+        /// <summary>
+        /// Adds a rubric row, unless the card already has the rubric.
+        /// </summary>
+        public Task<IRefRubric> AppendRefRubricAsync(IRubricCl rubric, CancellationToken cancellationToken = default)
+        {
+            var existing = _docRc.RefRubrics.FirstOrDefault(r => r.DueRubric == rubric.Due);
+            if (existing != null)
+            {
+                return Task.FromResult(existing);
+            }
+
+            var row = _dataContext.CreateRefRubric();
+            row.IsnRefDoc = _docRc.IsnDoc;
+            row.KindDoc = _docRc.KindDoc;
+            row.DueRubric = rubric.Due;
+            row.RubricCl = rubric;
+            row.Ordernum = NextOrdernum(_docRc.RefRubrics.Select(r => r.Ordernum));
+            AddRow(_docRc.RefRubrics, row);
+            return Task.FromResult(row);
+        }
+
+        /// <summary>
+        /// Adds a link of the given link class from the card to the linked card or project (or a
+        /// link without a target when linked is null). The transparency is the given one, or the
+        /// link class's when none is given; a link without a target is never transparent. Null
+        /// when isnCllink names no link class.
+        /// </summary>
+        public async Task<IRefLink> AppendRefLinkAsync(long? isnCllink, IKeyedEntity? linked, long? transparent, long? transparentPare,
+            CancellationToken cancellationToken = default)
+        {
+            if (linked != null && ReferenceEquals(linked, _docRc))
+            {
+                throw new InvalidOperationException(Model.Localization.SystemErrors.DocCannotRefLinkItself);
+            }
+
+            var link = (await _cache.GetOrCreateTableAsync<ILinkCl>(cancellationToken)).FirstOrDefault(x => x.IsnLclassif == isnCllink);
+            if (link == null)
+            {
+                return null;
+            }
+
+            var row = _dataContext.CreateRefLink();
+            row.LinkCl = link;
+            row.IsnCllink = link.IsnLclassif;
+            row.KindDoc = _docRc.KindDoc;
+            row.IsnRefDoc = _docRc.IsnDoc;
+            row.Ordernum = NextOrdernum(_docRc.RefLinks.Select(r => r.Ordernum));
+            row.Owner = _docRc;
+            switch (linked)
+            {
+                case IDocRc doc:
+                    row.IsnLinkedDoc = doc.IsnDoc;
+                    row.KindLinkedDoc = doc.KindDoc;
+                    break;
+                case IPrjRc prj:
+                    row.IsnLinkedDoc = prj.IsnPrj;
+                    row.KindLinkedDoc = (long)LinkedDocType.Task;
+                    break;
+            }
+
+            row.Transparent = linked == null ? 0L : transparent ?? link.Transparent;
+            row.TransparentPare = linked == null ? 0L : transparentPare ?? row.Transparent;
+            AddRow(_docRc.RefLinks, row);
+            return row;
+        }
+
+        /// <summary>
+        /// Adds a send row to an inner addressee (a department). With an enumerator, the row
+        /// carries the next instance of the card (original or copy, FlagOriginal and Consists).
+        /// </summary>
+        public Task<IRefSend> AppendRefSendAsync(IDepartment department, DocRcInstanceEnumerator? enumerator, CancellationToken cancellationToken = default)
+        {
+            var row = NewRefSend();
+            row.DueDep = department.Due;
+            row.Department = department;
+            var instance = enumerator?.Next();
+            if (instance != null)
+            {
+                row.FlagOriginal = instance.FlagOriginal;
+                row.Consists = instance.Consists;
+            }
+
+            AddRow(_docRc.RefSends, row);
+            return Task.FromResult(row);
+        }
+
+        /// <summary>
+        /// Adds a send row to an organization's contact; the addressee person is the contact's
+        /// when the contact is a person of the organization.
+        /// </summary>
+        public Task<IRefSend> AppendRefSendAsync(IContact contact, CancellationToken cancellationToken = default)
+        {
+            var row = NewRefSend();
+            row.IsnContact = contact.IsnContact;
+            row.Contact = contact;
+            AddRow(_docRc.RefSends, row);
+            return Task.FromResult(row);
+        }
+
+        /// <summary>
+        /// Adds a send row to a citizen.
+        /// </summary>
+        public Task<IRefSend> AppendRefSendAsync(ICitizen citizen, CancellationToken cancellationToken = default)
+        {
+            var row = NewRefSend();
+            row.IsnCitizen = citizen.IsnCitizen;
+            row.Citizen = citizen;
+            AddRow(_docRc.RefSends, row);
+            return Task.FromResult(row);
+        }
+
+        /// <summary>
+        /// Adds a co-executor (organization) row.
+        /// </summary>
+        public Task<IRefSoisp> AppendRefSoispAsync(IContact contact, CancellationToken cancellationToken = default)
+        {
+            var row = _dataContext.CreateRefSoisp();
+            row.IsnDocOut = _docRc.IsnDoc;
+            row.IsnContact = contact.IsnContact;
+            row.Contact = contact;
+            row.Ordernum = NextOrdernum(_docRc.RefSoisps.Select(r => r.Ordernum));
+            AddRow(_docRc.RefSoisps, row);
+            return Task.FromResult(row);
+        }
+
+        /// <summary>
+        /// Adds an author (citizen) row of an appeal.
+        /// </summary>
+        public Task<IRefLetter> AppendRefLetterAsync(ICitizen citizen, CancellationToken cancellationToken = default)
+        {
+            var row = _dataContext.CreateRefLetter();
+            row.IsnDocInp = _docRc.IsnDoc;
+            row.IsnCitizen = citizen.IsnCitizen;
+            row.Citizen = citizen;
+            row.Ordernum = NextOrdernum(_docRc.RefLetters.Select(r => r.Ordernum));
+            AddRow(_docRc.RefLetters, row);
+            return Task.FromResult(row);
+        }
+
+        /// <summary>
+        /// Adds a correspondent row of the given kind (<see cref="CorrespKind"/>); the order is
+        /// counted within the kind.
+        /// </summary>
+        public Task<IRefCorresp> AppendRefCorrespAsync(IContact contact, long? correspKind, CancellationToken cancellationToken = default)
+        {
+            var row = _dataContext.CreateRefCorresp();
+            row.IsnDocInp = _docRc.IsnDoc;
+            row.CorrespKind = correspKind;
+            row.IsnContact = contact.IsnContact;
+            row.Contact = contact;
+            row.Ordernum = NextOrdernum(_docRc.RefCorresps.Where(r => r.CorrespKind == correspKind).Select(r => r.Ordernum));
+            AddRow(_docRc.RefCorresps, row);
+            return Task.FromResult(row);
+        }
+
+        /// <summary>
+        /// Copies the extra attribute values of a project or card into a new attribute row of the
+        /// card: only the attributes of the card's docgroup that are not marked no-copy, only
+        /// where the column exists in both tables and the source value is set.
+        /// </summary>
+        public async Task AppendArValuesAsync<T>(T? arValues, CancellationToken cancellationToken = default) where T : class, IKeyedEntity
+        {
+            if (arValues == null)
+            {
+                return;
+            }
+
+            var docgroup = await _docgroupCachingService.GetDocgroupAsync(_docRc.DueDocgroup, cancellationToken);
+            if (!docgroup.ArDocgroups.Any())
+            {
+                return;
+            }
+
+            var target = (IArRcValue)_dataContext.Create(typeof(IArRcValue));
+            if (_docRc.IsnDoc != null)
+            {
+                _dataContext.EnsureTracked(_docRc);
+            }
+
+            _docRc.ArRcValue = target;
+            _dataContext.SetAddedState(target);
+
+            var arDescript = await _dataContextHelper.ArDescriptCachingService.GetOrAddAsync(cancellationToken);
+            var dbModel = await _dataContextHelper.GetDbModelAsync(cancellationToken);
+            var sourceColumns = dbModel.GetTableColumns(typeof(T));
+            var targetColumns = dbModel.GetTableColumns(typeof(IArRcValue));
+
+            foreach (var arDocgroup in docgroup.ArDocgroups)
+            {
+                if (!arDescript.ArDescriptsById.TryGetValue(arDocgroup.IsnArDescript!.Value, out var eArDescript))
+                {
+                    throw new InvalidOperationException($"ArDescript not found (IsnArDescript = {arDocgroup.IsnArDescript!.Value})");
+                }
+
+                if (eArDescript.NoCopy == 0)
+                {
+                    var name = eArDescript.ApiName.AsPropertyName(eArDescript.GqlApiName);
+                    if (sourceColumns.Contains(name) && targetColumns.Contains(name) && arValues[name] != null)
+                    {
+                        target[name] = arValues[name];
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Copies the file rows of a project or card onto the card: a new row per file, in their
+        /// order, with the same name, description, contents reference, type, access and security
+        /// level. Files of the source that are hidden are not copied.
+        /// </summary>
+        public async Task CopyRefFilesAsync(IKeyedEntity source, MiddlewareContextBase context, bool withoutTempRc)
+        {
+            var (isnRefDoc, kindDoc) = source switch
+            {
+                IPrjRc prj => (prj.IsnPrj, (long?)LinkedDocType.Task),
+                IDocRc doc => (doc.IsnDoc, doc.KindDoc),
+                _ => throw new InvalidOperationException("The type " + source.GetType().Name + " is not supported."),
+            };
+
+            var files = await _dataContext.RefFiles
+                .Where(f => f.IsnRefDoc == isnRefDoc && f.KindDoc == kindDoc && (f.IsHidden == null || f.IsHidden == 0))
+                .OrderBy(f => f.Ordernum)
+                .AsNoTracking()
+                .ToListAsync(context.CancellationToken);
+
+            foreach (var file in files)
+            {
+                var row = _dataContext.CreateRefFile();
+                row.IsnRefDoc = _docRc.IsnDoc;
+                row.KindDoc = _docRc.KindDoc;
+                row.Owner = _docRc;
+                row.Name = file.Name;
+                row.Description = file.Description;
+                row.Contents = file.Contents;
+                row.RefFileType = file.RefFileType;
+                row.IsnFileType = file.IsnFileType;
+                row.AccessMode = file.AccessMode;
+                row.Securlevel = file.Securlevel;
+                row.SendEnabled = file.SendEnabled;
+                row.Ordernum = NextOrdernum(_docRc.RefFiles.Select(r => r.Ordernum));
+                AddRow(_docRc.RefFiles, row);
+            }
+        }
+
+        private IRefSend NewRefSend()
+        {
+            var row = _dataContext.CreateRefSend();
+            row.IsnRefDoc = _docRc.IsnDoc;
+            row.KindDoc = _docRc.KindDoc;
+            row.Ordernum = NextOrdernum(_docRc.RefSends.Select(r => r.Ordernum));
+            return row;
+        }
+
+        private TRow AppendPersonRow<TRow>(ICollection<TRow> rows, TRow row, IDepartment person, Action<TRow, IDepartment> fill,
+            Func<TRow, string> duePerson, Action<TRow, long> setOrdernum, Func<TRow, long?> ordernum) where TRow : class, IKeyedEntity
+        {
+            var existing = rows.FirstOrDefault(r => duePerson(r) == person.Due);
+            if (existing != null)
+            {
+                return existing;
+            }
+
+            fill(row, person);
+            setOrdernum(row, NextOrdernum(rows.Select(ordernum)));
+            AddRow(rows, row);
+            return row;
+        }
+
+        /// <summary>
+        /// The order number after the largest one of the rows, 1 for the first row.
+        /// </summary>
+        private static long NextOrdernum(IEnumerable<long?> ordernums)
+            => (ordernums.Max() ?? 0) + 1;
+
+        private void AddRow<TRow>(ICollection<TRow> rows, TRow row) where TRow : class, IKeyedEntity
+        {
+            rows.Add(row);
+            _dataContext.SetAddedState(row);
+        }
+}
 }
