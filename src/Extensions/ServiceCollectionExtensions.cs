@@ -94,6 +94,8 @@ namespace Briraria.Delo.Platform.Storage.Extensions
 
             services.AddSingleton<IVisitStoreCache, VisitStoreCache>();
             services.AddScoped<RefLinkVisitedNodesHelperService>();
+            services.AddScoped<NumcreationDocRcHelperService>();
+            services.AddScoped<DocRcBuilder>();
             services.AddScoped<IRefFileQueryRightsChecker, RefFileQueryRightsCheckerDelo>();
             services.AddSingleton<IQueryRightsCheckerMapPart, QueryRightsCheckerMapPartDelo>();
             services.AddSingleton<IQueryRightsCheckerMapPart, QueryRightsCheckerMapPartAppSettings>();
