@@ -11,6 +11,10 @@ public interface ICitizen : IKeyedEntity
     IArCitizenValue ArCitizenValue { get; set; }
 
     ICollection<ICitizenEmail> CitizenEmails { get; set; }
+
+    string CitizenSurname { get; set; }
+
+    long? Deleted { get; set; }
 }
 
 internal class Citizen : KeyedEntity, ICitizen
@@ -26,4 +30,8 @@ internal class Citizen : KeyedEntity, ICitizen
     public List<CitizenEmail> CitizenEmails { get; set; } = new();
 
     ICollection<ICitizenEmail> ICitizen.CitizenEmails { get => new CollectionAdapter<CitizenEmail, ICitizenEmail>(CitizenEmails); set => CitizenEmails = value?.Cast<CitizenEmail>().ToList(); }
+
+    public string CitizenSurname { get; set; }
+
+    public long? Deleted { get; set; }
 }

@@ -35,6 +35,10 @@ public interface IDepartment : IKeyedEntity
     IDepartment ParentNode { get; set; }
 
     ICollection<IDepartment> ChildNodes { get; set; }
+
+    string DepartmentIndex { get; set; }
+
+    long? Deleted { get; set; }
 }
 
 internal class Department : KeyedEntity, IDepartment
@@ -79,4 +83,8 @@ internal class Department : KeyedEntity, IDepartment
     public List<Department> ChildNodes { get; set; } = new();
 
     ICollection<IDepartment> IDepartment.ChildNodes { get => new CollectionAdapter<Department, IDepartment>(ChildNodes); set => ChildNodes = value?.Cast<Department>().ToList(); }
+
+    public string DepartmentIndex { get; set; }
+
+    public long? Deleted { get; set; }
 }

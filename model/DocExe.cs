@@ -13,6 +13,10 @@ public interface IDocExe : IKeyedEntity
     long? Ordernum { get; set; }
 
     IDocRc DocRc { get; set; }
+
+    string DuePerson { get; set; }
+
+    IDepartment Person { get; set; }
 }
 
 internal class DocExe : KeyedEntity, IDocExe
@@ -28,4 +32,11 @@ internal class DocExe : KeyedEntity, IDocExe
     public DocRc DocRc { get; set; }
 
     IDocRc IDocExe.DocRc { get => DocRc; set => DocRc = (DocRc)value; }
+
+    public string DuePerson { get; set; }
+
+    [ForeignKey(nameof(DuePerson))]
+    public Department Person { get; set; }
+
+    IDepartment IDocExe.Person { get => Person; set => Person = (Department)value; }
 }

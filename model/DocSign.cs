@@ -13,6 +13,12 @@ public interface IDocSign : IKeyedEntity
     long? Ordernum { get; set; }
 
     IDocRc DocRc { get; set; }
+
+    string DuePerson { get; set; }
+
+    IDepartment Person { get; set; }
+
+    DateTime? SignDate { get; set; }
 }
 
 internal class DocSign : KeyedEntity, IDocSign
@@ -28,4 +34,13 @@ internal class DocSign : KeyedEntity, IDocSign
     public DocRc DocRc { get; set; }
 
     IDocRc IDocSign.DocRc { get => DocRc; set => DocRc = (DocRc)value; }
+
+    public string DuePerson { get; set; }
+
+    [ForeignKey(nameof(DuePerson))]
+    public Department Person { get; set; }
+
+    IDepartment IDocSign.Person { get => Person; set => Person = (Department)value; }
+
+    public DateTime? SignDate { get; set; }
 }

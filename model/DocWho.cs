@@ -13,6 +13,10 @@ public interface IDocWho : IKeyedEntity
     long? Ordernum { get; set; }
 
     IDocRc DocRc { get; set; }
+
+    string DuePerson { get; set; }
+
+    IDepartment Person { get; set; }
 }
 
 internal class DocWho : KeyedEntity, IDocWho
@@ -28,4 +32,11 @@ internal class DocWho : KeyedEntity, IDocWho
     public DocRc DocRc { get; set; }
 
     IDocRc IDocWho.DocRc { get => DocRc; set => DocRc = (DocRc)value; }
+
+    public string DuePerson { get; set; }
+
+    [ForeignKey(nameof(DuePerson))]
+    public Department Person { get; set; }
+
+    IDepartment IDocWho.Person { get => Person; set => Person = (Department)value; }
 }

@@ -19,6 +19,22 @@ public interface IDocgroupCl : IKeyedEntity
     string ClassifName { get; set; }
 
     ICollection<IDocgroupCl> ChildNodes { get; set; }
+
+    long? IsNode { get; set; }
+
+    long? RcType { get; set; }
+
+    long? RegDateProtected { get; set; }
+
+    string Shablon { get; set; }
+
+    string DocgroupIndex { get; set; }
+
+    long? CopyNumberFlag { get; set; }
+
+    long? IsCopycount { get; set; }
+
+    ICollection<IShablonDetail> ShablonDetails { get; set; }
 }
 
 internal class DocgroupCl : KeyedEntity, IDocgroupCl
@@ -43,4 +59,22 @@ internal class DocgroupCl : KeyedEntity, IDocgroupCl
     public List<DocgroupCl> ChildNodes { get; set; } = new();
 
     ICollection<IDocgroupCl> IDocgroupCl.ChildNodes { get => new CollectionAdapter<DocgroupCl, IDocgroupCl>(ChildNodes); set => ChildNodes = value?.Cast<DocgroupCl>().ToList(); }
+
+    public long? IsNode { get; set; }
+
+    public long? RcType { get; set; }
+
+    public long? RegDateProtected { get; set; }
+
+    public string Shablon { get; set; }
+
+    public string DocgroupIndex { get; set; }
+
+    public long? CopyNumberFlag { get; set; }
+
+    public long? IsCopycount { get; set; }
+
+    public List<ShablonDetail> ShablonDetails { get; set; } = new();
+
+    ICollection<IShablonDetail> IDocgroupCl.ShablonDetails { get => new CollectionAdapter<ShablonDetail, IShablonDetail>(ShablonDetails); set => ShablonDetails = value?.Cast<ShablonDetail>().ToList(); }
 }

@@ -15,6 +15,8 @@ public interface IDosDoc : IKeyedEntity
     long? IsnDoc { get; set; }
 
     IDossier Dossier { get; set; }
+
+    IDocRc DocRc { get; set; }
 }
 
 internal class DosDoc : KeyedEntity, IDosDoc
@@ -32,4 +34,9 @@ internal class DosDoc : KeyedEntity, IDosDoc
     public Dossier Dossier { get; set; }
 
     IDossier IDosDoc.Dossier { get => Dossier; set => Dossier = (Dossier)value; }
+
+    [ForeignKey(nameof(IsnDoc))]
+    public DocRc DocRc { get; set; }
+
+    IDocRc IDosDoc.DocRc { get => DocRc; set => DocRc = (DocRc)value; }
 }

@@ -11,6 +11,8 @@ public interface IDossier : IKeyedEntity
     ICollection<IDosDoc> DosDocs { get; set; }
 
     ICollection<IDosRubric> DosRubrics { get; set; }
+
+    string FreeNum { get; set; }
 }
 
 internal class Dossier : KeyedEntity, IDossier
@@ -27,4 +29,6 @@ internal class Dossier : KeyedEntity, IDossier
     public List<DosRubric> DosRubrics { get; set; } = new();
 
     ICollection<IDosRubric> IDossier.DosRubrics { get => new CollectionAdapter<DosRubric, IDosRubric>(DosRubrics); set => DosRubrics = value?.Cast<DosRubric>().ToList(); }
+
+    public string FreeNum { get; set; }
 }

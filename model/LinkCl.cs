@@ -12,6 +12,14 @@ public interface ILinkCl : IKeyedEntity
     long? LinkDir { get; set; }
 
     string LinkType { get; set; }
+
+    long? Deleted { get; set; }
+
+    long? Transparent { get; set; }
+
+    long IsnPareLink { get; set; }
+
+    string LinkIndex { get; set; }
 }
 
 internal class LinkCl : KeyedEntity, ILinkCl
@@ -23,4 +31,12 @@ internal class LinkCl : KeyedEntity, ILinkCl
     public long? LinkDir { get; set; }
 
     public string LinkType { get; set; }
+
+    public long? Deleted { get; set; }
+
+    public long? Transparent { get; set; }
+
+    public long IsnPareLink { get; set; }
+
+    public string LinkIndex { get; set; }
 }

@@ -29,6 +29,10 @@ public interface IPrjExec : IKeyedEntity
     long? CanWorkWithPrj { get; set; }
 
     IPrjRc PrjRc { get; set; }
+
+    long? CanManageEndorse { get; set; }
+
+    long? CanManageSign { get; set; }
 }
 
 internal class PrjExec : KeyedEntity, IPrjExec
@@ -60,4 +64,8 @@ internal class PrjExec : KeyedEntity, IPrjExec
     public PrjRc PrjRc { get; set; }
 
     IPrjRc IPrjExec.PrjRc { get => PrjRc; set => PrjRc = (PrjRc)value; }
+
+    public long? CanManageEndorse { get; set; }
+
+    public long? CanManageSign { get; set; }
 }

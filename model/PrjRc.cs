@@ -35,6 +35,24 @@ public interface IPrjRc : IKeyedEntity
     ICollection<IPrjRefRubric> PrjRefRubrics { get; set; }
 
     ICollection<IPrjRefSend> PrjRefSends { get; set; }
+
+    ISecurityCl SecurityCl { get; set; }
+
+    IDosPrj DosPrj { get; set; }
+
+    long? EDocument { get; set; }
+
+    long? IsnNomenkl { get; set; }
+
+    long? IsnDocvid { get; set; }
+
+    string Consists { get; set; }
+
+    string Annotat { get; set; }
+
+    string Note { get; set; }
+
+    ICollection<IRefLink> RefLinks { get; set; }
 }
 
 internal class PrjRc : KeyedEntity, IPrjRc
@@ -82,4 +100,29 @@ internal class PrjRc : KeyedEntity, IPrjRc
     public List<PrjRefSend> PrjRefSends { get; set; } = new();
 
     ICollection<IPrjRefSend> IPrjRc.PrjRefSends { get => new CollectionAdapter<PrjRefSend, IPrjRefSend>(PrjRefSends); set => PrjRefSends = value?.Cast<PrjRefSend>().ToList(); }
+
+    public SecurityCl SecurityCl { get; set; }
+
+    ISecurityCl IPrjRc.SecurityCl { get => SecurityCl; set => SecurityCl = (SecurityCl)value; }
+
+    public DosPrj DosPrj { get; set; }
+
+    IDosPrj IPrjRc.DosPrj { get => DosPrj; set => DosPrj = (DosPrj)value; }
+
+    public long? EDocument { get; set; }
+
+    public long? IsnNomenkl { get; set; }
+
+    public long? IsnDocvid { get; set; }
+
+    public string Consists { get; set; }
+
+    public string Annotat { get; set; }
+
+    public string Note { get; set; }
+
+    [ForeignKey("IsnRefDoc")]
+    public List<RefLink> RefLinks { get; set; } = new();
+
+    ICollection<IRefLink> IPrjRc.RefLinks { get => new CollectionAdapter<RefLink, IRefLink>(RefLinks); set => RefLinks = value?.Cast<RefLink>().ToList(); }
 }

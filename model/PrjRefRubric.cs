@@ -13,6 +13,10 @@ public interface IPrjRefRubric : IKeyedEntity
     long? Ordernum { get; set; }
 
     IPrjRc PrjRc { get; set; }
+
+    string DueRubric { get; set; }
+
+    IRubricCl RubricCl { get; set; }
 }
 
 internal class PrjRefRubric : KeyedEntity, IPrjRefRubric
@@ -28,4 +32,10 @@ internal class PrjRefRubric : KeyedEntity, IPrjRefRubric
     public PrjRc PrjRc { get; set; }
 
     IPrjRc IPrjRefRubric.PrjRc { get => PrjRc; set => PrjRc = (PrjRc)value; }
+
+    public string DueRubric { get; set; }
+
+    public RubricCl RubricCl { get; set; }
+
+    IRubricCl IPrjRefRubric.RubricCl { get => RubricCl; set => RubricCl = (RubricCl)value; }
 }

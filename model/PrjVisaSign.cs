@@ -19,6 +19,14 @@ public interface IPrjVisaSign : IKeyedEntity
     long? Weight { get; set; }
 
     IPrjRc PrjRc { get; set; }
+
+    DateTime? RepDate { get; set; }
+
+    string RepText { get; set; }
+
+    long? IsnVisaType { get; set; }
+
+    IVisaTypeCl VisaTypeCl { get; set; }
 }
 
 internal class PrjVisaSign : KeyedEntity, IPrjVisaSign
@@ -43,4 +51,14 @@ internal class PrjVisaSign : KeyedEntity, IPrjVisaSign
     public PrjRc PrjRc { get; set; }
 
     IPrjRc IPrjVisaSign.PrjRc { get => PrjRc; set => PrjRc = (PrjRc)value; }
+
+    public DateTime? RepDate { get; set; }
+
+    public string RepText { get; set; }
+
+    public long? IsnVisaType { get; set; }
+
+    public VisaTypeCl VisaTypeCl { get; set; }
+
+    IVisaTypeCl IPrjVisaSign.VisaTypeCl { get => VisaTypeCl; set => VisaTypeCl = (VisaTypeCl)value; }
 }

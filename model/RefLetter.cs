@@ -13,6 +13,14 @@ public interface IRefLetter : IKeyedEntity
     long? Ordernum { get; set; }
 
     IDocRc DocRc { get; set; }
+
+    long? IsnCitizen { get; set; }
+
+    ICitizen Citizen { get; set; }
+
+    long? Needanswer { get; set; }
+
+    string TelNum { get; set; }
 }
 
 internal class RefLetter : KeyedEntity, IRefLetter
@@ -28,4 +36,15 @@ internal class RefLetter : KeyedEntity, IRefLetter
     public DocRc DocRc { get; set; }
 
     IDocRc IRefLetter.DocRc { get => DocRc; set => DocRc = (DocRc)value; }
+
+    public long? IsnCitizen { get; set; }
+
+    [ForeignKey(nameof(IsnCitizen))]
+    public Citizen Citizen { get; set; }
+
+    ICitizen IRefLetter.Citizen { get => Citizen; set => Citizen = (Citizen)value; }
+
+    public long? Needanswer { get; set; }
+
+    public string TelNum { get; set; }
 }

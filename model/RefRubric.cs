@@ -15,6 +15,12 @@ public interface IRefRubric : IKeyedEntity
     long? Ordernum { get; set; }
 
     IDocRc DocRc { get; set; }
+
+    string DueRubric { get; set; }
+
+    IRubricCl RubricCl { get; set; }
+
+    long? KindDoc { get; set; }
 }
 
 internal class RefRubric : KeyedEntity, IRefRubric
@@ -34,4 +40,12 @@ internal class RefRubric : KeyedEntity, IRefRubric
     public DocRc DocRc { get; set; }
 
     IDocRc IRefRubric.DocRc { get => DocRc; set => DocRc = (DocRc)value; }
+
+    public string DueRubric { get; set; }
+
+    public RubricCl RubricCl { get; set; }
+
+    IRubricCl IRefRubric.RubricCl { get => RubricCl; set => RubricCl = (RubricCl)value; }
+
+    public long? KindDoc { get; set; }
 }

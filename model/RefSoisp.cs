@@ -13,6 +13,16 @@ public interface IRefSoisp : IKeyedEntity
     long? Ordernum { get; set; }
 
     IDocRc DocRc { get; set; }
+
+    long? IsnContact { get; set; }
+
+    IContact Contact { get; set; }
+
+    DateTime? SoispDate { get; set; }
+
+    string SoispNum { get; set; }
+
+    string SoispPerson { get; set; }
 }
 
 internal class RefSoisp : KeyedEntity, IRefSoisp
@@ -28,4 +38,17 @@ internal class RefSoisp : KeyedEntity, IRefSoisp
     public DocRc DocRc { get; set; }
 
     IDocRc IRefSoisp.DocRc { get => DocRc; set => DocRc = (DocRc)value; }
+
+    public long? IsnContact { get; set; }
+
+    [ForeignKey(nameof(IsnContact))]
+    public Contact Contact { get; set; }
+
+    IContact IRefSoisp.Contact { get => Contact; set => Contact = (Contact)value; }
+
+    public DateTime? SoispDate { get; set; }
+
+    public string SoispNum { get; set; }
+
+    public string SoispPerson { get; set; }
 }

@@ -13,6 +13,14 @@ public interface IRefVisa : IKeyedEntity
     long? Ordernum { get; set; }
 
     IDocRc DocRc { get; set; }
+
+    string DuePerson { get; set; }
+
+    IDepartment Person { get; set; }
+
+    DateTime? VisaDate { get; set; }
+
+    string Note { get; set; }
 }
 
 internal class RefVisa : KeyedEntity, IRefVisa
@@ -28,4 +36,15 @@ internal class RefVisa : KeyedEntity, IRefVisa
     public DocRc DocRc { get; set; }
 
     IDocRc IRefVisa.DocRc { get => DocRc; set => DocRc = (DocRc)value; }
+
+    public string DuePerson { get; set; }
+
+    [ForeignKey(nameof(DuePerson))]
+    public Department Person { get; set; }
+
+    IDepartment IRefVisa.Person { get => Person; set => Person = (Department)value; }
+
+    public DateTime? VisaDate { get; set; }
+
+    public string Note { get; set; }
 }

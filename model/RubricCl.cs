@@ -17,6 +17,8 @@ public interface IRubricCl : IKeyedEntity
     IRubricCl ParentNode { get; set; }
 
     ICollection<IRubricCl> ChildNodes { get; set; }
+
+    long? Deleted { get; set; }
 }
 
 internal class RubricCl : KeyedEntity, IRubricCl
@@ -39,4 +41,6 @@ internal class RubricCl : KeyedEntity, IRubricCl
     public List<RubricCl> ChildNodes { get; set; } = new();
 
     ICollection<IRubricCl> IRubricCl.ChildNodes { get => new CollectionAdapter<RubricCl, IRubricCl>(ChildNodes); set => ChildNodes = value?.Cast<RubricCl>().ToList(); }
+
+    public long? Deleted { get; set; }
 }
