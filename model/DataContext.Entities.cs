@@ -32,6 +32,8 @@ public partial class DataContext
 
     IQueryable<IDocDefaultValue> IDataContext.DocDefaultValues => Set<DocDefaultValue>();
 
+    IQueryable<IDocDeleted> IDataContext.DocsDeleted => Set<DocDeleted>();
+
     IQueryable<IDocFolderItem> IDataContext.DocFolderItems => Set<DocFolderItem>();
 
     IQueryable<IDocRc> IDataContext.DocRcs => Set<DocRc>();

@@ -31,6 +31,8 @@ public interface IDepartment : IKeyedEntity
     long? Weight { get; set; }
 
     long? OrderNum { get; set; }
+
+    long? Deleted { get; set; }
 }
 
 internal class Department : KeyedEntity, IDepartment
@@ -65,4 +67,6 @@ internal class Department : KeyedEntity, IDepartment
     public long? Weight { get; set; }
 
     public long? OrderNum { get; set; }
+
+    public long? Deleted { get; set; }
 }

@@ -15,6 +15,8 @@ public interface IDocgroupCl : IKeyedEntity
     IDocgroupCl ParentNode { get; set; }
 
     long? Weight { get; set; }
+
+    string ClassifName { get; set; }
 }
 
 internal class DocgroupCl : KeyedEntity, IDocgroupCl
@@ -32,4 +34,6 @@ internal class DocgroupCl : KeyedEntity, IDocgroupCl
     IDocgroupCl IDocgroupCl.ParentNode { get => ParentNode; set => ParentNode = (DocgroupCl)value; }
 
     public long? Weight { get; set; }
+
+    public string ClassifName { get; set; }
 }

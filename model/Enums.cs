@@ -144,3 +144,62 @@ public enum WeightChangeDirection
     ToBegin,
     ToMiddle,
 }
+
+/// <summary>
+/// The RefFileType codes of project files: 4 for a project's file, 5 for a file of a visa/sign
+/// entry, 6 and 10 for their versions (the codes of the relation map in RefFileLogicDescriptorDelo).
+/// </summary>
+public static class FileKind
+{
+    public const long File = 4;
+    public const long FileShared = 5;
+    public const long Version = 6;
+    public const long VersionShared = 10;
+}
+
+/// <summary>
+/// The KindDoc codes of the documents a user opens: the registration cards (kinds 1, 2 and 3) and
+/// the project (kind 7).
+/// </summary>
+public static class DocumentKind
+{
+    public const long RegisteredDocument = 1;
+    public const long DrawingDocument = 2;
+    public const long VisaDocument = 3;
+    public const long ProjectDocument = 7;
+}
+
+/// <summary>
+/// The kind of a project's visa/sign entry: 1 a signature, 2 a visa. The other names are the same
+/// two kinds as the code calls them.
+/// </summary>
+public enum VisaSignKind
+{
+    Sign = 1,
+    Visa = 2,
+    On = Sign,
+    Main = Sign,
+    Signing = Sign,
+    EssentialSign = Sign,
+    VisaKindSign = Sign,
+    FinalInclude = Sign,
+    Off = Visa,
+    Viser = Visa,
+    ToSign = Visa,
+    Pass = Visa,
+    FinalPost = Visa,
+}
+
+/// <summary>
+/// How a signature entry was signed. None is what a visa holds; SignType (SignTypeUnknown) is the
+/// value a new signature starts with until it is signed.
+/// </summary>
+public enum VisaSignSignType
+{
+    None = 0,
+    SignTypeUnknown = 1,
+    SignType = SignTypeUnknown,
+    Signed = 2,
+    Simple = 3,
+    Personal = 4,
+}

@@ -36,6 +36,8 @@ public interface IDataContext : IDbContext
 
     IQueryable<IDocDefaultValue> DocDefaultValues { get; }
 
+    IQueryable<IDocDeleted> DocsDeleted { get; }
+
     IQueryable<IDocFolderItem> DocFolderItems { get; }
 
     IQueryable<IDocRc> DocRcs { get; }

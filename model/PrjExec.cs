@@ -1,5 +1,6 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Briraria.Delo.Platform.Storage.Model;
 
@@ -15,7 +16,7 @@ public interface IPrjExec : IKeyedEntity
 
     long? IsAuthor { get; set; }
 
-    string Person { get; set; }
+    IDepartment Person { get; set; }
 
     long? FolderFlag { get; set; }
 
@@ -26,6 +27,8 @@ public interface IPrjExec : IKeyedEntity
     long? CanWorkWithFiles { get; set; }
 
     long? CanWorkWithPrj { get; set; }
+
+    string DuePerson { get; set; }
 }
 
 internal class PrjExec : KeyedEntity, IPrjExec
@@ -41,7 +44,10 @@ internal class PrjExec : KeyedEntity, IPrjExec
 
     public long? IsAuthor { get; set; }
 
-    public string Person { get; set; }
+    [ForeignKey(nameof(DuePerson))]
+    public Department Person { get; set; }
+
+    IDepartment IPrjExec.Person { get => Person; set => Person = (Department)value; }
 
     public long? FolderFlag { get; set; }
 
@@ -52,4 +58,6 @@ internal class PrjExec : KeyedEntity, IPrjExec
     public long? CanWorkWithFiles { get; set; }
 
     public long? CanWorkWithPrj { get; set; }
+
+    public string DuePerson { get; set; }
 }

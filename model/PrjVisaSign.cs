@@ -8,7 +8,7 @@ public interface IPrjVisaSign : IKeyedEntity
 {
     long? IsnPrj { get; set; }
 
-    long? Kind { get; set; }
+    VisaSignKind? Kind { get; set; }
 
     string DuePerson { get; set; }
 
@@ -17,13 +17,19 @@ public interface IPrjVisaSign : IKeyedEntity
     long? IsnPrjVisaSign { get; set; }
 
     long? Weight { get; set; }
+
+    VisaSignSignType? SignType { get; set; }
+
+    DateTime? RepDate { get; set; }
+
+    IPrjRc PrjRc { get; set; }
 }
 
 internal class PrjVisaSign : KeyedEntity, IPrjVisaSign
 {
     public long? IsnPrj { get; set; }
 
-    public long? Kind { get; set; }
+    public VisaSignKind? Kind { get; set; }
 
     public string DuePerson { get; set; }
 
@@ -36,4 +42,13 @@ internal class PrjVisaSign : KeyedEntity, IPrjVisaSign
     public long? IsnPrjVisaSign { get; set; }
 
     public long? Weight { get; set; }
+
+    public VisaSignSignType? SignType { get; set; }
+
+    public DateTime? RepDate { get; set; }
+
+    [ForeignKey(nameof(IsnPrj))]
+    public PrjRc PrjRc { get; set; }
+
+    IPrjRc IPrjVisaSign.PrjRc { get => PrjRc; set => PrjRc = (PrjRc)value; }
 }

@@ -75,6 +75,10 @@ public interface IRefFile : IKeyedEntity
     FileContentStorageType? GrStorage { get; set; }
 
     string EdsCnt { get; set; }
+
+    long? IsnUserLock { get; set; }
+
+    IUserCl UserLock { get; set; }
 }
 
 internal class RefFile : KeyedEntity, IRefFile
@@ -163,4 +167,11 @@ internal class RefFile : KeyedEntity, IRefFile
     public FileContentStorageType? GrStorage { get; set; }
 
     public string EdsCnt { get; set; }
+
+    public long? IsnUserLock { get; set; }
+
+    [ForeignKey(nameof(IsnUserLock))]
+    public UserCl UserLock { get; set; }
+
+    IUserCl IRefFile.UserLock { get => UserLock; set => UserLock = (UserCl)value; }
 }

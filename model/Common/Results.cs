@@ -32,14 +32,14 @@ public class RefFileNameResult : IRefFileNameResult
 /// </summary>
 public interface IRefFileCountResult
 {
-    string GrStorage { get; }
+    FileContentStorageType? GrStorage { get; }
 
     int Count { get; }
 }
 
 public class RefFileCountResult : IRefFileCountResult
 {
-    public string GrStorage { get; set; }
+    public FileContentStorageType? GrStorage { get; set; }
 
     public int Count { get; set; }
 }

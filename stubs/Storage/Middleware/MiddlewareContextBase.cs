@@ -60,6 +60,14 @@ public class QueryContext<TEntity> : MiddlewareContextBase
     {
     }
 
+    /// <summary>
+    /// A query context for the same user, user data, database and call as the given context.
+    /// </summary>
+    public QueryContext(IMiddlewareContext context)
+        : base(context.User, context.UserData, context.Db, context.GetCallInfo(), context.CancellationToken)
+    {
+    }
+
     public IQueryable<TEntity> Source { get; set; }
 
     public QueryType QueryType { get; set; }

@@ -128,7 +128,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Rights.QueryCheckers
                         && dataContext.UserCards
                             .Any(uc => uc.IsnLclassif == (long?)userId && uc.UserCardDocgroups.Where(ucd => ucd.IsnLclassif == (long?)userId && ucd.FuncNum == (long?)1 && EF.Functions.Like(cur.DueDocgroup, ucd.Due + "%")).OrderByDescending(ucd => ucd.Due.Length)
                                 .Select(ucd => ucd.Allowed).DefaultIfEmpty().FirstOrDefault() == (long?)1)
-                        && (prjRegLimitNo || dataContext.PrjVisaSigns.Any(vs => vs.Kind == 1 && vs.IsnPrj == cur.IsnPrj && dataContext.UserCards
+                        && (prjRegLimitNo || dataContext.PrjVisaSigns.Any(vs => (int)vs.Kind == 1 && vs.IsnPrj == cur.IsnPrj && dataContext.UserCards
                             .Any(uc => uc.IsnLclassif == (long?)userId && uc.Due == vs.PersonDepartment.DepartmentDue && uc.UserCardDocgroups.Where(ucd => ucd.IsnLclassif == (long?)userId && ucd.FuncNum == (long?)1 && EF.Functions.Like(cur.DueDocgroup, ucd.Due + "%")).OrderByDescending(ucd => ucd.Due.Length)
                                 .Select(ucd => ucd.Allowed).DefaultIfEmpty().FirstOrDefault() == (long?)1))))
                     .Any()
