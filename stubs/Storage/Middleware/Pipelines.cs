@@ -75,3 +75,18 @@ public static class MutationPipelineExtensions
     public static Task SaveChangesAsync(this IDbContext db, IServiceProvider serviceProvider, MutationContext context)
         => ActivatorUtilities.CreateInstance<MutationPipeline>(serviceProvider).ExecuteAsync(context);
 }
+
+public static class QueryPipelineExtensions
+{
+    /// <summary>
+    /// Reads the query as a list through a run of the query pipeline with the given context.
+    /// </summary>
+    public static async Task<List<T>> ToListAsync<T>(this IQueryable<T> query, IServiceProvider serviceProvider, QueryContext<T> context)
+    {
+        context.Source = query;
+        context.QueryType = QueryType.ToListAsync;
+        var pipeline = new QueryPipeline(serviceProvider, serviceProvider.GetService<QueryMiddlewareTypes>() ?? new QueryMiddlewareTypes());
+        var result = await pipeline.ExecuteAsync(context);
+        return result as List<T> ?? ((System.Collections.IEnumerable)result).Cast<T>().ToList();
+    }
+}
