@@ -32,6 +32,8 @@ public partial class DataContext
 
     IQueryable<IDocDefaultValue> IDataContext.DocDefaultValues => Set<DocDefaultValue>();
 
+    IQueryable<IDocDeleted> IDataContext.DocsDeleted => Set<DocDeleted>();
+
     IQueryable<IDocExe> IDataContext.DocExes => Set<DocExe>();
 
     IQueryable<IDocFolderItem> IDataContext.DocFolderItems => Set<DocFolderItem>();

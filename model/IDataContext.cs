@@ -36,6 +36,8 @@ public interface IDataContext : IDbContext
 
     IQueryable<IDocDefaultValue> DocDefaultValues { get; }
 
+    IQueryable<IDocDeleted> DocsDeleted { get; }
+
     IQueryable<IDocExe> DocExes { get; }
 
     IQueryable<IDocFolderItem> DocFolderItems { get; }

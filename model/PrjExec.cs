@@ -16,7 +16,7 @@ public interface IPrjExec : IKeyedEntity
 
     long? IsAuthor { get; set; }
 
-    string Person { get; set; }
+    IDepartment Person { get; set; }
 
     long? FolderFlag { get; set; }
 
@@ -33,6 +33,8 @@ public interface IPrjExec : IKeyedEntity
     long? CanManageEndorse { get; set; }
 
     long? CanManageSign { get; set; }
+
+    string DuePerson { get; set; }
 }
 
 internal class PrjExec : KeyedEntity, IPrjExec
@@ -48,7 +50,10 @@ internal class PrjExec : KeyedEntity, IPrjExec
 
     public long? IsAuthor { get; set; }
 
-    public string Person { get; set; }
+    [ForeignKey(nameof(DuePerson))]
+    public Department Person { get; set; }
+
+    IDepartment IPrjExec.Person { get => Person; set => Person = (Department)value; }
 
     public long? FolderFlag { get; set; }
 
@@ -68,4 +73,6 @@ internal class PrjExec : KeyedEntity, IPrjExec
     public long? CanManageEndorse { get; set; }
 
     public long? CanManageSign { get; set; }
+
+    public string DuePerson { get; set; }
 }

@@ -8,7 +8,7 @@ public interface IPrjVisaSign : IKeyedEntity
 {
     long? IsnPrj { get; set; }
 
-    long? Kind { get; set; }
+    VisaSignKind? Kind { get; set; }
 
     string DuePerson { get; set; }
 
@@ -27,13 +27,15 @@ public interface IPrjVisaSign : IKeyedEntity
     long? IsnVisaType { get; set; }
 
     IVisaTypeCl VisaTypeCl { get; set; }
+
+    VisaSignSignType? SignType { get; set; }
 }
 
 internal class PrjVisaSign : KeyedEntity, IPrjVisaSign
 {
     public long? IsnPrj { get; set; }
 
-    public long? Kind { get; set; }
+    public VisaSignKind? Kind { get; set; }
 
     public string DuePerson { get; set; }
 
@@ -61,4 +63,6 @@ internal class PrjVisaSign : KeyedEntity, IPrjVisaSign
     public VisaTypeCl VisaTypeCl { get; set; }
 
     IVisaTypeCl IPrjVisaSign.VisaTypeCl { get => VisaTypeCl; set => VisaTypeCl = (VisaTypeCl)value; }
+
+    public VisaSignSignType? SignType { get; set; }
 }
