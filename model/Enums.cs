@@ -200,6 +200,9 @@ public static class LinkType
     /// The link between a project and the card registered from it.
     /// </summary>
     public const string Project = "PRJ";
+}
+
+/// <summary>
 /// The RefFileType codes of project files: 4 for a project's file, 5 for a file of a visa/sign
 /// entry, 6 and 10 for their versions (the codes of the relation map in RefFileLogicDescriptorDelo).
 /// </summary>
