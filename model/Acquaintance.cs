@@ -1,5 +1,6 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Briraria.Delo.Platform.Storage.Model;
 
@@ -10,6 +11,8 @@ public interface IAcquaintance : IKeyedEntity
     long? IsnDoc { get; set; }
 
     long? Ordernum { get; set; }
+
+    IDocRc DocRc { get; set; }
 }
 
 internal class Acquaintance : KeyedEntity, IAcquaintance
@@ -20,4 +23,9 @@ internal class Acquaintance : KeyedEntity, IAcquaintance
     public long? IsnDoc { get; set; }
 
     public long? Ordernum { get; set; }
+
+    [ForeignKey(nameof(IsnDoc))]
+    public DocRc DocRc { get; set; }
+
+    IDocRc IAcquaintance.DocRc { get => DocRc; set => DocRc = (DocRc)value; }
 }

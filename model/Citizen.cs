@@ -9,6 +9,8 @@ public interface ICitizen : IKeyedEntity
     long? IsnCitizen { get; set; }
 
     IArCitizenValue ArCitizenValue { get; set; }
+
+    ICollection<ICitizenEmail> CitizenEmails { get; set; }
 }
 
 internal class Citizen : KeyedEntity, ICitizen
@@ -19,4 +21,9 @@ internal class Citizen : KeyedEntity, ICitizen
     public ArCitizenValue ArCitizenValue { get; set; }
 
     IArCitizenValue ICitizen.ArCitizenValue { get => ArCitizenValue; set => ArCitizenValue = (ArCitizenValue)value; }
+
+    [InverseProperty("Citizen")]
+    public List<CitizenEmail> CitizenEmails { get; set; } = new();
+
+    ICollection<ICitizenEmail> ICitizen.CitizenEmails { get => new CollectionAdapter<CitizenEmail, ICitizenEmail>(CitizenEmails); set => CitizenEmails = value?.Cast<CitizenEmail>().ToList(); }
 }

@@ -1,5 +1,6 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Briraria.Delo.Platform.Storage.Model;
 
@@ -10,6 +11,8 @@ public interface ICitizenEmail : IKeyedEntity
     long? IsnCitizen { get; set; }
 
     long? Ordernum { get; set; }
+
+    ICitizen Citizen { get; set; }
 }
 
 internal class CitizenEmail : KeyedEntity, ICitizenEmail
@@ -20,4 +23,9 @@ internal class CitizenEmail : KeyedEntity, ICitizenEmail
     public long? IsnCitizen { get; set; }
 
     public long? Ordernum { get; set; }
+
+    [ForeignKey(nameof(IsnCitizen))]
+    public Citizen Citizen { get; set; }
+
+    ICitizen ICitizenEmail.Citizen { get => Citizen; set => Citizen = (Citizen)value; }
 }

@@ -90,6 +90,10 @@ public partial class DataContext
 
     IQueryable<IRefFile> IDataContext.RefFiles => Set<RefFile>();
 
+    IQueryable<IRefFileAccess> IDataContext.RefFileAccesses => Set<RefFileAccess>();
+
+    IQueryable<IRefFileEds> IDataContext.RefFileEds => Set<RefFileEds>();
+
     IQueryable<IRefFileListBufMessageReadView> IDataContext.RefFileListBufMessageReadViews => Set<RefFileListBufMessageReadView>();
 
     IQueryable<IRefFileListResolutionReadView> IDataContext.RefFileListResolutionReadViews => Set<RefFileListResolutionReadView>();
@@ -156,6 +160,10 @@ public partial class DataContext
     IProtWrite IDataContext.CreateProtWrite() => new ProtWrite();
 
     IRefFile IDataContext.CreateRefFile() => new RefFile();
+
+    IRefFileAccess IDataContext.CreateRefFileAccess() => new RefFileAccess();
+
+    IRefFileEds IDataContext.CreateRefFileEds() => new RefFileEds();
 
     IUserParms IDataContext.CreateUserParms() => new UserParms();
 

@@ -31,6 +31,10 @@ public interface IDepartment : IKeyedEntity
     long? Weight { get; set; }
 
     long? OrderNum { get; set; }
+
+    IDepartment ParentNode { get; set; }
+
+    ICollection<IDepartment> ChildNodes { get; set; }
 }
 
 internal class Department : KeyedEntity, IDepartment
@@ -65,4 +69,14 @@ internal class Department : KeyedEntity, IDepartment
     public long? Weight { get; set; }
 
     public long? OrderNum { get; set; }
+
+    [ForeignKey(nameof(IsnHighNode))]
+    public Department ParentNode { get; set; }
+
+    IDepartment IDepartment.ParentNode { get => ParentNode; set => ParentNode = (Department)value; }
+
+    [InverseProperty("ParentNode")]
+    public List<Department> ChildNodes { get; set; } = new();
+
+    ICollection<IDepartment> IDepartment.ChildNodes { get => new CollectionAdapter<Department, IDepartment>(ChildNodes); set => ChildNodes = value?.Cast<Department>().ToList(); }
 }

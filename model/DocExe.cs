@@ -1,5 +1,6 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Briraria.Delo.Platform.Storage.Model;
 
@@ -10,6 +11,8 @@ public interface IDocExe : IKeyedEntity
     long? IsnDocExe { get; set; }
 
     long? Ordernum { get; set; }
+
+    IDocRc DocRc { get; set; }
 }
 
 internal class DocExe : KeyedEntity, IDocExe
@@ -20,4 +23,9 @@ internal class DocExe : KeyedEntity, IDocExe
     public long? IsnDocExe { get; set; }
 
     public long? Ordernum { get; set; }
+
+    [ForeignKey(nameof(IsnDoc))]
+    public DocRc DocRc { get; set; }
+
+    IDocRc IDocExe.DocRc { get => DocRc; set => DocRc = (DocRc)value; }
 }

@@ -5,7 +5,7 @@ namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IDocFolderItem : IKeyedEntity
 {
-    string AcceptForExec { get; set; }
+    long? AcceptForExec { get; set; }
 
     long? IsnFolderItem { get; set; }
 
@@ -14,7 +14,7 @@ public interface IDocFolderItem : IKeyedEntity
 
 internal class DocFolderItem : KeyedEntity, IDocFolderItem
 {
-    public string AcceptForExec { get; set; }
+    public long? AcceptForExec { get; set; }
 
     public long? IsnFolderItem { get; set; }
 

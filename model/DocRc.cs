@@ -52,7 +52,9 @@ public interface IDocRc : IKeyedEntity
 
     string FreeNum { get; set; }
 
-    DateTime? DocDate { get; set; }
+    DateTime DocDate { get; set; }
+
+    long? IsnCardReg { get; set; }
 }
 
 [Table("doc_rc_")]
@@ -141,5 +143,7 @@ internal class DocRc : KeyedEntity, IDocRc
 
     public string FreeNum { get; set; }
 
-    public DateTime? DocDate { get; set; }
+    public DateTime DocDate { get; set; }
+
+    public long? IsnCardReg { get; set; }
 }

@@ -1,4 +1,5 @@
 using Briraria.Platform.Storage;
+using Briraria.Platform.Storage.Blob;
 using System.ComponentModel.DataAnnotations;
 
 namespace Briraria.Delo.Platform.Storage.Model;
@@ -7,7 +8,7 @@ public interface IDocTemplates : IKeyedEntity
 {
     long? IsnTemplate { get; set; }
 
-    string Filecontents { get; set; }
+    Handle Filecontents { get; set; }
 
     long? Weight { get; set; }
 
@@ -24,7 +25,7 @@ internal class DocTemplates : KeyedEntity, IDocTemplates
 {
     public long? IsnTemplate { get; set; }
 
-    public string Filecontents { get; set; }
+    public Handle Filecontents { get; set; }
 
     public long? Weight { get; set; }
 

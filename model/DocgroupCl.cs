@@ -15,6 +15,10 @@ public interface IDocgroupCl : IKeyedEntity
     IDocgroupCl ParentNode { get; set; }
 
     long? Weight { get; set; }
+
+    string ClassifName { get; set; }
+
+    ICollection<IDocgroupCl> ChildNodes { get; set; }
 }
 
 internal class DocgroupCl : KeyedEntity, IDocgroupCl
@@ -32,4 +36,11 @@ internal class DocgroupCl : KeyedEntity, IDocgroupCl
     IDocgroupCl IDocgroupCl.ParentNode { get => ParentNode; set => ParentNode = (DocgroupCl)value; }
 
     public long? Weight { get; set; }
+
+    public string ClassifName { get; set; }
+
+    [InverseProperty("ParentNode")]
+    public List<DocgroupCl> ChildNodes { get; set; } = new();
+
+    ICollection<IDocgroupCl> IDocgroupCl.ChildNodes { get => new CollectionAdapter<DocgroupCl, IDocgroupCl>(ChildNodes); set => ChildNodes = value?.Cast<DocgroupCl>().ToList(); }
 }

@@ -1,5 +1,6 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Briraria.Delo.Platform.Storage.Model;
 
@@ -12,6 +13,8 @@ public interface IDosDoc : IKeyedEntity
     long? Weight { get; set; }
 
     long? IsnDoc { get; set; }
+
+    IDossier Dossier { get; set; }
 }
 
 internal class DosDoc : KeyedEntity, IDosDoc
@@ -24,4 +27,9 @@ internal class DosDoc : KeyedEntity, IDosDoc
     public long? Weight { get; set; }
 
     public long? IsnDoc { get; set; }
+
+    [ForeignKey(nameof(IsnDossier))]
+    public Dossier Dossier { get; set; }
+
+    IDossier IDosDoc.Dossier { get => Dossier; set => Dossier = (Dossier)value; }
 }

@@ -1,5 +1,6 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Briraria.Delo.Platform.Storage.Model;
 
@@ -10,6 +11,8 @@ public interface IDosRubric : IKeyedEntity
     long? IsnDosRubric { get; set; }
 
     long? Ordernum { get; set; }
+
+    IDossier Dossier { get; set; }
 }
 
 internal class DosRubric : KeyedEntity, IDosRubric
@@ -20,4 +23,9 @@ internal class DosRubric : KeyedEntity, IDosRubric
     public long? IsnDosRubric { get; set; }
 
     public long? Ordernum { get; set; }
+
+    [ForeignKey(nameof(IsnDossier))]
+    public Dossier Dossier { get; set; }
+
+    IDossier IDosRubric.Dossier { get => Dossier; set => Dossier = (Dossier)value; }
 }

@@ -7,7 +7,7 @@ public interface IDosStatusCl : IKeyedEntity
 {
     long? IsnLclassif { get; set; }
 
-    string ClearCabinet { get; set; }
+    long? ClearCabinet { get; set; }
 
     long? Weight { get; set; }
 }
@@ -16,7 +16,7 @@ internal class DosStatusCl : KeyedEntity, IDosStatusCl
 {
     public long? IsnLclassif { get; set; }
 
-    public string ClearCabinet { get; set; }
+    public long? ClearCabinet { get; set; }
 
     public long? Weight { get; set; }
 }

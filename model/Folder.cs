@@ -10,6 +10,8 @@ public interface IFolder : IKeyedEntity
     CabinetFolderKind? FolderKind { get; set; }
 
     long? UserCount { get; set; }
+
+    long IsnCabinet { get; set; }
 }
 
 internal class Folder : KeyedEntity, IFolder
@@ -20,4 +22,6 @@ internal class Folder : KeyedEntity, IFolder
     public CabinetFolderKind? FolderKind { get; set; }
 
     public long? UserCount { get; set; }
+
+    public long IsnCabinet { get; set; }
 }

@@ -94,6 +94,10 @@ public interface IDataContext : IDbContext
 
     IQueryable<IRefFile> RefFiles { get; }
 
+    IQueryable<IRefFileAccess> RefFileAccesses { get; }
+
+    IQueryable<IRefFileEds> RefFileEds { get; }
+
     IQueryable<IRefFileListBufMessageReadView> RefFileListBufMessageReadViews { get; }
 
     IQueryable<IRefFileListResolutionReadView> RefFileListResolutionReadViews { get; }
@@ -160,6 +164,10 @@ public interface IDataContext : IDbContext
     IProtWrite CreateProtWrite();
 
     IRefFile CreateRefFile();
+
+    IRefFileAccess CreateRefFileAccess();
+
+    IRefFileEds CreateRefFileEds();
 
     IUserParms CreateUserParms();
 

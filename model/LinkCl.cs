@@ -9,7 +9,7 @@ public interface ILinkCl : IKeyedEntity
 
     long? Weight { get; set; }
 
-    string LinkDir { get; set; }
+    long? LinkDir { get; set; }
 
     string LinkType { get; set; }
 }
@@ -20,7 +20,7 @@ internal class LinkCl : KeyedEntity, ILinkCl
 
     public long? Weight { get; set; }
 
-    public string LinkDir { get; set; }
+    public long? LinkDir { get; set; }
 
     public string LinkType { get; set; }
 }

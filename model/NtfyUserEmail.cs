@@ -1,5 +1,6 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Briraria.Delo.Platform.Storage.Model;
 
@@ -10,6 +11,10 @@ public interface INtfyUserEmail : IKeyedEntity
     long? IsnNtfyUserEmail { get; set; }
 
     long? Weight { get; set; }
+
+    string Email { get; set; }
+
+    IUserCl UserCl { get; set; }
 }
 
 internal class NtfyUserEmail : KeyedEntity, INtfyUserEmail
@@ -20,4 +25,11 @@ internal class NtfyUserEmail : KeyedEntity, INtfyUserEmail
     public long? IsnNtfyUserEmail { get; set; }
 
     public long? Weight { get; set; }
+
+    public string Email { get; set; }
+
+    [ForeignKey(nameof(IsnUser))]
+    public UserCl UserCl { get; set; }
+
+    IUserCl INtfyUserEmail.UserCl { get => UserCl; set => UserCl = (UserCl)value; }
 }

@@ -21,6 +21,10 @@ public interface IOrganizCl : IKeyedEntity
     string TermExec { get; set; }
 
     string TermExecType { get; set; }
+
+    IOrganizCl ParentNode { get; set; }
+
+    ICollection<IOrganizCl> ChildNodes { get; set; }
 }
 
 internal class OrganizCl : KeyedEntity, IOrganizCl
@@ -46,4 +50,14 @@ internal class OrganizCl : KeyedEntity, IOrganizCl
     public string TermExec { get; set; }
 
     public string TermExecType { get; set; }
+
+    [ForeignKey(nameof(IsnHighNode))]
+    public OrganizCl ParentNode { get; set; }
+
+    IOrganizCl IOrganizCl.ParentNode { get => ParentNode; set => ParentNode = (OrganizCl)value; }
+
+    [InverseProperty("ParentNode")]
+    public List<OrganizCl> ChildNodes { get; set; } = new();
+
+    ICollection<IOrganizCl> IOrganizCl.ChildNodes { get => new CollectionAdapter<OrganizCl, IOrganizCl>(ChildNodes); set => ChildNodes = value?.Cast<OrganizCl>().ToList(); }
 }

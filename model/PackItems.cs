@@ -1,5 +1,6 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Briraria.Delo.Platform.Storage.Model;
 
@@ -8,6 +9,12 @@ public interface IPackItems : IKeyedEntity
     long? IsnPackitem { get; set; }
 
     long? OrderNum { get; set; }
+
+    long? IsnPackage { get; set; }
+
+    ISendPackage SendPackage { get; set; }
+
+    long? IsnRefSend { get; set; }
 }
 
 internal class PackItems : KeyedEntity, IPackItems
@@ -15,4 +22,13 @@ internal class PackItems : KeyedEntity, IPackItems
     public long? IsnPackitem { get; set; }
 
     public long? OrderNum { get; set; }
+
+    public long? IsnPackage { get; set; }
+
+    [ForeignKey(nameof(IsnPackage))]
+    public SendPackage SendPackage { get; set; }
+
+    ISendPackage IPackItems.SendPackage { get => SendPackage; set => SendPackage = (SendPackage)value; }
+
+    public long? IsnRefSend { get; set; }
 }

@@ -1,5 +1,6 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Briraria.Delo.Platform.Storage.Model;
 
@@ -11,21 +12,25 @@ public interface IPrjExec : IKeyedEntity
 
     long? Ordernum { get; set; }
 
-    string IsExec { get; set; }
+    long? IsExec { get; set; }
 
-    string IsAuthor { get; set; }
+    long? IsAuthor { get; set; }
 
     string Person { get; set; }
 
     long? FolderFlag { get; set; }
 
-    string CanManageApproval { get; set; }
+    long? CanManageApproval { get; set; }
 
-    string CanManageExec { get; set; }
+    long? CanManageExec { get; set; }
 
-    string CanWorkWithFiles { get; set; }
+    long? CanWorkWithFiles { get; set; }
 
-    string CanWorkWithPrj { get; set; }
+    long? CanWorkWithPrj { get; set; }
+
+    IPrjRc PrjRc { get; set; }
+
+    string DuePerson { get; set; }
 }
 
 internal class PrjExec : KeyedEntity, IPrjExec
@@ -37,19 +42,26 @@ internal class PrjExec : KeyedEntity, IPrjExec
 
     public long? Ordernum { get; set; }
 
-    public string IsExec { get; set; }
+    public long? IsExec { get; set; }
 
-    public string IsAuthor { get; set; }
+    public long? IsAuthor { get; set; }
 
     public string Person { get; set; }
 
     public long? FolderFlag { get; set; }
 
-    public string CanManageApproval { get; set; }
+    public long? CanManageApproval { get; set; }
 
-    public string CanManageExec { get; set; }
+    public long? CanManageExec { get; set; }
 
-    public string CanWorkWithFiles { get; set; }
+    public long? CanWorkWithFiles { get; set; }
 
-    public string CanWorkWithPrj { get; set; }
+    public long? CanWorkWithPrj { get; set; }
+
+    [ForeignKey(nameof(IsnPrj))]
+    public PrjRc PrjRc { get; set; }
+
+    IPrjRc IPrjExec.PrjRc { get => PrjRc; set => PrjRc = (PrjRc)value; }
+
+    public string DuePerson { get; set; }
 }

@@ -23,6 +23,24 @@ public interface IPrjRc : IKeyedEntity
     long? IsnPrjStage { get; set; }
 
     ICollection<IPrjVisaSign> PrjVisaSigns { get; set; }
+
+    string FreeNum { get; set; }
+
+    DateTime PrjDate { get; set; }
+
+    long? PrjVersion { get; set; }
+
+    ICollection<IPrjExec> PrjExecs { get; set; }
+
+    ICollection<IPrjRefRubric> PrjRefRubrics { get; set; }
+
+    ICollection<IPrjRefSend> PrjRefSends { get; set; }
+
+    string Annotat { get; set; }
+
+    string Consists { get; set; }
+
+    DateTime? PlanDate { get; set; }
 }
 
 internal class PrjRc : KeyedEntity, IPrjRc
@@ -49,4 +67,31 @@ internal class PrjRc : KeyedEntity, IPrjRc
     public List<PrjVisaSign> PrjVisaSigns { get; set; } = new();
 
     ICollection<IPrjVisaSign> IPrjRc.PrjVisaSigns { get => new CollectionAdapter<PrjVisaSign, IPrjVisaSign>(PrjVisaSigns); set => PrjVisaSigns = value?.Cast<PrjVisaSign>().ToList(); }
+
+    public string FreeNum { get; set; }
+
+    public DateTime PrjDate { get; set; }
+
+    public long? PrjVersion { get; set; }
+
+    [InverseProperty("PrjRc")]
+    public List<PrjExec> PrjExecs { get; set; } = new();
+
+    ICollection<IPrjExec> IPrjRc.PrjExecs { get => new CollectionAdapter<PrjExec, IPrjExec>(PrjExecs); set => PrjExecs = value?.Cast<PrjExec>().ToList(); }
+
+    [InverseProperty("PrjRc")]
+    public List<PrjRefRubric> PrjRefRubrics { get; set; } = new();
+
+    ICollection<IPrjRefRubric> IPrjRc.PrjRefRubrics { get => new CollectionAdapter<PrjRefRubric, IPrjRefRubric>(PrjRefRubrics); set => PrjRefRubrics = value?.Cast<PrjRefRubric>().ToList(); }
+
+    [InverseProperty("PrjRc")]
+    public List<PrjRefSend> PrjRefSends { get; set; } = new();
+
+    ICollection<IPrjRefSend> IPrjRc.PrjRefSends { get => new CollectionAdapter<PrjRefSend, IPrjRefSend>(PrjRefSends); set => PrjRefSends = value?.Cast<PrjRefSend>().ToList(); }
+
+    public string Annotat { get; set; }
+
+    public string Consists { get; set; }
+
+    public DateTime? PlanDate { get; set; }
 }

@@ -1,5 +1,6 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Briraria.Delo.Platform.Storage.Model;
 
@@ -10,6 +11,8 @@ public interface IPrjRefRubric : IKeyedEntity
     long? IsnPrjRefRubric { get; set; }
 
     long? Ordernum { get; set; }
+
+    IPrjRc PrjRc { get; set; }
 }
 
 internal class PrjRefRubric : KeyedEntity, IPrjRefRubric
@@ -20,4 +23,9 @@ internal class PrjRefRubric : KeyedEntity, IPrjRefRubric
     public long? IsnPrjRefRubric { get; set; }
 
     public long? Ordernum { get; set; }
+
+    [ForeignKey(nameof(IsnRefPrj))]
+    public PrjRc PrjRc { get; set; }
+
+    IPrjRc IPrjRefRubric.PrjRc { get => PrjRc; set => PrjRc = (PrjRc)value; }
 }

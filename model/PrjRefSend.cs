@@ -1,5 +1,6 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Briraria.Delo.Platform.Storage.Model;
 
@@ -10,6 +11,8 @@ public interface IPrjRefSend : IKeyedEntity
     long? IsnPrjRefSend { get; set; }
 
     long? Ordernum { get; set; }
+
+    IPrjRc PrjRc { get; set; }
 }
 
 internal class PrjRefSend : KeyedEntity, IPrjRefSend
@@ -20,4 +23,9 @@ internal class PrjRefSend : KeyedEntity, IPrjRefSend
     public long? IsnPrjRefSend { get; set; }
 
     public long? Ordernum { get; set; }
+
+    [ForeignKey(nameof(IsnRefDoc))]
+    public PrjRc PrjRc { get; set; }
+
+    IPrjRc IPrjRefSend.PrjRc { get => PrjRc; set => PrjRc = (PrjRc)value; }
 }

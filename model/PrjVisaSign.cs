@@ -17,6 +17,8 @@ public interface IPrjVisaSign : IKeyedEntity
     long? IsnPrjVisaSign { get; set; }
 
     long? Weight { get; set; }
+
+    IPrjRc PrjRc { get; set; }
 }
 
 internal class PrjVisaSign : KeyedEntity, IPrjVisaSign
@@ -36,4 +38,9 @@ internal class PrjVisaSign : KeyedEntity, IPrjVisaSign
     public long? IsnPrjVisaSign { get; set; }
 
     public long? Weight { get; set; }
+
+    [ForeignKey(nameof(IsnPrj))]
+    public PrjRc PrjRc { get; set; }
+
+    IPrjRc IPrjVisaSign.PrjRc { get => PrjRc; set => PrjRc = (PrjRc)value; }
 }

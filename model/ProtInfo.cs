@@ -1,4 +1,5 @@
 using Briraria.Platform.Storage;
+using Briraria.Platform.Storage.Blob;
 using System.ComponentModel.DataAnnotations;
 
 namespace Briraria.Delo.Platform.Storage.Model;
@@ -11,7 +12,7 @@ public interface IProtInfo : IKeyedEntity
 
     string FakeInfo { get; set; }
 
-    string Info { get; set; }
+    Handle Info { get; set; }
 }
 
 internal class ProtInfo : KeyedEntity, IProtInfo
@@ -23,5 +24,5 @@ internal class ProtInfo : KeyedEntity, IProtInfo
 
     public string FakeInfo { get; set; }
 
-    public string Info { get; set; }
+    public Handle Info { get; set; }
 }

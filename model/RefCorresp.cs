@@ -1,5 +1,6 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Briraria.Delo.Platform.Storage.Model;
 
@@ -12,6 +13,8 @@ public interface IRefCorresp : IKeyedEntity
     long? IsnDocInp { get; set; }
 
     long? Ordernum { get; set; }
+
+    IDocRc DocRc { get; set; }
 }
 
 internal class RefCorresp : KeyedEntity, IRefCorresp
@@ -24,4 +27,9 @@ internal class RefCorresp : KeyedEntity, IRefCorresp
     public long? IsnDocInp { get; set; }
 
     public long? Ordernum { get; set; }
+
+    [ForeignKey(nameof(IsnDocInp))]
+    public DocRc DocRc { get; set; }
+
+    IDocRc IRefCorresp.DocRc { get => DocRc; set => DocRc = (DocRc)value; }
 }

@@ -1,4 +1,5 @@
 using Briraria.Platform.Storage;
+using Briraria.Platform.Storage.Blob;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
@@ -40,21 +41,21 @@ public interface IRefFile : IKeyedEntity
 
     string RefFileTypeName { get; set; }
 
-    string Contents { get; set; }
+    Handle Contents { get; set; }
 
     long? Ordernum { get; set; }
 
-    string AccessMode { get; set; }
+    FileAccessMode? AccessMode { get; set; }
 
     long? Securlevel { get; set; }
 
     long? EpguFlag { get; set; }
 
-    string IsHidden { get; set; }
+    long? IsHidden { get; set; }
 
     long? DontdelFlag { get; set; }
 
-    string SendEnabled { get; set; }
+    long? SendEnabled { get; set; }
 
     long? IsnRefFileBatch { get; set; }
 
@@ -62,7 +63,7 @@ public interface IRefFile : IKeyedEntity
 
     string VersionNote { get; set; }
 
-    string ApplyEds { get; set; }
+    long? ApplyEds { get; set; }
 
     ICollection<IRefFileAccess> RefFileAccesses { get; set; }
 
@@ -72,9 +73,13 @@ public interface IRefFile : IKeyedEntity
 
     string Category { get; set; }
 
-    string GrStorage { get; set; }
+    FileContentStorageType? GrStorage { get; set; }
 
     string EdsCnt { get; set; }
+
+    long? IsnUserLock { get; set; }
+
+    IUserCl UserLock { get; set; }
 }
 
 internal class RefFile : KeyedEntity, IRefFile
@@ -122,21 +127,21 @@ internal class RefFile : KeyedEntity, IRefFile
 
     public string RefFileTypeName { get; set; }
 
-    public string Contents { get; set; }
+    public Handle Contents { get; set; }
 
     public long? Ordernum { get; set; }
 
-    public string AccessMode { get; set; }
+    public FileAccessMode? AccessMode { get; set; }
 
     public long? Securlevel { get; set; }
 
     public long? EpguFlag { get; set; }
 
-    public string IsHidden { get; set; }
+    public long? IsHidden { get; set; }
 
     public long? DontdelFlag { get; set; }
 
-    public string SendEnabled { get; set; }
+    public long? SendEnabled { get; set; }
 
     public long? IsnRefFileBatch { get; set; }
 
@@ -144,7 +149,7 @@ internal class RefFile : KeyedEntity, IRefFile
 
     public string VersionNote { get; set; }
 
-    public string ApplyEds { get; set; }
+    public long? ApplyEds { get; set; }
 
     public List<RefFileAccess> RefFileAccesses { get; set; } = new();
 
@@ -160,7 +165,14 @@ internal class RefFile : KeyedEntity, IRefFile
 
     public string Category { get; set; }
 
-    public string GrStorage { get; set; }
+    public FileContentStorageType? GrStorage { get; set; }
 
     public string EdsCnt { get; set; }
+
+    public long? IsnUserLock { get; set; }
+
+    [ForeignKey(nameof(IsnUserLock))]
+    public UserCl UserLock { get; set; }
+
+    IUserCl IRefFile.UserLock { get => UserLock; set => UserLock = (UserCl)value; }
 }

@@ -1,5 +1,6 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Briraria.Delo.Platform.Storage.Model;
 
@@ -10,6 +11,8 @@ public interface IRefLetter : IKeyedEntity
     long? IsnDocInp { get; set; }
 
     long? Ordernum { get; set; }
+
+    IDocRc DocRc { get; set; }
 }
 
 internal class RefLetter : KeyedEntity, IRefLetter
@@ -20,4 +23,9 @@ internal class RefLetter : KeyedEntity, IRefLetter
     public long? IsnDocInp { get; set; }
 
     public long? Ordernum { get; set; }
+
+    [ForeignKey(nameof(IsnDocInp))]
+    public DocRc DocRc { get; set; }
+
+    IDocRc IRefLetter.DocRc { get => DocRc; set => DocRc = (DocRc)value; }
 }

@@ -20,7 +20,7 @@ public interface IRefLink : IKeyedEntity
 
     IKeyedEntity Owner { get; set; }
 
-    string SetTransparentPare { get; set; }
+    long? SetTransparentPare { get; set; }
 
     long? Ordernum { get; set; }
 
@@ -45,7 +45,7 @@ internal class RefLink : KeyedEntity, IRefLink
     [NotMapped]
     public IKeyedEntity Owner { get; set; }
 
-    public string SetTransparentPare { get; set; }
+    public long? SetTransparentPare { get; set; }
 
     public long? Ordernum { get; set; }
 

@@ -13,6 +13,8 @@ public interface IRefRubric : IKeyedEntity
     long? IsnRefDoc { get; set; }
 
     long? Ordernum { get; set; }
+
+    IDocRc DocRc { get; set; }
 }
 
 internal class RefRubric : KeyedEntity, IRefRubric
@@ -27,4 +29,9 @@ internal class RefRubric : KeyedEntity, IRefRubric
     public long? IsnRefDoc { get; set; }
 
     public long? Ordernum { get; set; }
+
+    [ForeignKey(nameof(IsnRefDoc))]
+    public DocRc DocRc { get; set; }
+
+    IDocRc IRefRubric.DocRc { get => DocRc; set => DocRc = (DocRc)value; }
 }

@@ -1,5 +1,6 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Briraria.Delo.Platform.Storage.Model;
 
@@ -12,6 +13,8 @@ public interface IRefSend : IKeyedEntity
     long? Ordernum { get; set; }
 
     long? IsnReestr { get; set; }
+
+    IDocRc DocRc { get; set; }
 }
 
 internal class RefSend : KeyedEntity, IRefSend
@@ -24,4 +27,9 @@ internal class RefSend : KeyedEntity, IRefSend
     public long? Ordernum { get; set; }
 
     public long? IsnReestr { get; set; }
+
+    [ForeignKey(nameof(IsnRefDoc))]
+    public DocRc DocRc { get; set; }
+
+    IDocRc IRefSend.DocRc { get => DocRc; set => DocRc = (DocRc)value; }
 }

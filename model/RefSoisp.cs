@@ -1,5 +1,6 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Briraria.Delo.Platform.Storage.Model;
 
@@ -10,6 +11,8 @@ public interface IRefSoisp : IKeyedEntity
     long? IsnDocOut { get; set; }
 
     long? Ordernum { get; set; }
+
+    IDocRc DocRc { get; set; }
 }
 
 internal class RefSoisp : KeyedEntity, IRefSoisp
@@ -20,4 +23,9 @@ internal class RefSoisp : KeyedEntity, IRefSoisp
     public long? IsnDocOut { get; set; }
 
     public long? Ordernum { get; set; }
+
+    [ForeignKey(nameof(IsnDocOut))]
+    public DocRc DocRc { get; set; }
+
+    IDocRc IRefSoisp.DocRc { get => DocRc; set => DocRc = (DocRc)value; }
 }

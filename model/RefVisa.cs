@@ -1,5 +1,6 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Briraria.Delo.Platform.Storage.Model;
 
@@ -10,6 +11,8 @@ public interface IRefVisa : IKeyedEntity
     long? IsnDocOut { get; set; }
 
     long? Ordernum { get; set; }
+
+    IDocRc DocRc { get; set; }
 }
 
 internal class RefVisa : KeyedEntity, IRefVisa
@@ -20,4 +23,9 @@ internal class RefVisa : KeyedEntity, IRefVisa
     public long? IsnDocOut { get; set; }
 
     public long? Ordernum { get; set; }
+
+    [ForeignKey(nameof(IsnDocOut))]
+    public DocRc DocRc { get; set; }
+
+    IDocRc IRefVisa.DocRc { get => DocRc; set => DocRc = (DocRc)value; }
 }

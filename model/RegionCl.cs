@@ -1,5 +1,6 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Briraria.Delo.Platform.Storage.Model;
 
@@ -16,6 +17,10 @@ public interface IRegionCl : IKeyedEntity
     long? IsnHighNode { get; set; }
 
     long? Weight { get; set; }
+
+    IRegionCl ParentNode { get; set; }
+
+    ICollection<IRegionCl> ChildNodes { get; set; }
 }
 
 internal class RegionCl : KeyedEntity, IRegionCl
@@ -32,4 +37,14 @@ internal class RegionCl : KeyedEntity, IRegionCl
     public long? IsnHighNode { get; set; }
 
     public long? Weight { get; set; }
+
+    [ForeignKey(nameof(IsnHighNode))]
+    public RegionCl ParentNode { get; set; }
+
+    IRegionCl IRegionCl.ParentNode { get => ParentNode; set => ParentNode = (RegionCl)value; }
+
+    [InverseProperty("ParentNode")]
+    public List<RegionCl> ChildNodes { get; set; } = new();
+
+    ICollection<IRegionCl> IRegionCl.ChildNodes { get => new CollectionAdapter<RegionCl, IRegionCl>(ChildNodes); set => ChildNodes = value?.Cast<RegionCl>().ToList(); }
 }

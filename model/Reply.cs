@@ -13,6 +13,8 @@ public interface IReply : IKeyedEntity
     string OrderExec { get; set; }
 
     ICollection<IReminder> Reminders { get; set; }
+
+    IResolution Resolution { get; set; }
 }
 
 internal class Reply : KeyedEntity, IReply
@@ -27,4 +29,9 @@ internal class Reply : KeyedEntity, IReply
     public List<Reminder> Reminders { get; set; } = new();
 
     ICollection<IReminder> IReply.Reminders { get => new CollectionAdapter<Reminder, IReminder>(Reminders); set => Reminders = value?.Cast<Reminder>().ToList(); }
+
+    [ForeignKey(nameof(IsnResolution))]
+    public Resolution Resolution { get; set; }
+
+    IResolution IReply.Resolution { get => Resolution; set => Resolution = (Resolution)value; }
 }

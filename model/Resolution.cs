@@ -37,6 +37,8 @@ public interface IResolution : IKeyedEntity
     DateTime? ResolutionDate { get; set; }
 
     string ItemNumber { get; set; }
+
+    string DueController { get; set; }
 }
 
 internal class Resolution : KeyedEntity, IResolution
@@ -87,4 +89,6 @@ internal class Resolution : KeyedEntity, IResolution
     public DateTime? ResolutionDate { get; set; }
 
     public string ItemNumber { get; set; }
+
+    public string DueController { get; set; }
 }

@@ -1,5 +1,6 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Briraria.Delo.Platform.Storage.Model;
 
@@ -12,6 +13,10 @@ public interface IRubricCl : IKeyedEntity
     long? IsnHighNode { get; set; }
 
     long? Weight { get; set; }
+
+    IRubricCl ParentNode { get; set; }
+
+    ICollection<IRubricCl> ChildNodes { get; set; }
 }
 
 internal class RubricCl : KeyedEntity, IRubricCl
@@ -24,4 +29,14 @@ internal class RubricCl : KeyedEntity, IRubricCl
     public long? IsnHighNode { get; set; }
 
     public long? Weight { get; set; }
+
+    [ForeignKey(nameof(IsnHighNode))]
+    public RubricCl ParentNode { get; set; }
+
+    IRubricCl IRubricCl.ParentNode { get => ParentNode; set => ParentNode = (RubricCl)value; }
+
+    [InverseProperty("ParentNode")]
+    public List<RubricCl> ChildNodes { get; set; } = new();
+
+    ICollection<IRubricCl> IRubricCl.ChildNodes { get => new CollectionAdapter<RubricCl, IRubricCl>(ChildNodes); set => ChildNodes = value?.Cast<RubricCl>().ToList(); }
 }

@@ -8,6 +8,8 @@ public interface ISecurityCl : IKeyedEntity
     long? Securlevel { get; set; }
 
     long? Weight { get; set; }
+
+    long? Confidentional { get; set; }
 }
 
 internal class SecurityCl : KeyedEntity, ISecurityCl
@@ -15,4 +17,6 @@ internal class SecurityCl : KeyedEntity, ISecurityCl
     public long? Securlevel { get; set; }
 
     public long? Weight { get; set; }
+
+    public long? Confidentional { get; set; }
 }

@@ -12,18 +12,27 @@ public interface ISendPackage : IKeyedEntity
 
     long? IsnReestr { get; set; }
 
-    IPackItems PackItems { get; set; }
+    ICollection<IPackItems> PackItems { get; set; }
+
+    IReestrNew ReestrNew { get; set; }
 }
 
 internal class SendPackage : KeyedEntity, ISendPackage
 {
+    [Key]
     public long? IsnPackage { get; set; }
 
     public long? OrderNum { get; set; }
 
     public long? IsnReestr { get; set; }
 
-    public PackItems PackItems { get; set; }
+    [InverseProperty("SendPackage")]
+    public List<PackItems> PackItems { get; set; } = new();
 
-    IPackItems ISendPackage.PackItems { get => PackItems; set => PackItems = (PackItems)value; }
+    ICollection<IPackItems> ISendPackage.PackItems { get => new CollectionAdapter<PackItems, IPackItems>(PackItems); set => PackItems = value?.Cast<PackItems>().ToList(); }
+
+    [ForeignKey(nameof(IsnReestr))]
+    public ReestrNew ReestrNew { get; set; }
+
+    IReestrNew ISendPackage.ReestrNew { get => ReestrNew; set => ReestrNew = (ReestrNew)value; }
 }

@@ -1,5 +1,6 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Briraria.Delo.Platform.Storage.Model;
 
@@ -10,6 +11,8 @@ public interface ISrchViewDesc : IKeyedEntity
     long? IsnView { get; set; }
 
     long? Ordernum { get; set; }
+
+    ISrchView SrchView { get; set; }
 }
 
 internal class SrchViewDesc : KeyedEntity, ISrchViewDesc
@@ -19,4 +22,9 @@ internal class SrchViewDesc : KeyedEntity, ISrchViewDesc
     public long? IsnView { get; set; }
 
     public long? Ordernum { get; set; }
+
+    [ForeignKey(nameof(IsnView))]
+    public SrchView SrchView { get; set; }
+
+    ISrchView ISrchViewDesc.SrchView { get => SrchView; set => SrchView = (SrchView)value; }
 }

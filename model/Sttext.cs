@@ -1,5 +1,6 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Briraria.Delo.Platform.Storage.Model;
 
@@ -10,6 +11,8 @@ public interface ISttext : IKeyedEntity
     long? IsnSttextList { get; set; }
 
     long? Weight { get; set; }
+
+    ISttextList SttextList { get; set; }
 }
 
 internal class Sttext : KeyedEntity, ISttext
@@ -20,4 +23,9 @@ internal class Sttext : KeyedEntity, ISttext
     public long? IsnSttextList { get; set; }
 
     public long? Weight { get; set; }
+
+    [ForeignKey(nameof(IsnSttextList))]
+    public SttextList SttextList { get; set; }
+
+    ISttextList ISttext.SttextList { get => SttextList; set => SttextList = (SttextList)value; }
 }

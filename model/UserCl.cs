@@ -1,5 +1,6 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Briraria.Delo.Platform.Storage.Model;
 
@@ -24,6 +25,14 @@ public interface IUserCl : IKeyedEntity
     string IsSecurAdm { get; set; }
 
     string DueDep { get; set; }
+
+    ICollection<ISttextList> SttextLists { get; set; }
+
+    ICollection<INtfyUserEmail> NtfyUserEmails { get; set; }
+
+    ICollection<IUserOrganiz> UserOrganizs { get; set; }
+
+    ICollection<IUserDep> UserDeps { get; set; }
 }
 
 internal class UserCl : KeyedEntity, IUserCl
@@ -48,4 +57,24 @@ internal class UserCl : KeyedEntity, IUserCl
     public string IsSecurAdm { get; set; }
 
     public string DueDep { get; set; }
+
+    [InverseProperty("UserCl")]
+    public List<SttextList> SttextLists { get; set; } = new();
+
+    ICollection<ISttextList> IUserCl.SttextLists { get => new CollectionAdapter<SttextList, ISttextList>(SttextLists); set => SttextLists = value?.Cast<SttextList>().ToList(); }
+
+    [InverseProperty("UserCl")]
+    public List<NtfyUserEmail> NtfyUserEmails { get; set; } = new();
+
+    ICollection<INtfyUserEmail> IUserCl.NtfyUserEmails { get => new CollectionAdapter<NtfyUserEmail, INtfyUserEmail>(NtfyUserEmails); set => NtfyUserEmails = value?.Cast<NtfyUserEmail>().ToList(); }
+
+    [InverseProperty("UserCl")]
+    public List<UserOrganiz> UserOrganizs { get; set; } = new();
+
+    ICollection<IUserOrganiz> IUserCl.UserOrganizs { get => new CollectionAdapter<UserOrganiz, IUserOrganiz>(UserOrganizs); set => UserOrganizs = value?.Cast<UserOrganiz>().ToList(); }
+
+    [InverseProperty("UserCl")]
+    public List<UserDep> UserDeps { get; set; } = new();
+
+    ICollection<IUserDep> IUserCl.UserDeps { get => new CollectionAdapter<UserDep, IUserDep>(UserDeps); set => UserDeps = value?.Cast<UserDep>().ToList(); }
 }

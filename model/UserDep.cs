@@ -1,6 +1,7 @@
 using Briraria.Platform.Storage;
 using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Briraria.Delo.Platform.Storage.Model;
 
@@ -17,6 +18,8 @@ public interface IUserDep : IKeyedEntity
     long? Allowed { get; set; }
 
     long? Weight { get; set; }
+
+    IUserCl UserCl { get; set; }
 }
 
 [PrimaryKey(nameof(IsnLclassif), nameof(FuncNum), nameof(Due))]
@@ -33,4 +36,9 @@ internal class UserDep : KeyedEntity, IUserDep
     public long? Allowed { get; set; }
 
     public long? Weight { get; set; }
+
+    [ForeignKey(nameof(IsnLclassif))]
+    public UserCl UserCl { get; set; }
+
+    IUserCl IUserDep.UserCl { get => UserCl; set => UserCl = (UserCl)value; }
 }

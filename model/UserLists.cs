@@ -1,5 +1,6 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Briraria.Delo.Platform.Storage.Model;
 
@@ -8,6 +9,8 @@ public interface IUserLists : IKeyedEntity
     long? IsnLclassif { get; set; }
 
     long? IsnList { get; set; }
+
+    ICollection<IListItems> ListItems { get; set; }
 }
 
 internal class UserLists : KeyedEntity, IUserLists
@@ -16,4 +19,9 @@ internal class UserLists : KeyedEntity, IUserLists
 
     [Key]
     public long? IsnList { get; set; }
+
+    [InverseProperty("UserLists")]
+    public List<ListItems> ListItems { get; set; } = new();
+
+    ICollection<IListItems> IUserLists.ListItems { get => new CollectionAdapter<ListItems, IListItems>(ListItems); set => ListItems = value?.Cast<ListItems>().ToList(); }
 }

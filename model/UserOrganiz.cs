@@ -1,6 +1,7 @@
 using Briraria.Platform.Storage;
 using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Briraria.Delo.Platform.Storage.Model;
 
@@ -13,6 +14,8 @@ public interface IUserOrganiz : IKeyedEntity
     string Due { get; set; }
 
     long? Weight { get; set; }
+
+    IUserCl UserCl { get; set; }
 }
 
 [PrimaryKey(nameof(IsnLclassif), nameof(FuncNum), nameof(Due))]
@@ -25,4 +28,9 @@ internal class UserOrganiz : KeyedEntity, IUserOrganiz
     public string Due { get; set; }
 
     public long? Weight { get; set; }
+
+    [ForeignKey(nameof(IsnLclassif))]
+    public UserCl UserCl { get; set; }
+
+    IUserCl IUserOrganiz.UserCl { get => UserCl; set => UserCl = (UserCl)value; }
 }

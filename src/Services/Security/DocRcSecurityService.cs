@@ -1,15 +1,20 @@
+using System.Diagnostics.CodeAnalysis;
 using System.Threading;
 using System.Threading.Tasks;
+using Briraria.Delo.Platform.Storage.Extensions;
+using Briraria.Delo.Platform.Storage.Helpers.Rights;
 using Briraria.Delo.Platform.Storage.Model;
+using Briraria.Delo.Platform.Storage.Services.Caching.Model;
 using Briraria.Delo.Platform.Storage.Services.Overrides;
 using Briraria.Platform.DbDateTime;
+using Microsoft.EntityFrameworkCore;
 
 namespace Briraria.Delo.Platform.Storage.Services.Security
 {
     /// <summary>
     /// What the user may do with one registration card.
     /// </summary>
-    public class DocRcSecurityService
+    public class DocRcSecurityService : RefFileSecurityServiceBase
     {
         private readonly IDataContext _dataContext;
         private readonly DataContextHelperService _dataContextHelper;
@@ -18,8 +23,15 @@ namespace Briraria.Delo.Platform.Storage.Services.Security
         private readonly IDbDateTime _dbDateTime;
         private readonly IDocRc _docRc;
 
+        private bool? _canRead;
+        private string _dueCardReg;
+        private bool _dueCardRegLoaded;
+
+        private User User => _dataContextHelper.User;
+
         public DocRcSecurityService(IDataContext dataContext, DataContextHelperService dataContextHelper, IDocRcSecurityServiceOverride securityServiceOverride,
             UserRightsHelperService userRightsHelper, IDbDateTime dbDateTime, IDocRc docRc)
+            : base(dataContextHelper)
         {
             _dataContext = dataContext;
             _dataContextHelper = dataContextHelper;
@@ -27,6 +39,185 @@ namespace Briraria.Delo.Platform.Storage.Services.Security
             _userRightsHelper = userRightsHelper;
             _dbDateTime = dbDateTime;
             _docRc = docRc;
+        }
+
+        /// <summary>
+        /// The card the user works in: the one of the request, else the user's home card.
+        /// </summary>
+        private string CurrentCardDue =>
+            !string.IsNullOrEmpty(_dataContextHelper.DeloContext?.ViewContext?.CurrentCardDue)
+                ? _dataContextHelper.DeloContext.ViewContext.CurrentCardDue
+                : User.HomeCard?.Due;
+
+        /// <summary>
+        /// The due of the card that registered the document (IsnCardReg), or null when unknown.
+        /// </summary>
+        private async Task<string> GetDueCardRegAsync(CancellationToken cancellationToken)
+        {
+            if (!_dueCardRegLoaded)
+            {
+                if (_docRc.IsnCardReg != null)
+                {
+                    var dep = await _dataContextHelper.GetDepartmentAsync(_docRc.IsnCardReg, cancellationToken);
+                    _dueCardReg = dep?.Dep.DepartmentDue;
+                }
+                _dueCardRegLoaded = true;
+            }
+            return _dueCardReg;
+        }
+
+        /// <summary>
+        /// The card right in the given card for the document's docgroup; flag '2' holds only in
+        /// the card that registered the document.
+        /// </summary>
+        private async Task<bool> HasCardRightAsync(CardRightBase right, string dueCard, CancellationToken cancellationToken)
+        {
+            if (string.IsNullOrEmpty(dueCard) || string.IsNullOrEmpty(_docRc.DueDocgroup))
+            {
+                return false;
+            }
+            var dueCardReg = await GetDueCardRegAsync(cancellationToken);
+            return User.HasCardRight(right, dueCard, _docRc.DueDocgroup, dueCardReg);
+        }
+
+        /// <summary>
+        /// Reading the card: the card read view lists it for the user (the rule of the card query
+        /// checker). When the override refuses database access, a user who searches in all cards
+        /// and holds the card's securlevel is allowed without asking the view.
+        /// </summary>
+        public async Task<bool> CanReadAsync(CancellationToken cancellationToken = default)
+        {
+            if (_canRead.HasValue)
+            {
+                return _canRead.Value;
+            }
+
+            if (!_override.NeedDbAccess &&
+                User.HasDeloRight(AbsoluteRightDelo.SearchInAllCards) &&
+                User.HasSecurAccess(_docRc.Securlevel ?? 0))
+            {
+                _canRead = true;
+                return true;
+            }
+
+            var userId = User.UserId;
+            var isnDoc = _docRc.IsnDoc;
+            _canRead = await _dataContext.DocRcReadViews
+                .AnyAsync(v => v.IsnLclassif == userId && v.IsnDoc == isnDoc, cancellationToken);
+            return _canRead.Value;
+        }
+
+        /// <summary>
+        /// Editing the card in the card the user works in (EditRc), which needs reading it first.
+        /// </summary>
+        public async Task<bool> CanEditInRegAsync(CancellationToken cancellationToken = default)
+        {
+            return await CanReadAsync(cancellationToken)
+                && await HasCardRightAsync(CardRightDelo.EditRc, CurrentCardDue, cancellationToken);
+        }
+
+        /// <summary>
+        /// Editing the registration itself: EditRc held in the card that registered the document.
+        /// </summary>
+        public async Task<bool> CanEditRegisterAsync(CancellationToken cancellationToken = default)
+        {
+            var dueCardReg = await GetDueCardRegAsync(cancellationToken);
+            return await CanReadAsync(cancellationToken)
+                && await HasCardRightAsync(CardRightDelo.EditRc, dueCardReg, cancellationToken);
+        }
+
+        /// <summary>
+        /// Deleting the card: DelRc in the card the user works in, which needs reading it first.
+        /// </summary>
+        public async Task<bool> CanDeleteAsync(CancellationToken cancellationToken = default)
+        {
+            return await CanReadAsync(cancellationToken)
+                && await HasCardRightAsync(CardRightDelo.DelRc, CurrentCardDue, cancellationToken);
+        }
+
+        /// <summary>
+        /// The file's own security against the card, kind of the card (1, 2 or 3).
+        /// </summary>
+        private Task<bool> HasFileAccessAsync(IRefFile refFile, CancellationToken cancellationToken)
+        {
+            return HasFileSecurAccessAsync(refFile, _docRc.IsnDoc, _docRc.KindDoc ?? 1, _docRc.DueDocgroup, cancellationToken);
+        }
+
+        /// <inheritdoc />
+        protected override async Task<bool> CanAddFileInnerAsync([DisallowNull] string category, CancellationToken cancellationToken = default)
+        {
+            return await CanReadAsync(cancellationToken)
+                && await HasCardRightAsync(CardRightDelo.AddFiles, CurrentCardDue, cancellationToken);
+        }
+
+        /// <inheritdoc />
+        protected override async Task<bool> CanReadFileInnerAsync(IRefFile refFile, CancellationToken cancellationToken = default)
+        {
+            // Files of a readable card: in every card for ReadFileInAllCards, else by the ReadFiles
+            // card right; then the file's own securlevel and access list.
+            if (!await CanReadAsync(cancellationToken))
+            {
+                return false;
+            }
+            if (!User.HasDeloRight(AbsoluteRightDelo.ReadFileInAllCards) &&
+                !await HasCardRightAsync(CardRightDelo.ReadFiles, CurrentCardDue, cancellationToken))
+            {
+                return false;
+            }
+            return await HasFileAccessAsync(refFile, cancellationToken);
+        }
+
+        /// <inheritdoc />
+        protected override async Task<bool> CanDeleteFileInnerAsync(IRefFile refFile, CancellationToken cancellationToken = default)
+        {
+            return !IsLockedByOther(refFile)
+                && await CanReadFileAsync(refFile, cancellationToken)
+                && await HasCardRightAsync(CardRightDelo.DelFiles, CurrentCardDue, cancellationToken);
+        }
+
+        /// <inheritdoc />
+        protected override Task<bool> CanCopyFileInnerAsync(IRefFile refFile, CancellationToken cancellationToken = default)
+        {
+            return CanReadFileAsync(refFile, cancellationToken);
+        }
+
+        /// <inheritdoc />
+        protected override async Task<bool> CanEditFileContentInnerAsync(IRefFile refFile, CancellationToken cancellationToken = default)
+        {
+            return !IsLockedByOther(refFile)
+                && await CanReadFileAsync(refFile, cancellationToken)
+                && await HasCardRightAsync(CardRightDelo.UpdFiles, CurrentCardDue, cancellationToken);
+        }
+
+        /// <inheritdoc />
+        protected override Task<bool> CanEditFileDescriptionInnerAsync(IRefFile refFile, CancellationToken cancellationToken = default)
+        {
+            return CanEditFileContentInnerAsync(refFile, cancellationToken);
+        }
+
+        /// <inheritdoc />
+        protected override async Task<bool> CanEditFileLockFlagInnerAsync(IRefFile refFile, CancellationToken cancellationToken = default)
+        {
+            // Only the user holding the lock may change it; anyone who may update the file may
+            // lock a free one.
+            return !IsLockedByOther(refFile)
+                && await CanReadFileAsync(refFile, cancellationToken)
+                && await HasCardRightAsync(CardRightDelo.UpdFiles, CurrentCardDue, cancellationToken);
+        }
+
+        /// <inheritdoc />
+        protected override async Task<bool> CanSignFileInnerAsync(IRefFile refFile, CancellationToken cancellationToken = default)
+        {
+            return await CanReadFileAsync(refFile, cancellationToken)
+                && await _userRightsHelper.HasAddEdsAsync(cancellationToken);
+        }
+
+        /// <inheritdoc />
+        protected override async Task<bool> CanCheckSignFileInnerAsync(IRefFile refFile, CancellationToken cancellationToken = default)
+        {
+            return await CanReadFileAsync(refFile, cancellationToken)
+                && refFile.EdsCnt is > 0
+                && await _userRightsHelper.HasVerifyEdsAsync(cancellationToken);
         }
     }
 }

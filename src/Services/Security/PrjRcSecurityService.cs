@@ -1,25 +1,180 @@
+using System.Diagnostics.CodeAnalysis;
+using Briraria.Delo.Platform.Storage.Extensions;
+using Briraria.Delo.Platform.Storage.Helpers.Rights;
 using Briraria.Delo.Platform.Storage.Model;
 using Briraria.Delo.Platform.Storage.Services.Caching;
+using Briraria.Delo.Platform.Storage.Services.Caching.Model;
+using Briraria.Delo.Platform.Storage.Services.Rights.QueryCheckers;
+using Microsoft.EntityFrameworkCore;
 
 namespace Briraria.Delo.Platform.Storage.Services.Security
 {
     /// <summary>
     /// What the user may do with one project.
     /// </summary>
-    public class PrjRcSecurityService
+    public class PrjRcSecurityService : RefFileSecurityServiceBase
     {
+        /// <summary>
+        /// Owner kind of project files for the file security check.
+        /// </summary>
+        private const long PrjKindObj = 7;
+
         private readonly DataContextHelperService _dataContextHelper;
         private readonly UserRightsHelperService _userRightsHelper;
         private readonly SysParmsCachingService _sysParmsCachingService;
         private readonly IPrjRc _prjRc;
 
+        private bool? _canRead;
+        private bool? _canExecProject;
+
+        private User User => _dataContextHelper.User;
+
         public PrjRcSecurityService(DataContextHelperService dataContextHelper, UserRightsHelperService userRightsHelper,
             SysParmsCachingService sysParmsCachingService, IPrjRc prjRc)
+            : base(dataContextHelper)
         {
             _dataContextHelper = dataContextHelper;
             _userRightsHelper = userRightsHelper;
             _sysParmsCachingService = sysParmsCachingService;
             _prjRc = prjRc;
+        }
+
+        /// <summary>
+        /// Reading the project: the project read view lists it for the user (the rule of the
+        /// project query checker).
+        /// </summary>
+        public async Task<bool> CanReadAsync(CancellationToken cancellationToken = default)
+        {
+            if (_canRead.HasValue)
+            {
+                return _canRead.Value;
+            }
+
+            var userId = User.UserId;
+            var isnPrj = _prjRc.IsnPrj;
+            _canRead = await _dataContextHelper.DataContext.PrjRcReadViews
+                .AnyAsync(v => v.IsnPrj == isnPrj && v.IsnLclassif == userId, cancellationToken);
+            return _canRead.Value;
+        }
+
+        /// <summary>
+        /// Registering the project by a user who takes no part in it: the registration rule of the
+        /// project query checker (a current version at stage 7 or 8 in a docgroup where the user's
+        /// card may register, within the securlevel and signer limits of the system parameters).
+        /// </summary>
+        public async Task<bool> CanRegisterNotFigurantAsync(CancellationToken cancellationToken = default)
+        {
+            var dataContext = _dataContextHelper.DataContext;
+            var searchExpr = await PrjQueryRightsChecker.RegPrjSearchExprAsync(dataContext, _sysParmsCachingService, User.UserId, cancellationToken);
+            var isnPrj = _prjRc.IsnPrj;
+            return await dataContext.PrjRcs
+                .Where(p => p.IsnPrj == isnPrj)
+                .Where(searchExpr)
+                .AnyAsync(cancellationToken);
+        }
+
+        /// <summary>
+        /// Working as an executor of the project: the user may read it and holds ExecProject for
+        /// the department of one of its executors (the user's own department counts without a
+        /// department list).
+        /// </summary>
+        public async Task<bool> CanExecProjectAsync(CancellationToken cancellationToken = default)
+        {
+            if (_canExecProject.HasValue)
+            {
+                return _canExecProject.Value;
+            }
+
+            _canExecProject = false;
+            if (!User.HasDeloRight(AbsoluteRightDelo.ExecProject) || !await CanReadAsync(cancellationToken))
+            {
+                return false;
+            }
+
+            var isnPrj = _prjRc.IsnPrj;
+            var executors = await _dataContextHelper.DataContext.PrjExecs.AsNoTracking()
+                .Where(p => p.IsnPrj == isnPrj && p.IsExec == 1)
+                .Select(p => p.DuePerson)
+                .ToListAsync(cancellationToken);
+
+            var ownDue = User.UserCl.DueDep;
+            User.TryGetUserDepsHelper(AbsoluteRightDelo.ExecProject, out var helper);
+            _canExecProject = executors.Any(due => !string.IsNullOrEmpty(due) &&
+                (due == ownDue || (helper != null && helper.Any && helper.HasDueRight(due))));
+            return _canExecProject.Value;
+        }
+
+        private Task<bool> HasFileAccessAsync(IRefFile refFile, CancellationToken cancellationToken)
+        {
+            return HasFileSecurAccessAsync(refFile, _prjRc.IsnPrj, PrjKindObj, _prjRc.DueDocgroup, cancellationToken);
+        }
+
+        /// <inheritdoc />
+        protected override Task<bool> CanAddFileInnerAsync([DisallowNull] string category, CancellationToken cancellationToken = default)
+        {
+            return CanExecProjectAsync(cancellationToken);
+        }
+
+        /// <inheritdoc />
+        protected override async Task<bool> CanReadFileInnerAsync(IRefFile refFile, CancellationToken cancellationToken = default)
+        {
+            return await CanReadAsync(cancellationToken)
+                && await HasFileAccessAsync(refFile, cancellationToken);
+        }
+
+        /// <inheritdoc />
+        protected override async Task<bool> CanDeleteFileInnerAsync(IRefFile refFile, CancellationToken cancellationToken = default)
+        {
+            return !IsLockedByOther(refFile)
+                && await CanReadFileAsync(refFile, cancellationToken)
+                && await CanExecProjectAsync(cancellationToken);
+        }
+
+        /// <inheritdoc />
+        protected override Task<bool> CanCopyFileInnerAsync(IRefFile refFile, CancellationToken cancellationToken = default)
+        {
+            return CanReadFileAsync(refFile, cancellationToken);
+        }
+
+        /// <inheritdoc />
+        protected override Task<bool> CanEditFileContentInnerAsync(IRefFile refFile, CancellationToken cancellationToken = default)
+        {
+            return CanDeleteFileInnerAsync(refFile, cancellationToken);
+        }
+
+        /// <inheritdoc />
+        protected override Task<bool> CanEditFileDescriptionInnerAsync(IRefFile refFile, CancellationToken cancellationToken = default)
+        {
+            return CanDeleteFileInnerAsync(refFile, cancellationToken);
+        }
+
+        /// <inheritdoc />
+        protected override async Task<bool> CanEditFileLockFlagInnerAsync(IRefFile refFile, CancellationToken cancellationToken = default)
+        {
+            // The holder of the lock may always release or renew it; anyone else needs the
+            // executor's rights on the project and a file that no one else holds.
+            if (refFile.LockFlag == 1 && refFile.IsnUserLock == User.UserId)
+            {
+                return await CanReadFileAsync(refFile, cancellationToken);
+            }
+            return !IsLockedByOther(refFile)
+                && await CanReadFileAsync(refFile, cancellationToken)
+                && await CanExecProjectAsync(cancellationToken);
+        }
+
+        /// <inheritdoc />
+        protected override async Task<bool> CanSignFileInnerAsync(IRefFile refFile, CancellationToken cancellationToken = default)
+        {
+            return await CanReadFileAsync(refFile, cancellationToken)
+                && await _userRightsHelper.HasAddEdsAsync(cancellationToken);
+        }
+
+        /// <inheritdoc />
+        protected override async Task<bool> CanCheckSignFileInnerAsync(IRefFile refFile, CancellationToken cancellationToken = default)
+        {
+            return await CanReadFileAsync(refFile, cancellationToken)
+                && refFile.EdsCnt is > 0
+                && await _userRightsHelper.HasVerifyEdsAsync(cancellationToken);
         }
     }
 }
