@@ -102,6 +102,10 @@ public partial class DataContext
 
     IQueryable<IRefFile> IDataContext.RefFiles => Set<RefFile>();
 
+    IQueryable<IRefFileAccess> IDataContext.RefFileAccesses => Set<RefFileAccess>();
+
+    IQueryable<IRefFileEds> IDataContext.RefFileEds => Set<RefFileEds>();
+
     IQueryable<IRefFileListBufMessageReadView> IDataContext.RefFileListBufMessageReadViews => Set<RefFileListBufMessageReadView>();
 
     IQueryable<IRefFileListResolutionReadView> IDataContext.RefFileListResolutionReadViews => Set<RefFileListResolutionReadView>();
@@ -190,6 +194,10 @@ public partial class DataContext
     IRefCorresp IDataContext.CreateRefCorresp() => new RefCorresp();
 
     IRefFile IDataContext.CreateRefFile() => new RefFile();
+
+    IRefFileAccess IDataContext.CreateRefFileAccess() => new RefFileAccess();
+
+    IRefFileEds IDataContext.CreateRefFileEds() => new RefFileEds();
 
     IRefLetter IDataContext.CreateRefLetter() => new RefLetter();
 

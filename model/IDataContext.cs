@@ -106,6 +106,10 @@ public interface IDataContext : IDbContext
 
     IQueryable<IRefFile> RefFiles { get; }
 
+    IQueryable<IRefFileAccess> RefFileAccesses { get; }
+
+    IQueryable<IRefFileEds> RefFileEds { get; }
+
     IQueryable<IRefFileListBufMessageReadView> RefFileListBufMessageReadViews { get; }
 
     IQueryable<IRefFileListResolutionReadView> RefFileListResolutionReadViews { get; }
@@ -194,6 +198,10 @@ public interface IDataContext : IDbContext
     IRefCorresp CreateRefCorresp();
 
     IRefFile CreateRefFile();
+
+    IRefFileAccess CreateRefFileAccess();
+
+    IRefFileEds CreateRefFileEds();
 
     IRefLetter CreateRefLetter();
 

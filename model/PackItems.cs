@@ -13,6 +13,8 @@ public interface IPackItems : IKeyedEntity
     long? IsnPackage { get; set; }
 
     ISendPackage SendPackage { get; set; }
+
+    long? IsnRefSend { get; set; }
 }
 
 internal class PackItems : KeyedEntity, IPackItems
@@ -27,4 +29,6 @@ internal class PackItems : KeyedEntity, IPackItems
     public SendPackage SendPackage { get; set; }
 
     ISendPackage IPackItems.SendPackage { get => SendPackage; set => SendPackage = (SendPackage)value; }
+
+    public long? IsnRefSend { get; set; }
 }

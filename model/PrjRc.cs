@@ -53,6 +53,8 @@ public interface IPrjRc : IKeyedEntity
     string Note { get; set; }
 
     ICollection<IRefLink> RefLinks { get; set; }
+
+    DateTime? PlanDate { get; set; }
 }
 
 internal class PrjRc : KeyedEntity, IPrjRc
@@ -125,4 +127,6 @@ internal class PrjRc : KeyedEntity, IPrjRc
     public List<RefLink> RefLinks { get; set; } = new();
 
     ICollection<IRefLink> IPrjRc.RefLinks { get => new CollectionAdapter<RefLink, IRefLink>(RefLinks); set => RefLinks = value?.Cast<RefLink>().ToList(); }
+
+    public DateTime? PlanDate { get; set; }
 }

@@ -75,7 +75,7 @@ public interface IRefFile : IKeyedEntity
 
     FileContentStorageType? GrStorage { get; set; }
 
-    string EdsCnt { get; set; }
+    long? EdsCnt { get; set; }
 
     long? IsnUserLock { get; set; }
 
@@ -167,7 +167,7 @@ internal class RefFile : KeyedEntity, IRefFile
 
     public FileContentStorageType? GrStorage { get; set; }
 
-    public string EdsCnt { get; set; }
+    public long? EdsCnt { get; set; }
 
     public long? IsnUserLock { get; set; }
 

@@ -12,6 +12,8 @@ public interface ISecurityCl : IKeyedEntity
     string SecIndex { get; set; }
 
     long? Deleted { get; set; }
+
+    long? Confidentional { get; set; }
 }
 
 internal class SecurityCl : KeyedEntity, ISecurityCl
@@ -23,4 +25,6 @@ internal class SecurityCl : KeyedEntity, ISecurityCl
     public string SecIndex { get; set; }
 
     public long? Deleted { get; set; }
+
+    public long? Confidentional { get; set; }
 }

@@ -22,7 +22,7 @@ public interface IUserCl : IKeyedEntity
 
     string SurnamePatron { get; set; }
 
-    string IsSecurAdm { get; set; }
+    long? IsSecurAdm { get; set; }
 
     string DueDep { get; set; }
 
@@ -56,7 +56,7 @@ internal class UserCl : KeyedEntity, IUserCl
 
     public string SurnamePatron { get; set; }
 
-    public string IsSecurAdm { get; set; }
+    public long? IsSecurAdm { get; set; }
 
     public string DueDep { get; set; }
 

@@ -12,9 +12,9 @@ public interface IUserTech : IKeyedEntity
 
     string Due { get; set; }
 
-    long? Allowed { get; set; }
+    long Allowed { get; set; }
 
-    string ClassifId { get; set; }
+    long? ClassifId { get; set; }
 }
 
 [PrimaryKey(nameof(IsnLclassif), nameof(FuncNum), nameof(Due))]
@@ -26,7 +26,7 @@ internal class UserTech : KeyedEntity, IUserTech
 
     public string Due { get; set; }
 
-    public long? Allowed { get; set; }
+    public long Allowed { get; set; }
 
-    public string ClassifId { get; set; }
+    public long? ClassifId { get; set; }
 }
