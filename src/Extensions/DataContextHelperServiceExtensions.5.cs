@@ -264,6 +264,9 @@ namespace Briraria.Delo.Platform.Storage.Extensions
             return await dbHelper.GetCollectionAsync<T2>(foreignKey.Item1, parentObjectName, foreignKey.Item2, parentObj, collectionName, writeSingleObjectToCache, cancellationToken, cacheUse, null, null);
         }
 
+        public static Task<IEnumerable<T2>> GetCollectionAsync<T1, T2>(this DataContextHelperService dbHelper, T1 parentObj, Expression<Func<T1, IEnumerable<T2>>> ex, CancellationToken cancellationToken = default, bool writeSingleObjectToCache = false, CacheUse cacheUse = CacheUse.Normal) where T1 : class, IKeyedEntity where T2 : class, IKeyedEntity
+            => dbHelper.GetCollectionAsync(parentObj, ex, writeSingleObjectToCache, cancellationToken, cacheUse);
+
         /// <summary>
         /// Получить срок исполнения задачи меньше даты отсылки задачи
         /// </summary>

@@ -60,6 +60,12 @@ namespace Briraria.Delo.Platform.Storage.Services
         }
 
         /// <summary>
+        /// The rows of T with the given column values.
+        /// </summary>
+        public Task<List<T>> GetEntitiesAsync<T>(CancellationToken cancellationToken, CacheUse cacheUse, params (string Column, object Value)[] columns) where T : class, IKeyedEntity
+            => ReadAsync(string.Join(";", columns.Select(p => $"{p.Column}={p.Value}")), Filter<T>(columns), cacheUse, cancellationToken);
+
+        /// <summary>
         /// The entity that the reference of the given entity points to: the loaded one, else the one
         /// that its foreign key names.
         /// </summary>

@@ -947,7 +947,7 @@ namespace Briraria.Delo.Platform.Storage.Services
             var deleteLinkedPrj = specMode == "DELETE_PRJ";
             if (!string.IsNullOrEmpty(specMode))
             {
-                prjInDeletion = await _dataContextHelper.GetPrjInDeletionAsync(docRc, baseContext.CancellationToken);
+                prjInDeletion = await _dataContextHelper.GetSvModPrjRcAssosiatedWith(docRc, baseContext.CancellationToken);
             }
            
             try

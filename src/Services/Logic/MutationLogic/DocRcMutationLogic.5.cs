@@ -38,7 +38,7 @@ public partial class DocRcMutationLogic : BaseDocRcMutationLogic
             this._deletePrjInDeletion = argument.modes.Contains(RcDeleteSpecMode.DELETE_PRJ);
             if (this._deletePrjInDeletion || argument.modes.Contains(RcDeleteSpecMode.RETURN_PRJ_STAGE))
             {
-                this._prjInDeletion = await DataContextHelper.GetPrjInDeletionAsync(DocRc, cancellationToken);
+                this._prjInDeletion = await DataContextHelper.GetSvModPrjRcAssosiatedWith(DocRc, cancellationToken);
             }
         }
 
