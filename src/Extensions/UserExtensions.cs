@@ -174,6 +174,13 @@ namespace Briraria.Delo.Platform.Storage.Extensions
         public static bool HasCardRight(this User user, CardRightBase right, string dueCard)
             => user.GetCardRightFlag(right, dueCard) != '0';
 
+        /// <summary>
+        /// The card right for a document group: the card flag narrowed by the card's docgroup
+        /// entries, any non-zero flag granting it.
+        /// </summary>
+        public static bool HasCardRight(this User user, CardRightBase right, string dueCard, string dueDocgroup)
+            => user.GetCardRightFlag(right, dueCard, dueDocgroup) != '0';
+
         [Obsolete("Используйте CardRightBase")]
         public static bool HasCardRight(this User user, CardRight right, string dueCard, string dueDocgroup, string dueCardReg)
             => user.HasCardRight(CardRightBase.GetInstance((int)right), dueCard, dueDocgroup, dueCardReg);

@@ -77,6 +77,74 @@ namespace Briraria.Delo.Platform.Storage.Services
         }
 
         /// <summary>
+        /// Checks the given mandatory rules (keys of <see cref="DocDefaultValuesExtensions.AllMandatoryRules"/>)
+        /// that the card's docgroup switches on: the field or the rows each rule names must be
+        /// filled, the changes of the current save included. The first rule that fails throws
+        /// DOC_MANDATORY_RULE with the rule's key; unknown keys are ignored.
+        /// </summary>
+        public async Task ValidateMandatoryRulesAsync(IEnumerable<string> rules, CancellationToken cancellationToken = default)
+        {
+            var docgroup = await _docgroupCachingService.GetDocgroupAsync(_docRc.DueDocgroup, cancellationToken);
+            var defaults = docgroup.DocDefaultValues;
+            var isnDoc = _docRc.IsnDoc;
+
+            foreach (var rule in rules.Distinct(StringComparer.OrdinalIgnoreCase))
+            {
+                var key = rule.ToUpperInvariant();
+                if (!defaults.GetValueAsBool(key))
+                {
+                    continue;
+                }
+
+                bool filled = key switch
+                {
+                    "ANNOTAT_M" => !string.IsNullOrWhiteSpace(_docRc.Annotat),
+                    "CONSISTS_M" => !string.IsNullOrWhiteSpace(_docRc.Consists),
+                    "TERM_EXEC_M" => _docRc.PlanDate != null,
+                    DocDefaultValuesExtensions.ISN_DELIVERY_M => _docRc.IsnDelivery != null,
+                    DocDefaultValuesExtensions.CORRESP_M => await HasRowsAsync(_dataContext.RefCorresps.Where(p => p.IsnDocInp == isnDoc),
+                        p => p.IsnDocInp == isnDoc, p => p.IsnRefCorresp, cancellationToken),
+                    DocDefaultValuesExtensions.DOCSIGN_M => await HasRowsAsync(_dataContext.DocSigns.Where(p => p.IsnDoc == isnDoc),
+                        p => p.IsnDoc == isnDoc, p => p.IsnDocSign, cancellationToken),
+                    DocDefaultValuesExtensions.DOCWHO_M => await HasRowsAsync(_dataContext.DocWhos.Where(p => p.IsnDoc == isnDoc),
+                        p => p.IsnDoc == isnDoc, p => p.IsnDocWho, cancellationToken),
+                    DocDefaultValuesExtensions.ISN_PERSON_EXE_M => await HasRowsAsync(_dataContext.DocExes.Where(p => p.IsnDoc == isnDoc),
+                        p => p.IsnDoc == isnDoc, p => p.IsnDocExe, cancellationToken),
+                    DocDefaultValuesExtensions.SND_M => await HasRowsAsync(_dataContext.RefSends.Where(p => p.IsnRefDoc == isnDoc),
+                        p => p.IsnRefDoc == isnDoc, p => p.IsnRefSend, cancellationToken),
+                    DocDefaultValuesExtensions.RUB_M => await HasRowsAsync(_dataContext.RefRubrics.Where(p => p.IsnRefDoc == isnDoc),
+                        p => p.IsnRefDoc == isnDoc, p => p.IsnRefRubric, cancellationToken),
+                    // Card files are the current files (type 1, not versions) of the card.
+                    "FILE_M" => await HasRowsAsync(_dataContext.RefFiles.Where(p => p.IsnRefDoc == isnDoc && p.RefFileType == Constants.RefFileType.RefFileDoc),
+                        p => p.IsnRefDoc == isnDoc && p.RefFileType == Constants.RefFileType.RefFileDoc, p => p.IsnRefFile, cancellationToken),
+                    _ => true,
+                };
+
+                if (!filled)
+                {
+                    throw ErrorHelper.CommonBusinessError<Briraria.Platform.Storage.Exceptions.BusinessLogicException>("DOC_MANDATORY_RULE", key);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Whether rows remain once the current save is applied: the saved rows not deleted in
+        /// this save, or rows added in it.
+        /// </summary>
+        private async Task<bool> HasRowsAsync<T>(IQueryable<T> saved, Func<T, bool> belongs, Func<T, long?> key, CancellationToken cancellationToken)
+            where T : class, IKeyedEntity
+        {
+            var deletedKeys = _dataContext.ChangeTracker.Get<T>(e => e.State == EntityState.Deleted)
+                .Select(key).ToHashSet();
+            if (_dataContext.ChangeTracker.Get<T>(e => e.State == EntityState.Added).Any(belongs))
+            {
+                return true;
+            }
+            var savedRows = await saved.AsNoTracking().ToListAsync(cancellationToken);
+            return savedRows.Any(p => !deletedKeys.Contains(key(p)));
+        }
+
+        /// <summary>
         /// Adds an executor row for the person, unless the card already has one for them.
         /// </summary>
         public Task<IDocExe> AppendDocExeAsync(IDepartment person, CancellationToken cancellationToken = default)

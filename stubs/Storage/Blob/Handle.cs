@@ -14,6 +14,11 @@ public class Handle
 
     public byte[] Data { get; private set; }
 
+    /// <summary>
+    /// The entity whose column holds this handle, when the handle was registered with an operation.
+    /// </summary>
+    public IKeyedEntity Entity { get; set; }
+
     private bool _modified;
 
     /// <summary>

@@ -1,5 +1,7 @@
 // Stand-in for the host platform's context extensions (Briraria.Platform.Storage.Middleware): the
-// switch that turns rights checks off for one operation, and the database of a context for raw SQL.
+// switch that turns rights checks off for one operation, the database of a context for raw SQL, and
+// the blob handles registered with an operation.
+using Briraria.Platform.Storage.Blob;
 using Microsoft.EntityFrameworkCore.Infrastructure;
 
 namespace Briraria.Platform.Storage.Middleware;
@@ -15,4 +17,31 @@ public static class MiddlewareContextExtensions
         => context.UserData[VerifyRightsKey] = verifyRights;
 
     public static DatabaseFacade GetObjectContext(this IDbContext db) => db.Database;
+
+    public const string HandlesKey = "Briraria.Platform:Handles";
+
+    /// <summary>
+    /// The blob handles registered with the operation (a copy), empty when there are none.
+    /// </summary>
+    public static IReadOnlyList<Handle> GetHandles(this IMiddlewareContext context)
+        => context.UserData.TryGetValue(HandlesKey, out var value) && value is List<Handle> handles
+            ? handles.ToList()
+            : new List<Handle>();
+
+    /// <summary>
+    /// Registers a blob handle with the operation; the same handle is kept once.
+    /// </summary>
+    public static void AddHandle(this IMiddlewareContext context, Handle handle)
+    {
+        if (!context.UserData.TryGetValue(HandlesKey, out var value) || value is not List<Handle> handles)
+        {
+            handles = new List<Handle>();
+            context.UserData[HandlesKey] = handles;
+        }
+
+        if (!handles.Contains(handle))
+        {
+            handles.Add(handle);
+        }
+    }
 }
