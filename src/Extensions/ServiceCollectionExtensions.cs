@@ -66,6 +66,7 @@ namespace Briraria.Delo.Platform.Storage.Extensions
             AddCachingService<DocgroupCachingService>(services);
             AddCachingService<FileCategoryCachingService>(services);
             AddCachingService<LibLibraryCachingService>(services);
+            AddCachingService<DepartmentCachingService>(services);
             AddCachingService<LinkedDepartmentsCachingService>(services);
             AddCachingService<OrganizContactCachingService>(services);
             AddCachingService<RegionCachingService>(services);
