@@ -29,6 +29,8 @@ public interface IPrjVisaSign : IKeyedEntity
     IVisaTypeCl VisaTypeCl { get; set; }
 
     VisaSignSignType? SignType { get; set; }
+
+    long? WaitFlag { get; set; }
 }
 
 internal class PrjVisaSign : KeyedEntity, IPrjVisaSign
@@ -65,4 +67,6 @@ internal class PrjVisaSign : KeyedEntity, IPrjVisaSign
     IVisaTypeCl IPrjVisaSign.VisaTypeCl { get => VisaTypeCl; set => VisaTypeCl = (VisaTypeCl)value; }
 
     public VisaSignSignType? SignType { get; set; }
+
+    public long? WaitFlag { get; set; }
 }

@@ -16,6 +16,13 @@ public static class MiddlewareContextExtensions
     public static void SetVerifyRights(this IMiddlewareContext context, bool verifyRights)
         => context.UserData[VerifyRightsKey] = verifyRights;
 
+    /// <summary>
+    /// A new context of the same user and database for a save of its own; its data starts as a
+    /// copy of this one's, so switches set on it stay on it.
+    /// </summary>
+    public static MutationContext CreateMutationContext(this MiddlewareContextBase context)
+        => new(context.User, new Dictionary<string, object>(context.UserData), context.Db, context.CancellationToken);
+
     public static DatabaseFacade GetObjectContext(this IDbContext db) => db.Database;
 
     public const string HandlesKey = "Briraria.Platform:Handles";
