@@ -12,7 +12,6 @@ using Briraria.Delo.Platform.Storage.Model.Helpers;
 using Briraria.Delo.Platform.Storage.Model.Localization;
 using Briraria.Delo.Platform.Storage.Services.Caching.Model;
 using Briraria.Platform.Storage;
-using Briraria.Platform.Storage.EntityFramework;
 using Briraria.Platform.Storage.Exceptions;
 using Briraria.Platform.Storage.Middleware;
 using Microsoft.EntityFrameworkCore;
