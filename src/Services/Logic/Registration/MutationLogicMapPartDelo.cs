@@ -1,0 +1,21 @@
+using Briraria.Delo.Platform.Storage.Model;
+using Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic;
+
+namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
+{
+    /// <summary>
+    /// The module's entities and the logic that saves each of them; an entity that is not here is
+    /// saved by DeniedMutationLogic.
+    /// </summary>
+    internal class MutationLogicMapPartDelo : IMutationLogicMapPart
+    {
+        private static readonly List<MutationLogicMapPartItem> _supportedTypes =
+        [
+            new(_ => typeof(ClassifMutationLogic), ClassifMutationLogic.SupportedTypes.Keys),
+            new(_ => typeof(ClassifMutationLogic2), ClassifMutationLogic2.SupportedTypes.Keys),
+            new(_ => typeof(DepartmentMutationLogic), [typeof(IDepartment)]),
+        ];
+
+        public IReadOnlyList<MutationLogicMapPartItem> SupportedTypes => _supportedTypes;
+    }
+}
