@@ -58,7 +58,7 @@ public interface IDocRc : IKeyedEntity
 
     long? IsnCabinetReg { get; set; }
 
-    long? OrderNum { get; set; }
+    long OrderNum { get; set; }
 
     string Specimen { get; set; }
 
@@ -181,7 +181,7 @@ internal class DocRc : KeyedEntity, IDocRc
 
     public long? IsnCabinetReg { get; set; }
 
-    public long? OrderNum { get; set; }
+    public long OrderNum { get; set; }
 
     public string Specimen { get; set; }
 

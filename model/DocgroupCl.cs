@@ -35,6 +35,8 @@ public interface IDocgroupCl : IKeyedEntity
     long? IsCopycount { get; set; }
 
     ICollection<IShablonDetail> ShablonDetails { get; set; }
+
+    long? DocnumberFlag { get; set; }
 }
 
 internal class DocgroupCl : KeyedEntity, IDocgroupCl
@@ -77,4 +79,6 @@ internal class DocgroupCl : KeyedEntity, IDocgroupCl
     public List<ShablonDetail> ShablonDetails { get; set; } = new();
 
     ICollection<IShablonDetail> IDocgroupCl.ShablonDetails { get => new CollectionAdapter<ShablonDetail, IShablonDetail>(ShablonDetails); set => ShablonDetails = value?.Cast<ShablonDetail>().ToList(); }
+
+    public long? DocnumberFlag { get; set; }
 }

@@ -200,6 +200,12 @@ public static class LinkType
     /// The link between a project and the card registered from it.
     /// </summary>
     public const string Project = "PRJ";
+
+    /// <summary>
+    /// The link from a card to the projects associated with it (the code reads a card's links of
+    /// this type with LinkDir 1 and KindLinkedDoc 7 as its associated projects).
+    /// </summary>
+    public const string LT_KIND_LINKS = "KIND_LINKS";
 }
 
 /// <summary>
@@ -259,4 +265,14 @@ public enum VisaSignSignType
     Signed = 2,
     Simple = 3,
     Personal = 4,
+}
+
+/// <summary>
+/// The codes of BufFolder.KindFolder, a number: the two kinds of buffer folder whose messages a
+/// user may read (BufFolderSecurityService).
+/// </summary>
+public static class BufFolderKind
+{
+    public const long Bkfi = 1;
+    public const long BkfiP = 2;
 }

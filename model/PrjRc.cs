@@ -55,6 +55,10 @@ public interface IPrjRc : IKeyedEntity
     ICollection<IRefLink> RefLinks { get; set; }
 
     DateTime? PlanDate { get; set; }
+
+    string RegNumber { get; set; }
+
+    long? IsnPrjDoc { get; set; }
 }
 
 internal class PrjRc : KeyedEntity, IPrjRc
@@ -129,4 +133,8 @@ internal class PrjRc : KeyedEntity, IPrjRc
     ICollection<IRefLink> IPrjRc.RefLinks { get => new CollectionAdapter<RefLink, IRefLink>(RefLinks); set => RefLinks = value?.Cast<RefLink>().ToList(); }
 
     public DateTime? PlanDate { get; set; }
+
+    public string RegNumber { get; set; }
+
+    public long? IsnPrjDoc { get; set; }
 }

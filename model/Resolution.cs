@@ -39,6 +39,8 @@ public interface IResolution : IKeyedEntity
     string ItemNumber { get; set; }
 
     string DueController { get; set; }
+
+    IDocRc DocRc { get; set; }
 }
 
 internal class Resolution : KeyedEntity, IResolution
@@ -91,4 +93,9 @@ internal class Resolution : KeyedEntity, IResolution
     public string ItemNumber { get; set; }
 
     public string DueController { get; set; }
+
+    [ForeignKey(nameof(IsnRefDoc))]
+    public DocRc DocRc { get; set; }
+
+    IDocRc IResolution.DocRc { get => DocRc; set => DocRc = (DocRc)value; }
 }

@@ -79,6 +79,29 @@ namespace Briraria.Delo.Platform.Storage.Extensions
         }
 
         /// <summary>
+        /// Возвращает значение true, если сущность уже содержит веденные пользователем атрибуты
+        /// хотя бы по одному из наборов полей.
+        /// </summary>
+        /// <param name="dbHelper">Хелпер доступа к данным.</param>
+        /// <param name="entityEntry">Сущность.</param>
+        /// <param name="query">Запрос по сущности.</param>
+        /// <param name="cancellationToken">Токен отмены запроса к данным.</param>
+        /// <param name="columns">Наборы полей, названия которых должны совпадать с названием атрибутов сущности.</param>
+        /// <returns>Найден ли атрибут с таким же значением</returns>
+        public static async Task<bool> EntityHasDoubleValueAsync(this DataContextHelperService dbHelper, EntityEntry entityEntry, IQueryable<IKeyedEntity> query, CancellationToken cancellationToken, params string[][] columns)
+        {
+            // Each set is checked on its own, in order; the first set that finds a double decides.
+            foreach (var columnSet in columns)
+            {
+                if (await dbHelper.EntityHasDoubleValueAsync(entityEntry, query, cancellationToken, columnSet))
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        /// <summary>
         /// Возвращает значение true, если сущность уже содержит веденные пользователем атрибуты с учетом регистра.
         /// </summary>
         /// <param name="dbHelper">Хелпер доступа к данным.</param>

@@ -12,6 +12,13 @@ public static class TvpExtensions
     public static IQueryable<KeyRecord<T>> AsQueryable<T>(this IEnumerable<T> keys, IDbContext db)
         => db.Database.SqlQueryRaw<T>("SELECT unnest({0}) AS \"Value\"", keys.ToArray())
             .Select(p => new KeyRecord<T> { Item1 = p });
+
+    /// <summary>
+    /// Key records already built by the caller, as a query of the database (the same array
+    /// parameter as above).
+    /// </summary>
+    public static IQueryable<KeyRecord<T>> AsQueryable<T>(this IDbContext db, IEnumerable<KeyRecord<T>> keys)
+        => keys.Select(p => p.Item1).AsQueryable(db);
 }
 
 public class JoinResult<TLeft, TRight>
