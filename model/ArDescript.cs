@@ -31,6 +31,8 @@ public interface IArDescript : IKeyedEntity
     long? ArPrecision { get; set; }
 
     string Status { get; set; }
+
+    long? NoCopy { get; set; }
 }
 
 internal class ArDescript : KeyedEntity, IArDescript
@@ -64,4 +66,6 @@ internal class ArDescript : KeyedEntity, IArDescript
     public long? ArPrecision { get; set; }
 
     public string Status { get; set; }
+
+    public long? NoCopy { get; set; }
 }

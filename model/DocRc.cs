@@ -87,6 +87,8 @@ public interface IDocRc : IKeyedEntity
     IDocgroupCl DocgroupCl { get; set; }
 
     ISecurityCl SecurityCl { get; set; }
+
+    DateTime? PlanDate { get; set; }
 }
 
 [Table("doc_rc_")]
@@ -217,4 +219,6 @@ internal class DocRc : KeyedEntity, IDocRc
     public SecurityCl SecurityCl { get; set; }
 
     ISecurityCl IDocRc.SecurityCl { get => SecurityCl; set => SecurityCl = (SecurityCl)value; }
+
+    public DateTime? PlanDate { get; set; }
 }

@@ -26,9 +26,9 @@ public interface IResolution : IKeyedEntity
 
     ICollection<IRefFile> RefFiles { get; set; }
 
-    ICollection<IRepeatRes> RepeatRes { get; set; }
+    IRepeatRes RepeatRes { get; set; }
 
-    string ParentResolution { get; set; }
+    IResolution ParentResolution { get; set; }
 
     long? Weight { get; set; }
 
@@ -40,7 +40,15 @@ public interface IResolution : IKeyedEntity
 
     string DueController { get; set; }
 
+    long? IsnParentResolution { get; set; }
+
+    long? IsnRepeatRes { get; set; }
+
     IDocRc DocRc { get; set; }
+
+    long? AcceptControl { get; set; }
+
+    long? Approved { get; set; }
 }
 
 internal class Resolution : KeyedEntity, IResolution
@@ -78,11 +86,15 @@ internal class Resolution : KeyedEntity, IResolution
 
     ICollection<IRefFile> IResolution.RefFiles { get => new CollectionAdapter<RefFile, IRefFile>(RefFiles); set => RefFiles = value?.Cast<RefFile>().ToList(); }
 
-    public List<RepeatRes> RepeatRes { get; set; } = new();
+    [ForeignKey(nameof(IsnRepeatRes))]
+    public RepeatRes RepeatRes { get; set; }
 
-    ICollection<IRepeatRes> IResolution.RepeatRes { get => new CollectionAdapter<RepeatRes, IRepeatRes>(RepeatRes); set => RepeatRes = value?.Cast<RepeatRes>().ToList(); }
+    IRepeatRes IResolution.RepeatRes { get => RepeatRes; set => RepeatRes = (RepeatRes)value; }
 
-    public string ParentResolution { get; set; }
+    [ForeignKey(nameof(IsnParentResolution))]
+    public Resolution ParentResolution { get; set; }
+
+    IResolution IResolution.ParentResolution { get => ParentResolution; set => ParentResolution = (Resolution)value; }
 
     public long? Weight { get; set; }
 
@@ -94,8 +106,16 @@ internal class Resolution : KeyedEntity, IResolution
 
     public string DueController { get; set; }
 
+    public long? IsnParentResolution { get; set; }
+
+    public long? IsnRepeatRes { get; set; }
+
     [ForeignKey(nameof(IsnRefDoc))]
     public DocRc DocRc { get; set; }
 
     IDocRc IResolution.DocRc { get => DocRc; set => DocRc = (DocRc)value; }
+
+    public long? AcceptControl { get; set; }
+
+    public long? Approved { get; set; }
 }
