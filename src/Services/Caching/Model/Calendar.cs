@@ -14,9 +14,16 @@ namespace Briraria.Delo.Platform.Storage.Services.Caching.Model
   {
     private IReadOnlyDictionary<DateTime, CalendarDateType> _content { get; set; }
 
-    public Calendar(Dictionary<DateTime, CalendarDateType> content)
+    /// <summary>
+    /// The calendar's default term in hours, counted straight on from a start date without regard
+    /// to working days; 0 when the calendar sets none.
+    /// </summary>
+    public long DueDuration { get; private set; }
+
+    public Calendar(Dictionary<DateTime, CalendarDateType> content, long dueDuration = 0)
     {
       _content = content;
+      DueDuration = dueDuration;
     }
 
     /// <summary>

@@ -22,6 +22,11 @@ namespace Briraria.Delo.Platform.Storage.Services.Caching.Model
     public IReadOnlyList<IArDocgroup> ArRubricDocgroups { get; private set; }
 
     /// <summary>
+    /// The kind of card the group's documents are registered on.
+    /// </summary>
+    public CardKind CardKind { get; private set; }
+
+    /// <summary>
     /// The dictionaries and lists are stored as given, so the caller must not change them after
     /// construction.
     /// </summary>
@@ -38,6 +43,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Caching.Model
       DocDefaultValues = new DocDefaultValues(docDefaultValuesById);
       ArDocgroups = arDocgroups;
       ArRubricDocgroups = arRubricDocgroups;
+      CardKind = new CardKind(docgroupCl.RcType);
     }
   }
 }
