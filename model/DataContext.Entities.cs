@@ -441,5 +441,6 @@ public partial class DataContext
         typeof(VisaTypeCl),
         typeof(WapiSession),
         typeof(WapiSessionStore),
+        typeof(RdsExport),
     ];
 }

@@ -56,6 +56,26 @@ namespace Briraria.Delo.Platform.Storage.Services
 
         public DepartmentCachingService DepartmentCachingService => ServiceProvider.GetRequiredService<DepartmentCachingService>();
 
+        /// <summary>
+        /// The calendars of the card kinds: every kind works by the one working calendar.
+        /// </summary>
+        public CalendarCachingService MetadataCachingService => CalendarCachingService;
+
+        /// <summary>
+        /// Whether the user reaches a file of the given secrecy level and access: the user holds
+        /// the level, and a restricting access lists the user's department or one of the user's
+        /// cards.
+        /// </summary>
+        public Task<bool> HasFileSecurAccessInnerAsync(long isnObj, long kindObj, long? securlevel, FileAccessMode? accessMode, List<string> accessList, CancellationToken cancellationToken = default)
+        {
+            if (securlevel != null && !User.UserFileSecurs.Values.Any(p => p.Securlevel == securlevel))
+                return Task.FromResult(false);
+            if (accessMode == null || accessMode <= FileAccessMode.All)
+                return Task.FromResult(true);
+            var dues = User.UserCardsByDue.Keys.Append(User.UserCl.DueDep);
+            return Task.FromResult(accessList != null && accessList.Intersect(dues).Any());
+        }
+
         public Task<SysParms> GetSysParmsAsync(CancellationToken cancellationToken = default) => SysParmsCachingService.GetOrAddAsync(cancellationToken);
 
         public Task<Docgroup> GetDocgroupAsync(string due, CancellationToken cancellationToken = default) => DocgroupCachingService.GetDocgroupAsync(due, cancellationToken);

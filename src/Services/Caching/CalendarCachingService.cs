@@ -48,5 +48,11 @@ namespace Briraria.Delo.Platform.Storage.Services.Caching
                 .Select(p => p.First())
                 .ToDictionary(p => p.DateCalendar, p => p.DateType!.Value));
         }
+    
+        /// <summary>
+        /// The calendar by which cards of the kind count their terms (the working calendar).
+        /// </summary>
+        public Task<Calendar> GetCalendarAsync(long? idFdocGroup, CancellationToken cancellationToken = default)
+            => GetOrAddAsync(cancellationToken);
     }
 }
