@@ -68,6 +68,29 @@ public partial class DataContext : DbContext, IDataContext, IDataContextCaching
         modelBuilder.Entity<EvntQueueItem>().Property(p => p.IsnEvntQueueItem).ValueGeneratedOnAdd();
     }
 
+    /// <summary>
+    /// Creates the tables of the model and the objects of schema.sql, when the database has none.
+    /// </summary>
+    public async Task<bool> EnsureSchemaCreatedAsync(CancellationToken cancellationToken = default)
+    {
+        if (!await Database.EnsureCreatedAsync(cancellationToken))
+            return false;
+        using var reader = new StreamReader(typeof(DataContext).Assembly.GetManifestResourceStream("schema.sql")!);
+        var connection = Database.GetDbConnection();
+        await Database.OpenConnectionAsync(cancellationToken);
+        try
+        {
+            await using var command = connection.CreateCommand();
+            command.CommandText = await reader.ReadToEndAsync(cancellationToken);
+            await command.ExecuteNonQueryAsync(cancellationToken);
+        }
+        finally
+        {
+            await Database.CloseConnectionAsync();
+        }
+        return true;
+    }
+
     public IKeyedEntity Create(Type entityInterface)
         => (IKeyedEntity)Activator.CreateInstance(EntityTypes.Single(entityInterface.IsAssignableFrom), nonPublic: true);
 

@@ -7,7 +7,10 @@ using Briraria.Delo.Platform.Storage.Model;
 using Briraria.Delo.Platform.Storage.Services;
 using Briraria.Delo.Platform.Storage.Services.Caching;
 using Briraria.Delo.Platform.Storage.Services.Caching.Daemons;
+using Briraria.Delo.Platform.Storage.Services.Logic;
 using Briraria.Delo.Platform.Storage.Services.Logic.AspectLogic;
+using Briraria.Delo.Platform.Storage.Services.Logic.AspectLogic.Validation;
+using Briraria.Delo.Platform.Storage.Services.Logic.Correctors;
 using Briraria.Delo.Platform.Storage.Services.Logic.Registration;
 using Briraria.Delo.Platform.Storage.Services.Overrides;
 using Briraria.Delo.Platform.Storage.Services.Prot;
@@ -17,6 +20,7 @@ using Briraria.Platform.AppCache;
 using Briraria.Platform.Host.Module;
 using Briraria.Platform.Licensing.Services;
 using Briraria.Platform.Metadata;
+using Briraria.Platform.Middleware;
 using Briraria.Platform.Storage;
 using Briraria.Platform.Storage.Middleware;
 using CacheExtProt.Model;
@@ -92,6 +96,66 @@ namespace Briraria.Delo.Platform.Storage.Extensions
             services.AddSingleton<IProtocolFieldsGenerationLogicTypes, ProtocolFieldsGenerationLogicTypesDelo>();
             services.AddSingleton<MutationLogicOrderMap>();
             services.AddSingleton<SequenceMapRules>();
+
+            // mutation logic: the registrations of the aspects, the map of entities to their logic,
+            // the correctors and the helpers of one operation
+            services.AddSingleton<IValidationLogicTypes, ValidationLogicTypesDelo>();
+            services.AddSingleton<IGenerationLogicTypes, GenerationLogicTypesDelo>();
+            services.AddSingleton<IGenerationLogicTypes, GenerationLogicTypesNtfy>();
+            services.AddSingleton<IClassifDueLogicTypes, ClassifDueLogicTypesDelo>();
+            services.AddSingleton<IWeightLogicTypes, WeightLogicTypesDelo>();
+            services.AddSingleton<IWeightChangeTypes, WeightChangeTypesDelo>();
+            services.AddSingleton<IDeleteChildListsLogicTypes, DeleteChildListsLogicTypesDelo>();
+            services.AddSingleton<AspectLogicTypesMap>();
+            services.AddSingleton<IMutationLogicAspectMapPart, MutationLogicAspectMapPartDelo>();
+            services.AddSingleton<IMutationLogicMapPart, MutationLogicMapPartDelo>();
+            services.AddSingleton<MutationLogicMap>();
+            services.AddSingleton<MutationLogicOrderMapPartBase, MutationLogicOrderMapPartDelo>();
+            services.AddSingleton<ISequenceMapRulesPart, SequenceMapRulesPartDelo>();
+            services.AddSingleton<IMutationLogicHeadMapPart, MutationLogicHeadMapPartDelo>();
+            services.AddSingleton<MutationLogicHeadMap>();
+            services.AddSingleton<DbLockTypesMap>();
+            services.AddSingleton<IUnchangedEntitiesForLogicProcessor, UnchangedEntitiesForLogicProcessorDelo>();
+            services.AddSingleton<IRefFileLogicDescriptor, RefFileLogicDescriptorDelo>();
+            services.AddSingleton<IRefSendFunctionsOverride, RefSendFunctionsOverrideDelo>();
+            services.AddScoped<IPrjVisaFunctionsOverride, PrjVisaFunctionsOverride>();
+            services.AddSingleton<LicenseQueryChecker>();
+            services.AddScoped<MutationLogicAspectBase, GenerationLogic>();
+            services.AddScoped<MutationLogicAspectBase, ValidationLogic>();
+            services.AddScoped<MutationLogicAspectBase, CheckLengthLogic>();
+            services.AddScoped<MutationLogicAspectBase, ClassifCheckDueLogic>();
+            services.AddScoped<MutationLogicAspectBase, WeightLogic>();
+            services.AddScoped<MutationLogicAspectBase, ClassifDeleteLogic>();
+            services.AddScoped<MutationLogicAspectBase, ProtocolFieldsGenerationLogic>();
+            services.AddScoped<MutationLogicAspectBase, DeleteChildListsLogic>();
+            services.AddSingleton<IPolymorphicCorrector, PolymorphicCorrectorAddress>();
+            services.AddSingleton<IPolymorphicCorrector, PolymorphicCorrectorCbPrintInfo>();
+            services.AddSingleton<IPolymorphicCorrector, PolymorphicCorrectorClassifItemTag>();
+            services.AddSingleton<IPolymorphicCorrector, PolymorphicCorrectorInventory>();
+            services.AddSingleton<IPolymorphicCorrector, PolymorphicCorrectorRefFile>();
+            services.AddSingleton<IPolymorphicCorrector, PolymorphicCorrectorSevAssociation>();
+            services.AddSingleton<IPolymorphicCorrector, PolymorphicCorrectorSevReport>();
+            services.AddSingleton<IPolymorphicCorrector, PolymorphicCorrectorSevSubscribe>();
+            services.AddScoped<MutationLogicFactory>();
+            services.AddScoped<MutationHelperService>();
+            services.AddScoped<ProtWrite>();
+            services.AddScoped<DbLockHelperService>();
+
+            // the mutation pipeline, outermost first: database errors translated; after the save the
+            // finishing steps and the reset of the modified flags; before it the database user,
+            // the targets that were not found, the split into one save per head, the removal of
+            // deleted files from their owners and the temporary keys; the business logic with the
+            // licence check around the save; the extended protocol of what was saved
+            services.AddTransient<IMiddleware<MutationContext>, DbExceptionWare>();
+            services.AddTransient<IMiddleware<MutationContext>, FinalizeWare>();
+            services.AddTransient<IMiddleware<MutationContext>, ResetModifiedFlagsWare>();
+            services.AddTransient<IMiddleware<MutationContext>, ImpersonateWare>();
+            services.AddTransient<IMiddleware<MutationContext>, NotExistsEntityWare>();
+            services.AddTransient<IMiddleware<MutationContext>, HeadMutationLogicWare>();
+            services.AddTransient<IMiddleware<MutationContext>, ClearLocalCacheWare>();
+            services.AddTransient<IMiddleware<MutationContext>, SequenceMapWare>();
+            services.AddTransient<IMiddleware<MutationContext>, MutationLogicWare>();
+            services.AddTransient<IMiddleware<MutationContext>, ExtProtMutationWare>();
             services.AddSingleton<ExtProtMap>();
             services.AddSingleton<ISystemNameService, DeloSystemNameService>();
             services.AddSingleton<ICultureSelectionService, CultureSelectionService>();

@@ -1,0 +1,81 @@
+-- Database objects that the EF model does not create: the sequences that give the keys, and the
+-- routines that the module calls by name. Run once after the tables are created
+-- (DataContext.EnsureSchemaCreatedAsync).
+
+create sequence if not exists seq_acquaintance;
+create sequence if not exists seq_buf;
+create sequence if not exists seq_ca_category;
+create sequence if not exists seq_classif;
+create sequence if not exists seq_delo_blob;
+create sequence if not exists seq_doc_exe;
+create sequence if not exists seq_doc_sign;
+create sequence if not exists seq_doc_who;
+create sequence if not exists seq_docprj_rc;
+create sequence if not exists seq_forum;
+create sequence if not exists seq_forward;
+create sequence if not exists seq_journal;
+create sequence if not exists seq_lib_link;
+create sequence if not exists seq_ntfy;
+create sequence if not exists seq_prj_exec;
+create sequence if not exists seq_prj_ref_rubric;
+create sequence if not exists seq_prj_ref_send;
+create sequence if not exists seq_prj_return;
+create sequence if not exists seq_prj_visa_sign;
+create sequence if not exists seq_prot_stream_scan;
+create sequence if not exists seq_ref_corresp;
+create sequence if not exists seq_ref_file;
+create sequence if not exists seq_ref_file_access;
+create sequence if not exists seq_ref_file_eds;
+create sequence if not exists seq_ref_letter;
+create sequence if not exists seq_ref_link;
+create sequence if not exists seq_ref_rubric;
+create sequence if not exists seq_ref_send;
+create sequence if not exists seq_ref_soisp;
+create sequence if not exists seq_ref_visa;
+create sequence if not exists seq_resolution;
+create sequence if not exists seq_user_audit;
+create sequence if not exists seq_user_cert_profile;
+create sequence if not exists seq_user_cl;
+
+-- The protocol entry of a save: the data context inserts ProtWrite rows through this procedure,
+-- stamped with the time of the database.
+create or replace procedure write_prot_internal(p_id uuid, p_table_id text, p_oper_id text, p_suboper_id text,
+    p_oper_describe text, p_ref_isn bigint, p_oper_comment text, p_user_isn bigint, p_isn_prot_info bigint)
+language sql as $$
+    insert into prot (table_id, oper_id, suboper_id, oper_describe, ref_isn, time_stamp, user_isn, oper_comment, isn_prot_info)
+    values (p_table_id, p_oper_id, p_suboper_id, p_oper_describe, p_ref_isn, localtimestamp, p_user_isn, p_oper_comment, p_isn_prot_info);
+$$;
+
+-- The user on whose behalf the session works (read by the database's own routines).
+create or replace function pimp_impersonate(p_isn_user bigint) returns void
+language sql as $$
+    select set_config('delo.isn_user', p_isn_user::text, false);
+$$;
+
+-- Deletes a classifier row by its key: physically when nothing refers to it, else logically
+-- (deleted = 1) when the table has that flag. The code says which (DEL_PFYSIC, DEL_LOGIC) or
+-- DEL_ERROR with the database's message.
+create or replace function delete_classif(p_table text, p_id text, p_out_grid text)
+returns table (code text, message text)
+language plpgsql as $$
+declare
+    v_table text := lower(p_table);
+    v_key text;
+begin
+    select a.attname into v_key
+    from pg_index i join pg_attribute a on a.attrelid = i.indrelid and a.attnum = any (i.indkey)
+    where i.indrelid = v_table::regclass and i.indisprimary
+    limit 1;
+    begin
+        execute format('delete from %I where %I::text = $1', v_table, v_key) using p_id;
+        return query select 'DEL_PFYSIC'::text, null::text;
+    exception when foreign_key_violation then
+        if exists (select 1 from information_schema.columns where table_name = v_table and column_name = 'deleted') then
+            execute format('update %I set deleted = 1 where %I::text = $1', v_table, v_key) using p_id;
+            return query select 'DEL_LOGIC'::text, null::text;
+        else
+            return query select 'DEL_ERROR'::text, sqlerrm;
+        end if;
+    end;
+end;
+$$;
