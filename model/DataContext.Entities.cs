@@ -58,6 +58,8 @@ public partial class DataContext
 
     IQueryable<IDosJournal> IDataContext.DosJournals => Set<DosJournal>();
 
+    IQueryable<IDosStatusCl> IDataContext.DosStatusCls => Set<DosStatusCl>();
+
     IQueryable<IDossier> IDataContext.Dossiers => Set<Dossier>();
 
     IQueryable<IDossierReadView> IDataContext.DossierReadViews => Set<DossierReadView>();

@@ -62,6 +62,8 @@ public interface IDataContext : IDbContext
 
     IQueryable<IDosJournal> DosJournals { get; }
 
+    IQueryable<IDosStatusCl> DosStatusCls { get; }
+
     IQueryable<IDossier> Dossiers { get; }
 
     IQueryable<IDossierReadView> DossierReadViews { get; }

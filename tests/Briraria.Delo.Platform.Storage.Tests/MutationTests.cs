@@ -1,0 +1,119 @@
+using Briraria.Delo.Platform.Storage.Extensions;
+using Briraria.Delo.Platform.Storage.Model;
+using Briraria.Platform.Licensing.Models;
+using Briraria.Platform.Storage.Exceptions;
+using Briraria.Platform.Storage.Extensions;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace Briraria.Delo.Platform.Storage.Tests;
+
+/// <summary>
+/// Changes through the mutation pipeline: refused at the licence gate, and behind it the classifier
+/// logic with its aspects, keys and protocol.
+/// </summary>
+[Collection(nameof(Database))]
+public class MutationTests(Database database)
+{
+    private const string Admin = "1";
+
+    // Technical rights by position: 5 regions, 60 dossier statuses.
+    private static readonly string ClassifierRights = "00001" + new string('0', 54) + "1";
+
+    [Fact]
+    public async Task LicenceGateRefusesAChange()
+    {
+        await database.AddUserAsync(91, Admin, ClassifierRights);
+
+        await Assert.ThrowsAsync<LicenseException>(() => Database.MutateAsync(database.Provider, 91,
+            db => Database.Add<IDosStatusCl>(db, p => { p.IsnLclassif = -10001; p.ClassifName = "Refused"; p.ClearCabinet = 0; })));
+
+        Assert.False(await ReadAsync(db => db.DosStatusCls.AnyAsync(p => p.ClassifName == "Refused")));
+    }
+
+    [Fact]
+    public async Task ClassifierIsAddedChangedAndDeletedWithItsProtocol()
+    {
+        await database.AddUserAsync(92, Admin, ClassifierRights);
+        long key = 0;
+
+        await Database.MutateAsync(database.BehindTheGate, 92,
+            db => Database.Add<IDosStatusCl>(db, p => { p.IsnLclassif = -10001; p.ClassifName = "Open"; p.ClearCabinet = 0; }),
+            dch => key = dch.SequenceMap.Single(p => p.Value.Cik == -10001).Value.GetKey(dch.SequenceMap.Keys.Single())!.Value);
+        var added = await ReadAsync(db => db.DosStatusCls.AsNoTracking().SingleAsync(p => p.IsnLclassif == key));
+        Assert.True(key > 0);
+        Assert.Equal(("Open", 0L, 0L), (added.ClassifName, added.Deleted, added.Protected));
+
+        await Database.MutateAsync(database.BehindTheGate, 92,
+            db => db.DosStatusCls.Single(p => p.IsnLclassif == key).ClassifName = "Opened");
+        Assert.Equal("Opened", await ReadAsync(db => db.DosStatusCls.Where(p => p.IsnLclassif == key).Select(p => p.ClassifName).SingleAsync()));
+
+        await Database.MutateAsync(database.BehindTheGate, 92,
+            db => db.SetDeletedState(db.DosStatusCls.Single(p => p.IsnLclassif == key)));
+        Assert.False(await ReadAsync(db => db.DosStatusCls.AnyAsync(p => p.IsnLclassif == key)));
+
+        var protocol = await ReadAsync(db => db.Prots.Where(p => p.TableId == "DSC" && p.RefIsn == key)
+            .Select(p => new { p.OperId, p.UserIsn }).ToListAsync());
+        Assert.Equal(["I", "U"], protocol.Select(p => p.OperId).Order());
+        Assert.All(protocol, p => Assert.Equal(92, p.UserIsn));
+    }
+
+    [Fact]
+    public async Task ParentIsSavedBeforeItsChildAndBothGetKeys()
+    {
+        await database.AddUserAsync(93, Admin, ClassifierRights);
+        Dictionary<long, long> keys = null;
+
+        await Database.MutateAsync(database.BehindTheGate, 93, db =>
+            {
+                // The child comes first in the context; the order map puts its parent before it.
+                var child = Database.Add<IRegionCl>(db, p => { p.IsnNode = -10002; p.ClassifName = "Town"; });
+                child.ParentNode = Database.Add<IRegionCl>(db, p => { p.IsnNode = -10001; p.ClassifName = "Province"; });
+            },
+            dch => keys = dch.SequenceMap.ToDictionary(p => p.Value.Cik!.Value, p => p.Value.GetKey(p.Key)!.Value));
+
+        var regions = await ReadAsync(db => db.RegionCls.AsNoTracking().Where(p => keys.Values.Contains(p.IsnNode!.Value)).ToListAsync());
+        var parent = regions.Single(p => p.IsnNode == keys[-10001]);
+        var child = regions.Single(p => p.IsnNode == keys[-10002]);
+        Assert.Equal(parent.IsnNode, child.IsnHighNode);
+        Assert.StartsWith(parent.Due, child.Due);
+        Assert.True(keys[-10002] > keys[-10001]);
+    }
+
+    [Fact]
+    public async Task ValidationRefusesAnEmptyRequiredField()
+    {
+        await database.AddUserAsync(94, Admin, ClassifierRights);
+
+        var refused = await Assert.ThrowsAsync<BusinessLogicException>(() => Database.MutateAsync(database.BehindTheGate, 94,
+            db => Database.Add<IDosStatusCl>(db, p => { p.IsnLclassif = -10001; p.ClearCabinet = 0; })));
+
+        Assert.Contains("ClassifName", refused.GetCode() + refused.Message);
+        Assert.False(await ReadAsync(db => db.DosStatusCls.AnyAsync(p => p.ClassifName == null)));
+    }
+
+    [Fact]
+    public async Task DatabaseErrorInsideThePipelineReachesTheCallerTranslated()
+    {
+        await database.AddUserAsync(95, Admin, ClassifierRights);
+        await ReadAsync(db => db.Database.ExecuteSqlRawAsync("""
+            create or replace function refuse_closed() returns trigger language plpgsql as $$
+            begin
+                if new.classif_name = 'Closed' then raise exception 'Closed is reserved'; end if;
+                return new;
+            end $$;
+            create or replace trigger refuse_closed before insert on dos_status_cl for each row execute function refuse_closed();
+            """));
+
+        var refused = await Assert.ThrowsAsync<BusinessLogicException>(() => Database.MutateAsync(database.BehindTheGate, 95,
+            db => Database.Add<IDosStatusCl>(db, p => { p.IsnLclassif = -10001; p.ClassifName = "Closed"; p.ClearCabinet = 0; })));
+
+        Assert.Equal(("Closed is reserved", "DBLogic"), (refused.Message, refused.GetCode()));
+    }
+
+    private async Task<T> ReadAsync<T>(Func<IDataContext, Task<T>> read)
+    {
+        await using var scope = database.Provider.CreateAsyncScope();
+        return await read(scope.ServiceProvider.GetRequiredService<IDataContext>());
+    }
+}
