@@ -15,6 +15,14 @@ public interface IAddress : IKeyedEntity
     long? KindOwner { get; set; }
 
     long? Ordernum { get; set; }
+
+    string Addres { get; set; }
+
+    string Zipcode { get; set; }
+
+    string Settlement { get; set; }
+
+    long? IsnRegion { get; set; }
 }
 
 internal class Address : KeyedEntity, IAddress
@@ -30,4 +38,12 @@ internal class Address : KeyedEntity, IAddress
     public long? KindOwner { get; set; }
 
     public long? Ordernum { get; set; }
+
+    public string Addres { get; set; }
+
+    public string Zipcode { get; set; }
+
+    public string Settlement { get; set; }
+
+    public long? IsnRegion { get; set; }
 }

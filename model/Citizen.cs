@@ -15,6 +15,18 @@ public interface ICitizen : IKeyedEntity
     string CitizenSurname { get; set; }
 
     long? Deleted { get; set; }
+
+    string EMail { get; set; }
+
+    long? Weight { get; set; }
+
+    PassportType? MailFormat { get; set; }
+
+    long? Protected { get; set; }
+
+    long? InsWho { get; set; }
+
+    long? UpdWho { get; set; }
 }
 
 internal class Citizen : KeyedEntity, ICitizen
@@ -34,4 +46,16 @@ internal class Citizen : KeyedEntity, ICitizen
     public string CitizenSurname { get; set; }
 
     public long? Deleted { get; set; }
+
+    public string EMail { get; set; }
+
+    public long? Weight { get; set; }
+
+    public PassportType? MailFormat { get; set; }
+
+    public long? Protected { get; set; }
+
+    public long? InsWho { get; set; }
+
+    public long? UpdWho { get; set; }
 }

@@ -15,6 +15,18 @@ public interface IContact : IKeyedEntity
     long? Ordernum { get; set; }
 
     long? Deleted { get; set; }
+
+    string EMail { get; set; }
+
+    string MedoId { get; set; }
+
+    string SevIndex { get; set; }
+
+    string Surname { get; set; }
+
+    string Duty { get; set; }
+
+    string Department { get; set; }
 }
 
 internal class Contact : KeyedEntity, IContact
@@ -32,4 +44,16 @@ internal class Contact : KeyedEntity, IContact
     public long? Ordernum { get; set; }
 
     public long? Deleted { get; set; }
+
+    public string EMail { get; set; }
+
+    public string MedoId { get; set; }
+
+    public string SevIndex { get; set; }
+
+    public string Surname { get; set; }
+
+    public string Duty { get; set; }
+
+    public string Department { get; set; }
 }

@@ -58,6 +58,8 @@ public partial class DataContext
 
     IQueryable<IDosJournal> IDataContext.DosJournals => Set<DosJournal>();
 
+    IQueryable<IDosStatusCl> IDataContext.DosStatusCls => Set<DosStatusCl>();
+
     IQueryable<IDossier> IDataContext.Dossiers => Set<Dossier>();
 
     IQueryable<IDossierReadView> IDataContext.DossierReadViews => Set<DossierReadView>();
@@ -165,6 +167,10 @@ public partial class DataContext
     IQueryable<IUserTech> IDataContext.UserTeches => Set<UserTech>();
 
     IQueryable<IWapiSessionStore> IDataContext.WapiSessionStores => Set<WapiSessionStore>();
+    IAddress IDataContext.CreateAddress() => new Address();
+
+    IContact IDataContext.CreateContact() => new Contact();
+
     ICustomStorage IDataContext.CreateCustomStorage() => new CustomStorage();
 
     IDocExe IDataContext.CreateDocExe() => new DocExe();
@@ -349,6 +355,7 @@ public partial class DataContext
         typeof(ProtName),
         typeof(ProtStreamScan),
         typeof(ProtWrite),
+        typeof(RdsExport),
         typeof(ReestrNew),
         typeof(ReestrtypeCl),
         typeof(RefAccessCard),

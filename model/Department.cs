@@ -39,6 +39,12 @@ public interface IDepartment : IKeyedEntity
     string DepartmentIndex { get; set; }
 
     long? Deleted { get; set; }
+
+    string ClassifName { get; set; }
+
+    long? ExpeditionFlag { get; set; }
+
+    long? IsNode { get; set; }
 }
 
 internal class Department : KeyedEntity, IDepartment
@@ -87,4 +93,10 @@ internal class Department : KeyedEntity, IDepartment
     public string DepartmentIndex { get; set; }
 
     public long? Deleted { get; set; }
+
+    public string ClassifName { get; set; }
+
+    public long? ExpeditionFlag { get; set; }
+
+    public long? IsNode { get; set; }
 }

@@ -19,6 +19,14 @@ public interface IDocTemplates : IKeyedEntity
     long? KindTemplate { get; set; }
 
     string Category { get; set; }
+
+    string Name { get; set; }
+
+    string SaveAs { get; set; }
+
+    string Categories { get; set; }
+
+    string DueOwner { get; set; }
 }
 
 internal class DocTemplates : KeyedEntity, IDocTemplates
@@ -36,4 +44,12 @@ internal class DocTemplates : KeyedEntity, IDocTemplates
     public long? KindTemplate { get; set; }
 
     public string Category { get; set; }
+
+    public string Name { get; set; }
+
+    public string SaveAs { get; set; }
+
+    public string Categories { get; set; }
+
+    public string DueOwner { get; set; }
 }

@@ -10,13 +10,30 @@ public interface IDosStatusCl : IKeyedEntity
     long? ClearCabinet { get; set; }
 
     long? Weight { get; set; }
+
+    string ClassifName { get; set; }
+
+    string Note { get; set; }
+
+    long? Protected { get; set; }
+
+    long? Deleted { get; set; }
 }
 
 internal class DosStatusCl : KeyedEntity, IDosStatusCl
 {
+    [Key]
     public long? IsnLclassif { get; set; }
 
     public long? ClearCabinet { get; set; }
 
     public long? Weight { get; set; }
+
+    public string ClassifName { get; set; }
+
+    public string Note { get; set; }
+
+    public long? Protected { get; set; }
+
+    public long? Deleted { get; set; }
 }

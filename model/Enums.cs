@@ -260,3 +260,11 @@ public enum VisaSignSignType
     Simple = 3,
     Personal = 4,
 }
+
+/// <summary>
+/// The format of a citizen's postal address; a new citizen without one gets MKRF.
+/// </summary>
+public enum PassportType
+{
+    MKRF,
+}

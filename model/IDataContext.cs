@@ -62,6 +62,8 @@ public interface IDataContext : IDbContext
 
     IQueryable<IDosJournal> DosJournals { get; }
 
+    IQueryable<IDosStatusCl> DosStatusCls { get; }
+
     IQueryable<IDossier> Dossiers { get; }
 
     IQueryable<IDossierReadView> DossierReadViews { get; }
@@ -169,6 +171,10 @@ public interface IDataContext : IDbContext
     IQueryable<IUserTech> UserTeches { get; }
 
     IQueryable<IWapiSessionStore> WapiSessionStores { get; }
+    IAddress CreateAddress();
+
+    IContact CreateContact();
+
     ICustomStorage CreateCustomStorage();
 
     IDocExe CreateDocExe();

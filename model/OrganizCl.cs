@@ -25,6 +25,22 @@ public interface IOrganizCl : IKeyedEntity
     IOrganizCl ParentNode { get; set; }
 
     ICollection<IOrganizCl> ChildNodes { get; set; }
+
+    long? IsNode { get; set; }
+
+    long? Deleted { get; set; }
+
+    long? InsWho { get; set; }
+
+    long? UpdWho { get; set; }
+
+    string Address { get; set; }
+
+    string Zipcode { get; set; }
+
+    string City { get; set; }
+
+    long? IsnRegion { get; set; }
 }
 
 internal class OrganizCl : KeyedEntity, IOrganizCl
@@ -60,4 +76,20 @@ internal class OrganizCl : KeyedEntity, IOrganizCl
     public List<OrganizCl> ChildNodes { get; set; } = new();
 
     ICollection<IOrganizCl> IOrganizCl.ChildNodes { get => new CollectionAdapter<OrganizCl, IOrganizCl>(ChildNodes); set => ChildNodes = value?.Cast<OrganizCl>().ToList(); }
+
+    public long? IsNode { get; set; }
+
+    public long? Deleted { get; set; }
+
+    public long? InsWho { get; set; }
+
+    public long? UpdWho { get; set; }
+
+    public string Address { get; set; }
+
+    public string Zipcode { get; set; }
+
+    public string City { get; set; }
+
+    public long? IsnRegion { get; set; }
 }

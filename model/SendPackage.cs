@@ -15,6 +15,8 @@ public interface ISendPackage : IKeyedEntity
     ICollection<IPackItems> PackItems { get; set; }
 
     IReestrNew ReestrNew { get; set; }
+
+    long? IsnAddress { get; set; }
 }
 
 internal class SendPackage : KeyedEntity, ISendPackage
@@ -35,4 +37,6 @@ internal class SendPackage : KeyedEntity, ISendPackage
     public ReestrNew ReestrNew { get; set; }
 
     IReestrNew ISendPackage.ReestrNew { get => ReestrNew; set => ReestrNew = (ReestrNew)value; }
+
+    public long? IsnAddress { get; set; }
 }

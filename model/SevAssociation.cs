@@ -8,6 +8,8 @@ public interface ISevAssociation : IKeyedEntity
     string ObjectId { get; set; }
 
     string ObjectName { get; set; }
+
+    string GlobalId { get; set; }
 }
 
 internal class SevAssociation : KeyedEntity, ISevAssociation
@@ -15,4 +17,6 @@ internal class SevAssociation : KeyedEntity, ISevAssociation
     public string ObjectId { get; set; }
 
     public string ObjectName { get; set; }
+
+    public string GlobalId { get; set; }
 }

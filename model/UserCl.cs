@@ -35,6 +35,8 @@ public interface IUserCl : IKeyedEntity
     ICollection<IUserDep> UserDeps { get; set; }
 
     string ClassifName { get; set; }
+
+    string TechDueDep { get; set; }
 }
 
 internal class UserCl : KeyedEntity, IUserCl
@@ -81,4 +83,6 @@ internal class UserCl : KeyedEntity, IUserCl
     ICollection<IUserDep> IUserCl.UserDeps { get => new CollectionAdapter<UserDep, IUserDep>(UserDeps); set => UserDeps = value?.Cast<UserDep>().ToList(); }
 
     public string ClassifName { get; set; }
+
+    public string TechDueDep { get; set; }
 }

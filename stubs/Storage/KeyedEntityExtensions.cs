@@ -18,4 +18,10 @@ public static class KeyedEntityExtensions
     /// </summary>
     public static bool IsModified<T, TValue>(this T entity, Expression<Func<T, TValue>> property) where T : IKeyedEntity
         => ((KeyedEntity)(IKeyedEntity)entity).IsModified(((MemberExpression)property.Body).Member.Name);
+
+    /// <summary>
+    /// The value of the named property, as the indexer reads it.
+    /// </summary>
+    public static object get___Item(this IKeyedEntity entity, string propertyName)
+        => entity[propertyName];
 }

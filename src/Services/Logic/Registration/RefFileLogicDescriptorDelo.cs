@@ -1,3 +1,4 @@
+using Briraria.Delo.Platform.Storage.Constants;
 using Briraria.Delo.Platform.Storage.Extensions;
 using Briraria.Delo.Platform.Storage.Model;
 using Briraria.Delo.Platform.Storage.Services.Logic.Correctors;
@@ -47,7 +48,7 @@ internal class RefFileLogicDescriptorDelo : IRefFileLogicDescriptor
             typeof(IDocRc),
             new RefFilePolymorphicCorrectorInfo(
                 "IsnDoc",
-                (long)RefFileType.DocumentRegistrationCard,
+                (long)RefFileType.RefFileDoc,
                 "IsnDoc",
                 obj => ((IDocRc)obj).KindDoc ?? default,
                 null)
@@ -56,7 +57,7 @@ internal class RefFileLogicDescriptorDelo : IRefFileLogicDescriptor
             typeof(IResolution),
             new RefFilePolymorphicCorrectorInfo(
                 "IsnResolution",
-                (long)RefFileType.Resolution,
+                (long)RefFileType.RefFileResolution,
                 "IsnResolution",
                 obj => 4,
                 null)
@@ -65,7 +66,7 @@ internal class RefFileLogicDescriptorDelo : IRefFileLogicDescriptor
             typeof(IReply),
             new RefFilePolymorphicCorrectorInfo(
                 "IsnReply",
-                (long)RefFileType.Reply,
+                (long)RefFileType.RefFileReply,
                 "IsnResolution",
                 obj => 4,
                 async (dch, e, ct) =>
@@ -82,7 +83,7 @@ internal class RefFileLogicDescriptorDelo : IRefFileLogicDescriptor
             typeof(ITempRc),
             new RefFilePolymorphicCorrectorInfo(
                 "IsnTempRc",
-                (long)RefFileType.TemporaryRegistrationCard,
+                (long)RefFileType.RefFileTempRc,
                 "IsnTempRc",
                 obj => 701,
                 null)
@@ -91,7 +92,7 @@ internal class RefFileLogicDescriptorDelo : IRefFileLogicDescriptor
             typeof(IUserAudit),
             new RefFilePolymorphicCorrectorInfo(
                 "IsnEvent",
-                (long)RefFileType.UserAudit,
+                (long)RefFileType.RefFileUserAudit,
                 "IsnEvent",
                 obj => 587,
                 null)
@@ -100,7 +101,7 @@ internal class RefFileLogicDescriptorDelo : IRefFileLogicDescriptor
             typeof(IBufMessage),
             new RefFilePolymorphicCorrectorInfo(
                 "IsnMessage",
-                (long)RefFileType.BufferLetterLink,
+                (long)RefFileType.RefFileBufMessage,
                 "IsnMessage",
                 obj => 702,
                 null)
@@ -113,15 +114,15 @@ internal class RefFileLogicDescriptorDelo : IRefFileLogicDescriptor
     /// </summary>
     private static readonly Dictionary<string, long> _map = new()
     {
-        {"RefFileDoc",              (long)RefFileType.DocumentRegistrationCard },
-        {"RefFileResolution",       (long)RefFileType.Resolution               },
-        {"RefFileReply",            (long)RefFileType.Reply                    },
+        {"RefFileDoc",              (long)RefFileType.RefFileDoc               },
+        {"RefFileResolution",       (long)RefFileType.RefFileResolution        },
+        {"RefFileReply",            (long)RefFileType.RefFileReply             },
         {"RefFilePrj",              4                                          },
         {"RefFileVisaSign",         5                                          },
         {"RefFilePrjVersion",       6                                          },
-        {"RefFileTempRc",           (long)RefFileType.TemporaryRegistrationCard},
-        {"RefFileUserAudit",        (long)RefFileType.UserAudit                },
-        {"RefFileBufMessage",       (long)RefFileType.BufferLetterLink         },
+        {"RefFileTempRc",           (long)RefFileType.RefFileTempRc            },
+        {"RefFileUserAudit",        (long)RefFileType.RefFileUserAudit         },
+        {"RefFileBufMessage",       (long)RefFileType.RefFileBufMessage        },
         {"RefFileVisaSignVersion",  10                                         },
     };
     public Dictionary<Type, RefFilePolymorphicCorrectorInfo> Info => _info;
@@ -137,7 +138,7 @@ internal class RefFileLogicDescriptorDelo : IRefFileLogicDescriptor
         RefFileSecurityServiceBase security = null;
         switch (refFile.RefFileType)
         {
-            case (long)RefFileType.DocumentRegistrationCard:
+            case (long)RefFileType.RefFileDoc:
                 {
                     var resolution = await dataContextHelper.GetEntityByPrimaryKeyAsync<IDocRc>(
                         refFile.IsnObject,
@@ -146,8 +147,8 @@ internal class RefFileLogicDescriptorDelo : IRefFileLogicDescriptor
                 }
                 break;
             // The original and duplicate project card types share the project card check.
-            case (long)RefFileType.ProjectRegistrationCard:
-            case (long)RefFileType.ProjectRegistrationCardDuplicate:
+            case (long)RefFileType.RefFilePrj:
+            case (long)RefFileType.RefFilePrjVersion:
                 {
                     var resolution = await dataContextHelper.GetEntityByPrimaryKeyAsync<IPrjRc>(
                         refFile.IsnObject,
@@ -156,8 +157,8 @@ internal class RefFileLogicDescriptorDelo : IRefFileLogicDescriptor
                 }
                 break;
             // A visa sign and its versions are checked through the project that owns the sign.
-            case (long)RefFileType.ProjectVisaSign:
-            case (long)RefFileType.ProjectVisaSignVersion:
+            case (long)RefFileType.RefFileVisaSign:
+            case (long)RefFileType.RefFileVisaSignVersion:
                 {
                     var sign = await dataContextHelper.GetEntityByPrimaryKeyAsync<IPrjVisaSign>(
                         refFile.IsnObject,
@@ -166,7 +167,7 @@ internal class RefFileLogicDescriptorDelo : IRefFileLogicDescriptor
                     security = dataContextHelper.PrjRcSecurity(prj);
                 }
                 break;
-            case (long)RefFileType.TemporaryRegistrationCard:
+            case (long)RefFileType.RefFileTempRc:
                 {
                     var tempRc = await dataContextHelper.GetEntityByPrimaryKeyAsync<ITempRc>(
                         refFile.IsnObject,
@@ -174,7 +175,7 @@ internal class RefFileLogicDescriptorDelo : IRefFileLogicDescriptor
                     security = dataContextHelper.TempRcSecurity(tempRc);
                 }
                 break;
-            case (long)RefFileType.BufferLetterLink:
+            case (long)RefFileType.RefFileBufMessage:
                 {
                     var bufMessage = await dataContextHelper.GetEntityByPrimaryKeyAsync<IBufMessage>(
                         refFile.IsnObject,
@@ -185,7 +186,7 @@ internal class RefFileLogicDescriptorDelo : IRefFileLogicDescriptor
                     security = dataContextHelper.BufFolderSecurity(bufFolder);
                 }
                 break;
-            case (long)RefFileType.UserAudit:
+            case (long)RefFileType.RefFileUserAudit:
                 {
                     var userAudit = await dataContextHelper.GetEntityByPrimaryKeyAsync<IUserAudit>(
                         refFile.IsnObject,
@@ -193,7 +194,7 @@ internal class RefFileLogicDescriptorDelo : IRefFileLogicDescriptor
                     security = dataContextHelper.UserAuditSecurity(userAudit);
                 }
                 break;
-            case (long)RefFileType.Resolution:
+            case (long)RefFileType.RefFileResolution:
                 {
                     var resolution = await dataContextHelper.GetEntityByPrimaryKeyAsync<IResolution>(
                         refFile.IsnObject,
@@ -203,7 +204,7 @@ internal class RefFileLogicDescriptorDelo : IRefFileLogicDescriptor
                     security = dataContextHelper.ResolutionSecurity(resolution, doc);
                 }
                 break;
-            case (long)RefFileType.Reply:
+            case (long)RefFileType.RefFileReply:
                 {
                     var reply = await dataContextHelper.GetEntityByPrimaryKeyAsync<IReply>(
                         refFile.IsnObject,
