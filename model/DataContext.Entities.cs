@@ -167,6 +167,10 @@ public partial class DataContext
     IQueryable<IUserTech> IDataContext.UserTeches => Set<UserTech>();
 
     IQueryable<IWapiSessionStore> IDataContext.WapiSessionStores => Set<WapiSessionStore>();
+    IAddress IDataContext.CreateAddress() => new Address();
+
+    IContact IDataContext.CreateContact() => new Contact();
+
     ICustomStorage IDataContext.CreateCustomStorage() => new CustomStorage();
 
     IDocExe IDataContext.CreateDocExe() => new DocExe();
@@ -351,6 +355,7 @@ public partial class DataContext
         typeof(ProtName),
         typeof(ProtStreamScan),
         typeof(ProtWrite),
+        typeof(RdsExport),
         typeof(ReestrNew),
         typeof(ReestrtypeCl),
         typeof(RefAccessCard),
@@ -443,6 +448,5 @@ public partial class DataContext
         typeof(VisaTypeCl),
         typeof(WapiSession),
         typeof(WapiSessionStore),
-        typeof(RdsExport),
     ];
 }

@@ -276,3 +276,11 @@ public static class BufFolderKind
     public const long Bkfi = 1;
     public const long BkfiP = 2;
 }
+
+/// <summary>
+/// The format of a citizen's postal address; a new citizen without one gets MKRF.
+/// </summary>
+public enum PassportType
+{
+    MKRF,
+}

@@ -171,6 +171,10 @@ public interface IDataContext : IDbContext
     IQueryable<IUserTech> UserTeches { get; }
 
     IQueryable<IWapiSessionStore> WapiSessionStores { get; }
+    IAddress CreateAddress();
+
+    IContact CreateContact();
+
     ICustomStorage CreateCustomStorage();
 
     IDocExe CreateDocExe();
