@@ -48,6 +48,8 @@ public partial class DataContext : DbContext, IDataContext, IDataContextCaching
         // A department is linked to its organization by the organization's code, not its key.
         modelBuilder.Entity<Department>().HasOne(p => p.LinkOrganizCl).WithMany()
             .HasForeignKey(p => p.DueLinkOrganiz).HasPrincipalKey(p => p.Due);
+        // A project's place in a dossier is the dossier's row of the project.
+        modelBuilder.Entity<PrjRc>().HasOne(p => p.DosPrj).WithOne().HasForeignKey<DosPrj>(p => p.IsnPrj);
         // A department's parent is found by the parent's number, not by its code.
         modelBuilder.Entity<Department>().HasOne(p => p.ParentNode).WithMany(p => p.ChildNodes)
             .HasForeignKey(p => p.IsnHighNode).HasPrincipalKey(p => p.IsnNode);

@@ -216,6 +216,7 @@ internal class DocRc : KeyedEntity, IDocRc
 
     IDocgroupCl IDocRc.DocgroupCl { get => DocgroupCl; set => DocgroupCl = (DocgroupCl)value; }
 
+    [ForeignKey(nameof(Securlevel))]
     public SecurityCl SecurityCl { get; set; }
 
     ISecurityCl IDocRc.SecurityCl { get => SecurityCl; set => SecurityCl = (SecurityCl)value; }

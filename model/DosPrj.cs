@@ -17,6 +17,7 @@ internal class DosPrj : KeyedEntity, IDosPrj
 {
     public long? IsnDossier { get; set; }
 
+    [Key]
     public long? IsnPrj { get; set; }
 
     [ForeignKey(nameof(IsnDossier))]

@@ -24,6 +24,7 @@ public interface ILinkCl : IKeyedEntity
 
 internal class LinkCl : KeyedEntity, ILinkCl
 {
+    [Key]
     public long? IsnLclassif { get; set; }
 
     public long? Weight { get; set; }

@@ -19,6 +19,7 @@ public interface INomenklCl : IKeyedEntity
 
 internal class NomenklCl : KeyedEntity, INomenklCl
 {
+    [Key]
     public long? IsnLclassif { get; set; }
 
     public long? Weight { get; set; }

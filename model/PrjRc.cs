@@ -107,6 +107,7 @@ internal class PrjRc : KeyedEntity, IPrjRc
 
     ICollection<IPrjRefSend> IPrjRc.PrjRefSends { get => new CollectionAdapter<PrjRefSend, IPrjRefSend>(PrjRefSends); set => PrjRefSends = value?.Cast<PrjRefSend>().ToList(); }
 
+    [ForeignKey(nameof(Securlevel))]
     public SecurityCl SecurityCl { get; set; }
 
     ISecurityCl IPrjRc.SecurityCl { get => SecurityCl; set => SecurityCl = (SecurityCl)value; }

@@ -62,6 +62,7 @@ internal class PrjVisaSign : KeyedEntity, IPrjVisaSign
 
     public long? IsnVisaType { get; set; }
 
+    [ForeignKey(nameof(IsnVisaType))]
     public VisaTypeCl VisaTypeCl { get; set; }
 
     IVisaTypeCl IPrjVisaSign.VisaTypeCl { get => VisaTypeCl; set => VisaTypeCl = (VisaTypeCl)value; }

@@ -59,6 +59,7 @@ internal class RefLink : KeyedEntity, IRefLink
 
     public long? Ordernum { get; set; }
 
+    [ForeignKey(nameof(IsnCllink))]
     public LinkCl LinkCl { get; set; }
 
     ILinkCl IRefLink.LinkCl { get => LinkCl; set => LinkCl = (LinkCl)value; }

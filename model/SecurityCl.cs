@@ -18,6 +18,7 @@ public interface ISecurityCl : IKeyedEntity
 
 internal class SecurityCl : KeyedEntity, ISecurityCl
 {
+    [Key]
     public long? Securlevel { get; set; }
 
     public long? Weight { get; set; }

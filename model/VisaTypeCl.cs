@@ -14,6 +14,7 @@ public interface IVisaTypeCl : IKeyedEntity
 
 internal class VisaTypeCl : KeyedEntity, IVisaTypeCl
 {
+    [Key]
     public long? IsnLclassif { get; set; }
 
     public long? Weight { get; set; }
