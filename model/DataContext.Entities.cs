@@ -18,6 +18,8 @@ public partial class DataContext
 
     IQueryable<IBufUserFolder> IDataContext.BufUserFolders => Set<BufUserFolder>();
 
+    IQueryable<ICabinet> IDataContext.Cabinets => Set<Cabinet>();
+
     IQueryable<ICalendarCl> IDataContext.CalendarCls => Set<CalendarCl>();
 
     IQueryable<IContact> IDataContext.Contacts => Set<Contact>();
@@ -136,6 +138,8 @@ public partial class DataContext
 
     IQueryable<ISendPackage> IDataContext.SendPackages => Set<SendPackage>();
 
+    IQueryable<ISevRule> IDataContext.SevRules => Set<SevRule>();
+
     IQueryable<IUfolder> IDataContext.Ufolders => Set<Ufolder>();
 
     IQueryable<IUfolderAccess> IDataContext.UfolderAccesses => Set<UfolderAccess>();
@@ -143,6 +147,8 @@ public partial class DataContext
     IQueryable<IUserCabinet> IDataContext.UserCabinets => Set<UserCabinet>();
 
     IQueryable<IUserCard> IDataContext.UserCards => Set<UserCard>();
+
+    IQueryable<IUserCardDocgroup> IDataContext.UserCardDocgroups => Set<UserCardDocgroup>();
 
     IQueryable<IUserCl> IDataContext.UserCls => Set<UserCl>();
 

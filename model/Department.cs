@@ -39,6 +39,22 @@ public interface IDepartment : IKeyedEntity
     string DepartmentIndex { get; set; }
 
     long? Deleted { get; set; }
+
+    string CardName { get; set; }
+
+    long? CardFlag { get; set; }
+
+    long? PostH { get; set; }
+
+    string Code { get; set; }
+
+    DateTime? StartDate { get; set; }
+
+    DateTime? EndDate { get; set; }
+
+    string ClassifName { get; set; }
+
+    long? IsNode { get; set; }
 }
 
 internal class Department : KeyedEntity, IDepartment
@@ -87,4 +103,20 @@ internal class Department : KeyedEntity, IDepartment
     public string DepartmentIndex { get; set; }
 
     public long? Deleted { get; set; }
+
+    public string CardName { get; set; }
+
+    public long? CardFlag { get; set; }
+
+    public long? PostH { get; set; }
+
+    public string Code { get; set; }
+
+    public DateTime? StartDate { get; set; }
+
+    public DateTime? EndDate { get; set; }
+
+    public string ClassifName { get; set; }
+
+    public long? IsNode { get; set; }
 }

@@ -22,6 +22,8 @@ public interface IDataContext : IDbContext
 
     IQueryable<IBufUserFolder> BufUserFolders { get; }
 
+    IQueryable<ICabinet> Cabinets { get; }
+
     IQueryable<ICalendarCl> CalendarCls { get; }
 
     IQueryable<IContact> Contacts { get; }
@@ -140,6 +142,8 @@ public interface IDataContext : IDbContext
 
     IQueryable<ISendPackage> SendPackages { get; }
 
+    IQueryable<ISevRule> SevRules { get; }
+
     IQueryable<IUfolder> Ufolders { get; }
 
     IQueryable<IUfolderAccess> UfolderAccesses { get; }
@@ -147,6 +151,8 @@ public interface IDataContext : IDbContext
     IQueryable<IUserCabinet> UserCabinets { get; }
 
     IQueryable<IUserCard> UserCards { get; }
+
+    IQueryable<IUserCardDocgroup> UserCardDocgroups { get; }
 
     IQueryable<IUserCl> UserCls { get; }
 
