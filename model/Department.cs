@@ -45,6 +45,18 @@ public interface IDepartment : IKeyedEntity
     long? ExpeditionFlag { get; set; }
 
     long? IsNode { get; set; }
+
+    string CardName { get; set; }
+
+    long? CardFlag { get; set; }
+
+    long? PostH { get; set; }
+
+    string Code { get; set; }
+
+    DateTime? StartDate { get; set; }
+
+    DateTime? EndDate { get; set; }
 }
 
 internal class Department : KeyedEntity, IDepartment
@@ -99,4 +111,16 @@ internal class Department : KeyedEntity, IDepartment
     public long? ExpeditionFlag { get; set; }
 
     public long? IsNode { get; set; }
+
+    public string CardName { get; set; }
+
+    public long? CardFlag { get; set; }
+
+    public long? PostH { get; set; }
+
+    public string Code { get; set; }
+
+    public DateTime? StartDate { get; set; }
+
+    public DateTime? EndDate { get; set; }
 }
