@@ -1,6 +1,8 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
 
+using Briraria.Delo.Platform.Storage.Model.Properties;
+
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IAddressVidCl : IKeyedEntity
@@ -10,9 +12,12 @@ public interface IAddressVidCl : IKeyedEntity
     long? Weight { get; set; }
 }
 
+[Display(Name = "AddressVidCl_name", ResourceType = typeof(Resources))]
 internal class AddressVidCl : KeyedEntity, IAddressVidCl
 {
+    [Display(Name = "AddressVidCl_IsnLclassif_name", ResourceType = typeof(Resources))]
     public long? IsnLclassif { get; set; }
 
+    [Display(Name = "AddressVidCl_Weight_name", ResourceType = typeof(Resources))]
     public long? Weight { get; set; }
 }

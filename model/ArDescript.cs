@@ -2,6 +2,8 @@ using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
+using Briraria.Delo.Platform.Storage.Model.Properties;
+
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IArDescript : IKeyedEntity
@@ -35,25 +37,35 @@ public interface IArDescript : IKeyedEntity
     long? NoCopy { get; set; }
 }
 
+[Display(Name = "ArDescript_name", ResourceType = typeof(Resources))]
 internal class ArDescript : KeyedEntity, IArDescript
 {
+    [Display(Name = "ArDescript_IsnArDescript_name", ResourceType = typeof(Resources))]
     [Key]
     public long? IsnArDescript { get; set; }
 
+    [Display(Name = "ArDescript_Owner_name", ResourceType = typeof(Resources))]
     public string Owner { get; set; }
 
+    [Display(Name = "ArDescript_ApiName_name", ResourceType = typeof(Resources))]
     public string ApiName { get; set; }
 
+    [Display(Name = "ArDescript_GqlApiName_name", ResourceType = typeof(Resources))]
     public string GqlApiName { get; set; }
 
+    [Display(Name = "ArDescript_UiName_name", ResourceType = typeof(Resources))]
     public string UiName { get; set; }
 
+    [Display(Name = "ArDescript_ArType_name", ResourceType = typeof(Resources))]
     public string ArType { get; set; }
 
+    [Display(Name = "ArDescript_UseListFlag_name", ResourceType = typeof(Resources))]
     public long? UseListFlag { get; set; }
 
+    [Display(Name = "ArDescript_MinVal_name", ResourceType = typeof(Resources))]
     public decimal? MinVal { get; set; }
 
+    [Display(Name = "ArDescript_MaxVal_name", ResourceType = typeof(Resources))]
     public decimal? MaxVal { get; set; }
 
     [ForeignKey("IsnArDescript")]
@@ -61,11 +73,15 @@ internal class ArDescript : KeyedEntity, IArDescript
 
     ICollection<IArValueList> IArDescript.ArValueLists { get => new CollectionAdapter<ArValueList, IArValueList>(ArValueLists); set => ArValueLists = value?.Cast<ArValueList>().ToList(); }
 
+    [Display(Name = "ArDescript_MaxLen_name", ResourceType = typeof(Resources))]
     public long? MaxLen { get; set; }
 
+    [Display(Name = "ArDescript_ArPrecision_name", ResourceType = typeof(Resources))]
     public long? ArPrecision { get; set; }
 
+    [Display(Name = "ArDescript_Status_name", ResourceType = typeof(Resources))]
     public string Status { get; set; }
 
+    [Display(Name = "ArDescript_NoCopy_name", ResourceType = typeof(Resources))]
     public long? NoCopy { get; set; }
 }

@@ -2,6 +2,8 @@ using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
+using Briraria.Delo.Platform.Storage.Model.Properties;
+
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IArPrjValue : IKeyedEntity
@@ -11,8 +13,10 @@ public interface IArPrjValue : IKeyedEntity
     IPrjRc PrjRc { get; set; }
 }
 
+[Display(Name = "ArPrjValue_name", ResourceType = typeof(Resources))]
 internal class ArPrjValue : KeyedEntity, IArPrjValue
 {
+    [Display(Name = "ArPrjValue_IsnPrj_name", ResourceType = typeof(Resources))]
     [Key]
     public long? IsnPrj { get; set; }
 

@@ -1,6 +1,8 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
 
+using Briraria.Delo.Platform.Storage.Model.Properties;
+
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IBrirariaObject : IKeyedEntity
@@ -12,12 +14,16 @@ public interface IBrirariaObject : IKeyedEntity
     string Comments { get; set; }
 }
 
+[Display(Name = "BrirariaObject_name", ResourceType = typeof(Resources))]
 internal class BrirariaObject : KeyedEntity, IBrirariaObject
 {
+    [Display(Name = "BrirariaObject_IsnBrirariaObjects_name", ResourceType = typeof(Resources))]
     [Key]
     public long? IsnBrirariaObjects { get; set; }
 
+    [Display(Name = "BrirariaObject_ObjectName_name", ResourceType = typeof(Resources))]
     public string ObjectName { get; set; }
 
+    [Display(Name = "BrirariaObject_Comments_name", ResourceType = typeof(Resources))]
     public string Comments { get; set; }
 }

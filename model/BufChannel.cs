@@ -2,6 +2,8 @@ using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
+using Briraria.Delo.Platform.Storage.Model.Properties;
+
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IBufChannel : IKeyedEntity
@@ -11,6 +13,7 @@ public interface IBufChannel : IKeyedEntity
     long? IsnFolder { get; set; }
 }
 
+[Display(Name = "BufChannel_name", ResourceType = typeof(Resources))]
 internal class BufChannel : KeyedEntity, IBufChannel
 {
     [ForeignKey(nameof(IsnFolder))]
@@ -18,5 +21,6 @@ internal class BufChannel : KeyedEntity, IBufChannel
 
     IBufFolder IBufChannel.BufFolder { get => BufFolder; set => BufFolder = (BufFolder)value; }
 
+    [Display(Name = "BufChannel_IsnFolder_name", ResourceType = typeof(Resources))]
     public long? IsnFolder { get; set; }
 }

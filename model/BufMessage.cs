@@ -2,6 +2,8 @@ using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
+using Briraria.Delo.Platform.Storage.Model.Properties;
+
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IBufMessage : IKeyedEntity
@@ -13,10 +15,13 @@ public interface IBufMessage : IKeyedEntity
     IBufFolder BufFolder { get; set; }
 }
 
+[Display(Name = "BufMessage_name", ResourceType = typeof(Resources))]
 internal class BufMessage : KeyedEntity, IBufMessage
 {
+    [Display(Name = "BufMessage_IsnFolder_name", ResourceType = typeof(Resources))]
     public long? IsnFolder { get; set; }
 
+    [Display(Name = "BufMessage_IsnMessage_name", ResourceType = typeof(Resources))]
     [Key]
     public long? IsnMessage { get; set; }
 

@@ -1,6 +1,8 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
 
+using Briraria.Delo.Platform.Storage.Model.Properties;
+
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IBufMessageFields : IKeyedEntity
@@ -8,7 +10,9 @@ public interface IBufMessageFields : IKeyedEntity
     long? IsnMessage { get; set; }
 }
 
+[Display(Name = "BufMessageFields_name", ResourceType = typeof(Resources))]
 internal class BufMessageFields : KeyedEntity, IBufMessageFields
 {
+    [Display(Name = "BufMessageFields_IsnMessage_name", ResourceType = typeof(Resources))]
     public long? IsnMessage { get; set; }
 }

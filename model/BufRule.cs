@@ -1,6 +1,8 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
 
+using Briraria.Delo.Platform.Storage.Model.Properties;
+
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IBufRule : IKeyedEntity
@@ -8,7 +10,9 @@ public interface IBufRule : IKeyedEntity
     long? IsnFolder { get; set; }
 }
 
+[Display(Name = "BufRule_name", ResourceType = typeof(Resources))]
 internal class BufRule : KeyedEntity, IBufRule
 {
+    [Display(Name = "BufRule_IsnFolder_name", ResourceType = typeof(Resources))]
     public long? IsnFolder { get; set; }
 }

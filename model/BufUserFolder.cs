@@ -1,6 +1,8 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
 
+using Briraria.Delo.Platform.Storage.Model.Properties;
+
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IBufUserFolder : IKeyedEntity
@@ -10,9 +12,12 @@ public interface IBufUserFolder : IKeyedEntity
     long? IsnUser { get; set; }
 }
 
+[Display(Name = "BufUserFolder_name", ResourceType = typeof(Resources))]
 internal class BufUserFolder : KeyedEntity, IBufUserFolder
 {
+    [Display(Name = "BufUserFolder_IsnFolder_name", ResourceType = typeof(Resources))]
     public long? IsnFolder { get; set; }
 
+    [Display(Name = "BufUserFolder_IsnUser_name", ResourceType = typeof(Resources))]
     public long? IsnUser { get; set; }
 }

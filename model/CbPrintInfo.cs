@@ -2,6 +2,8 @@ using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
+using Briraria.Delo.Platform.Storage.Model.Properties;
+
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface ICbPrintInfo : IKeyedEntity
@@ -13,10 +15,13 @@ public interface ICbPrintInfo : IKeyedEntity
     IKeyedEntity Owner { get; set; }
 }
 
+[Display(Name = "CbPrintInfo_name", ResourceType = typeof(Resources))]
 internal class CbPrintInfo : KeyedEntity, ICbPrintInfo
 {
+    [Display(Name = "CbPrintInfo_IsnOwner_name", ResourceType = typeof(Resources))]
     public long? IsnOwner { get; set; }
 
+    [Display(Name = "CbPrintInfo_OwnerKind_name", ResourceType = typeof(Resources))]
     public long? OwnerKind { get; set; }
 
     [NotMapped]

@@ -2,6 +2,8 @@ using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
+using Briraria.Delo.Platform.Storage.Model.Properties;
+
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface ICitizen : IKeyedEntity
@@ -27,10 +29,14 @@ public interface ICitizen : IKeyedEntity
     long? InsWho { get; set; }
 
     long? UpdWho { get; set; }
+
+    ISevAssociation SevAssociation { get; set; }
 }
 
+[Display(Name = "Citizen_name", ResourceType = typeof(Resources))]
 internal class Citizen : KeyedEntity, ICitizen
 {
+    [Display(Name = "Citizen_IsnCitizen_name", ResourceType = typeof(Resources))]
     [Key]
     public long? IsnCitizen { get; set; }
 
@@ -43,19 +49,30 @@ internal class Citizen : KeyedEntity, ICitizen
 
     ICollection<ICitizenEmail> ICitizen.CitizenEmails { get => new CollectionAdapter<CitizenEmail, ICitizenEmail>(CitizenEmails); set => CitizenEmails = value?.Cast<CitizenEmail>().ToList(); }
 
+    [Display(Name = "Citizen_CitizenSurname_name", ResourceType = typeof(Resources))]
     public string CitizenSurname { get; set; }
 
+    [Display(Name = "Citizen_Deleted_name", ResourceType = typeof(Resources))]
     public long? Deleted { get; set; }
 
+    [Display(Name = "Citizen_EMail_name", ResourceType = typeof(Resources))]
     public string EMail { get; set; }
 
+    [Display(Name = "Citizen_Weight_name", ResourceType = typeof(Resources))]
     public long? Weight { get; set; }
 
+    [Display(Name = "Citizen_MailFormat_name", ResourceType = typeof(Resources))]
     public PassportType? MailFormat { get; set; }
 
+    [Display(Name = "Citizen_Protected_name", ResourceType = typeof(Resources))]
     public long? Protected { get; set; }
 
+    [Display(Name = "Citizen_InsWho_name", ResourceType = typeof(Resources))]
     public long? InsWho { get; set; }
 
+    [Display(Name = "Citizen_UpdWho_name", ResourceType = typeof(Resources))]
     public long? UpdWho { get; set; }
+
+    [NotMapped]
+    public ISevAssociation SevAssociation { get; set; }
 }

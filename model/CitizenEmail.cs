@@ -2,6 +2,8 @@ using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
+using Briraria.Delo.Platform.Storage.Model.Properties;
+
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface ICitizenEmail : IKeyedEntity
@@ -15,13 +17,17 @@ public interface ICitizenEmail : IKeyedEntity
     ICitizen Citizen { get; set; }
 }
 
+[Display(Name = "CitizenEmail_name", ResourceType = typeof(Resources))]
 internal class CitizenEmail : KeyedEntity, ICitizenEmail
 {
+    [Display(Name = "CitizenEmail_IsnCitizenEmail_name", ResourceType = typeof(Resources))]
     [Key]
     public long? IsnCitizenEmail { get; set; }
 
+    [Display(Name = "CitizenEmail_IsnCitizen_name", ResourceType = typeof(Resources))]
     public long? IsnCitizen { get; set; }
 
+    [Display(Name = "CitizenEmail_Ordernum_name", ResourceType = typeof(Resources))]
     public long? Ordernum { get; set; }
 
     [ForeignKey(nameof(IsnCitizen))]

@@ -2,6 +2,8 @@ using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
+using Briraria.Delo.Platform.Storage.Model.Properties;
+
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface ICitstatusCl : IKeyedEntity
@@ -17,17 +19,32 @@ public interface ICitstatusCl : IKeyedEntity
     ICitstatusCl ParentNode { get; set; }
 
     ICollection<ICitstatusCl> ChildNodes { get; set; }
+
+    long? Layer { get; set; }
+
+    long? IsNode { get; set; }
+
+    long? Deleted { get; set; }
+
+    long? Protected { get; set; }
+
+    string ClassifName { get; set; }
 }
 
+[Display(Name = "CitstatusCl_name", ResourceType = typeof(Resources))]
 internal class CitstatusCl : KeyedEntity, ICitstatusCl
 {
+    [Display(Name = "CitstatusCl_IsnNode_name", ResourceType = typeof(Resources))]
     [Key]
     public long? IsnNode { get; set; }
 
+    [Display(Name = "CitstatusCl_Due_name", ResourceType = typeof(Resources))]
     public string Due { get; set; }
 
+    [Display(Name = "CitstatusCl_IsnHighNode_name", ResourceType = typeof(Resources))]
     public long? IsnHighNode { get; set; }
 
+    [Display(Name = "CitstatusCl_Weight_name", ResourceType = typeof(Resources))]
     public long? Weight { get; set; }
 
     [ForeignKey(nameof(IsnHighNode))]
@@ -39,4 +56,19 @@ internal class CitstatusCl : KeyedEntity, ICitstatusCl
     public List<CitstatusCl> ChildNodes { get; set; } = new();
 
     ICollection<ICitstatusCl> ICitstatusCl.ChildNodes { get => new CollectionAdapter<CitstatusCl, ICitstatusCl>(ChildNodes); set => ChildNodes = value?.Cast<CitstatusCl>().ToList(); }
+
+    [Display(Name = "CitstatusCl_Layer_name", ResourceType = typeof(Resources))]
+    public long? Layer { get; set; }
+
+    [Display(Name = "CitstatusCl_IsNode_name", ResourceType = typeof(Resources))]
+    public long? IsNode { get; set; }
+
+    [Display(Name = "CitstatusCl_Deleted_name", ResourceType = typeof(Resources))]
+    public long? Deleted { get; set; }
+
+    [Display(Name = "CitstatusCl_Protected_name", ResourceType = typeof(Resources))]
+    public long? Protected { get; set; }
+
+    [Display(Name = "CitstatusCl_ClassifName_name", ResourceType = typeof(Resources))]
+    public string ClassifName { get; set; }
 }

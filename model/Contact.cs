@@ -2,6 +2,8 @@ using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
+using Briraria.Delo.Platform.Storage.Model.Properties;
+
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IContact : IKeyedEntity
@@ -27,13 +29,18 @@ public interface IContact : IKeyedEntity
     string Duty { get; set; }
 
     string Department { get; set; }
+
+    ISevAssociation SevAssociation { get; set; }
 }
 
+[Display(Name = "Contact_name", ResourceType = typeof(Resources))]
 internal class Contact : KeyedEntity, IContact
 {
+    [Display(Name = "Contact_IsnContact_name", ResourceType = typeof(Resources))]
     [Key]
     public long? IsnContact { get; set; }
 
+    [Display(Name = "Contact_IsnOrganiz_name", ResourceType = typeof(Resources))]
     public long? IsnOrganiz { get; set; }
 
     [ForeignKey(nameof(IsnOrganiz))]
@@ -41,19 +48,30 @@ internal class Contact : KeyedEntity, IContact
 
     IOrganizCl IContact.OrganizCl { get => OrganizCl; set => OrganizCl = (OrganizCl)value; }
 
+    [Display(Name = "Contact_Ordernum_name", ResourceType = typeof(Resources))]
     public long? Ordernum { get; set; }
 
+    [Display(Name = "Contact_Deleted_name", ResourceType = typeof(Resources))]
     public long? Deleted { get; set; }
 
+    [Display(Name = "Contact_EMail_name", ResourceType = typeof(Resources))]
     public string EMail { get; set; }
 
+    [Display(Name = "Contact_MedoId_name", ResourceType = typeof(Resources))]
     public string MedoId { get; set; }
 
+    [Display(Name = "Contact_SevIndex_name", ResourceType = typeof(Resources))]
     public string SevIndex { get; set; }
 
+    [Display(Name = "Contact_Surname_name", ResourceType = typeof(Resources))]
     public string Surname { get; set; }
 
+    [Display(Name = "Contact_Duty_name", ResourceType = typeof(Resources))]
     public string Duty { get; set; }
 
+    [Display(Name = "Contact_Department_name", ResourceType = typeof(Resources))]
     public string Department { get; set; }
+
+    [NotMapped]
+    public ISevAssociation SevAssociation { get; set; }
 }

@@ -2,6 +2,8 @@ using Briraria.Platform.Storage;
 using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.DataAnnotations;
 
+using Briraria.Delo.Platform.Storage.Model.Properties;
+
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface ICustomStorage : IKeyedEntity
@@ -17,16 +19,22 @@ public interface ICustomStorage : IKeyedEntity
     string OwnerId { get; set; }
 }
 
+[Display(Name = "CustomStorage_name", ResourceType = typeof(Resources))]
 [PrimaryKey(nameof(ValueId), nameof(Ordernum))]
 internal class CustomStorage : KeyedEntity, ICustomStorage
 {
+    [Display(Name = "CustomStorage_ValueId_name", ResourceType = typeof(Resources))]
     public string ValueId { get; set; }
 
+    [Display(Name = "CustomStorage_Ordernum_name", ResourceType = typeof(Resources))]
     public long? Ordernum { get; set; }
 
+    [Display(Name = "CustomStorage_Value_name", ResourceType = typeof(Resources))]
     public string Value { get; set; }
 
+    [Display(Name = "CustomStorage_OwnerKind_name", ResourceType = typeof(Resources))]
     public long? OwnerKind { get; set; }
 
+    [Display(Name = "CustomStorage_OwnerId_name", ResourceType = typeof(Resources))]
     public string OwnerId { get; set; }
 }

@@ -48,6 +48,18 @@ public partial class DataContext : DbContext, IDataContext, IDataContextCaching
         // A department is linked to its organization by the organization's code, not its key.
         modelBuilder.Entity<Department>().HasOne(p => p.LinkOrganizCl).WithMany()
             .HasForeignKey(p => p.DueLinkOrganiz).HasPrincipalKey(p => p.Due);
+        // The extra attributes of a record are the one row of its attribute table with its key.
+        modelBuilder.Entity<Citizen>().HasOne(p => p.ArCitizenValue).WithOne(p => p.Citizen).HasForeignKey<ArCitizenValue>(p => p.IsnCitizen);
+        modelBuilder.Entity<DocRc>().HasOne(p => p.ArRcValue).WithOne(p => p.DocRc).HasForeignKey<ArRcValue>(p => p.IsnRc);
+        modelBuilder.Entity<OrganizCl>().HasOne(p => p.ArOrganizValue).WithOne(p => p.OrganizCl).HasForeignKey<ArOrganizValue>(p => p.IsnNode);
+        modelBuilder.Entity<PrjRc>().HasOne(p => p.ArPrjValue).WithOne(p => p.PrjRc).HasForeignKey<ArPrjValue>(p => p.IsnPrj);
+        modelBuilder.Entity<RefRubric>().HasOne(p => p.ArRubricValue).WithOne(p => p.RefRubric).HasForeignKey<ArRubricValue>(p => p.IsnRefRubric);
+        // A file kept in a library is linked to it by the link's row of the file.
+        modelBuilder.Entity<RefFile>().HasOne(p => p.LibFilelink).WithOne().HasForeignKey<LibFilelink>(p => p.IsnRefFile);
+        // Docgroups and rubrics are named by their codes.
+        modelBuilder.Entity<DocRc>().HasOne(p => p.DocgroupCl).WithMany().HasForeignKey(p => p.DueDocgroup).HasPrincipalKey(p => p.Due);
+        modelBuilder.Entity<RefRubric>().HasOne(p => p.RubricCl).WithMany().HasForeignKey(p => p.DueRubric).HasPrincipalKey(p => p.Due);
+        modelBuilder.Entity<PrjRefRubric>().HasOne(p => p.RubricCl).WithMany().HasForeignKey(p => p.DueRubric).HasPrincipalKey(p => p.Due);
         // A project's place in a dossier is the dossier's row of the project.
         modelBuilder.Entity<PrjRc>().HasOne(p => p.DosPrj).WithOne().HasForeignKey<DosPrj>(p => p.IsnPrj);
         // A department's parent is found by the parent's number, not by its code.

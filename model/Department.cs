@@ -2,6 +2,8 @@ using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
+using Briraria.Delo.Platform.Storage.Model.Properties;
+
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IDepartment : IKeyedEntity
@@ -57,39 +59,58 @@ public interface IDepartment : IKeyedEntity
     DateTime? StartDate { get; set; }
 
     DateTime? EndDate { get; set; }
+
+    ISevAssociation SevAssociation { get; set; }
+
+    long? Layer { get; set; }
+
+    long? Protected { get; set; }
 }
 
+[Display(Name = "Department_name", ResourceType = typeof(Resources))]
 internal class Department : KeyedEntity, IDepartment
 {
+    [Display(Name = "Department_Due_name", ResourceType = typeof(Resources))]
     [Key]
     public string Due { get; set; }
 
+    [Display(Name = "Department_Surname_name", ResourceType = typeof(Resources))]
     public string Surname { get; set; }
 
+    [Display(Name = "Department_Duty_name", ResourceType = typeof(Resources))]
     public string Duty { get; set; }
 
+    [Display(Name = "Department_DepartmentDue_name", ResourceType = typeof(Resources))]
     public string DepartmentDue { get; set; }
 
+    [Display(Name = "Department_DueLinkOrganiz_name", ResourceType = typeof(Resources))]
     public string DueLinkOrganiz { get; set; }
 
     public OrganizCl LinkOrganizCl { get; set; }
 
     IOrganizCl IDepartment.LinkOrganizCl { get => LinkOrganizCl; set => LinkOrganizCl = (OrganizCl)value; }
 
+    [Display(Name = "Department_IsnNode_name", ResourceType = typeof(Resources))]
     public long? IsnNode { get; set; }
 
+    [ForeignKey(nameof(IsnContact))]
     public Contact Contact { get; set; }
 
     IContact IDepartment.Contact { get => Contact; set => Contact = (Contact)value; }
 
+    [Display(Name = "Department_IsnContact_name", ResourceType = typeof(Resources))]
     public long? IsnContact { get; set; }
 
+    [Display(Name = "Department_IsnCabinet_name", ResourceType = typeof(Resources))]
     public long? IsnCabinet { get; set; }
 
+    [Display(Name = "Department_IsnHighNode_name", ResourceType = typeof(Resources))]
     public long? IsnHighNode { get; set; }
 
+    [Display(Name = "Department_Weight_name", ResourceType = typeof(Resources))]
     public long? Weight { get; set; }
 
+    [Display(Name = "Department_OrderNum_name", ResourceType = typeof(Resources))]
     public long? OrderNum { get; set; }
 
     [ForeignKey(nameof(IsnHighNode))]
@@ -102,25 +123,45 @@ internal class Department : KeyedEntity, IDepartment
 
     ICollection<IDepartment> IDepartment.ChildNodes { get => new CollectionAdapter<Department, IDepartment>(ChildNodes); set => ChildNodes = value?.Cast<Department>().ToList(); }
 
+    [Display(Name = "Department_DepartmentIndex_name", ResourceType = typeof(Resources))]
     public string DepartmentIndex { get; set; }
 
+    [Display(Name = "Department_Deleted_name", ResourceType = typeof(Resources))]
     public long? Deleted { get; set; }
 
+    [Display(Name = "Department_ClassifName_name", ResourceType = typeof(Resources))]
     public string ClassifName { get; set; }
 
+    [Display(Name = "Department_ExpeditionFlag_name", ResourceType = typeof(Resources))]
     public long? ExpeditionFlag { get; set; }
 
+    [Display(Name = "Department_IsNode_name", ResourceType = typeof(Resources))]
     public long? IsNode { get; set; }
 
+    [Display(Name = "Department_CardName_name", ResourceType = typeof(Resources))]
     public string CardName { get; set; }
 
+    [Display(Name = "Department_CardFlag_name", ResourceType = typeof(Resources))]
     public long? CardFlag { get; set; }
 
+    [Display(Name = "Department_PostH_name", ResourceType = typeof(Resources))]
     public long? PostH { get; set; }
 
+    [Display(Name = "Department_Code_name", ResourceType = typeof(Resources))]
     public string Code { get; set; }
 
+    [Display(Name = "Department_StartDate_name", ResourceType = typeof(Resources))]
     public DateTime? StartDate { get; set; }
 
+    [Display(Name = "Department_EndDate_name", ResourceType = typeof(Resources))]
     public DateTime? EndDate { get; set; }
+
+    [NotMapped]
+    public ISevAssociation SevAssociation { get; set; }
+
+    [Display(Name = "Department_Layer_name", ResourceType = typeof(Resources))]
+    public long? Layer { get; set; }
+
+    [Display(Name = "Department_Protected_name", ResourceType = typeof(Resources))]
+    public long? Protected { get; set; }
 }

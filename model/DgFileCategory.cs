@@ -3,6 +3,8 @@ using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
+using Briraria.Delo.Platform.Storage.Model.Properties;
+
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IDgFileCategory : IKeyedEntity
@@ -14,11 +16,14 @@ public interface IDgFileCategory : IKeyedEntity
     IDocgroupCl DocgroupCl { get; set; }
 }
 
+[Display(Name = "DgFileCategory_name", ResourceType = typeof(Resources))]
 [PrimaryKey(nameof(IsnFileCategory), nameof(IsnDocgroup))]
 internal class DgFileCategory : KeyedEntity, IDgFileCategory
 {
+    [Display(Name = "DgFileCategory_IsnFileCategory_name", ResourceType = typeof(Resources))]
     public long? IsnFileCategory { get; set; }
 
+    [Display(Name = "DgFileCategory_IsnDocgroup_name", ResourceType = typeof(Resources))]
     public long? IsnDocgroup { get; set; }
 
     [ForeignKey(nameof(IsnDocgroup))]

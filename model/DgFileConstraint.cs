@@ -2,6 +2,8 @@ using Briraria.Platform.Storage;
 using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.DataAnnotations;
 
+using Briraria.Delo.Platform.Storage.Model.Properties;
+
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IDgFileConstraint : IKeyedEntity
@@ -11,10 +13,13 @@ public interface IDgFileConstraint : IKeyedEntity
     string Category { get; set; }
 }
 
+[Display(Name = "DgFileConstraint_name", ResourceType = typeof(Resources))]
 [PrimaryKey(nameof(IsnDocgroup), nameof(Category))]
 internal class DgFileConstraint : KeyedEntity, IDgFileConstraint
 {
+    [Display(Name = "DgFileConstraint_IsnDocgroup_name", ResourceType = typeof(Resources))]
     public long? IsnDocgroup { get; set; }
 
+    [Display(Name = "DgFileConstraint_Category_name", ResourceType = typeof(Resources))]
     public string Category { get; set; }
 }

@@ -2,6 +2,8 @@ using Briraria.Platform.Storage;
 using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.DataAnnotations;
 
+using Briraria.Delo.Platform.Storage.Model.Properties;
+
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IDocDefaultValue : IKeyedEntity
@@ -13,12 +15,16 @@ public interface IDocDefaultValue : IKeyedEntity
     string Value { get; set; }
 }
 
+[Display(Name = "DocDefaultValue_name", ResourceType = typeof(Resources))]
 [PrimaryKey(nameof(IsnDocgroup), nameof(DefaultId))]
 internal class DocDefaultValue : KeyedEntity, IDocDefaultValue
 {
+    [Display(Name = "DocDefaultValue_IsnDocgroup_name", ResourceType = typeof(Resources))]
     public long? IsnDocgroup { get; set; }
 
+    [Display(Name = "DocDefaultValue_DefaultId_name", ResourceType = typeof(Resources))]
     public string DefaultId { get; set; }
 
+    [Display(Name = "DocDefaultValue_Value_name", ResourceType = typeof(Resources))]
     public string Value { get; set; }
 }

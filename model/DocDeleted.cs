@@ -1,6 +1,8 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
 
+using Briraria.Delo.Platform.Storage.Model.Properties;
+
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IDocDeleted : IKeyedEntity
@@ -14,14 +16,19 @@ public interface IDocDeleted : IKeyedEntity
     DateTime? DocDate { get; set; }
 }
 
+[Display(Name = "DocDeleted_name", ResourceType = typeof(Resources))]
 internal class DocDeleted : KeyedEntity, IDocDeleted
 {
+    [Display(Name = "DocDeleted_IsnDoc_name", ResourceType = typeof(Resources))]
     [Key]
     public long IsnDoc { get; set; }
 
+    [Display(Name = "DocDeleted_DueDocgroup_name", ResourceType = typeof(Resources))]
     public string DueDocgroup { get; set; }
 
+    [Display(Name = "DocDeleted_FreeNum_name", ResourceType = typeof(Resources))]
     public string FreeNum { get; set; }
 
+    [Display(Name = "DocDeleted_DocDate_name", ResourceType = typeof(Resources))]
     public DateTime? DocDate { get; set; }
 }

@@ -2,6 +2,8 @@ using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
+using Briraria.Delo.Platform.Storage.Model.Properties;
+
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IDocExe : IKeyedEntity
@@ -19,13 +21,17 @@ public interface IDocExe : IKeyedEntity
     IDepartment Person { get; set; }
 }
 
+[Display(Name = "DocExe_name", ResourceType = typeof(Resources))]
 internal class DocExe : KeyedEntity, IDocExe
 {
+    [Display(Name = "DocExe_IsnDoc_name", ResourceType = typeof(Resources))]
     public long? IsnDoc { get; set; }
 
+    [Display(Name = "DocExe_IsnDocExe_name", ResourceType = typeof(Resources))]
     [Key]
     public long? IsnDocExe { get; set; }
 
+    [Display(Name = "DocExe_Ordernum_name", ResourceType = typeof(Resources))]
     public long? Ordernum { get; set; }
 
     [ForeignKey(nameof(IsnDoc))]
@@ -33,6 +39,7 @@ internal class DocExe : KeyedEntity, IDocExe
 
     IDocRc IDocExe.DocRc { get => DocRc; set => DocRc = (DocRc)value; }
 
+    [Display(Name = "DocExe_DuePerson_name", ResourceType = typeof(Resources))]
     public string DuePerson { get; set; }
 
     [ForeignKey(nameof(DuePerson))]

@@ -2,6 +2,8 @@ using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
+using Briraria.Delo.Platform.Storage.Model.Properties;
+
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IDocRc : IKeyedEntity
@@ -89,11 +91,15 @@ public interface IDocRc : IKeyedEntity
     ISecurityCl SecurityCl { get; set; }
 
     DateTime? PlanDate { get; set; }
+
+    ISevAssociation SevAssociation { get; set; }
 }
 
+[Display(Name = "DocRc_name", ResourceType = typeof(Resources))]
 [Table("doc_rc_")]
 internal class DocRc : KeyedEntity, IDocRc
 {
+    [Display(Name = "DocRc_IsnDoc_name", ResourceType = typeof(Resources))]
     [Key]
     public long? IsnDoc { get; set; }
 
@@ -101,10 +107,13 @@ internal class DocRc : KeyedEntity, IDocRc
 
     IArRcValue IDocRc.ArRcValue { get => ArRcValue; set => ArRcValue = (ArRcValue)value; }
 
+    [Display(Name = "DocRc_KindDoc_name", ResourceType = typeof(Resources))]
     public long? KindDoc { get; set; }
 
+    [Display(Name = "DocRc_DueDocgroup_name", ResourceType = typeof(Resources))]
     public string DueDocgroup { get; set; }
 
+    [Display(Name = "DocRc_Securlevel_name", ResourceType = typeof(Resources))]
     public long? Securlevel { get; set; }
 
     public List<RefFile> RefFiles { get; set; } = new();
@@ -175,20 +184,28 @@ internal class DocRc : KeyedEntity, IDocRc
 
     ICollection<IRefLink> IDocRc.RefLinks { get => new CollectionAdapter<RefLink, IRefLink>(RefLinks); set => RefLinks = value?.Cast<RefLink>().ToList(); }
 
+    [Display(Name = "DocRc_FreeNum_name", ResourceType = typeof(Resources))]
     public string FreeNum { get; set; }
 
+    [Display(Name = "DocRc_DocDate_name", ResourceType = typeof(Resources))]
     public DateTime DocDate { get; set; }
 
+    [Display(Name = "DocRc_IsnCardReg_name", ResourceType = typeof(Resources))]
     public long? IsnCardReg { get; set; }
 
+    [Display(Name = "DocRc_IsnCabinetReg_name", ResourceType = typeof(Resources))]
     public long? IsnCabinetReg { get; set; }
 
+    [Display(Name = "DocRc_OrderNum_name", ResourceType = typeof(Resources))]
     public long OrderNum { get; set; }
 
+    [Display(Name = "DocRc_Specimen_name", ResourceType = typeof(Resources))]
     public string Specimen { get; set; }
 
+    [Display(Name = "DocRc_EDocument_name", ResourceType = typeof(Resources))]
     public long? EDocument { get; set; }
 
+    [Display(Name = "DocRc_IsnNomenc_name", ResourceType = typeof(Resources))]
     public long? IsnNomenc { get; set; }
 
     [ForeignKey(nameof(IsnNomenc))]
@@ -196,20 +213,28 @@ internal class DocRc : KeyedEntity, IDocRc
 
     INomenklCl IDocRc.NomenklCl { get => NomenklCl; set => NomenklCl = (NomenklCl)value; }
 
+    [Display(Name = "DocRc_IsnDocvid_name", ResourceType = typeof(Resources))]
     public long? IsnDocvid { get; set; }
 
+    [Display(Name = "DocRc_Consists_name", ResourceType = typeof(Resources))]
     public string Consists { get; set; }
 
+    [Display(Name = "DocRc_Annotat_name", ResourceType = typeof(Resources))]
     public string Annotat { get; set; }
 
+    [Display(Name = "DocRc_Note_name", ResourceType = typeof(Resources))]
     public string Note { get; set; }
 
+    [Display(Name = "DocRc_Anonim_name", ResourceType = typeof(Resources))]
     public long? Anonim { get; set; }
 
+    [Display(Name = "DocRc_Iscollective_name", ResourceType = typeof(Resources))]
     public long? Iscollective { get; set; }
 
+    [Display(Name = "DocRc_IsnDelivery_name", ResourceType = typeof(Resources))]
     public long? IsnDelivery { get; set; }
 
+    [Display(Name = "DocRc_SenderNum_name", ResourceType = typeof(Resources))]
     public string SenderNum { get; set; }
 
     public DocgroupCl DocgroupCl { get; set; }
@@ -221,5 +246,9 @@ internal class DocRc : KeyedEntity, IDocRc
 
     ISecurityCl IDocRc.SecurityCl { get => SecurityCl; set => SecurityCl = (SecurityCl)value; }
 
+    [Display(Name = "DocRc_PlanDate_name", ResourceType = typeof(Resources))]
     public DateTime? PlanDate { get; set; }
+
+    [NotMapped]
+    public ISevAssociation SevAssociation { get; set; }
 }

@@ -2,6 +2,8 @@ using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
+using Briraria.Delo.Platform.Storage.Model.Properties;
+
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IDocSign : IKeyedEntity
@@ -21,13 +23,17 @@ public interface IDocSign : IKeyedEntity
     DateTime? SignDate { get; set; }
 }
 
+[Display(Name = "DocSign_name", ResourceType = typeof(Resources))]
 internal class DocSign : KeyedEntity, IDocSign
 {
+    [Display(Name = "DocSign_IsnDoc_name", ResourceType = typeof(Resources))]
     public long? IsnDoc { get; set; }
 
+    [Display(Name = "DocSign_IsnDocSign_name", ResourceType = typeof(Resources))]
     [Key]
     public long? IsnDocSign { get; set; }
 
+    [Display(Name = "DocSign_Ordernum_name", ResourceType = typeof(Resources))]
     public long? Ordernum { get; set; }
 
     [ForeignKey(nameof(IsnDoc))]
@@ -35,6 +41,7 @@ internal class DocSign : KeyedEntity, IDocSign
 
     IDocRc IDocSign.DocRc { get => DocRc; set => DocRc = (DocRc)value; }
 
+    [Display(Name = "DocSign_DuePerson_name", ResourceType = typeof(Resources))]
     public string DuePerson { get; set; }
 
     [ForeignKey(nameof(DuePerson))]
@@ -42,5 +49,6 @@ internal class DocSign : KeyedEntity, IDocSign
 
     IDepartment IDocSign.Person { get => Person; set => Person = (Department)value; }
 
+    [Display(Name = "DocSign_SignDate_name", ResourceType = typeof(Resources))]
     public DateTime? SignDate { get; set; }
 }

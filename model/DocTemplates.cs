@@ -1,6 +1,9 @@
 using Briraria.Platform.Storage;
 using Briraria.Platform.Storage.Blob;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+using Briraria.Delo.Platform.Storage.Model.Properties;
 
 namespace Briraria.Delo.Platform.Storage.Model;
 
@@ -27,29 +30,46 @@ public interface IDocTemplates : IKeyedEntity
     string Categories { get; set; }
 
     string DueOwner { get; set; }
+
+    ISevAssociation SevAssociation { get; set; }
 }
 
+[Display(Name = "DocTemplates_name", ResourceType = typeof(Resources))]
 internal class DocTemplates : KeyedEntity, IDocTemplates
 {
+    [Display(Name = "DocTemplates_IsnTemplate_name", ResourceType = typeof(Resources))]
     public long? IsnTemplate { get; set; }
 
+    [Display(Name = "DocTemplates_Filecontents_name", ResourceType = typeof(Resources))]
     public Handle Filecontents { get; set; }
 
+    [Display(Name = "DocTemplates_Weight_name", ResourceType = typeof(Resources))]
     public long? Weight { get; set; }
 
+    [Display(Name = "DocTemplates_NameTemplate_name", ResourceType = typeof(Resources))]
     public string NameTemplate { get; set; }
 
+    [Display(Name = "DocTemplates_DepartmentDue_name", ResourceType = typeof(Resources))]
     public string DepartmentDue { get; set; }
 
+    [Display(Name = "DocTemplates_KindTemplate_name", ResourceType = typeof(Resources))]
     public long? KindTemplate { get; set; }
 
+    [Display(Name = "DocTemplates_Category_name", ResourceType = typeof(Resources))]
     public string Category { get; set; }
 
+    [Display(Name = "DocTemplates_Name_name", ResourceType = typeof(Resources))]
     public string Name { get; set; }
 
+    [Display(Name = "DocTemplates_SaveAs_name", ResourceType = typeof(Resources))]
     public string SaveAs { get; set; }
 
+    [Display(Name = "DocTemplates_Categories_name", ResourceType = typeof(Resources))]
     public string Categories { get; set; }
 
+    [Display(Name = "DocTemplates_DueOwner_name", ResourceType = typeof(Resources))]
     public string DueOwner { get; set; }
+
+    [NotMapped]
+    public ISevAssociation SevAssociation { get; set; }
 }

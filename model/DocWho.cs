@@ -2,6 +2,8 @@ using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
+using Briraria.Delo.Platform.Storage.Model.Properties;
+
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IDocWho : IKeyedEntity
@@ -19,13 +21,17 @@ public interface IDocWho : IKeyedEntity
     IDepartment Person { get; set; }
 }
 
+[Display(Name = "DocWho_name", ResourceType = typeof(Resources))]
 internal class DocWho : KeyedEntity, IDocWho
 {
+    [Display(Name = "DocWho_IsnDoc_name", ResourceType = typeof(Resources))]
     public long? IsnDoc { get; set; }
 
+    [Display(Name = "DocWho_IsnDocWho_name", ResourceType = typeof(Resources))]
     [Key]
     public long? IsnDocWho { get; set; }
 
+    [Display(Name = "DocWho_Ordernum_name", ResourceType = typeof(Resources))]
     public long? Ordernum { get; set; }
 
     [ForeignKey(nameof(IsnDoc))]
@@ -33,6 +39,7 @@ internal class DocWho : KeyedEntity, IDocWho
 
     IDocRc IDocWho.DocRc { get => DocRc; set => DocRc = (DocRc)value; }
 
+    [Display(Name = "DocWho_DuePerson_name", ResourceType = typeof(Resources))]
     public string DuePerson { get; set; }
 
     [ForeignKey(nameof(DuePerson))]

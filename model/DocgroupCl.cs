@@ -2,6 +2,8 @@ using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
+using Briraria.Delo.Platform.Storage.Model.Properties;
+
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IDocgroupCl : IKeyedEntity
@@ -37,15 +39,27 @@ public interface IDocgroupCl : IKeyedEntity
     ICollection<IShablonDetail> ShablonDetails { get; set; }
 
     long? DocnumberFlag { get; set; }
+
+    ISevAssociation SevAssociation { get; set; }
+
+    long? Layer { get; set; }
+
+    long? Deleted { get; set; }
+
+    long? Protected { get; set; }
 }
 
+[Display(Name = "DocgroupCl_name", ResourceType = typeof(Resources))]
 internal class DocgroupCl : KeyedEntity, IDocgroupCl
 {
+    [Display(Name = "DocgroupCl_IsnNode_name", ResourceType = typeof(Resources))]
     [Key]
     public long? IsnNode { get; set; }
 
+    [Display(Name = "DocgroupCl_Due_name", ResourceType = typeof(Resources))]
     public string Due { get; set; }
 
+    [Display(Name = "DocgroupCl_IsnHighNode_name", ResourceType = typeof(Resources))]
     public long? IsnHighNode { get; set; }
 
     [ForeignKey(nameof(IsnHighNode))]
@@ -53,8 +67,10 @@ internal class DocgroupCl : KeyedEntity, IDocgroupCl
 
     IDocgroupCl IDocgroupCl.ParentNode { get => ParentNode; set => ParentNode = (DocgroupCl)value; }
 
+    [Display(Name = "DocgroupCl_Weight_name", ResourceType = typeof(Resources))]
     public long? Weight { get; set; }
 
+    [Display(Name = "DocgroupCl_ClassifName_name", ResourceType = typeof(Resources))]
     public string ClassifName { get; set; }
 
     [InverseProperty("ParentNode")]
@@ -62,23 +78,43 @@ internal class DocgroupCl : KeyedEntity, IDocgroupCl
 
     ICollection<IDocgroupCl> IDocgroupCl.ChildNodes { get => new CollectionAdapter<DocgroupCl, IDocgroupCl>(ChildNodes); set => ChildNodes = value?.Cast<DocgroupCl>().ToList(); }
 
+    [Display(Name = "DocgroupCl_IsNode_name", ResourceType = typeof(Resources))]
     public long? IsNode { get; set; }
 
+    [Display(Name = "DocgroupCl_RcType_name", ResourceType = typeof(Resources))]
     public long? RcType { get; set; }
 
+    [Display(Name = "DocgroupCl_RegDateProtected_name", ResourceType = typeof(Resources))]
     public long? RegDateProtected { get; set; }
 
+    [Display(Name = "DocgroupCl_Shablon_name", ResourceType = typeof(Resources))]
     public string Shablon { get; set; }
 
+    [Display(Name = "DocgroupCl_DocgroupIndex_name", ResourceType = typeof(Resources))]
     public string DocgroupIndex { get; set; }
 
+    [Display(Name = "DocgroupCl_CopyNumberFlag_name", ResourceType = typeof(Resources))]
     public long? CopyNumberFlag { get; set; }
 
+    [Display(Name = "DocgroupCl_IsCopycount_name", ResourceType = typeof(Resources))]
     public long? IsCopycount { get; set; }
 
     public List<ShablonDetail> ShablonDetails { get; set; } = new();
 
     ICollection<IShablonDetail> IDocgroupCl.ShablonDetails { get => new CollectionAdapter<ShablonDetail, IShablonDetail>(ShablonDetails); set => ShablonDetails = value?.Cast<ShablonDetail>().ToList(); }
 
+    [Display(Name = "DocgroupCl_DocnumberFlag_name", ResourceType = typeof(Resources))]
     public long? DocnumberFlag { get; set; }
+
+    [NotMapped]
+    public ISevAssociation SevAssociation { get; set; }
+
+    [Display(Name = "DocgroupCl_Layer_name", ResourceType = typeof(Resources))]
+    public long? Layer { get; set; }
+
+    [Display(Name = "DocgroupCl_Deleted_name", ResourceType = typeof(Resources))]
+    public long? Deleted { get; set; }
+
+    [Display(Name = "DocgroupCl_Protected_name", ResourceType = typeof(Resources))]
+    public long? Protected { get; set; }
 }

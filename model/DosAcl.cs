@@ -1,6 +1,8 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
 
+using Briraria.Delo.Platform.Storage.Model.Properties;
+
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IDosAcl : IKeyedEntity
@@ -16,16 +18,22 @@ public interface IDosAcl : IKeyedEntity
     long? OwnerFlag { get; set; }
 }
 
+[Display(Name = "DosAcl_name", ResourceType = typeof(Resources))]
 internal class DosAcl : KeyedEntity, IDosAcl
 {
+    [Display(Name = "DosAcl_IsnDossier_name", ResourceType = typeof(Resources))]
     public long? IsnDossier { get; set; }
 
+    [Display(Name = "DosAcl_IsnDosAcl_name", ResourceType = typeof(Resources))]
     [Key]
     public long? IsnDosAcl { get; set; }
 
+    [Display(Name = "DosAcl_DueDep_name", ResourceType = typeof(Resources))]
     public string DueDep { get; set; }
 
+    [Display(Name = "DosAcl_Rights_name", ResourceType = typeof(Resources))]
     public string Rights { get; set; }
 
+    [Display(Name = "DosAcl_OwnerFlag_name", ResourceType = typeof(Resources))]
     public long? OwnerFlag { get; set; }
 }

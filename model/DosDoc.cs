@@ -2,6 +2,8 @@ using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
+using Briraria.Delo.Platform.Storage.Model.Properties;
+
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IDosDoc : IKeyedEntity
@@ -19,15 +21,20 @@ public interface IDosDoc : IKeyedEntity
     IDocRc DocRc { get; set; }
 }
 
+[Display(Name = "DosDoc_name", ResourceType = typeof(Resources))]
 internal class DosDoc : KeyedEntity, IDosDoc
 {
+    [Display(Name = "DosDoc_IsnDossier_name", ResourceType = typeof(Resources))]
     public long? IsnDossier { get; set; }
 
+    [Display(Name = "DosDoc_IsnDosDoc_name", ResourceType = typeof(Resources))]
     [Key]
     public long? IsnDosDoc { get; set; }
 
+    [Display(Name = "DosDoc_Weight_name", ResourceType = typeof(Resources))]
     public long? Weight { get; set; }
 
+    [Display(Name = "DosDoc_IsnDoc_name", ResourceType = typeof(Resources))]
     public long? IsnDoc { get; set; }
 
     [ForeignKey(nameof(IsnDossier))]

@@ -2,6 +2,8 @@ using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
+using Briraria.Delo.Platform.Storage.Model.Properties;
+
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IDosFolderItem : IKeyedEntity
@@ -17,8 +19,10 @@ public interface IDosFolderItem : IKeyedEntity
     long? IsnFolderItem { get; set; }
 }
 
+[Display(Name = "DosFolderItem_name", ResourceType = typeof(Resources))]
 internal class DosFolderItem : KeyedEntity, IDosFolderItem
 {
+    [Display(Name = "DosFolderItem_IsnDosAcl_name", ResourceType = typeof(Resources))]
     public long? IsnDosAcl { get; set; }
 
     [ForeignKey(nameof(IsnDosAcl))]
@@ -26,9 +30,12 @@ internal class DosFolderItem : KeyedEntity, IDosFolderItem
 
     IDosAcl IDosFolderItem.DosAcl { get => DosAcl; set => DosAcl = (DosAcl)value; }
 
+    [Display(Name = "DosFolderItem_IsnFolder_name", ResourceType = typeof(Resources))]
     public long? IsnFolder { get; set; }
 
+    [Display(Name = "DosFolderItem_GreenFlag_name", ResourceType = typeof(Resources))]
     public long? GreenFlag { get; set; }
 
+    [Display(Name = "DosFolderItem_IsnFolderItem_name", ResourceType = typeof(Resources))]
     public long? IsnFolderItem { get; set; }
 }

@@ -1,6 +1,8 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
 
+using Briraria.Delo.Platform.Storage.Model.Properties;
+
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IDosJournal : IKeyedEntity
@@ -12,12 +14,16 @@ public interface IDosJournal : IKeyedEntity
     long? IsnDosStatus { get; set; }
 }
 
+[Display(Name = "DosJournal_name", ResourceType = typeof(Resources))]
 internal class DosJournal : KeyedEntity, IDosJournal
 {
+    [Display(Name = "DosJournal_IsnDossier_name", ResourceType = typeof(Resources))]
     public long? IsnDossier { get; set; }
 
+    [Display(Name = "DosJournal_IsnDosJournal_name", ResourceType = typeof(Resources))]
     [Key]
     public long? IsnDosJournal { get; set; }
 
+    [Display(Name = "DosJournal_IsnDosStatus_name", ResourceType = typeof(Resources))]
     public long? IsnDosStatus { get; set; }
 }

@@ -2,6 +2,8 @@ using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
+using Briraria.Delo.Platform.Storage.Model.Properties;
+
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IDosPrj : IKeyedEntity
@@ -13,10 +15,13 @@ public interface IDosPrj : IKeyedEntity
     IDossier Dossier { get; set; }
 }
 
+[Display(Name = "DosPrj_name", ResourceType = typeof(Resources))]
 internal class DosPrj : KeyedEntity, IDosPrj
 {
+    [Display(Name = "DosPrj_IsnDossier_name", ResourceType = typeof(Resources))]
     public long? IsnDossier { get; set; }
 
+    [Display(Name = "DosPrj_IsnPrj_name", ResourceType = typeof(Resources))]
     [Key]
     public long? IsnPrj { get; set; }
 

@@ -2,6 +2,8 @@ using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
+using Briraria.Delo.Platform.Storage.Model.Properties;
+
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IDosRubric : IKeyedEntity
@@ -15,13 +17,17 @@ public interface IDosRubric : IKeyedEntity
     IDossier Dossier { get; set; }
 }
 
+[Display(Name = "DosRubric_name", ResourceType = typeof(Resources))]
 internal class DosRubric : KeyedEntity, IDosRubric
 {
+    [Display(Name = "DosRubric_IsnDossier_name", ResourceType = typeof(Resources))]
     public long? IsnDossier { get; set; }
 
+    [Display(Name = "DosRubric_IsnDosRubric_name", ResourceType = typeof(Resources))]
     [Key]
     public long? IsnDosRubric { get; set; }
 
+    [Display(Name = "DosRubric_Ordernum_name", ResourceType = typeof(Resources))]
     public long? Ordernum { get; set; }
 
     [ForeignKey(nameof(IsnDossier))]

@@ -2,6 +2,8 @@ using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
+using Briraria.Delo.Platform.Storage.Model.Properties;
+
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IDossier : IKeyedEntity
@@ -15,8 +17,10 @@ public interface IDossier : IKeyedEntity
     string FreeNum { get; set; }
 }
 
+[Display(Name = "Dossier_name", ResourceType = typeof(Resources))]
 internal class Dossier : KeyedEntity, IDossier
 {
+    [Display(Name = "Dossier_IsnDossier_name", ResourceType = typeof(Resources))]
     [Key]
     public long? IsnDossier { get; set; }
 
@@ -30,5 +34,6 @@ internal class Dossier : KeyedEntity, IDossier
 
     ICollection<IDosRubric> IDossier.DosRubrics { get => new CollectionAdapter<DosRubric, IDosRubric>(DosRubrics); set => DosRubrics = value?.Cast<DosRubric>().ToList(); }
 
+    [Display(Name = "Dossier_FreeNum_name", ResourceType = typeof(Resources))]
     public string FreeNum { get; set; }
 }

@@ -1,6 +1,8 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
 
+using Briraria.Delo.Platform.Storage.Model.Properties;
+
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IForward : IKeyedEntity
@@ -12,12 +14,16 @@ public interface IForward : IKeyedEntity
     string DueDep { get; set; }
 }
 
+[Display(Name = "Forward_name", ResourceType = typeof(Resources))]
 internal class Forward : KeyedEntity, IForward
 {
+    [Display(Name = "Forward_IsnForward_name", ResourceType = typeof(Resources))]
     [Key]
     public long? IsnForward { get; set; }
 
+    [Display(Name = "Forward_IsnDoc_name", ResourceType = typeof(Resources))]
     public long? IsnDoc { get; set; }
 
+    [Display(Name = "Forward_DueDep_name", ResourceType = typeof(Resources))]
     public string DueDep { get; set; }
 }

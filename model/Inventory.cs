@@ -2,6 +2,8 @@ using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
+using Briraria.Delo.Platform.Storage.Model.Properties;
+
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IInventory : IKeyedEntity
@@ -13,10 +15,13 @@ public interface IInventory : IKeyedEntity
     IKeyedEntity Doc { get; set; }
 }
 
+[Display(Name = "Inventory_name", ResourceType = typeof(Resources))]
 internal class Inventory : KeyedEntity, IInventory
 {
+    [Display(Name = "Inventory_KindDoc_name", ResourceType = typeof(Resources))]
     public long? KindDoc { get; set; }
 
+    [Display(Name = "Inventory_IsnDocRc_name", ResourceType = typeof(Resources))]
     public long? IsnDocRc { get; set; }
 
     [NotMapped]

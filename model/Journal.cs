@@ -2,6 +2,8 @@ using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
+using Briraria.Delo.Platform.Storage.Model.Properties;
+
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IJournal : IKeyedEntity
@@ -23,13 +25,17 @@ public interface IJournal : IKeyedEntity
     long? OriginalNum { get; set; }
 }
 
+[Display(Name = "Journal_name", ResourceType = typeof(Resources))]
 internal class Journal : KeyedEntity, IJournal
 {
+    [Display(Name = "Journal_IsnJournal_name", ResourceType = typeof(Resources))]
     [Key]
     public long? IsnJournal { get; set; }
 
+    [Display(Name = "Journal_IsnDoc_name", ResourceType = typeof(Resources))]
     public long? IsnDoc { get; set; }
 
+    [Display(Name = "Journal_IsnNomenc_name", ResourceType = typeof(Resources))]
     public long? IsnNomenc { get; set; }
 
     [ForeignKey(nameof(IsnNomenc))]
@@ -37,6 +43,7 @@ internal class Journal : KeyedEntity, IJournal
 
     INomenklCl IJournal.NomenklCl { get => NomenklCl; set => NomenklCl = (NomenklCl)value; }
 
+    [Display(Name = "Journal_DueAdresat_name", ResourceType = typeof(Resources))]
     public string DueAdresat { get; set; }
 
     [ForeignKey(nameof(DueAdresat))]
@@ -44,7 +51,9 @@ internal class Journal : KeyedEntity, IJournal
 
     IDepartment IJournal.AdresatDepartment { get => AdresatDepartment; set => AdresatDepartment = (Department)value; }
 
+    [Display(Name = "Journal_SendDate_name", ResourceType = typeof(Resources))]
     public DateTime? SendDate { get; set; }
 
+    [Display(Name = "Journal_OriginalNum_name", ResourceType = typeof(Resources))]
     public long? OriginalNum { get; set; }
 }

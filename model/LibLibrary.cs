@@ -2,6 +2,8 @@ using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
+using Briraria.Delo.Platform.Storage.Model.Properties;
+
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface ILibLibrary : IKeyedEntity
@@ -13,11 +15,14 @@ public interface ILibLibrary : IKeyedEntity
     ICollection<ILibParam> LibParams { get; set; }
 }
 
+[Display(Name = "LibLibrary_name", ResourceType = typeof(Resources))]
 internal class LibLibrary : KeyedEntity, ILibLibrary
 {
+    [Display(Name = "LibLibrary_IsnLibrary_name", ResourceType = typeof(Resources))]
     [Key]
     public long? IsnLibrary { get; set; }
 
+    [Display(Name = "LibLibrary_Name_name", ResourceType = typeof(Resources))]
     public string Name { get; set; }
 
     [InverseProperty("LibLibrary")]

@@ -1,5 +1,8 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+using Briraria.Delo.Platform.Storage.Model.Properties;
 
 namespace Briraria.Delo.Platform.Storage.Model;
 
@@ -20,24 +23,38 @@ public interface ILinkCl : IKeyedEntity
     long IsnPareLink { get; set; }
 
     string LinkIndex { get; set; }
+
+    ISevAssociation SevAssociation { get; set; }
 }
 
+[Display(Name = "LinkCl_name", ResourceType = typeof(Resources))]
 internal class LinkCl : KeyedEntity, ILinkCl
 {
+    [Display(Name = "LinkCl_IsnLclassif_name", ResourceType = typeof(Resources))]
     [Key]
     public long? IsnLclassif { get; set; }
 
+    [Display(Name = "LinkCl_Weight_name", ResourceType = typeof(Resources))]
     public long? Weight { get; set; }
 
+    [Display(Name = "LinkCl_LinkDir_name", ResourceType = typeof(Resources))]
     public long? LinkDir { get; set; }
 
+    [Display(Name = "LinkCl_LinkType_name", ResourceType = typeof(Resources))]
     public string LinkType { get; set; }
 
+    [Display(Name = "LinkCl_Deleted_name", ResourceType = typeof(Resources))]
     public long? Deleted { get; set; }
 
+    [Display(Name = "LinkCl_Transparent_name", ResourceType = typeof(Resources))]
     public long? Transparent { get; set; }
 
+    [Display(Name = "LinkCl_IsnPareLink_name", ResourceType = typeof(Resources))]
     public long IsnPareLink { get; set; }
 
+    [Display(Name = "LinkCl_LinkIndex_name", ResourceType = typeof(Resources))]
     public string LinkIndex { get; set; }
+
+    [NotMapped]
+    public ISevAssociation SevAssociation { get; set; }
 }

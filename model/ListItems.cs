@@ -2,6 +2,8 @@ using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
+using Briraria.Delo.Platform.Storage.Model.Properties;
+
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IListItems : IKeyedEntity
@@ -15,12 +17,16 @@ public interface IListItems : IKeyedEntity
     IUserLists UserLists { get; set; }
 }
 
+[Display(Name = "ListItems_name", ResourceType = typeof(Resources))]
 internal class ListItems : KeyedEntity, IListItems
 {
+    [Display(Name = "ListItems_IsnList_name", ResourceType = typeof(Resources))]
     public long? IsnList { get; set; }
 
+    [Display(Name = "ListItems_Weight_name", ResourceType = typeof(Resources))]
     public long? Weight { get; set; }
 
+    [Display(Name = "ListItems_RefIsn_name", ResourceType = typeof(Resources))]
     public long? RefIsn { get; set; }
 
     [ForeignKey(nameof(IsnList))]

@@ -1,12 +1,15 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
 
+using Briraria.Delo.Platform.Storage.Model.Properties;
+
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IMedoDispatcherProt : IKeyedEntity
 {
 }
 
+[Display(Name = "MedoDispatcherProt_name", ResourceType = typeof(Resources))]
 internal class MedoDispatcherProt : KeyedEntity, IMedoDispatcherProt
 {
 }

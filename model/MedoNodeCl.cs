@@ -1,6 +1,8 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
 
+using Briraria.Delo.Platform.Storage.Model.Properties;
+
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IMedoNodeCl : IKeyedEntity
@@ -10,9 +12,12 @@ public interface IMedoNodeCl : IKeyedEntity
     long? Weight { get; set; }
 }
 
+[Display(Name = "MedoNodeCl_name", ResourceType = typeof(Resources))]
 internal class MedoNodeCl : KeyedEntity, IMedoNodeCl
 {
+    [Display(Name = "MedoNodeCl_IsnLclassif_name", ResourceType = typeof(Resources))]
     public long? IsnLclassif { get; set; }
 
+    [Display(Name = "MedoNodeCl_Weight_name", ResourceType = typeof(Resources))]
     public long? Weight { get; set; }
 }

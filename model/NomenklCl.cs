@@ -2,6 +2,8 @@ using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
+using Briraria.Delo.Platform.Storage.Model.Properties;
+
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface INomenklCl : IKeyedEntity
@@ -15,15 +17,21 @@ public interface INomenklCl : IKeyedEntity
     IDepartment Department { get; set; }
 
     string NomNumber { get; set; }
+
+    ISevAssociation SevAssociation { get; set; }
 }
 
+[Display(Name = "NomenklCl_name", ResourceType = typeof(Resources))]
 internal class NomenklCl : KeyedEntity, INomenklCl
 {
+    [Display(Name = "NomenklCl_IsnLclassif_name", ResourceType = typeof(Resources))]
     [Key]
     public long? IsnLclassif { get; set; }
 
+    [Display(Name = "NomenklCl_Weight_name", ResourceType = typeof(Resources))]
     public long? Weight { get; set; }
 
+    [Display(Name = "NomenklCl_DueDep_name", ResourceType = typeof(Resources))]
     public string DueDep { get; set; }
 
     [ForeignKey(nameof(DueDep))]
@@ -31,5 +39,9 @@ internal class NomenklCl : KeyedEntity, INomenklCl
 
     IDepartment INomenklCl.Department { get => Department; set => Department = (Department)value; }
 
+    [Display(Name = "NomenklCl_NomNumber_name", ResourceType = typeof(Resources))]
     public string NomNumber { get; set; }
+
+    [NotMapped]
+    public ISevAssociation SevAssociation { get; set; }
 }

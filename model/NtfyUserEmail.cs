@@ -2,6 +2,8 @@ using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
+using Briraria.Delo.Platform.Storage.Model.Properties;
+
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface INtfyUserEmail : IKeyedEntity
@@ -17,15 +19,20 @@ public interface INtfyUserEmail : IKeyedEntity
     IUserCl UserCl { get; set; }
 }
 
+[Display(Name = "NtfyUserEmail_name", ResourceType = typeof(Resources))]
 internal class NtfyUserEmail : KeyedEntity, INtfyUserEmail
 {
+    [Display(Name = "NtfyUserEmail_IsnUser_name", ResourceType = typeof(Resources))]
     public long? IsnUser { get; set; }
 
+    [Display(Name = "NtfyUserEmail_IsnNtfyUserEmail_name", ResourceType = typeof(Resources))]
     [Key]
     public long? IsnNtfyUserEmail { get; set; }
 
+    [Display(Name = "NtfyUserEmail_Weight_name", ResourceType = typeof(Resources))]
     public long? Weight { get; set; }
 
+    [Display(Name = "NtfyUserEmail_Email_name", ResourceType = typeof(Resources))]
     public string Email { get; set; }
 
     [ForeignKey(nameof(IsnUser))]

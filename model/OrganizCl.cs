@@ -2,6 +2,8 @@ using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
+using Briraria.Delo.Platform.Storage.Model.Properties;
+
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IOrganizCl : IKeyedEntity
@@ -41,10 +43,20 @@ public interface IOrganizCl : IKeyedEntity
     string City { get; set; }
 
     long? IsnRegion { get; set; }
+
+    ISevAssociation SevAssociation { get; set; }
+
+    long? Layer { get; set; }
+
+    long? Protected { get; set; }
+
+    string ClassifName { get; set; }
 }
 
+[Display(Name = "OrganizCl_name", ResourceType = typeof(Resources))]
 internal class OrganizCl : KeyedEntity, IOrganizCl
 {
+    [Display(Name = "OrganizCl_IsnNode_name", ResourceType = typeof(Resources))]
     [Key]
     public long? IsnNode { get; set; }
 
@@ -57,14 +69,19 @@ internal class OrganizCl : KeyedEntity, IOrganizCl
 
     ICollection<IContact> IOrganizCl.Contacts { get => new CollectionAdapter<Contact, IContact>(Contacts); set => Contacts = value?.Cast<Contact>().ToList(); }
 
+    [Display(Name = "OrganizCl_Due_name", ResourceType = typeof(Resources))]
     public string Due { get; set; }
 
+    [Display(Name = "OrganizCl_IsnHighNode_name", ResourceType = typeof(Resources))]
     public long? IsnHighNode { get; set; }
 
+    [Display(Name = "OrganizCl_Weight_name", ResourceType = typeof(Resources))]
     public long? Weight { get; set; }
 
+    [Display(Name = "OrganizCl_TermExec_name", ResourceType = typeof(Resources))]
     public string TermExec { get; set; }
 
+    [Display(Name = "OrganizCl_TermExecType_name", ResourceType = typeof(Resources))]
     public string TermExecType { get; set; }
 
     [ForeignKey(nameof(IsnHighNode))]
@@ -77,19 +94,39 @@ internal class OrganizCl : KeyedEntity, IOrganizCl
 
     ICollection<IOrganizCl> IOrganizCl.ChildNodes { get => new CollectionAdapter<OrganizCl, IOrganizCl>(ChildNodes); set => ChildNodes = value?.Cast<OrganizCl>().ToList(); }
 
+    [Display(Name = "OrganizCl_IsNode_name", ResourceType = typeof(Resources))]
     public long? IsNode { get; set; }
 
+    [Display(Name = "OrganizCl_Deleted_name", ResourceType = typeof(Resources))]
     public long? Deleted { get; set; }
 
+    [Display(Name = "OrganizCl_InsWho_name", ResourceType = typeof(Resources))]
     public long? InsWho { get; set; }
 
+    [Display(Name = "OrganizCl_UpdWho_name", ResourceType = typeof(Resources))]
     public long? UpdWho { get; set; }
 
+    [Display(Name = "OrganizCl_Address_name", ResourceType = typeof(Resources))]
     public string Address { get; set; }
 
+    [Display(Name = "OrganizCl_Zipcode_name", ResourceType = typeof(Resources))]
     public string Zipcode { get; set; }
 
+    [Display(Name = "OrganizCl_City_name", ResourceType = typeof(Resources))]
     public string City { get; set; }
 
+    [Display(Name = "OrganizCl_IsnRegion_name", ResourceType = typeof(Resources))]
     public long? IsnRegion { get; set; }
+
+    [NotMapped]
+    public ISevAssociation SevAssociation { get; set; }
+
+    [Display(Name = "OrganizCl_Layer_name", ResourceType = typeof(Resources))]
+    public long? Layer { get; set; }
+
+    [Display(Name = "OrganizCl_Protected_name", ResourceType = typeof(Resources))]
+    public long? Protected { get; set; }
+
+    [Display(Name = "OrganizCl_ClassifName_name", ResourceType = typeof(Resources))]
+    public string ClassifName { get; set; }
 }

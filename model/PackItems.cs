@@ -2,6 +2,8 @@ using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
+using Briraria.Delo.Platform.Storage.Model.Properties;
+
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IPackItems : IKeyedEntity
@@ -17,12 +19,16 @@ public interface IPackItems : IKeyedEntity
     long? IsnRefSend { get; set; }
 }
 
+[Display(Name = "PackItems_name", ResourceType = typeof(Resources))]
 internal class PackItems : KeyedEntity, IPackItems
 {
+    [Display(Name = "PackItems_IsnPackitem_name", ResourceType = typeof(Resources))]
     public long? IsnPackitem { get; set; }
 
+    [Display(Name = "PackItems_OrderNum_name", ResourceType = typeof(Resources))]
     public long? OrderNum { get; set; }
 
+    [Display(Name = "PackItems_IsnPackage_name", ResourceType = typeof(Resources))]
     public long? IsnPackage { get; set; }
 
     [ForeignKey(nameof(IsnPackage))]
@@ -30,5 +36,6 @@ internal class PackItems : KeyedEntity, IPackItems
 
     ISendPackage IPackItems.SendPackage { get => SendPackage; set => SendPackage = (SendPackage)value; }
 
+    [Display(Name = "PackItems_IsnRefSend_name", ResourceType = typeof(Resources))]
     public long? IsnRefSend { get; set; }
 }

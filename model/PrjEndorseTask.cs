@@ -1,6 +1,8 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
 
+using Briraria.Delo.Platform.Storage.Model.Properties;
+
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IPrjEndorseTask : IKeyedEntity
@@ -10,9 +12,12 @@ public interface IPrjEndorseTask : IKeyedEntity
     long? IsnObj { get; set; }
 }
 
+[Display(Name = "PrjEndorseTask_name", ResourceType = typeof(Resources))]
 internal class PrjEndorseTask : KeyedEntity, IPrjEndorseTask
 {
+    [Display(Name = "PrjEndorseTask_KindObj_name", ResourceType = typeof(Resources))]
     public long? KindObj { get; set; }
 
+    [Display(Name = "PrjEndorseTask_IsnObj_name", ResourceType = typeof(Resources))]
     public long? IsnObj { get; set; }
 }

@@ -2,6 +2,8 @@ using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
+using Briraria.Delo.Platform.Storage.Model.Properties;
+
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IPrjExec : IKeyedEntity
@@ -37,17 +39,23 @@ public interface IPrjExec : IKeyedEntity
     string DuePerson { get; set; }
 }
 
+[Display(Name = "PrjExec_name", ResourceType = typeof(Resources))]
 internal class PrjExec : KeyedEntity, IPrjExec
 {
+    [Display(Name = "PrjExec_IsnPrj_name", ResourceType = typeof(Resources))]
     public long? IsnPrj { get; set; }
 
+    [Display(Name = "PrjExec_IsnPrjExec_name", ResourceType = typeof(Resources))]
     [Key]
     public long? IsnPrjExec { get; set; }
 
+    [Display(Name = "PrjExec_Ordernum_name", ResourceType = typeof(Resources))]
     public long? Ordernum { get; set; }
 
+    [Display(Name = "PrjExec_IsExec_name", ResourceType = typeof(Resources))]
     public long? IsExec { get; set; }
 
+    [Display(Name = "PrjExec_IsAuthor_name", ResourceType = typeof(Resources))]
     public long? IsAuthor { get; set; }
 
     [ForeignKey(nameof(DuePerson))]
@@ -55,14 +63,19 @@ internal class PrjExec : KeyedEntity, IPrjExec
 
     IDepartment IPrjExec.Person { get => Person; set => Person = (Department)value; }
 
+    [Display(Name = "PrjExec_FolderFlag_name", ResourceType = typeof(Resources))]
     public long? FolderFlag { get; set; }
 
+    [Display(Name = "PrjExec_CanManageApproval_name", ResourceType = typeof(Resources))]
     public long? CanManageApproval { get; set; }
 
+    [Display(Name = "PrjExec_CanManageExec_name", ResourceType = typeof(Resources))]
     public long? CanManageExec { get; set; }
 
+    [Display(Name = "PrjExec_CanWorkWithFiles_name", ResourceType = typeof(Resources))]
     public long? CanWorkWithFiles { get; set; }
 
+    [Display(Name = "PrjExec_CanWorkWithPrj_name", ResourceType = typeof(Resources))]
     public long? CanWorkWithPrj { get; set; }
 
     [ForeignKey(nameof(IsnPrj))]
@@ -70,9 +83,12 @@ internal class PrjExec : KeyedEntity, IPrjExec
 
     IPrjRc IPrjExec.PrjRc { get => PrjRc; set => PrjRc = (PrjRc)value; }
 
+    [Display(Name = "PrjExec_CanManageEndorse_name", ResourceType = typeof(Resources))]
     public long? CanManageEndorse { get; set; }
 
+    [Display(Name = "PrjExec_CanManageSign_name", ResourceType = typeof(Resources))]
     public long? CanManageSign { get; set; }
 
+    [Display(Name = "PrjExec_DuePerson_name", ResourceType = typeof(Resources))]
     public string DuePerson { get; set; }
 }

@@ -1,6 +1,8 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
 
+using Briraria.Delo.Platform.Storage.Model.Properties;
+
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IPrjFolderItem : IKeyedEntity
@@ -18,17 +20,24 @@ public interface IPrjFolderItem : IKeyedEntity
     long? IsnFolderItem { get; set; }
 }
 
+[Display(Name = "PrjFolderItem_name", ResourceType = typeof(Resources))]
 internal class PrjFolderItem : KeyedEntity, IPrjFolderItem
 {
+    [Display(Name = "PrjFolderItem_IsnPrj_name", ResourceType = typeof(Resources))]
     public long? IsnPrj { get; set; }
 
+    [Display(Name = "PrjFolderItem_IsnPrjExec_name", ResourceType = typeof(Resources))]
     public long? IsnPrjExec { get; set; }
 
+    [Display(Name = "PrjFolderItem_IsnPrjVisaSign_name", ResourceType = typeof(Resources))]
     public long? IsnPrjVisaSign { get; set; }
 
+    [Display(Name = "PrjFolderItem_IsnFolder_name", ResourceType = typeof(Resources))]
     public long? IsnFolder { get; set; }
 
+    [Display(Name = "PrjFolderItem_GreenFlag_name", ResourceType = typeof(Resources))]
     public long? GreenFlag { get; set; }
 
+    [Display(Name = "PrjFolderItem_IsnFolderItem_name", ResourceType = typeof(Resources))]
     public long? IsnFolderItem { get; set; }
 }

@@ -2,6 +2,8 @@ using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
+using Briraria.Delo.Platform.Storage.Model.Properties;
+
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IPrjRc : IKeyedEntity
@@ -59,10 +61,16 @@ public interface IPrjRc : IKeyedEntity
     string RegNumber { get; set; }
 
     long? IsnPrjDoc { get; set; }
+
+    ISevAssociation SevAssociation { get; set; }
+
+    ISevAssociation SevAssociationBatch { get; set; }
 }
 
+[Display(Name = "PrjRc_name", ResourceType = typeof(Resources))]
 internal class PrjRc : KeyedEntity, IPrjRc
 {
+    [Display(Name = "PrjRc_IsnPrj_name", ResourceType = typeof(Resources))]
     [Key]
     public long? IsnPrj { get; set; }
 
@@ -70,26 +78,35 @@ internal class PrjRc : KeyedEntity, IPrjRc
 
     IArPrjValue IPrjRc.ArPrjValue { get => ArPrjValue; set => ArPrjValue = (ArPrjValue)value; }
 
+    [Display(Name = "PrjRc_IsnPrjBatch_name", ResourceType = typeof(Resources))]
     public long? IsnPrjBatch { get; set; }
 
+    [Display(Name = "PrjRc_PrjStage_name", ResourceType = typeof(Resources))]
     public long? PrjStage { get; set; }
 
+    [Display(Name = "PrjRc_CurrentFlag_name", ResourceType = typeof(Resources))]
     public long? CurrentFlag { get; set; }
 
+    [Display(Name = "PrjRc_Securlevel_name", ResourceType = typeof(Resources))]
     public long? Securlevel { get; set; }
 
+    [Display(Name = "PrjRc_DueDocgroup_name", ResourceType = typeof(Resources))]
     public string DueDocgroup { get; set; }
 
+    [Display(Name = "PrjRc_IsnPrjStage_name", ResourceType = typeof(Resources))]
     public long? IsnPrjStage { get; set; }
 
     public List<PrjVisaSign> PrjVisaSigns { get; set; } = new();
 
     ICollection<IPrjVisaSign> IPrjRc.PrjVisaSigns { get => new CollectionAdapter<PrjVisaSign, IPrjVisaSign>(PrjVisaSigns); set => PrjVisaSigns = value?.Cast<PrjVisaSign>().ToList(); }
 
+    [Display(Name = "PrjRc_FreeNum_name", ResourceType = typeof(Resources))]
     public string FreeNum { get; set; }
 
+    [Display(Name = "PrjRc_PrjDate_name", ResourceType = typeof(Resources))]
     public DateTime PrjDate { get; set; }
 
+    [Display(Name = "PrjRc_PrjVersion_name", ResourceType = typeof(Resources))]
     public long? PrjVersion { get; set; }
 
     [InverseProperty("PrjRc")]
@@ -116,16 +133,22 @@ internal class PrjRc : KeyedEntity, IPrjRc
 
     IDosPrj IPrjRc.DosPrj { get => DosPrj; set => DosPrj = (DosPrj)value; }
 
+    [Display(Name = "PrjRc_EDocument_name", ResourceType = typeof(Resources))]
     public long? EDocument { get; set; }
 
+    [Display(Name = "PrjRc_IsnNomenkl_name", ResourceType = typeof(Resources))]
     public long? IsnNomenkl { get; set; }
 
+    [Display(Name = "PrjRc_IsnDocvid_name", ResourceType = typeof(Resources))]
     public long? IsnDocvid { get; set; }
 
+    [Display(Name = "PrjRc_Consists_name", ResourceType = typeof(Resources))]
     public string Consists { get; set; }
 
+    [Display(Name = "PrjRc_Annotat_name", ResourceType = typeof(Resources))]
     public string Annotat { get; set; }
 
+    [Display(Name = "PrjRc_Note_name", ResourceType = typeof(Resources))]
     public string Note { get; set; }
 
     [ForeignKey("IsnRefDoc")]
@@ -133,9 +156,18 @@ internal class PrjRc : KeyedEntity, IPrjRc
 
     ICollection<IRefLink> IPrjRc.RefLinks { get => new CollectionAdapter<RefLink, IRefLink>(RefLinks); set => RefLinks = value?.Cast<RefLink>().ToList(); }
 
+    [Display(Name = "PrjRc_PlanDate_name", ResourceType = typeof(Resources))]
     public DateTime? PlanDate { get; set; }
 
+    [Display(Name = "PrjRc_RegNumber_name", ResourceType = typeof(Resources))]
     public string RegNumber { get; set; }
 
+    [Display(Name = "PrjRc_IsnPrjDoc_name", ResourceType = typeof(Resources))]
     public long? IsnPrjDoc { get; set; }
+
+    [NotMapped]
+    public ISevAssociation SevAssociation { get; set; }
+
+    [NotMapped]
+    public ISevAssociation SevAssociationBatch { get; set; }
 }

@@ -2,6 +2,8 @@ using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
+using Briraria.Delo.Platform.Storage.Model.Properties;
+
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IPrjRefRubric : IKeyedEntity
@@ -19,13 +21,17 @@ public interface IPrjRefRubric : IKeyedEntity
     IRubricCl RubricCl { get; set; }
 }
 
+[Display(Name = "PrjRefRubric_name", ResourceType = typeof(Resources))]
 internal class PrjRefRubric : KeyedEntity, IPrjRefRubric
 {
+    [Display(Name = "PrjRefRubric_IsnRefPrj_name", ResourceType = typeof(Resources))]
     public long? IsnRefPrj { get; set; }
 
+    [Display(Name = "PrjRefRubric_IsnPrjRefRubric_name", ResourceType = typeof(Resources))]
     [Key]
     public long? IsnPrjRefRubric { get; set; }
 
+    [Display(Name = "PrjRefRubric_Ordernum_name", ResourceType = typeof(Resources))]
     public long? Ordernum { get; set; }
 
     [ForeignKey(nameof(IsnRefPrj))]
@@ -33,6 +39,7 @@ internal class PrjRefRubric : KeyedEntity, IPrjRefRubric
 
     IPrjRc IPrjRefRubric.PrjRc { get => PrjRc; set => PrjRc = (PrjRc)value; }
 
+    [Display(Name = "PrjRefRubric_DueRubric_name", ResourceType = typeof(Resources))]
     public string DueRubric { get; set; }
 
     public RubricCl RubricCl { get; set; }

@@ -1,6 +1,8 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
 
+using Briraria.Delo.Platform.Storage.Model.Properties;
+
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IPrjReturn : IKeyedEntity
@@ -10,9 +12,12 @@ public interface IPrjReturn : IKeyedEntity
     string Reason { get; set; }
 }
 
+[Display(Name = "PrjReturn_name", ResourceType = typeof(Resources))]
 internal class PrjReturn : KeyedEntity, IPrjReturn
 {
+    [Display(Name = "PrjReturn_IsnPrj_name", ResourceType = typeof(Resources))]
     public long? IsnPrj { get; set; }
 
+    [Display(Name = "PrjReturn_Reason_name", ResourceType = typeof(Resources))]
     public string Reason { get; set; }
 }

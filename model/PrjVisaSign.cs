@@ -2,6 +2,8 @@ using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
+using Briraria.Delo.Platform.Storage.Model.Properties;
+
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IPrjVisaSign : IKeyedEntity
@@ -31,14 +33,20 @@ public interface IPrjVisaSign : IKeyedEntity
     VisaSignSignType? SignType { get; set; }
 
     long? WaitFlag { get; set; }
+
+    ISevAssociation SevAssociation { get; set; }
 }
 
+[Display(Name = "PrjVisaSign_name", ResourceType = typeof(Resources))]
 internal class PrjVisaSign : KeyedEntity, IPrjVisaSign
 {
+    [Display(Name = "PrjVisaSign_IsnPrj_name", ResourceType = typeof(Resources))]
     public long? IsnPrj { get; set; }
 
+    [Display(Name = "PrjVisaSign_Kind_name", ResourceType = typeof(Resources))]
     public VisaSignKind? Kind { get; set; }
 
+    [Display(Name = "PrjVisaSign_DuePerson_name", ResourceType = typeof(Resources))]
     public string DuePerson { get; set; }
 
     [ForeignKey(nameof(DuePerson))]
@@ -46,9 +54,11 @@ internal class PrjVisaSign : KeyedEntity, IPrjVisaSign
 
     IDepartment IPrjVisaSign.PersonDepartment { get => PersonDepartment; set => PersonDepartment = (Department)value; }
 
+    [Display(Name = "PrjVisaSign_IsnPrjVisaSign_name", ResourceType = typeof(Resources))]
     [Key]
     public long? IsnPrjVisaSign { get; set; }
 
+    [Display(Name = "PrjVisaSign_Weight_name", ResourceType = typeof(Resources))]
     public long? Weight { get; set; }
 
     [ForeignKey(nameof(IsnPrj))]
@@ -56,10 +66,13 @@ internal class PrjVisaSign : KeyedEntity, IPrjVisaSign
 
     IPrjRc IPrjVisaSign.PrjRc { get => PrjRc; set => PrjRc = (PrjRc)value; }
 
+    [Display(Name = "PrjVisaSign_RepDate_name", ResourceType = typeof(Resources))]
     public DateTime? RepDate { get; set; }
 
+    [Display(Name = "PrjVisaSign_RepText_name", ResourceType = typeof(Resources))]
     public string RepText { get; set; }
 
+    [Display(Name = "PrjVisaSign_IsnVisaType_name", ResourceType = typeof(Resources))]
     public long? IsnVisaType { get; set; }
 
     [ForeignKey(nameof(IsnVisaType))]
@@ -67,7 +80,12 @@ internal class PrjVisaSign : KeyedEntity, IPrjVisaSign
 
     IVisaTypeCl IPrjVisaSign.VisaTypeCl { get => VisaTypeCl; set => VisaTypeCl = (VisaTypeCl)value; }
 
+    [Display(Name = "PrjVisaSign_SignType_name", ResourceType = typeof(Resources))]
     public VisaSignSignType? SignType { get; set; }
 
+    [Display(Name = "PrjVisaSign_WaitFlag_name", ResourceType = typeof(Resources))]
     public long? WaitFlag { get; set; }
+
+    [NotMapped]
+    public ISevAssociation SevAssociation { get; set; }
 }

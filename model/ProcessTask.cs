@@ -2,6 +2,8 @@ using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
+using Briraria.Delo.Platform.Storage.Model.Properties;
+
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IProcessTask : IKeyedEntity
@@ -15,12 +17,16 @@ public interface IProcessTask : IKeyedEntity
     IKeyedEntity Owner { get; set; }
 }
 
+[Display(Name = "ProcessTask_name", ResourceType = typeof(Resources))]
 internal class ProcessTask : KeyedEntity, IProcessTask
 {
+    [Display(Name = "ProcessTask_KindObj_name", ResourceType = typeof(Resources))]
     public long? KindObj { get; set; }
 
+    [Display(Name = "ProcessTask_IsnObj_name", ResourceType = typeof(Resources))]
     public long? IsnObj { get; set; }
 
+    [Display(Name = "ProcessTask_IsnProcessTask_name", ResourceType = typeof(Resources))]
     [Key]
     public long? IsnProcessTask { get; set; }
 

@@ -2,6 +2,8 @@ using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
+using Briraria.Delo.Platform.Storage.Model.Properties;
+
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IProcessTaskCompetitor : IKeyedEntity
@@ -11,8 +13,10 @@ public interface IProcessTaskCompetitor : IKeyedEntity
     IProcessTask ProcessTask { get; set; }
 }
 
+[Display(Name = "ProcessTaskCompetitor_name", ResourceType = typeof(Resources))]
 internal class ProcessTaskCompetitor : KeyedEntity, IProcessTaskCompetitor
 {
+    [Display(Name = "ProcessTaskCompetitor_IsnProcessTask_name", ResourceType = typeof(Resources))]
     public long? IsnProcessTask { get; set; }
 
     [ForeignKey(nameof(IsnProcessTask))]

@@ -1,12 +1,15 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
 
+using Briraria.Delo.Platform.Storage.Model.Properties;
+
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IRdsExport : IKeyedEntity
 {
 }
 
+[Display(Name = "RdsExport_name", ResourceType = typeof(Resources))]
 internal class RdsExport : KeyedEntity, IRdsExport
 {
 }

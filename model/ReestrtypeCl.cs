@@ -1,5 +1,8 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+using Briraria.Delo.Platform.Storage.Model.Properties;
 
 namespace Briraria.Delo.Platform.Storage.Model;
 
@@ -8,11 +11,19 @@ public interface IReestrtypeCl : IKeyedEntity
     long? IsnLclassif { get; set; }
 
     long? Weight { get; set; }
+
+    ISevAssociation SevAssociation { get; set; }
 }
 
+[Display(Name = "ReestrtypeCl_name", ResourceType = typeof(Resources))]
 internal class ReestrtypeCl : KeyedEntity, IReestrtypeCl
 {
+    [Display(Name = "ReestrtypeCl_IsnLclassif_name", ResourceType = typeof(Resources))]
     public long? IsnLclassif { get; set; }
 
+    [Display(Name = "ReestrtypeCl_Weight_name", ResourceType = typeof(Resources))]
     public long? Weight { get; set; }
+
+    [NotMapped]
+    public ISevAssociation SevAssociation { get; set; }
 }

@@ -2,6 +2,8 @@ using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
+using Briraria.Delo.Platform.Storage.Model.Properties;
+
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IRefFileAccess : IKeyedEntity
@@ -13,10 +15,13 @@ public interface IRefFileAccess : IKeyedEntity
     IRefFile RefFile { get; set; }
 }
 
+[Display(Name = "RefFileAccess_name", ResourceType = typeof(Resources))]
 internal class RefFileAccess : KeyedEntity, IRefFileAccess
 {
+    [Display(Name = "RefFileAccess_IsnRefFile_name", ResourceType = typeof(Resources))]
     public long? IsnRefFile { get; set; }
 
+    [Display(Name = "RefFileAccess_DueDep_name", ResourceType = typeof(Resources))]
     public string DueDep { get; set; }
 
     [ForeignKey(nameof(IsnRefFile))]

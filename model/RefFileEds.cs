@@ -3,6 +3,8 @@ using Briraria.Platform.Storage.Blob;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
+using Briraria.Delo.Platform.Storage.Model.Properties;
+
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IRefFileEds : IKeyedEntity
@@ -32,10 +34,13 @@ public interface IRefFileEds : IKeyedEntity
     DateTime? EdsStatusTime { get; set; }
 }
 
+[Display(Name = "RefFileEds_name", ResourceType = typeof(Resources))]
 internal class RefFileEds : KeyedEntity, IRefFileEds
 {
+    [Display(Name = "RefFileEds_IsnRefFile_name", ResourceType = typeof(Resources))]
     public long? IsnRefFile { get; set; }
 
+    [Display(Name = "RefFileEds_IsnRefFileEds_name", ResourceType = typeof(Resources))]
     [Key]
     public long IsnRefFileEds { get; set; }
 
@@ -44,21 +49,30 @@ internal class RefFileEds : KeyedEntity, IRefFileEds
 
     IRefFile IRefFileEds.RefFile { get => RefFile; set => RefFile = (RefFile)value; }
 
+    [Display(Name = "RefFileEds_IsnSignKind_name", ResourceType = typeof(Resources))]
     public long? IsnSignKind { get; set; }
 
+    [Display(Name = "RefFileEds_SigningDate_name", ResourceType = typeof(Resources))]
     public DateTime? SigningDate { get; set; }
 
+    [Display(Name = "RefFileEds_IdCertificate_name", ResourceType = typeof(Resources))]
     public string IdCertificate { get; set; }
 
+    [Display(Name = "RefFileEds_CertificateOwner_name", ResourceType = typeof(Resources))]
     public string CertificateOwner { get; set; }
 
+    [Display(Name = "RefFileEds_DuePerson_name", ResourceType = typeof(Resources))]
     public string DuePerson { get; set; }
 
+    [Display(Name = "RefFileEds_EdsData_name", ResourceType = typeof(Resources))]
     public Handle EdsData { get; set; }
 
+    [Display(Name = "RefFileEds_EdsCertStatus_name", ResourceType = typeof(Resources))]
     public long? EdsCertStatus { get; set; }
 
+    [Display(Name = "RefFileEds_EdsHashStatus_name", ResourceType = typeof(Resources))]
     public long? EdsHashStatus { get; set; }
 
+    [Display(Name = "RefFileEds_EdsStatusTime_name", ResourceType = typeof(Resources))]
     public DateTime? EdsStatusTime { get; set; }
 }

@@ -2,6 +2,8 @@ using Briraria.Platform.Storage;
 using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.DataAnnotations;
 
+using Briraria.Delo.Platform.Storage.Model.Properties;
+
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IRefFileListTempRcReadView : IKeyedEntity
@@ -11,10 +13,13 @@ public interface IRefFileListTempRcReadView : IKeyedEntity
     long? IsnRefFile { get; set; }
 }
 
+[Display(Name = "RefFileListTempRcReadView_name", ResourceType = typeof(Resources))]
 [PrimaryKey(nameof(IsnLclassif), nameof(IsnRefFile))]
 internal class RefFileListTempRcReadView : KeyedEntity, IRefFileListTempRcReadView
 {
+    [Display(Name = "RefFileListTempRcReadView_IsnLclassif_name", ResourceType = typeof(Resources))]
     public long? IsnLclassif { get; set; }
 
+    [Display(Name = "RefFileListTempRcReadView_IsnRefFile_name", ResourceType = typeof(Resources))]
     public long? IsnRefFile { get; set; }
 }

@@ -2,6 +2,8 @@ using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
+using Briraria.Delo.Platform.Storage.Model.Properties;
+
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IRefRubric : IKeyedEntity
@@ -23,8 +25,10 @@ public interface IRefRubric : IKeyedEntity
     long? KindDoc { get; set; }
 }
 
+[Display(Name = "RefRubric_name", ResourceType = typeof(Resources))]
 internal class RefRubric : KeyedEntity, IRefRubric
 {
+    [Display(Name = "RefRubric_IsnRefRubric_name", ResourceType = typeof(Resources))]
     [Key]
     public long? IsnRefRubric { get; set; }
 
@@ -32,8 +36,10 @@ internal class RefRubric : KeyedEntity, IRefRubric
 
     IArRubricValue IRefRubric.ArRubricValue { get => ArRubricValue; set => ArRubricValue = (ArRubricValue)value; }
 
+    [Display(Name = "RefRubric_IsnRefDoc_name", ResourceType = typeof(Resources))]
     public long? IsnRefDoc { get; set; }
 
+    [Display(Name = "RefRubric_Ordernum_name", ResourceType = typeof(Resources))]
     public long? Ordernum { get; set; }
 
     [ForeignKey(nameof(IsnRefDoc))]
@@ -41,11 +47,13 @@ internal class RefRubric : KeyedEntity, IRefRubric
 
     IDocRc IRefRubric.DocRc { get => DocRc; set => DocRc = (DocRc)value; }
 
+    [Display(Name = "RefRubric_DueRubric_name", ResourceType = typeof(Resources))]
     public string DueRubric { get; set; }
 
     public RubricCl RubricCl { get; set; }
 
     IRubricCl IRefRubric.RubricCl { get => RubricCl; set => RubricCl = (RubricCl)value; }
 
+    [Display(Name = "RefRubric_KindDoc_name", ResourceType = typeof(Resources))]
     public long? KindDoc { get; set; }
 }

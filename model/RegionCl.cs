@@ -2,6 +2,8 @@ using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
+using Briraria.Delo.Platform.Storage.Model.Properties;
+
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IRegionCl : IKeyedEntity
@@ -21,21 +23,38 @@ public interface IRegionCl : IKeyedEntity
     IRegionCl ParentNode { get; set; }
 
     ICollection<IRegionCl> ChildNodes { get; set; }
+
+    ISevAssociation SevAssociation { get; set; }
+
+    long? Layer { get; set; }
+
+    long? IsNode { get; set; }
+
+    long? Deleted { get; set; }
+
+    long? Protected { get; set; }
 }
 
+[Display(Name = "RegionCl_name", ResourceType = typeof(Resources))]
 internal class RegionCl : KeyedEntity, IRegionCl
 {
+    [Display(Name = "RegionCl_IsnNode_name", ResourceType = typeof(Resources))]
     [Key]
     public long? IsnNode { get; set; }
 
+    [Display(Name = "RegionCl_Due_name", ResourceType = typeof(Resources))]
     public string Due { get; set; }
 
+    [Display(Name = "RegionCl_FullPath_name", ResourceType = typeof(Resources))]
     public string FullPath { get; set; }
 
+    [Display(Name = "RegionCl_ClassifName_name", ResourceType = typeof(Resources))]
     public string ClassifName { get; set; }
 
+    [Display(Name = "RegionCl_IsnHighNode_name", ResourceType = typeof(Resources))]
     public long? IsnHighNode { get; set; }
 
+    [Display(Name = "RegionCl_Weight_name", ResourceType = typeof(Resources))]
     public long? Weight { get; set; }
 
     [ForeignKey(nameof(IsnHighNode))]
@@ -47,4 +66,19 @@ internal class RegionCl : KeyedEntity, IRegionCl
     public List<RegionCl> ChildNodes { get; set; } = new();
 
     ICollection<IRegionCl> IRegionCl.ChildNodes { get => new CollectionAdapter<RegionCl, IRegionCl>(ChildNodes); set => ChildNodes = value?.Cast<RegionCl>().ToList(); }
+
+    [NotMapped]
+    public ISevAssociation SevAssociation { get; set; }
+
+    [Display(Name = "RegionCl_Layer_name", ResourceType = typeof(Resources))]
+    public long? Layer { get; set; }
+
+    [Display(Name = "RegionCl_IsNode_name", ResourceType = typeof(Resources))]
+    public long? IsNode { get; set; }
+
+    [Display(Name = "RegionCl_Deleted_name", ResourceType = typeof(Resources))]
+    public long? Deleted { get; set; }
+
+    [Display(Name = "RegionCl_Protected_name", ResourceType = typeof(Resources))]
+    public long? Protected { get; set; }
 }

@@ -2,6 +2,8 @@ using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
+using Briraria.Delo.Platform.Storage.Model.Properties;
+
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IReminder : IKeyedEntity
@@ -11,8 +13,10 @@ public interface IReminder : IKeyedEntity
     IReply Reply { get; set; }
 }
 
+[Display(Name = "Reminder_name", ResourceType = typeof(Resources))]
 internal class Reminder : KeyedEntity, IReminder
 {
+    [Display(Name = "Reminder_IsnReply_name", ResourceType = typeof(Resources))]
     public long? IsnReply { get; set; }
 
     [ForeignKey(nameof(IsnReply))]

@@ -2,6 +2,8 @@ using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
+using Briraria.Delo.Platform.Storage.Model.Properties;
+
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IRepeatRes : IKeyedEntity
@@ -13,10 +15,13 @@ public interface IRepeatRes : IKeyedEntity
     ICollection<IResolution> Resolutions { get; set; }
 }
 
+[Display(Name = "RepeatRes_name", ResourceType = typeof(Resources))]
 internal class RepeatRes : KeyedEntity, IRepeatRes
 {
+    [Display(Name = "RepeatRes_IsnActiveResolution_name", ResourceType = typeof(Resources))]
     public long? IsnActiveResolution { get; set; }
 
+    [Display(Name = "RepeatRes_IsnRepeatRes_name", ResourceType = typeof(Resources))]
     [Key]
     public long? IsnRepeatRes { get; set; }
 

@@ -2,6 +2,8 @@ using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
+using Briraria.Delo.Platform.Storage.Model.Properties;
+
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IReply : IKeyedEntity
@@ -17,13 +19,17 @@ public interface IReply : IKeyedEntity
     IResolution Resolution { get; set; }
 }
 
+[Display(Name = "Reply_name", ResourceType = typeof(Resources))]
 internal class Reply : KeyedEntity, IReply
 {
+    [Display(Name = "Reply_IsnResolution_name", ResourceType = typeof(Resources))]
     public long? IsnResolution { get; set; }
 
+    [Display(Name = "Reply_IsnReply_name", ResourceType = typeof(Resources))]
     [Key]
     public long? IsnReply { get; set; }
 
+    [Display(Name = "Reply_OrderExec_name", ResourceType = typeof(Resources))]
     public string OrderExec { get; set; }
 
     public List<Reminder> Reminders { get; set; } = new();

@@ -2,6 +2,8 @@ using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
+using Briraria.Delo.Platform.Storage.Model.Properties;
+
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IResolution : IKeyedEntity
@@ -49,17 +51,24 @@ public interface IResolution : IKeyedEntity
     long? AcceptControl { get; set; }
 
     long? Approved { get; set; }
+
+    ISevAssociation SevAssociation { get; set; }
 }
 
+[Display(Name = "Resolution_name", ResourceType = typeof(Resources))]
 internal class Resolution : KeyedEntity, IResolution
 {
+    [Display(Name = "Resolution_IsnResolution_name", ResourceType = typeof(Resources))]
     [Key]
     public long IsnResolution { get; set; }
 
+    [Display(Name = "Resolution_KindResolution_name", ResourceType = typeof(Resources))]
     public ResolutionKind KindResolution { get; set; }
 
+    [Display(Name = "Resolution_SendDate_name", ResourceType = typeof(Resources))]
     public DateTime? SendDate { get; set; }
 
+    [Display(Name = "Resolution_IsnRefDoc_name", ResourceType = typeof(Resources))]
     public long? IsnRefDoc { get; set; }
 
     public List<Reply> Replies { get; set; } = new();
@@ -96,18 +105,25 @@ internal class Resolution : KeyedEntity, IResolution
 
     IResolution IResolution.ParentResolution { get => ParentResolution; set => ParentResolution = (Resolution)value; }
 
+    [Display(Name = "Resolution_Weight_name", ResourceType = typeof(Resources))]
     public long? Weight { get; set; }
 
+    [Display(Name = "Resolution_Due_name", ResourceType = typeof(Resources))]
     public string Due { get; set; }
 
+    [Display(Name = "Resolution_ResolutionDate_name", ResourceType = typeof(Resources))]
     public DateTime? ResolutionDate { get; set; }
 
+    [Display(Name = "Resolution_ItemNumber_name", ResourceType = typeof(Resources))]
     public string ItemNumber { get; set; }
 
+    [Display(Name = "Resolution_DueController_name", ResourceType = typeof(Resources))]
     public string DueController { get; set; }
 
+    [Display(Name = "Resolution_IsnParentResolution_name", ResourceType = typeof(Resources))]
     public long? IsnParentResolution { get; set; }
 
+    [Display(Name = "Resolution_IsnRepeatRes_name", ResourceType = typeof(Resources))]
     public long? IsnRepeatRes { get; set; }
 
     [ForeignKey(nameof(IsnRefDoc))]
@@ -115,7 +131,12 @@ internal class Resolution : KeyedEntity, IResolution
 
     IDocRc IResolution.DocRc { get => DocRc; set => DocRc = (DocRc)value; }
 
+    [Display(Name = "Resolution_AcceptControl_name", ResourceType = typeof(Resources))]
     public long? AcceptControl { get; set; }
 
+    [Display(Name = "Resolution_Approved_name", ResourceType = typeof(Resources))]
     public long? Approved { get; set; }
+
+    [NotMapped]
+    public ISevAssociation SevAssociation { get; set; }
 }

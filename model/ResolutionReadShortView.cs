@@ -1,6 +1,8 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
 
+using Briraria.Delo.Platform.Storage.Model.Properties;
+
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IResolutionReadShortView : IKeyedEntity
@@ -10,9 +12,12 @@ public interface IResolutionReadShortView : IKeyedEntity
     long IsnResolution { get; set; }
 }
 
+[Display(Name = "ResolutionReadShortView_name", ResourceType = typeof(Resources))]
 internal class ResolutionReadShortView : KeyedEntity, IResolutionReadShortView
 {
+    [Display(Name = "ResolutionReadShortView_IsnLclassif_name", ResourceType = typeof(Resources))]
     public long IsnLclassif { get; set; }
 
+    [Display(Name = "ResolutionReadShortView_IsnResolution_name", ResourceType = typeof(Resources))]
     public long IsnResolution { get; set; }
 }

@@ -2,6 +2,8 @@ using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
+using Briraria.Delo.Platform.Storage.Model.Properties;
+
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface ISendPackage : IKeyedEntity
@@ -19,13 +21,17 @@ public interface ISendPackage : IKeyedEntity
     long? IsnAddress { get; set; }
 }
 
+[Display(Name = "SendPackage_name", ResourceType = typeof(Resources))]
 internal class SendPackage : KeyedEntity, ISendPackage
 {
+    [Display(Name = "SendPackage_IsnPackage_name", ResourceType = typeof(Resources))]
     [Key]
     public long? IsnPackage { get; set; }
 
+    [Display(Name = "SendPackage_OrderNum_name", ResourceType = typeof(Resources))]
     public long? OrderNum { get; set; }
 
+    [Display(Name = "SendPackage_IsnReestr_name", ResourceType = typeof(Resources))]
     public long? IsnReestr { get; set; }
 
     [InverseProperty("SendPackage")]
@@ -38,5 +44,6 @@ internal class SendPackage : KeyedEntity, ISendPackage
 
     IReestrNew ISendPackage.ReestrNew { get => ReestrNew; set => ReestrNew = (ReestrNew)value; }
 
+    [Display(Name = "SendPackage_IsnAddress_name", ResourceType = typeof(Resources))]
     public long? IsnAddress { get; set; }
 }

@@ -1,6 +1,8 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
 
+using Briraria.Delo.Platform.Storage.Model.Properties;
+
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface ISevCollision : IKeyedEntity
@@ -8,7 +10,9 @@ public interface ISevCollision : IKeyedEntity
     string CollisionCode { get; set; }
 }
 
+[Display(Name = "SevCollision_name", ResourceType = typeof(Resources))]
 internal class SevCollision : KeyedEntity, ISevCollision
 {
+    [Display(Name = "SevCollision_CollisionCode_name", ResourceType = typeof(Resources))]
     public string CollisionCode { get; set; }
 }

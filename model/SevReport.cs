@@ -2,6 +2,8 @@ using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
+using Briraria.Delo.Platform.Storage.Model.Properties;
+
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface ISevReport : IKeyedEntity
@@ -13,10 +15,13 @@ public interface ISevReport : IKeyedEntity
     IKeyedEntity Owner { get; set; }
 }
 
+[Display(Name = "SevReport_name", ResourceType = typeof(Resources))]
 internal class SevReport : KeyedEntity, ISevReport
 {
+    [Display(Name = "SevReport_KindDoc_name", ResourceType = typeof(Resources))]
     public long? KindDoc { get; set; }
 
+    [Display(Name = "SevReport_IsnDoc_name", ResourceType = typeof(Resources))]
     public long? IsnDoc { get; set; }
 
     [NotMapped]

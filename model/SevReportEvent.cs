@@ -1,6 +1,8 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
 
+using Briraria.Delo.Platform.Storage.Model.Properties;
+
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface ISevReportEvent : IKeyedEntity
@@ -10,9 +12,12 @@ public interface ISevReportEvent : IKeyedEntity
     long? Weight { get; set; }
 }
 
+[Display(Name = "SevReportEvent_name", ResourceType = typeof(Resources))]
 internal class SevReportEvent : KeyedEntity, ISevReportEvent
 {
+    [Display(Name = "SevReportEvent_IsnLclassif_name", ResourceType = typeof(Resources))]
     public long? IsnLclassif { get; set; }
 
+    [Display(Name = "SevReportEvent_Weight_name", ResourceType = typeof(Resources))]
     public long? Weight { get; set; }
 }

@@ -2,6 +2,8 @@ using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
+using Briraria.Delo.Platform.Storage.Model.Properties;
+
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface ISrchCategory : IKeyedEntity
@@ -17,13 +19,17 @@ public interface ISrchCategory : IKeyedEntity
     ICollection<ISrchCategory> ChildNodes { get; set; }
 }
 
+[Display(Name = "SrchCategory_name", ResourceType = typeof(Resources))]
 internal class SrchCategory : KeyedEntity, ISrchCategory
 {
+    [Display(Name = "SrchCategory_IsnNode_name", ResourceType = typeof(Resources))]
     [Key]
     public long? IsnNode { get; set; }
 
+    [Display(Name = "SrchCategory_IsnHighNode_name", ResourceType = typeof(Resources))]
     public long? IsnHighNode { get; set; }
 
+    [Display(Name = "SrchCategory_Weight_name", ResourceType = typeof(Resources))]
     public long? Weight { get; set; }
 
     [ForeignKey(nameof(IsnHighNode))]

@@ -2,6 +2,8 @@ using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
+using Briraria.Delo.Platform.Storage.Model.Properties;
+
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface ISrchGroup : IKeyedEntity
@@ -13,11 +15,14 @@ public interface ISrchGroup : IKeyedEntity
     ICollection<ISrchGroupItem> SrchGroupItems { get; set; }
 }
 
+[Display(Name = "SrchGroup_name", ResourceType = typeof(Resources))]
 internal class SrchGroup : KeyedEntity, ISrchGroup
 {
+    [Display(Name = "SrchGroup_IsnGroup_name", ResourceType = typeof(Resources))]
     [Key]
     public long? IsnGroup { get; set; }
 
+    [Display(Name = "SrchGroup_Weight_name", ResourceType = typeof(Resources))]
     public long? Weight { get; set; }
 
     [InverseProperty("SrchGroup")]

@@ -2,6 +2,8 @@ using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
+using Briraria.Delo.Platform.Storage.Model.Properties;
+
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface ISrchGroupItem : IKeyedEntity
@@ -15,12 +17,16 @@ public interface ISrchGroupItem : IKeyedEntity
     ISrchGroup SrchGroup { get; set; }
 }
 
+[Display(Name = "SrchGroupItem_name", ResourceType = typeof(Resources))]
 internal class SrchGroupItem : KeyedEntity, ISrchGroupItem
 {
+    [Display(Name = "SrchGroupItem_IsnGroup_name", ResourceType = typeof(Resources))]
     public long? IsnGroup { get; set; }
 
+    [Display(Name = "SrchGroupItem_Weight_name", ResourceType = typeof(Resources))]
     public long? Weight { get; set; }
 
+    [Display(Name = "SrchGroupItem_IsnRequest_name", ResourceType = typeof(Resources))]
     public long? IsnRequest { get; set; }
 
     [ForeignKey(nameof(IsnGroup))]

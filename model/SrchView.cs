@@ -2,6 +2,8 @@ using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
+using Briraria.Delo.Platform.Storage.Model.Properties;
+
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface ISrchView : IKeyedEntity
@@ -11,8 +13,10 @@ public interface ISrchView : IKeyedEntity
     ICollection<ISrchViewDesc> SrchViewDescs { get; set; }
 }
 
+[Display(Name = "SrchView_name", ResourceType = typeof(Resources))]
 internal class SrchView : KeyedEntity, ISrchView
 {
+    [Display(Name = "SrchView_IsnView_name", ResourceType = typeof(Resources))]
     [Key]
     public long? IsnView { get; set; }
 

@@ -2,6 +2,8 @@ using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
+using Briraria.Delo.Platform.Storage.Model.Properties;
+
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface ISttextList : IKeyedEntity
@@ -17,13 +19,17 @@ public interface ISttextList : IKeyedEntity
     ICollection<ISttext> Sttexts { get; set; }
 }
 
+[Display(Name = "SttextList_name", ResourceType = typeof(Resources))]
 internal class SttextList : KeyedEntity, ISttextList
 {
+    [Display(Name = "SttextList_IsnSttextList_name", ResourceType = typeof(Resources))]
     [Key]
     public long? IsnSttextList { get; set; }
 
+    [Display(Name = "SttextList_IsnUser_name", ResourceType = typeof(Resources))]
     public long? IsnUser { get; set; }
 
+    [Display(Name = "SttextList_Weight_name", ResourceType = typeof(Resources))]
     public long? Weight { get; set; }
 
     [ForeignKey(nameof(IsnUser))]

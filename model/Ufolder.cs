@@ -1,6 +1,8 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
 
+using Briraria.Delo.Platform.Storage.Model.Properties;
+
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IUfolder : IKeyedEntity
@@ -10,10 +12,13 @@ public interface IUfolder : IKeyedEntity
     long? IsnRefUfolder { get; set; }
 }
 
+[Display(Name = "Ufolder_name", ResourceType = typeof(Resources))]
 internal class Ufolder : KeyedEntity, IUfolder
 {
+    [Display(Name = "Ufolder_IsnUser_name", ResourceType = typeof(Resources))]
     public long? IsnUser { get; set; }
 
+    [Display(Name = "Ufolder_IsnRefUfolder_name", ResourceType = typeof(Resources))]
     [Key]
     public long? IsnRefUfolder { get; set; }
 }

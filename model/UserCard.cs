@@ -3,6 +3,8 @@ using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
+using Briraria.Delo.Platform.Storage.Model.Properties;
+
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IUserCard : IKeyedEntity
@@ -18,15 +20,20 @@ public interface IUserCard : IKeyedEntity
     ICollection<IUserCardDocgroup> UserCardDocgroups { get; set; }
 }
 
+[Display(Name = "UserCard_name", ResourceType = typeof(Resources))]
 [PrimaryKey(nameof(IsnLclassif), nameof(Due))]
 internal class UserCard : KeyedEntity, IUserCard
 {
+    [Display(Name = "UserCard_IsnLclassif_name", ResourceType = typeof(Resources))]
     public long? IsnLclassif { get; set; }
 
+    [Display(Name = "UserCard_Due_name", ResourceType = typeof(Resources))]
     public string Due { get; set; }
 
+    [Display(Name = "UserCard_Funclist_name", ResourceType = typeof(Resources))]
     public string Funclist { get; set; }
 
+    [Display(Name = "UserCard_HomeCard_name", ResourceType = typeof(Resources))]
     public long? HomeCard { get; set; }
 
     [ForeignKey("IsnLclassif,DueCard")]

@@ -2,6 +2,8 @@ using Briraria.Platform.Storage;
 using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.DataAnnotations;
 
+using Briraria.Delo.Platform.Storage.Model.Properties;
+
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IUserCardDocgroup : IKeyedEntity
@@ -17,16 +19,22 @@ public interface IUserCardDocgroup : IKeyedEntity
     long? Allowed { get; set; }
 }
 
+[Display(Name = "UserCardDocgroup_name", ResourceType = typeof(Resources))]
 [PrimaryKey(nameof(IsnLclassif), nameof(DueCard), nameof(FuncNum), nameof(Due))]
 internal class UserCardDocgroup : KeyedEntity, IUserCardDocgroup
 {
+    [Display(Name = "UserCardDocgroup_IsnLclassif_name", ResourceType = typeof(Resources))]
     public long? IsnLclassif { get; set; }
 
+    [Display(Name = "UserCardDocgroup_DueCard_name", ResourceType = typeof(Resources))]
     public string DueCard { get; set; }
 
+    [Display(Name = "UserCardDocgroup_FuncNum_name", ResourceType = typeof(Resources))]
     public long? FuncNum { get; set; }
 
+    [Display(Name = "UserCardDocgroup_Due_name", ResourceType = typeof(Resources))]
     public string Due { get; set; }
 
+    [Display(Name = "UserCardDocgroup_Allowed_name", ResourceType = typeof(Resources))]
     public long? Allowed { get; set; }
 }

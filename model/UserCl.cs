@@ -2,6 +2,8 @@ using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
+using Briraria.Delo.Platform.Storage.Model.Properties;
+
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IUserCl : IKeyedEntity
@@ -39,27 +41,38 @@ public interface IUserCl : IKeyedEntity
     string TechDueDep { get; set; }
 }
 
+[Display(Name = "UserCl_name", ResourceType = typeof(Resources))]
 internal class UserCl : KeyedEntity, IUserCl
 {
+    [Display(Name = "UserCl_IsnLclassif_name", ResourceType = typeof(Resources))]
     [Key]
     public long? IsnLclassif { get; set; }
 
+    [Display(Name = "UserCl_DeloRights_name", ResourceType = typeof(Resources))]
     public string DeloRights { get; set; }
 
+    [Display(Name = "UserCl_TechRights_name", ResourceType = typeof(Resources))]
     public string TechRights { get; set; }
 
+    [Display(Name = "UserCl_StreamScanRights_name", ResourceType = typeof(Resources))]
     public string StreamScanRights { get; set; }
 
+    [Display(Name = "UserCl_AvSystems_name", ResourceType = typeof(Resources))]
     public string AvSystems { get; set; }
 
+    [Display(Name = "UserCl_Due_name", ResourceType = typeof(Resources))]
     public string Due { get; set; }
 
+    [Display(Name = "UserCl_Deleted_name", ResourceType = typeof(Resources))]
     public long? Deleted { get; set; }
 
+    [Display(Name = "UserCl_SurnamePatron_name", ResourceType = typeof(Resources))]
     public string SurnamePatron { get; set; }
 
+    [Display(Name = "UserCl_IsSecurAdm_name", ResourceType = typeof(Resources))]
     public long? IsSecurAdm { get; set; }
 
+    [Display(Name = "UserCl_DueDep_name", ResourceType = typeof(Resources))]
     public string DueDep { get; set; }
 
     [InverseProperty("UserCl")]
@@ -82,7 +95,9 @@ internal class UserCl : KeyedEntity, IUserCl
 
     ICollection<IUserDep> IUserCl.UserDeps { get => new CollectionAdapter<UserDep, IUserDep>(UserDeps); set => UserDeps = value?.Cast<UserDep>().ToList(); }
 
+    [Display(Name = "UserCl_ClassifName_name", ResourceType = typeof(Resources))]
     public string ClassifName { get; set; }
 
+    [Display(Name = "UserCl_TechDueDep_name", ResourceType = typeof(Resources))]
     public string TechDueDep { get; set; }
 }

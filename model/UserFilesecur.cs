@@ -2,6 +2,8 @@ using Briraria.Platform.Storage;
 using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.DataAnnotations;
 
+using Briraria.Delo.Platform.Storage.Model.Properties;
+
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IUserFilesecur : IKeyedEntity
@@ -11,10 +13,13 @@ public interface IUserFilesecur : IKeyedEntity
     long? Securlevel { get; set; }
 }
 
+[Display(Name = "UserFilesecur_name", ResourceType = typeof(Resources))]
 [PrimaryKey(nameof(IsnLclassif), nameof(Securlevel))]
 internal class UserFilesecur : KeyedEntity, IUserFilesecur
 {
+    [Display(Name = "UserFilesecur_IsnLclassif_name", ResourceType = typeof(Resources))]
     public long? IsnLclassif { get; set; }
 
+    [Display(Name = "UserFilesecur_Securlevel_name", ResourceType = typeof(Resources))]
     public long? Securlevel { get; set; }
 }

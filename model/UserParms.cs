@@ -2,6 +2,8 @@ using Briraria.Platform.Storage;
 using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.DataAnnotations;
 
+using Briraria.Delo.Platform.Storage.Model.Properties;
+
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IUserParms : IKeyedEntity
@@ -15,14 +17,19 @@ public interface IUserParms : IKeyedEntity
     string ParmGroup { get; set; }
 }
 
+[Display(Name = "UserParms_name", ResourceType = typeof(Resources))]
 [PrimaryKey(nameof(IsnUserOwner), nameof(ParmName))]
 internal class UserParms : KeyedEntity, IUserParms
 {
+    [Display(Name = "UserParms_IsnUserOwner_name", ResourceType = typeof(Resources))]
     public long? IsnUserOwner { get; set; }
 
+    [Display(Name = "UserParms_ParmName_name", ResourceType = typeof(Resources))]
     public string ParmName { get; set; }
 
+    [Display(Name = "UserParms_ParmValue_name", ResourceType = typeof(Resources))]
     public string ParmValue { get; set; }
 
+    [Display(Name = "UserParms_ParmGroup_name", ResourceType = typeof(Resources))]
     public string ParmGroup { get; set; }
 }

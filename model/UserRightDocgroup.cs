@@ -2,6 +2,8 @@ using Briraria.Platform.Storage;
 using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.DataAnnotations;
 
+using Briraria.Delo.Platform.Storage.Model.Properties;
+
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IUserRightDocgroup : IKeyedEntity
@@ -15,14 +17,19 @@ public interface IUserRightDocgroup : IKeyedEntity
     long? Allowed { get; set; }
 }
 
+[Display(Name = "UserRightDocgroup_name", ResourceType = typeof(Resources))]
 [PrimaryKey(nameof(IsnLclassif), nameof(FuncNum), nameof(Due))]
 internal class UserRightDocgroup : KeyedEntity, IUserRightDocgroup
 {
+    [Display(Name = "UserRightDocgroup_IsnLclassif_name", ResourceType = typeof(Resources))]
     public long? IsnLclassif { get; set; }
 
+    [Display(Name = "UserRightDocgroup_FuncNum_name", ResourceType = typeof(Resources))]
     public long? FuncNum { get; set; }
 
+    [Display(Name = "UserRightDocgroup_Due_name", ResourceType = typeof(Resources))]
     public string Due { get; set; }
 
+    [Display(Name = "UserRightDocgroup_Allowed_name", ResourceType = typeof(Resources))]
     public long? Allowed { get; set; }
 }

@@ -2,6 +2,8 @@ using Briraria.Platform.Storage;
 using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.DataAnnotations;
 
+using Briraria.Delo.Platform.Storage.Model.Properties;
+
 namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IUserSecur : IKeyedEntity
@@ -11,10 +13,13 @@ public interface IUserSecur : IKeyedEntity
     long? Securlevel { get; set; }
 }
 
+[Display(Name = "UserSecur_name", ResourceType = typeof(Resources))]
 [PrimaryKey(nameof(IsnLclassif), nameof(Securlevel))]
 internal class UserSecur : KeyedEntity, IUserSecur
 {
+    [Display(Name = "UserSecur_IsnLclassif_name", ResourceType = typeof(Resources))]
     public long? IsnLclassif { get; set; }
 
+    [Display(Name = "UserSecur_Securlevel_name", ResourceType = typeof(Resources))]
     public long? Securlevel { get; set; }
 }

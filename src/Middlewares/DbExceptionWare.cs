@@ -21,7 +21,7 @@ namespace Briraria.Delo.Platform.Storage.Middlewares
                 // Turns a recognized database error into a domain storage exception. Any other
                 // error is rethrown with its original stack trace.
                 var domainEx = ex.AsDeloStorageException();
-                if (domainEx != null)
+                if (domainEx != null && domainEx != ex)
                 {
                     throw domainEx;
                 }

@@ -30,7 +30,7 @@ namespace Briraria.Delo.Platform.Storage.Services
         public async Task<(string Code, string Message)> DeleteClassifAsync(string tableName, string entityId, string outGrid, CancellationToken cancellationToken = default)
         {
             var result = (await DataContext.Database.SqlQuery<ProcedureResult>(
-                $"select code as \"Code\", message as \"Message\" from delete_classif({tableName}, {entityId}, {outGrid})").ToListAsync(cancellationToken)).Single();
+                $"select code as \"Code\", coalesce(message, '') as \"Message\" from delete_classif({tableName}, {entityId}, {outGrid})").ToListAsync(cancellationToken)).Single();
             return (result.Code, result.Message);
         }
 

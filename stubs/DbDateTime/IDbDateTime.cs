@@ -2,6 +2,7 @@
 // database server tells it.
 using Briraria.Platform.Storage;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace Briraria.Platform.DbDateTime;
 
@@ -10,10 +11,18 @@ public interface IDbDateTime
     Task<DateTime> UtcNowAsync(CancellationToken cancellationToken = default);
 }
 
-public class DbDateTime(IDbContext db) : IDbDateTime
+/// <summary>
+/// Asks the database in a scope of its own, so that the clock serves work that outlives an
+/// operation (background writes) as well.
+/// </summary>
+public class DbDateTime(IServiceScopeFactory scopeFactory) : IDbDateTime
 {
     public async Task<DateTime> UtcNowAsync(CancellationToken cancellationToken = default)
-        => DateTime.SpecifyKind(
+    {
+        using var scope = scopeFactory.CreateScope();
+        var db = scope.ServiceProvider.GetRequiredService<IDbContext>();
+        return DateTime.SpecifyKind(
             await db.Database.SqlQueryRaw<DateTime>("SELECT CAST(now() AT TIME ZONE 'UTC' AS timestamp) AS \"Value\"").SingleAsync(cancellationToken),
             DateTimeKind.Utc);
+    }
 }

@@ -25,7 +25,7 @@ public static class HostServiceCollectionExtensions
         services.AddSingleton(typeof(DbModelCachingService<>));
         services.AddSingleton(typeof(IMemoryCacheService<>), typeof(MemoryCacheService<>));
         services.AddSingleton<ILicenseComplianceChecker, LicenseComplianceChecker>();
-        services.AddScoped<IDbDateTime, DbDateTime.DbDateTime>();
+        services.AddSingleton<IDbDateTime, DbDateTime.DbDateTime>();
         services.AddSingleton<IAppSettingsService, AppSettingsService>();
         services.AddScoped<Reference<DbConnection>>();
         services.AddLogging();

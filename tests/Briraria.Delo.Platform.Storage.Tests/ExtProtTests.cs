@@ -15,9 +15,9 @@ public class ExtProtTests(Database database)
     public async Task ViewedRecordIsProtocolled()
     {
         await database.AddUserAsync(80, "1");
-        await database.SeedAsync(db => Database.Add<ICustomStorage>(db, p => { p.ValueId = "DeloWeb.ExtProt"; p.Ordernum = 1; p.Value = "x"; }));
+        await database.SeedAsync(db => Database.Add<ICustomStorage>(db, p => { p.ValueId = "DeloWeb.Hotkeys.Default"; p.Ordernum = 1; p.Value = "x"; }));
 
-        var read = await database.QueryAsync("80", db => db.CustomStorages.Where(p => p.ValueId == "DeloWeb.ExtProt"),
+        var read = await database.QueryAsync("80", db => db.CustomStorages.Where(p => p.ValueId == "DeloWeb.Hotkeys.Default"),
             q => q.GetDeloContext().ExtProtOperationType = ExtProtOperationType.View);
 
         Assert.Single(read);

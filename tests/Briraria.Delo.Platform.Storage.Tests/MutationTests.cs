@@ -35,6 +35,11 @@ public class MutationTests(Database database)
     public async Task ClassifierIsAddedChangedAndDeletedWithItsProtocol()
     {
         await database.AddUserAsync(92, Admin, ClassifierRights);
+        await database.SeedAsync(db =>
+        {
+            Database.Add<IProtName>(db, p => { p.TableId = "DSC"; p.OperId = "I"; p.SuboperId = "I"; });
+            Database.Add<IProtName>(db, p => { p.TableId = "DSC"; p.OperId = "U"; p.SuboperId = "U"; });
+        });
         long key = 0;
 
         await Database.MutateAsync(database.BehindTheGate, 92,
@@ -62,13 +67,15 @@ public class MutationTests(Database database)
     public async Task ParentIsSavedBeforeItsChildAndBothGetKeys()
     {
         await database.AddUserAsync(93, Admin, ClassifierRights);
+        if (!await ReadAsync(db => db.RegionCls.AnyAsync(p => p.IsnNode == 0)))
+            await database.SeedAsync(db => Database.Add<IRegionCl>(db, p => { p.IsnNode = 0; p.Due = "0."; p.Layer = 0; p.IsNode = 0; p.ClassifName = "Regions"; }));
         Dictionary<long, long> keys = null;
 
         await Database.MutateAsync(database.BehindTheGate, 93, db =>
             {
                 // The child comes first in the context; the order map puts its parent before it.
-                var child = Database.Add<IRegionCl>(db, p => { p.IsnNode = -10002; p.ClassifName = "Town"; });
-                child.ParentNode = Database.Add<IRegionCl>(db, p => { p.IsnNode = -10001; p.ClassifName = "Province"; });
+                var child = Database.Add<IRegionCl>(db, p => { p.IsnNode = -10002; p.IsNode = 1; p.ClassifName = "Town"; });
+                child.ParentNode = Database.Add<IRegionCl>(db, p => { p.IsnNode = -10001; p.IsnHighNode = 0; p.IsNode = 0; p.ClassifName = "Province"; });
             },
             dch => keys = dch.SequenceMap.ToDictionary(p => p.Value.Cik!.Value, p => p.Value.GetKey(p.Key)!.Value));
 
@@ -85,10 +92,10 @@ public class MutationTests(Database database)
     {
         await database.AddUserAsync(94, Admin, ClassifierRights);
 
-        var refused = await Assert.ThrowsAsync<BusinessLogicException>(() => Database.MutateAsync(database.BehindTheGate, 94,
+        var refused = await Assert.ThrowsAsync<InvalidOperationException>(() => Database.MutateAsync(database.BehindTheGate, 94,
             db => Database.Add<IDosStatusCl>(db, p => { p.IsnLclassif = -10001; p.ClearCabinet = 0; })));
 
-        Assert.Contains("ClassifName", refused.GetCode() + refused.Message);
+        Assert.Contains("ClassifName", refused.Message);
         Assert.False(await ReadAsync(db => db.DosStatusCls.AnyAsync(p => p.ClassifName == null)));
     }
 

@@ -14,6 +14,8 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
             new(_ => typeof(ClassifMutationLogic), ClassifMutationLogic.SupportedTypes.Keys),
             new(_ => typeof(ClassifMutationLogic2), ClassifMutationLogic2.SupportedTypes.Keys),
             new(_ => typeof(DepartmentMutationLogic), [typeof(IDepartment)]),
+            new(_ => typeof(ProtMutationLogic), ProtMutationLogic.SupportedTypes),
+            new(_ => typeof(PermissiveMutationLogic), PermissiveMutationLogic.SupportedTypes),
         ];
 
         public IReadOnlyList<MutationLogicMapPartItem> SupportedTypes => _supportedTypes;
