@@ -47,6 +47,8 @@ public interface IDocgroupCl : IKeyedEntity
     long? Deleted { get; set; }
 
     long? Protected { get; set; }
+
+    AutoRegType? PrjAutoReg { get; set; }
 }
 
 [Display(Name = "DocgroupCl_name", ResourceType = typeof(Resources))]
@@ -117,4 +119,7 @@ internal class DocgroupCl : KeyedEntity, IDocgroupCl
 
     [Display(Name = "DocgroupCl_Protected_name", ResourceType = typeof(Resources))]
     public long? Protected { get; set; }
+
+    [Display(Name = "DocgroupCl_PrjAutoReg_name", ResourceType = typeof(Resources))]
+    public AutoRegType? PrjAutoReg { get; set; }
 }

@@ -284,3 +284,15 @@ public enum PassportType
 {
     MKRF,
 }
+
+/// <summary>
+/// How the card of a project is registered: by hand (Manual is the same), automatically, or by the
+/// series of the nomenclature.
+/// </summary>
+public enum AutoRegType
+{
+    Hand = 1,
+    Manual = Hand,
+    Auto = 2,
+    NomenklSeries = 3,
+}

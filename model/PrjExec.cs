@@ -37,6 +37,8 @@ public interface IPrjExec : IKeyedEntity
     long? CanManageSign { get; set; }
 
     string DuePerson { get; set; }
+
+    long? CanManageProcess { get; set; }
 }
 
 [Display(Name = "PrjExec_name", ResourceType = typeof(Resources))]
@@ -91,4 +93,7 @@ internal class PrjExec : KeyedEntity, IPrjExec
 
     [Display(Name = "PrjExec_DuePerson_name", ResourceType = typeof(Resources))]
     public string DuePerson { get; set; }
+
+    [Display(Name = "PrjExec_CanManageProcess_name", ResourceType = typeof(Resources))]
+    public long? CanManageProcess { get; set; }
 }

@@ -65,6 +65,8 @@ public interface IPrjRc : IKeyedEntity
     ISevAssociation SevAssociation { get; set; }
 
     ISevAssociation SevAssociationBatch { get; set; }
+
+    AutoRegType? AutoReg { get; set; }
 }
 
 [Display(Name = "PrjRc_name", ResourceType = typeof(Resources))]
@@ -170,4 +172,7 @@ internal class PrjRc : KeyedEntity, IPrjRc
 
     [NotMapped]
     public ISevAssociation SevAssociationBatch { get; set; }
+
+    [Display(Name = "PrjRc_AutoReg_name", ResourceType = typeof(Resources))]
+    public AutoRegType? AutoReg { get; set; }
 }

@@ -6,6 +6,11 @@ namespace Briraria.Delo.Platform.Storage.Constants
     public enum LogicState
     {
         NotPassed = 0,
+
+        /// <summary>
+        /// Nothing recorded for the logic: the same as NotPassed.
+        /// </summary>
+        None = NotPassed,
         
         StraightPassed = 1,
         

@@ -117,6 +117,22 @@ namespace Briraria.Delo.Platform.Storage.Services.Security
         }
 
         /// <summary>
+        /// Editing the card (EditRc) in the card the user works in, which needs reading it first.
+        /// </summary>
+        public Task<bool> CanEditAsync(CancellationToken cancellationToken = default)
+            => CanEditAsync(CardRightDelo.EditRc, cancellationToken);
+
+        /// <summary>
+        /// Editing a part of the card that the given card right governs, in the card the user works
+        /// in, which needs reading the card first.
+        /// </summary>
+        public async Task<bool> CanEditAsync(CardRightBase right, CancellationToken cancellationToken = default)
+        {
+            return await CanReadAsync(cancellationToken)
+                && await HasCardRightAsync(right, CurrentCardDue, cancellationToken);
+        }
+
+        /// <summary>
         /// Editing the registration itself: EditRc held in the card that registered the document.
         /// </summary>
         public async Task<bool> CanEditRegisterAsync(CancellationToken cancellationToken = default)

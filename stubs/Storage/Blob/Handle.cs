@@ -1,5 +1,6 @@
 // Stand-in for the host platform's blob handle (Briraria.Platform.Storage.Blob): the contents of a
 // binary column, set from a stream or from another handle and stored with the row.
+using Briraria.Platform.Storage.Blob.HandleSources;
 using Briraria.Platform.Storage.Middleware;
 
 namespace Briraria.Platform.Storage.Blob;
@@ -21,6 +22,14 @@ public class Handle
 
     private bool _modified;
 
+    private object _source;
+
+    /// <summary>
+    /// Where the contents set during this operation came from (a HandleSource for another
+    /// handle's contents), null when none of that kind.
+    /// </summary>
+    public T GetSource<T>() where T : class => _source as T;
+
     /// <summary>
     /// Whether the contents were set during this operation.
     /// </summary>
@@ -38,5 +47,6 @@ public class Handle
     {
         Data = source?.Data;
         _modified = true;
+        _source = new HandleSource(source);
     }
 }

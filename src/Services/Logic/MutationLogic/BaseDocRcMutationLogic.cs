@@ -1,4 +1,5 @@
 using Briraria.Delo.Platform.Storage.Extensions;
+using Briraria.Delo.Platform.Storage.Model;
 using Briraria.Delo.Platform.Storage.Helpers;
 using Briraria.Delo.Platform.Storage.Model.Localization;
 using Briraria.Platform.Storage.Exceptions;

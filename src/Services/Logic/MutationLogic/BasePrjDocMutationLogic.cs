@@ -249,7 +249,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
             // has already run, on skip flags, or when CurrentFlag is 0.
             if (PrjRc == null ||
                 Context.ContainsKey<CustomArgumentDeleteChildLists>() ||
-                PrjRcState == EntityState.Deleted || DeloContext.GetLogicState("BasePrjDocMutationLogic_PrjSave", PrjRc) != LogicState.NotPassed || Context.ContainsKey<CustomArgumentPrjDocSkipLogic>() ||
+                PrjRcState == EntityState.Deleted || DeloContext.GetLogicState("BasePrjDocMutationLogic_PrjSave", PrjRc) != LogicState.None || Context.ContainsKey<CustomArgumentPrjDocSkipLogic>() ||
                 PrjRc.CurrentFlag == 0)
                 return;
             var registerDocResult = Context.GetRegisterDocResult();
@@ -333,7 +333,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
             if (Context.ContainsKey<CustomArgumentPrjDocSkipLogic>())
                 return;
             var logicName = "BasePrjDocMutationLogic_CheckPrjStage";
-            if (DeloContext.GetLogicState(logicName, PrjRc) != LogicState.NotPassed)
+            if (DeloContext.GetLogicState(logicName, PrjRc) != LogicState.None)
                 return;
 
             // The original may be missing if initialisation ran before the entity was tracked, so
@@ -371,7 +371,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
         protected async Task ValidatePrjMandatoryRulesAsync(EntityEntry entityEntry, string rule, CancellationToken cancellationToken = default)
         {
             var key = "BasePrjDocMutationLogic_ValidatePrjMandatoryRulesAsync_" + rule;
-            if (DeloContext.GetLogicState(key, PrjRc) != LogicState.NotPassed)
+            if (DeloContext.GetLogicState(key, PrjRc) != LogicState.None)
                 return;
             if (Context.ContainsKey<CustomArgumentDeleteChildLists>())
                 return;
@@ -464,7 +464,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
             var key = "BasePrjDocMutationLogic_ValidateDocMandatoryRulesAsync_" + rule;
             if (Context.ContainsKey<CustomArgumentDeleteChildLists>())
                 return;
-            if (DeloContext.GetLogicState(key, DocRc) != LogicState.NotPassed)
+            if (DeloContext.GetLogicState(key, DocRc) != LogicState.None)
                 return;
             // Same rule as for projects: only the deletion of a child row of an existing document
             // triggers the check.
@@ -489,7 +489,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
         {
             if (Context.ContainsKey<CustomArgumentDeleteChildLists>() || DocRcState == EntityState.Deleted)
                 return;
-            if (DeloContext.GetLogicState("BasePrjDocMutationLogic_RcSave", DocRc) != LogicState.NotPassed)
+            if (DeloContext.GetLogicState("BasePrjDocMutationLogic_RcSave", DocRc) != LogicState.None)
                 return;
             if (Context.ContainsKey<CustomArgumentPrjDocSkipLogic>())
                 return;
@@ -631,7 +631,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
             var checkBaseResolutionRightsKey = "BasePrjDocMutationLogic_CheckBaseResolutionRightsAsync";
             // The check runs once per resolution in each operation. The state is set only at the
             // end, so a throw leaves it unset.
-            if (DeloContext.GetLogicState(checkBaseResolutionRightsKey, Resolution) != LogicState.NotPassed)
+            if (DeloContext.GetLogicState(checkBaseResolutionRightsKey, Resolution) != LogicState.None)
                 return;
             // Reading the parent document and the original resolution is required before any other
             // check; without read access the operation stops here.
@@ -835,7 +835,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
             // resolution in each operation.
             if (Context.ContainsKey<CustomArgumentDeleteChildLists>() || ResolutionState == EntityState.Deleted)
                 return;
-            if (DeloContext.GetLogicState("BasePrjDocMutationLogic_ResolutionSave", Resolution) != LogicState.NotPassed)
+            if (DeloContext.GetLogicState("BasePrjDocMutationLogic_ResolutionSave", Resolution) != LogicState.None)
                 return;
             await DataContextHelper.ResolutionSaveAsync(Resolution!.IsnResolution,
                 DeloContext.ViewContext.CurrentCabIsn, cancellationToken);

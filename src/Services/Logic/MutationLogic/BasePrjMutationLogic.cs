@@ -98,7 +98,7 @@ public abstract class BasePrjMutationLogic : BasePrjDocMutationLogic
         if (Context.TryGetValue(out CustomArguments.CustomArgumentCopyRefFilesFromBuffer? arg))
         {
             MutationContext mutationContext = Helpers.MiddlewareHelper.CreateMutationContext(DataContext, User, true, DeloContext.ViewContext,
-                operationType: ExtProtOperationType.Mutation, cancellationToken: cancellationToken);
+                extProtOperationType: ExtProtOperationType.Mutation, cancellationToken: cancellationToken);
             // The nested mutation skips project and document logic, so the copied file records do
             // not re-run these rules.
             mutationContext.AddArgument(new CustomArguments.CustomArgumentPrjDocSkipLogic());

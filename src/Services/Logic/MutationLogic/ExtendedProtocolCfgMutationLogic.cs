@@ -7,7 +7,6 @@ using Briraria.Delo.Platform.Storage.Helpers.Rights;
 using Briraria.Delo.Platform.Storage.Model.Localization;
 using Briraria.Delo.Platform.Storage.Services.Caching;
 using Briraria.Delo.Platform.Storage.Services.Caching.Model;
-using Briraria.Platform.Storage.Exceptions.Localization;
 using Briraria.Platform.Storage.Middleware;
 
 using global::Briraria.Platform.Storage.Exceptions;
