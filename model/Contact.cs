@@ -31,6 +31,16 @@ public interface IContact : IKeyedEntity
     string Department { get; set; }
 
     ISevAssociation SevAssociation { get; set; }
+
+    ICollection<ICbPrintInfo> CbPrintInfos { get; set; }
+
+    long? InsWho { get; set; }
+
+    long? UpdWho { get; set; }
+
+    DateTime? InsDate { get; set; }
+
+    DateTime? UpdDate { get; set; }
 }
 
 [Display(Name = "Contact_name", ResourceType = typeof(Resources))]
@@ -74,4 +84,19 @@ internal class Contact : KeyedEntity, IContact
 
     [NotMapped]
     public ISevAssociation SevAssociation { get; set; }
+
+    [NotMapped]
+    public ICollection<ICbPrintInfo> CbPrintInfos { get; set; } = new List<ICbPrintInfo>();
+
+    [Display(Name = "Contact_InsWho_name", ResourceType = typeof(Resources))]
+    public long? InsWho { get; set; }
+
+    [Display(Name = "Contact_UpdWho_name", ResourceType = typeof(Resources))]
+    public long? UpdWho { get; set; }
+
+    [Display(Name = "Contact_InsDate_name", ResourceType = typeof(Resources))]
+    public DateTime? InsDate { get; set; }
+
+    [Display(Name = "Contact_UpdDate_name", ResourceType = typeof(Resources))]
+    public DateTime? UpdDate { get; set; }
 }

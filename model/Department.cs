@@ -65,6 +65,18 @@ public interface IDepartment : IKeyedEntity
     long? Layer { get; set; }
 
     long? Protected { get; set; }
+
+    ICollection<ICbPrintInfo> CbPrintInfos { get; set; }
+
+    ICollection<IClassifItemTag> ClassifItemTags { get; set; }
+
+    long? InsWho { get; set; }
+
+    long? UpdWho { get; set; }
+
+    DateTime? InsDate { get; set; }
+
+    DateTime? UpdDate { get; set; }
 }
 
 [Display(Name = "Department_name", ResourceType = typeof(Resources))]
@@ -164,4 +176,22 @@ internal class Department : KeyedEntity, IDepartment
 
     [Display(Name = "Department_Protected_name", ResourceType = typeof(Resources))]
     public long? Protected { get; set; }
+
+    [NotMapped]
+    public ICollection<ICbPrintInfo> CbPrintInfos { get; set; } = new List<ICbPrintInfo>();
+
+    [NotMapped]
+    public ICollection<IClassifItemTag> ClassifItemTags { get; set; } = new List<IClassifItemTag>();
+
+    [Display(Name = "Department_InsWho_name", ResourceType = typeof(Resources))]
+    public long? InsWho { get; set; }
+
+    [Display(Name = "Department_UpdWho_name", ResourceType = typeof(Resources))]
+    public long? UpdWho { get; set; }
+
+    [Display(Name = "Department_InsDate_name", ResourceType = typeof(Resources))]
+    public DateTime? InsDate { get; set; }
+
+    [Display(Name = "Department_UpdDate_name", ResourceType = typeof(Resources))]
+    public DateTime? UpdDate { get; set; }
 }

@@ -16,6 +16,14 @@ public interface IDosAcl : IKeyedEntity
     string Rights { get; set; }
 
     long? OwnerFlag { get; set; }
+
+    long? InsWho { get; set; }
+
+    long? UpdWho { get; set; }
+
+    DateTime? InsDate { get; set; }
+
+    DateTime? UpdDate { get; set; }
 }
 
 [Display(Name = "DosAcl_name", ResourceType = typeof(Resources))]
@@ -36,4 +44,16 @@ internal class DosAcl : KeyedEntity, IDosAcl
 
     [Display(Name = "DosAcl_OwnerFlag_name", ResourceType = typeof(Resources))]
     public long? OwnerFlag { get; set; }
+
+    [Display(Name = "DosAcl_InsWho_name", ResourceType = typeof(Resources))]
+    public long? InsWho { get; set; }
+
+    [Display(Name = "DosAcl_UpdWho_name", ResourceType = typeof(Resources))]
+    public long? UpdWho { get; set; }
+
+    [Display(Name = "DosAcl_InsDate_name", ResourceType = typeof(Resources))]
+    public DateTime? InsDate { get; set; }
+
+    [Display(Name = "DosAcl_UpdDate_name", ResourceType = typeof(Resources))]
+    public DateTime? UpdDate { get; set; }
 }

@@ -19,6 +19,14 @@ public interface IDosDoc : IKeyedEntity
     IDossier Dossier { get; set; }
 
     IDocRc DocRc { get; set; }
+
+    long? InsWho { get; set; }
+
+    long? UpdWho { get; set; }
+
+    DateTime? InsDate { get; set; }
+
+    DateTime? UpdDate { get; set; }
 }
 
 [Display(Name = "DosDoc_name", ResourceType = typeof(Resources))]
@@ -46,4 +54,16 @@ internal class DosDoc : KeyedEntity, IDosDoc
     public DocRc DocRc { get; set; }
 
     IDocRc IDosDoc.DocRc { get => DocRc; set => DocRc = (DocRc)value; }
+
+    [Display(Name = "DosDoc_InsWho_name", ResourceType = typeof(Resources))]
+    public long? InsWho { get; set; }
+
+    [Display(Name = "DosDoc_UpdWho_name", ResourceType = typeof(Resources))]
+    public long? UpdWho { get; set; }
+
+    [Display(Name = "DosDoc_InsDate_name", ResourceType = typeof(Resources))]
+    public DateTime? InsDate { get; set; }
+
+    [Display(Name = "DosDoc_UpdDate_name", ResourceType = typeof(Resources))]
+    public DateTime? UpdDate { get; set; }
 }

@@ -15,6 +15,14 @@ public interface IDosRubric : IKeyedEntity
     long? Ordernum { get; set; }
 
     IDossier Dossier { get; set; }
+
+    long? InsWho { get; set; }
+
+    long? UpdWho { get; set; }
+
+    DateTime? InsDate { get; set; }
+
+    DateTime? UpdDate { get; set; }
 }
 
 [Display(Name = "DosRubric_name", ResourceType = typeof(Resources))]
@@ -34,4 +42,16 @@ internal class DosRubric : KeyedEntity, IDosRubric
     public Dossier Dossier { get; set; }
 
     IDossier IDosRubric.Dossier { get => Dossier; set => Dossier = (Dossier)value; }
+
+    [Display(Name = "DosRubric_InsWho_name", ResourceType = typeof(Resources))]
+    public long? InsWho { get; set; }
+
+    [Display(Name = "DosRubric_UpdWho_name", ResourceType = typeof(Resources))]
+    public long? UpdWho { get; set; }
+
+    [Display(Name = "DosRubric_InsDate_name", ResourceType = typeof(Resources))]
+    public DateTime? InsDate { get; set; }
+
+    [Display(Name = "DosRubric_UpdDate_name", ResourceType = typeof(Resources))]
+    public DateTime? UpdDate { get; set; }
 }

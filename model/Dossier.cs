@@ -15,6 +15,14 @@ public interface IDossier : IKeyedEntity
     ICollection<IDosRubric> DosRubrics { get; set; }
 
     string FreeNum { get; set; }
+
+    long? InsWho { get; set; }
+
+    long? UpdWho { get; set; }
+
+    DateTime? InsDate { get; set; }
+
+    DateTime? UpdDate { get; set; }
 }
 
 [Display(Name = "Dossier_name", ResourceType = typeof(Resources))]
@@ -36,4 +44,16 @@ internal class Dossier : KeyedEntity, IDossier
 
     [Display(Name = "Dossier_FreeNum_name", ResourceType = typeof(Resources))]
     public string FreeNum { get; set; }
+
+    [Display(Name = "Dossier_InsWho_name", ResourceType = typeof(Resources))]
+    public long? InsWho { get; set; }
+
+    [Display(Name = "Dossier_UpdWho_name", ResourceType = typeof(Resources))]
+    public long? UpdWho { get; set; }
+
+    [Display(Name = "Dossier_InsDate_name", ResourceType = typeof(Resources))]
+    public DateTime? InsDate { get; set; }
+
+    [Display(Name = "Dossier_UpdDate_name", ResourceType = typeof(Resources))]
+    public DateTime? UpdDate { get; set; }
 }

@@ -18,6 +18,14 @@ public interface IPrjFolderItem : IKeyedEntity
     long? GreenFlag { get; set; }
 
     long? IsnFolderItem { get; set; }
+
+    long? InsWho { get; set; }
+
+    long? UpdWho { get; set; }
+
+    DateTime? InsDate { get; set; }
+
+    DateTime? UpdDate { get; set; }
 }
 
 [Display(Name = "PrjFolderItem_name", ResourceType = typeof(Resources))]
@@ -40,4 +48,16 @@ internal class PrjFolderItem : KeyedEntity, IPrjFolderItem
 
     [Display(Name = "PrjFolderItem_IsnFolderItem_name", ResourceType = typeof(Resources))]
     public long? IsnFolderItem { get; set; }
+
+    [Display(Name = "PrjFolderItem_InsWho_name", ResourceType = typeof(Resources))]
+    public long? InsWho { get; set; }
+
+    [Display(Name = "PrjFolderItem_UpdWho_name", ResourceType = typeof(Resources))]
+    public long? UpdWho { get; set; }
+
+    [Display(Name = "PrjFolderItem_InsDate_name", ResourceType = typeof(Resources))]
+    public DateTime? InsDate { get; set; }
+
+    [Display(Name = "PrjFolderItem_UpdDate_name", ResourceType = typeof(Resources))]
+    public DateTime? UpdDate { get; set; }
 }

@@ -35,6 +35,14 @@ public interface IPrjVisaSign : IKeyedEntity
     long? WaitFlag { get; set; }
 
     ISevAssociation SevAssociation { get; set; }
+
+    long? InsWho { get; set; }
+
+    long? UpdWho { get; set; }
+
+    DateTime? InsDate { get; set; }
+
+    DateTime? UpdDate { get; set; }
 }
 
 [Display(Name = "PrjVisaSign_name", ResourceType = typeof(Resources))]
@@ -88,4 +96,16 @@ internal class PrjVisaSign : KeyedEntity, IPrjVisaSign
 
     [NotMapped]
     public ISevAssociation SevAssociation { get; set; }
+
+    [Display(Name = "PrjVisaSign_InsWho_name", ResourceType = typeof(Resources))]
+    public long? InsWho { get; set; }
+
+    [Display(Name = "PrjVisaSign_UpdWho_name", ResourceType = typeof(Resources))]
+    public long? UpdWho { get; set; }
+
+    [Display(Name = "PrjVisaSign_InsDate_name", ResourceType = typeof(Resources))]
+    public DateTime? InsDate { get; set; }
+
+    [Display(Name = "PrjVisaSign_UpdDate_name", ResourceType = typeof(Resources))]
+    public DateTime? UpdDate { get; set; }
 }

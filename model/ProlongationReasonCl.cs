@@ -10,6 +10,14 @@ public interface IProlongationReasonCl : IKeyedEntity
     long? IsnLclassif { get; set; }
 
     long? Weight { get; set; }
+
+    long? InsWho { get; set; }
+
+    long? UpdWho { get; set; }
+
+    DateTime? InsDate { get; set; }
+
+    DateTime? UpdDate { get; set; }
 }
 
 [Display(Name = "ProlongationReasonCl_name", ResourceType = typeof(Resources))]
@@ -20,4 +28,16 @@ internal class ProlongationReasonCl : KeyedEntity, IProlongationReasonCl
 
     [Display(Name = "ProlongationReasonCl_Weight_name", ResourceType = typeof(Resources))]
     public long? Weight { get; set; }
+
+    [Display(Name = "ProlongationReasonCl_InsWho_name", ResourceType = typeof(Resources))]
+    public long? InsWho { get; set; }
+
+    [Display(Name = "ProlongationReasonCl_UpdWho_name", ResourceType = typeof(Resources))]
+    public long? UpdWho { get; set; }
+
+    [Display(Name = "ProlongationReasonCl_InsDate_name", ResourceType = typeof(Resources))]
+    public DateTime? InsDate { get; set; }
+
+    [Display(Name = "ProlongationReasonCl_UpdDate_name", ResourceType = typeof(Resources))]
+    public DateTime? UpdDate { get; set; }
 }

@@ -8,6 +8,14 @@ namespace Briraria.Delo.Platform.Storage.Model;
 public interface IRefUfolder : IKeyedEntity
 {
     long? IsnRefUfolder { get; set; }
+
+    long? InsWho { get; set; }
+
+    long? UpdWho { get; set; }
+
+    DateTime? InsDate { get; set; }
+
+    DateTime? UpdDate { get; set; }
 }
 
 [Display(Name = "RefUfolder_name", ResourceType = typeof(Resources))]
@@ -16,4 +24,16 @@ internal class RefUfolder : KeyedEntity, IRefUfolder
     [Display(Name = "RefUfolder_IsnRefUfolder_name", ResourceType = typeof(Resources))]
     [Key]
     public long? IsnRefUfolder { get; set; }
+
+    [Display(Name = "RefUfolder_InsWho_name", ResourceType = typeof(Resources))]
+    public long? InsWho { get; set; }
+
+    [Display(Name = "RefUfolder_UpdWho_name", ResourceType = typeof(Resources))]
+    public long? UpdWho { get; set; }
+
+    [Display(Name = "RefUfolder_InsDate_name", ResourceType = typeof(Resources))]
+    public DateTime? InsDate { get; set; }
+
+    [Display(Name = "RefUfolder_UpdDate_name", ResourceType = typeof(Resources))]
+    public DateTime? UpdDate { get; set; }
 }

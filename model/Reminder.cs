@@ -11,6 +11,14 @@ public interface IReminder : IKeyedEntity
     long? IsnReply { get; set; }
 
     IReply Reply { get; set; }
+
+    long? InsWho { get; set; }
+
+    long? UpdWho { get; set; }
+
+    DateTime? InsDate { get; set; }
+
+    DateTime? UpdDate { get; set; }
 }
 
 [Display(Name = "Reminder_name", ResourceType = typeof(Resources))]
@@ -23,4 +31,16 @@ internal class Reminder : KeyedEntity, IReminder
     public Reply Reply { get; set; }
 
     IReply IReminder.Reply { get => Reply; set => Reply = (Reply)value; }
+
+    [Display(Name = "Reminder_InsWho_name", ResourceType = typeof(Resources))]
+    public long? InsWho { get; set; }
+
+    [Display(Name = "Reminder_UpdWho_name", ResourceType = typeof(Resources))]
+    public long? UpdWho { get; set; }
+
+    [Display(Name = "Reminder_InsDate_name", ResourceType = typeof(Resources))]
+    public DateTime? InsDate { get; set; }
+
+    [Display(Name = "Reminder_UpdDate_name", ResourceType = typeof(Resources))]
+    public DateTime? UpdDate { get; set; }
 }

@@ -88,6 +88,27 @@ public class MutationTests(Database database)
     }
 
     [Fact]
+    public async Task DepartmentIsAddedUnderItsParentWithACodeOfItsOwn()
+    {
+        // Technical rights by position: 10 departments.
+        await database.AddUserAsync(96, Admin, "0000000001");
+        // The right holds for the departments below the root.
+        await database.SeedAsync(db => Database.Add<IUserTech>(db, p => { p.IsnLclassif = 96; p.FuncNum = 10; p.Due = "0."; p.Allowed = 1; }));
+        if (!await ReadAsync(db => db.Departments.AnyAsync(p => p.Due == "0.")))
+            await database.SeedAsync(db => Database.Add<IDepartment>(db, p => { p.IsnNode = 0; p.Due = "0."; p.Layer = 0; p.IsNode = 0; p.Deleted = 0; p.ClassifName = "Organization"; }));
+        long key = 0;
+
+        await Database.MutateAsync(database.BehindTheGate, 96,
+            db => Database.Add<IDepartment>(db, p => { p.IsnNode = -10001; p.Due = "-10001"; p.IsnHighNode = 0; p.IsNode = 1; p.ClassifName = "Office"; p.Surname = "Clerk"; p.Duty = "Registrar"; }),
+            dch => key = dch.SequenceMap.Single().Value.GetKey(dch.SequenceMap.Keys.Single())!.Value);
+
+        var office = await ReadAsync(db => db.Departments.AsNoTracking().SingleAsync(p => p.IsnNode == key));
+        // An official's name is made of the surname and the duty; who added the row is recorded.
+        Assert.Equal(("Clerk - Registrar", 1L, 0L, 96L), (office.ClassifName, office.Layer, office.Deleted, office.InsWho));
+        Assert.True(office.Due.Length > 2 && office.Due.StartsWith("0."));
+    }
+
+    [Fact]
     public async Task ValidationRefusesAnEmptyRequiredField()
     {
         await database.AddUserAsync(94, Admin, ClassifierRights);
