@@ -25,6 +25,10 @@ public interface IAddress : IKeyedEntity
     string Settlement { get; set; }
 
     long? IsnRegion { get; set; }
+
+    long? Deleted { get; set; }
+
+    long? Protected { get; set; }
 }
 
 [Display(Name = "Address_name", ResourceType = typeof(Resources))]
@@ -57,4 +61,10 @@ internal class Address : KeyedEntity, IAddress
 
     [Display(Name = "Address_IsnRegion_name", ResourceType = typeof(Resources))]
     public long? IsnRegion { get; set; }
+
+    [Display(Name = "Address_Deleted_name", ResourceType = typeof(Resources))]
+    public long? Deleted { get; set; }
+
+    [Display(Name = "Address_Protected_name", ResourceType = typeof(Resources))]
+    public long? Protected { get; set; }
 }

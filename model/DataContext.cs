@@ -4,6 +4,7 @@ using Briraria.Platform.Storage.Blob;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.ChangeTracking;
 using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
+using Npgsql.EntityFrameworkCore.PostgreSQL.Metadata;
 using Microsoft.EntityFrameworkCore.Metadata;
 using Microsoft.EntityFrameworkCore.Metadata.Conventions;
 
@@ -77,9 +78,16 @@ public partial class DataContext : DbContext, IDataContext, IDataContextCaching
             foreach (var key in entityType.GetKeys())
                 foreach (var property in key.Properties)
                     property.ValueGenerated = ValueGenerated.Never;
+            // A row added without its number gets it from the module's sequences before the save;
+            // until then the context holds it by a temporary number. The database numbers nothing.
+            if (entityType.FindPrimaryKey() is { Properties: [var number] } && (Nullable.GetUnderlyingType(number.ClrType) ?? number.ClrType) == typeof(long))
+            {
+                number.ValueGenerated = ValueGenerated.OnAdd;
+                number.SetValueGenerationStrategy(NpgsqlValueGenerationStrategy.None);
+            }
         }
         // The event queue is written by many sessions at once: its rows are numbered by the database.
-        modelBuilder.Entity<EvntQueueItem>().Property(p => p.IsnEvntQueueItem).ValueGeneratedOnAdd();
+        modelBuilder.Entity<EvntQueueItem>().Property(p => p.IsnEvntQueueItem).ValueGeneratedOnAdd().UseIdentityByDefaultColumn();
     }
 
     /// <summary>

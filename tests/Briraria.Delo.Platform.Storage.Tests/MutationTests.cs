@@ -109,6 +109,23 @@ public class MutationTests(Database database)
     }
 
     [Fact]
+    public async Task OrganizationNeedsTheRightToAddIt()
+    {
+        // Technical rights by position: 3 organizations.
+        await database.AddUserAsync(97, Admin);
+        await database.AddUserAsync(98, Admin, "001");
+        if (!await ReadAsync(db => db.OrganizCls.AnyAsync(p => p.IsnNode == 0)))
+            await database.SeedAsync(db => Database.Add<IOrganizCl>(db, p => { p.IsnNode = 0; p.Due = "0."; p.Layer = 0; p.IsNode = 0; p.Deleted = 0; p.ClassifName = "Organizations"; }));
+        void AddSupplier(IDataContext db) => Database.Add<IOrganizCl>(db, p => { p.IsnNode = -10001; p.Due = "-10001"; p.IsnHighNode = 0; p.IsNode = 1; p.ClassifName = "Supplier"; });
+
+        var refused = await Assert.ThrowsAsync<BusinessLogicException>(() => Database.MutateAsync(database.BehindTheGate, 97, AddSupplier));
+        await Database.MutateAsync(database.BehindTheGate, 98, AddSupplier);
+
+        Assert.Equal("ORGANIZ_CL_NO_ADD_RIGHT", refused.GetCode());
+        Assert.Equal(1, await ReadAsync(db => db.OrganizCls.CountAsync(p => p.ClassifName == "Supplier" && p.InsWho == 98)));
+    }
+
+    [Fact]
     public async Task ValidationRefusesAnEmptyRequiredField()
     {
         await database.AddUserAsync(94, Admin, ClassifierRights);
