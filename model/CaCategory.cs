@@ -8,6 +8,12 @@ namespace Briraria.Delo.Platform.Storage.Model;
 public interface ICaCategory : IKeyedEntity
 {
     long? IsnCaCategory { get; set; }
+
+    string CaSerial { get; set; }
+
+    string CaSubject { get; set; }
+
+    long? IsnEdsCategory { get; set; }
 }
 
 [Display(Name = "CaCategory_name", ResourceType = typeof(Resources))]
@@ -16,4 +22,13 @@ internal class CaCategory : KeyedEntity, ICaCategory
     [Display(Name = "CaCategory_IsnCaCategory_name", ResourceType = typeof(Resources))]
     [Key]
     public long? IsnCaCategory { get; set; }
+
+    [Display(Name = "CaCategory_CaSerial_name", ResourceType = typeof(Resources))]
+    public string CaSerial { get; set; }
+
+    [Display(Name = "CaCategory_CaSubject_name", ResourceType = typeof(Resources))]
+    public string CaSubject { get; set; }
+
+    [Display(Name = "CaCategory_IsnEdsCategory_name", ResourceType = typeof(Resources))]
+    public long? IsnEdsCategory { get; set; }
 }

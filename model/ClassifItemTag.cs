@@ -1,4 +1,5 @@
 using Briraria.Platform.Storage;
+using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
@@ -13,9 +14,14 @@ public interface IClassifItemTag : IKeyedEntity
     long? KindOwner { get; set; }
 
     IKeyedEntity Owner { get; set; }
+
+    long? IsnClassifTag { get; set; }
+
+    IClassifTagCl ClassifTag { get; set; }
 }
 
 [Display(Name = "ClassifItemTag_name", ResourceType = typeof(Resources))]
+[PrimaryKey(nameof(IsnOwner), nameof(KindOwner), nameof(IsnClassifTag))]
 internal class ClassifItemTag : KeyedEntity, IClassifItemTag
 {
     [Display(Name = "ClassifItemTag_IsnOwner_name", ResourceType = typeof(Resources))]
@@ -26,4 +32,12 @@ internal class ClassifItemTag : KeyedEntity, IClassifItemTag
 
     [NotMapped]
     public IKeyedEntity Owner { get; set; }
+
+    [Display(Name = "ClassifItemTag_IsnClassifTag_name", ResourceType = typeof(Resources))]
+    public long? IsnClassifTag { get; set; }
+
+    [ForeignKey(nameof(IsnClassifTag))]
+    public ClassifTagCl ClassifTag { get; set; }
+
+    IClassifTagCl IClassifItemTag.ClassifTag { get => ClassifTag; set => ClassifTag = (ClassifTagCl)value; }
 }

@@ -4,9 +4,13 @@ namespace Briraria.Delo.Platform.Storage.Model;
 
 public partial class DataContext
 {
+    IQueryable<IArCitizenValue> IDataContext.ArCitizenValues => Set<ArCitizenValue>();
+
     IQueryable<IArDescript> IDataContext.ArDescripts => Set<ArDescript>();
 
     IQueryable<IArDocgroup> IDataContext.ArDocgroups => Set<ArDocgroup>();
+
+    IQueryable<IArOrganizValue> IDataContext.ArOrganizValues => Set<ArOrganizValue>();
 
     IQueryable<IArValueList> IDataContext.ArValueLists => Set<ArValueList>();
 
@@ -17,6 +21,8 @@ public partial class DataContext
     IQueryable<IBufMessage> IDataContext.BufMessages => Set<BufMessage>();
 
     IQueryable<IBufUserFolder> IDataContext.BufUserFolders => Set<BufUserFolder>();
+
+    IQueryable<ICaCategory> IDataContext.CaCategories => Set<CaCategory>();
 
     IQueryable<ICabinet> IDataContext.Cabinets => Set<Cabinet>();
 
@@ -74,6 +80,8 @@ public partial class DataContext
 
     IQueryable<IFolder> IDataContext.Folders => Set<Folder>();
 
+    IQueryable<IFormatCl> IDataContext.FormatCls => Set<FormatCl>();
+
     IQueryable<IJournal> IDataContext.Journals => Set<Journal>();
 
     IQueryable<ILibFilelink> IDataContext.LibFilelinks => Set<LibFilelink>();
@@ -81,6 +89,8 @@ public partial class DataContext
     IQueryable<ILibLibrary> IDataContext.LibLibraries => Set<LibLibrary>();
 
     IQueryable<ILibParam> IDataContext.LibParams => Set<LibParam>();
+
+    IQueryable<ILinkCl> IDataContext.LinkCls => Set<LinkCl>();
 
     IQueryable<IOrganizCl> IDataContext.OrganizCls => Set<OrganizCl>();
 

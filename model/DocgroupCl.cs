@@ -49,6 +49,8 @@ public interface IDocgroupCl : IKeyedEntity
     long? Protected { get; set; }
 
     AutoRegType? PrjAutoReg { get; set; }
+
+    ICollection<IDocDefaultValue> DocDefaultValues { get; set; }
 }
 
 [Display(Name = "DocgroupCl_name", ResourceType = typeof(Resources))]
@@ -122,4 +124,9 @@ internal class DocgroupCl : KeyedEntity, IDocgroupCl
 
     [Display(Name = "DocgroupCl_PrjAutoReg_name", ResourceType = typeof(Resources))]
     public AutoRegType? PrjAutoReg { get; set; }
+
+    [ForeignKey("IsnDocgroup")]
+    public List<DocDefaultValue> DocDefaultValues { get; set; } = new();
+
+    ICollection<IDocDefaultValue> IDocgroupCl.DocDefaultValues { get => new CollectionAdapter<DocDefaultValue, IDocDefaultValue>(DocDefaultValues); set => DocDefaultValues = value?.Cast<DocDefaultValue>().ToList(); }
 }

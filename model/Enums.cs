@@ -296,3 +296,30 @@ public enum AutoRegType
     Auto = 2,
     NomenklSeries = 3,
 }
+
+/// <summary>
+/// The kind of a journal row (Journal.RecType). The order matters: the code compares kinds with
+/// "&lt;", the dispatch kinds coming before the notifications and the added rows.
+/// </summary>
+public enum JournalRecType
+{
+    SendJrn = 1,
+    Interior = 2,
+    Registration = 3,
+    DocumentDestruction = 4,
+    CorrespNotify = 5,
+    Added = 6,
+}
+
+/// <summary>
+/// The kind of classifier that owns a tag (ClassifItemTag.KindOwner): the numbers are the
+/// classifier ids of the tag classifier (ClassifTagCl.ClassifId), each checked against its own
+/// technical right there: 104 departments, 106 organizations, 107 rubrics, 109 citizens.
+/// </summary>
+public enum ClassifKindsEnum
+{
+    Org = 104,
+    OrgCorresp = 106,
+    Rubricator = 107,
+    Citizens = 109,
+}

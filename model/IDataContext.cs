@@ -8,9 +8,13 @@ namespace Briraria.Delo.Platform.Storage.Model;
 /// </summary>
 public interface IDataContext : IDbContext
 {
+    IQueryable<IArCitizenValue> ArCitizenValues { get; }
+
     IQueryable<IArDescript> ArDescripts { get; }
 
     IQueryable<IArDocgroup> ArDocgroups { get; }
+
+    IQueryable<IArOrganizValue> ArOrganizValues { get; }
 
     IQueryable<IArValueList> ArValueLists { get; }
 
@@ -21,6 +25,8 @@ public interface IDataContext : IDbContext
     IQueryable<IBufMessage> BufMessages { get; }
 
     IQueryable<IBufUserFolder> BufUserFolders { get; }
+
+    IQueryable<ICaCategory> CaCategories { get; }
 
     IQueryable<ICabinet> Cabinets { get; }
 
@@ -78,6 +84,8 @@ public interface IDataContext : IDbContext
 
     IQueryable<IFolder> Folders { get; }
 
+    IQueryable<IFormatCl> FormatCls { get; }
+
     IQueryable<IJournal> Journals { get; }
 
     IQueryable<ILibFilelink> LibFilelinks { get; }
@@ -85,6 +93,8 @@ public interface IDataContext : IDbContext
     IQueryable<ILibLibrary> LibLibraries { get; }
 
     IQueryable<ILibParam> LibParams { get; }
+
+    IQueryable<ILinkCl> LinkCls { get; }
 
     IQueryable<IOrganizCl> OrganizCls { get; }
 

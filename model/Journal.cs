@@ -23,6 +23,8 @@ public interface IJournal : IKeyedEntity
     DateTime? SendDate { get; set; }
 
     long? OriginalNum { get; set; }
+
+    JournalRecType? RecType { get; set; }
 }
 
 [Display(Name = "Journal_name", ResourceType = typeof(Resources))]
@@ -56,4 +58,7 @@ internal class Journal : KeyedEntity, IJournal
 
     [Display(Name = "Journal_OriginalNum_name", ResourceType = typeof(Resources))]
     public long? OriginalNum { get; set; }
+
+    [Display(Name = "Journal_RecType_name", ResourceType = typeof(Resources))]
+    public JournalRecType? RecType { get; set; }
 }

@@ -25,6 +25,12 @@ public interface ILinkCl : IKeyedEntity
     string LinkIndex { get; set; }
 
     ISevAssociation SevAssociation { get; set; }
+
+    long? Protected { get; set; }
+
+    string MedoId { get; set; }
+
+    ILinkCl PareLinkCl { get; set; }
 }
 
 [Display(Name = "LinkCl_name", ResourceType = typeof(Resources))]
@@ -57,4 +63,15 @@ internal class LinkCl : KeyedEntity, ILinkCl
 
     [NotMapped]
     public ISevAssociation SevAssociation { get; set; }
+
+    [Display(Name = "LinkCl_Protected_name", ResourceType = typeof(Resources))]
+    public long? Protected { get; set; }
+
+    [Display(Name = "LinkCl_MedoId_name", ResourceType = typeof(Resources))]
+    public string MedoId { get; set; }
+
+    [ForeignKey(nameof(IsnPareLink))]
+    public LinkCl PareLinkCl { get; set; }
+
+    ILinkCl ILinkCl.PareLinkCl { get => PareLinkCl; set => PareLinkCl = (LinkCl)value; }
 }

@@ -19,6 +19,12 @@ public interface INomenklCl : IKeyedEntity
     string NomNumber { get; set; }
 
     ISevAssociation SevAssociation { get; set; }
+
+    string Due { get; set; }
+
+    long YearNumber { get; set; }
+
+    long? EDocument { get; set; }
 }
 
 [Display(Name = "NomenklCl_name", ResourceType = typeof(Resources))]
@@ -44,4 +50,13 @@ internal class NomenklCl : KeyedEntity, INomenklCl
 
     [NotMapped]
     public ISevAssociation SevAssociation { get; set; }
+
+    [Display(Name = "NomenklCl_Due_name", ResourceType = typeof(Resources))]
+    public string Due { get; set; }
+
+    [Display(Name = "NomenklCl_YearNumber_name", ResourceType = typeof(Resources))]
+    public long YearNumber { get; set; }
+
+    [Display(Name = "NomenklCl_EDocument_name", ResourceType = typeof(Resources))]
+    public long? EDocument { get; set; }
 }

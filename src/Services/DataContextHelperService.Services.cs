@@ -125,6 +125,15 @@ namespace Briraria.Delo.Platform.Storage.Services
         }
 
         /// <summary>
+        /// The pair of a link type: the one of its navigation when given, else the link type whose
+        /// key is its IsnPareLink; none while it names none (0 or less).
+        /// </summary>
+        public async Task<ILinkCl> GetPareLinkAsync(ILinkCl link, CancellationToken cancellationToken = default)
+            => link.PareLinkCl ?? (link.IsnPareLink > 0
+                ? await GetEntityAsync<ILinkCl>(cancellationToken, (nameof(ILinkCl.IsnLclassif), link.IsnPareLink))
+                : null);
+
+        /// <summary>
         /// The department of the current card, or its nearest parent, that is linked to an
         /// organization.
         /// </summary>

@@ -68,11 +68,11 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
             if (entityEntry.State.IsAddOrUpdate())
             {
                 ValidationHelper<ResourceManagerWrapperDelo>
-                    .ValidateValueRequired(CaCategory.CaSerial, nameof(CaCategory.CaSerial));
+                    .ValidateValueRequired<ICaCategory, string>(CaCategory.CaSerial, nameof(CaCategory.CaSerial));
                 ValidationHelper<ResourceManagerWrapperDelo>
-                    .ValidateValueRequired(CaCategory.CaSubject, nameof(CaCategory.CaSubject));
+                    .ValidateValueRequired<ICaCategory, string>(CaCategory.CaSubject, nameof(CaCategory.CaSubject));
                 ValidationHelper<ResourceManagerWrapperDelo>
-                    .ValidateValueRequired(CaCategory.IsnEdsCategory, nameof(CaCategory.IsnEdsCategory), 0L);
+                    .ValidateValueRequired<ICaCategory, long?>(CaCategory.IsnEdsCategory, nameof(CaCategory.IsnEdsCategory), 0L);
             }
         }
 

@@ -6,7 +6,6 @@ using Briraria.Delo.Platform.Storage.Helpers;
 using Briraria.Delo.Platform.Storage.Helpers.Rights;
 using Briraria.Delo.Platform.Storage.Model;
 using Briraria.Delo.Platform.Storage.Model.Localization;
-using Briraria.Delo.Platform.Storage.Model.Service.Prot.Extentions;
 using Briraria.Platform.Storage;
 using Briraria.Platform.Storage.Exceptions;
 using Briraria.Platform.Storage.Middleware;

@@ -14,7 +14,6 @@ using Briraria.Delo.Platform.Storage.Model.Properties;
 using Briraria.Delo.Platform.Storage.Services.Caching;
 using Briraria.Delo.Platform.Storage.Services.Caching.Model;
 using Briraria.Platform.Storage.Exceptions;
-using Briraria.Platform.Storage.Exceptions.Localization;
 using Briraria.Platform.Storage.Middleware;
 
 using Microsoft.EntityFrameworkCore;
