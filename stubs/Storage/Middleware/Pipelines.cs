@@ -1,6 +1,6 @@
 // Stand-in for the host platform's operation pipelines (Briraria.Platform.Storage.Middleware): a
-// mutation runs the registered IMiddleware<MutationContext> in registration order around the save;
-// a query runs the registered query middlewares around reading Source into Result.
+// mutation runs the registered IMiddleware<MutationContext> in registration order around the save,
+// in one transaction; a query runs the registered query middlewares around reading Source into Result.
 using Briraria.Platform.Middleware;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
@@ -9,7 +9,12 @@ namespace Briraria.Platform.Storage.Middleware;
 
 public class MutationPipeline(IEnumerable<IMiddleware<MutationContext>> middlewares)
 {
-    public Task ExecuteAsync(MutationContext context)
+    /// <summary>
+    /// Runs the operation as one transaction of the database, so that a refusal after the save
+    /// (a check of the reverse logic) leaves nothing of it; a run inside a transaction already
+    /// open (a save of the operation's own, a group of operations) joins it.
+    /// </summary>
+    public async Task ExecuteAsync(MutationContext context)
     {
         Delegate<MutationContext> next = c => c.Db.SaveChangesAsync(c.CancellationToken);
         foreach (var middleware in middlewares.Reverse())
@@ -17,7 +22,15 @@ public class MutationPipeline(IEnumerable<IMiddleware<MutationContext>> middlewa
             var rest = next;
             next = c => middleware.InvokeAsync(c, rest);
         }
-        return next(context);
+        var database = context.Db.Database;
+        if (database.CurrentTransaction != null)
+        {
+            await next(context);
+            return;
+        }
+        await using var transaction = await database.BeginTransactionAsync(context.CancellationToken);
+        await next(context);
+        await transaction.CommitAsync(context.CancellationToken);
     }
 }
 
