@@ -35,6 +35,8 @@ public interface IArDescript : IKeyedEntity
     string Status { get; set; }
 
     long? NoCopy { get; set; }
+
+    ICollection<IArDocgroup> ArDocgroups { get; set; }
 }
 
 [Display(Name = "ArDescript_name", ResourceType = typeof(Resources))]
@@ -84,4 +86,9 @@ internal class ArDescript : KeyedEntity, IArDescript
 
     [Display(Name = "ArDescript_NoCopy_name", ResourceType = typeof(Resources))]
     public long? NoCopy { get; set; }
+
+    [InverseProperty("ArDescript")]
+    public List<ArDocgroup> ArDocgroups { get; set; } = new();
+
+    ICollection<IArDocgroup> IArDescript.ArDocgroups { get => new CollectionAdapter<ArDocgroup, IArDocgroup>(ArDocgroups); set => ArDocgroups = value?.Cast<ArDocgroup>().ToList(); }
 }

@@ -1,5 +1,6 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 using Briraria.Delo.Platform.Storage.Model.Properties;
 
@@ -10,6 +11,10 @@ public interface ICabinet : IKeyedEntity
     long? IsnCabinet { get; set; }
 
     string Due { get; set; }
+
+    string CabinetName { get; set; }
+
+    ICollection<IFolder> Folders { get; set; }
 }
 
 [Display(Name = "Cabinet_name", ResourceType = typeof(Resources))]
@@ -21,4 +26,12 @@ internal class Cabinet : KeyedEntity, ICabinet
 
     [Display(Name = "Cabinet_Due_name", ResourceType = typeof(Resources))]
     public string Due { get; set; }
+
+    [Display(Name = "Cabinet_CabinetName_name", ResourceType = typeof(Resources))]
+    public string CabinetName { get; set; }
+
+    [InverseProperty("Cabinet")]
+    public List<Folder> Folders { get; set; } = new();
+
+    ICollection<IFolder> ICabinet.Folders { get => new CollectionAdapter<Folder, IFolder>(Folders); set => Folders = value?.Cast<Folder>().ToList(); }
 }

@@ -31,6 +31,12 @@ public interface ICitizen : IKeyedEntity
     long? UpdWho { get; set; }
 
     ISevAssociation SevAssociation { get; set; }
+
+    ICollection<ICbPrintInfo> CbPrintInfos { get; set; }
+
+    ICollection<IClassifItemTag> ClassifItemTags { get; set; }
+
+    ICollection<IAddress> Addresses { get; set; }
 }
 
 [Display(Name = "Citizen_name", ResourceType = typeof(Resources))]
@@ -75,4 +81,13 @@ internal class Citizen : KeyedEntity, ICitizen
 
     [NotMapped]
     public ISevAssociation SevAssociation { get; set; }
+
+    [NotMapped]
+    public ICollection<ICbPrintInfo> CbPrintInfos { get; set; } = new List<ICbPrintInfo>();
+
+    [NotMapped]
+    public ICollection<IClassifItemTag> ClassifItemTags { get; set; } = new List<IClassifItemTag>();
+
+    [NotMapped]
+    public ICollection<IAddress> Addresses { get; set; } = new List<IAddress>();
 }

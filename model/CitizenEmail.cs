@@ -15,6 +15,10 @@ public interface ICitizenEmail : IKeyedEntity
     long? Ordernum { get; set; }
 
     ICitizen Citizen { get; set; }
+
+    string Email { get; set; }
+
+    string Note { get; set; }
 }
 
 [Display(Name = "CitizenEmail_name", ResourceType = typeof(Resources))]
@@ -34,4 +38,10 @@ internal class CitizenEmail : KeyedEntity, ICitizenEmail
     public Citizen Citizen { get; set; }
 
     ICitizen ICitizenEmail.Citizen { get => Citizen; set => Citizen = (Citizen)value; }
+
+    [Display(Name = "CitizenEmail_Email_name", ResourceType = typeof(Resources))]
+    public string Email { get; set; }
+
+    [Display(Name = "CitizenEmail_Note_name", ResourceType = typeof(Resources))]
+    public string Note { get; set; }
 }

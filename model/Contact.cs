@@ -31,6 +31,8 @@ public interface IContact : IKeyedEntity
     string Department { get; set; }
 
     ISevAssociation SevAssociation { get; set; }
+
+    ICollection<ICbPrintInfo> CbPrintInfos { get; set; }
 }
 
 [Display(Name = "Contact_name", ResourceType = typeof(Resources))]
@@ -74,4 +76,7 @@ internal class Contact : KeyedEntity, IContact
 
     [NotMapped]
     public ISevAssociation SevAssociation { get; set; }
+
+    [NotMapped]
+    public ICollection<ICbPrintInfo> CbPrintInfos { get; set; } = new List<ICbPrintInfo>();
 }

@@ -22,6 +22,8 @@ public partial class DataContext
 
     IQueryable<ICalendarCl> IDataContext.CalendarCls => Set<CalendarCl>();
 
+    IQueryable<ICitizenEmail> IDataContext.CitizenEmails => Set<CitizenEmail>();
+
     IQueryable<IContact> IDataContext.Contacts => Set<Contact>();
 
     IQueryable<ICustomStorage> IDataContext.CustomStorages => Set<CustomStorage>();
@@ -195,6 +197,8 @@ public partial class DataContext
 
     IExtProt IDataContext.CreateExtProt() => new ExtProt();
 
+    IFolder IDataContext.CreateFolder() => new Folder();
+
     IPrjFolderItem IDataContext.CreatePrjFolderItem() => new PrjFolderItem();
 
     IPrjReturn IDataContext.CreatePrjReturn() => new PrjReturn();
@@ -335,6 +339,7 @@ public partial class DataContext
         typeof(OrgTypeCl),
         typeof(OrganizCl),
         typeof(PackItems),
+        typeof(PassStopList),
         typeof(PrjDefaultValue),
         typeof(PrjEndorseTask),
         typeof(PrjExec),

@@ -65,6 +65,10 @@ public interface IDepartment : IKeyedEntity
     long? Layer { get; set; }
 
     long? Protected { get; set; }
+
+    ICollection<ICbPrintInfo> CbPrintInfos { get; set; }
+
+    ICollection<IClassifItemTag> ClassifItemTags { get; set; }
 }
 
 [Display(Name = "Department_name", ResourceType = typeof(Resources))]
@@ -164,4 +168,10 @@ internal class Department : KeyedEntity, IDepartment
 
     [Display(Name = "Department_Protected_name", ResourceType = typeof(Resources))]
     public long? Protected { get; set; }
+
+    [NotMapped]
+    public ICollection<ICbPrintInfo> CbPrintInfos { get; set; } = new List<ICbPrintInfo>();
+
+    [NotMapped]
+    public ICollection<IClassifItemTag> ClassifItemTags { get; set; } = new List<IClassifItemTag>();
 }

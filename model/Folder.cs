@@ -1,5 +1,6 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 using Briraria.Delo.Platform.Storage.Model.Properties;
 
@@ -14,6 +15,8 @@ public interface IFolder : IKeyedEntity
     long? UserCount { get; set; }
 
     long IsnCabinet { get; set; }
+
+    ICabinet Cabinet { get; set; }
 }
 
 [Display(Name = "Folder_name", ResourceType = typeof(Resources))]
@@ -31,4 +34,9 @@ internal class Folder : KeyedEntity, IFolder
 
     [Display(Name = "Folder_IsnCabinet_name", ResourceType = typeof(Resources))]
     public long IsnCabinet { get; set; }
+
+    [ForeignKey(nameof(IsnCabinet))]
+    public Cabinet Cabinet { get; set; }
+
+    ICabinet IFolder.Cabinet { get => Cabinet; set => Cabinet = (Cabinet)value; }
 }

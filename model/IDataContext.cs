@@ -26,6 +26,8 @@ public interface IDataContext : IDbContext
 
     IQueryable<ICalendarCl> CalendarCls { get; }
 
+    IQueryable<ICitizenEmail> CitizenEmails { get; }
+
     IQueryable<IContact> Contacts { get; }
 
     IQueryable<ICustomStorage> CustomStorages { get; }
@@ -198,6 +200,8 @@ public interface IDataContext : IDbContext
     IEvntQueueItem CreateEvntQueueItem();
 
     IExtProt CreateExtProt();
+
+    IFolder CreateFolder();
 
     IPrjFolderItem CreatePrjFolderItem();
 

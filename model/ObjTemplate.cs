@@ -8,6 +8,10 @@ namespace Briraria.Delo.Platform.Storage.Model;
 public interface IObjTemplate : IKeyedEntity
 {
     long? IsnObjTemplate { get; set; }
+
+    long? IsnUser { get; set; }
+
+    long? RefIsnObjTemplate { get; set; }
 }
 
 [Display(Name = "ObjTemplate_name", ResourceType = typeof(Resources))]
@@ -16,4 +20,10 @@ internal class ObjTemplate : KeyedEntity, IObjTemplate
     [Display(Name = "ObjTemplate_IsnObjTemplate_name", ResourceType = typeof(Resources))]
     [Key]
     public long? IsnObjTemplate { get; set; }
+
+    [Display(Name = "ObjTemplate_IsnUser_name", ResourceType = typeof(Resources))]
+    public long? IsnUser { get; set; }
+
+    [Display(Name = "ObjTemplate_RefIsnObjTemplate_name", ResourceType = typeof(Resources))]
+    public long? RefIsnObjTemplate { get; set; }
 }

@@ -51,6 +51,12 @@ public interface IOrganizCl : IKeyedEntity
     long? Protected { get; set; }
 
     string ClassifName { get; set; }
+
+    ICollection<ICbPrintInfo> CbPrintInfos { get; set; }
+
+    ICollection<IClassifItemTag> ClassifItemTags { get; set; }
+
+    ICollection<IAddress> Addresses { get; set; }
 }
 
 [Display(Name = "OrganizCl_name", ResourceType = typeof(Resources))]
@@ -129,4 +135,13 @@ internal class OrganizCl : KeyedEntity, IOrganizCl
 
     [Display(Name = "OrganizCl_ClassifName_name", ResourceType = typeof(Resources))]
     public string ClassifName { get; set; }
+
+    [NotMapped]
+    public ICollection<ICbPrintInfo> CbPrintInfos { get; set; } = new List<ICbPrintInfo>();
+
+    [NotMapped]
+    public ICollection<IClassifItemTag> ClassifItemTags { get; set; } = new List<IClassifItemTag>();
+
+    [NotMapped]
+    public ICollection<IAddress> Addresses { get; set; } = new List<IAddress>();
 }

@@ -31,6 +31,8 @@ public interface IRubricCl : IKeyedEntity
     long? Protected { get; set; }
 
     string ClassifName { get; set; }
+
+    ICollection<IClassifItemTag> ClassifItemTags { get; set; }
 }
 
 [Display(Name = "RubricCl_name", ResourceType = typeof(Resources))]
@@ -76,4 +78,7 @@ internal class RubricCl : KeyedEntity, IRubricCl
 
     [Display(Name = "RubricCl_ClassifName_name", ResourceType = typeof(Resources))]
     public string ClassifName { get; set; }
+
+    [NotMapped]
+    public ICollection<IClassifItemTag> ClassifItemTags { get; set; } = new List<IClassifItemTag>();
 }

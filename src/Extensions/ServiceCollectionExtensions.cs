@@ -93,6 +93,7 @@ namespace Briraria.Delo.Platform.Storage.Extensions
             services.AddSingleton<ISstuFunctionsOverride, SstuFunctionsOverrideDelo>();
             services.AddSingleton<IUserClFunctionsOverride, UserClFunctionsOverrideDelo>();
             services.AddSingleton<IBpmFunctionsOverride, BpmFunctionsOverrideDelo>();
+            services.AddSingleton<IClassifFunctionsOverride, ClassifFunctionsOverrideDelo>();
             services.AddSingleton<IProtocolFieldsGenerationLogicTypes, ProtocolFieldsGenerationLogicTypesDelo>();
             services.AddSingleton<MutationLogicOrderMap>();
             services.AddSingleton<SequenceMapRules>();

@@ -63,6 +63,19 @@ namespace Briraria.Delo.Platform.Storage.Services
             => (await DataContext.Database.SqlQuery<bool>($"select prj_vs_date_protected({prjVisaSign.IsnPrjVisaSign}) as \"Value\"").ToListAsync(cancellationToken)).Single();
 
         /// <summary>
+        /// Creates the column of an extra attribute on the tables named in the comma-framed list;
+        /// 0 when it was created.
+        /// </summary>
+        public async Task<int> CrArFieldAsync(long isnArDescript, string tables, int mode, CancellationToken cancellationToken = default)
+            => (await DataContext.Database.SqlQuery<int>($"select cr_ar_field({isnArDescript}, {tables}, {mode}) as \"Value\"").ToListAsync(cancellationToken)).Single();
+
+        /// <summary>
+        /// Drops the columns of an extra attribute; 0 when they were dropped.
+        /// </summary>
+        public async Task<int> DropArFieldAsync(long isnArDescript, CancellationToken cancellationToken = default)
+            => (await DataContext.Database.SqlQuery<int>($"select drop_ar_field({isnArDescript}) as \"Value\"").ToListAsync(cancellationToken)).Single();
+
+        /// <summary>
         /// Runs the statement written for the database in use (SQL Server, PostgreSQL, Oracle). The
         /// values are passed as parameters, except text marked "#@", which is a name put into the
         /// statement as it is.

@@ -48,6 +48,8 @@ namespace Briraria.Delo.Platform.Storage.Services
 
         public IPrjVisaFunctionsOverride PrjVisaFunctions => ServiceProvider.GetRequiredService<IPrjVisaFunctionsOverride>();
 
+        public IClassifFunctionsOverride ClassifFunctions => ServiceProvider.GetRequiredService<IClassifFunctionsOverride>();
+
         public SysParmsCachingService SysParmsCachingService => ServiceProvider.GetRequiredService<SysParmsCachingService>();
 
         public CalendarCachingService CalendarCachingService => ServiceProvider.GetRequiredService<CalendarCachingService>();

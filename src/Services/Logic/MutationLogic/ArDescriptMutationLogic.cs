@@ -67,15 +67,15 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
             ValidationHelper<ResourceManagerWrapperDelo>.ValidateValueNotChanged(entityEntry, nameof(_arDescript.ApiName));
             ValidationHelper<ResourceManagerWrapperDelo>.ValidateValueNotChanged(entityEntry, nameof(_arDescript.ArType));
 
-            ValidationHelper<ResourceManagerWrapperDelo>.ValidateValueRequired(_arDescript.Status,
+            ValidationHelper<ResourceManagerWrapperDelo>.ValidateValueRequired<IArDescript, string>(_arDescript.Status,
                 nameof(_arDescript.Status));
 
-            ValidationHelper<ResourceManagerWrapperDelo>.ValidateValueEnum(_arDescript.Owner,
+            ValidationHelper<ResourceManagerWrapperDelo>.ValidateValueEnum<IArDescript, string>(_arDescript.Owner,
                 nameof(_arDescript.Owner), _ownerValues.Union(new[] { _ownerInactiveValue }).ToArray());
 
             // Only the first character of Status is checked, so Status must be non-empty; the
             // required check above runs first.
-            ValidationHelper<ResourceManagerWrapperDelo>.ValidateValueEnum(_arDescript.Status[0].ToString(),
+            ValidationHelper<ResourceManagerWrapperDelo>.ValidateValueEnum<IArDescript, string>(_arDescript.Status[0].ToString(),
                 nameof(_arDescript.Status), _ownerValues);
 
             if (entityEntry.State.IsAddOrDelete())

@@ -99,12 +99,12 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
                 if (entityEntry.State.IsAddOrUpdate())
                 {
                     ValidationHelper<ResourceManagerWrapperDelo>
-                        .ValidateValueRequired(cabinet.Due, nameof(ICabinet.Due));
+                        .ValidateValueRequired<ICabinet, string>(cabinet.Due, nameof(ICabinet.Due));
                     ValidationHelper<ResourceManagerWrapperDelo>
                         .ValidateValueNotChanged(entityEntry, nameof(ICabinet.Due));
 
                     ValidationHelper<ResourceManagerWrapperDelo>
-                        .ValidateValueRequired(cabinet.CabinetName, nameof(ICabinet.CabinetName));
+                        .ValidateValueRequired<ICabinet, string>(cabinet.CabinetName, nameof(ICabinet.CabinetName));
                 }
 
                 if (entityEntry.State == EntityState.Deleted)

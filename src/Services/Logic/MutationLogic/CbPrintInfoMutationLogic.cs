@@ -38,19 +38,19 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
             var printInfo = (ICbPrintInfo)entityEntry.Entity;
 
             ValidationHelper<ResourceManagerWrapperDelo>
-                .ValidateValueRequired(printInfo.IsnOwner, nameof(ICbPrintInfo.IsnOwner));
+                .ValidateValueRequired<ICbPrintInfo, long?>(printInfo.IsnOwner, nameof(ICbPrintInfo.IsnOwner));
             // Owner and owner kind are fixed once set, so settings cannot be moved to another
             // owner.
             ValidationHelper<ResourceManagerWrapperDelo>
                 .ValidateValueNotChanged(entityEntry, nameof(ICbPrintInfo.IsnOwner));
 
             ValidationHelper<ResourceManagerWrapperDelo>
-                .ValidateValueRequired(printInfo.OwnerKind, nameof(ICbPrintInfo.OwnerKind), 0L);
+                .ValidateValueRequired<ICbPrintInfo, long?>(printInfo.OwnerKind, nameof(ICbPrintInfo.OwnerKind), 0L);
             ValidationHelper<ResourceManagerWrapperDelo>
                 .ValidateValueNotChanged(entityEntry, nameof(ICbPrintInfo.OwnerKind));
 
             ValidationHelper<ResourceManagerWrapperDelo>
-            .ValidateValueEnum(printInfo.OwnerKind, nameof(ICbPrintInfo.OwnerKind),
+            .ValidateValueEnum<ICbPrintInfo, long?>(printInfo.OwnerKind, nameof(ICbPrintInfo.OwnerKind),
                 DepartmentOwnerKind, OrganizationOwnerKind,
                 CitizenOwnerKind, ContactOwnerKind);
 

@@ -7,7 +7,6 @@ using Briraria.Delo.Platform.Storage.Model.Properties;
 using Briraria.Delo.Platform.Storage.Services.Prot;
 using Briraria.Platform.Storage.Exceptions;
 using Briraria.Platform.Storage.Middleware;
-using Briraria.Platform.Storage.Model.Const.Localization;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.ChangeTracking;
 using System;
@@ -100,7 +99,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
                     throw ErrorHelper.CommonBusinessError<BusinessLogicException>("EMAIL_MISSING");
                 }
 
-                if (!_citizenEmail.Email.CheckEmailFormat())
+                if (!StringExtensions.CheckEmailFormat(_citizenEmail.Email))
                     throw ErrorHelper.CommonBusinessError<BusinessLogicException>("EMAIL_WRONG_FORMAT");
 
                 // Duplicates are matched per citizen and ignore case, so "A@x" and "a@x" on one
