@@ -6,6 +6,7 @@ using Microsoft.EntityFrameworkCore.ChangeTracking;
 using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
 using Microsoft.EntityFrameworkCore.Metadata;
 using Microsoft.EntityFrameworkCore.Metadata.Conventions;
+using Microsoft.EntityFrameworkCore.ValueGeneration;
 
 namespace Briraria.Delo.Platform.Storage.Model;
 
@@ -76,10 +77,30 @@ public partial class DataContext : DbContext, IDataContext, IDataContextCaching
                 property.SetColumnName(SnakeCase(property.Name));
             foreach (var key in entityType.GetKeys())
                 foreach (var property in key.Properties)
+                {
                     property.ValueGenerated = ValueGenerated.Never;
+                    // A new row that the module creates without a number (the generation aspect or
+                    // its logic gives the number on the save) is tracked under a temporary key of
+                    // its own, as the code's callers send new rows (-10000 and below).
+                    if (key.IsPrimaryKey() && key.Properties.Count == 1 && property.ClrType == typeof(long?))
+                        property.SetValueGeneratorFactory((_, _) => new TemporaryKeyGenerator());
+                }
         }
         // The event queue is written by many sessions at once: its rows are numbered by the database.
         modelBuilder.Entity<EvntQueueItem>().Property(p => p.IsnEvntQueueItem).ValueGeneratedOnAdd();
+    }
+
+    /// <summary>
+    /// Temporary keys of the new rows that the module creates without one: far below the ones
+    /// that callers send, so that the two never meet.
+    /// </summary>
+    private sealed class TemporaryKeyGenerator : ValueGenerator<long?>
+    {
+        private static long _last = long.MinValue / 2;
+
+        public override bool GeneratesTemporaryValues => false;
+
+        public override long? Next(EntityEntry entry) => Interlocked.Decrement(ref _last);
     }
 
     /// <summary>

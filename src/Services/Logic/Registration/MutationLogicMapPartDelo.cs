@@ -16,6 +16,13 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
             new(_ => typeof(DepartmentMutationLogic), [typeof(IDepartment)]),
             new(_ => typeof(ProtMutationLogic), ProtMutationLogic.SupportedTypes),
             new(_ => typeof(PermissiveMutationLogic), PermissiveMutationLogic.SupportedTypes),
+            new(_ => typeof(CabinetFolderMutationLogic), CabinetFolderMutationLogic.SupportedTypes),
+            new(_ => typeof(DocTemplatesMutationLogic), [typeof(IDocTemplates)]),
+            new(_ => typeof(ObjTemplateMutationLogic), [typeof(IObjTemplate)]),
+            new(_ => typeof(CbPrintInfoMutationLogic), [typeof(ICbPrintInfo)]),
+            new(_ => typeof(CitizenEmailMutationLogic), [typeof(ICitizenEmail)]),
+            new(_ => typeof(PassStopListMutationLogic), [typeof(IPassStopList)]),
+            new(_ => typeof(ArDescriptMutationLogic), [typeof(IArDescript)]),
         ];
 
         public IReadOnlyList<MutationLogicMapPartItem> SupportedTypes => _supportedTypes;
