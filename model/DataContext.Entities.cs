@@ -28,6 +28,8 @@ public partial class DataContext
 
     IQueryable<ICalendarCl> IDataContext.CalendarCls => Set<CalendarCl>();
 
+    IQueryable<ICitizenEmail> IDataContext.CitizenEmails => Set<CitizenEmail>();
+
     IQueryable<IContact> IDataContext.Contacts => Set<Contact>();
 
     IQueryable<ICustomStorage> IDataContext.CustomStorages => Set<CustomStorage>();
@@ -205,6 +207,8 @@ public partial class DataContext
 
     IExtProt IDataContext.CreateExtProt() => new ExtProt();
 
+    IFolder IDataContext.CreateFolder() => new Folder();
+
     IPrjFolderItem IDataContext.CreatePrjFolderItem() => new PrjFolderItem();
 
     IPrjReturn IDataContext.CreatePrjReturn() => new PrjReturn();
@@ -345,6 +349,7 @@ public partial class DataContext
         typeof(OrgTypeCl),
         typeof(OrganizCl),
         typeof(PackItems),
+        typeof(PassStopList),
         typeof(PrjDefaultValue),
         typeof(PrjEndorseTask),
         typeof(PrjExec),

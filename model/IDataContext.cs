@@ -32,6 +32,8 @@ public interface IDataContext : IDbContext
 
     IQueryable<ICalendarCl> CalendarCls { get; }
 
+    IQueryable<ICitizenEmail> CitizenEmails { get; }
+
     IQueryable<IContact> Contacts { get; }
 
     IQueryable<ICustomStorage> CustomStorages { get; }
@@ -208,6 +210,8 @@ public interface IDataContext : IDbContext
     IEvntQueueItem CreateEvntQueueItem();
 
     IExtProt CreateExtProt();
+
+    IFolder CreateFolder();
 
     IPrjFolderItem CreatePrjFolderItem();
 
