@@ -1,4 +1,5 @@
 using System.Text.RegularExpressions;
+using Briraria.Platform.AppSettings;
 using Briraria.Platform.Storage;
 using Briraria.Platform.Storage.Blob;
 using Microsoft.EntityFrameworkCore;
@@ -41,9 +42,14 @@ public partial class DataContext : DbContext, IDataContext, IDataContextCaching
     private class HandleComparer() : ValueComparer<Handle>((a, b) => a == b || (a != null && b != null && a.Data == b.Data),
         p => p == null || p.Data == null ? 0 : p.Data.GetHashCode(), p => p == null ? null : new Handle(p.Data));
 
+    /// <summary>
+    /// The host's own entities that the module's changes and queries reach: the settings rows.
+    /// </summary>
+    private static readonly Type[] HostEntityTypes = [typeof(Briraria.Platform.AppSettings.AppSettings), typeof(UserSetting)];
+
     protected override void OnModelCreating(ModelBuilder modelBuilder)
     {
-        foreach (var type in EntityTypes)
+        foreach (var type in EntityTypes.Concat(HostEntityTypes))
             modelBuilder.Entity(type);
 
         // A department is linked to its organization by the organization's code, not its key.
@@ -88,6 +94,8 @@ public partial class DataContext : DbContext, IDataContext, IDataContextCaching
         }
         // The event queue is written by many sessions at once: its rows are numbered by the database.
         modelBuilder.Entity<EvntQueueItem>().Property(p => p.IsnEvntQueueItem).ValueGeneratedOnAdd().UseIdentityByDefaultColumn();
+        // The host numbers the users' settings in the database.
+        modelBuilder.Entity<UserSetting>().Property(p => p.Id).ValueGeneratedOnAdd().UseIdentityByDefaultColumn();
     }
 
     /// <summary>
@@ -114,7 +122,7 @@ public partial class DataContext : DbContext, IDataContext, IDataContextCaching
     }
 
     public IKeyedEntity Create(Type entityInterface)
-        => (IKeyedEntity)Activator.CreateInstance(EntityTypes.Single(entityInterface.IsAssignableFrom), nonPublic: true);
+        => (IKeyedEntity)Activator.CreateInstance(EntityTypes.Concat(HostEntityTypes).Single(entityInterface.IsAssignableFrom), nonPublic: true);
 
     private static string SnakeCase(string name)
         => Regex.Replace(name, "(?<=[a-z0-9])(?=[A-Z])", "_").ToLowerInvariant();

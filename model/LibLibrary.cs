@@ -13,6 +13,8 @@ public interface ILibLibrary : IKeyedEntity
     string Name { get; set; }
 
     ICollection<ILibParam> LibParams { get; set; }
+
+    string Description { get; set; }
 }
 
 [Display(Name = "LibLibrary_name", ResourceType = typeof(Resources))]
@@ -29,4 +31,7 @@ internal class LibLibrary : KeyedEntity, ILibLibrary
     public List<LibParam> LibParams { get; set; } = new();
 
     ICollection<ILibParam> ILibLibrary.LibParams { get => new CollectionAdapter<LibParam, ILibParam>(LibParams); set => LibParams = value?.Cast<LibParam>().ToList(); }
+
+    [Display(Name = "LibLibrary_Description_name", ResourceType = typeof(Resources))]
+    public string Description { get; set; }
 }

@@ -109,6 +109,12 @@ namespace Briraria.Delo.Platform.Storage.Extensions
             services.AddSingleton<AspectLogicTypesMap>();
             services.AddSingleton<IMutationLogicAspectMapPart, MutationLogicAspectMapPartDelo>();
             services.AddSingleton<IMutationLogicMapPart, MutationLogicMapPartDelo>();
+            // The settings rows: the module's settings types (also told to the host's type map)
+            // are saved by the settings logic, any other type is refused.
+            services.AddSingleton(new AppSettingsTypeMappingServicePartDelo(
+                [typeof(Briraria.Delo.Settings.ExtendedProtocol.ProtocolCfg), typeof(Briraria.Platform.Settings.Abstractions.SmbCfg), typeof(Briraria.Delo.Settings.SchedRpt.ReportSchedulerCfg)]));
+            services.AddSingleton<Briraria.Platform.AppSettings.AppSettingsTypeMappingServicePart>(sp => sp.GetRequiredService<AppSettingsTypeMappingServicePartDelo>());
+            services.AddSingleton<IMutationLogicMapPart, MutationLogicMapPartAppSettings>();
             services.AddSingleton<MutationLogicMap>();
             services.AddSingleton<MutationLogicOrderMapPartBase, MutationLogicOrderMapPartDelo>();
             services.AddSingleton<ISequenceMapRulesPart, SequenceMapRulesPartDelo>();

@@ -10,6 +10,7 @@ using Briraria.Delo.Platform.Storage.Model;
 using Briraria.Delo.Platform.Storage.Model.Localization;
 using Briraria.Delo.Platform.Storage.Services.Caching;
 using Briraria.Platform.AppSettings;
+using Briraria.Platform.Settings.Abstractions;
 using Briraria.Platform.Storage.Exceptions;
 using Briraria.Platform.Storage.Middleware;
 using Microsoft.EntityFrameworkCore;
