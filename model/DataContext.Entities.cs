@@ -94,6 +94,8 @@ public partial class DataContext
 
     IQueryable<ILinkCl> IDataContext.LinkCls => Set<LinkCl>();
 
+    IQueryable<IMedoParticipant> IDataContext.MedoParticipants => Set<MedoParticipant>();
+
     IQueryable<IOrganizCl> IDataContext.OrganizCls => Set<OrganizCl>();
 
     IQueryable<IPrjDefaultValue> IDataContext.PrjDefaultValues => Set<PrjDefaultValue>();

@@ -63,6 +63,8 @@ public partial class DataContext : DbContext, IDataContext, IDataContextCaching
         modelBuilder.Entity<PrjRefRubric>().HasOne(p => p.RubricCl).WithMany().HasForeignKey(p => p.DueRubric).HasPrincipalKey(p => p.Due);
         // A project's place in a dossier is the dossier's row of the project.
         modelBuilder.Entity<PrjRc>().HasOne(p => p.DosPrj).WithOne().HasForeignKey<DosPrj>(p => p.IsnPrj);
+        // The history of a department's substitutions is kept to its column's length (the logic cuts it there).
+        modelBuilder.Entity<DepReplace>().Property(p => p.History).HasMaxLength(2000);
         // A department's parent is found by the parent's number, not by its code.
         modelBuilder.Entity<Department>().HasOne(p => p.ParentNode).WithMany(p => p.ChildNodes)
             .HasForeignKey(p => p.IsnHighNode).HasPrincipalKey(p => p.IsnNode);

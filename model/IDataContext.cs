@@ -98,6 +98,8 @@ public interface IDataContext : IDbContext
 
     IQueryable<ILinkCl> LinkCls { get; }
 
+    IQueryable<IMedoParticipant> MedoParticipants { get; }
+
     IQueryable<IOrganizCl> OrganizCls { get; }
 
     IQueryable<IPrjDefaultValue> PrjDefaultValues { get; }

@@ -96,6 +96,17 @@ namespace Briraria.Delo.Platform.Storage.Helpers
         }
 
         /// <summary>
+        /// The required check of a column of the entity: the entity only names the table (its main
+        /// data-context interface), the value is the column's. No empty markers are taken, so that
+        /// this form is chosen over the (value, column, type name) one for text columns.
+        /// </summary>
+        public static void ValidateValueRequired<T, TKey>(T entity, TKey value, string columnName)
+            where T : class, IKeyedEntity
+        {
+            ValidateValueRequired(entity.GetDataContextMainInterface(), value, columnName);
+        }
+
+        /// <summary>
         /// Проверка свойства объекта базы данных, что значение пустое либо совпадает с одним из пустых значений.
         /// </summary>
         public static void ValidateValueIsEmpty<TKey>(TKey value, string columnName, string typeName, params TKey[] emptyValues)
@@ -114,6 +125,18 @@ namespace Briraria.Delo.Platform.Storage.Helpers
             var typeName = typeof(T).Name;
             typeName = typeName.Substring(1, typeName.Length - 1);
             ValidateValueIsEmpty(value, columnName, typeName, emptyValues);
+        }
+
+        /// <summary>
+        /// The empty check of a column of the entity: the entity only names the table (its main
+        /// data-context interface), the value is the column's.
+        /// </summary>
+        public static void ValidateValueIsEmpty<T, TKey>(T entity, TKey value, string columnName)
+            where T : class, IKeyedEntity
+        {
+            var typeName = entity.GetDataContextMainInterface().Name;
+            typeName = typeName.Substring(1, typeName.Length - 1);
+            ValidateValueIsEmpty(value, columnName, typeName);
         }
 
         /// <summary>

@@ -31,6 +31,21 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
             new(_ => typeof(CitizenEmailMutationLogic), [typeof(ICitizenEmail)]),
             new(_ => typeof(PassStopListMutationLogic), [typeof(IPassStopList)]),
             new(_ => typeof(ArDescriptMutationLogic), [typeof(IArDescript)]),
+            // System parameters are the parameter rows of the owner -99; a user's own rows are not
+            // matched here. The entry overrides, so that a logic mapped for every parameter row
+            // leaves the system ones to this one.
+            new(p => ((IUserParms)p).IsnUserOwner == -99 ? typeof(SysParmsMutationLogic) : typeof(DeniedMutationLogic), [typeof(IUserParms)], isOverride: true),
+            new(_ => typeof(LicenseMutationLogic), [typeof(Licensing.ILicense)]),
+            new(_ => typeof(CustomStorageMutationLogic), [typeof(ICustomStorage)]),
+            new(_ => typeof(SupportInfoMutationLogic), [typeof(ISupportInfo)]),
+            new(_ => typeof(AppHostMutationLogic), [typeof(IAppHost)]),
+            new(_ => typeof(DeloOwnerMutationLogic), [typeof(IDeloOwner)]),
+            new(_ => typeof(DepReplaceMutationLogic), [typeof(IDepReplace)]),
+            new(_ => typeof(MedoParticipantMutationLogic), [typeof(IMedoParticipant)]),
+            new(_ => typeof(MedoDispatcherProtMutationLogic), [typeof(IMedoDispatcherProt)]),
+            new(_ => typeof(SevAssociationMutationLogic), [typeof(ISevAssociation)]),
+            new(_ => typeof(SevReportMutationLogic), [typeof(ISevReport)]),
+            new(_ => typeof(SevSubscribeMutationLogic), [typeof(ISevSubscribe)]),
         ];
 
         public IReadOnlyList<MutationLogicMapPartItem> SupportedTypes => _supportedTypes;
