@@ -68,6 +68,8 @@ public partial class DataContext
 
     IQueryable<IDosJournal> IDataContext.DosJournals => Set<DosJournal>();
 
+    IQueryable<IDosNumcreation> IDataContext.DosNumcreations => Set<DosNumcreation>();
+
     IQueryable<IDosStatusCl> IDataContext.DosStatusCls => Set<DosStatusCl>();
 
     IQueryable<IDossier> IDataContext.Dossiers => Set<Dossier>();
@@ -140,6 +142,8 @@ public partial class DataContext
 
     IQueryable<IRefSoisp> IDataContext.RefSoisps => Set<RefSoisp>();
 
+    IQueryable<IRefUfolder> IDataContext.RefUfolders => Set<RefUfolder>();
+
     IQueryable<IRefVisa> IDataContext.RefVisas => Set<RefVisa>();
 
     IQueryable<IRegionCl> IDataContext.RegionCls => Set<RegionCl>();
@@ -199,9 +203,19 @@ public partial class DataContext
 
     IDocWho IDataContext.CreateDocWho() => new DocWho();
 
+    IDosAcl IDataContext.CreateDosAcl() => new DosAcl();
+
     IDosDoc IDataContext.CreateDosDoc() => new DosDoc();
 
     IDosFolderItem IDataContext.CreateDosFolderItem() => new DosFolderItem();
+
+    IDosJournal IDataContext.CreateDosJournal() => new DosJournal();
+
+    IDosPrj IDataContext.CreateDosPrj() => new DosPrj();
+
+    IDosRubric IDataContext.CreateDosRubric() => new DosRubric();
+
+    IDossier IDataContext.CreateDossier() => new Dossier();
 
     IEvntQueueItem IDataContext.CreateEvntQueueItem() => new EvntQueueItem();
 

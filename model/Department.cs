@@ -77,6 +77,8 @@ public interface IDepartment : IKeyedEntity
     DateTime? InsDate { get; set; }
 
     DateTime? UpdDate { get; set; }
+
+    long? NumcreationFlag { get; set; }
 }
 
 [Display(Name = "Department_name", ResourceType = typeof(Resources))]
@@ -194,4 +196,7 @@ internal class Department : KeyedEntity, IDepartment
 
     [Display(Name = "Department_UpdDate_name", ResourceType = typeof(Resources))]
     public DateTime? UpdDate { get; set; }
+
+    [Display(Name = "Department_NumcreationFlag_name", ResourceType = typeof(Resources))]
+    public long? NumcreationFlag { get; set; }
 }

@@ -1,5 +1,6 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 using Briraria.Delo.Platform.Storage.Model.Properties;
 
@@ -24,6 +25,12 @@ public interface IDosAcl : IKeyedEntity
     DateTime? InsDate { get; set; }
 
     DateTime? UpdDate { get; set; }
+
+    IDossier Dossier { get; set; }
+
+    long? FolderFlag { get; set; }
+
+    ICollection<IDosFolderItem> DosFolderItems { get; set; }
 }
 
 [Display(Name = "DosAcl_name", ResourceType = typeof(Resources))]
@@ -56,4 +63,17 @@ internal class DosAcl : KeyedEntity, IDosAcl
 
     [Display(Name = "DosAcl_UpdDate_name", ResourceType = typeof(Resources))]
     public DateTime? UpdDate { get; set; }
+
+    [ForeignKey(nameof(IsnDossier))]
+    public Dossier Dossier { get; set; }
+
+    IDossier IDosAcl.Dossier { get => Dossier; set => Dossier = (Dossier)value; }
+
+    [Display(Name = "DosAcl_FolderFlag_name", ResourceType = typeof(Resources))]
+    public long? FolderFlag { get; set; }
+
+    [InverseProperty("DosAcl")]
+    public List<DosFolderItem> DosFolderItems { get; set; } = new();
+
+    ICollection<IDosFolderItem> IDosAcl.DosFolderItems { get => new CollectionAdapter<DosFolderItem, IDosFolderItem>(DosFolderItems); set => DosFolderItems = value?.Cast<DosFolderItem>().ToList(); }
 }

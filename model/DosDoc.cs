@@ -27,6 +27,12 @@ public interface IDosDoc : IKeyedEntity
     DateTime? InsDate { get; set; }
 
     DateTime? UpdDate { get; set; }
+
+    long? KindDoc { get; set; }
+
+    long? MainFlag { get; set; }
+
+    string Note { get; set; }
 }
 
 [Display(Name = "DosDoc_name", ResourceType = typeof(Resources))]
@@ -66,4 +72,13 @@ internal class DosDoc : KeyedEntity, IDosDoc
 
     [Display(Name = "DosDoc_UpdDate_name", ResourceType = typeof(Resources))]
     public DateTime? UpdDate { get; set; }
+
+    [Display(Name = "DosDoc_KindDoc_name", ResourceType = typeof(Resources))]
+    public long? KindDoc { get; set; }
+
+    [Display(Name = "DosDoc_MainFlag_name", ResourceType = typeof(Resources))]
+    public long? MainFlag { get; set; }
+
+    [Display(Name = "DosDoc_Note_name", ResourceType = typeof(Resources))]
+    public string Note { get; set; }
 }

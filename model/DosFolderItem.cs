@@ -17,6 +17,10 @@ public interface IDosFolderItem : IKeyedEntity
     long? GreenFlag { get; set; }
 
     long? IsnFolderItem { get; set; }
+
+    IFolder Folder { get; set; }
+
+    DateTime? InsDate { get; set; }
 }
 
 [Display(Name = "DosFolderItem_name", ResourceType = typeof(Resources))]
@@ -37,5 +41,14 @@ internal class DosFolderItem : KeyedEntity, IDosFolderItem
     public long? GreenFlag { get; set; }
 
     [Display(Name = "DosFolderItem_IsnFolderItem_name", ResourceType = typeof(Resources))]
+    [Key]
     public long? IsnFolderItem { get; set; }
+
+    [ForeignKey(nameof(IsnFolder))]
+    public Folder Folder { get; set; }
+
+    IFolder IDosFolderItem.Folder { get => Folder; set => Folder = (Folder)value; }
+
+    [Display(Name = "DosFolderItem_InsDate_name", ResourceType = typeof(Resources))]
+    public DateTime? InsDate { get; set; }
 }

@@ -1,5 +1,6 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 using Briraria.Delo.Platform.Storage.Model.Properties;
 
@@ -20,6 +21,24 @@ public interface IDosJournal : IKeyedEntity
     DateTime? InsDate { get; set; }
 
     DateTime? UpdDate { get; set; }
+
+    IDossier Dossier { get; set; }
+
+    long? Deleted { get; set; }
+
+    IDosStatusCl DosStatusCl { get; set; }
+
+    string DueController { get; set; }
+
+    string DueDep { get; set; }
+
+    string DueOrganiz { get; set; }
+
+    DateTime? ControlDate { get; set; }
+
+    string Note { get; set; }
+
+    DateTime? SendDate { get; set; }
 }
 
 [Display(Name = "DosJournal_name", ResourceType = typeof(Resources))]
@@ -46,4 +65,35 @@ internal class DosJournal : KeyedEntity, IDosJournal
 
     [Display(Name = "DosJournal_UpdDate_name", ResourceType = typeof(Resources))]
     public DateTime? UpdDate { get; set; }
+
+    [ForeignKey(nameof(IsnDossier))]
+    public Dossier Dossier { get; set; }
+
+    IDossier IDosJournal.Dossier { get => Dossier; set => Dossier = (Dossier)value; }
+
+    [Display(Name = "DosJournal_Deleted_name", ResourceType = typeof(Resources))]
+    public long? Deleted { get; set; }
+
+    [ForeignKey(nameof(IsnDosStatus))]
+    public DosStatusCl DosStatusCl { get; set; }
+
+    IDosStatusCl IDosJournal.DosStatusCl { get => DosStatusCl; set => DosStatusCl = (DosStatusCl)value; }
+
+    [Display(Name = "DosJournal_DueController_name", ResourceType = typeof(Resources))]
+    public string DueController { get; set; }
+
+    [Display(Name = "DosJournal_DueDep_name", ResourceType = typeof(Resources))]
+    public string DueDep { get; set; }
+
+    [Display(Name = "DosJournal_DueOrganiz_name", ResourceType = typeof(Resources))]
+    public string DueOrganiz { get; set; }
+
+    [Display(Name = "DosJournal_ControlDate_name", ResourceType = typeof(Resources))]
+    public DateTime? ControlDate { get; set; }
+
+    [Display(Name = "DosJournal_Note_name", ResourceType = typeof(Resources))]
+    public string Note { get; set; }
+
+    [Display(Name = "DosJournal_SendDate_name", ResourceType = typeof(Resources))]
+    public DateTime? SendDate { get; set; }
 }

@@ -23,6 +23,8 @@ public interface IDosRubric : IKeyedEntity
     DateTime? InsDate { get; set; }
 
     DateTime? UpdDate { get; set; }
+
+    string DueRubric { get; set; }
 }
 
 [Display(Name = "DosRubric_name", ResourceType = typeof(Resources))]
@@ -54,4 +56,7 @@ internal class DosRubric : KeyedEntity, IDosRubric
 
     [Display(Name = "DosRubric_UpdDate_name", ResourceType = typeof(Resources))]
     public DateTime? UpdDate { get; set; }
+
+    [Display(Name = "DosRubric_DueRubric_name", ResourceType = typeof(Resources))]
+    public string DueRubric { get; set; }
 }

@@ -72,6 +72,8 @@ public interface IDataContext : IDbContext
 
     IQueryable<IDosJournal> DosJournals { get; }
 
+    IQueryable<IDosNumcreation> DosNumcreations { get; }
+
     IQueryable<IDosStatusCl> DosStatusCls { get; }
 
     IQueryable<IDossier> Dossiers { get; }
@@ -144,6 +146,8 @@ public interface IDataContext : IDbContext
 
     IQueryable<IRefSoisp> RefSoisps { get; }
 
+    IQueryable<IRefUfolder> RefUfolders { get; }
+
     IQueryable<IRefVisa> RefVisas { get; }
 
     IQueryable<IRegionCl> RegionCls { get; }
@@ -203,9 +207,19 @@ public interface IDataContext : IDbContext
 
     IDocWho CreateDocWho();
 
+    IDosAcl CreateDosAcl();
+
     IDosDoc CreateDosDoc();
 
     IDosFolderItem CreateDosFolderItem();
+
+    IDosJournal CreateDosJournal();
+
+    IDosPrj CreateDosPrj();
+
+    IDosRubric CreateDosRubric();
+
+    IDossier CreateDossier();
 
     IEvntQueueItem CreateEvntQueueItem();
 

@@ -16,6 +16,10 @@ public interface IRefUfolder : IKeyedEntity
     DateTime? InsDate { get; set; }
 
     DateTime? UpdDate { get; set; }
+
+    long? IsnRefDoc { get; set; }
+
+    long? KindDoc { get; set; }
 }
 
 [Display(Name = "RefUfolder_name", ResourceType = typeof(Resources))]
@@ -36,4 +40,10 @@ internal class RefUfolder : KeyedEntity, IRefUfolder
 
     [Display(Name = "RefUfolder_UpdDate_name", ResourceType = typeof(Resources))]
     public DateTime? UpdDate { get; set; }
+
+    [Display(Name = "RefUfolder_IsnRefDoc_name", ResourceType = typeof(Resources))]
+    public long? IsnRefDoc { get; set; }
+
+    [Display(Name = "RefUfolder_KindDoc_name", ResourceType = typeof(Resources))]
+    public long? KindDoc { get; set; }
 }

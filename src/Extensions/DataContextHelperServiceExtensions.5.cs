@@ -79,8 +79,10 @@ namespace Briraria.Delo.Platform.Storage.Extensions
         }
 
         /// <summary>
-        /// Возвращает значение true, если сущность уже содержит веденные пользователем атрибуты
-        /// хотя бы по одному из наборов полей.
+        /// Возвращает значение true, если сущность уже содержит веденные пользователем атрибуты.
+        /// Each set names one column: the column first, then the references that hold it, read when
+        /// the column is still empty (for example { "IsnDossier", "Dossier" }: the dossier's key, or
+        /// the key of the dossier the entity refers to when it is saved with it).
         /// </summary>
         /// <param name="dbHelper">Хелпер доступа к данным.</param>
         /// <param name="entityEntry">Сущность.</param>
@@ -90,15 +92,28 @@ namespace Briraria.Delo.Platform.Storage.Extensions
         /// <returns>Найден ли атрибут с таким же значением</returns>
         public static async Task<bool> EntityHasDoubleValueAsync(this DataContextHelperService dbHelper, EntityEntry entityEntry, IQueryable<IKeyedEntity> query, CancellationToken cancellationToken, params string[][] columns)
         {
-            // Each set is checked on its own, in order; the first set that finds a double decides.
-            foreach (var columnSet in columns)
+            return await dbHelper.EntityHasDoubleValueAsync(entityEntry, query, ColumnsOf((IKeyedEntity)entityEntry.Entity, columns), cancellationToken, false);
+        }
+
+        /// <summary>
+        /// The compared columns of the sets: each set gives its first name and the value of the
+        /// entity under it, or, when that is empty, the key of the first entity that one of the
+        /// other names refers to.
+        /// </summary>
+        internal static IEnumerable<(string Field, string ParamName, bool UseField, object Value)> ColumnsOf(IKeyedEntity entity, string[][] columns)
+        {
+            foreach (var names in columns)
             {
-                if (await dbHelper.EntityHasDoubleValueAsync(entityEntry, query, cancellationToken, columnSet))
+                var value = entity[names[0]];
+                foreach (var reference in names.Skip(1))
                 {
-                    return true;
+                    if (value != null)
+                        break;
+                    if (entity[reference] is IKeyedEntity { KeyValues: [var key] })
+                        value = key;
                 }
+                yield return (Field: names[0], ParamName: names[0], UseField: false, Value: value);
             }
-            return false;
         }
 
         /// <summary>

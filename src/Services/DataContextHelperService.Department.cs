@@ -30,5 +30,17 @@ namespace Briraria.Delo.Platform.Storage.Services
                 .Append((Field: field, ParamName: field, UseField: false, Value: value));
             return DataContextHelperServiceExtensions.EntityHasDoubleValueAsync(this, entityEntry, DataContext.AsQueryable<T>(), newColumns, cancellationToken, false);
         }
+
+        /// <summary>
+        /// The same check with column sets (the column, then the references that hold it; see
+        /// DataContextHelperServiceExtensions.ColumnsOf). For example, field OwnerFlag with value 1
+        /// and the sets { IsnDossier, Dossier } finds another owner of the same dossier.
+        /// </summary>
+        public Task<bool> EntityHasDoubleValueAsync<T>(EntityEntry entityEntry, string field, object value, CancellationToken cancellationToken, params string[][] columns) where T : class, IKeyedEntity
+        {
+            var newColumns = DataContextHelperServiceExtensions.ColumnsOf((IKeyedEntity)entityEntry.Entity, columns)
+                .Append((Field: field, ParamName: field, UseField: false, Value: value));
+            return DataContextHelperServiceExtensions.EntityHasDoubleValueAsync(this, entityEntry, DataContext.AsQueryable<T>(), newColumns, cancellationToken, false);
+        }
     }
 }

@@ -58,6 +58,10 @@ namespace Briraria.Delo.Platform.Storage.Services
 
         public DepartmentCachingService DepartmentCachingService => ServiceProvider.GetRequiredService<DepartmentCachingService>();
 
+        public RubricCachingService RubricCachingService => ServiceProvider.GetRequiredService<RubricCachingService>();
+
+        public OrganizContactCachingService OrganizContactCachingService => ServiceProvider.GetRequiredService<OrganizContactCachingService>();
+
         /// <summary>
         /// The calendars of the card kinds: every kind works by the one working calendar.
         /// </summary>

@@ -10,7 +10,6 @@ using Briraria.Delo.Platform.Storage.Extensions;
 using Briraria.Delo.Platform.Storage.Model;
 using Briraria.Delo.Platform.Storage.Model.Localization;
 using Briraria.Delo.Platform.Storage.Helpers;
-using Briraria.Delo.Platform.Storage.Model.Permissions;
 using Briraria.Delo.Platform.Storage.Model.Properties;
 using Briraria.Platform.Storage;
 using Briraria.Platform.Storage.Exceptions;

@@ -35,7 +35,7 @@ public class DosNumcreationMutationLogic : BaseMutationLogic
     {
         _numcreation = (IDosNumcreation)entityEntry.Entity;
 
-        ValidationHelper<ResourceManagerWrapperDelo>.ValidateValueRequired(_numcreation.BaseId, nameof(IDosNumcreation.BaseId));
+        ValidationHelper<ResourceManagerWrapperDelo>.ValidateValueRequired<IDosNumcreation, string>(_numcreation.BaseId, nameof(IDosNumcreation.BaseId));
 
         // Checks that BaseId points to an existing department; a missing one is reported as an
         // invalid column of the counter, not as a null reference later.
@@ -71,8 +71,8 @@ public class DosNumcreationMutationLogic : BaseMutationLogic
         // validate.
         if (entityEntry.State.IsAddOrUpdate())
         {
-            ValidationHelper<ResourceManagerWrapperDelo>.ValidateValueRequired(_numcreation.YearNumber, nameof(_numcreation.YearNumber));
-            ValidationHelper<ResourceManagerWrapperDelo>.ValidateValueRequired(_numcreation.CurrentNumber, nameof(_numcreation.CurrentNumber));
+            ValidationHelper<ResourceManagerWrapperDelo>.ValidateValueRequired<IDosNumcreation, long?>(_numcreation.YearNumber, nameof(_numcreation.YearNumber));
+            ValidationHelper<ResourceManagerWrapperDelo>.ValidateValueRequired<IDosNumcreation, long?>(_numcreation.CurrentNumber, nameof(_numcreation.CurrentNumber));
         }
 
         return Task.CompletedTask;

@@ -41,8 +41,8 @@ public class DosRubricMutationLogic : BaseDossierReqsMutationLogic
         {
             // The dossier is required by either its IsnDossier or its navigation, so a new dossier
             // saved in the same batch passes the check.
-            ValidationHelper<ResourceManagerWrapperDelo>.ValidateValueRequired(_dosRubric.IsnDossier, _dosRubric.Dossier, nameof(_dosRubric.IsnDossier));
-            ValidationHelper<ResourceManagerWrapperDelo>.ValidateValueRequired(_dosRubric.DueRubric, nameof(_dosRubric.DueRubric));
+            ValidationHelper<ResourceManagerWrapperDelo>.ValidateValueRequired<IDosRubric, long?, IDossier>(_dosRubric.IsnDossier, _dosRubric.Dossier, nameof(_dosRubric.IsnDossier));
+            ValidationHelper<ResourceManagerWrapperDelo>.ValidateValueRequired<IDosRubric, string>(_dosRubric.DueRubric, nameof(_dosRubric.DueRubric));
         }
 
         return Task.CompletedTask;
@@ -67,12 +67,12 @@ public class DosRubricMutationLogic : BaseDossierReqsMutationLogic
             var rubric = await this.DataContextHelper.RubricCachingService.GetRubricAsync(_dosRubric.DueRubric, cancellationToken);
             // Passed as a delegate so that the key of the dossier is read when the record is
             // written.
-            this.ProtWrite.Write(_dosRubric, "DOS", "U", "I", "TEM", nalkey: () => Dossier.IsnDossier, osnKod: rubric.RubricCl.ClassifName);
+            this.ProtWrite.Write(_dosRubric, "DOS", "U", "I", "TEM", getRefIsn: () => Dossier.IsnDossier, operComment: rubric.RubricCl.ClassifName);
         }
         else if (entityEntry.State == EntityState.Deleted)
         {
             var rubric = await this.DataContextHelper.RubricCachingService.GetRubricAsync(_dosRubric.DueRubric, cancellationToken);
-            this.ProtWrite.Write(_dosRubric, "DOS", "U", "D", "TEM", Dossier.IsnDossier, osnKod: rubric.RubricCl.ClassifName);
+            this.ProtWrite.Write(_dosRubric, "DOS", "U", "D", "TEM", Dossier.IsnDossier, operComment: rubric.RubricCl.ClassifName);
         }
     }
 }

@@ -31,6 +31,13 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
             new(_ => typeof(CitizenEmailMutationLogic), [typeof(ICitizenEmail)]),
             new(_ => typeof(PassStopListMutationLogic), [typeof(IPassStopList)]),
             new(_ => typeof(ArDescriptMutationLogic), [typeof(IArDescript)]),
+            new(_ => typeof(DossierMutationLogic), [typeof(IDossier)]),
+            new(_ => typeof(DosAclMutationLogic), [typeof(IDosAcl)]),
+            new(_ => typeof(DosDocMutationLogic), [typeof(IDosDoc)]),
+            new(_ => typeof(DosFolderItemMutationLogic), [typeof(IDosFolderItem)]),
+            new(_ => typeof(DosJournalMutationLogic), [typeof(IDosJournal)]),
+            new(_ => typeof(DosNumcreationMutationLogic), [typeof(IDosNumcreation)]),
+            new(_ => typeof(DosRubricMutationLogic), [typeof(IDosRubric)]),
         ];
 
         public IReadOnlyList<MutationLogicMapPartItem> SupportedTypes => _supportedTypes;
