@@ -11,6 +11,7 @@ create sequence if not exists seq_doc_exe;
 create sequence if not exists seq_doc_sign;
 create sequence if not exists seq_doc_who;
 create sequence if not exists seq_docprj_rc;
+create sequence if not exists seq_dossier;
 create sequence if not exists seq_forum;
 create sequence if not exists seq_forward;
 create sequence if not exists seq_journal;

@@ -8,6 +8,7 @@ namespace Briraria.Delo.Platform.Storage.Constants
     {
         /// <summary>Последовательность для генерации <see cref="DocPrjRc.ISN_DOCPRJ_RC"/>.</summary>
         public const string SEQ_DOCPRJ_RC = "seq_docprj_rc";
+        public const string SEQ_DOSSIER = "seq_dossier";
 
         /// <summary>Последовательность для генерации <see cref="RefFile.ISN_REF_FILE"/>.</summary>
         public const string SEQ_REF_FILE = "seq_ref_file";

@@ -103,6 +103,7 @@ namespace Briraria.Delo.Platform.Storage.Extensions
             services.AddSingleton<IValidationLogicTypes, ValidationLogicTypesDelo>();
             services.AddSingleton<IGenerationLogicTypes, GenerationLogicTypesDelo>();
             services.AddSingleton<IGenerationLogicTypes, GenerationLogicTypesNtfy>();
+            services.AddSingleton<IGenerationLogicTypes, GenerationLogicTypesDossier>();
             services.AddSingleton<IClassifDueLogicTypes, ClassifDueLogicTypesDelo>();
             services.AddSingleton<IWeightLogicTypes, WeightLogicTypesDelo>();
             services.AddSingleton<IWeightChangeTypes, WeightChangeTypesDelo>();

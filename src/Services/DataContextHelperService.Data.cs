@@ -134,7 +134,8 @@ namespace Briraria.Delo.Platform.Storage.Services
             => ReferenceEquals(a, b) || (a.KeyValues.Length > 0 && a.KeyValues.SequenceEqual(b.KeyValues));
 
         /// <summary>
-        /// p => p.Column1 == value1 &amp;&amp; ..., with each value converted to the column's type.
+        /// p => p.Column1 == value1 &amp;&amp; ..., with each value converted to the column's type; no
+        /// value for a column that cannot be empty gives a filter that matches nothing.
         /// </summary>
         private static Expression<Func<T, bool>> Filter<T>(params (string Column, object Value)[] columns)
         {
@@ -145,6 +146,12 @@ namespace Briraria.Delo.Platform.Storage.Services
                 var property = new[] { typeof(T) }.Concat(typeof(T).GetInterfaces()).Select(p => p.GetProperty(column)).First(p => p != null);
                 var member = Expression.Property(parameter, property);
                 var type = Nullable.GetUnderlyingType(member.Type) ?? member.Type;
+                // No value is never held by a column that cannot be empty: nothing matches.
+                if (value == null && member.Type.IsValueType && Nullable.GetUnderlyingType(member.Type) == null)
+                {
+                    body = Expression.Constant(false);
+                    continue;
+                }
                 var converted = value == null || value.GetType() == type ? value
                     : type.IsEnum ? Enum.ToObject(type, value)
                     : Convert.ChangeType(value, type);
