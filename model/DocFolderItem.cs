@@ -21,6 +21,7 @@ internal class DocFolderItem : KeyedEntity, IDocFolderItem
     public long? AcceptForExec { get; set; }
 
     [Display(Name = "DocFolderItem_IsnFolderItem_name", ResourceType = typeof(Resources))]
+    [Key]
     public long? IsnFolderItem { get; set; }
 
     [Display(Name = "DocFolderItem_GreenFlag_name", ResourceType = typeof(Resources))]

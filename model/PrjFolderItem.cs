@@ -47,6 +47,7 @@ internal class PrjFolderItem : KeyedEntity, IPrjFolderItem
     public long? GreenFlag { get; set; }
 
     [Display(Name = "PrjFolderItem_IsnFolderItem_name", ResourceType = typeof(Resources))]
+    [Key]
     public long? IsnFolderItem { get; set; }
 
     [Display(Name = "PrjFolderItem_InsWho_name", ResourceType = typeof(Resources))]

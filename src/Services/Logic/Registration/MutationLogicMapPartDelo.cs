@@ -46,6 +46,13 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
             new(_ => typeof(SevAssociationMutationLogic), [typeof(ISevAssociation)]),
             new(_ => typeof(SevReportMutationLogic), [typeof(ISevReport)]),
             new(_ => typeof(SevSubscribeMutationLogic), [typeof(ISevSubscribe)]),
+            new(_ => typeof(DossierMutationLogic), [typeof(IDossier)]),
+            new(_ => typeof(DosAclMutationLogic), [typeof(IDosAcl)]),
+            new(_ => typeof(DosDocMutationLogic), [typeof(IDosDoc)]),
+            new(_ => typeof(DosFolderItemMutationLogic), [typeof(IDosFolderItem)]),
+            new(_ => typeof(DosJournalMutationLogic), [typeof(IDosJournal)]),
+            new(_ => typeof(DosNumcreationMutationLogic), [typeof(IDosNumcreation)]),
+            new(_ => typeof(DosRubricMutationLogic), [typeof(IDosRubric)]),
         ];
 
         public IReadOnlyList<MutationLogicMapPartItem> SupportedTypes => _supportedTypes;
