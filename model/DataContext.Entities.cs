@@ -144,6 +144,10 @@ public partial class DataContext
 
     IQueryable<IRegionCl> IDataContext.RegionCls => Set<RegionCl>();
 
+    IQueryable<IReportClaim> IDataContext.ReportClaims => Set<ReportClaim>();
+
+    IQueryable<IReportResult> IDataContext.ReportResults => Set<ReportResult>();
+
     IQueryable<IResolution> IDataContext.Resolutions => Set<Resolution>();
 
     IQueryable<IResolutionReadShortView> IDataContext.ResolutionReadShortViews => Set<ResolutionReadShortView>();
@@ -183,6 +187,8 @@ public partial class DataContext
     IQueryable<IUserSecur> IDataContext.UserSecurs => Set<UserSecur>();
 
     IQueryable<IUserTech> IDataContext.UserTeches => Set<UserTech>();
+
+    IQueryable<IWapiSession> IDataContext.WapiSessions => Set<WapiSession>();
 
     IQueryable<IWapiSessionStore> IDataContext.WapiSessionStores => Set<WapiSessionStore>();
     IAddress IDataContext.CreateAddress() => new Address();
@@ -236,6 +242,8 @@ public partial class DataContext
     IRefSoisp IDataContext.CreateRefSoisp() => new RefSoisp();
 
     IRefVisa IDataContext.CreateRefVisa() => new RefVisa();
+
+    IUserLists IDataContext.CreateUserLists() => new UserLists();
 
     IUserParms IDataContext.CreateUserParms() => new UserParms();
 

@@ -323,3 +323,36 @@ public enum ClassifKindsEnum
     Rubricator = 107,
     Citizens = 109,
 }
+
+/// <summary>
+/// The kind of a shared user list (UserLists.ListKind): a simple one is read by all from the one
+/// list; one with copies is handed out as a copy of its own to each user (child lists whose
+/// RefIsnList names it). Null reads as simple.
+/// </summary>
+public enum UserListKind
+{
+    Simple = 0,
+    WithCopies = 1,
+}
+
+/// <summary>
+/// The kind of the objects a user folder (Ufolder.FolderKind) holds: registration cards, projects
+/// or resolutions; a link put into a folder must be of its kind.
+/// </summary>
+public enum UserFolderKind
+{
+    DocRcKind = 1,
+    PrjRcKind = 2,
+    ResolutionKind = 3,
+}
+
+/// <summary>
+/// The kind of a notification operation (NtfyOperation.Kind), which decides the checks of its
+/// subscriptions: one subscription per operation for incoming consideration, one per operation,
+/// periodicity, role and control state for outbox control.
+/// </summary>
+public enum NtfyOperationKind
+{
+    IncomingConsideration = 1,
+    OutboxControl = 2,
+}

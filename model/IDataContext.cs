@@ -148,6 +148,10 @@ public interface IDataContext : IDbContext
 
     IQueryable<IRegionCl> RegionCls { get; }
 
+    IQueryable<IReportClaim> ReportClaims { get; }
+
+    IQueryable<IReportResult> ReportResults { get; }
+
     IQueryable<IResolution> Resolutions { get; }
 
     IQueryable<IResolutionReadShortView> ResolutionReadShortViews { get; }
@@ -187,6 +191,8 @@ public interface IDataContext : IDbContext
     IQueryable<IUserSecur> UserSecurs { get; }
 
     IQueryable<IUserTech> UserTeches { get; }
+
+    IQueryable<IWapiSession> WapiSessions { get; }
 
     IQueryable<IWapiSessionStore> WapiSessionStores { get; }
     IAddress CreateAddress();
@@ -240,6 +246,8 @@ public interface IDataContext : IDbContext
     IRefSoisp CreateRefSoisp();
 
     IRefVisa CreateRefVisa();
+
+    IUserLists CreateUserLists();
 
     IUserParms CreateUserParms();
 

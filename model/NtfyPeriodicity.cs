@@ -8,11 +8,17 @@ namespace Briraria.Delo.Platform.Storage.Model;
 public interface INtfyPeriodicity : IKeyedEntity
 {
     long? IsnPeriodicity { get; set; }
+
+    long? Deleted { get; set; }
 }
 
 [Display(Name = "NtfyPeriodicity_name", ResourceType = typeof(Resources))]
 internal class NtfyPeriodicity : KeyedEntity, INtfyPeriodicity
 {
     [Display(Name = "NtfyPeriodicity_IsnPeriodicity_name", ResourceType = typeof(Resources))]
+    [Key]
     public long? IsnPeriodicity { get; set; }
+
+    [Display(Name = "NtfyPeriodicity_Deleted_name", ResourceType = typeof(Resources))]
+    public long? Deleted { get; set; }
 }

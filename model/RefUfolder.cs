@@ -1,5 +1,7 @@
 using Briraria.Platform.Storage;
+using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 using Briraria.Delo.Platform.Storage.Model.Properties;
 
@@ -16,13 +18,23 @@ public interface IRefUfolder : IKeyedEntity
     DateTime? InsDate { get; set; }
 
     DateTime? UpdDate { get; set; }
+
+    long? IsnRefDoc { get; set; }
+
+    long? KindDoc { get; set; }
+
+    long? CreateWho { get; set; }
+
+    DateTime? CreateDate { get; set; }
+
+    IUfolder Ufolder { get; set; }
 }
 
 [Display(Name = "RefUfolder_name", ResourceType = typeof(Resources))]
+[PrimaryKey(nameof(IsnRefUfolder), nameof(IsnRefDoc), nameof(KindDoc))]
 internal class RefUfolder : KeyedEntity, IRefUfolder
 {
     [Display(Name = "RefUfolder_IsnRefUfolder_name", ResourceType = typeof(Resources))]
-    [Key]
     public long? IsnRefUfolder { get; set; }
 
     [Display(Name = "RefUfolder_InsWho_name", ResourceType = typeof(Resources))]
@@ -36,4 +48,21 @@ internal class RefUfolder : KeyedEntity, IRefUfolder
 
     [Display(Name = "RefUfolder_UpdDate_name", ResourceType = typeof(Resources))]
     public DateTime? UpdDate { get; set; }
+
+    [Display(Name = "RefUfolder_IsnRefDoc_name", ResourceType = typeof(Resources))]
+    public long? IsnRefDoc { get; set; }
+
+    [Display(Name = "RefUfolder_KindDoc_name", ResourceType = typeof(Resources))]
+    public long? KindDoc { get; set; }
+
+    [Display(Name = "RefUfolder_CreateWho_name", ResourceType = typeof(Resources))]
+    public long? CreateWho { get; set; }
+
+    [Display(Name = "RefUfolder_CreateDate_name", ResourceType = typeof(Resources))]
+    public DateTime? CreateDate { get; set; }
+
+    [ForeignKey(nameof(IsnRefUfolder))]
+    public Ufolder Ufolder { get; set; }
+
+    IUfolder IRefUfolder.Ufolder { get => Ufolder; set => Ufolder = (Ufolder)value; }
 }

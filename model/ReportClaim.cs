@@ -7,9 +7,18 @@ namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IReportClaim : IKeyedEntity
 {
+    long? IsnReportClaim { get; set; }
+
+    long? IsnRequest { get; set; }
 }
 
 [Display(Name = "ReportClaim_name", ResourceType = typeof(Resources))]
 internal class ReportClaim : KeyedEntity, IReportClaim
 {
+    [Display(Name = "ReportClaim_IsnReportClaim_name", ResourceType = typeof(Resources))]
+    [Key]
+    public long? IsnReportClaim { get; set; }
+
+    [Display(Name = "ReportClaim_IsnRequest_name", ResourceType = typeof(Resources))]
+    public long? IsnRequest { get; set; }
 }

@@ -11,6 +11,10 @@ public interface ISrchView : IKeyedEntity
     long? IsnView { get; set; }
 
     ICollection<ISrchViewDesc> SrchViewDescs { get; set; }
+
+    long? Personal { get; set; }
+
+    ICollection<IUserView> UserViews { get; set; }
 }
 
 [Display(Name = "SrchView_name", ResourceType = typeof(Resources))]
@@ -24,4 +28,12 @@ internal class SrchView : KeyedEntity, ISrchView
     public List<SrchViewDesc> SrchViewDescs { get; set; } = new();
 
     ICollection<ISrchViewDesc> ISrchView.SrchViewDescs { get => new CollectionAdapter<SrchViewDesc, ISrchViewDesc>(SrchViewDescs); set => SrchViewDescs = value?.Cast<SrchViewDesc>().ToList(); }
+
+    [Display(Name = "SrchView_Personal_name", ResourceType = typeof(Resources))]
+    public long? Personal { get; set; }
+
+    [InverseProperty("SrchView")]
+    public List<UserView> UserViews { get; set; } = new();
+
+    ICollection<IUserView> ISrchView.UserViews { get => new CollectionAdapter<UserView, IUserView>(UserViews); set => UserViews = value?.Cast<UserView>().ToList(); }
 }

@@ -17,6 +17,10 @@ public interface ISttextList : IKeyedEntity
     IUserCl UserCl { get; set; }
 
     ICollection<ISttext> Sttexts { get; set; }
+
+    long? AllFlag { get; set; }
+
+    long? RefIsnSttextList { get; set; }
 }
 
 [Display(Name = "SttextList_name", ResourceType = typeof(Resources))]
@@ -41,4 +45,10 @@ internal class SttextList : KeyedEntity, ISttextList
     public List<Sttext> Sttexts { get; set; } = new();
 
     ICollection<ISttext> ISttextList.Sttexts { get => new CollectionAdapter<Sttext, ISttext>(Sttexts); set => Sttexts = value?.Cast<Sttext>().ToList(); }
+
+    [Display(Name = "SttextList_AllFlag_name", ResourceType = typeof(Resources))]
+    public long? AllFlag { get; set; }
+
+    [Display(Name = "SttextList_RefIsnSttextList_name", ResourceType = typeof(Resources))]
+    public long? RefIsnSttextList { get; set; }
 }

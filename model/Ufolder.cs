@@ -10,6 +10,14 @@ public interface IUfolder : IKeyedEntity
     long? IsnUser { get; set; }
 
     long? IsnRefUfolder { get; set; }
+
+    string FolderName { get; set; }
+
+    UserFolderKind? FolderKind { get; set; }
+
+    DateTime? CreateDate { get; set; }
+
+    DateTime? EditDate { get; set; }
 }
 
 [Display(Name = "Ufolder_name", ResourceType = typeof(Resources))]
@@ -21,4 +29,16 @@ internal class Ufolder : KeyedEntity, IUfolder
     [Display(Name = "Ufolder_IsnRefUfolder_name", ResourceType = typeof(Resources))]
     [Key]
     public long? IsnRefUfolder { get; set; }
+
+    [Display(Name = "Ufolder_FolderName_name", ResourceType = typeof(Resources))]
+    public string FolderName { get; set; }
+
+    [Display(Name = "Ufolder_FolderKind_name", ResourceType = typeof(Resources))]
+    public UserFolderKind? FolderKind { get; set; }
+
+    [Display(Name = "Ufolder_CreateDate_name", ResourceType = typeof(Resources))]
+    public DateTime? CreateDate { get; set; }
+
+    [Display(Name = "Ufolder_EditDate_name", ResourceType = typeof(Resources))]
+    public DateTime? EditDate { get; set; }
 }

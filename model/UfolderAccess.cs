@@ -11,6 +11,12 @@ public interface IUfolderAccess : IKeyedEntity
     long? IsnUfolder { get; set; }
 
     long? IsnGrantee { get; set; }
+
+    long? CanUpdate { get; set; }
+
+    long? CanDelete { get; set; }
+
+    long? CanAdmin { get; set; }
 }
 
 [Display(Name = "UfolderAccess_name", ResourceType = typeof(Resources))]
@@ -22,4 +28,13 @@ internal class UfolderAccess : KeyedEntity, IUfolderAccess
 
     [Display(Name = "UfolderAccess_IsnGrantee_name", ResourceType = typeof(Resources))]
     public long? IsnGrantee { get; set; }
+
+    [Display(Name = "UfolderAccess_CanUpdate_name", ResourceType = typeof(Resources))]
+    public long? CanUpdate { get; set; }
+
+    [Display(Name = "UfolderAccess_CanDelete_name", ResourceType = typeof(Resources))]
+    public long? CanDelete { get; set; }
+
+    [Display(Name = "UfolderAccess_CanAdmin_name", ResourceType = typeof(Resources))]
+    public long? CanAdmin { get; set; }
 }

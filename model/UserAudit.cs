@@ -1,5 +1,6 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 using Briraria.Delo.Platform.Storage.Model.Properties;
 
@@ -7,9 +8,40 @@ namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IUserAudit : IKeyedEntity
 {
+    long? IsnEvent { get; set; }
+
+    long IsnUser { get; set; }
+
+    long? IsnWho { get; set; }
+
+    DateTime? EventDate { get; set; }
+
+    long? EventKind { get; set; }
+
+    IUserCl UserUserCl { get; set; }
 }
 
 [Display(Name = "UserAudit_name", ResourceType = typeof(Resources))]
 internal class UserAudit : KeyedEntity, IUserAudit
 {
+    [Display(Name = "UserAudit_IsnEvent_name", ResourceType = typeof(Resources))]
+    [Key]
+    public long? IsnEvent { get; set; }
+
+    [Display(Name = "UserAudit_IsnUser_name", ResourceType = typeof(Resources))]
+    public long IsnUser { get; set; }
+
+    [Display(Name = "UserAudit_IsnWho_name", ResourceType = typeof(Resources))]
+    public long? IsnWho { get; set; }
+
+    [Display(Name = "UserAudit_EventDate_name", ResourceType = typeof(Resources))]
+    public DateTime? EventDate { get; set; }
+
+    [Display(Name = "UserAudit_EventKind_name", ResourceType = typeof(Resources))]
+    public long? EventKind { get; set; }
+
+    [ForeignKey(nameof(IsnUser))]
+    public UserCl UserUserCl { get; set; }
+
+    IUserCl IUserAudit.UserUserCl { get => UserUserCl; set => UserUserCl = (UserCl)value; }
 }

@@ -13,6 +13,26 @@ public interface IUserLists : IKeyedEntity
     long? IsnList { get; set; }
 
     ICollection<IListItems> ListItems { get; set; }
+
+    long? RefIsnList { get; set; }
+
+    string Name { get; set; }
+
+    long ClassifId { get; set; }
+
+    long? AllFlag { get; set; }
+
+    long? CanEdit { get; set; }
+
+    long? CanDelete { get; set; }
+
+    long? Weight { get; set; }
+
+    UserListKind? ListKind { get; set; }
+
+    IUserLists ParentUserList { get; set; }
+
+    ICollection<IUserLists> ChildUserLists { get; set; }
 }
 
 [Display(Name = "UserLists_name", ResourceType = typeof(Resources))]
@@ -29,4 +49,38 @@ internal class UserLists : KeyedEntity, IUserLists
     public List<ListItems> ListItems { get; set; } = new();
 
     ICollection<IListItems> IUserLists.ListItems { get => new CollectionAdapter<ListItems, IListItems>(ListItems); set => ListItems = value?.Cast<ListItems>().ToList(); }
+
+    [Display(Name = "UserLists_RefIsnList_name", ResourceType = typeof(Resources))]
+    public long? RefIsnList { get; set; }
+
+    [Display(Name = "UserLists_Name_name", ResourceType = typeof(Resources))]
+    public string Name { get; set; }
+
+    [Display(Name = "UserLists_ClassifId_name", ResourceType = typeof(Resources))]
+    public long ClassifId { get; set; }
+
+    [Display(Name = "UserLists_AllFlag_name", ResourceType = typeof(Resources))]
+    public long? AllFlag { get; set; }
+
+    [Display(Name = "UserLists_CanEdit_name", ResourceType = typeof(Resources))]
+    public long? CanEdit { get; set; }
+
+    [Display(Name = "UserLists_CanDelete_name", ResourceType = typeof(Resources))]
+    public long? CanDelete { get; set; }
+
+    [Display(Name = "UserLists_Weight_name", ResourceType = typeof(Resources))]
+    public long? Weight { get; set; }
+
+    [Display(Name = "UserLists_ListKind_name", ResourceType = typeof(Resources))]
+    public UserListKind? ListKind { get; set; }
+
+    [ForeignKey(nameof(RefIsnList))]
+    public UserLists ParentUserList { get; set; }
+
+    IUserLists IUserLists.ParentUserList { get => ParentUserList; set => ParentUserList = (UserLists)value; }
+
+    [InverseProperty("ParentUserList")]
+    public List<UserLists> ChildUserLists { get; set; } = new();
+
+    ICollection<IUserLists> IUserLists.ChildUserLists { get => new CollectionAdapter<UserLists, IUserLists>(ChildUserLists); set => ChildUserLists = value?.Cast<UserLists>().ToList(); }
 }

@@ -8,6 +8,12 @@ namespace Briraria.Delo.Platform.Storage.Model;
 public interface IWapiSession : IKeyedEntity
 {
     long Uisn { get; set; }
+
+    string App { get; set; }
+
+    long? IslSid { get; set; }
+
+    string DbSpid { get; set; }
 }
 
 [Display(Name = "WapiSession_name", ResourceType = typeof(Resources))]
@@ -16,4 +22,13 @@ internal class WapiSession : KeyedEntity, IWapiSession
     [Display(Name = "WapiSession_Uisn_name", ResourceType = typeof(Resources))]
     [Key]
     public long Uisn { get; set; }
+
+    [Display(Name = "WapiSession_App_name", ResourceType = typeof(Resources))]
+    public string App { get; set; }
+
+    [Display(Name = "WapiSession_IslSid_name", ResourceType = typeof(Resources))]
+    public long? IslSid { get; set; }
+
+    [Display(Name = "WapiSession_DbSpid_name", ResourceType = typeof(Resources))]
+    public string DbSpid { get; set; }
 }

@@ -141,6 +141,8 @@ namespace Briraria.Delo.Platform.Storage.Extensions
             services.AddScoped<MutationHelperService>();
             services.AddScoped<ProtWrite>();
             services.AddScoped<DbLockHelperService>();
+            // report files of deleted personal search requests, collected during an operation
+            services.AddScoped<SrchRequestPathCleanerService>();
 
             // the mutation pipeline, outermost first: database errors translated; after the save the
             // finishing steps and the reset of the modified flags; before it the database user,

@@ -66,6 +66,12 @@ namespace Briraria.Delo.Platform.Storage.Services
             => ReadAsync(string.Join(";", columns.Select(p => $"{p.Column}={p.Value}")), Filter<T>(columns), cacheUse, cancellationToken);
 
         /// <summary>
+        /// One row of T with the given column values, where several may have them; null when none has.
+        /// </summary>
+        public async Task<T> GetFirstEntityAsync<T>(CancellationToken cancellationToken, params (string Column, object Value)[] columns) where T : class, IKeyedEntity
+            => (await GetEntitiesAsync<T>(cancellationToken, CacheUse.Normal, columns)).FirstOrDefault();
+
+        /// <summary>
         /// The entity that the reference of the given entity points to: the loaded one, else the one
         /// that its foreign key names.
         /// </summary>

@@ -1,6 +1,9 @@
 using Briraria.Delo.Platform.Storage.Extensions;
 using Briraria.Delo.Platform.Storage.Model;
+using Briraria.Delo.Platform.Storage.Services.Event;
+using Briraria.Platform.Storage.Middleware;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace Briraria.Delo.Platform.Storage.Services
 {
@@ -93,6 +96,25 @@ namespace Briraria.Delo.Platform.Storage.Services
                 return $"{{{parameters.Count - 1}}}";
             }).ToArray();
             return DataContext.Database.ExecuteSqlRawAsync(string.Format(sql.Format, arguments), parameters, cancellationToken);
+        }
+
+        /// <summary>
+        /// Ends the database session (server process) with the given id, as a session that was
+        /// closed leaves it.
+        /// </summary>
+        public Task<int> KillDbSessionAsync(int sessionId, CancellationToken cancellationToken = default)
+            => ExecuteAsync($"kill {"#@" + sessionId}",
+                $"select pg_terminate_backend({sessionId})",
+                $"alter system kill session {"#@'" + sessionId + "'"} immediate", cancellationToken);
+
+        /// <summary>
+        /// Queues an event of the given kind about an object of a table, written to the event queue
+        /// for every subscription when the operation's events are flushed.
+        /// </summary>
+        public Task AddEvntQueueItemAsync(long kindEvent, string tableName, string objectId, string dueDocgroup, string flags, CancellationToken cancellationToken = default)
+        {
+            ServiceProvider.GetRequiredService<EvntQueueItemWriter>().Write((FeedEventKind)kindEvent, tableName, flags, () => objectId, dueDocgroup);
+            return Task.CompletedTask;
         }
 
         /// <summary>

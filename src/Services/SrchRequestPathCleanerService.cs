@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using Briraria.Delo.Platform.Storage.Helpers;
 using Briraria.Delo.Settings.SchedRpt;
 using Briraria.Platform.AppSettings;
-using Briraria.Platform.Settings.Abstractions;
 using Briraria.Platform.Storage.Exceptions;
 
 using Microsoft.Extensions.Configuration;

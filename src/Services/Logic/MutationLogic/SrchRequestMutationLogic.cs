@@ -8,7 +8,6 @@ using Briraria.Delo.Platform.Storage.Helpers;
 using Briraria.Delo.Platform.Storage.Helpers.Rights;
 using Briraria.Delo.Platform.Storage.Model;
 using Briraria.Delo.Platform.Storage.Model.Localization;
-using Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic.Services;
 using Briraria.Platform.Storage.Exceptions;
 using Briraria.Platform.Storage.Middleware;
 using Microsoft.EntityFrameworkCore;

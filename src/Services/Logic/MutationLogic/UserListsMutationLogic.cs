@@ -5,11 +5,8 @@ using Briraria.Delo.Platform.Storage.Helpers.Rights;
 using Briraria.Delo.Platform.Storage.Model;
 using Briraria.Delo.Platform.Storage.Model.Helpers;
 using Briraria.Delo.Platform.Storage.Model.Localization;
-using Briraria.Platform.AppCache.Extensions;
 using Briraria.Platform.AppCache.Model;
 using Briraria.Platform.AppSettings;
-using Briraria.Platform.Fdulz.Extensions;
-using Briraria.Platform.Search.Indexer.Services;
 using Briraria.Platform.Storage;
 using Briraria.Platform.Storage.Exceptions;
 using Microsoft.EntityFrameworkCore.ChangeTracking;
@@ -20,7 +17,6 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Caching.Memory;
 using Microsoft.Extensions.Primitives;
 using Microsoft.Extensions.DependencyInjection;
-using Briraria.Platform.Fdulz.Services;
 
 namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
 {

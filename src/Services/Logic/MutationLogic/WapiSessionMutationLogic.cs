@@ -6,7 +6,6 @@ using Microsoft.EntityFrameworkCore;
 using Briraria.Platform.Storage.Middleware;
 using System.Threading.Tasks;
 using System.Threading;
-using Briraria.Platform.Storage.Threading;
 using Microsoft.EntityFrameworkCore.ChangeTracking;
 using Briraria.Delo.Platform.Storage.Model.Localization;
 using Briraria.Delo.Platform.Storage.Model;

@@ -31,6 +31,16 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
             new(_ => typeof(CitizenEmailMutationLogic), [typeof(ICitizenEmail)]),
             new(_ => typeof(PassStopListMutationLogic), [typeof(IPassStopList)]),
             new(_ => typeof(ArDescriptMutationLogic), [typeof(IArDescript)]),
+            new(_ => typeof(UserListsMutationLogic), UserListsMutationLogic.SupportedTypes),
+            new(_ => typeof(UfolderMutationLogic), UfolderMutationLogic.SupportedTypes),
+            new(_ => typeof(RefUfolderMutationLogic), [typeof(IRefUfolder)]),
+            new(_ => typeof(SrchRequestMutationLogic), SrchRequestMutationLogic.SupportedTypes),
+            new(_ => typeof(SrchViewMutationLogic), SrchViewMutationLogic.SupportedTypes),
+            new(_ => typeof(UserSrchGroupMutationLogic), [typeof(IUserSrchGroup)]),
+            new(_ => typeof(UserAuditMutationLogic), [typeof(IUserAudit)]),
+            new(_ => typeof(NtfyMutationLogic), NtfyMutationLogic.SupportedTypes),
+            new(_ => typeof(WapiSessionMutationLogic), [typeof(IWapiSession)]),
+            new(_ => typeof(SttextListMutationLogic), SttextListMutationLogic.SupportedTypes),
         ];
 
         public IReadOnlyList<MutationLogicMapPartItem> SupportedTypes => _supportedTypes;
