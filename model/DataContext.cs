@@ -88,6 +88,10 @@ public partial class DataContext : DbContext, IDataContext, IDataContextCaching
         }
         // The event queue is written by many sessions at once: its rows are numbered by the database.
         modelBuilder.Entity<EvntQueueItem>().Property(p => p.IsnEvntQueueItem).ValueGeneratedOnAdd().UseIdentityByDefaultColumn();
+        // A user's folder is numbered by the database too: neither its logic nor the generation aspect
+        // numbers it, so its temporary key is marked temporary (the "Generator" annotation that
+        // SequenceMapWare reads) and not written.
+        modelBuilder.Entity<Ufolder>().Property(p => p.IsnRefUfolder).ValueGeneratedOnAdd().HasAnnotation("Generator", "identity").UseIdentityByDefaultColumn();
     }
 
     /// <summary>
