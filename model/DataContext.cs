@@ -98,6 +98,10 @@ public partial class DataContext : DbContext, IDataContext, IDataContextCaching
         modelBuilder.Entity<EvntQueueItem>().Property(p => p.IsnEvntQueueItem).ValueGeneratedOnAdd().UseIdentityByDefaultColumn();
         // The host numbers the users' settings in the database.
         modelBuilder.Entity<UserSetting>().Property(p => p.Id).ValueGeneratedOnAdd().UseIdentityByDefaultColumn();
+        // A user's folder is numbered by the database too: neither its logic nor the generation aspect
+        // numbers it, so its temporary key is marked temporary (the "Generator" annotation that
+        // SequenceMapWare reads) and not written.
+        modelBuilder.Entity<Ufolder>().Property(p => p.IsnRefUfolder).ValueGeneratedOnAdd().HasAnnotation("Generator", "identity").UseIdentityByDefaultColumn();
     }
 
     /// <summary>

@@ -1,5 +1,6 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 using Briraria.Delo.Platform.Storage.Model.Properties;
 
@@ -20,6 +21,12 @@ public interface IRefUfolder : IKeyedEntity
     long? IsnRefDoc { get; set; }
 
     long? KindDoc { get; set; }
+
+    long? CreateWho { get; set; }
+
+    DateTime? CreateDate { get; set; }
+
+    IUfolder Ufolder { get; set; }
 }
 
 [Display(Name = "RefUfolder_name", ResourceType = typeof(Resources))]
@@ -46,4 +53,15 @@ internal class RefUfolder : KeyedEntity, IRefUfolder
 
     [Display(Name = "RefUfolder_KindDoc_name", ResourceType = typeof(Resources))]
     public long? KindDoc { get; set; }
+
+    [Display(Name = "RefUfolder_CreateWho_name", ResourceType = typeof(Resources))]
+    public long? CreateWho { get; set; }
+
+    [Display(Name = "RefUfolder_CreateDate_name", ResourceType = typeof(Resources))]
+    public DateTime? CreateDate { get; set; }
+
+    [ForeignKey(nameof(IsnRefUfolder))]
+    public Ufolder Ufolder { get; set; }
+
+    IUfolder IRefUfolder.Ufolder { get => Ufolder; set => Ufolder = (Ufolder)value; }
 }
