@@ -158,6 +158,8 @@ public partial class DataContext
 
     IQueryable<IUfolderAccess> IDataContext.UfolderAccesses => Set<UfolderAccess>();
 
+    IQueryable<IUserAuthExternalId> IDataContext.UserAuthExternalIds => Set<UserAuthExternalId>();
+
     IQueryable<IUserCabinet> IDataContext.UserCabinets => Set<UserCabinet>();
 
     IQueryable<IUserCard> IDataContext.UserCards => Set<UserCard>();
@@ -237,7 +239,13 @@ public partial class DataContext
 
     IRefVisa IDataContext.CreateRefVisa() => new RefVisa();
 
+    IUserCardDocgroup IDataContext.CreateUserCardDocgroup() => new UserCardDocgroup();
+
+    IUserLists IDataContext.CreateUserLists() => new UserLists();
+
     IUserParms IDataContext.CreateUserParms() => new UserParms();
+
+    IUserTech IDataContext.CreateUserTech() => new UserTech();
 
     IWapiSessionStore IDataContext.CreateWapiSessionStore() => new WapiSessionStore();
 

@@ -323,3 +323,24 @@ public enum ClassifKindsEnum
     Rubricator = 107,
     Citizens = 109,
 }
+
+/// <summary>
+/// The kind of a user record (USER_CL.USERTYPE): a plain user has no database login of its own
+/// (OracleId stays empty); a user of any other kind signs in under its OracleId.
+/// </summary>
+public enum UserType
+{
+    User = 0,
+    Login = 1,
+}
+
+/// <summary>
+/// The state of a user's password (USER_CL.IS_PASSWORD): none set, set, or expired (to be changed
+/// by the user at the next sign-in).
+/// </summary>
+public enum PasswordType
+{
+    Null = 0,
+    WithPassword = 1,
+    ExpiredPassword = 2,
+}

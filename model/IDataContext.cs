@@ -162,6 +162,8 @@ public interface IDataContext : IDbContext
 
     IQueryable<IUfolderAccess> UfolderAccesses { get; }
 
+    IQueryable<IUserAuthExternalId> UserAuthExternalIds { get; }
+
     IQueryable<IUserCabinet> UserCabinets { get; }
 
     IQueryable<IUserCard> UserCards { get; }
@@ -241,7 +243,13 @@ public interface IDataContext : IDbContext
 
     IRefVisa CreateRefVisa();
 
+    IUserCardDocgroup CreateUserCardDocgroup();
+
+    IUserLists CreateUserLists();
+
     IUserParms CreateUserParms();
+
+    IUserTech CreateUserTech();
 
     IWapiSessionStore CreateWapiSessionStore();
 

@@ -17,6 +17,10 @@ public interface INtfyUserEmail : IKeyedEntity
     string Email { get; set; }
 
     IUserCl UserCl { get; set; }
+
+    string DueDep { get; set; }
+
+    long? IsnOrganiz { get; set; }
 }
 
 [Display(Name = "NtfyUserEmail_name", ResourceType = typeof(Resources))]
@@ -39,4 +43,10 @@ internal class NtfyUserEmail : KeyedEntity, INtfyUserEmail
     public UserCl UserCl { get; set; }
 
     IUserCl INtfyUserEmail.UserCl { get => UserCl; set => UserCl = (UserCl)value; }
+
+    [Display(Name = "NtfyUserEmail_DueDep_name", ResourceType = typeof(Resources))]
+    public string DueDep { get; set; }
+
+    [Display(Name = "NtfyUserEmail_IsnOrganiz_name", ResourceType = typeof(Resources))]
+    public long? IsnOrganiz { get; set; }
 }

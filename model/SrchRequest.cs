@@ -14,5 +14,6 @@ public interface ISrchRequest : IKeyedEntity
 internal class SrchRequest : KeyedEntity, ISrchRequest
 {
     [Display(Name = "SrchRequest_IsnRequest_name", ResourceType = typeof(Resources))]
+    [Key]
     public long? IsnRequest { get; set; }
 }

@@ -7,9 +7,12 @@ namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface ISttextControl : IKeyedEntity
 {
+    long? IsnUser { get; set; }
 }
 
 [Display(Name = "SttextControl_name", ResourceType = typeof(Resources))]
 internal class SttextControl : KeyedEntity, ISttextControl
 {
+    [Display(Name = "SttextControl_IsnUser_name", ResourceType = typeof(Resources))]
+    public long? IsnUser { get; set; }
 }

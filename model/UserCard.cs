@@ -18,6 +18,8 @@ public interface IUserCard : IKeyedEntity
     long? HomeCard { get; set; }
 
     ICollection<IUserCardDocgroup> UserCardDocgroups { get; set; }
+
+    IUserCl UserCl { get; set; }
 }
 
 [Display(Name = "UserCard_name", ResourceType = typeof(Resources))]
@@ -40,4 +42,9 @@ internal class UserCard : KeyedEntity, IUserCard
     public List<UserCardDocgroup> UserCardDocgroups { get; set; } = new();
 
     ICollection<IUserCardDocgroup> IUserCard.UserCardDocgroups { get => new CollectionAdapter<UserCardDocgroup, IUserCardDocgroup>(UserCardDocgroups); set => UserCardDocgroups = value?.Cast<UserCardDocgroup>().ToList(); }
+
+    [ForeignKey(nameof(IsnLclassif))]
+    public UserCl UserCl { get; set; }
+
+    IUserCl IUserCard.UserCl { get => UserCl; set => UserCl = (UserCl)value; }
 }

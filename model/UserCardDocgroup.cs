@@ -1,6 +1,7 @@
 using Briraria.Platform.Storage;
 using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 using Briraria.Delo.Platform.Storage.Model.Properties;
 
@@ -17,6 +18,8 @@ public interface IUserCardDocgroup : IKeyedEntity
     string Due { get; set; }
 
     long? Allowed { get; set; }
+
+    IUserCl UserCl { get; set; }
 }
 
 [Display(Name = "UserCardDocgroup_name", ResourceType = typeof(Resources))]
@@ -37,4 +40,9 @@ internal class UserCardDocgroup : KeyedEntity, IUserCardDocgroup
 
     [Display(Name = "UserCardDocgroup_Allowed_name", ResourceType = typeof(Resources))]
     public long? Allowed { get; set; }
+
+    [ForeignKey(nameof(IsnLclassif))]
+    public UserCl UserCl { get; set; }
+
+    IUserCl IUserCardDocgroup.UserCl { get => UserCl; set => UserCl = (UserCl)value; }
 }

@@ -7,9 +7,12 @@ namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IUserCertificate : IKeyedEntity
 {
+    long? IsnUser { get; set; }
 }
 
 [Display(Name = "UserCertificate_name", ResourceType = typeof(Resources))]
 internal class UserCertificate : KeyedEntity, IUserCertificate
 {
+    [Display(Name = "UserCertificate_IsnUser_name", ResourceType = typeof(Resources))]
+    public long? IsnUser { get; set; }
 }

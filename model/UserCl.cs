@@ -39,6 +39,40 @@ public interface IUserCl : IKeyedEntity
     string ClassifName { get; set; }
 
     string TechDueDep { get; set; }
+
+    UserType Usertype { get; set; }
+
+    string OracleId { get; set; }
+
+    string Note { get; set; }
+
+    string Note2 { get; set; }
+
+    long? Weight { get; set; }
+
+    string ArchiveRigths { get; set; }
+
+    string AdmSystems { get; set; }
+
+    long Admin { get; set; }
+
+    long Protected { get; set; }
+
+    string Password { get; set; }
+
+    PasswordType IsPassword { get; set; }
+
+    DateTime? PasswordDate { get; set; }
+
+    long LoginAttempts { get; set; }
+
+    long? Securlevel { get; set; }
+
+    ICollection<IUserCard> UserCards { get; set; }
+
+    ICollection<IUserTech> UserTeches { get; set; }
+
+    ICollection<IUserParms> UserParms { get; set; }
 }
 
 [Display(Name = "UserCl_name", ResourceType = typeof(Resources))]
@@ -100,4 +134,61 @@ internal class UserCl : KeyedEntity, IUserCl
 
     [Display(Name = "UserCl_TechDueDep_name", ResourceType = typeof(Resources))]
     public string TechDueDep { get; set; }
+
+    [Display(Name = "UserCl_Usertype_name", ResourceType = typeof(Resources))]
+    public UserType Usertype { get; set; }
+
+    [Display(Name = "UserCl_OracleId_name", ResourceType = typeof(Resources))]
+    public string OracleId { get; set; }
+
+    [Display(Name = "UserCl_Note_name", ResourceType = typeof(Resources))]
+    public string Note { get; set; }
+
+    [Display(Name = "UserCl_Note2_name", ResourceType = typeof(Resources))]
+    public string Note2 { get; set; }
+
+    [Display(Name = "UserCl_Weight_name", ResourceType = typeof(Resources))]
+    public long? Weight { get; set; }
+
+    [Display(Name = "UserCl_ArchiveRigths_name", ResourceType = typeof(Resources))]
+    public string ArchiveRigths { get; set; }
+
+    [Display(Name = "UserCl_AdmSystems_name", ResourceType = typeof(Resources))]
+    public string AdmSystems { get; set; }
+
+    [Display(Name = "UserCl_Admin_name", ResourceType = typeof(Resources))]
+    public long Admin { get; set; }
+
+    [Display(Name = "UserCl_Protected_name", ResourceType = typeof(Resources))]
+    public long Protected { get; set; }
+
+    [Display(Name = "UserCl_Password_name", ResourceType = typeof(Resources))]
+    public string Password { get; set; }
+
+    [Display(Name = "UserCl_IsPassword_name", ResourceType = typeof(Resources))]
+    public PasswordType IsPassword { get; set; }
+
+    [Display(Name = "UserCl_PasswordDate_name", ResourceType = typeof(Resources))]
+    public DateTime? PasswordDate { get; set; }
+
+    [Display(Name = "UserCl_LoginAttempts_name", ResourceType = typeof(Resources))]
+    public long LoginAttempts { get; set; }
+
+    [Display(Name = "UserCl_Securlevel_name", ResourceType = typeof(Resources))]
+    public long? Securlevel { get; set; }
+
+    [InverseProperty("UserCl")]
+    public List<UserCard> UserCards { get; set; } = new();
+
+    ICollection<IUserCard> IUserCl.UserCards { get => new CollectionAdapter<UserCard, IUserCard>(UserCards); set => UserCards = value?.Cast<UserCard>().ToList(); }
+
+    [InverseProperty("UserCl")]
+    public List<UserTech> UserTeches { get; set; } = new();
+
+    ICollection<IUserTech> IUserCl.UserTeches { get => new CollectionAdapter<UserTech, IUserTech>(UserTeches); set => UserTeches = value?.Cast<UserTech>().ToList(); }
+
+    [InverseProperty("UserCl")]
+    public List<UserParms> UserParms { get; set; } = new();
+
+    ICollection<IUserParms> IUserCl.UserParms { get => new CollectionAdapter<UserParms, IUserParms>(UserParms); set => UserParms = value?.Cast<UserParms>().ToList(); }
 }

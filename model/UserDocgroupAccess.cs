@@ -1,6 +1,7 @@
 using Briraria.Platform.Storage;
 using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 using Briraria.Delo.Platform.Storage.Model.Properties;
 
@@ -13,6 +14,8 @@ public interface IUserDocgroupAccess : IKeyedEntity
     string Due { get; set; }
 
     long? Allowed { get; set; }
+
+    IUserCl UserCl { get; set; }
 }
 
 [Display(Name = "UserDocgroupAccess_name", ResourceType = typeof(Resources))]
@@ -27,4 +30,9 @@ internal class UserDocgroupAccess : KeyedEntity, IUserDocgroupAccess
 
     [Display(Name = "UserDocgroupAccess_Allowed_name", ResourceType = typeof(Resources))]
     public long? Allowed { get; set; }
+
+    [ForeignKey(nameof(IsnLclassif))]
+    public UserCl UserCl { get; set; }
+
+    IUserCl IUserDocgroupAccess.UserCl { get => UserCl; set => UserCl = (UserCl)value; }
 }

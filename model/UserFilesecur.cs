@@ -1,6 +1,7 @@
 using Briraria.Platform.Storage;
 using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 using Briraria.Delo.Platform.Storage.Model.Properties;
 
@@ -11,6 +12,8 @@ public interface IUserFilesecur : IKeyedEntity
     long? IsnLclassif { get; set; }
 
     long? Securlevel { get; set; }
+
+    IUserCl UserCl { get; set; }
 }
 
 [Display(Name = "UserFilesecur_name", ResourceType = typeof(Resources))]
@@ -22,4 +25,9 @@ internal class UserFilesecur : KeyedEntity, IUserFilesecur
 
     [Display(Name = "UserFilesecur_Securlevel_name", ResourceType = typeof(Resources))]
     public long? Securlevel { get; set; }
+
+    [ForeignKey(nameof(IsnLclassif))]
+    public UserCl UserCl { get; set; }
+
+    IUserCl IUserFilesecur.UserCl { get => UserCl; set => UserCl = (UserCl)value; }
 }

@@ -1,6 +1,7 @@
 using Briraria.Platform.Storage;
 using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 using Briraria.Delo.Platform.Storage.Model.Properties;
 
@@ -15,6 +16,8 @@ public interface IUserParms : IKeyedEntity
     string ParmValue { get; set; }
 
     string ParmGroup { get; set; }
+
+    IUserCl UserCl { get; set; }
 }
 
 [Display(Name = "UserParms_name", ResourceType = typeof(Resources))]
@@ -32,4 +35,9 @@ internal class UserParms : KeyedEntity, IUserParms
 
     [Display(Name = "UserParms_ParmGroup_name", ResourceType = typeof(Resources))]
     public string ParmGroup { get; set; }
+
+    [ForeignKey(nameof(IsnUserOwner))]
+    public UserCl UserCl { get; set; }
+
+    IUserCl IUserParms.UserCl { get => UserCl; set => UserCl = (UserCl)value; }
 }

@@ -1,6 +1,7 @@
 using Briraria.Platform.Storage;
 using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 using Briraria.Delo.Platform.Storage.Model.Properties;
 
@@ -15,6 +16,8 @@ public interface IUserRightDocgroup : IKeyedEntity
     string Due { get; set; }
 
     long? Allowed { get; set; }
+
+    IUserCl UserCl { get; set; }
 }
 
 [Display(Name = "UserRightDocgroup_name", ResourceType = typeof(Resources))]
@@ -32,4 +35,9 @@ internal class UserRightDocgroup : KeyedEntity, IUserRightDocgroup
 
     [Display(Name = "UserRightDocgroup_Allowed_name", ResourceType = typeof(Resources))]
     public long? Allowed { get; set; }
+
+    [ForeignKey(nameof(IsnLclassif))]
+    public UserCl UserCl { get; set; }
+
+    IUserCl IUserRightDocgroup.UserCl { get => UserCl; set => UserCl = (UserCl)value; }
 }

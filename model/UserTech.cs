@@ -1,6 +1,7 @@
 using Briraria.Platform.Storage;
 using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 using Briraria.Delo.Platform.Storage.Model.Properties;
 
@@ -17,6 +18,8 @@ public interface IUserTech : IKeyedEntity
     long Allowed { get; set; }
 
     long? ClassifId { get; set; }
+
+    IUserCl UserCl { get; set; }
 }
 
 [Display(Name = "UserTech_name", ResourceType = typeof(Resources))]
@@ -37,4 +40,9 @@ internal class UserTech : KeyedEntity, IUserTech
 
     [Display(Name = "UserTech_ClassifId_name", ResourceType = typeof(Resources))]
     public long? ClassifId { get; set; }
+
+    [ForeignKey(nameof(IsnLclassif))]
+    public UserCl UserCl { get; set; }
+
+    IUserCl IUserTech.UserCl { get => UserCl; set => UserCl = (UserCl)value; }
 }

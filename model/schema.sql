@@ -79,3 +79,9 @@ begin
     end;
 end;
 $$;
+
+-- Rows that name their owner by number alone, with no row of it required: the parameters of the
+-- template owner -99 (and of owners that are not users), and users' cabinets, which are kept apart
+-- from the cabinets' own life. The EF model relates them for navigation only.
+alter table user_parms drop constraint if exists "FK_user_parms_user_cl_isn_user_owner";
+alter table user_cabinet drop constraint if exists "FK_user_cabinet_cabinet_isn_cabinet";

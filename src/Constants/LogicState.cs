@@ -11,6 +11,11 @@ namespace Briraria.Delo.Platform.Storage.Constants
         /// Nothing recorded for the logic: the same as NotPassed.
         /// </summary>
         None = NotPassed,
+
+        /// <summary>
+        /// The logic waits to run for the object: nothing has passed it yet (the same as NotPassed).
+        /// </summary>
+        WaitPass = NotPassed,
         
         StraightPassed = 1,
         

@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.CompilerServices;
 
 using Briraria.Delo.Platform.Storage.Extensions;
 using Briraria.Delo.Platform.Storage.Model.Helpers;
@@ -176,6 +177,49 @@ namespace Briraria.Delo.Platform.Storage.Helpers
 
             ValidationHelper.ValidateValueEnum(entityEntry, columnName,
                 () => ResourceHelper<TRW>.GetResource(typeName, columnName), () => ResourceHelper<TRW>.GetResource(typeName));
+        }
+
+        /// <summary>
+        /// Checks that the value is filled; the message names the table and column taken from the
+        /// value's expression ("userCard.Due": table UserCard, column Due).
+        /// </summary>
+        public static void ValidateValueRequired<TKey>(TKey value, [CallerArgumentExpression(nameof(value))] string valueExpression = null)
+        {
+            var (typeName, columnName) = NamesOf(valueExpression);
+            ValidateValueRequired(value, columnName, typeName);
+        }
+
+        /// <summary>
+        /// Checks that the value, when set, is one of the allowed ones; the names in the message come
+        /// from the value's expression.
+        /// </summary>
+        public static void ValidateValueEnum<TKey>(TKey value, TKey[] allowed, [CallerArgumentExpression(nameof(value))] string valueExpression = null)
+        {
+            var (typeName, columnName) = NamesOf(valueExpression);
+            ValidateValueEnum(value, typeName, columnName, allowed);
+        }
+
+        /// <summary>
+        /// Checks that the value, when set, is one of the two allowed ones; the names in the message
+        /// come from the value's expression.
+        /// </summary>
+        public static void ValidateValueEnum<TKey>(TKey value, TKey allowed1, TKey allowed2, [CallerArgumentExpression(nameof(value))] string valueExpression = null)
+        {
+            var (typeName, columnName) = NamesOf(valueExpression);
+            ValidateValueEnum(value, typeName, columnName, allowed1, allowed2);
+        }
+
+        /// <summary>
+        /// The entity and column named by a value expression such as "(int)userDep.FuncNum!": the
+        /// variable's name with a capital first letter and the last member's name.
+        /// </summary>
+        private static (string typeName, string columnName) NamesOf(string valueExpression)
+        {
+            var parts = (valueExpression ?? string.Empty).TrimEnd('!').Split('.');
+            var variable = parts[0].Contains(')') ? parts[0][(parts[0].LastIndexOf(')') + 1)..] : parts[0];
+            variable = variable.Trim();
+            var typeName = variable.Length == 0 ? variable : char.ToUpperInvariant(variable[0]) + variable[1..];
+            return (typeName, parts[^1].Trim());
         }
     }
 }

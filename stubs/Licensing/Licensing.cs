@@ -11,7 +11,18 @@ namespace Briraria.Platform.Licensing.Models
     {
         public bool IsValid { get; init; }
 
+        /// <summary>
+        /// The state of the last check: Valid only for a valid licence.
+        /// </summary>
+        public LicenseValidationStatus Status => IsValid ? LicenseValidationStatus.Valid : LicenseValidationStatus.NotValid;
+
         public LicenseInfo LicenseInfo { get; init; }
+    }
+
+    public enum LicenseValidationStatus
+    {
+        NotValid,
+        Valid,
     }
 
     public class LicenseInfo
@@ -40,6 +51,11 @@ namespace Briraria.Platform.Licensing.Models
         public int? Count { get; init; }
 
         public DateTime? ExpirationDate { get; init; }
+
+        /// <summary>
+        /// Whether the option's term is over: it has an expiration date before today (UTC).
+        /// </summary>
+        public bool IsDateExpired() => ExpirationDate != null && ExpirationDate.Value.Date < DateTime.UtcNow.Date;
     }
 
     public enum LicenseType
@@ -93,6 +109,17 @@ namespace Briraria.Platform.Licensing.Models
     /// </summary>
     public class LicenseException(string message) : Exception(message)
     {
+    }
+}
+
+namespace Briraria.Platform.Licensing.Localization
+{
+    /// <summary>
+    /// The licence service's messages.
+    /// </summary>
+    public static class LicenseLoc
+    {
+        public static string LicenseExpired => "The licence has expired.";
     }
 }
 

@@ -9,14 +9,12 @@ using Briraria.Delo.Platform.Storage.Extensions;
 using Briraria.Delo.Platform.Storage.Helpers;
 using Briraria.Delo.Platform.Storage.Helpers.Rights;
 using Briraria.Delo.Platform.Storage.License;
-using Briraria.Delo.Platform.Storage.Middleware;
 using Briraria.Delo.Platform.Storage.Model;
 using Briraria.Delo.Platform.Storage.Model.Helpers;
 using Briraria.Delo.Platform.Storage.Model.Localization;
 using Briraria.Delo.Platform.Storage.Model.Properties;
 using Briraria.Delo.Platform.Storage.Services.Caching;
 using Briraria.Delo.Platform.Storage.Services.Caching.Model;
-using Briraria.Platform.Handlers;
 using Briraria.Platform.Licensing.Abstractions;
 using Briraria.Platform.Licensing.Models;
 using Briraria.Platform.Storage;
@@ -128,12 +126,12 @@ public partial class UserMutationLogic : BaseMutationLogic
   
   private static readonly HashSet<long> _absoluteRightAllCbx =
   [
-    AbsoluteRightDelo.AddResolution,
-    AbsoluteRightDelo.ViewConfidentionalRc,
-    AbsoluteRightDelo.ViewConfidentionalFile,
-    AbsoluteRightDelo.ViewStrictAccessFile,
-    AbsoluteRightDelo.ViewEvents,
-    AbsoluteRightDelo.EditEvents
+    (long)AbsoluteRightDelo.AddResolution,
+    (long)AbsoluteRightDelo.ViewConfidentionalRc,
+    (long)AbsoluteRightDelo.ViewConfidentionalFile,
+    (long)AbsoluteRightDelo.ViewStrictAccessFile,
+    (long)AbsoluteRightDelo.ViewEvents,
+    (long)AbsoluteRightDelo.EditEvents
   ];
   
   private static readonly HashSet<AbsoluteRightBase> _unlimitZoneOfAbsoluteRights =
@@ -169,11 +167,11 @@ public partial class UserMutationLogic : BaseMutationLogic
   /// outside these five give 0.
   /// </summary>
   private static long GetClsID(int funcNum) =>
-    funcNum == TechRightDelo.Rubrics ? 107L :
-      funcNum == TechRightDelo.Docgroups ? 105L :
-      funcNum == TechRightDelo.Departments ? 104L :
-      funcNum == TechRightDelo.DeloNomenkl ? 119L :
-      funcNum == TechRightDelo.Cabinets ? 120L :
+    funcNum == (int)TechRightDelo.Rubrics ? 107L :
+      funcNum == (int)TechRightDelo.Docgroups ? 105L :
+      funcNum == (int)TechRightDelo.Departments ? 104L :
+      funcNum == (int)TechRightDelo.DeloNomenkl ? 119L :
+      funcNum == (int)TechRightDelo.Cabinets ? 120L :
       0L;
   
   private bool AnyNonEditableFieldChanged() => (ModifiedUser.Securlevel.HasValue && ModifiedUser.Securlevel != 0)
@@ -464,7 +462,7 @@ public partial class UserMutationLogic : BaseMutationLogic
     
     // SendRegistry must carry an explicit Allowed flag; apart from the all-checkbox rights, other
     // rights may not be granted on the root department "0.".
-    if (userDep.FuncNum == AbsoluteRightDelo.SendRegistry)
+    if (userDep.FuncNum == (long)AbsoluteRightDelo.SendRegistry)
     {
       ValidationHelper<ResourceManagerWrapperDelo>.ValidateValueRequired(userDep.Allowed);
       ValidationHelper<ResourceManagerWrapperDelo>.ValidateValueEnum(userDep.Allowed, new long?[] { NullableBool.False, NullableBool.True });
@@ -498,7 +496,7 @@ public partial class UserMutationLogic : BaseMutationLogic
     }
 
     ValidationHelper<ResourceManagerWrapperDelo>.ValidateValueRequired(userRightDocgroup.FuncNum);
-    ValidationHelper<ResourceManagerWrapperDelo>.ValidateValueEnum(userRightDocgroup.FuncNum, new long?[] { AbsoluteRightDelo.AddProject });
+    ValidationHelper<ResourceManagerWrapperDelo>.ValidateValueEnum(userRightDocgroup.FuncNum, new long?[] { (long)AbsoluteRightDelo.AddProject });
     ValidationHelper<ResourceManagerWrapperDelo>.ValidateValueEnum(userRightDocgroup.Allowed, new long?[] { NullableBool.False, NullableBool.True });
   }
   
@@ -629,7 +627,7 @@ public partial class UserMutationLogic : BaseMutationLogic
       if (!string.IsNullOrEmpty(ModifiedUser.OracleId))
       {
         //нельзя редактировать
-        if (ModifiedUserEntry.IsAddedOrAnyFieldsChanged(nameof(UserCl.OracleId)))
+        if (ModifiedUserEntry.IsAddedOrAnyFieldsChanged(nameof(IUserCl.OracleId)))
         {
           throw new InvalidOperationException(SystemErrors.UserClNoLoginOracleIdNotEmpty);
         }
@@ -641,9 +639,9 @@ public partial class UserMutationLogic : BaseMutationLogic
       // Other user types default OracleId to the name on create or rename unless an explicit
       // OracleId was set in this save; it is then required.
       if (string.IsNullOrEmpty(ModifiedUser.OracleId)
-          || !ModifiedUserEntry.AnyFieldsChanged(nameof(UserCl.OracleId)))
+          || !ModifiedUserEntry.AnyFieldsChanged(nameof(IUserCl.OracleId)))
       {
-        if (ModifiedUserEntry.State == EntityState.Added || ModifiedUserEntry.AnyFieldsChanged(nameof(UserCl.ClassifName)))
+        if (ModifiedUserEntry.State == EntityState.Added || ModifiedUserEntry.AnyFieldsChanged(nameof(IUserCl.ClassifName)))
         {
           ModifiedUser.OracleId = ModifiedUser.ClassifName;
         }
@@ -784,7 +782,7 @@ public partial class UserMutationLogic : BaseMutationLogic
   /// </summary>
   private async Task DeleteUserTechesNoAdminReverseAsync(CancellationToken cancellationToken = default)
   {
-    if (DeloContext.GetLogicState(nameof(UserCl) + '_' + nameof(DeleteUserTechesNoAdminReverseAsync), ModifiedUser) != LogicState.WaitPass)
+    if (DeloContext.GetLogicState(nameof(IUserDep.UserCl) + '_' + nameof(DeleteUserTechesNoAdminReverseAsync), ModifiedUser) != LogicState.WaitPass)
     {
       return;
     }
@@ -794,7 +792,7 @@ public partial class UserMutationLogic : BaseMutationLogic
       await DataContext.UserTeches.Where(p => p.IsnLclassif == ModifiedUser.IsnLclassif).ExecuteDeleteAsync(cancellationToken);
     }
 
-    DeloContext.SetLogicState(nameof(UserCl) + '_' + nameof(DeleteUserTechesNoAdminReverseAsync), ModifiedUser, LogicState.ReversePassed);
+    DeloContext.SetLogicState(nameof(IUserDep.UserCl) + '_' + nameof(DeleteUserTechesNoAdminReverseAsync), ModifiedUser, LogicState.ReversePassed);
   }
   
   /// <summary>
@@ -804,7 +802,7 @@ public partial class UserMutationLogic : BaseMutationLogic
   /// </summary>
   private async Task AddOrDeleteUserTechesReverseAsync(CancellationToken cancellationToken = default)
   {
-    if (DeloContext.GetLogicState(nameof(UserCl) + '_' + nameof(AddOrDeleteUserTechesReverseAsync), ModifiedUser) != LogicState.WaitPass)
+    if (DeloContext.GetLogicState(nameof(IUserDep.UserCl) + '_' + nameof(AddOrDeleteUserTechesReverseAsync), ModifiedUser) != LogicState.WaitPass)
     {
       return;
     }
@@ -852,7 +850,7 @@ public partial class UserMutationLogic : BaseMutationLogic
       }
     }
 
-    DeloContext.SetLogicState(nameof(UserCl) + '_' + nameof(AddOrDeleteUserTechesReverseAsync), ModifiedUser, LogicState.ReversePassed);
+    DeloContext.SetLogicState(nameof(IUserDep.UserCl) + '_' + nameof(AddOrDeleteUserTechesReverseAsync), ModifiedUser, LogicState.ReversePassed);
   }
   
   /// <summary>
@@ -861,7 +859,7 @@ public partial class UserMutationLogic : BaseMutationLogic
   /// </summary>
   private async Task DeleteUserDepsReverseAsync(CancellationToken cancellationToken = default)
   {
-    if (DeloContext.GetLogicState(nameof(UserCl) + '_' + nameof(DeleteUserDepsReverseAsync), ModifiedUser) != LogicState.WaitPass)
+    if (DeloContext.GetLogicState(nameof(IUserDep.UserCl) + '_' + nameof(DeleteUserDepsReverseAsync), ModifiedUser) != LogicState.WaitPass)
     {
       return;
     }
@@ -876,12 +874,12 @@ public partial class UserMutationLogic : BaseMutationLogic
       }
     }
     
-    DeloContext.SetLogicState(nameof(UserCl) + '_' + nameof(DeleteUserDepsReverseAsync), ModifiedUser, LogicState.ReversePassed);
+    DeloContext.SetLogicState(nameof(IUserDep.UserCl) + '_' + nameof(DeleteUserDepsReverseAsync), ModifiedUser, LogicState.ReversePassed);
   }
   
   private async Task DeleteUserOrganizsReverseAsync(CancellationToken cancellationToken = default)
   {
-    if (DeloContext.GetLogicState(nameof(UserCl) + '_' + nameof(DeleteUserOrganizsReverseAsync), ModifiedUser) != LogicState.WaitPass)
+    if (DeloContext.GetLogicState(nameof(IUserDep.UserCl) + '_' + nameof(DeleteUserOrganizsReverseAsync), ModifiedUser) != LogicState.WaitPass)
     {
       return;
     }
@@ -896,7 +894,7 @@ public partial class UserMutationLogic : BaseMutationLogic
       }
     }
     
-    DeloContext.SetLogicState(nameof(UserCl) + '_' + nameof(DeleteUserOrganizsReverseAsync), ModifiedUser, LogicState.ReversePassed);
+    DeloContext.SetLogicState(nameof(IUserDep.UserCl) + '_' + nameof(DeleteUserOrganizsReverseAsync), ModifiedUser, LogicState.ReversePassed);
   }
   
   /// <summary>
@@ -911,8 +909,8 @@ public partial class UserMutationLogic : BaseMutationLogic
     }
     
     var collection = await DataContextHelper.GetCollectionAsync(
-      parent: ModifiedUser,
-      selector: p => p.UserParms, cancellationToken: cancellationToken);
+      parentObj: ModifiedUser,
+      ex: p => p.UserParms, cancellationToken: cancellationToken);
     
     // Parameters are copied from the -99 template only when the user has none: on create when
     // TechAdminType is not 1, or, when it is 1, on the first password assignment (IsPassword moves
@@ -950,19 +948,19 @@ public partial class UserMutationLogic : BaseMutationLogic
 
     // Dependent rows are trimmed before techs and docgroup rights are rebuilt; each step runs once
     // per user through its logic state.
-    if (entityEntry.State == EntityState.Added || entityEntry.State == EntityState.Modified && entityEntry.AnyFieldsChanged(nameof(UserCl.DeloRights)))
+    if (entityEntry.State == EntityState.Added || entityEntry.State == EntityState.Modified && entityEntry.AnyFieldsChanged(nameof(IUserCl.DeloRights)))
     {
       await DeleteUserTechesNoAdminReverseAsync(cancellationToken);
       await DeleteUserDepsReverseAsync(cancellationToken);
       await DeleteUserOrganizsReverseAsync(cancellationToken);
     }
     
-    if (entityEntry.State == EntityState.Added || entityEntry.State == EntityState.Modified && entityEntry.AnyFieldsChanged(nameof(UserCl.TechRights)))
+    if (entityEntry.State == EntityState.Added || entityEntry.State == EntityState.Modified && entityEntry.AnyFieldsChanged(nameof(IUserCl.TechRights)))
     {
       await AddOrDeleteUserTechesReverseAsync(cancellationToken);
     }
     
-    if (entityEntry.State == EntityState.Added || entityEntry.State == EntityState.Modified && entityEntry.AnyFieldsChanged(nameof(UserCl.DeloRights)))
+    if (entityEntry.State == EntityState.Added || entityEntry.State == EntityState.Modified && entityEntry.AnyFieldsChanged(nameof(IUserCl.DeloRights)))
     {
       await AddUserRightDocgroupsReverseAsync(cancellationToken);
     }
@@ -1033,11 +1031,11 @@ public partial class UserMutationLogic : BaseMutationLogic
       }
     }
     else if (!await this.UserRightsHelperService.HasTechRightForAsync(TechRightDelo.Users, userDep.Due, cancellationToken) &&
-             (userDep.FuncNum != AbsoluteRightDelo.SendRegistry ||
+             (userDep.FuncNum != (long)AbsoluteRightDelo.SendRegistry ||
               DataContext.Entry(userDep).AnyFieldsChanged(nameof(IUserDep.Allowed)) &&
               userDep.Allowed == NullableBool.True))
     {
-      throw ErrorHelper.CommonBusinessError<BusinessLogicException>(userDep.FuncNum == AbsoluteRightDelo.SendRegistry
+      throw ErrorHelper.CommonBusinessError<BusinessLogicException>(userDep.FuncNum == (long)AbsoluteRightDelo.SendRegistry
         ? "USER_CL_NO_RIGHT_DEP_SEND_REGISTRY"
         : "USER_CL_NO_RIGHT_DEP_ABSOLUTE_RIGHT");
     }
@@ -1057,7 +1055,7 @@ public partial class UserMutationLogic : BaseMutationLogic
     else
     {
       var modifiedUserStub = (IKeyedEntity)entityEntry.Entity;
-      ModifiedUser = await DataContextHelper.GetEntityFromReferenceAsync<IUserCl>(nameof (UserCl), modifiedUserStub, cancellationToken);
+      ModifiedUser = await DataContextHelper.GetEntityFromReferenceAsync<IUserCl>(nameof(IUserDep.UserCl), modifiedUserStub, cancellationToken);
     }
         
     ModifiedUserEntry = DataContext.Entry(ModifiedUser);
@@ -1270,7 +1268,7 @@ public partial class UserMutationLogic : BaseMutationLogic
         
         // Editing only Weight of a department row needs no scope check.
         if (entityEntry.State.IsAddOrDelete() || (entityEntry.State == EntityState.Modified &&
-                                              entityEntry.AnyFieldsChangedExceptOf(nameof(IOrganiz.Weight))))
+                                              entityEntry.AnyFieldsChangedExceptOf(nameof(IUserDep.Weight))))
         {
           await CheckUserDepRightsAsync(userDep, cancellationToken);
         }
@@ -1441,11 +1439,11 @@ public partial class UserMutationLogic : BaseMutationLogic
     switch (ModifiedUserEntry.State)
     {
       case EntityState.Modified:
-        if (ModifiedUserEntry.AnyFieldsChanged(nameof(UserCl.AvSystems)) && ModifiedUser.Deleted == NullableBool.False)
+        if (ModifiedUserEntry.AnyFieldsChanged(nameof(IUserCl.AvSystems)) && ModifiedUser.Deleted == NullableBool.False)
         {
           await CheckAvSystemsForLicenseComplianceAsync(cancellationToken);
         }
-        else if (ModifiedUserEntry.AnyFieldsChanged(nameof(UserCl.Deleted)) && ModifiedUser.Deleted == NullableBool.False)
+        else if (ModifiedUserEntry.AnyFieldsChanged(nameof(IUserCl.Deleted)) && ModifiedUser.Deleted == NullableBool.False)
         {
           await CheckAvSystemsForLicenseComplianceAsync(cancellationToken);
         }    
@@ -1471,11 +1469,11 @@ public partial class UserMutationLogic : BaseMutationLogic
     // flag counts as newly taking a seat.
     var oldAvSystems = ModifiedUserEntry.State == EntityState.Added || IsUserRestored()
       ? new string('0', 64)
-      : (string)ModifiedUserEntry.OriginalValues[nameof(UserCl.AvSystems)];
+      : (string)ModifiedUserEntry.OriginalValues[nameof(IUserCl.AvSystems)];
     
     oldAvSystems = oldAvSystems.PadRight(64, '0');
     // CurrentValues AvSystems must not be null here, or the PadRight call throws.
-    var newAvSystems = ((string)ModifiedUserEntry.CurrentValues[nameof(UserCl.AvSystems)]).PadRight(64, '0');
+    var newAvSystems = ((string)ModifiedUserEntry.CurrentValues[nameof(IUserCl.AvSystems)]).PadRight(64, '0');
 
     var charsToCheck = new[] { '0', ' ' }; //0 or space
 
@@ -1555,8 +1553,8 @@ public partial class UserMutationLogic : BaseMutationLogic
   /// </summary>
   private bool IsUserRestored()
   {
-    var originalDeleted = ModifiedUserEntry.OriginalValues[nameof(UserCl.Deleted)] as long?;
-    var currentDeleted = ModifiedUserEntry.CurrentValues[nameof(UserCl.Deleted)] as long?;
+    var originalDeleted = ModifiedUserEntry.OriginalValues[nameof(IUserCl.Deleted)] as long?;
+    var currentDeleted = ModifiedUserEntry.CurrentValues[nameof(IUserCl.Deleted)] as long?;
 
     return ModifiedUserEntry.State == EntityState.Modified &&
            originalDeleted == NullableBool.True &&

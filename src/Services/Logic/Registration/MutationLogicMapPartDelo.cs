@@ -31,6 +31,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
             new(_ => typeof(CitizenEmailMutationLogic), [typeof(ICitizenEmail)]),
             new(_ => typeof(PassStopListMutationLogic), [typeof(IPassStopList)]),
             new(_ => typeof(ArDescriptMutationLogic), [typeof(IArDescript)]),
+            new(_ => typeof(UserMutationLogic), UserMutationLogic.SupportedTypes.Keys),
         ];
 
         public IReadOnlyList<MutationLogicMapPartItem> SupportedTypes => _supportedTypes;
