@@ -14,6 +14,8 @@ public interface IUserRequest : IKeyedEntity
     long? IsnRequest { get; set; }
 
     ISrchRequest SrchRequest { get; set; }
+
+    IUserCl UserCl { get; set; }
 }
 
 [Display(Name = "UserRequest_name", ResourceType = typeof(Resources))]
@@ -30,4 +32,9 @@ internal class UserRequest : KeyedEntity, IUserRequest
     public SrchRequest SrchRequest { get; set; }
 
     ISrchRequest IUserRequest.SrchRequest { get => SrchRequest; set => SrchRequest = (SrchRequest)value; }
+
+    [ForeignKey(nameof(IsnUser))]
+    public UserCl UserCl { get; set; }
+
+    IUserCl IUserRequest.UserCl { get => UserCl; set => UserCl = (UserCl)value; }
 }

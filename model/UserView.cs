@@ -14,6 +14,8 @@ public interface IUserView : IKeyedEntity
     long? IsnView { get; set; }
 
     ISrchView SrchView { get; set; }
+
+    IUserCl UserCl { get; set; }
 }
 
 [Display(Name = "UserView_name", ResourceType = typeof(Resources))]
@@ -30,4 +32,9 @@ internal class UserView : KeyedEntity, IUserView
     public SrchView SrchView { get; set; }
 
     ISrchView IUserView.SrchView { get => SrchView; set => SrchView = (SrchView)value; }
+
+    [ForeignKey(nameof(IsnUser))]
+    public UserCl UserCl { get; set; }
+
+    IUserCl IUserView.UserCl { get => UserCl; set => UserCl = (UserCl)value; }
 }

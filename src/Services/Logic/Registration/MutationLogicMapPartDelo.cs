@@ -63,6 +63,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
             new(_ => typeof(NtfyMutationLogic), NtfyMutationLogic.SupportedTypes),
             new(_ => typeof(WapiSessionMutationLogic), [typeof(IWapiSession)]),
             new(_ => typeof(SttextListMutationLogic), SttextListMutationLogic.SupportedTypes),
+            new(_ => typeof(UserMutationLogic), UserMutationLogic.SupportedTypes.Keys),
         ];
 
         public IReadOnlyList<MutationLogicMapPartItem> SupportedTypes => _supportedTypes;
