@@ -1,5 +1,6 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 using Briraria.Delo.Platform.Storage.Model.Properties;
 
@@ -8,6 +9,8 @@ namespace Briraria.Delo.Platform.Storage.Model;
 public interface IBufMessageFields : IKeyedEntity
 {
     long? IsnMessage { get; set; }
+
+    IBufMessage BufMessage { get; set; }
 }
 
 [Display(Name = "BufMessageFields_name", ResourceType = typeof(Resources))]
@@ -15,4 +18,9 @@ internal class BufMessageFields : KeyedEntity, IBufMessageFields
 {
     [Display(Name = "BufMessageFields_IsnMessage_name", ResourceType = typeof(Resources))]
     public long? IsnMessage { get; set; }
+
+    [ForeignKey(nameof(IsnMessage))]
+    public BufMessage BufMessage { get; set; }
+
+    IBufMessage IBufMessageFields.BufMessage { get => BufMessage; set => BufMessage = (BufMessage)value; }
 }

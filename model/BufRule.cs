@@ -1,5 +1,6 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 using Briraria.Delo.Platform.Storage.Model.Properties;
 
@@ -8,6 +9,8 @@ namespace Briraria.Delo.Platform.Storage.Model;
 public interface IBufRule : IKeyedEntity
 {
     long? IsnFolder { get; set; }
+
+    IBufFolder BufFolder { get; set; }
 }
 
 [Display(Name = "BufRule_name", ResourceType = typeof(Resources))]
@@ -15,4 +18,9 @@ internal class BufRule : KeyedEntity, IBufRule
 {
     [Display(Name = "BufRule_IsnFolder_name", ResourceType = typeof(Resources))]
     public long? IsnFolder { get; set; }
+
+    [ForeignKey(nameof(IsnFolder))]
+    public BufFolder BufFolder { get; set; }
+
+    IBufFolder IBufRule.BufFolder { get => BufFolder; set => BufFolder = (BufFolder)value; }
 }

@@ -1,5 +1,6 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 using Briraria.Delo.Platform.Storage.Model.Properties;
 
@@ -10,6 +11,8 @@ public interface IBufUserFolder : IKeyedEntity
     long? IsnFolder { get; set; }
 
     long? IsnUser { get; set; }
+
+    IBufFolder BufFolder { get; set; }
 }
 
 [Display(Name = "BufUserFolder_name", ResourceType = typeof(Resources))]
@@ -20,4 +23,9 @@ internal class BufUserFolder : KeyedEntity, IBufUserFolder
 
     [Display(Name = "BufUserFolder_IsnUser_name", ResourceType = typeof(Resources))]
     public long? IsnUser { get; set; }
+
+    [ForeignKey(nameof(IsnFolder))]
+    public BufFolder BufFolder { get; set; }
+
+    IBufFolder IBufUserFolder.BufFolder { get => BufFolder; set => BufFolder = (BufFolder)value; }
 }

@@ -32,6 +32,16 @@ public interface IRefFileEds : IKeyedEntity
     long? EdsHashStatus { get; set; }
 
     DateTime? EdsStatusTime { get; set; }
+
+    long? MipaDigestId { get; set; }
+
+    long? MipaValidity { get; set; }
+
+    long? MipaAuthority { get; set; }
+
+    string MipaAuthorityChecker { get; set; }
+
+    DateTime? MipaAuthorityTime { get; set; }
 }
 
 [Display(Name = "RefFileEds_name", ResourceType = typeof(Resources))]
@@ -75,4 +85,19 @@ internal class RefFileEds : KeyedEntity, IRefFileEds
 
     [Display(Name = "RefFileEds_EdsStatusTime_name", ResourceType = typeof(Resources))]
     public DateTime? EdsStatusTime { get; set; }
+
+    [Display(Name = "RefFileEds_MipaDigestId_name", ResourceType = typeof(Resources))]
+    public long? MipaDigestId { get; set; }
+
+    [Display(Name = "RefFileEds_MipaValidity_name", ResourceType = typeof(Resources))]
+    public long? MipaValidity { get; set; }
+
+    [Display(Name = "RefFileEds_MipaAuthority_name", ResourceType = typeof(Resources))]
+    public long? MipaAuthority { get; set; }
+
+    [Display(Name = "RefFileEds_MipaAuthorityChecker_name", ResourceType = typeof(Resources))]
+    public string MipaAuthorityChecker { get; set; }
+
+    [Display(Name = "RefFileEds_MipaAuthorityTime_name", ResourceType = typeof(Resources))]
+    public DateTime? MipaAuthorityTime { get; set; }
 }

@@ -26,6 +26,8 @@ namespace Briraria.Delo.Platform.Storage.Services.Security
 
         private bool? _canRead;
         private bool? _canExecProject;
+        private bool? _canManageEndorse;
+        private bool? _canManageSign;
 
         private User User => _dataContextHelper.User;
 
@@ -102,6 +104,52 @@ namespace Briraria.Delo.Platform.Storage.Services.Security
             _canExecProject = executors.Any(due => !string.IsNullOrEmpty(due) &&
                 (due == ownDue || (helper != null && helper.Any && helper.HasDueRight(due))));
             return _canExecProject.Value;
+        }
+
+        /// <summary>
+        /// Managing the endorsement of the project (visas of other persons): working as an
+        /// executor of the project (see <see cref="CanExecProjectAsync"/>) in an executor's row
+        /// that may manage endorsement.
+        /// </summary>
+        public async Task<bool> CanManageEndorseAsync(CancellationToken cancellationToken = default)
+        {
+            _canManageEndorse ??= await HasExecRowRightAsync(p => p.CanManageEndorse == 1, cancellationToken);
+            return _canManageEndorse.Value;
+        }
+
+        /// <summary>
+        /// Managing the signing of the project (signatures of other persons): working as an
+        /// executor of the project in an executor's row that may manage signing.
+        /// </summary>
+        public async Task<bool> CanManageSignAsync(CancellationToken cancellationToken = default)
+        {
+            _canManageSign ??= await HasExecRowRightAsync(p => p.CanManageSign == 1, cancellationToken);
+            return _canManageSign.Value;
+        }
+
+        /// <summary>
+        /// The user may read the project and holds ExecProject for the department of one of its
+        /// executors whose row passes the filter (the user's own department counts without a
+        /// department list).
+        /// </summary>
+        private async Task<bool> HasExecRowRightAsync(System.Linq.Expressions.Expression<Func<IPrjExec, bool>> rowFilter, CancellationToken cancellationToken)
+        {
+            if (!User.HasDeloRight(AbsoluteRightDelo.ExecProject) || !await CanReadAsync(cancellationToken))
+            {
+                return false;
+            }
+
+            var isnPrj = _prjRc.IsnPrj;
+            var executors = await _dataContextHelper.DataContext.PrjExecs.AsNoTracking()
+                .Where(p => p.IsnPrj == isnPrj && p.IsExec == 1)
+                .Where(rowFilter)
+                .Select(p => p.DuePerson)
+                .ToListAsync(cancellationToken);
+
+            var ownDue = User.UserCl.DueDep;
+            User.TryGetUserDepsHelper(AbsoluteRightDelo.ExecProject, out var helper);
+            return executors.Any(due => !string.IsNullOrEmpty(due) &&
+                (due == ownDue || (helper != null && helper.Any && helper.HasDueRight(due))));
         }
 
         private Task<bool> HasFileAccessAsync(IRefFile refFile, CancellationToken cancellationToken)

@@ -50,6 +50,14 @@ namespace Briraria.Delo.Platform.Storage.Services.Security
         }
 
         /// <summary>
+        /// May the user sign the file (put or remove an electronic signature).
+        /// </summary>
+        public Task<bool> CanSignFileAsync(IRefFile refFile, CancellationToken cancellationToken = default)
+        {
+            return AskAsync(nameof(CanSignFileAsync), refFile, CanSignFileInnerAsync, cancellationToken);
+        }
+
+        /// <summary>
         /// A missing file is never allowed; otherwise the owner's answer, kept for saved files.
         /// </summary>
         private async Task<bool> AskAsync(string question, IRefFile refFile, Func<IRefFile, CancellationToken, Task<bool>> inner, CancellationToken cancellationToken)

@@ -20,6 +20,17 @@ public class Handle
     /// </summary>
     public IKeyedEntity Entity { get; set; }
 
+    /// <summary>
+    /// The name of the entity interface whose column holds this handle (IRefFileEds for a
+    /// signature's data), null when the handle was not registered with an entity.
+    /// </summary>
+    public string Root => Entity == null ? null : "I" + Entity.GetType().Name;
+
+    /// <summary>
+    /// The key values of the entity that holds this handle, null when none.
+    /// </summary>
+    public object[] KeyValues => Entity?.KeyValues;
+
     private bool _modified;
 
     private object _source;

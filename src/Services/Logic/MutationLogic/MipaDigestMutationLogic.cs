@@ -5,10 +5,8 @@ using System.Threading.Tasks;
 using System.Threading;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.EntityFrameworkCore.ChangeTracking;
-using Briraria.Delo.Platform.Storage.Middleware;
 using Briraria.Delo.Platform.Storage.Model;
 using Briraria.Delo.Platform.Storage.Helpers;
-using Briraria.Delo.Platform.Storage.Middleware.Intercept.Middlewares.Helpers;
 using Briraria.Delo.Platform.Storage.Model.Localization;
 using Briraria.Delo.Platform.Storage.Helpers.Rights;
 using Briraria.Platform.Storage.Exceptions;
@@ -58,16 +56,16 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
                 // records, STS then DEP; changes to any other field write none.
                 if (entityEntry.AnyFieldsChanged(nameof(mipa.RevokedAt)))
                 {
-                    ProtWrite.Write(mipa: mipa, CatName: "MIP", JourCreate: "U", JourDic: "U", OpName: "STS", objectId: mipa.Id);
+                    ProtWrite.Write(entity: mipa, tableId: "MIP", operId: "U", suboperId: "U", operDescribe: "STS", refIsn: mipa.Id);
                 }
                 if (entityEntry.AnyFieldsChanged(nameof(mipa.DuePerson)))
                 {
-                    ProtWrite.Write(mipa: mipa, CatName: "MIP", JourCreate: "U", JourDic: "U", OpName: "DEP", objectId: mipa.Id);
+                    ProtWrite.Write(entity: mipa, tableId: "MIP", operId: "U", suboperId: "U", operDescribe: "DEP", refIsn: mipa.Id);
                 }
             }
             else if (entityEntry.State == Microsoft.EntityFrameworkCore.EntityState.Deleted)
             {
-                ProtWrite.Write(mipa: mipa, CatName: "MIP", JourCreate: "D", JourDic: "D", OpName: "DEL", objectId: mipa.Id);
+                ProtWrite.Write(entity: mipa, tableId: "MIP", operId: "D", suboperId: "D", operDescribe: "DEL", refIsn: mipa.Id);
             }
             return Task.CompletedTask;
         }

@@ -3,7 +3,6 @@ using Briraria.Delo.Platform.Storage.Cryptography;
 using Briraria.Delo.Platform.Storage.Extensions;
 using Briraria.Delo.Platform.Storage.Helpers;
 using Briraria.Delo.Platform.Storage.Helpers.Rights;
-using Briraria.Delo.Platform.Storage.Services.Abstractions;
 using Briraria.Delo.Platform.Storage.Model;
 using Briraria.Delo.Platform.Storage.Model.Localization;
 using Briraria.Delo.Platform.Storage.Services.Caching.Model;
@@ -305,7 +304,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
                         User, 
                         false, 
                         cancellationToken: cancellationToken, 
-                        callType: ExtProtOperationType.None)
+                        extProtOperationType: ExtProtOperationType.None)
                     );
 
                 if (checkCertResult.IsFail())

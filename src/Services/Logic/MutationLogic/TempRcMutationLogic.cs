@@ -67,7 +67,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
 
             if (Context.TryGetValue<CustomArgumentCopyRefFilesFromBuffer>(out var copyRefFilesArg))
             {
-                var mutationContext = Helpers.MiddlewareHelper.CreateMutationContext(DataContext, User, true, DeloContext.ViewContext, operationType: ExtProtOperationType.Mutation, cancellationToken: cancellationToken);
+                var mutationContext = Helpers.MiddlewareHelper.CreateMutationContext(DataContext, User, true, DeloContext.ViewContext, extProtOperationType: ExtProtOperationType.Mutation, cancellationToken: cancellationToken);
                 // The value 7 is passed unchanged to the buffer copy together with the card key.
                 await MutationHelper.Value.CopyRefFilesFromBuffer((long)TempRc.IsnTempRc, 7, copyRefFilesArg, mutationContext);
             }

@@ -46,6 +46,11 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
             new(_ => typeof(SevAssociationMutationLogic), [typeof(ISevAssociation)]),
             new(_ => typeof(SevReportMutationLogic), [typeof(ISevReport)]),
             new(_ => typeof(SevSubscribeMutationLogic), [typeof(ISevSubscribe)]),
+            new(_ => typeof(RefFileEdsMutationLogic), [typeof(IRefFileEds)]),
+            new(_ => typeof(TempRcMutationLogic), [typeof(ITempRc)]),
+            new(_ => typeof(BufFolderMutationLogic), BufFolderMutationLogic.SupportedTypes),
+            new(_ => typeof(BufMessageMutationLogic), BufMessageMutationLogic.SupportedTypes),
+            new(_ => typeof(MipaDigestMutationLogic), [typeof(IMipaDigest)]),
         ];
 
         public IReadOnlyList<MutationLogicMapPartItem> SupportedTypes => _supportedTypes;

@@ -1,0 +1,41 @@
+using Briraria.Delo.Platform.Storage.Model;
+using Briraria.Platform.Storage.Exceptions;
+using Briraria.Platform.Storage.Extensions;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace Briraria.Delo.Platform.Storage.Tests;
+
+/// <summary>
+/// Files and what holds them behind the licence gate: buffer folders.
+/// </summary>
+[Collection(nameof(Database))]
+public class FileTests(Database database)
+{
+    private const string Admin = "1";
+
+    // Technical rights by position: 35 buffer folders.
+    private static readonly string BufferRights = new string('0', 34) + "1";
+
+    [Fact]
+    public async Task BufferFolderIsAddedWithAKeyOfTheBufferSequenceOnlyWithTheBufferRight()
+    {
+        await database.AddUserAsync(201, Admin, BufferRights);
+        await database.AddUserAsync(202, Admin);
+        void AddFolder(IDataContext db) => Database.Add<IBufFolder>(db, p => { p.Name = "Inbox 201"; p.KindFolder = 1; });
+
+        var refused = await Assert.ThrowsAsync<BusinessLogicException>(() => Database.MutateAsync(database.BehindTheGate, 202, AddFolder));
+        Assert.Equal("NO_RIGHT", refused.GetCode());
+        Assert.False(await ReadAsync(db => db.BufFolders.AnyAsync(p => p.Name == "Inbox 201")));
+
+        await Database.MutateAsync(database.BehindTheGate, 201, AddFolder);
+        var key = await ReadAsync(db => db.BufFolders.Where(p => p.Name == "Inbox 201").Select(p => p.IsnFolder).SingleAsync());
+        Assert.Equal(await ReadAsync(db => db.Database.SqlQueryRaw<long>("select last_value as \"Value\" from seq_buf").SingleAsync()), key);
+    }
+
+    private async Task<T> ReadAsync<T>(Func<IDataContext, Task<T>> read)
+    {
+        await using var scope = database.Provider.CreateAsyncScope();
+        return await read(scope.ServiceProvider.GetRequiredService<IDataContext>());
+    }
+}
