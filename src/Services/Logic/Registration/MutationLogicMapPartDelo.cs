@@ -64,6 +64,11 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
             new(_ => typeof(WapiSessionMutationLogic), [typeof(IWapiSession)]),
             new(_ => typeof(SttextListMutationLogic), SttextListMutationLogic.SupportedTypes),
             new(_ => typeof(UserMutationLogic), UserMutationLogic.SupportedTypes.Keys),
+            new(_ => typeof(RefFileEdsMutationLogic), [typeof(IRefFileEds)]),
+            new(_ => typeof(TempRcMutationLogic), [typeof(ITempRc)]),
+            new(_ => typeof(BufFolderMutationLogic), BufFolderMutationLogic.SupportedTypes),
+            new(_ => typeof(BufMessageMutationLogic), BufMessageMutationLogic.SupportedTypes),
+            new(_ => typeof(MipaDigestMutationLogic), [typeof(IMipaDigest)]),
         ];
 
         public IReadOnlyList<MutationLogicMapPartItem> SupportedTypes => _supportedTypes;
