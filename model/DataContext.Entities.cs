@@ -12,6 +12,8 @@ public partial class DataContext
 
     IQueryable<IArOrganizValue> IDataContext.ArOrganizValues => Set<ArOrganizValue>();
 
+    IQueryable<IArPrjValue> IDataContext.ArPrjValues => Set<ArPrjValue>();
+
     IQueryable<IArValueList> IDataContext.ArValueLists => Set<ArValueList>();
 
     IQueryable<IBrirariaObject> IDataContext.BrirariaObjects => Set<BrirariaObject>();
@@ -104,6 +106,8 @@ public partial class DataContext
 
     IQueryable<IPrjFolderItem> IDataContext.PrjFolderItems => Set<PrjFolderItem>();
 
+    IQueryable<IPrjForum> IDataContext.PrjForums => Set<PrjForum>();
+
     IQueryable<IPrjRc> IDataContext.PrjRcs => Set<PrjRc>();
 
     IQueryable<IPrjRcReadView> IDataContext.PrjRcReadViews => Set<PrjRcReadView>();
@@ -111,6 +115,8 @@ public partial class DataContext
     IQueryable<IPrjRefRubric> IDataContext.PrjRefRubrics => Set<PrjRefRubric>();
 
     IQueryable<IPrjRefSend> IDataContext.PrjRefSends => Set<PrjRefSend>();
+
+    IQueryable<IPrjReturn> IDataContext.PrjReturns => Set<PrjReturn>();
 
     IQueryable<IPrjVisaSign> IDataContext.PrjVisaSigns => Set<PrjVisaSign>();
 

@@ -16,6 +16,8 @@ public interface IDataContext : IDbContext
 
     IQueryable<IArOrganizValue> ArOrganizValues { get; }
 
+    IQueryable<IArPrjValue> ArPrjValues { get; }
+
     IQueryable<IArValueList> ArValueLists { get; }
 
     IQueryable<IBrirariaObject> BrirariaObjects { get; }
@@ -108,6 +110,8 @@ public interface IDataContext : IDbContext
 
     IQueryable<IPrjFolderItem> PrjFolderItems { get; }
 
+    IQueryable<IPrjForum> PrjForums { get; }
+
     IQueryable<IPrjRc> PrjRcs { get; }
 
     IQueryable<IPrjRcReadView> PrjRcReadViews { get; }
@@ -115,6 +119,8 @@ public interface IDataContext : IDbContext
     IQueryable<IPrjRefRubric> PrjRefRubrics { get; }
 
     IQueryable<IPrjRefSend> PrjRefSends { get; }
+
+    IQueryable<IPrjReturn> PrjReturns { get; }
 
     IQueryable<IPrjVisaSign> PrjVisaSigns { get; }
 

@@ -1,5 +1,6 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 using Briraria.Delo.Platform.Storage.Model.Properties;
 
@@ -26,6 +27,8 @@ public interface IPrjFolderItem : IKeyedEntity
     DateTime? InsDate { get; set; }
 
     DateTime? UpdDate { get; set; }
+
+    IPrjRc PrjRc { get; set; }
 }
 
 [Display(Name = "PrjFolderItem_name", ResourceType = typeof(Resources))]
@@ -47,6 +50,7 @@ internal class PrjFolderItem : KeyedEntity, IPrjFolderItem
     public long? GreenFlag { get; set; }
 
     [Display(Name = "PrjFolderItem_IsnFolderItem_name", ResourceType = typeof(Resources))]
+    [Key]
     public long? IsnFolderItem { get; set; }
 
     [Display(Name = "PrjFolderItem_InsWho_name", ResourceType = typeof(Resources))]
@@ -60,4 +64,9 @@ internal class PrjFolderItem : KeyedEntity, IPrjFolderItem
 
     [Display(Name = "PrjFolderItem_UpdDate_name", ResourceType = typeof(Resources))]
     public DateTime? UpdDate { get; set; }
+
+    [ForeignKey(nameof(IsnPrj))]
+    public PrjRc PrjRc { get; set; }
+
+    IPrjRc IPrjFolderItem.PrjRc { get => PrjRc; set => PrjRc = (PrjRc)value; }
 }

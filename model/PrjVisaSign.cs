@@ -43,6 +43,8 @@ public interface IPrjVisaSign : IKeyedEntity
     DateTime? InsDate { get; set; }
 
     DateTime? UpdDate { get; set; }
+
+    string ProtComment { get; set; }
 }
 
 [Display(Name = "PrjVisaSign_name", ResourceType = typeof(Resources))]
@@ -108,4 +110,7 @@ internal class PrjVisaSign : KeyedEntity, IPrjVisaSign
 
     [Display(Name = "PrjVisaSign_UpdDate_name", ResourceType = typeof(Resources))]
     public DateTime? UpdDate { get; set; }
+
+    [Display(Name = "PrjVisaSign_ProtComment_name", ResourceType = typeof(Resources))]
+    public string ProtComment { get; set; }
 }

@@ -126,6 +126,10 @@ namespace Briraria.Delo.Platform.Storage.Extensions
             services.AddSingleton<IRefFileLogicDescriptor, RefFileLogicDescriptorDelo>();
             services.AddSingleton<IRefSendFunctionsOverride, RefSendFunctionsOverrideDelo>();
             services.AddScoped<IPrjVisaFunctionsOverride, PrjVisaFunctionsOverride>();
+            services.AddSingleton<IPrjRcFunctionsOverride, PrjRcFunctionsOverrideDelo>();
+            services.AddScoped<IPrjSignFunctionsOverride, PrjSignFunctionsOverride>();
+            services.AddScoped<IPrjVisaSignFunctionsOverride, PrjVisaSignFunctionsOverrideDelo>();
+            services.AddScoped<IRefFileFunctionsOverride, RefFileFunctionsOverrideDelo>();
             services.AddSingleton<LicenseQueryChecker>();
             services.AddScoped<MutationLogicAspectBase, GenerationLogic>();
             services.AddScoped<MutationLogicAspectBase, ValidationLogic>();

@@ -40,6 +40,20 @@ namespace Briraria.Delo.Platform.Storage.Services
         public async Task<IEnumerable<T>> GetTableAsync<T>(CancellationToken cancellationToken = default, CacheUse cacheUse = CacheUse.Normal) where T : class, IKeyedEntity
             => await ReadAsync<T>(string.Empty, null, cacheUse, cancellationToken);
 
+        /// <summary>
+        /// A row of type T marked deleted that the database does not hold (added and removed within
+        /// the same change, or already gone) is detached, so that the save sends no delete for it.
+        /// </summary>
+        public async Task DetachEntityIfDeletedAndNotInDbAsync<T>(Microsoft.EntityFrameworkCore.ChangeTracking.EntityEntry entityEntry,
+            CancellationToken cancellationToken = default) where T : class, IKeyedEntity
+        {
+            if (entityEntry.State != EntityState.Deleted || entityEntry.Entity is not T)
+                return;
+
+            if (await entityEntry.GetDatabaseValuesAsync(cancellationToken) == null)
+                entityEntry.State = EntityState.Detached;
+        }
+
         public async Task<T> GetEntityByPrimaryKeyAsync<T>(object key, CancellationToken cancellationToken = default, CacheUse cacheUse = CacheUse.Normal) where T : class, IKeyedEntity
         {
             var model = await GetDbModelAsync(cancellationToken);

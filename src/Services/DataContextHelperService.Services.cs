@@ -243,6 +243,19 @@ namespace Briraria.Delo.Platform.Storage.Services
         }
 
         /// <summary>
+        /// The docgroups of a list of docgroups (its items hold their numbers), in the order of the
+        /// list.
+        /// </summary>
+        public async Task<List<IDocgroupCl>> GetDocgroupListItemsAsync(long isnList, CancellationToken cancellationToken = default,
+            CacheUse cacheUse = CacheUse.Normal)
+        {
+            var items = await GetEntitiesAsync<IListItems>(cancellationToken, cacheUse, ("IsnList", isnList));
+            var keys = items.Where(p => p.RefIsn != null).OrderBy(p => p.Weight).Select(p => p.RefIsn).ToList();
+            var docgroups = await DataContext.DocgroupCls.AsNoTracking().Where(p => keys.Contains(p.IsnNode)).ToListAsync(cancellationToken);
+            return docgroups.OrderBy(p => keys.IndexOf(p.IsnNode)).ToList();
+        }
+
+        /// <summary>
         /// The current file of a file's version batch (the one that is not a version itself).
         /// </summary>
         public async Task<IRefFile> GetCurrentRefFileAsync(IRefFile refFile, CancellationToken cancellationToken = default)

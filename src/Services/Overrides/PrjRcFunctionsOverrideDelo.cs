@@ -1,8 +1,6 @@
 using Briraria.Delo.Platform.Storage.Middlewares;
 using Briraria.Delo.Platform.Storage.Model;
-using Briraria.Platform.AppSettings.Abstractions;
 using Briraria.Platform.Middleware;
-using Briraria.Platform.Module;
 using Briraria.Platform.Storage.Middleware;
 
 namespace Briraria.Delo.Platform.Storage.Services.Overrides

@@ -3,7 +3,6 @@ using Briraria.Delo.Platform.Storage.Model;
 using Briraria.Platform.Metadata;
 using Briraria.Platform.Storage;
 using System;
-using static Briraria.Delo.Platform.Storage.Extensions.Localization.ResourcesExtensions;
 
 namespace Briraria.Delo.Platform.Storage.Services.Overrides
 {

@@ -104,6 +104,60 @@ namespace Briraria.Delo.Platform.Storage.Services.Security
             return _canExecProject.Value;
         }
 
+        /// <summary>
+        /// Working with the project (editing it and its rows): an executor of the project with the
+        /// CanWorkWithPrj flag.
+        /// </summary>
+        public Task<bool> CanWorkWithPrjAsync(CancellationToken cancellationToken = default)
+            => HasExecutorFlagAsync(p => p.CanWorkWithPrj == 1, cancellationToken);
+
+        /// <summary>
+        /// Managing the endorsement (visas) of the project: an executor with the CanManageEndorse
+        /// flag.
+        /// </summary>
+        public Task<bool> CanManageEndorseAsync(CancellationToken cancellationToken = default)
+            => HasExecutorFlagAsync(p => p.CanManageEndorse == 1, cancellationToken);
+
+        /// <summary>
+        /// Managing the signing of the project: an executor with the CanManageSign flag.
+        /// </summary>
+        public Task<bool> CanManageSignAsync(CancellationToken cancellationToken = default)
+            => HasExecutorFlagAsync(p => p.CanManageSign == 1, cancellationToken);
+
+        /// <summary>
+        /// Registering a document from the project: the user holds the right to register documents
+        /// of the project's docgroup in one of the user's cards.
+        /// </summary>
+        public bool CanRegister()
+        {
+            return User.UserCardsByDue.Keys.Any(dueCard => User.HasCardRight(CardRightDelo.RegDoc, dueCard, _prjRc.DueDocgroup));
+        }
+
+        /// <summary>
+        /// The user may read the project and is one of its executors (the user's own department,
+        /// or one of the departments the user may act for as an executor of projects) with the
+        /// given executor flag.
+        /// </summary>
+        private async Task<bool> HasExecutorFlagAsync(System.Linq.Expressions.Expression<Func<IPrjExec, bool>> flag, CancellationToken cancellationToken)
+        {
+            if (!await CanReadAsync(cancellationToken))
+            {
+                return false;
+            }
+
+            var isnPrj = _prjRc.IsnPrj;
+            var executors = await _dataContextHelper.DataContext.PrjExecs.AsNoTracking()
+                .Where(p => p.IsnPrj == isnPrj)
+                .Where(flag)
+                .Select(p => p.DuePerson)
+                .ToListAsync(cancellationToken);
+
+            var ownDue = User.UserCl.DueDep;
+            User.TryGetUserDepsHelper(AbsoluteRightDelo.ExecProject, out var helper);
+            return executors.Any(due => !string.IsNullOrEmpty(due) &&
+                (due == ownDue || (helper != null && helper.Any && helper.HasDueRight(due))));
+        }
+
         private Task<bool> HasFileAccessAsync(IRefFile refFile, CancellationToken cancellationToken)
         {
             return HasFileSecurAccessAsync(refFile, _prjRc.IsnPrj, PrjKindObj, _prjRc.DueDocgroup, cancellationToken);

@@ -40,7 +40,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
         {
             ArPrjValue = (IArPrjValue)entityEntry.Entity;
 
-            await InitPrjRcFromReferenceAsync(nameof(ArPrjValueRefs.PrjRc), ArPrjValue, cancellationToken);
+            await InitPrjRcFromReferenceAsync(nameof(IArPrjValue.PrjRc), ArPrjValue, cancellationToken);
 
             // Project values are never deleted individually; the project card is still loaded
             // first so the error is raised after the reference is resolved.

@@ -3,7 +3,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Briraria.Delo.Platform.Storage.Extensions;
 using Briraria.Delo.Platform.Storage.Model;
-using Briraria.Platform.Cache;
 using Briraria.Platform.Storage.Exceptions;
 using Briraria.Platform.Storage.Middleware;
 using Microsoft.EntityFrameworkCore;

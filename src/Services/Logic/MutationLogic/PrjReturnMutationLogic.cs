@@ -1,17 +1,12 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
-using Briraria.Delo.Platform.Storage.ConstValues.Metadata;
 using Briraria.Delo.Platform.Storage.CustomArguments;
 using Briraria.Delo.Platform.Storage.Extensions;
-using Briraria.Delo.Platform.Storage.Metadata;
 using Briraria.Delo.Platform.Storage.Middlewares;
 using Briraria.Delo.Platform.Storage.Model;
-using Briraria.Delo.Platform.Storage.Security;
-using Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic.Validators;
 using Briraria.Platform.Storage.Exceptions;
 using Briraria.Platform.Storage.Middleware;
-using Briraria.Platform.Storage.MutationMiddleware;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.ChangeTracking;
 

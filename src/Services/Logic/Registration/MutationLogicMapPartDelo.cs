@@ -46,6 +46,11 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
             new(_ => typeof(SevAssociationMutationLogic), [typeof(ISevAssociation)]),
             new(_ => typeof(SevReportMutationLogic), [typeof(ISevReport)]),
             new(_ => typeof(SevSubscribeMutationLogic), [typeof(ISevSubscribe)]),
+            new(_ => typeof(PrjRefRubricMutationLogic), [typeof(IPrjRefRubric)]),
+            new(_ => typeof(PrjReturnMutationLogic), [typeof(IPrjReturn)]),
+            new(_ => typeof(PrjFolderItemMutationLogic), [typeof(IPrjFolderItem)]),
+            new(_ => typeof(PrjForumMutationLogic), [typeof(IPrjForum)]),
+            new(_ => typeof(ArPrjValueMutationLogic), [typeof(IArPrjValue)]),
         ];
 
         public IReadOnlyList<MutationLogicMapPartItem> SupportedTypes => _supportedTypes;
