@@ -107,6 +107,22 @@ namespace Briraria.Delo.Platform.Storage.Services.Security
         }
 
         /// <summary>
+        /// Working with the project (editing it and its rows): an executor of the project with the
+        /// CanWorkWithPrj flag.
+        /// </summary>
+        public Task<bool> CanWorkWithPrjAsync(CancellationToken cancellationToken = default)
+            => HasExecRowRightAsync(p => p.CanWorkWithPrj == 1, cancellationToken);
+
+        /// <summary>
+        /// Registering a document from the project: the user holds the right to register documents
+        /// of the project's docgroup in one of the user's cards.
+        /// </summary>
+        public bool CanRegister()
+        {
+            return User.UserCardsByDue.Keys.Any(dueCard => User.HasCardRight(CardRightDelo.RegDoc, dueCard, _prjRc.DueDocgroup));
+        }
+
+        /// <summary>
         /// Managing the endorsement of the project (visas of other persons): working as an
         /// executor of the project (see <see cref="CanExecProjectAsync"/>) in an executor's row
         /// that may manage endorsement.

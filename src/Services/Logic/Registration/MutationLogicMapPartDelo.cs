@@ -69,6 +69,11 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
             new(_ => typeof(BufFolderMutationLogic), BufFolderMutationLogic.SupportedTypes),
             new(_ => typeof(BufMessageMutationLogic), BufMessageMutationLogic.SupportedTypes),
             new(_ => typeof(MipaDigestMutationLogic), [typeof(IMipaDigest)]),
+            new(_ => typeof(PrjRefRubricMutationLogic), [typeof(IPrjRefRubric)]),
+            new(_ => typeof(PrjReturnMutationLogic), [typeof(IPrjReturn)]),
+            new(_ => typeof(PrjFolderItemMutationLogic), [typeof(IPrjFolderItem)]),
+            new(_ => typeof(PrjForumMutationLogic), [typeof(IPrjForum)]),
+            new(_ => typeof(ArPrjValueMutationLogic), [typeof(IArPrjValue)]),
         ];
 
         public IReadOnlyList<MutationLogicMapPartItem> SupportedTypes => _supportedTypes;
