@@ -15,6 +15,14 @@ public interface IAcquaintance : IKeyedEntity
     long? Ordernum { get; set; }
 
     IDocRc DocRc { get; set; }
+
+    string DueAdresat { get; set; }
+
+    IDepartment Adresat { get; set; }
+
+    long? KindDoc { get; set; }
+
+    DateTime? SendDate { get; set; }
 }
 
 [Display(Name = "Acquaintance_name", ResourceType = typeof(Resources))]
@@ -34,4 +42,18 @@ internal class Acquaintance : KeyedEntity, IAcquaintance
     public DocRc DocRc { get; set; }
 
     IDocRc IAcquaintance.DocRc { get => DocRc; set => DocRc = (DocRc)value; }
+
+    [Display(Name = "Acquaintance_DueAdresat_name", ResourceType = typeof(Resources))]
+    public string DueAdresat { get; set; }
+
+    [ForeignKey(nameof(DueAdresat))]
+    public Department Adresat { get; set; }
+
+    IDepartment IAcquaintance.Adresat { get => Adresat; set => Adresat = (Department)value; }
+
+    [Display(Name = "Acquaintance_KindDoc_name", ResourceType = typeof(Resources))]
+    public long? KindDoc { get; set; }
+
+    [Display(Name = "Acquaintance_SendDate_name", ResourceType = typeof(Resources))]
+    public DateTime? SendDate { get; set; }
 }

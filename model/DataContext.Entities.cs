@@ -12,6 +12,8 @@ public partial class DataContext
 
     IQueryable<IArOrganizValue> IDataContext.ArOrganizValues => Set<ArOrganizValue>();
 
+    IQueryable<IArRubricValue> IDataContext.ArRubricValues => Set<ArRubricValue>();
+
     IQueryable<IArValueList> IDataContext.ArValueLists => Set<ArValueList>();
 
     IQueryable<IBrirariaObject> IDataContext.BrirariaObjects => Set<BrirariaObject>();
@@ -188,6 +190,8 @@ public partial class DataContext
 
     IQueryable<IWapiSessionStore> IDataContext.WapiSessionStores => Set<WapiSessionStore>();
     IAddress IDataContext.CreateAddress() => new Address();
+
+    IArRubricValue IDataContext.CreateArRubricValue() => new ArRubricValue();
 
     IContact IDataContext.CreateContact() => new Contact();
 

@@ -16,6 +16,8 @@ public interface IDataContext : IDbContext
 
     IQueryable<IArOrganizValue> ArOrganizValues { get; }
 
+    IQueryable<IArRubricValue> ArRubricValues { get; }
+
     IQueryable<IArValueList> ArValueLists { get; }
 
     IQueryable<IBrirariaObject> BrirariaObjects { get; }
@@ -192,6 +194,8 @@ public interface IDataContext : IDbContext
 
     IQueryable<IWapiSessionStore> WapiSessionStores { get; }
     IAddress CreateAddress();
+
+    IArRubricValue CreateArRubricValue();
 
     IContact CreateContact();
 

@@ -25,6 +25,8 @@ public interface IRefSoisp : IKeyedEntity
     string SoispNum { get; set; }
 
     string SoispPerson { get; set; }
+
+    string DueOrganiz { get; set; }
 }
 
 [Display(Name = "RefSoisp_name", ResourceType = typeof(Resources))]
@@ -61,4 +63,7 @@ internal class RefSoisp : KeyedEntity, IRefSoisp
 
     [Display(Name = "RefSoisp_SoispPerson_name", ResourceType = typeof(Resources))]
     public string SoispPerson { get; set; }
+
+    [Display(Name = "RefSoisp_DueOrganiz_name", ResourceType = typeof(Resources))]
+    public string DueOrganiz { get; set; }
 }

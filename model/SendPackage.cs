@@ -19,6 +19,10 @@ public interface ISendPackage : IKeyedEntity
     IReestrNew ReestrNew { get; set; }
 
     long? IsnAddress { get; set; }
+
+    long? IsnCitizen { get; set; }
+
+    string DueOrganiz { get; set; }
 }
 
 [Display(Name = "SendPackage_name", ResourceType = typeof(Resources))]
@@ -46,4 +50,10 @@ internal class SendPackage : KeyedEntity, ISendPackage
 
     [Display(Name = "SendPackage_IsnAddress_name", ResourceType = typeof(Resources))]
     public long? IsnAddress { get; set; }
+
+    [Display(Name = "SendPackage_IsnCitizen_name", ResourceType = typeof(Resources))]
+    public long? IsnCitizen { get; set; }
+
+    [Display(Name = "SendPackage_DueOrganiz_name", ResourceType = typeof(Resources))]
+    public string DueOrganiz { get; set; }
 }

@@ -15,6 +15,7 @@ namespace Briraria.Delo.Platform.Storage.Services
         /// Owner kind of an organization's address (ADDRESS.KIND_OWNER).
         /// </summary>
         private const long AddressKindOwnerOrganiz = 106;
+        private const long AddressKindOwnerCitizen = 109;
 
         /// <summary>
         /// The addresses of an organization: the rows whose IsnOwner is its IsnNode and whose
@@ -24,6 +25,15 @@ namespace Briraria.Delo.Platform.Storage.Services
             => await GetEntitiesAsync<IAddress>(cancellationToken, cacheUse,
                 (nameof(IAddress.IsnOwner), organiz.IsnNode),
                 (nameof(IAddress.KindOwner), AddressKindOwnerOrganiz));
+
+        /// <summary>
+        /// The addresses of a citizen: the rows whose IsnOwner is its IsnCitizen and whose
+        /// KindOwner is the citizen kind (109).
+        /// </summary>
+        public async Task<IEnumerable<IAddress>> GetAddressListAsync(ICitizen citizen, CancellationToken cancellationToken = default, CacheUse cacheUse = CacheUse.Normal)
+            => await GetEntitiesAsync<IAddress>(cancellationToken, cacheUse,
+                (nameof(IAddress.IsnOwner), citizen.IsnCitizen),
+                (nameof(IAddress.KindOwner), AddressKindOwnerCitizen));
 
         /// <summary>
         /// The files whose main owner is the given entity: the rows whose IsnRefDoc holds the

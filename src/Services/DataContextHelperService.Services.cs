@@ -58,6 +58,18 @@ namespace Briraria.Delo.Platform.Storage.Services
 
         public DepartmentCachingService DepartmentCachingService => ServiceProvider.GetRequiredService<DepartmentCachingService>();
 
+        public IPosFunctionsOverride PosFunctions => ServiceProvider.GetRequiredService<IPosFunctionsOverride>();
+
+        public RubricCachingService RubricCachingService => ServiceProvider.GetRequiredService<RubricCachingService>();
+
+        public OrganizContactCachingService OrganizContactCachingService => ServiceProvider.GetRequiredService<OrganizContactCachingService>();
+
+        /// <summary>
+        /// The contact of an organisation by its key, read through the organisation and contact cache.
+        /// </summary>
+        public Task<IContact> GetContactAsync(long? isnContact, CancellationToken cancellationToken = default)
+            => OrganizContactCachingService.GetContactAsync(isnContact, cancellationToken);
+
         /// <summary>
         /// The calendars of the card kinds: every kind works by the one working calendar.
         /// </summary>

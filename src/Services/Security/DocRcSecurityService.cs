@@ -133,6 +133,13 @@ namespace Briraria.Delo.Platform.Storage.Services.Security
         }
 
         /// <summary>
+        /// Forwarding the card to another card (ForwardRc) from the card the user works in, which
+        /// needs reading the card first.
+        /// </summary>
+        public Task<bool> CanForwardAsync(CancellationToken cancellationToken = default)
+            => CanEditAsync(CardRightDelo.ForwardRc, cancellationToken);
+
+        /// <summary>
         /// Editing the registration itself: EditRc held in the card that registered the document.
         /// </summary>
         public async Task<bool> CanEditRegisterAsync(CancellationToken cancellationToken = default)

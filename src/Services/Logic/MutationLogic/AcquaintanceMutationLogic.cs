@@ -38,7 +38,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
 
             // Loads the owning document card first, because the rights check and the
             // kind-of-document validation both read DocRc and DocRcState.
-            await InitDocRcFromReferenceAsync(nameof(AcquaintanceRefs.DocRc), Acquaintance, cancellationToken);
+            await InitDocRcFromReferenceAsync(nameof(IAcquaintance.DocRc), Acquaintance, cancellationToken);
         }
 
         protected override async Task CheckRightsAsync(EntityEntry entityEntry,
@@ -62,7 +62,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
                 return;
             }
 
-            if (!await DocRcSecurityService.CanEditInCurrentCardAsync(CardRightDelo.AcquaintanceRc, cancellationToken))
+            if (!await DocRcSecurityService.CanEditAsync(CardRightDelo.AcquaintanceRc, cancellationToken))
             {
                 throw ErrorHelper.CommonBusinessError<BusinessLogicException>("NO_RIGHT", CardRightNames.AcquaintanceRc);
             }
@@ -86,7 +86,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
                 // another department.
                 ValidationHelper<ResourceManagerWrapperDelo>.ValidateValueNotChanged(entityEntry,
                     nameof(Acquaintance.DueAdresat));
-                ValidationHelper<ResourceManagerWrapperDelo>.ValidateValueRequired(Acquaintance.DueAdresat,
+                ValidationHelper<ResourceManagerWrapperDelo>.ValidateValueRequired<IAcquaintance, string>(Acquaintance.DueAdresat,
                     nameof(Acquaintance.DueAdresat));
 
                 var department = await DataContextHelper.GetEntityFromReferenceAsync(Acquaintance,

@@ -1,6 +1,7 @@
 using Briraria.Delo.Platform.Storage.Extensions;
 using Briraria.Delo.Platform.Storage.Helpers;
 using Briraria.Delo.Platform.Storage.Helpers.Rights;
+using Briraria.Delo.Platform.Storage.Model;
 using Briraria.Delo.Platform.Storage.Services.Caching;
 using Briraria.Delo.Platform.Storage.Services.Caching.Model;
 using Briraria.Delo.Platform.Storage.Services.Logic.Correctors;

@@ -10,9 +10,7 @@ using Briraria.Delo.Platform.Storage.Model;
 using Briraria.Delo.Platform.Storage.Model.Helpers;
 using Briraria.Delo.Platform.Storage.Model.Localization;
 using Briraria.Delo.Platform.Storage.Model.Properties;
-using Briraria.Platform.LoggingManager;
 using Briraria.Platform.Storage.Exceptions;
-using Briraria.Platform.Storage.Exceptions.Localization;
 using Briraria.Platform.Storage.Middleware;
 
 using Microsoft.EntityFrameworkCore;

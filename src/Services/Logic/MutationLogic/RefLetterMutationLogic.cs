@@ -78,7 +78,7 @@ public class RefLetterMutationLogic : BaseDocRcMutationLogic
             // link.
             ValidationHelper<ResourceManagerWrapperDelo>.ValidateValueEnum<IDocRc, long?>(DocRc.KindDoc, nameof(DocRc.KindDoc), 2L);
             // IsnCitizen is a non-nullable long, so 0 is passed as the value treated as missing.
-            ValidationHelper<ResourceManagerWrapperDelo>.ValidateValueRequired<IRefLetter, long>(RefLetter.IsnCitizen, nameof(RefLetter.IsnCitizen), 0L);
+            ValidationHelper<ResourceManagerWrapperDelo>.ValidateValueRequired<IRefLetter, long?>(RefLetter.IsnCitizen, nameof(RefLetter.IsnCitizen), 0L);
         }
     }
 

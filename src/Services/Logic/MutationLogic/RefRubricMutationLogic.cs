@@ -59,7 +59,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
 
             if (entityEntry.State.IsAddOrUpdate())
             {
-                ValidateChildKindDoc(entityEntry, nameof(IDocJournal.KindDoc), DocRc.KindDoc);
+                ValidateChildKindDoc(entityEntry, nameof(IRefRubric.KindDoc), DocRc.KindDoc);
                 ValidationHelper<ResourceManagerWrapperDelo>.ValidateValueRequired<IRefRubric, string>(RefRubric.DueRubric, nameof(IRefRubric.DueRubric));
                 // DueRubric may be set on insert but must not change on update; a different
                 // heading needs a new link.

@@ -21,7 +21,7 @@ using Briraria.Platform.Storage.Middleware;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.ChangeTracking;
 using Microsoft.Extensions.DependencyInjection;
-using CacheUse = Briraria.Delo.Platform.Storage.Services.Caching.Model.CacheUse;
+using CacheUse = Briraria.Delo.Platform.Storage.Services.CacheUse;
 
 namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
 {

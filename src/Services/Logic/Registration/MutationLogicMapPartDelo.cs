@@ -46,6 +46,20 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
             new(_ => typeof(SevAssociationMutationLogic), [typeof(ISevAssociation)]),
             new(_ => typeof(SevReportMutationLogic), [typeof(ISevReport)]),
             new(_ => typeof(SevSubscribeMutationLogic), [typeof(ISevSubscribe)]),
+            // rows of a registration card
+            new(_ => typeof(DocExeMutationLogic), [typeof(IDocExe)]),
+            new(_ => typeof(DocSignMutationLogic), [typeof(IDocSign)]),
+            new(_ => typeof(DocWhoMutationLogic), [typeof(IDocWho)]),
+            new(_ => typeof(RefVisaMutationLogic), [typeof(IRefVisa)]),
+            new(_ => typeof(RefLetterMutationLogic), [typeof(IRefLetter)]),
+            new(_ => typeof(RefSoispMutationLogic), [typeof(IRefSoisp)]),
+            new(_ => typeof(RefRubricMutationLogic), [typeof(IRefRubric)]),
+            new(_ => typeof(ArRubricValueMutationLogic), [typeof(IArRubricValue)]),
+            new(_ => typeof(AcquaintanceMutationLogic), [typeof(IAcquaintance)]),
+            new(_ => typeof(ForwardMutationLogic), [typeof(IForward)]),
+            new(_ => typeof(RefAccessCardMutationLogic), [typeof(IRefAccessCard)]),
+            new(_ => typeof(PackItemsMutationLogic), [typeof(IPackItems)]),
+            new(_ => typeof(SendPackageMutationLogic), [typeof(ISendPackage)]),
         ];
 
         public IReadOnlyList<MutationLogicMapPartItem> SupportedTypes => _supportedTypes;
