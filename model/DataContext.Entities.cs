@@ -14,6 +14,8 @@ public partial class DataContext
 
     IQueryable<IArPrjValue> IDataContext.ArPrjValues => Set<ArPrjValue>();
 
+    IQueryable<IArRubricValue> IDataContext.ArRubricValues => Set<ArRubricValue>();
+
     IQueryable<IArValueList> IDataContext.ArValueLists => Set<ArValueList>();
 
     IQueryable<IBrirariaObject> IDataContext.BrirariaObjects => Set<BrirariaObject>();
@@ -206,6 +208,8 @@ public partial class DataContext
 
     IQueryable<IWapiSessionStore> IDataContext.WapiSessionStores => Set<WapiSessionStore>();
     IAddress IDataContext.CreateAddress() => new Address();
+
+    IArRubricValue IDataContext.CreateArRubricValue() => new ArRubricValue();
 
     IContact IDataContext.CreateContact() => new Contact();
 

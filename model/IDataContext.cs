@@ -18,6 +18,8 @@ public interface IDataContext : IDbContext
 
     IQueryable<IArPrjValue> ArPrjValues { get; }
 
+    IQueryable<IArRubricValue> ArRubricValues { get; }
+
     IQueryable<IArValueList> ArValueLists { get; }
 
     IQueryable<IBrirariaObject> BrirariaObjects { get; }
@@ -210,6 +212,8 @@ public interface IDataContext : IDbContext
 
     IQueryable<IWapiSessionStore> WapiSessionStores { get; }
     IAddress CreateAddress();
+
+    IArRubricValue CreateArRubricValue();
 
     IContact CreateContact();
 
