@@ -215,9 +215,13 @@ public partial class DataContext
 
     IPrjReturn IDataContext.CreatePrjReturn() => new PrjReturn();
 
+    IProlongation IDataContext.CreateProlongation() => new Prolongation();
+
     IProtInfo IDataContext.CreateProtInfo() => new ProtInfo();
 
     IProtWrite IDataContext.CreateProtWrite() => new ProtWrite();
+
+    IRefAccessCard IDataContext.CreateRefAccessCard() => new RefAccessCard();
 
     IRefCorresp IDataContext.CreateRefCorresp() => new RefCorresp();
 

@@ -51,6 +51,8 @@ public interface IDocgroupCl : IKeyedEntity
     AutoRegType? PrjAutoReg { get; set; }
 
     ICollection<IDocDefaultValue> DocDefaultValues { get; set; }
+
+    long? ResProlongation { get; set; }
 }
 
 [Display(Name = "DocgroupCl_name", ResourceType = typeof(Resources))]
@@ -129,4 +131,7 @@ internal class DocgroupCl : KeyedEntity, IDocgroupCl
     public List<DocDefaultValue> DocDefaultValues { get; set; } = new();
 
     ICollection<IDocDefaultValue> IDocgroupCl.DocDefaultValues { get => new CollectionAdapter<DocDefaultValue, IDocDefaultValue>(DocDefaultValues); set => DocDefaultValues = value?.Cast<DocDefaultValue>().ToList(); }
+
+    [Display(Name = "DocgroupCl_ResProlongation_name", ResourceType = typeof(Resources))]
+    public long? ResProlongation { get; set; }
 }

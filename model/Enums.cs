@@ -323,3 +323,15 @@ public enum ClassifKindsEnum
     Rubricator = 107,
     Citizens = 109,
 }
+
+/// <summary>
+/// The step of a repeated resolution's calendar (RepeatRes.IntervalType): the resolution is
+/// issued again every day, week, month or year.
+/// </summary>
+public enum RepeatResIntervalType
+{
+    Day,
+    Week,
+    Month,
+    Year,
+}

@@ -219,9 +219,13 @@ public interface IDataContext : IDbContext
 
     IPrjReturn CreatePrjReturn();
 
+    IProlongation CreateProlongation();
+
     IProtInfo CreateProtInfo();
 
     IProtWrite CreateProtWrite();
+
+    IRefAccessCard CreateRefAccessCard();
 
     IRefCorresp CreateRefCorresp();
 

@@ -19,6 +19,12 @@ public interface IReminder : IKeyedEntity
     DateTime? InsDate { get; set; }
 
     DateTime? UpdDate { get; set; }
+
+    long? IsnReminder { get; set; }
+
+    DateTime? ReadDate { get; set; }
+
+    long? ReadWho { get; set; }
 }
 
 [Display(Name = "Reminder_name", ResourceType = typeof(Resources))]
@@ -43,4 +49,14 @@ internal class Reminder : KeyedEntity, IReminder
 
     [Display(Name = "Reminder_UpdDate_name", ResourceType = typeof(Resources))]
     public DateTime? UpdDate { get; set; }
+
+    [Display(Name = "Reminder_IsnReminder_name", ResourceType = typeof(Resources))]
+    [Key]
+    public long? IsnReminder { get; set; }
+
+    [Display(Name = "Reminder_ReadDate_name", ResourceType = typeof(Resources))]
+    public DateTime? ReadDate { get; set; }
+
+    [Display(Name = "Reminder_ReadWho_name", ResourceType = typeof(Resources))]
+    public long? ReadWho { get; set; }
 }

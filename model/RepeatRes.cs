@@ -13,6 +13,8 @@ public interface IRepeatRes : IKeyedEntity
     long? IsnRepeatRes { get; set; }
 
     ICollection<IResolution> Resolutions { get; set; }
+
+    RepeatResIntervalType? IntervalType { get; set; }
 }
 
 [Display(Name = "RepeatRes_name", ResourceType = typeof(Resources))]
@@ -29,4 +31,7 @@ internal class RepeatRes : KeyedEntity, IRepeatRes
     public List<Resolution> Resolutions { get; set; } = new();
 
     ICollection<IResolution> IRepeatRes.Resolutions { get => new CollectionAdapter<Resolution, IResolution>(Resolutions); set => Resolutions = value?.Cast<Resolution>().ToList(); }
+
+    [Display(Name = "RepeatRes_IntervalType_name", ResourceType = typeof(Resources))]
+    public RepeatResIntervalType? IntervalType { get; set; }
 }

@@ -17,6 +17,20 @@ public interface IReply : IKeyedEntity
     ICollection<IReminder> Reminders { get; set; }
 
     IResolution Resolution { get; set; }
+
+    string Due { get; set; }
+
+    string ReplyText { get; set; }
+
+    DateTime? ReplyDate { get; set; }
+
+    long? IsnStatusReply { get; set; }
+
+    long? MainFlag { get; set; }
+
+    string Note { get; set; }
+
+    DateTime? PlanDate { get; set; }
 }
 
 [Display(Name = "Reply_name", ResourceType = typeof(Resources))]
@@ -40,4 +54,25 @@ internal class Reply : KeyedEntity, IReply
     public Resolution Resolution { get; set; }
 
     IResolution IReply.Resolution { get => Resolution; set => Resolution = (Resolution)value; }
+
+    [Display(Name = "Reply_Due_name", ResourceType = typeof(Resources))]
+    public string Due { get; set; }
+
+    [Display(Name = "Reply_ReplyText_name", ResourceType = typeof(Resources))]
+    public string ReplyText { get; set; }
+
+    [Display(Name = "Reply_ReplyDate_name", ResourceType = typeof(Resources))]
+    public DateTime? ReplyDate { get; set; }
+
+    [Display(Name = "Reply_IsnStatusReply_name", ResourceType = typeof(Resources))]
+    public long? IsnStatusReply { get; set; }
+
+    [Display(Name = "Reply_MainFlag_name", ResourceType = typeof(Resources))]
+    public long? MainFlag { get; set; }
+
+    [Display(Name = "Reply_Note_name", ResourceType = typeof(Resources))]
+    public string Note { get; set; }
+
+    [Display(Name = "Reply_PlanDate_name", ResourceType = typeof(Resources))]
+    public DateTime? PlanDate { get; set; }
 }

@@ -53,6 +53,46 @@ public interface IResolution : IKeyedEntity
     long? Approved { get; set; }
 
     ISevAssociation SevAssociation { get; set; }
+
+    long? Layer { get; set; }
+
+    long? KindDoc { get; set; }
+
+    long? Confidentional { get; set; }
+
+    long? NotifyAuthor { get; set; }
+
+    string Cycle { get; set; }
+
+    long? LeftRezolution { get; set; }
+
+    ControlState? ControlState { get; set; }
+
+    string ResolutionText { get; set; }
+
+    DateTime? PlanDate { get; set; }
+
+    DateTime? InterimDate { get; set; }
+
+    DateTime? FactDate { get; set; }
+
+    long? IsnCategory { get; set; }
+
+    long? CascadeExtension { get; set; }
+
+    long? CascadeControl { get; set; }
+
+    long? ControlDutyFlag { get; set; }
+
+    string Resume { get; set; }
+
+    string Summary { get; set; }
+
+    string Note { get; set; }
+
+    long? IsnStatusExec { get; set; }
+
+    ICollection<IResolution> ChildResolutions { get; set; }
 }
 
 [Display(Name = "Resolution_name", ResourceType = typeof(Resources))]
@@ -83,6 +123,7 @@ internal class Resolution : KeyedEntity, IResolution
 
     ICollection<IResolutionPrjCopy> IResolution.ResolutionPrjCopies { get => new CollectionAdapter<ResolutionPrjCopy, IResolutionPrjCopy>(ResolutionPrjCopies); set => ResolutionPrjCopies = value?.Cast<ResolutionPrjCopy>().ToList(); }
 
+    [InverseProperty("Resolution")]
     public List<Prolongation> Prolongations { get; set; } = new();
 
     ICollection<IProlongation> IResolution.Prolongations { get => new CollectionAdapter<Prolongation, IProlongation>(Prolongations); set => Prolongations = value?.Cast<Prolongation>().ToList(); }
@@ -139,4 +180,66 @@ internal class Resolution : KeyedEntity, IResolution
 
     [NotMapped]
     public ISevAssociation SevAssociation { get; set; }
+
+    [Display(Name = "Resolution_Layer_name", ResourceType = typeof(Resources))]
+    public long? Layer { get; set; }
+
+    [Display(Name = "Resolution_KindDoc_name", ResourceType = typeof(Resources))]
+    public long? KindDoc { get; set; }
+
+    [Display(Name = "Resolution_Confidentional_name", ResourceType = typeof(Resources))]
+    public long? Confidentional { get; set; }
+
+    [Display(Name = "Resolution_NotifyAuthor_name", ResourceType = typeof(Resources))]
+    public long? NotifyAuthor { get; set; }
+
+    [Display(Name = "Resolution_Cycle_name", ResourceType = typeof(Resources))]
+    public string Cycle { get; set; }
+
+    [Display(Name = "Resolution_LeftRezolution_name", ResourceType = typeof(Resources))]
+    public long? LeftRezolution { get; set; }
+
+    [Display(Name = "Resolution_ControlState_name", ResourceType = typeof(Resources))]
+    public ControlState? ControlState { get; set; }
+
+    [Display(Name = "Resolution_ResolutionText_name", ResourceType = typeof(Resources))]
+    public string ResolutionText { get; set; }
+
+    [Display(Name = "Resolution_PlanDate_name", ResourceType = typeof(Resources))]
+    public DateTime? PlanDate { get; set; }
+
+    [Display(Name = "Resolution_InterimDate_name", ResourceType = typeof(Resources))]
+    public DateTime? InterimDate { get; set; }
+
+    [Display(Name = "Resolution_FactDate_name", ResourceType = typeof(Resources))]
+    public DateTime? FactDate { get; set; }
+
+    [Display(Name = "Resolution_IsnCategory_name", ResourceType = typeof(Resources))]
+    public long? IsnCategory { get; set; }
+
+    [Display(Name = "Resolution_CascadeExtension_name", ResourceType = typeof(Resources))]
+    public long? CascadeExtension { get; set; }
+
+    [Display(Name = "Resolution_CascadeControl_name", ResourceType = typeof(Resources))]
+    public long? CascadeControl { get; set; }
+
+    [Display(Name = "Resolution_ControlDutyFlag_name", ResourceType = typeof(Resources))]
+    public long? ControlDutyFlag { get; set; }
+
+    [Display(Name = "Resolution_Resume_name", ResourceType = typeof(Resources))]
+    public string Resume { get; set; }
+
+    [Display(Name = "Resolution_Summary_name", ResourceType = typeof(Resources))]
+    public string Summary { get; set; }
+
+    [Display(Name = "Resolution_Note_name", ResourceType = typeof(Resources))]
+    public string Note { get; set; }
+
+    [Display(Name = "Resolution_IsnStatusExec_name", ResourceType = typeof(Resources))]
+    public long? IsnStatusExec { get; set; }
+
+    [InverseProperty("ParentResolution")]
+    public List<Resolution> ChildResolutions { get; set; } = new();
+
+    ICollection<IResolution> IResolution.ChildResolutions { get => new CollectionAdapter<Resolution, IResolution>(ChildResolutions); set => ChildResolutions = value?.Cast<Resolution>().ToList(); }
 }

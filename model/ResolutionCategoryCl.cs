@@ -13,6 +13,8 @@ public interface IResolutionCategoryCl : IKeyedEntity
     long? Weight { get; set; }
 
     ISevAssociation SevAssociation { get; set; }
+
+    long? PlanProtected { get; set; }
 }
 
 [Display(Name = "ResolutionCategoryCl_name", ResourceType = typeof(Resources))]
@@ -26,4 +28,7 @@ internal class ResolutionCategoryCl : KeyedEntity, IResolutionCategoryCl
 
     [NotMapped]
     public ISevAssociation SevAssociation { get; set; }
+
+    [Display(Name = "ResolutionCategoryCl_PlanProtected_name", ResourceType = typeof(Resources))]
+    public long? PlanProtected { get; set; }
 }

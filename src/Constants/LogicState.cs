@@ -11,6 +11,11 @@ namespace Briraria.Delo.Platform.Storage.Constants
         /// Nothing recorded for the logic: the same as NotPassed.
         /// </summary>
         None = NotPassed,
+
+        /// <summary>
+        /// Nothing recorded for the logic yet: the same as NotPassed.
+        /// </summary>
+        NotSet = NotPassed,
         
         StraightPassed = 1,
         

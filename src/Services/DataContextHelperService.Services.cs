@@ -258,5 +258,24 @@ namespace Briraria.Delo.Platform.Storage.Services
         /// </summary>
         public async Task<IPrjRc> GetPrjRcFromEntityAsync(IKeyedEntity entity, CancellationToken cancellationToken = default)
             => entity as IPrjRc ?? await GetEntityFromReferenceAsync<IPrjRc>("PrjRc", entity, cancellationToken);
+
+        /// <summary>
+        /// The resolution whose repeat calendar this is: the one of the operation that refers to
+        /// it (by its navigation or its key), else its active resolution; none when neither is
+        /// found.
+        /// </summary>
+        public async Task<IResolution> GetResolutionFromRepeatResAsync(IRepeatRes repeatRes, CancellationToken cancellationToken = default)
+        {
+            var tracked = Extensions.ChangeTrackerExtensions.Get<IResolution>(DataContext.ChangeTracker)
+                .Where(p => p.RepeatRes == repeatRes || (repeatRes.IsnRepeatRes != null && p.IsnRepeatRes == repeatRes.IsnRepeatRes))
+                .ToList();
+            // A resolution changed in this operation comes first: the calendar is saved with it.
+            var resolution = tracked.FirstOrDefault(p => DataContext.Entry(p).State != EntityState.Unchanged) ?? tracked.FirstOrDefault();
+            if (resolution != null)
+                return resolution;
+            return repeatRes.IsnActiveResolution == null
+                ? null
+                : await GetEntityByPrimaryKeyAsync<IResolution>(repeatRes.IsnActiveResolution, cancellationToken);
+        }
     }
 }

@@ -125,6 +125,15 @@ namespace Briraria.Delo.Platform.Storage.Services.Security
             return Task.FromResult(HasRightForDue(AbsoluteRightDelo.ControlResolution, due));
         }
 
+        /// <summary>
+        /// The user may report on the reply (fill in its report, or mark a reminder read):
+        /// ExecResolution for the department of the reply's executor.
+        /// </summary>
+        public Task<bool> CanReplyAsync(IReply reply, CancellationToken cancellationToken = default)
+        {
+            return Task.FromResult(HasRightForDue(AbsoluteRightDelo.ExecResolution, reply.Due));
+        }
+
         private async Task<bool> IsAnyAuthorAsync(CancellationToken cancellationToken)
         {
             return await IsResAuthorAsync(cancellationToken) || await IsResProjectAuthorAsync(cancellationToken);

@@ -1,21 +1,16 @@
 using System.Linq.Expressions;
-using Briraria.Delo.Platform.Abstractions.Helpers;
-using Briraria.Delo.Platform.Extensions;
 using Briraria.Delo.Platform.Storage.Extensions;
 using Briraria.Delo.Platform.Storage.Helpers;
 using Briraria.Delo.Platform.Storage.Model;
-using Briraria.Delo.Platform.Storage.Model.Enums;
 using Briraria.Delo.Platform.Storage.Model.Helpers;
 using Briraria.Delo.Platform.Storage.Model.Localization;
 using Briraria.Delo.Platform.Storage.Model.Properties;
-using Briraria.Delo.Platform.Storage.Services.Interceptors;
 using Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic;
 using Briraria.Delo.Platform.Storage.Services.Security;
 using Briraria.Platform.Storage;
 using Briraria.Platform.Storage.Exceptions;
 using Briraria.Platform.Storage.Middleware;
-using Briraria.Platform.Storage.Model;
-using Briraria.Platform.Storage.Model.Helpers;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.ChangeTracking;
 namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic;
 

@@ -7,7 +7,6 @@ using Briraria.Delo.Platform.Storage.CustomArguments;
 using Briraria.Delo.Platform.Storage.Extensions;
 using Briraria.Delo.Platform.Storage.Helpers;
 using Briraria.Delo.Platform.Storage.Helpers.Rights;
-using Briraria.Delo.Platform.Storage.Middleware;
 using Briraria.Delo.Platform.Storage.Model;
 using Briraria.Delo.Platform.Storage.Model.Helpers;
 using Briraria.Delo.Platform.Storage.Services.Caching.Model;
