@@ -79,3 +79,29 @@ begin
     end;
 end;
 $$;
+
+-- What the database does after a resolution is saved (called from the resolution, reply,
+-- reminder and repeat logics with the resolution's key and the cabinet the change is made from):
+-- the layers of its descendants follow its own layer, and its replies without a plan date take
+-- the resolution's plan date.
+create or replace function resolution_save(p_isn_resolution bigint, p_cab_isn bigint) returns void
+language plpgsql as $$
+begin
+    with recursive tree (isn_resolution, layer) as (
+        select r.isn_resolution, r.layer from resolution r where r.isn_resolution = p_isn_resolution
+        union all
+        select c.isn_resolution, t.layer + 1
+        from resolution c join tree t on c.isn_parent_resolution = t.isn_resolution
+        where c.isn_resolution <> c.isn_parent_resolution
+    )
+    update resolution r set layer = t.layer
+    from tree t
+    where r.isn_resolution = t.isn_resolution and r.isn_resolution <> p_isn_resolution
+      and t.layer is not null and r.layer is distinct from t.layer;
+
+    update reply p set plan_date = r.plan_date
+    from resolution r
+    where r.isn_resolution = p_isn_resolution and p.isn_resolution = r.isn_resolution
+      and p.plan_date is null and r.plan_date is not null;
+end;
+$$;

@@ -46,6 +46,11 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
             new(_ => typeof(SevAssociationMutationLogic), [typeof(ISevAssociation)]),
             new(_ => typeof(SevReportMutationLogic), [typeof(ISevReport)]),
             new(_ => typeof(SevSubscribeMutationLogic), [typeof(ISevSubscribe)]),
+            new(_ => typeof(ResolutionMutationLogic), [typeof(IResolution)]),
+            new(_ => typeof(ReplyMutationLogic), [typeof(IReply)]),
+            new(_ => typeof(ReminderMutationLogic), [typeof(IReminder)]),
+            new(_ => typeof(RepeatResMutationLogic), [typeof(IRepeatRes)]),
+            new(_ => typeof(ProlongationMutationLogic), [typeof(IProlongation)]),
         ];
 
         public IReadOnlyList<MutationLogicMapPartItem> SupportedTypes => _supportedTypes;
