@@ -377,3 +377,15 @@ public enum PasswordType
     WithPassword = 1,
     ExpiredPassword = 2,
 }
+
+/// <summary>
+/// The step of a repeated resolution's calendar (RepeatRes.IntervalType): the resolution is
+/// issued again every day, week, month or year.
+/// </summary>
+public enum RepeatResIntervalType
+{
+    Day,
+    Week,
+    Month,
+    Year,
+}

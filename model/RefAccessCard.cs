@@ -17,6 +17,8 @@ public interface IRefAccessCard : IKeyedEntity
     string Due { get; set; }
 
     long? KindDoc { get; set; }
+
+    long? Hold { get; set; }
 }
 
 [Display(Name = "RefAccessCard_name", ResourceType = typeof(Resources))]
@@ -39,4 +41,7 @@ internal class RefAccessCard : KeyedEntity, IRefAccessCard
 
     [Display(Name = "RefAccessCard_KindDoc_name", ResourceType = typeof(Resources))]
     public long? KindDoc { get; set; }
+
+    [Display(Name = "RefAccessCard_Hold_name", ResourceType = typeof(Resources))]
+    public long? Hold { get; set; }
 }

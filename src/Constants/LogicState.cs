@@ -16,6 +16,11 @@ namespace Briraria.Delo.Platform.Storage.Constants
         /// The logic waits to run for the object: nothing has passed it yet (the same as NotPassed).
         /// </summary>
         WaitPass = NotPassed,
+
+        /// <summary>
+        /// Nothing recorded for the logic yet: the same as NotPassed.
+        /// </summary>
+        NotSet = NotPassed,
         
         StraightPassed = 1,
         

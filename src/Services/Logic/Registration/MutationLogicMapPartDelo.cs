@@ -88,6 +88,11 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
             new(_ => typeof(RefAccessCardMutationLogic), [typeof(IRefAccessCard)]),
             new(_ => typeof(PackItemsMutationLogic), [typeof(IPackItems)]),
             new(_ => typeof(SendPackageMutationLogic), [typeof(ISendPackage)]),
+            new(_ => typeof(ResolutionMutationLogic), [typeof(IResolution)]),
+            new(_ => typeof(ReplyMutationLogic), [typeof(IReply)]),
+            new(_ => typeof(ReminderMutationLogic), [typeof(IReminder)]),
+            new(_ => typeof(RepeatResMutationLogic), [typeof(IRepeatRes)]),
+            new(_ => typeof(ProlongationMutationLogic), [typeof(IProlongation)]),
         ];
 
         public IReadOnlyList<MutationLogicMapPartItem> SupportedTypes => _supportedTypes;
