@@ -13,6 +13,8 @@ public interface IBufMessage : IKeyedEntity
     long? IsnMessage { get; set; }
 
     IBufFolder BufFolder { get; set; }
+
+    long? StatusMessage { get; set; }
 }
 
 [Display(Name = "BufMessage_name", ResourceType = typeof(Resources))]
@@ -29,4 +31,7 @@ internal class BufMessage : KeyedEntity, IBufMessage
     public BufFolder BufFolder { get; set; }
 
     IBufFolder IBufMessage.BufFolder { get => BufFolder; set => BufFolder = (BufFolder)value; }
+
+    [Display(Name = "BufMessage_StatusMessage_name", ResourceType = typeof(Resources))]
+    public long? StatusMessage { get; set; }
 }

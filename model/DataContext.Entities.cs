@@ -187,6 +187,11 @@ public partial class DataContext
     IQueryable<IUserTech> IDataContext.UserTeches => Set<UserTech>();
 
     IQueryable<IWapiSessionStore> IDataContext.WapiSessionStores => Set<WapiSessionStore>();
+    IQueryable<IArRcValue> IDataContext.ArRcValues => Set<ArRcValue>();
+    IQueryable<IForward> IDataContext.Forwards => Set<Forward>();
+    IQueryable<IInventory> IDataContext.Inventories => Set<Inventory>();
+    IQueryable<INtfyIndSubscription> IDataContext.NtfyIndSubscriptions => Set<NtfyIndSubscription>();
+    IQueryable<INumcreation> IDataContext.Numcreations => Set<Numcreation>();
     IAddress IDataContext.CreateAddress() => new Address();
 
     IContact IDataContext.CreateContact() => new Contact();
@@ -242,6 +247,12 @@ public partial class DataContext
     IUserParms IDataContext.CreateUserParms() => new UserParms();
 
     IWapiSessionStore IDataContext.CreateWapiSessionStore() => new WapiSessionStore();
+    IArRcValue IDataContext.CreateArRcValue() => new ArRcValue();
+    IDocFolderItem IDataContext.CreateDocFolderItem() => new DocFolderItem();
+    IForward IDataContext.CreateForward() => new Forward();
+    IJournal IDataContext.CreateJournal() => new Journal();
+    INtfyIndSubscription IDataContext.CreateNtfyIndSubscription() => new NtfyIndSubscription();
+    IRefAccessCard IDataContext.CreateRefAccessCard() => new RefAccessCard();
 
     private static readonly Type[] EntityTypes =
     [

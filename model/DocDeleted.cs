@@ -1,5 +1,6 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 using Briraria.Delo.Platform.Storage.Model.Properties;
 
@@ -14,6 +15,14 @@ public interface IDocDeleted : IKeyedEntity
     string FreeNum { get; set; }
 
     DateTime? DocDate { get; set; }
+
+    DateTime? DelDate { get; set; }
+
+    string Reason { get; set; }
+
+    long? IsnUserDel { get; set; }
+
+    IUserCl UserDel { get; set; }
 }
 
 [Display(Name = "DocDeleted_name", ResourceType = typeof(Resources))]
@@ -31,4 +40,18 @@ internal class DocDeleted : KeyedEntity, IDocDeleted
 
     [Display(Name = "DocDeleted_DocDate_name", ResourceType = typeof(Resources))]
     public DateTime? DocDate { get; set; }
+
+    [Display(Name = "DocDeleted_DelDate_name", ResourceType = typeof(Resources))]
+    public DateTime? DelDate { get; set; }
+
+    [Display(Name = "DocDeleted_Reason_name", ResourceType = typeof(Resources))]
+    public string Reason { get; set; }
+
+    [Display(Name = "DocDeleted_IsnUserDel_name", ResourceType = typeof(Resources))]
+    public long? IsnUserDel { get; set; }
+
+    [ForeignKey(nameof(IsnUserDel))]
+    public UserCl UserDel { get; set; }
+
+    IUserCl IDocDeleted.UserDel { get => UserDel; set => UserDel = (UserCl)value; }
 }

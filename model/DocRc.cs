@@ -60,7 +60,7 @@ public interface IDocRc : IKeyedEntity
 
     long? IsnCabinetReg { get; set; }
 
-    long OrderNum { get; set; }
+    long? OrderNum { get; set; }
 
     string Specimen { get; set; }
 
@@ -93,6 +93,24 @@ public interface IDocRc : IKeyedEntity
     DateTime? PlanDate { get; set; }
 
     ISevAssociation SevAssociation { get; set; }
+
+    long? Cito { get; set; }
+
+    long? Nothardcopy { get; set; }
+
+    ControlState? ControlState { get; set; }
+
+    long? DocYear { get; set; }
+
+    long? AccessMode { get; set; }
+
+    string TelNum { get; set; }
+
+    DateTime? FactDate { get; set; }
+
+    DateTime? ReceiptDate { get; set; }
+
+    string FreeNumSearch { get; set; }
 }
 
 [Display(Name = "DocRc_name", ResourceType = typeof(Resources))]
@@ -197,7 +215,7 @@ internal class DocRc : KeyedEntity, IDocRc
     public long? IsnCabinetReg { get; set; }
 
     [Display(Name = "DocRc_OrderNum_name", ResourceType = typeof(Resources))]
-    public long OrderNum { get; set; }
+    public long? OrderNum { get; set; }
 
     [Display(Name = "DocRc_Specimen_name", ResourceType = typeof(Resources))]
     public string Specimen { get; set; }
@@ -251,4 +269,31 @@ internal class DocRc : KeyedEntity, IDocRc
 
     [NotMapped]
     public ISevAssociation SevAssociation { get; set; }
+
+    [Display(Name = "DocRc_Cito_name", ResourceType = typeof(Resources))]
+    public long? Cito { get; set; }
+
+    [Display(Name = "DocRc_Nothardcopy_name", ResourceType = typeof(Resources))]
+    public long? Nothardcopy { get; set; }
+
+    [Display(Name = "DocRc_ControlState_name", ResourceType = typeof(Resources))]
+    public ControlState? ControlState { get; set; }
+
+    [Display(Name = "DocRc_DocYear_name", ResourceType = typeof(Resources))]
+    public long? DocYear { get; set; }
+
+    [Display(Name = "DocRc_AccessMode_name", ResourceType = typeof(Resources))]
+    public long? AccessMode { get; set; }
+
+    [Display(Name = "DocRc_TelNum_name", ResourceType = typeof(Resources))]
+    public string TelNum { get; set; }
+
+    [Display(Name = "DocRc_FactDate_name", ResourceType = typeof(Resources))]
+    public DateTime? FactDate { get; set; }
+
+    [Display(Name = "DocRc_ReceiptDate_name", ResourceType = typeof(Resources))]
+    public DateTime? ReceiptDate { get; set; }
+
+    [Display(Name = "DocRc_FreeNumSearch_name", ResourceType = typeof(Resources))]
+    public string FreeNumSearch { get; set; }
 }

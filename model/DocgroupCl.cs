@@ -51,6 +51,16 @@ public interface IDocgroupCl : IKeyedEntity
     AutoRegType? PrjAutoReg { get; set; }
 
     ICollection<IDocDefaultValue> DocDefaultValues { get; set; }
+
+    long? InitiativeResolution { get; set; }
+
+    long? AccessMode { get; set; }
+
+    long? AccessModeFixed { get; set; }
+
+    long? TestUniqFlag { get; set; }
+
+    long? EDocument { get; set; }
 }
 
 [Display(Name = "DocgroupCl_name", ResourceType = typeof(Resources))]
@@ -129,4 +139,19 @@ internal class DocgroupCl : KeyedEntity, IDocgroupCl
     public List<DocDefaultValue> DocDefaultValues { get; set; } = new();
 
     ICollection<IDocDefaultValue> IDocgroupCl.DocDefaultValues { get => new CollectionAdapter<DocDefaultValue, IDocDefaultValue>(DocDefaultValues); set => DocDefaultValues = value?.Cast<DocDefaultValue>().ToList(); }
+
+    [Display(Name = "DocgroupCl_InitiativeResolution_name", ResourceType = typeof(Resources))]
+    public long? InitiativeResolution { get; set; }
+
+    [Display(Name = "DocgroupCl_AccessMode_name", ResourceType = typeof(Resources))]
+    public long? AccessMode { get; set; }
+
+    [Display(Name = "DocgroupCl_AccessModeFixed_name", ResourceType = typeof(Resources))]
+    public long? AccessModeFixed { get; set; }
+
+    [Display(Name = "DocgroupCl_TestUniqFlag_name", ResourceType = typeof(Resources))]
+    public long? TestUniqFlag { get; set; }
+
+    [Display(Name = "DocgroupCl_EDocument_name", ResourceType = typeof(Resources))]
+    public long? EDocument { get; set; }
 }

@@ -309,6 +309,11 @@ public enum JournalRecType
     DocumentDestruction = 4,
     CorrespNotify = 5,
     Added = 6,
+    /// <summary>
+    /// A row put aside in the basket (not yet a dispatch): it does not count as the department's
+    /// journal row.
+    /// </summary>
+    Temp = 7,
 }
 
 /// <summary>
@@ -322,4 +327,13 @@ public enum ClassifKindsEnum
     OrgCorresp = 106,
     Rubricator = 107,
     Citizens = 109,
+}
+
+/// <summary>
+/// A yes/no flag stored as a number (IsNode, Deleted... of the classifiers): 0 no, 1 yes.
+/// </summary>
+public enum BoolType
+{
+    False = 0,
+    True = 1,
 }

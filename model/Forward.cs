@@ -12,6 +12,8 @@ public interface IForward : IKeyedEntity
     long? IsnDoc { get; set; }
 
     string DueDep { get; set; }
+
+    string DueAdresat { get; set; }
 }
 
 [Display(Name = "Forward_name", ResourceType = typeof(Resources))]
@@ -26,4 +28,7 @@ internal class Forward : KeyedEntity, IForward
 
     [Display(Name = "Forward_DueDep_name", ResourceType = typeof(Resources))]
     public string DueDep { get; set; }
+
+    [Display(Name = "Forward_DueAdresat_name", ResourceType = typeof(Resources))]
+    public string DueAdresat { get; set; }
 }

@@ -191,6 +191,16 @@ public interface IDataContext : IDbContext
     IQueryable<IUserTech> UserTeches { get; }
 
     IQueryable<IWapiSessionStore> WapiSessionStores { get; }
+    IQueryable<IArRcValue> ArRcValues { get; }
+
+    IQueryable<IForward> Forwards { get; }
+
+    IQueryable<IInventory> Inventories { get; }
+
+    IQueryable<INtfyIndSubscription> NtfyIndSubscriptions { get; }
+
+    IQueryable<INumcreation> Numcreations { get; }
+
     IAddress CreateAddress();
 
     IContact CreateContact();
@@ -246,6 +256,12 @@ public interface IDataContext : IDbContext
     IUserParms CreateUserParms();
 
     IWapiSessionStore CreateWapiSessionStore();
+    IArRcValue CreateArRcValue();
+    IDocFolderItem CreateDocFolderItem();
+    IForward CreateForward();
+    IJournal CreateJournal();
+    INtfyIndSubscription CreateNtfyIndSubscription();
+    IRefAccessCard CreateRefAccessCard();
 
     /// <summary>
     /// A new, untracked entity of the class that implements the entity interface.

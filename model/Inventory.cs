@@ -13,6 +13,8 @@ public interface IInventory : IKeyedEntity
     long? IsnDocRc { get; set; }
 
     IKeyedEntity Doc { get; set; }
+
+    long? IsnInventory { get; set; }
 }
 
 [Display(Name = "Inventory_name", ResourceType = typeof(Resources))]
@@ -26,4 +28,8 @@ internal class Inventory : KeyedEntity, IInventory
 
     [NotMapped]
     public IKeyedEntity Doc { get; set; }
+
+    [Display(Name = "Inventory_IsnInventory_name", ResourceType = typeof(Resources))]
+    [Key]
+    public long? IsnInventory { get; set; }
 }

@@ -25,6 +25,8 @@ public interface IJournal : IKeyedEntity
     long? OriginalNum { get; set; }
 
     JournalRecType? RecType { get; set; }
+
+    string DueCorresp { get; set; }
 }
 
 [Display(Name = "Journal_name", ResourceType = typeof(Resources))]
@@ -61,4 +63,7 @@ internal class Journal : KeyedEntity, IJournal
 
     [Display(Name = "Journal_RecType_name", ResourceType = typeof(Resources))]
     public JournalRecType? RecType { get; set; }
+
+    [Display(Name = "Journal_DueCorresp_name", ResourceType = typeof(Resources))]
+    public string DueCorresp { get; set; }
 }

@@ -25,6 +25,8 @@ public interface INomenklCl : IKeyedEntity
     long YearNumber { get; set; }
 
     long? EDocument { get; set; }
+
+    long? Closed { get; set; }
 }
 
 [Display(Name = "NomenklCl_name", ResourceType = typeof(Resources))]
@@ -59,4 +61,7 @@ internal class NomenklCl : KeyedEntity, INomenklCl
 
     [Display(Name = "NomenklCl_EDocument_name", ResourceType = typeof(Resources))]
     public long? EDocument { get; set; }
+
+    [Display(Name = "NomenklCl_Closed_name", ResourceType = typeof(Resources))]
+    public long? Closed { get; set; }
 }

@@ -67,6 +67,8 @@ public interface IPrjRc : IKeyedEntity
     ISevAssociation SevAssociationBatch { get; set; }
 
     AutoRegType? AutoReg { get; set; }
+
+    long? DelAfterReg { get; set; }
 }
 
 [Display(Name = "PrjRc_name", ResourceType = typeof(Resources))]
@@ -175,4 +177,7 @@ internal class PrjRc : KeyedEntity, IPrjRc
 
     [Display(Name = "PrjRc_AutoReg_name", ResourceType = typeof(Resources))]
     public AutoRegType? AutoReg { get; set; }
+
+    [Display(Name = "PrjRc_DelAfterReg_name", ResourceType = typeof(Resources))]
+    public long? DelAfterReg { get; set; }
 }

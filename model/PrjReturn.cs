@@ -1,5 +1,6 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 using Briraria.Delo.Platform.Storage.Model.Properties;
 
@@ -10,6 +11,8 @@ public interface IPrjReturn : IKeyedEntity
     long? IsnPrj { get; set; }
 
     string Reason { get; set; }
+
+    IPrjRc PrjRc { get; set; }
 }
 
 [Display(Name = "PrjReturn_name", ResourceType = typeof(Resources))]
@@ -20,4 +23,9 @@ internal class PrjReturn : KeyedEntity, IPrjReturn
 
     [Display(Name = "PrjReturn_Reason_name", ResourceType = typeof(Resources))]
     public string Reason { get; set; }
+
+    [ForeignKey(nameof(IsnPrj))]
+    public PrjRc PrjRc { get; set; }
+
+    IPrjRc IPrjReturn.PrjRc { get => PrjRc; set => PrjRc = (PrjRc)value; }
 }

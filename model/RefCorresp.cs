@@ -37,6 +37,8 @@ public interface IRefCorresp : IKeyedEntity
     string Consists { get; set; }
 
     string Note { get; set; }
+
+    string DueOrganiz { get; set; }
 }
 
 [Display(Name = "RefCorresp_name", ResourceType = typeof(Resources))]
@@ -91,4 +93,7 @@ internal class RefCorresp : KeyedEntity, IRefCorresp
 
     [Display(Name = "RefCorresp_Note_name", ResourceType = typeof(Resources))]
     public string Note { get; set; }
+
+    [Display(Name = "RefCorresp_DueOrganiz_name", ResourceType = typeof(Resources))]
+    public string DueOrganiz { get; set; }
 }

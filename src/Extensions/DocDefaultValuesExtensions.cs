@@ -88,6 +88,9 @@ namespace Briraria.Delo.Platform.Storage.Extensions
         public const string ISN_PERSON_EXE_M = "ISN_PERSON_EXE_M";
         public const string SND_M = "SND_M";
         public const string RUB_M = "RUB_M";
+        public const string ANNOTAT_M = "ANNOTAT_M";
+        public const string CONSISTS_M = "CONSISTS_M";
+        public const string TERM_EXEC_M = "TERM_EXEC_M";
         public const string FOLDER2_DEST_W = "FOLDER2_DEST_W";
         public const string FOLDER6_DEST_W = "FOLDER6_DEST_W";
 

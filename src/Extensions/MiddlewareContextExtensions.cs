@@ -633,4 +633,28 @@ public static class MiddlewareContextExtensions
 
         return 0;
     }
+
+    /// <summary>
+    /// Marks a nested save as the one that deletes (or returns) the projects of a card.
+    /// </summary>
+    public static void SetPrjsDeletingMode(this IMiddlewareContext context)
+        => context.AddArgument(new CustomArgumentSaveContextMode { Mode = CustomArgumentSaveContextMode.PrjsDeleting });
+
+    /// <summary>
+    /// Marks a nested save as the one that creates a card's extra attribute values.
+    /// </summary>
+    public static void SetArCabWithSaveContextMode(this IMiddlewareContext context)
+        => context.AddArgument(new CustomArgumentSaveContextMode { Mode = CustomArgumentSaveContextMode.ArCab });
+
+    /// <summary>
+    /// Marks a nested save as the one that adds the default rows of a new card.
+    /// </summary>
+    public static void SetQueueNumsWithSaveContextMode(this IMiddlewareContext context)
+        => context.AddArgument(new CustomArgumentSaveContextMode { Mode = CustomArgumentSaveContextMode.QueueNums });
+
+    /// <summary>
+    /// The purpose of a nested save, or null for a save of the client.
+    /// </summary>
+    public static string GetSaveContextMode(this IMiddlewareContext context)
+        => context.TryGetValue<CustomArgumentSaveContextMode>(out var mode) ? mode.Mode : null;
 }

@@ -94,6 +94,8 @@ namespace Briraria.Delo.Platform.Storage.Extensions
             services.AddSingleton<IUserClFunctionsOverride, UserClFunctionsOverrideDelo>();
             services.AddSingleton<IBpmFunctionsOverride, BpmFunctionsOverrideDelo>();
             services.AddSingleton<IClassifFunctionsOverride, ClassifFunctionsOverrideDelo>();
+            services.AddScoped<IDocRcFunctionsOverride, DocRcFunctionsOverrideDelo>();
+            services.AddScoped<IRefFileFunctionsOverride, RefFileFunctionsOverrideDelo>();
             services.AddSingleton<IProtocolFieldsGenerationLogicTypes, ProtocolFieldsGenerationLogicTypesDelo>();
             services.AddSingleton<MutationLogicOrderMap>();
             services.AddSingleton<SequenceMapRules>();

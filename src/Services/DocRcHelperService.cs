@@ -417,6 +417,149 @@ namespace Briraria.Delo.Platform.Storage.Services
             }
         }
 
+        /// <summary>
+        /// Adds a journal row to the card: of the given kind, for the addressee department (given,
+        /// or by its due) or for the nomenclature case, with the next instance of the card when an
+        /// enumerator is given. With skipExisting, a row of the same kind for the same addressee or
+        /// case already on the card (stored or added in this save) is kept and nothing is added:
+        /// the result is then null.
+        /// </summary>
+        public async Task<IJournal?> AppendJournalAsync<T>(JournalRecType recType, T? adresat, DocRcInstanceEnumerator? enumerator,
+            string? dueAdresat, bool skipExisting, CancellationToken cancellationToken = default) where T : class, IKeyedEntity
+        {
+            var nomenkl = adresat as INomenklCl;
+            var department = adresat as IDepartment;
+            var due = department?.Due ?? dueAdresat;
+
+            if (skipExisting)
+            {
+                var isnDoc = _docRc.IsnDoc;
+                var stored = await _dataContext.Journals.AsNoTracking().Where(p => p.IsnDoc == isnDoc && p.RecType == recType).ToListAsync(cancellationToken);
+                var added = _dataContext.ChangeTracker.Get<IJournal>(e => e.State == EntityState.Added).Where(p => p.IsnDoc == isnDoc && p.RecType == recType);
+                if (stored.Concat(added).Any(p => nomenkl != null ? p.IsnNomenc == nomenkl.IsnLclassif : p.DueAdresat == due))
+                {
+                    return null;
+                }
+            }
+
+            var row = _dataContext.CreateJournal();
+            row.IsnDoc = _docRc.IsnDoc;
+            row.RecType = recType;
+            row.DueCorresp = _dataContextHelper.DeloContext?.ViewContext?.CurrentCardDue;
+            if (nomenkl != null)
+            {
+                row.IsnNomenc = nomenkl.IsnLclassif;
+            }
+            else
+            {
+                row.DueAdresat = due;
+            }
+
+            var instance = enumerator?.Next();
+            if (instance != null && instance.IsOriginal)
+            {
+                row.OriginalNum = instance.OriginalNum;
+            }
+
+            row.SendDate = await _dbDateTime.UtcNowAsync(cancellationToken);
+            _dataContext.SetAddedState(row);
+            return row;
+        }
+
+        /// <summary>
+        /// Adds a forward of the card to the department.
+        /// </summary>
+        public Task<IForward> AppendForwardAsync(string dueAdresat, CancellationToken cancellationToken = default)
+        {
+            var row = _dataContext.CreateForward();
+            row.IsnDoc = _docRc.IsnDoc;
+            row.DueAdresat = dueAdresat;
+            row.DueDep = _dataContextHelper.DeloContext?.ViewContext?.CurrentCardDue;
+            _dataContext.SetAddedState(row);
+            return Task.FromResult(row);
+        }
+
+        /// <summary>
+        /// Adds the card (department that is a card) to the cards that hold the document, held.
+        /// </summary>
+        public Task<IRefAccessCard> AppendRefAccessCardAsync(IDepartment card, CancellationToken cancellationToken = default)
+        {
+            var row = _dataContext.CreateRefAccessCard();
+            row.IsnDoc = _docRc.IsnDoc;
+            row.KindDoc = _docRc.KindDoc;
+            row.Due = card.Due;
+            row.Hold = 1;
+            _dataContext.SetAddedState(row);
+            return Task.FromResult(row);
+        }
+
+        /// <summary>
+        /// The journal rows that the docgroup's defaults give a new card: a row for each department
+        /// of the journal list (JOURNAL_ISN_LIST_W) that the card has none for, marked by the
+        /// docgroup's journal marking when there is one.
+        /// </summary>
+        public async Task ApplyDefaultJournalRulesAsync(CancellationToken cancellationToken = default)
+        {
+            var docgroup = await _docgroupCachingService.GetDocgroupAsync(_docRc.DueDocgroup, cancellationToken);
+            var rules = docgroup.DocDefaultValues;
+            var list = rules.JournalIsnListW();
+            if (list is null)
+            {
+                return;
+            }
+
+            var parm = rules.JournalParmW();
+            var enumerator = parm is null ? null : await _dataContextHelper.CreateDocRcInstanceEnumeratorAsync(_docRc, parm.Value, cancellationToken);
+            foreach (var department in await _dataContextHelper.GetDepartmentListItemsAsync(list.Value, cancellationToken: cancellationToken))
+            {
+                await AppendJournalAsync(JournalRecType.CorrespNotify, department, enumerator, null, true, cancellationToken);
+            }
+        }
+
+        /// <summary>
+        /// The nomenclature case that the docgroup's defaults give a new card (JOURNAL_ISN_NOMENC_W):
+        /// set on the card when it has none and the case is open. Its journal row follows the save.
+        /// </summary>
+        public async Task ApplyDefaultNomenklRulesAsync(CancellationToken cancellationToken = default)
+        {
+            var docgroup = await _docgroupCachingService.GetDocgroupAsync(_docRc.DueDocgroup, cancellationToken);
+            var isnNomenc = docgroup.DocDefaultValues.JournalIsnNomencW();
+            if (isnNomenc is null || _docRc.IsnNomenc != null)
+            {
+                return;
+            }
+
+            var nomenkl = await _dataContextHelper.GetEntityByPrimaryKeyAsync<INomenklCl>(isnNomenc.Value, cancellationToken);
+            if (nomenkl != null && nomenkl.Closed == 0)
+            {
+                _docRc.IsnNomenc = nomenkl.IsnLclassif;
+            }
+        }
+
+        /// <summary>
+        /// The card's extra attribute values: created with their defaults (the base logic of the
+        /// docgroup's attributes) when the card has none yet.
+        /// </summary>
+        public async Task<IArRcValue> EnsureArRcValueCreatedWithBaseLogicAsync(CancellationToken cancellationToken = default)
+        {
+            var isnDoc = _docRc.IsnDoc;
+            var arRcValue = _docRc.ArRcValue
+                ?? await _dataContext.ArRcValues.FirstOrDefaultAsync(p => p.IsnRc == isnDoc, cancellationToken);
+            if (arRcValue != null)
+            {
+                return arRcValue;
+            }
+
+            var docgroup = await _docgroupCachingService.GetDocgroupAsync(_docRc.DueDocgroup, cancellationToken);
+            arRcValue = _dataContext.CreateArRcValue();
+            arRcValue.IsnRc = isnDoc;
+            arRcValue.RcKind = _docRc.KindDoc;
+            var helper = await _dataContextHelper.ArValueHelperAsync(arRcValue, docgroup, cancellationToken);
+            helper.ApplyBaseLogic();
+            _dataContext.SetAddedState(arRcValue);
+            return arRcValue;
+        }
+
         private IRefSend NewRefSend()
         {
             var row = _dataContext.CreateRefSend();

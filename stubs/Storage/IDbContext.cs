@@ -33,4 +33,16 @@ public static class DbContextExtensions
         var set = typeof(DbContext).GetMethod(nameof(DbContext.Set), Type.EmptyTypes)!.MakeGenericMethod(type);
         return (IQueryable<T>)set.Invoke(context, null)!;
     }
+
+    /// <summary>
+    /// The rows of the table of the entity class that implements T read by the given SQL (its
+    /// values are parameters), as a query of T.
+    /// </summary>
+    public static IQueryable<T> FromSqlInterpolated<T>(this IDbContext context, FormattableString sql) where T : class
+    {
+        var type = context.Model.GetEntityTypes().Select(p => p.ClrType).Single(typeof(T).IsAssignableFrom);
+        var set = typeof(DbContext).GetMethod(nameof(DbContext.Set), Type.EmptyTypes)!.MakeGenericMethod(type).Invoke(context, null)!;
+        var fromSql = typeof(RelationalQueryableExtensions).GetMethod(nameof(RelationalQueryableExtensions.FromSqlInterpolated))!.MakeGenericMethod(type);
+        return (IQueryable<T>)fromSql.Invoke(null, [set, sql])!;
+    }
 }

@@ -234,6 +234,13 @@ public class EvntQueueItemWriter
         if (FreezeFlush)
             return;
 
+        // Events asked for on the context outside its entries' changes (a card that becomes new).
+        foreach (var (tableName, entity) in _dataContext.TakeAfterCreateEventsLocal())
+        {
+            Write(FeedEventKind.KindCreated, tableName, FlagsByState[EntityState.Added] + tableName.ToUpperInvariant(),
+                () => entity.KeyValues.FirstOrDefault());
+        }
+
         if (_events.Count == 0)
             return;
 

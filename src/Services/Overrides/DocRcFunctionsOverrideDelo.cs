@@ -56,7 +56,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Overrides
             foreach (var linkedDocRcJournal in linkedDocRc.Journals)
             {
                 // #SRVSRBDEV-28453 Нельзя экземпляры карточки на исполнение передавать из корзины в журнал рассылки
-                if (linkedDocRcJournal.RecType != JournalRecType.Send
+                if (linkedDocRcJournal.RecType != JournalRecType.SendJrn
                     && linkedDocRcJournal.RecType != JournalRecType.Temp
                     && linkedDocRcJournal.DueCorresp == deloContext.ViewContext.CurrentCardDue
                     && !(regParams.TakeDeleted == 0 && linkedDocRcJournal.AdresatDepartment.Deleted == 1))
@@ -64,7 +64,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Overrides
                     // Entries of send or temp type, entries for another current card, and deleted
                     // departments when TakeDeleted is 0 are not copied.
                     await docRcHelperService.AppendJournalAsync<IDepartment>(
-                        recType: JournalRecType.Reg, linkedDocRcJournal.AdresatDepartment, null, null, false, context.CancellationToken);
+                        recType: JournalRecType.Registration, linkedDocRcJournal.AdresatDepartment, null, null, false, context.CancellationToken);
                 }
             }
         }

@@ -152,6 +152,42 @@ namespace Briraria.Delo.Platform.Storage.Services.Security
         }
 
         /// <summary>
+        /// Registering a new card of the card's docgroup (RegDoc) in the card the user works in.
+        /// </summary>
+        public bool CanRegister()
+            => User.HasCardRight(CardRightDelo.RegDoc, CurrentCardDue, _docRc.DueDocgroup);
+
+        /// <summary>
+        /// Journaling the card's copies (ForwardRc) in the card the user works in, which needs
+        /// reading the card first.
+        /// </summary>
+        public async Task<bool> CanJournalAsync(CancellationToken cancellationToken = default)
+        {
+            return await CanReadAsync(cancellationToken)
+                && await HasCardRightAsync(CardRightDelo.ForwardRc, CurrentCardDue, cancellationToken);
+        }
+
+        /// <summary>
+        /// Marking the card as sent (MarkSend) in the card the user works in.
+        /// </summary>
+        public bool CanMarkSend()
+            => User.HasCardRight(CardRightDelo.MarkSend, CurrentCardDue, _docRc.DueDocgroup);
+
+        /// <summary>
+        /// The request is made in the agreement view of this very card ("acord:ISN_DOC").
+        /// </summary>
+        public bool VcModeAcordCanRead()
+            => _dataContextHelper.DeloContext?.ViewContext is { } viewContext
+               && viewContext.TryGetVcModeAcordValue(out var isnDoc) && isnDoc == _docRc.IsnDoc;
+
+        /// <summary>
+        /// The request is made in the repeat view of this very card ("repeat:ISN_DOC").
+        /// </summary>
+        public bool VcModeRepeatCanRead()
+            => _dataContextHelper.DeloContext?.ViewContext is { } viewContext
+               && viewContext.TryGetVcModeRepeatValue(out var isnDoc) && isnDoc == _docRc.IsnDoc;
+
+        /// <summary>
         /// The file's own security against the card, kind of the card (1, 2 or 3).
         /// </summary>
         private Task<bool> HasFileAccessAsync(IRefFile refFile, CancellationToken cancellationToken)

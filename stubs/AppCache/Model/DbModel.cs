@@ -53,6 +53,16 @@ public class DbModel
         => Entity(type).FindProperty(columnName)?.GetMaxLength() ?? int.MaxValue;
 
     /// <summary>
+    /// Cuts the entity's text value to the length of its column.
+    /// </summary>
+    public void SliceColumnLength(IKeyedEntity entity, string columnName)
+    {
+        var length = GetColumnLengthByTypeAndColumnName(entity.GetMainInterface(), columnName);
+        if (entity[columnName] is string value && value.Length > length)
+            entity[columnName] = value.Substring(0, length);
+    }
+
+    /// <summary>
     /// The first text value of the entity that is longer than its column allows.
     /// </summary>
     public (string propName, int length, int realLength)? ValidateColumnsLength(IKeyedEntity entity)

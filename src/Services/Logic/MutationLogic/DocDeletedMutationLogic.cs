@@ -8,7 +8,6 @@ using Briraria.Delo.Platform.Storage.Model.Properties;
 using Briraria.Delo.Platform.Storage.Services;
 using Briraria.Delo.Platform.Storage.Services.Caching.Model;
 using Briraria.Platform.Storage;
-using Briraria.Platform.Storage.CustomArguments;
 using Briraria.Platform.Storage.EntityFrameworkCore;
 using Briraria.Platform.Storage.Exceptions;
 using Briraria.Platform.Storage.Middleware;

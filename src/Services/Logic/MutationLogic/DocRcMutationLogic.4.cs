@@ -4,9 +4,8 @@ using Briraria.Delo.Platform.Storage.Extensions;
 using Briraria.Delo.Platform.Storage.Model;
 using Briraria.Delo.Platform.Storage.Model.Localization;
 using Briraria.Delo.Platform.Storage.Services.Caching.Model;
-using Briraria.Delo.Platform.Storage.Services.DataContextHelper.Extensions;
-using Briraria.Delo.Platform.Storage.Services.Mutation.Model;
 using Briraria.Delo.Platform.Storage.Services.Overrides;
+using Briraria.Platform.Storage;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using System;
@@ -25,7 +24,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic;
 public partial class DocRcMutationLogic : BaseDocRcMutationLogic
 {
     /// <inheritdoc/>
-    public override async Task SaveMutationChangesAsync(CancellationToken cancellationToken)
+    public override async Task ApplyLogicReverseAsync(CancellationToken cancellationToken = default)
     {
         // Exactly one tracked entry must hold the card; Single throws if there is none or more
         // than one, so the whole save depends on the card being in the change set.
@@ -274,7 +273,7 @@ public partial class DocRcMutationLogic : BaseDocRcMutationLogic
                          skipUserParms.Parms == null ||
                          !skipUserParms.Parms.Contains("AUTOLOAD_TO_EXEC_CURR_CAB", StringComparer.OrdinalIgnoreCase)))))
             {
-                await PutDocToCabAsync(CabinetFolderKind.Exec, cancellationToken);
+                await AddToFolderAsync(CabinetFolderKind.Exec, cancellationToken);
             }
         }
 
@@ -374,13 +373,13 @@ public partial class DocRcMutationLogic : BaseDocRcMutationLogic
                     // next order for this user can be prefilled in the same order; for example
                     // "A|B".
                     await SaveCustomStoragesAsync($"PreviousRc.Executors#{UserId}",
-                        string.Join("|", DocRc.DocExes.OrderBy(p => p.IsnDExec).Select(p => p.DueExec)), 125, $"ISN#{UserId}", cancellationToken);
+                        string.Join("|", DocRc.DocExes.OrderBy(p => p.IsnDocExe).Select(p => p.DuePerson)), 125, $"ISN#{UserId}", cancellationToken);
                 }
 
                 if (User.UserParms.DocSignFromPreviousRc())
                 {
                     await SaveCustomStoragesAsync($"PreviousRc.Signers#{UserId}",
-                        string.Join("|", DocRc.DocSigns.OrderBy(p => p.IsnDSign).Select(p => p.DueSign)), 125, $"ISN#{UserId}", cancellationToken);
+                        string.Join("|", DocRc.DocSigns.OrderBy(p => p.IsnDocSign).Select(p => p.DuePerson)), 125, $"ISN#{UserId}", cancellationToken);
                 }
             }
         }

@@ -8,13 +8,10 @@ using Briraria.Delo.Platform.Storage.CustomArguments;
 using Briraria.Delo.Platform.Storage.Extensions;
 using Briraria.Delo.Platform.Storage.Helpers;
 using Briraria.Delo.Platform.Storage.Model;
-using Briraria.Delo.Platform.Storage.Model.DocRcs.Extensions;
-using Briraria.Delo.Platform.Storage.Model.Extensions;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.ChangeTracking;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
-using Briraria.Delo.Platform.Storage.Model.Conditions;
 using Briraria.Delo.Platform.Storage.Model.Helpers;
 using Briraria.Platform.AppCache.Model;
 using Briraria.Delo.Platform.Storage.Model.Localization;
@@ -30,13 +27,13 @@ public partial class DocRcMutationLogic : BaseDocRcMutationLogic
     /// </summary>
     /// <param name="entityEntry"></param>
     /// <param name="cancellationToken"></param>
-    public async override Task AfterSave(EntityEntry<IDocRc> entityEntry, CancellationToken cancellationToken)
+    protected override async Task ApplyPostLogicAsync(EntityEntry entityEntry, CancellationToken cancellationToken = default)
     {
         // Загружаем отклоненные поручения в удаляемых резолюциях для проверки статуса поручений
         if (entityEntry.State == EntityState.Deleted && Context.TryGetValue<CustomArgumentRcDeleteSpecMode>(out var argument))
         {
-            this._deletePrjInDeletion = argument.modes.Contains(RcDeleteSpecMode.DELETE_PRJ);
-            if (this._deletePrjInDeletion || argument.modes.Contains(RcDeleteSpecMode.RETURN_PRJ_STAGE))
+            this._deletePrjInDeletion = argument.modes.Contains(CustomArgumentRcDeleteSpecMode.DELETE_PRJ);
+            if (this._deletePrjInDeletion || argument.modes.Contains(CustomArgumentRcDeleteSpecMode.RETURN_PRJ_STAGE))
             {
                 this._prjInDeletion = await DataContextHelper.GetSvModPrjRcAssosiatedWith(DocRc, cancellationToken);
             }
@@ -108,7 +105,7 @@ public partial class DocRcMutationLogic : BaseDocRcMutationLogic
                 }
 
                 var letters = await this.DataContextHelper.GetCollectionAsync<IDocRc, IRefLetter>(
-                    model: this.DocRc,
+                    this.DocRc,
                     p => p.RefLetters,
                     cancellationToken: cancellationToken);
                 // Letter links that are still only Added are detached, so the scoped save below
@@ -120,7 +117,7 @@ public partial class DocRcMutationLogic : BaseDocRcMutationLogic
 
                 // The scoped save raises the after-create events for the card again, because
                 // changing the kind is treated like creating a card of the new kind.
-                await this.SaveScopedChangesAsync(_ =>
+                await this.SaveScopedChangesAsync((IServiceProvider _) =>
                 {
                     this.DataContext.AppendAfterCreateEventsLocal(nameof(DocRc), DocRc);
                     return Task.CompletedTask;
@@ -141,7 +138,7 @@ public partial class DocRcMutationLogic : BaseDocRcMutationLogic
                 throw new InvalidOperationException(SystemErrors.DOC_RC_KIND_DOC_DOCGROUP_NO_MATCH);
             }
 
-            ValidationHelper<ResourceManagerWrapperDelo>.ValidateValueRequired<IDocRc, long>(DocRc.Securlevel, nameof(IDocRc.Securlevel), 0);
+            ValidationHelper<ResourceManagerWrapperDelo>.ValidateValueRequired<IDocRc, long?>(DocRc.Securlevel, nameof(IDocRc.Securlevel), 0);
 
             ValidationHelper<ResourceManagerWrapperDelo>.ValidateValueRequired<IDocRc, long?>(DocRc.AccessMode, nameof(IDocRc.AccessMode));
             ValidationHelper<ResourceManagerWrapperDelo>.ValidateValueEnum<IDocRc, long?>(DocRc.AccessMode, nameof(IDocRc.AccessMode),
@@ -170,7 +167,7 @@ public partial class DocRcMutationLogic : BaseDocRcMutationLogic
                     cancellationToken: cancellationToken);
                 // Rows already marked for deletion in this save are ignored, so removing the last
                 // sender in the same request still fails the check.
-                var correspsActualState = correspsActualStateIte.Where(p => DataContext.Entry(p).State != EntityState.Deleted).Where(p => p.CorrespKind == CorrespKind.Sender);
+                var correspsActualState = correspsActualStateIte.Where(p => DataContext.Entry(p).State != EntityState.Deleted).Where(p => p.CorrespKind == CorrespKind.Output);
                 if (!correspsActualState.Any())
                 {
                     throw ErrorHelper.CommonBusinessError<BusinessLogicException>("TABLE_NOT_FILLED", Storage.Model.Properties.Resources.RefCorresp_name);
@@ -178,16 +175,16 @@ public partial class DocRcMutationLogic : BaseDocRcMutationLogic
             }
 
             // Проверки реквизитов в зависимости от вида документа
-            ValidationHelper<ResourceManagerWrapperDelo>.ValidateValueRequiredAndExistsByKind<IDocRc, long?, long?>(DocRc.IsnDelivery, nameof(IDocRc.IsnDelivery), swapKind: true, true, DocRc.KindDoc, 1, 2);
-            ValidationHelper<ResourceManagerWrapperDelo>.ValidateValueRequiredAndExistsByKind<IDocRc, long?, long?>(DocRc.Iscollective, nameof(IDocRc.Iscollective), swapKind: true, true, DocRc.KindDoc, 2);
+            ValidationHelper<ResourceManagerWrapperDelo>.ValidateValueRequiredAndExistsByKind<IDocRc, long?, long?>(DocRc.IsnDelivery, nameof(IDocRc.IsnDelivery), isRequired: true, true, DocRc.KindDoc, 1, 2);
+            ValidationHelper<ResourceManagerWrapperDelo>.ValidateValueRequiredAndExistsByKind<IDocRc, long?, long?>(DocRc.Iscollective, nameof(IDocRc.Iscollective), isRequired: true, true, DocRc.KindDoc, 2);
             ValidationHelper<ResourceManagerWrapperDelo>.ValidateValueEnum<IDocRc, long?>(DocRc.Iscollective, nameof(IDocRc.Iscollective), new long?[]
             {
                 0,
                 1,
             });
 
-            ValidationHelper<ResourceManagerWrapperDelo>.ValidateValueRequiredAndExistsByKind<IDocRc, string, long?>(DocRc.TelNum, nameof(IDocRc.TelNum), swapKind: false, true, DocRc.KindDoc, 1, 2);
-            ValidationHelper<ResourceManagerWrapperDelo>.ValidateValueRequiredAndExistsByKind<IDocRc, long?, long?>(DocRc.Anonim, nameof(IDocRc.Anonim), swapKind: true, true, DocRc.KindDoc, 2);
+            ValidationHelper<ResourceManagerWrapperDelo>.ValidateValueRequiredAndExistsByKind<IDocRc, string, long?>(DocRc.TelNum, nameof(IDocRc.TelNum), isRequired: false, true, DocRc.KindDoc, 1, 2);
+            ValidationHelper<ResourceManagerWrapperDelo>.ValidateValueRequiredAndExistsByKind<IDocRc, long?, long?>(DocRc.Anonim, nameof(IDocRc.Anonim), isRequired: true, true, DocRc.KindDoc, 2);
             ValidationHelper<ResourceManagerWrapperDelo>.ValidateValueEnum<IDocRc, long?>(DocRc.Anonim, nameof(IDocRc.Anonim), new long?[]
             {
                 0,
@@ -214,7 +211,7 @@ public partial class DocRcMutationLogic : BaseDocRcMutationLogic
                 1,
             });
             // A paper document (EDocument 0) must carry a specimen value.
-            ValidationHelper<ResourceManagerWrapperDelo>.ValidateValueRequiredAndExistsByKind<IDocRc, string, long?>(DocRc.Specimen, nameof(IDocRc.Specimen), swapKind: false, true, DocRc.EDocument, 0);
+            ValidationHelper<ResourceManagerWrapperDelo>.ValidateValueRequiredAndExistsByKind<IDocRc, string, long?>(DocRc.Specimen, nameof(IDocRc.Specimen), isRequired: false, true, DocRc.EDocument, 0);
             ValidationHelper<ResourceManagerWrapperDelo>.ValidateValueRequired<IDocRc, long?>(DocRc.IsnDocvid, nameof(IDocRc.IsnDocvid));
             if (DocRc.ReceiptDate != null)
             {
@@ -240,7 +237,7 @@ public partial class DocRcMutationLogic : BaseDocRcMutationLogic
                             p => p.RefCorresps,
                             cancellationToken: cancellationToken);
                 var correspsActualState = correspsActualStateIte.Where(p => DataContext.Entry(p).State != EntityState.Deleted);
-                var sender = correspsActualState.FirstOrDefault(p => p.CorrespKind == CorrespKind.Sender);
+                var sender = correspsActualState.FirstOrDefault(p => p.CorrespKind == CorrespKind.Output);
                 var date = await DataContextHelper.GetDateFromOrganizAsync(sender.DueOrganiz, DocRc.DocDate, cancellationToken);
                 // The term is added to the sender's date only when the sending organization gives
                 // no date; otherwise PlanDate stays empty.
@@ -261,7 +258,7 @@ public partial class DocRcMutationLogic : BaseDocRcMutationLogic
 
             // A sequence number is needed only on insert or a group change, and only when the
             // group template uses order numbers.
-            if (entityEntry.IsAddedOrAnyFieldsChanged(nameof(IRc.DueDocgroup)) && NumcreationBase.UseOrderNum(Docgroup.DocgroupCl.Shablon))
+            if (entityEntry.IsAddedOrAnyFieldsChanged(nameof(IDocRc.DueDocgroup)) && NumcreationBase.UseOrderNum(Docgroup.DocgroupCl.Shablon))
             {
                 // 0 is treated like no number, so a new number is requested from the per-year
                 // counter of the numbering node.
@@ -327,7 +324,7 @@ public partial class DocRcMutationLogic : BaseDocRcMutationLogic
 
         // Forwarding rules are applied again on a plain update only when the caller asks for it
         // with FORWARD_FILL_ON_UPDATE.
-        if (!entityEntry.State.IsAddOrDelete() && !Context.IsRcSaveModeRegistr() && Context.TryGetValue<CustomArgumentRcSpecMode>(out var customArgument2) && customArgument2.modes.Contains(RcSpecMode.FORWARD_FILL_ON_UPDATE, StringComparer.OrdinalIgnoreCase))
+        if (!entityEntry.State.IsAddOrDelete() && !Context.IsRcSaveModeRegistr() && Context.TryGetValue<CustomArgumentRcSpecMode>(out var customArgument2) && customArgument2.modes.Contains(CustomArgumentRcSpecMode.FORWARD_FILL_ON_UPDATE, StringComparer.OrdinalIgnoreCase))
         {
             await ApplyForwardingRuleAsync(false, cancellationToken);
         }
@@ -335,7 +332,7 @@ public partial class DocRcMutationLogic : BaseDocRcMutationLogic
         if (entityEntry.State != EntityState.Deleted && Context.ContainsKey<CustomArgumentAppendJournalByForward>())
         {
             // При заполнении по правилам пересылки на обновлении дальнейшая обработка не выполняется
-            if (Context.TryGetValue<CustomArgumentRcSpecMode>(out var argument2) && argument2.modes.Contains(RcSpecMode.FORWARD_FILL_ON_UPDATE, StringComparer.OrdinalIgnoreCase))
+            if (Context.TryGetValue<CustomArgumentRcSpecMode>(out var argument2) && argument2.modes.Contains(CustomArgumentRcSpecMode.FORWARD_FILL_ON_UPDATE, StringComparer.OrdinalIgnoreCase))
             {
                 // This return also skips the free number check and the mandatory rules below.
                 return;

@@ -13,7 +13,7 @@ using Microsoft.Extensions.DependencyInjection;
 public partial class DocRcMutationLogic : BaseDocRcMutationLogic
 {
 
-    protected override async Task AfterSaveAsync(CancellationToken cancellationToken)
+    private async Task ChangeArRcValueForDocgroupAsync(CancellationToken cancellationToken)
     {
         var baseEntry = Entries.Single(p => p.IsBase);
         if (baseEntry.State == EntityState.Modified && baseEntry.AnyFieldsChanged(nameof(IDocRc.DueDocgroup)))

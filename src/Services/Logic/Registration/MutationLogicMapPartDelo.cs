@@ -46,6 +46,10 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
             new(_ => typeof(SevAssociationMutationLogic), [typeof(ISevAssociation)]),
             new(_ => typeof(SevReportMutationLogic), [typeof(ISevReport)]),
             new(_ => typeof(SevSubscribeMutationLogic), [typeof(ISevSubscribe)]),
+            new(_ => typeof(DocRcMutationLogic), [typeof(IDocRc)]),
+            new(_ => typeof(ArRcValueMutationLogic), [typeof(IArRcValue)]),
+            new(_ => typeof(DocFolderItemMutationLogic), [typeof(IDocFolderItem)]),
+            new(_ => typeof(DocDeletedMutationLogic), [typeof(IDocDeleted)]),
         ];
 
         public IReadOnlyList<MutationLogicMapPartItem> SupportedTypes => _supportedTypes;
