@@ -111,6 +111,12 @@ public interface IDocRc : IKeyedEntity
     DateTime? ReceiptDate { get; set; }
 
     string FreeNumSearch { get; set; }
+
+    ICollection<IInventory> Inventories { get; set; }
+
+    ICollection<ISevReport> SevReports { get; set; }
+
+    ICollection<ISevSubscribe> SevSubscribes { get; set; }
 }
 
 [Display(Name = "DocRc_name", ResourceType = typeof(Resources))]
@@ -296,4 +302,13 @@ internal class DocRc : KeyedEntity, IDocRc
 
     [Display(Name = "DocRc_FreeNumSearch_name", ResourceType = typeof(Resources))]
     public string FreeNumSearch { get; set; }
+
+    [NotMapped]
+    public ICollection<IInventory> Inventories { get; set; } = new List<IInventory>();
+
+    [NotMapped]
+    public ICollection<ISevReport> SevReports { get; set; } = new List<ISevReport>();
+
+    [NotMapped]
+    public ICollection<ISevSubscribe> SevSubscribes { get; set; } = new List<ISevSubscribe>();
 }
