@@ -160,10 +160,12 @@ internal class DocRc : KeyedEntity, IDocRc
 
     ICollection<IDosDoc> IDocRc.DosDocs { get => new CollectionAdapter<DosDoc, IDosDoc>(DosDocs); set => DosDocs = value?.Cast<DosDoc>().ToList(); }
 
+    [ForeignKey("IsnDoc")]
     public List<Journal> Journals { get; set; } = new();
 
     ICollection<IJournal> IDocRc.Journals { get => new CollectionAdapter<Journal, IJournal>(Journals); set => Journals = value?.Cast<Journal>().ToList(); }
 
+    [InverseProperty("DocRc")]
     public List<Forward> Forwards { get; set; } = new();
 
     ICollection<IForward> IDocRc.Forwards { get => new CollectionAdapter<Forward, IForward>(Forwards); set => Forwards = value?.Cast<Forward>().ToList(); }
@@ -172,6 +174,7 @@ internal class DocRc : KeyedEntity, IDocRc
 
     ICollection<IAcquaintance> IDocRc.Acquaintances { get => new CollectionAdapter<Acquaintance, IAcquaintance>(Acquaintances); set => Acquaintances = value?.Cast<Acquaintance>().ToList(); }
 
+    [InverseProperty("DocRc")]
     public List<RefAccessCard> RefAccessCards { get; set; } = new();
 
     ICollection<IRefAccessCard> IDocRc.RefAccessCards { get => new CollectionAdapter<RefAccessCard, IRefAccessCard>(RefAccessCards); set => RefAccessCards = value?.Cast<RefAccessCard>().ToList(); }
@@ -200,6 +203,7 @@ internal class DocRc : KeyedEntity, IDocRc
 
     ICollection<IRefVisa> IDocRc.RefVisas { get => new CollectionAdapter<RefVisa, IRefVisa>(RefVisas); set => RefVisas = value?.Cast<RefVisa>().ToList(); }
 
+    [ForeignKey("IsnDoc")]
     public List<DocFolderItem> DocFolderItems { get; set; } = new();
 
     ICollection<IDocFolderItem> IDocRc.DocFolderItems { get => new CollectionAdapter<DocFolderItem, IDocFolderItem>(DocFolderItems); set => DocFolderItems = value?.Cast<DocFolderItem>().ToList(); }

@@ -1,5 +1,6 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 using Briraria.Delo.Platform.Storage.Model.Properties;
 
@@ -13,7 +14,15 @@ public interface IForward : IKeyedEntity
 
     string DueDep { get; set; }
 
+    string DueCorresp { get; set; }
+
     string DueAdresat { get; set; }
+
+    long? IsnUser { get; set; }
+
+    long? KindDoc { get; set; }
+
+    IDocRc DocRc { get; set; }
 }
 
 [Display(Name = "Forward_name", ResourceType = typeof(Resources))]
@@ -29,6 +38,20 @@ internal class Forward : KeyedEntity, IForward
     [Display(Name = "Forward_DueDep_name", ResourceType = typeof(Resources))]
     public string DueDep { get; set; }
 
+    [Display(Name = "Forward_DueCorresp_name", ResourceType = typeof(Resources))]
+    public string DueCorresp { get; set; }
+
     [Display(Name = "Forward_DueAdresat_name", ResourceType = typeof(Resources))]
     public string DueAdresat { get; set; }
+
+    [Display(Name = "Forward_IsnUser_name", ResourceType = typeof(Resources))]
+    public long? IsnUser { get; set; }
+
+    [Display(Name = "Forward_KindDoc_name", ResourceType = typeof(Resources))]
+    public long? KindDoc { get; set; }
+
+    [ForeignKey(nameof(IsnDoc))]
+    public DocRc DocRc { get; set; }
+
+    IDocRc IForward.DocRc { get => DocRc; set => DocRc = (DocRc)value; }
 }

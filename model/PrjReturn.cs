@@ -12,6 +12,10 @@ public interface IPrjReturn : IKeyedEntity
 
     string Reason { get; set; }
 
+    long? IsnPrjReturn { get; set; }
+
+    DateTime? ReturnDate { get; set; }
+
     IPrjRc PrjRc { get; set; }
 }
 
@@ -23,6 +27,13 @@ internal class PrjReturn : KeyedEntity, IPrjReturn
 
     [Display(Name = "PrjReturn_Reason_name", ResourceType = typeof(Resources))]
     public string Reason { get; set; }
+
+    [Display(Name = "PrjReturn_IsnPrjReturn_name", ResourceType = typeof(Resources))]
+    [Key]
+    public long? IsnPrjReturn { get; set; }
+
+    [Display(Name = "PrjReturn_ReturnDate_name", ResourceType = typeof(Resources))]
+    public DateTime? ReturnDate { get; set; }
 
     [ForeignKey(nameof(IsnPrj))]
     public PrjRc PrjRc { get; set; }

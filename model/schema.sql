@@ -79,3 +79,23 @@ begin
     end;
 end;
 $$;
+
+-- Finishes the save of a registration card: in registration mode ("registr", a new card or a
+-- card registered again) the users of the registering card read the card. The other modes and
+-- the flags after the comma (clear_ctrl_res) need nothing more here yet.
+create or replace function rc_save(p_isn_doc bigint, p_due_card text, p_isn_cabinet bigint, p_mode text)
+returns void
+language plpgsql as $$
+begin
+    if p_isn_doc is null or p_due_card is null then
+        return;
+    end if;
+    if split_part(coalesce(p_mode, ''), ',', 1) = 'registr' then
+        insert into doc_rc_read_view (isn_lclassif, isn_doc)
+        select distinct uc.isn_lclassif, p_isn_doc
+        from user_card uc
+        where uc.due = p_due_card
+          and not exists (select 1 from doc_rc_read_view v where v.isn_lclassif = uc.isn_lclassif and v.isn_doc = p_isn_doc);
+    end if;
+end;
+$$;
