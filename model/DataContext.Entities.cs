@@ -14,6 +14,8 @@ public partial class DataContext
 
     IQueryable<IArPrjValue> IDataContext.ArPrjValues => Set<ArPrjValue>();
 
+    IQueryable<IArRcValue> IDataContext.ArRcValues => Set<ArRcValue>();
+
     IQueryable<IArRubricValue> IDataContext.ArRubricValues => Set<ArRubricValue>();
 
     IQueryable<IArValueList> IDataContext.ArValueLists => Set<ArValueList>();
@@ -90,6 +92,10 @@ public partial class DataContext
 
     IQueryable<IFormatCl> IDataContext.FormatCls => Set<FormatCl>();
 
+    IQueryable<IForward> IDataContext.Forwards => Set<Forward>();
+
+    IQueryable<IInventory> IDataContext.Inventories => Set<Inventory>();
+
     IQueryable<IJournal> IDataContext.Journals => Set<Journal>();
 
     IQueryable<ILibFilelink> IDataContext.LibFilelinks => Set<LibFilelink>();
@@ -101,6 +107,10 @@ public partial class DataContext
     IQueryable<ILinkCl> IDataContext.LinkCls => Set<LinkCl>();
 
     IQueryable<IMedoParticipant> IDataContext.MedoParticipants => Set<MedoParticipant>();
+
+    IQueryable<INtfyIndSubscription> IDataContext.NtfyIndSubscriptions => Set<NtfyIndSubscription>();
+
+    IQueryable<INumcreation> IDataContext.Numcreations => Set<Numcreation>();
 
     IQueryable<IOrganizCl> IDataContext.OrganizCls => Set<OrganizCl>();
 
@@ -209,6 +219,8 @@ public partial class DataContext
     IQueryable<IWapiSessionStore> IDataContext.WapiSessionStores => Set<WapiSessionStore>();
     IAddress IDataContext.CreateAddress() => new Address();
 
+    IArRcValue IDataContext.CreateArRcValue() => new ArRcValue();
+
     IArRubricValue IDataContext.CreateArRubricValue() => new ArRubricValue();
 
     IContact IDataContext.CreateContact() => new Contact();
@@ -216,6 +228,8 @@ public partial class DataContext
     ICustomStorage IDataContext.CreateCustomStorage() => new CustomStorage();
 
     IDocExe IDataContext.CreateDocExe() => new DocExe();
+
+    IDocFolderItem IDataContext.CreateDocFolderItem() => new DocFolderItem();
 
     IDocRc IDataContext.CreateDocRc() => new DocRc();
 
@@ -242,6 +256,12 @@ public partial class DataContext
     IExtProt IDataContext.CreateExtProt() => new ExtProt();
 
     IFolder IDataContext.CreateFolder() => new Folder();
+
+    IForward IDataContext.CreateForward() => new Forward();
+
+    IJournal IDataContext.CreateJournal() => new Journal();
+
+    INtfyIndSubscription IDataContext.CreateNtfyIndSubscription() => new NtfyIndSubscription();
 
     IPrjFolderItem IDataContext.CreatePrjFolderItem() => new PrjFolderItem();
 

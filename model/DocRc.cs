@@ -60,7 +60,7 @@ public interface IDocRc : IKeyedEntity
 
     long? IsnCabinetReg { get; set; }
 
-    long OrderNum { get; set; }
+    long? OrderNum { get; set; }
 
     string Specimen { get; set; }
 
@@ -93,6 +93,30 @@ public interface IDocRc : IKeyedEntity
     DateTime? PlanDate { get; set; }
 
     ISevAssociation SevAssociation { get; set; }
+
+    long? Cito { get; set; }
+
+    long? Nothardcopy { get; set; }
+
+    ControlState? ControlState { get; set; }
+
+    long? DocYear { get; set; }
+
+    long? AccessMode { get; set; }
+
+    string TelNum { get; set; }
+
+    DateTime? FactDate { get; set; }
+
+    DateTime? ReceiptDate { get; set; }
+
+    string FreeNumSearch { get; set; }
+
+    ICollection<IInventory> Inventories { get; set; }
+
+    ICollection<ISevReport> SevReports { get; set; }
+
+    ICollection<ISevSubscribe> SevSubscribes { get; set; }
 }
 
 [Display(Name = "DocRc_name", ResourceType = typeof(Resources))]
@@ -136,10 +160,12 @@ internal class DocRc : KeyedEntity, IDocRc
 
     ICollection<IDosDoc> IDocRc.DosDocs { get => new CollectionAdapter<DosDoc, IDosDoc>(DosDocs); set => DosDocs = value?.Cast<DosDoc>().ToList(); }
 
+    [ForeignKey("IsnDoc")]
     public List<Journal> Journals { get; set; } = new();
 
     ICollection<IJournal> IDocRc.Journals { get => new CollectionAdapter<Journal, IJournal>(Journals); set => Journals = value?.Cast<Journal>().ToList(); }
 
+    [InverseProperty("DocRc")]
     public List<Forward> Forwards { get; set; } = new();
 
     ICollection<IForward> IDocRc.Forwards { get => new CollectionAdapter<Forward, IForward>(Forwards); set => Forwards = value?.Cast<Forward>().ToList(); }
@@ -148,6 +174,7 @@ internal class DocRc : KeyedEntity, IDocRc
 
     ICollection<IAcquaintance> IDocRc.Acquaintances { get => new CollectionAdapter<Acquaintance, IAcquaintance>(Acquaintances); set => Acquaintances = value?.Cast<Acquaintance>().ToList(); }
 
+    [InverseProperty("DocRc")]
     public List<RefAccessCard> RefAccessCards { get; set; } = new();
 
     ICollection<IRefAccessCard> IDocRc.RefAccessCards { get => new CollectionAdapter<RefAccessCard, IRefAccessCard>(RefAccessCards); set => RefAccessCards = value?.Cast<RefAccessCard>().ToList(); }
@@ -176,6 +203,7 @@ internal class DocRc : KeyedEntity, IDocRc
 
     ICollection<IRefVisa> IDocRc.RefVisas { get => new CollectionAdapter<RefVisa, IRefVisa>(RefVisas); set => RefVisas = value?.Cast<RefVisa>().ToList(); }
 
+    [ForeignKey("IsnDoc")]
     public List<DocFolderItem> DocFolderItems { get; set; } = new();
 
     ICollection<IDocFolderItem> IDocRc.DocFolderItems { get => new CollectionAdapter<DocFolderItem, IDocFolderItem>(DocFolderItems); set => DocFolderItems = value?.Cast<DocFolderItem>().ToList(); }
@@ -197,7 +225,7 @@ internal class DocRc : KeyedEntity, IDocRc
     public long? IsnCabinetReg { get; set; }
 
     [Display(Name = "DocRc_OrderNum_name", ResourceType = typeof(Resources))]
-    public long OrderNum { get; set; }
+    public long? OrderNum { get; set; }
 
     [Display(Name = "DocRc_Specimen_name", ResourceType = typeof(Resources))]
     public string Specimen { get; set; }
@@ -251,4 +279,40 @@ internal class DocRc : KeyedEntity, IDocRc
 
     [NotMapped]
     public ISevAssociation SevAssociation { get; set; }
+
+    [Display(Name = "DocRc_Cito_name", ResourceType = typeof(Resources))]
+    public long? Cito { get; set; }
+
+    [Display(Name = "DocRc_Nothardcopy_name", ResourceType = typeof(Resources))]
+    public long? Nothardcopy { get; set; }
+
+    [Display(Name = "DocRc_ControlState_name", ResourceType = typeof(Resources))]
+    public ControlState? ControlState { get; set; }
+
+    [Display(Name = "DocRc_DocYear_name", ResourceType = typeof(Resources))]
+    public long? DocYear { get; set; }
+
+    [Display(Name = "DocRc_AccessMode_name", ResourceType = typeof(Resources))]
+    public long? AccessMode { get; set; }
+
+    [Display(Name = "DocRc_TelNum_name", ResourceType = typeof(Resources))]
+    public string TelNum { get; set; }
+
+    [Display(Name = "DocRc_FactDate_name", ResourceType = typeof(Resources))]
+    public DateTime? FactDate { get; set; }
+
+    [Display(Name = "DocRc_ReceiptDate_name", ResourceType = typeof(Resources))]
+    public DateTime? ReceiptDate { get; set; }
+
+    [Display(Name = "DocRc_FreeNumSearch_name", ResourceType = typeof(Resources))]
+    public string FreeNumSearch { get; set; }
+
+    [NotMapped]
+    public ICollection<IInventory> Inventories { get; set; } = new List<IInventory>();
+
+    [NotMapped]
+    public ICollection<ISevReport> SevReports { get; set; } = new List<ISevReport>();
+
+    [NotMapped]
+    public ICollection<ISevSubscribe> SevSubscribes { get; set; } = new List<ISevSubscribe>();
 }

@@ -53,6 +53,16 @@ public interface IDocgroupCl : IKeyedEntity
     ICollection<IDocDefaultValue> DocDefaultValues { get; set; }
 
     long? ResProlongation { get; set; }
+
+    long? InitiativeResolution { get; set; }
+
+    long? AccessMode { get; set; }
+
+    long? AccessModeFixed { get; set; }
+
+    long? TestUniqFlag { get; set; }
+
+    long? EDocument { get; set; }
 }
 
 [Display(Name = "DocgroupCl_name", ResourceType = typeof(Resources))]
@@ -134,4 +144,19 @@ internal class DocgroupCl : KeyedEntity, IDocgroupCl
 
     [Display(Name = "DocgroupCl_ResProlongation_name", ResourceType = typeof(Resources))]
     public long? ResProlongation { get; set; }
+
+    [Display(Name = "DocgroupCl_InitiativeResolution_name", ResourceType = typeof(Resources))]
+    public long? InitiativeResolution { get; set; }
+
+    [Display(Name = "DocgroupCl_AccessMode_name", ResourceType = typeof(Resources))]
+    public long? AccessMode { get; set; }
+
+    [Display(Name = "DocgroupCl_AccessModeFixed_name", ResourceType = typeof(Resources))]
+    public long? AccessModeFixed { get; set; }
+
+    [Display(Name = "DocgroupCl_TestUniqFlag_name", ResourceType = typeof(Resources))]
+    public long? TestUniqFlag { get; set; }
+
+    [Display(Name = "DocgroupCl_EDocument_name", ResourceType = typeof(Resources))]
+    public long? EDocument { get; set; }
 }

@@ -18,6 +18,8 @@ public interface IDataContext : IDbContext
 
     IQueryable<IArPrjValue> ArPrjValues { get; }
 
+    IQueryable<IArRcValue> ArRcValues { get; }
+
     IQueryable<IArRubricValue> ArRubricValues { get; }
 
     IQueryable<IArValueList> ArValueLists { get; }
@@ -94,6 +96,10 @@ public interface IDataContext : IDbContext
 
     IQueryable<IFormatCl> FormatCls { get; }
 
+    IQueryable<IForward> Forwards { get; }
+
+    IQueryable<IInventory> Inventories { get; }
+
     IQueryable<IJournal> Journals { get; }
 
     IQueryable<ILibFilelink> LibFilelinks { get; }
@@ -105,6 +111,10 @@ public interface IDataContext : IDbContext
     IQueryable<ILinkCl> LinkCls { get; }
 
     IQueryable<IMedoParticipant> MedoParticipants { get; }
+
+    IQueryable<INtfyIndSubscription> NtfyIndSubscriptions { get; }
+
+    IQueryable<INumcreation> Numcreations { get; }
 
     IQueryable<IOrganizCl> OrganizCls { get; }
 
@@ -213,6 +223,8 @@ public interface IDataContext : IDbContext
     IQueryable<IWapiSessionStore> WapiSessionStores { get; }
     IAddress CreateAddress();
 
+    IArRcValue CreateArRcValue();
+
     IArRubricValue CreateArRubricValue();
 
     IContact CreateContact();
@@ -220,6 +232,8 @@ public interface IDataContext : IDbContext
     ICustomStorage CreateCustomStorage();
 
     IDocExe CreateDocExe();
+
+    IDocFolderItem CreateDocFolderItem();
 
     IDocRc CreateDocRc();
 
@@ -246,6 +260,12 @@ public interface IDataContext : IDbContext
     IExtProt CreateExtProt();
 
     IFolder CreateFolder();
+
+    IForward CreateForward();
+
+    IJournal CreateJournal();
+
+    INtfyIndSubscription CreateNtfyIndSubscription();
 
     IPrjFolderItem CreatePrjFolderItem();
 

@@ -93,6 +93,10 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
             new(_ => typeof(ReminderMutationLogic), [typeof(IReminder)]),
             new(_ => typeof(RepeatResMutationLogic), [typeof(IRepeatRes)]),
             new(_ => typeof(ProlongationMutationLogic), [typeof(IProlongation)]),
+            new(_ => typeof(DocRcMutationLogic), [typeof(IDocRc)]),
+            new(_ => typeof(ArRcValueMutationLogic), [typeof(IArRcValue)]),
+            new(_ => typeof(DocFolderItemMutationLogic), [typeof(IDocFolderItem)]),
+            new(_ => typeof(DocDeletedMutationLogic), [typeof(IDocDeleted)]),
         ];
 
         public IReadOnlyList<MutationLogicMapPartItem> SupportedTypes => _supportedTypes;
