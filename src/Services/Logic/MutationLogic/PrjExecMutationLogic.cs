@@ -10,7 +10,6 @@ using Briraria.Delo.Platform.Storage.Model;
 using Briraria.Delo.Platform.Storage.Model.Helpers;
 using Briraria.Delo.Platform.Storage.Model.Localization;
 using Briraria.Delo.Platform.Storage.Services.Caching.Model;
-using Briraria.Platform.Cache;
 using Briraria.Platform.Storage.Exceptions;
 using Briraria.Platform.Storage.Middleware;
 using Microsoft.EntityFrameworkCore;

@@ -21,7 +21,7 @@ public partial class PrjRcMutationLogic : BasePrjMutationLogic
     /// its own saves, and the entry state captured here still reflects what the mutation did to the
     /// card.
     /// </summary>
-    protected override async Task AfterMutationWithSaveAsync(CancellationToken cancellationToken)
+    private async Task AfterMutationWithSaveAsync(CancellationToken cancellationToken)
     {
         // Exactly one tracked entry must be an IPrjRc; Single throws on zero or several, so later
         // state checks always read this card's entry.

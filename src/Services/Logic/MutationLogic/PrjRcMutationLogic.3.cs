@@ -3,16 +3,10 @@ using Briraria.Delo.Platform.Storage.Exceptions;
 using Briraria.Delo.Platform.Storage.Extensions;
 using Briraria.Delo.Platform.Storage.Helpers;
 using Briraria.Delo.Platform.Storage.Model;
-using Briraria.Delo.Platform.Storage.Model.Attributes;
-using Briraria.Delo.Platform.Storage.Model.CommonObjects;
-using Briraria.Delo.Platform.Storage.Model.Enums;
-using Briraria.Delo.Platform.Storage.Model.Enums.CollectOptions;
 using Briraria.Delo.Platform.Storage.Model.Localization;
 using Briraria.Delo.Platform.Storage.Model.Properties;
 using Briraria.Delo.Platform.Storage.Services.Caching;
 using Briraria.Delo.Platform.Storage.Services.Caching.Model;
-using Briraria.Delo.Platform.Storage.Services.Helpers;
-using Briraria.Delo.Platform.Storage.Services.Logic.OperationLogic;
 using Briraria.Delo.Platform.Storage.Services.Overrides;
 using Briraria.Platform.Storage.Exceptions;
 using Briraria.Platform.Storage.Extensions;
@@ -42,7 +36,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
         /// as it goes. Later checks read values set by earlier steps, so the order of steps
         /// matters.
         /// </summary>
-        public override async Task ValidateAsync(EntityEntry entityEntry, CancellationToken cancellationToken)
+        private async Task ValidateAsync(EntityEntry entityEntry, CancellationToken cancellationToken)
         {
             // Registration from a draft without the no-check argument: stage 8, or a stage below 7
             // with DelAfterReg = 1, marks the draft for deletion after registration. Otherwise it

@@ -1,14 +1,12 @@
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.ChangeTracking;
 using Microsoft.Extensions.DependencyInjection;
-using Briraria.Delo.Platform.Abstractions.Security;
 using Briraria.Delo.Platform.Storage.Extensions;
 using Briraria.Delo.Platform.Storage.Helpers;
 using Briraria.Delo.Platform.Storage.Middlewares;
 using Briraria.Delo.Platform.Storage.Model;
 using Briraria.Delo.Platform.Storage.Model.Helpers;
 using Briraria.Delo.Platform.Storage.Model.Localization;
-using Briraria.Delo.Platform.Storage.Model.Metadata;
 using Briraria.Delo.Platform.Storage.Model.Properties;
 using Briraria.Delo.Platform.Storage.Services.Caching;
 using System;
@@ -19,7 +17,7 @@ using Briraria.Delo.Platform.Storage.Services.Caching.Model;
 
 namespace  Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
 {
-    public class PrjRcMutationLogic : BasePrjMutationLogic
+    public partial class PrjRcMutationLogic : BasePrjMutationLogic
     {
         public async Task OnPreCmplMutationAsync(EntityEntry entityEntry, CancellationToken cancellationToken)
         {
@@ -30,11 +28,6 @@ namespace  Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
             // Registered as the base entry with the original and current values; the post-mutation
             // step finds it with Single, so exactly one base entry must exist.
             Entries.Add(new MutationEntry(entityEntry.Entity, entityEntry.State, isBase: true, entityEntry.OriginalValues, entityEntry.CurrentValues, false));
-
-            // The document group is fetched before the DueDocgroup check, so this call also sees
-            // an empty code.
-            Docgroup = await ServiceProvider.GetRequiredService<DocgroupCachingService>()
-                .GetDocgroupAsync(PrjRc.DueDocgroup, cancellationToken);
 
             if (entityEntry.State.IsUpdateOrDelete())
             {

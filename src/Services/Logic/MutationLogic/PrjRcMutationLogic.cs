@@ -9,25 +9,14 @@ using System.Threading.Tasks;
 using Briraria.Delo.Platform.Storage.Exceptions;
 using Briraria.Delo.Platform.Storage.Extensions;
 using Briraria.Delo.Platform.Storage.Helpers;
-using Briraria.Delo.Platform.Storage.Helpers.FileStreamConverter;
-using Briraria.Delo.Platform.Storage.Helpers.LockOwnerInfo;
 using Briraria.Delo.Platform.Storage.Helpers.Rights;
-using Briraria.Delo.Platform.Storage.Model.Models.Bpm;
 using Briraria.Delo.Platform.Storage.Model;
 using Briraria.Delo.Platform.Storage.Model.Localization;
 using Briraria.Delo.Platform.Storage.Middlewares;
-using Briraria.Delo.Platform.Storage.Models.Arguments;
-using Briraria.Delo.Platform.Storage.Services.Caching.Interfaces;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.ChangeTracking;
-using Briraria.Delo.Platform.Model.Commands;
 using Briraria.Delo.Platform.Storage.CustomArguments;
-using Briraria.Delo.Platform.Storage.Mapping;
-using Briraria.Delo.Platform.Storage.Model.Models.Caching;
-using Briraria.Delo.Platform.Storage.Models.MutationEntityWrapper;
 using Briraria.Delo.Platform.Storage.Services.Caching.Model;
-using Briraria.Delo.Platform.Storage.Services.Numerators;
-using Briraria.Delo.Platform.Storage.Services.Routines2.Contracts;
 using Briraria.Delo.Platform.Storage.Services.Security;
 using Briraria.Platform.Storage;
 using Briraria.Platform.Storage.Exceptions;
@@ -36,7 +25,7 @@ using Briraria.Platform.Storage.Middleware;
 
 namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
 {
-    public class PrjRcMutationLogic : BasePrjMutationLogic
+    public partial class PrjRcMutationLogic : BasePrjMutationLogic
     {
         protected IPrjRc? LastPrjRc;
         protected Docgroup Docgroup = null!;
@@ -148,6 +137,9 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
         
         protected override async Task ApplyPreLogicAsync(EntityEntry entityEntry, CancellationToken cancellationToken = default)
         {
+            // The entry's state, flags and last version first (the pre-mutation step of .4.cs).
+            await OnPreCmplMutationAsync(entityEntry, cancellationToken);
+
             var pkCustomArg = NormalizeAndGetPrimaryKey<PrjRcPkCustomArg>(false);
             // A version kind not given by the caller is inferred. An added row that is not flagged
             // as a new project becomes a Version; anything else becomes New.
@@ -530,6 +522,9 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
 
         protected override async Task ApplyPostLogicAsync(EntityEntry entityEntry, CancellationToken cancellationToken = default)
         {
+            // The checks and field values before the save (.3.cs).
+            await ValidateAsync(entityEntry, cancellationToken);
+
             var pkCustomArg = NormalizeAndGetPrimaryKey<IPrjRc>(entityEntry, cancellationToken, true);
             if (pkCustomArg is PrjRcPkCustomArg)
             {
@@ -733,6 +728,10 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
         /// </summary>
         public override async Task ApplyLogicReverseAsync(CancellationToken cancellationToken = default)
         {
+            // The steps after the save (.2.cs, then .4.cs).
+            await AfterMutationWithSaveAsync(cancellationToken);
+            await OnPostMutationCoreAsync(DataContext.Entry(PrjRc), cancellationToken);
+
             if (OriginalPrjRc.CurrentFlag == 0)
                 return;
 
