@@ -86,6 +86,9 @@ namespace Briraria.Delo.Platform.Storage.Extensions
 
             services.AddScoped<DataContextHelperService>();
             services.AddScoped<Services.Event.EvntQueueItemWriter>();
+            // preview documents: the task passports of cards and projects
+            services.AddScoped<Preview.IPassportBuilder<IDocRc>, Preview.DocRcPassportBuilder>();
+            services.AddScoped<Preview.IPassportBuilder<IPrjRc>, Preview.PrjPassportBuilder>();
             services.AddSingleton<ISystemIdentityCfgDelo, SystemIdentityCfgDeloBase>();
             services.AddSingleton<IDocRcSecurityServiceOverride, DocRcSecurityServiceOverrideDelo>();
             services.AddSingleton<IPosFunctionsOverride, PosFunctionOverrideDelo>();
