@@ -134,6 +134,12 @@ public partial class DataContext
 
     IQueryable<IPrjVisaSign> IDataContext.PrjVisaSigns => Set<PrjVisaSign>();
 
+    IQueryable<IProcessTask> IDataContext.ProcessTasks => Set<ProcessTask>();
+
+    IQueryable<IProcessTaskCompetitor> IDataContext.ProcessTaskCompetitors => Set<ProcessTaskCompetitor>();
+
+    IQueryable<IProcessTaskStatusCl> IDataContext.ProcessTaskStatusCls => Set<ProcessTaskStatusCl>();
+
     IQueryable<IProt> IDataContext.Prots => Set<Prot>();
 
     IQueryable<IRefCorresp> IDataContext.RefCorresps => Set<RefCorresp>();
@@ -266,6 +272,8 @@ public partial class DataContext
     IPrjFolderItem IDataContext.CreatePrjFolderItem() => new PrjFolderItem();
 
     IPrjReturn IDataContext.CreatePrjReturn() => new PrjReturn();
+
+    IPrjVisaSign IDataContext.CreatePrjVisaSign() => new PrjVisaSign();
 
     IProlongation IDataContext.CreateProlongation() => new Prolongation();
 
@@ -432,6 +440,7 @@ public partial class DataContext
         typeof(PrjVisaSign),
         typeof(ProcessTask),
         typeof(ProcessTaskCompetitor),
+        typeof(ProcessTaskStatusCl),
         typeof(Prolongation),
         typeof(ProlongationReasonCl),
         typeof(Prot),

@@ -138,6 +138,12 @@ public interface IDataContext : IDbContext
 
     IQueryable<IPrjVisaSign> PrjVisaSigns { get; }
 
+    IQueryable<IProcessTask> ProcessTasks { get; }
+
+    IQueryable<IProcessTaskCompetitor> ProcessTaskCompetitors { get; }
+
+    IQueryable<IProcessTaskStatusCl> ProcessTaskStatusCls { get; }
+
     IQueryable<IProt> Prots { get; }
 
     IQueryable<IRefCorresp> RefCorresps { get; }
@@ -270,6 +276,8 @@ public interface IDataContext : IDbContext
     IPrjFolderItem CreatePrjFolderItem();
 
     IPrjReturn CreatePrjReturn();
+
+    IPrjVisaSign CreatePrjVisaSign();
 
     IProlongation CreateProlongation();
 

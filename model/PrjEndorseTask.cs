@@ -1,5 +1,6 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 using Briraria.Delo.Platform.Storage.Model.Properties;
 
@@ -10,6 +11,10 @@ public interface IPrjEndorseTask : IKeyedEntity
     long? KindObj { get; set; }
 
     long? IsnObj { get; set; }
+
+    long? IsnPrjVisaSign { get; set; }
+
+    IPrjVisaSign PrjVisaSign { get; set; }
 }
 
 [Display(Name = "PrjEndorseTask_name", ResourceType = typeof(Resources))]
@@ -20,4 +25,12 @@ internal class PrjEndorseTask : KeyedEntity, IPrjEndorseTask
 
     [Display(Name = "PrjEndorseTask_IsnObj_name", ResourceType = typeof(Resources))]
     public long? IsnObj { get; set; }
+
+    [Display(Name = "PrjEndorseTask_IsnPrjVisaSign_name", ResourceType = typeof(Resources))]
+    public long? IsnPrjVisaSign { get; set; }
+
+    [ForeignKey(nameof(IsnPrjVisaSign))]
+    public PrjVisaSign PrjVisaSign { get; set; }
+
+    IPrjVisaSign IPrjEndorseTask.PrjVisaSign { get => PrjVisaSign; set => PrjVisaSign = (PrjVisaSign)value; }
 }

@@ -29,6 +29,8 @@ public interface IPrjFolderItem : IKeyedEntity
     DateTime? UpdDate { get; set; }
 
     IPrjRc PrjRc { get; set; }
+
+    long? IsnProcessTaskCompetitor { get; set; }
 }
 
 [Display(Name = "PrjFolderItem_name", ResourceType = typeof(Resources))]
@@ -69,4 +71,7 @@ internal class PrjFolderItem : KeyedEntity, IPrjFolderItem
     public PrjRc PrjRc { get; set; }
 
     IPrjRc IPrjFolderItem.PrjRc { get => PrjRc; set => PrjRc = (PrjRc)value; }
+
+    [Display(Name = "PrjFolderItem_IsnProcessTaskCompetitor_name", ResourceType = typeof(Resources))]
+    public long? IsnProcessTaskCompetitor { get; set; }
 }

@@ -69,6 +69,8 @@ public interface IPrjRc : IKeyedEntity
     AutoRegType? AutoReg { get; set; }
 
     long? DelAfterReg { get; set; }
+
+    ICollection<IProcessTask> ProcessTasks { get; set; }
 }
 
 [Display(Name = "PrjRc_name", ResourceType = typeof(Resources))]
@@ -180,4 +182,9 @@ internal class PrjRc : KeyedEntity, IPrjRc
 
     [Display(Name = "PrjRc_DelAfterReg_name", ResourceType = typeof(Resources))]
     public long? DelAfterReg { get; set; }
+
+    [ForeignKey("IsnObj")]
+    public List<ProcessTask> ProcessTasks { get; set; } = new();
+
+    ICollection<IProcessTask> IPrjRc.ProcessTasks { get => new CollectionAdapter<ProcessTask, IProcessTask>(ProcessTasks); set => ProcessTasks = value?.Cast<ProcessTask>().ToList(); }
 }

@@ -15,6 +15,16 @@ public interface IProcessTask : IKeyedEntity
     long? IsnProcessTask { get; set; }
 
     IKeyedEntity Owner { get; set; }
+
+    long? IsnTaskStatus { get; set; }
+
+    long? IsnExec { get; set; }
+
+    long? IsnInstanceComponentParamExec { get; set; }
+
+    string Note { get; set; }
+
+    DateTime? PlanDate { get; set; }
 }
 
 [Display(Name = "ProcessTask_name", ResourceType = typeof(Resources))]
@@ -32,4 +42,19 @@ internal class ProcessTask : KeyedEntity, IProcessTask
 
     [NotMapped]
     public IKeyedEntity Owner { get; set; }
+
+    [Display(Name = "ProcessTask_IsnTaskStatus_name", ResourceType = typeof(Resources))]
+    public long? IsnTaskStatus { get; set; }
+
+    [Display(Name = "ProcessTask_IsnExec_name", ResourceType = typeof(Resources))]
+    public long? IsnExec { get; set; }
+
+    [Display(Name = "ProcessTask_IsnInstanceComponentParamExec_name", ResourceType = typeof(Resources))]
+    public long? IsnInstanceComponentParamExec { get; set; }
+
+    [Display(Name = "ProcessTask_Note_name", ResourceType = typeof(Resources))]
+    public string Note { get; set; }
+
+    [Display(Name = "ProcessTask_PlanDate_name", ResourceType = typeof(Resources))]
+    public DateTime? PlanDate { get; set; }
 }

@@ -11,6 +11,10 @@ public interface IProcessTaskCompetitor : IKeyedEntity
     long? IsnProcessTask { get; set; }
 
     IProcessTask ProcessTask { get; set; }
+
+    long? IsnProcessTaskCompetitor { get; set; }
+
+    long? IsnExec { get; set; }
 }
 
 [Display(Name = "ProcessTaskCompetitor_name", ResourceType = typeof(Resources))]
@@ -23,4 +27,11 @@ internal class ProcessTaskCompetitor : KeyedEntity, IProcessTaskCompetitor
     public ProcessTask ProcessTask { get; set; }
 
     IProcessTask IProcessTaskCompetitor.ProcessTask { get => ProcessTask; set => ProcessTask = (ProcessTask)value; }
+
+    [Display(Name = "ProcessTaskCompetitor_IsnProcessTaskCompetitor_name", ResourceType = typeof(Resources))]
+    [Key]
+    public long? IsnProcessTaskCompetitor { get; set; }
+
+    [Display(Name = "ProcessTaskCompetitor_IsnExec_name", ResourceType = typeof(Resources))]
+    public long? IsnExec { get; set; }
 }

@@ -1,10 +1,8 @@
-using Briraria.Platform.Storage;
-using Briraria.Delo.Platform.Storage.Services;
-
 namespace Briraria.Delo.Platform.Storage.CustomArguments
 {
     /// <summary>
-    /// Вывод события - произведена попытка выполнить пользовательскую логику, вызывающую храмиую процедуру
+    /// Marks a save made by the logic of a process task (its visa/sign record, its executor row),
+    /// so the logic of those rows knows the change comes from the task and not from the user.
     /// </summary>
     public class CustomArgumentLogicFromTask
     {

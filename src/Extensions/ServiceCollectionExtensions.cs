@@ -146,6 +146,7 @@ namespace Briraria.Delo.Platform.Storage.Extensions
             services.AddSingleton<IPolymorphicCorrector, PolymorphicCorrectorCbPrintInfo>();
             services.AddSingleton<IPolymorphicCorrector, PolymorphicCorrectorClassifItemTag>();
             services.AddSingleton<IPolymorphicCorrector, PolymorphicCorrectorInventory>();
+            services.AddSingleton<IPolymorphicCorrector, PolymorphicCorrectorProcessTask>();
             services.AddSingleton<IPolymorphicCorrector, PolymorphicCorrectorRefFile>();
             services.AddSingleton<IPolymorphicCorrector, PolymorphicCorrectorSevAssociation>();
             services.AddSingleton<IPolymorphicCorrector, PolymorphicCorrectorSevReport>();

@@ -50,6 +50,8 @@ namespace Briraria.Delo.Platform.Storage.Services
 
         public IClassifFunctionsOverride ClassifFunctions => ServiceProvider.GetRequiredService<IClassifFunctionsOverride>();
 
+        public IBpmFunctionsOverride BpmFunctions => ServiceProvider.GetRequiredService<IBpmFunctionsOverride>();
+
         public SysParmsCachingService SysParmsCachingService => ServiceProvider.GetRequiredService<SysParmsCachingService>();
 
         public CalendarCachingService CalendarCachingService => ServiceProvider.GetRequiredService<CalendarCachingService>();

@@ -30,7 +30,7 @@ using System.Runtime.CompilerServices;
 
 namespace Briraria.Delo.Platform.Storage.Services
 {
-    public class MutationHelperService
+    public partial class MutationHelperService
     {
         private readonly IDataContext _dataContext;
         private readonly IServiceProvider _serviceProvider;

@@ -89,5 +89,27 @@ namespace Briraria.Delo.Platform.Storage.Services.Overrides
         /// <returns>Задача</returns>
         public Task PrjTaskRefFileInWorkAsync(IPrjVisaSign prjVisaSign, IMiddlewareContext context)
             => Task.CompletedTask;
+
+        /// <summary>
+        /// Registers the process event of a task that has reached a final status. The BPM engine
+        /// is outside the module; in document management nothing is registered.
+        /// </summary>
+        /// <param name="processTask">The task whose status became final</param>
+        /// <param name="cancellationToken">Токен отмены задачи</param>
+        /// <returns>Задача</returns>
+        public Task RegisterProcessEventAsync(IProcessTask processTask, CancellationToken cancellationToken = default)
+            => Task.CompletedTask;
+
+        /// <summary>
+        /// Sets the term of a visa/signature record created for a task from the task's process.
+        /// The BPM engine is outside the module; in document management the term is left as the
+        /// caller set it.
+        /// </summary>
+        /// <param name="prjVisaSign">The new visa/signature record</param>
+        /// <param name="processTask">The task that creates it</param>
+        /// <param name="cancellationToken">Токен отмены задачи</param>
+        /// <returns>Задача</returns>
+        public Task SetPrjVisaSignTermFromProcessTaskAsync(IPrjVisaSign prjVisaSign, IProcessTask processTask, CancellationToken cancellationToken = default)
+            => Task.CompletedTask;
     }
 }

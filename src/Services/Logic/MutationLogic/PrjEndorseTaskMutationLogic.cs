@@ -1,12 +1,10 @@
 using Briraria.Delo.Platform.Storage.CustomArguments;
-using Briraria.Delo.Platform.Storage.Events;
 using Briraria.Delo.Platform.Storage.Exceptions;
 using Briraria.Delo.Platform.Storage.Extensions;
 using Briraria.Delo.Platform.Storage.Helpers;
 using Briraria.Delo.Platform.Storage.Helpers.Rights;
 using Briraria.Delo.Platform.Storage.Model;
 using Briraria.Delo.Platform.Storage.Model.Localization;
-using Briraria.Delo.Platform.Storage.Models;
 using Briraria.Delo.Platform.Storage.Services.Caching.Model;
 using Briraria.Delo.Platform.Storage.Services.Overrides;
 using Briraria.Platform.Storage;

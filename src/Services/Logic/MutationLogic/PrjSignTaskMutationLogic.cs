@@ -3,7 +3,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Briraria.Delo.Platform.Storage.Extensions;
-using Briraria.Delo.Platform.Storage.Helpers.Documents;
 using Briraria.Delo.Platform.Storage.Helpers.Rights;
 using Briraria.Delo.Platform.Storage.Model;
 using Briraria.Delo.Platform.Storage.Model.Localization;
@@ -16,7 +15,6 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Briraria.Delo.Platform.Storage.Services.Overrides;
 using Briraria.Delo.Platform.Storage.CustomArguments;
-using Briraria.Platform.Storage.Constants.Metadata.Enums;
 using Briraria.Platform.Storage.Exceptions;
 
 namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic;
