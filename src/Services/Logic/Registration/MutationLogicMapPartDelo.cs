@@ -14,6 +14,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
             new(_ => typeof(ClassifMutationLogic), ClassifMutationLogic.SupportedTypes.Keys),
             new(_ => typeof(ClassifMutationLogic2), ClassifMutationLogic2.SupportedTypes.Keys),
             new(_ => typeof(DepartmentMutationLogic), [typeof(IDepartment)]),
+            new(_ => typeof(ProcessTaskCompetitorMutationLogic), [typeof(IProcessTaskCompetitor)]),
             new(_ => typeof(RubricClMutationLogic), [typeof(IRubricCl)]),
             new(_ => typeof(LinkClMutationLogic), [typeof(ILinkCl)]),
             new(_ => typeof(FormatClMutationLogic), [typeof(IFormatCl)]),
