@@ -116,8 +116,15 @@ public partial class DataContext : DbContext, IDataContext, IDataContextCaching
         await Database.OpenConnectionAsync(cancellationToken);
         try
         {
+            // A column that names rows of several tables (the row's kind says which, as a file's or
+            // a link's owner does) links none of them in the database.
+            var polymorphic = Model.GetEntityTypes().SelectMany(p => p.GetForeignKeys())
+                .GroupBy(p => (p.DeclaringEntityType.GetTableName(), string.Join(",", p.Properties.Select(c => c.GetColumnName()))))
+                .Where(p => p.Select(f => f.PrincipalEntityType).Distinct().Count() > 1)
+                .SelectMany(p => p);
             await using var command = connection.CreateCommand();
-            command.CommandText = await reader.ReadToEndAsync(cancellationToken);
+            command.CommandText = string.Concat(polymorphic.Select(p => $"alter table \"{p.DeclaringEntityType.GetTableName()}\" drop constraint if exists \"{p.GetConstraintName()}\";\n"))
+                + await reader.ReadToEndAsync(cancellationToken);
             await command.ExecuteNonQueryAsync(cancellationToken);
         }
         finally

@@ -140,6 +140,7 @@ internal class DocRc : KeyedEntity, IDocRc
     [Display(Name = "DocRc_Securlevel_name", ResourceType = typeof(Resources))]
     public long? Securlevel { get; set; }
 
+    [ForeignKey("IsnRefDoc")]
     public List<RefFile> RefFiles { get; set; } = new();
 
     ICollection<IRefFile> IDocRc.RefFiles { get => new CollectionAdapter<RefFile, IRefFile>(RefFiles); set => RefFiles = value?.Cast<RefFile>().ToList(); }
@@ -208,6 +209,7 @@ internal class DocRc : KeyedEntity, IDocRc
 
     ICollection<IDocFolderItem> IDocRc.DocFolderItems { get => new CollectionAdapter<DocFolderItem, IDocFolderItem>(DocFolderItems); set => DocFolderItems = value?.Cast<DocFolderItem>().ToList(); }
 
+    [ForeignKey("IsnRefDoc")]
     public List<RefLink> RefLinks { get; set; } = new();
 
     ICollection<IRefLink> IDocRc.RefLinks { get => new CollectionAdapter<RefLink, IRefLink>(RefLinks); set => RefLinks = value?.Cast<RefLink>().ToList(); }

@@ -132,6 +132,7 @@ internal class Resolution : KeyedEntity, IResolution
 
     ICollection<IDocFolderItem> IResolution.DocFolderItems { get => new CollectionAdapter<DocFolderItem, IDocFolderItem>(DocFolderItems); set => DocFolderItems = value?.Cast<DocFolderItem>().ToList(); }
 
+    [ForeignKey("IsnRefDoc")]
     public List<RefFile> RefFiles { get; set; } = new();
 
     ICollection<IRefFile> IResolution.RefFiles { get => new CollectionAdapter<RefFile, IRefFile>(RefFiles); set => RefFiles = value?.Cast<RefFile>().ToList(); }
