@@ -156,6 +156,14 @@ namespace Briraria.Delo.Platform.Storage.Extensions
             services.AddScoped<DbLockHelperService>();
             // report files of deleted personal search requests, collected during an operation
             services.AddScoped<SrchRequestPathCleanerService>();
+            // file contents: contents let go during an operation (removed after it), unseekable
+            // streams copied to temporary files, and the temporary files that could not be deleted at
+            // once, retried by their daemon
+            services.AddScoped<Services.Blob.BlobApiCleaner>();
+            services.AddScoped<Services.Blob.StreamWrapHelperService>();
+            services.AddSingleton<Services.Daemons.FileDeleteHelperService>();
+            services.AddSingleton<Services.Daemons.FileDeleteOptions>();
+            services.AddHostedService<Services.Daemons.FileDeleteDaemon>();
 
             // the mutation pipeline, outermost first: database errors translated; after the save the
             // finishing steps and the reset of the modified flags; before it the database user,
@@ -163,6 +171,9 @@ namespace Briraria.Delo.Platform.Storage.Extensions
             // deleted files from their owners and the temporary keys; the business logic with the
             // licence check around the save; the extended protocol of what was saved
             services.AddTransient<IMiddleware<MutationContext>, DbExceptionWare>();
+            // after everything else of the operation has succeeded: the file contents let go during
+            // it and the report files of deleted search requests are removed
+            services.AddTransient<IMiddleware<MutationContext>, BlobApiCleanerWare>();
             services.AddTransient<IMiddleware<MutationContext>, FinalizeWare>();
             services.AddTransient<IMiddleware<MutationContext>, ResetModifiedFlagsWare>();
             services.AddTransient<IMiddleware<MutationContext>, ImpersonateWare>();
@@ -171,6 +182,9 @@ namespace Briraria.Delo.Platform.Storage.Extensions
             services.AddTransient<IMiddleware<MutationContext>, ClearLocalCacheWare>();
             services.AddTransient<IMiddleware<MutationContext>, SequenceMapWare>();
             services.AddTransient<IMiddleware<MutationContext>, MutationLogicWare>();
+            // the keys of what is saved, gathered once the logic has added its rows and the keys are
+            // real, are pushed to the search index after the save
+            services.AddTransient<IMiddleware<MutationContext>, SearchIndexerMutationWare>();
             services.AddTransient<IMiddleware<MutationContext>, ExtProtMutationWare>();
             services.AddSingleton<ExtProtMap>();
             services.AddSingleton<ISystemNameService, DeloSystemNameService>();

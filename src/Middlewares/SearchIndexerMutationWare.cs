@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Briraria.Delo.Platform.Storage.Extensions;
-using Briraria.Platform.GraphQL.Mutations;
-using Briraria.Platform.GraphQL.Services.Mutations.MutationNodes;
 using Briraria.Platform.Middleware;
 using Briraria.Platform.Search.Indexer.Services.Components;
 using Briraria.Platform.Storage;

@@ -1,6 +1,6 @@
 // Stand-in for the host platform's own registrations (Briraria.Platform): what the host gives every
 // module: the pipelines, the shared cache, the model and table caches, the licence checker, the database clock, the settings and the shared
-// connection holder, logging and the daemons' dependencies.
+// connection holder, logging and the daemons' dependencies, the blob API and the search indexer.
 using System.Data.Common;
 using Briraria.Platform.AppCache;
 using Briraria.Platform.AppSettings;
@@ -8,7 +8,9 @@ using Briraria.Platform.DbDateTime;
 using Briraria.Platform.Host.Module.Daemons;
 using Briraria.Platform.Licensing.Abstractions;
 using Briraria.Platform.Logging;
+using Briraria.Platform.Search.Indexer.Services.Components;
 using Briraria.Platform.Storage;
+using Briraria.Platform.Storage.Blob;
 using Briraria.Platform.Storage.Caching;
 using Briraria.Platform.Storage.Middleware;
 using LazyCache;
@@ -31,6 +33,9 @@ public static class HostServiceCollectionExtensions
         services.AddLogging();
         services.AddSingleton(typeof(TimeLogger<>));
         services.AddSingleton<DaemonDependencies>();
+        services.AddSingleton<IBlobApi, BlobApi>();
+        services.AddSingleton<IHandleStreamAccessor, HandleStreamAccessor>();
+        services.AddSingleton<IPushObjectToIndexService, PushObjectToIndexService>();
         services.AddScoped<MutationPipeline>();
         services.AddScoped<QueryPipeline>();
         if (!services.Any(d => d.ServiceType == typeof(QueryMiddlewareTypes)))

@@ -6,7 +6,6 @@ using Briraria.Platform.Storage;
 using Briraria.Platform.Storage.Blob;
 using Briraria.Platform.Storage.Blob.BlobUris;
 using Briraria.Platform.Storage.EntityFrameworkCore.TvpOperations;
-using Briraria.Platform.Storage.EntityFrameworkCore.TvpOperations.Extensions;
 using Briraria.Platform.Storage.Middleware;
 using Briraria.Delo.Platform.Storage.Extensions;
 using Briraria.Delo.Platform.Storage.Model;
@@ -108,7 +107,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Blob
 
             var query = _db.AsQueryable(isnRefFileKeys);
 
-            var refForDelete = await (_db.CustomStorages.Join(query, w => w.Ordernum, s => s.Item1, (w, s) => w).Where(p => p.ValueId == KEY)).AsNoTracking().ToListAsync(cancellationToken);
+            var refForDelete = await (_db.CustomStorages.Join(query, w => w.Ordernum, s => s.Item1, (w, s) => w).Where(p => p.ValueId == KEY)).ToListAsync(cancellationToken);
 
             if (refForDelete.Any())
             {

@@ -4,6 +4,7 @@ using System.IO;
 using System.Threading.Tasks;
 using Briraria.Platform.Storage.Blob;
 using Briraria.Platform.Storage.Middleware;
+using Briraria.Delo.Platform.Storage.Services.Daemons;
 using Microsoft.Extensions.Logging;
 
 namespace Briraria.Delo.Platform.Storage.Services.Blob

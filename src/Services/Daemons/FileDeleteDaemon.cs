@@ -1,5 +1,4 @@
 using Briraria.Platform.Host.Module.Daemons;
-using Briraria.Platform.Storage.Blob.Classes;
 using System;
 using System.IO;
 using System.Linq;

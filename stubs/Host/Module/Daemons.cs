@@ -9,7 +9,11 @@ namespace Briraria.Platform.Host.Module.Daemons;
 public enum DaemonRunType
 {
     RepeatDelay,
-    Iterate
+    Iterate,
+    /// <summary>
+    /// Run by the host apart from the requests; here as RepeatDelay.
+    /// </summary>
+    OutOfProc
 }
 
 public class DaemonOptions

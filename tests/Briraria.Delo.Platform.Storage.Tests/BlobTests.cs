@@ -1,0 +1,73 @@
+using Briraria.Delo.Platform.Storage.Model;
+using Briraria.Delo.Platform.Storage.Services.Blob;
+using Briraria.Platform.Licensing.Models;
+using Briraria.Platform.Storage;
+using Briraria.Platform.Storage.Blob;
+using Briraria.Platform.Storage.Blob.BlobUris;
+using Briraria.Platform.Storage.Middleware;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace Briraria.Delo.Platform.Storage.Tests;
+
+/// <summary>
+/// File contents: what an operation lets go of is removed only once the whole operation has been
+/// saved.
+/// </summary>
+[Collection(nameof(Database))]
+public class BlobTests(Database database)
+{
+    private const string Admin = "1";
+
+    // Technical rights by position: 5 regions, 60 dossier statuses.
+    private static readonly string ClassifierRights = "00001" + new string('0', 54) + "1";
+
+    [Fact]
+    public async Task ContentsLetGoAreRemovedOnlyAfterTheOperationIsSaved()
+    {
+        await database.AddUserAsync(281, Admin, ClassifierRights);
+        await using (var scope = database.Provider.CreateAsyncScope())
+        {
+            var db = scope.ServiceProvider.GetRequiredService<IDataContext>();
+            if (!await db.AsQueryable<IProtName>().AnyAsync(p => p.TableId == "DSC" && p.OperId == "I" && p.SuboperId == "I"))
+            {
+                Database.Add<IProtName>(db, p => { p.TableId = "DSC"; p.OperId = "I"; p.SuboperId = "I"; });
+                await db.SaveChangesAsync();
+            }
+        }
+
+        // refused at the licence gate: the contents and their record stay
+        var refused = Path.GetTempFileName();
+        await Assert.ThrowsAsync<LicenseException>(() => LetGoAndSaveAsync(database.Provider, 281001, refused, "Blob refused"));
+        Assert.True(File.Exists(refused));
+        Assert.Equal(1, await CountRecordsAsync(281001));
+
+        // saved: the contents are deleted and their record removed
+        var saved = Path.GetTempFileName();
+        await LetGoAndSaveAsync(database.BehindTheGate, 281002, saved, "Blob saved");
+        Assert.False(File.Exists(saved));
+        Assert.Equal(0, await CountRecordsAsync(281002));
+        File.Delete(refused);
+    }
+
+    /// <summary>
+    /// In one operation of user 281: the contents of a file at path are let go of (as when a file's
+    /// contents are replaced), then a new dossier status is saved through the mutation pipeline.
+    /// </summary>
+    private static async Task LetGoAndSaveAsync(IServiceProvider provider, long isnRefFile, string path, string name)
+    {
+        await using var scope = provider.CreateAsyncScope();
+        var context = await scope.ServiceProvider.GetRequiredService<IMiddlewareContextFactory>().CreateMutationContextAsync("281");
+        await scope.ServiceProvider.GetRequiredService<BlobApiCleaner>()
+            .AddToListOrRemoveAsync(new BlobInfo { Uri = new FileSystemUri(path) }, isnRefFile, context);
+        Database.Add<IDosStatusCl>((IDataContext)context.Db, p => { p.IsnLclassif = -10001; p.ClassifName = name; p.ClearCabinet = 0; });
+        await scope.ServiceProvider.GetRequiredService<MutationPipeline>().ExecuteAsync(context);
+    }
+
+    private async Task<int> CountRecordsAsync(long isnRefFile)
+    {
+        await using var scope = database.Provider.CreateAsyncScope();
+        var db = scope.ServiceProvider.GetRequiredService<IDataContext>();
+        return await db.CustomStorages.CountAsync(p => p.Ordernum == isnRefFile && p.ValueId == "BlobApiCleaner_RefFile_ForDelete");
+    }
+}
