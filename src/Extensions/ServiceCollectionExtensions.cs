@@ -83,6 +83,9 @@ namespace Briraria.Delo.Platform.Storage.Extensions
             services.AddSingleton<Services.EventCache.IEventCachingRefreshableService>(sp => sp.GetRequiredService<Services.EventCache.EventCachingService>());
             services.AddSingleton<Services.EventCache.EventCacheRefreshOptions>();
             services.AddHostedService<Services.EventCache.EventCacheRefreshDaemon>();
+            // the shared cache dropped by the events of the feed (all of it while the feed does not work)
+            services.AddSingleton<MemoryCacheInvalidatorOptions>();
+            services.AddHostedService<MemoryCacheInvalidatorDaemon>();
 
             services.AddScoped<DataContextHelperService>();
             services.AddScoped<Services.Event.EvntQueueItemWriter>();

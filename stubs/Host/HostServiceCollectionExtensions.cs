@@ -1,6 +1,6 @@
 // Stand-in for the host platform's own registrations (Briraria.Platform): what the host gives every
 // module: the pipelines, the shared cache, the model and table caches, the licence checker, the database clock, the settings and the shared
-// connection holder, logging and the daemons' dependencies, the blob API and the search indexer.
+// connection holder, logging and the daemons' dependencies, the blob API, the search indexer and the global cache invalidator.
 using System.Data.Common;
 using Briraria.Platform.AppCache;
 using Briraria.Platform.AppSettings;
@@ -22,7 +22,10 @@ public static class HostServiceCollectionExtensions
 {
     public static IServiceCollection AddStorageHost(this IServiceCollection services)
     {
-        services.AddSingleton<IAppCache>(new CachingService());
+        var sharedMemoryCache = new SharedMemoryCache();
+        services.AddSingleton(sharedMemoryCache);
+        services.AddSingleton<IAppCache>(new CachingService(new LazyCache.Providers.MemoryCacheProvider(sharedMemoryCache.Cache)));
+        services.AddSingleton<IGlobalCacheInvalidator, GlobalCacheInvalidator>();
         services.AddSingleton<BaseCachingServiceDependencies>();
         services.AddSingleton(typeof(DbModelCachingService<>));
         services.AddSingleton(typeof(IMemoryCacheService<>), typeof(MemoryCacheService<>));
