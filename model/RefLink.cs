@@ -37,6 +37,8 @@ public interface IRefLink : IKeyedEntity
     string UrlStr { get; set; }
 
     long? TransparentPare { get; set; }
+
+    IRefLink PareLink { get; set; }
 }
 
 [Display(Name = "RefLink_name", ResourceType = typeof(Resources))]
@@ -89,4 +91,7 @@ internal class RefLink : KeyedEntity, IRefLink
 
     [Display(Name = "RefLink_TransparentPare_name", ResourceType = typeof(Resources))]
     public long? TransparentPare { get; set; }
+
+    [NotMapped]
+    public IRefLink PareLink { get; set; }
 }

@@ -181,6 +181,15 @@ namespace Briraria.Delo.Platform.Storage.Services.Security
             => User.HasCardRight(CardRightDelo.MarkSend, CurrentCardDue, _docRc.DueDocgroup);
 
         /// <summary>
+        /// Access to the card through its docgroup alone: the user's docgroup access entries allow
+        /// the card's docgroup and the user holds the card's security level.
+        /// </summary>
+        public bool HasDocgroupSecurAccess()
+            => !string.IsNullOrEmpty(_docRc.DueDocgroup)
+               && User.HasDocgroupAccess(_docRc.DueDocgroup)
+               && User.HasSecurAccess(_docRc.Securlevel ?? 0);
+
+        /// <summary>
         /// The request is made in the agreement view of this very card ("acord:ISN_DOC").
         /// </summary>
         public bool VcModeAcordCanRead()

@@ -243,7 +243,7 @@ public class RefLinkMutationLogic : BasePrjDocMutationLogic
             // against the owning document's KindDoc. DocRc is loaded in pre-logic, and this line
             // relies on it being non-null.
             ValidateChildKindDoc(entityEntry, "KindDoc", DocPrjHelper.IsPrjRcKindDoc(RefLink.KindDoc) ? 7 : DocRc.KindDoc);
-            ValidationHelper<ResourceManagerWrapperDelo>.ValidateValueRequired<IRefLink, long>(RefLink.IsnCllink, "IsnCllink", 0L);
+            ValidationHelper<ResourceManagerWrapperDelo>.ValidateValueRequired<IRefLink, long?>(RefLink.IsnCllink, "IsnCllink", 0L);
             // A link with no linked document id is a free-text or URL link. It must be kind 4 (a
             // null kind is defaulted to 4) and must carry a LinkedNum description.
             if (!RefLink.IsnLinkedDoc.HasValue)
