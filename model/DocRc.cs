@@ -208,6 +208,7 @@ internal class DocRc : KeyedEntity, IDocRc
 
     ICollection<IDocFolderItem> IDocRc.DocFolderItems { get => new CollectionAdapter<DocFolderItem, IDocFolderItem>(DocFolderItems); set => DocFolderItems = value?.Cast<DocFolderItem>().ToList(); }
 
+    [ForeignKey("IsnRefDoc")]
     public List<RefLink> RefLinks { get; set; } = new();
 
     ICollection<IRefLink> IDocRc.RefLinks { get => new CollectionAdapter<RefLink, IRefLink>(RefLinks); set => RefLinks = value?.Cast<RefLink>().ToList(); }

@@ -87,6 +87,11 @@ $$;
 alter table user_parms drop constraint if exists "FK_user_parms_user_cl_isn_user_owner";
 alter table user_cabinet drop constraint if exists "FK_user_cabinet_cabinet_isn_cabinet";
 
+-- A link belongs to a registration card (kinds 1-3) or to a project (kind 7) by the same number,
+-- IsnRefDoc, told apart by KindDoc: neither owner table is required to hold it.
+alter table ref_link drop constraint if exists "FK_ref_link_doc_rc__isn_ref_doc";
+alter table ref_link drop constraint if exists "FK_ref_link_prj_rc_isn_ref_doc";
+
 -- What the database does after a resolution is saved (called from the resolution, reply,
 -- reminder and repeat logics with the resolution's key and the cabinet the change is made from):
 -- the layers of its descendants follow its own layer, and its replies without a plan date take
