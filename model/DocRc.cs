@@ -160,7 +160,7 @@ internal class DocRc : KeyedEntity, IDocRc
 
     ICollection<IDosDoc> IDocRc.DosDocs { get => new CollectionAdapter<DosDoc, IDosDoc>(DosDocs); set => DosDocs = value?.Cast<DosDoc>().ToList(); }
 
-    [ForeignKey("IsnDoc")]
+    [InverseProperty("DocRc")]
     public List<Journal> Journals { get; set; } = new();
 
     ICollection<IJournal> IDocRc.Journals { get => new CollectionAdapter<Journal, IJournal>(Journals); set => Journals = value?.Cast<Journal>().ToList(); }

@@ -403,3 +403,15 @@ public enum BoolType
     False = 0,
     True = 1,
 }
+
+/// <summary>
+/// The values of Journal.OrigFlag, a number: what instance of the card a journal row gives. As
+/// with a send row's FlagOriginal, 1 is a numbered exemplar (its number among the card's originals
+/// in OriginalNum when the card lists its specimens) and 0 a copy of an original (the original's
+/// number in OriginalNum).
+/// </summary>
+public enum OrigFlagType : long
+{
+    AnnotatedCopy = 0,
+    ExemplarCopy = 1,
+}

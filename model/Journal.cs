@@ -27,6 +27,30 @@ public interface IJournal : IKeyedEntity
     JournalRecType? RecType { get; set; }
 
     string DueCorresp { get; set; }
+
+    IDocRc DocRc { get; set; }
+
+    long? OwnerFlag { get; set; }
+
+    long? VolNum { get; set; }
+
+    long? VolStr { get; set; }
+
+    long? StrDoc { get; set; }
+
+    long? ReestrNum { get; set; }
+
+    DateTime? ReestrDate { get; set; }
+
+    long? KindDoc { get; set; }
+
+    IDepartment CorrespDepartment { get; set; }
+
+    long? IsnCabinet { get; set; }
+
+    long? OrigFlag { get; set; }
+
+    string CopyName { get; set; }
 }
 
 [Display(Name = "Journal_name", ResourceType = typeof(Resources))]
@@ -66,4 +90,44 @@ internal class Journal : KeyedEntity, IJournal
 
     [Display(Name = "Journal_DueCorresp_name", ResourceType = typeof(Resources))]
     public string DueCorresp { get; set; }
+
+    [ForeignKey(nameof(IsnDoc))]
+    public DocRc DocRc { get; set; }
+
+    IDocRc IJournal.DocRc { get => DocRc; set => DocRc = (DocRc)value; }
+
+    [Display(Name = "Journal_OwnerFlag_name", ResourceType = typeof(Resources))]
+    public long? OwnerFlag { get; set; }
+
+    [Display(Name = "Journal_VolNum_name", ResourceType = typeof(Resources))]
+    public long? VolNum { get; set; }
+
+    [Display(Name = "Journal_VolStr_name", ResourceType = typeof(Resources))]
+    public long? VolStr { get; set; }
+
+    [Display(Name = "Journal_StrDoc_name", ResourceType = typeof(Resources))]
+    public long? StrDoc { get; set; }
+
+    [Display(Name = "Journal_ReestrNum_name", ResourceType = typeof(Resources))]
+    public long? ReestrNum { get; set; }
+
+    [Display(Name = "Journal_ReestrDate_name", ResourceType = typeof(Resources))]
+    public DateTime? ReestrDate { get; set; }
+
+    [Display(Name = "Journal_KindDoc_name", ResourceType = typeof(Resources))]
+    public long? KindDoc { get; set; }
+
+    [ForeignKey(nameof(DueCorresp))]
+    public Department CorrespDepartment { get; set; }
+
+    IDepartment IJournal.CorrespDepartment { get => CorrespDepartment; set => CorrespDepartment = (Department)value; }
+
+    [Display(Name = "Journal_IsnCabinet_name", ResourceType = typeof(Resources))]
+    public long? IsnCabinet { get; set; }
+
+    [Display(Name = "Journal_OrigFlag_name", ResourceType = typeof(Resources))]
+    public long? OrigFlag { get; set; }
+
+    [Display(Name = "Journal_CopyName_name", ResourceType = typeof(Resources))]
+    public string CopyName { get; set; }
 }

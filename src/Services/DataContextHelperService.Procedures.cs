@@ -53,6 +53,12 @@ namespace Briraria.Delo.Platform.Storage.Services
         public Task RcSaveAsync(IDocRc docRc, string dueCard, long? cabIsn, string mode, CancellationToken cancellationToken = default)
             => DataContext.Database.ExecuteSqlAsync($"select rc_save({docRc.IsnDoc}, {dueCard}, {cabIsn}, {mode})", cancellationToken);
 
+        /// <summary>
+        /// Recomputes in the database the owner flags (OwnerFlag) of the card's journal rows.
+        /// </summary>
+        public Task UpdJournalOwnerAsync(long isnDoc, CancellationToken cancellationToken = default)
+            => DataContext.Database.ExecuteSqlAsync($"select upd_journal_owner({isnDoc})", cancellationToken);
+
         public Task ResolutionSaveAsync(long? isnResolution, long? cabIsn, CancellationToken cancellationToken = default)
             => DataContext.Database.ExecuteSqlAsync($"select resolution_save({isnResolution}, {cabIsn})", cancellationToken);
 

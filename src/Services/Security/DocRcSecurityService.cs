@@ -133,6 +133,16 @@ namespace Briraria.Delo.Platform.Storage.Services.Security
         }
 
         /// <summary>
+        /// Editing a part of the card that the given card right governs, in the given card, which
+        /// needs reading the card first.
+        /// </summary>
+        public async Task<bool> CanEditAsync(CardRightBase right, string dueCard, CancellationToken cancellationToken = default)
+        {
+            return await CanReadAsync(cancellationToken)
+                && await HasCardRightAsync(right, dueCard, cancellationToken);
+        }
+
+        /// <summary>
         /// Forwarding the card to another card (ForwardRc) from the card the user works in, which
         /// needs reading the card first.
         /// </summary>

@@ -41,7 +41,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
 
             _originalJournal = DataContextHelper.GetOriginalEntity<IJournal>(_journal);
 
-            await InitDocRcFromReferenceAsync(nameof(IDoc.DocRc), _journal, cancellationToken);
+            await InitDocRcFromReferenceAsync(nameof(IJournal.DocRc), _journal, cancellationToken);
 
             if (entityEntry.State == EntityState.Added)
             {
