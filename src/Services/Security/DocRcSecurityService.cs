@@ -133,6 +133,16 @@ namespace Briraria.Delo.Platform.Storage.Services.Security
         }
 
         /// <summary>
+        /// Editing a part of the card that the given card right governs, in the given card, which
+        /// needs reading the card first.
+        /// </summary>
+        public async Task<bool> CanEditAsync(CardRightBase right, string dueCard, CancellationToken cancellationToken = default)
+        {
+            return await CanReadAsync(cancellationToken)
+                && await HasCardRightAsync(right, dueCard, cancellationToken);
+        }
+
+        /// <summary>
         /// Forwarding the card to another card (ForwardRc) from the card the user works in, which
         /// needs reading the card first.
         /// </summary>
@@ -179,6 +189,15 @@ namespace Briraria.Delo.Platform.Storage.Services.Security
         /// </summary>
         public bool CanMarkSend()
             => User.HasCardRight(CardRightDelo.MarkSend, CurrentCardDue, _docRc.DueDocgroup);
+
+        /// <summary>
+        /// Access to the card through its docgroup alone: the user's docgroup access entries allow
+        /// the card's docgroup and the user holds the card's security level.
+        /// </summary>
+        public bool HasDocgroupSecurAccess()
+            => !string.IsNullOrEmpty(_docRc.DueDocgroup)
+               && User.HasDocgroupAccess(_docRc.DueDocgroup)
+               && User.HasSecurAccess(_docRc.Securlevel ?? 0);
 
         /// <summary>
         /// The request is made in the agreement view of this very card ("acord:ISN_DOC").
