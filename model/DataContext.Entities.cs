@@ -122,6 +122,8 @@ public partial class DataContext
 
     IQueryable<IPrjForum> IDataContext.PrjForums => Set<PrjForum>();
 
+    IQueryable<IPrjNumcreation> IDataContext.PrjNumcreations => Set<PrjNumcreation>();
+
     IQueryable<IPrjRc> IDataContext.PrjRcs => Set<PrjRc>();
 
     IQueryable<IPrjRcReadView> IDataContext.PrjRcReadViews => Set<PrjRcReadView>();
@@ -179,6 +181,8 @@ public partial class DataContext
     IQueryable<IRubricCl> IDataContext.RubricCls => Set<RubricCl>();
 
     IQueryable<ISendPackage> IDataContext.SendPackages => Set<SendPackage>();
+
+    IQueryable<ISevReport> IDataContext.SevReports => Set<SevReport>();
 
     IQueryable<ISevRule> IDataContext.SevRules => Set<SevRule>();
 

@@ -403,3 +403,33 @@ public enum BoolType
     False = 0,
     True = 1,
 }
+
+/// <summary>
+/// A yes/no flag of a project's visa or signature stored as a number (WaitFlag: the row waits for
+/// the approval of the whole project): 0 off, 1 on.
+/// </summary>
+public static class OnOffEnum
+{
+    public const long Off = 0;
+    public const long On = 1;
+}
+
+/// <summary>
+/// Whether a visa or signature row puts the project into the person's reserve folder
+/// (ReserveFolderFlag): 0 off, 1 on.
+/// </summary>
+public static class MsRvFolderFlagEnum
+{
+    public const long Off = 0;
+    public const long On = 1;
+}
+
+/// <summary>
+/// Whether files may be added or changed (a visa's AllowFileChange, a project's ApplyExecEds):
+/// 0 not active, 1 active.
+/// </summary>
+public static class AllowToAddFileEnum
+{
+    public const long ZNotactive = 0;
+    public const long ZActive = 1;
+}

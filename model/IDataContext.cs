@@ -126,6 +126,8 @@ public interface IDataContext : IDbContext
 
     IQueryable<IPrjForum> PrjForums { get; }
 
+    IQueryable<IPrjNumcreation> PrjNumcreations { get; }
+
     IQueryable<IPrjRc> PrjRcs { get; }
 
     IQueryable<IPrjRcReadView> PrjRcReadViews { get; }
@@ -183,6 +185,8 @@ public interface IDataContext : IDbContext
     IQueryable<IRubricCl> RubricCls { get; }
 
     IQueryable<ISendPackage> SendPackages { get; }
+
+    IQueryable<ISevReport> SevReports { get; }
 
     IQueryable<ISevRule> SevRules { get; }
 

@@ -15,6 +15,8 @@ public interface IInventory : IKeyedEntity
     IKeyedEntity Doc { get; set; }
 
     long? IsnInventory { get; set; }
+
+    string Due { get; set; }
 }
 
 [Display(Name = "Inventory_name", ResourceType = typeof(Resources))]
@@ -32,4 +34,7 @@ internal class Inventory : KeyedEntity, IInventory
     [Display(Name = "Inventory_IsnInventory_name", ResourceType = typeof(Resources))]
     [Key]
     public long? IsnInventory { get; set; }
+
+    [Display(Name = "Inventory_Due_name", ResourceType = typeof(Resources))]
+    public string Due { get; set; }
 }

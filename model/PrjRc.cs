@@ -69,6 +69,10 @@ public interface IPrjRc : IKeyedEntity
     AutoRegType? AutoReg { get; set; }
 
     long? DelAfterReg { get; set; }
+
+    long? ApplyExecEds { get; set; }
+
+    long? OrderNum { get; set; }
 }
 
 [Display(Name = "PrjRc_name", ResourceType = typeof(Resources))]
@@ -180,4 +184,10 @@ internal class PrjRc : KeyedEntity, IPrjRc
 
     [Display(Name = "PrjRc_DelAfterReg_name", ResourceType = typeof(Resources))]
     public long? DelAfterReg { get; set; }
+
+    [Display(Name = "PrjRc_ApplyExecEds_name", ResourceType = typeof(Resources))]
+    public long? ApplyExecEds { get; set; }
+
+    [Display(Name = "PrjRc_OrderNum_name", ResourceType = typeof(Resources))]
+    public long? OrderNum { get; set; }
 }

@@ -16,6 +16,8 @@ public interface IPrjStageCl : IKeyedEntity
     DateTime? InsDate { get; set; }
 
     DateTime? UpdDate { get; set; }
+
+    string ClassifName { get; set; }
 }
 
 [Display(Name = "PrjStageCl_name", ResourceType = typeof(Resources))]
@@ -35,4 +37,7 @@ internal class PrjStageCl : KeyedEntity, IPrjStageCl
 
     [Display(Name = "PrjStageCl_UpdDate_name", ResourceType = typeof(Resources))]
     public DateTime? UpdDate { get; set; }
+
+    [Display(Name = "PrjStageCl_ClassifName_name", ResourceType = typeof(Resources))]
+    public string ClassifName { get; set; }
 }

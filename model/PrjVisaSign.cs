@@ -45,6 +45,24 @@ public interface IPrjVisaSign : IKeyedEntity
     DateTime? UpdDate { get; set; }
 
     string ProtComment { get; set; }
+
+    string DuePersonParent { get; set; }
+
+    long? AllowFileChange { get; set; }
+
+    long? ReserveFolderFlag { get; set; }
+
+    string SysNote { get; set; }
+
+    long? WeightSnd { get; set; }
+
+    long? Term { get; set; }
+
+    DateTime? TermDate { get; set; }
+
+    DateTime? ReceiveDate { get; set; }
+
+    long? TermFlag { get; set; }
 }
 
 [Display(Name = "PrjVisaSign_name", ResourceType = typeof(Resources))]
@@ -113,4 +131,31 @@ internal class PrjVisaSign : KeyedEntity, IPrjVisaSign
 
     [Display(Name = "PrjVisaSign_ProtComment_name", ResourceType = typeof(Resources))]
     public string ProtComment { get; set; }
+
+    [Display(Name = "PrjVisaSign_DuePersonParent_name", ResourceType = typeof(Resources))]
+    public string DuePersonParent { get; set; }
+
+    [Display(Name = "PrjVisaSign_AllowFileChange_name", ResourceType = typeof(Resources))]
+    public long? AllowFileChange { get; set; }
+
+    [Display(Name = "PrjVisaSign_ReserveFolderFlag_name", ResourceType = typeof(Resources))]
+    public long? ReserveFolderFlag { get; set; }
+
+    [Display(Name = "PrjVisaSign_SysNote_name", ResourceType = typeof(Resources))]
+    public string SysNote { get; set; }
+
+    [Display(Name = "PrjVisaSign_WeightSnd_name", ResourceType = typeof(Resources))]
+    public long? WeightSnd { get; set; }
+
+    [Display(Name = "PrjVisaSign_Term_name", ResourceType = typeof(Resources))]
+    public long? Term { get; set; }
+
+    [Display(Name = "PrjVisaSign_TermDate_name", ResourceType = typeof(Resources))]
+    public DateTime? TermDate { get; set; }
+
+    [Display(Name = "PrjVisaSign_ReceiveDate_name", ResourceType = typeof(Resources))]
+    public DateTime? ReceiveDate { get; set; }
+
+    [Display(Name = "PrjVisaSign_TermFlag_name", ResourceType = typeof(Resources))]
+    public long? TermFlag { get; set; }
 }

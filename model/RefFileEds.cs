@@ -42,6 +42,8 @@ public interface IRefFileEds : IKeyedEntity
     string MipaAuthorityChecker { get; set; }
 
     DateTime? MipaAuthorityTime { get; set; }
+
+    long? IsnUser { get; set; }
 }
 
 [Display(Name = "RefFileEds_name", ResourceType = typeof(Resources))]
@@ -100,4 +102,7 @@ internal class RefFileEds : KeyedEntity, IRefFileEds
 
     [Display(Name = "RefFileEds_MipaAuthorityTime_name", ResourceType = typeof(Resources))]
     public DateTime? MipaAuthorityTime { get; set; }
+
+    [Display(Name = "RefFileEds_IsnUser_name", ResourceType = typeof(Resources))]
+    public long? IsnUser { get; set; }
 }

@@ -13,6 +13,10 @@ public interface ISevReport : IKeyedEntity
     long? IsnDoc { get; set; }
 
     IKeyedEntity Owner { get; set; }
+
+    long? IsnCitizen { get; set; }
+
+    string DueOrganiz { get; set; }
 }
 
 [Display(Name = "SevReport_name", ResourceType = typeof(Resources))]
@@ -26,4 +30,10 @@ internal class SevReport : KeyedEntity, ISevReport
 
     [NotMapped]
     public IKeyedEntity Owner { get; set; }
+
+    [Display(Name = "SevReport_IsnCitizen_name", ResourceType = typeof(Resources))]
+    public long? IsnCitizen { get; set; }
+
+    [Display(Name = "SevReport_DueOrganiz_name", ResourceType = typeof(Resources))]
+    public string DueOrganiz { get; set; }
 }

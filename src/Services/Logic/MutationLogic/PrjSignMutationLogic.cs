@@ -1,46 +1,17 @@
-using Briraria.Delo.Abstractions.ReferenceMarking.Constants;
-using Briraria.Delo.Abstractions.ReferenceMarking.Process;
-using Briraria.Delo.CryptographyNew.Position;
-using Briraria.Delo.Platform.Abstractions.Constants;
-using Briraria.Delo.Platform.Abstractions.Dto.Kos;
-using Briraria.Delo.Platform.Abstractions.Extensions;
 using Briraria.Delo.Platform.Storage.CustomArguments;
-using Briraria.Delo.Platform.Storage.Dto.ReferenceMarking;
-using Briraria.Delo.Platform.Storage.Dto.Stubs;
-using Briraria.Delo.Platform.Storage.Dto.UpdateIndexes;
-using Briraria.Delo.Platform.Storage.EfCoreAudit;
 using Briraria.Delo.Platform.Storage.Extensions;
 using Briraria.Delo.Platform.Storage.Helpers;
-using Briraria.Delo.Platform.Storage.Helpers.ReferenceMarking;
-using Briraria.Platform.Storage.Helpers;
 using Briraria.Delo.Platform.Storage.Helpers.Rights;
-using Briraria.Delo.Platform.Storage.IntegrationServices;
-using Briraria.Delo.Platform.Storage.Localization.Constants;
 using Briraria.Delo.Platform.Storage.Model;
-using Briraria.Delo.Platform.Storage.Services.Logic.QueryableLogic;
-using Briraria.Delo.Platform.Storage.SessionContext;
-using Briraria.Platform.Dbdatetime;
-using Briraria.Platform.Dbdatetime.Dto.Entity;
-using Briraria.Platform.Exceptions;
 using Briraria.Platform.Storage;
-using Briraria.Platform.Storage.AppCaches.Constants;
 using Briraria.Platform.Storage.Middleware;
 using Briraria.Platform.Storage.Exceptions;
 using Briraria.Platform.Storage.Extensions;
-using Briraria.Platform.Storage.Specifications;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.ChangeTracking;
 using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
-using Briraria.Delo.Platform.Abstractions.Context;
-using Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic.Helpers;
-using Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic.StorageRights;
-using Briraria.Delo.Platform.Storage.Services.Logic.StorageRights;
-using Briraria.Delo.Platform.Storage.Services.Visa.PrjVisaAdvanced;
-using Briraria.Delo.Platform.Abstractions.Services.Visa;
-using Briraria.Delo.Platform.Abstractions.Services.Visa.Dto;
-using Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic.Helpers.Models;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
@@ -86,7 +57,7 @@ public class PrjSignMutationLogic : PrjVisaSignMutationLogic
 
         foreach (var refFile in refFiles)
         {
-            DataContext.Remove(refFile);
+            DataContext.SetDeletedState(refFile);
         }
 
         // File removals are saved before the workflow task is cancelled and the reports are

@@ -13,11 +13,8 @@ using Briraria.Platform.Storage.Exceptions;
 using Briraria.Delo.Platform.Storage.Model.Localization;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.ChangeTracking;
-using Briraria.Delo.Platform.Storage.Model.Services.Enums;
 using Briraria.Delo.Platform.Storage.Services.Caching.Model;
 using LinqKit;
-using Briraria.Platform.Storage.Helpers;
-using Briraria.Platform.Storage.CustomArguments;
 
 namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic;
 
@@ -266,7 +263,7 @@ public abstract class PrjVisaSignMutationLogic : BasePrjMutationLogic
             OriginalPrjVisaSign = (IPrjVisaSign)entityEntry.OriginalValues.ToObject();
         }
 
-        Entries.Add(new MutationEntry(entityEntry.Entity, entityEntry.State,  values: entityEntry.OriginalValues, currentValues: entityEntry.CurrentValues));
+        Entries.Add(new MutationEntry(entityEntry.Entity, entityEntry.State, isBase: true, entityEntry.OriginalValues, entityEntry.CurrentValues));
 
         // Ref RC
         await InitPrjRcFromReferenceAsync(nameof(PrjRc), PrjVisaSign, cancellationToken);
@@ -537,7 +534,7 @@ public abstract class PrjVisaSignMutationLogic : BasePrjMutationLogic
                 }
             }
 
-            ValidationHelper<ResourceManagerWrapperDelo>.ValidateValueEnum(PrjVisaSign.TermFlag, nameof(PrjVisaSign.TermFlag), new long?[] { 0, 1, 2 });
+            ValidationHelper<ResourceManagerWrapperDelo>.ValidateValueEnum<IPrjVisaSign, long?>(PrjVisaSign.TermFlag, nameof(PrjVisaSign.TermFlag), new long?[] { 0, 1, 2 });
 
             // 15. при сохранении даты визы, у него обнольняются милисекунды
             if (PrjVisaSign.RepDate != null)
@@ -589,7 +586,7 @@ public abstract class PrjVisaSignMutationLogic : BasePrjMutationLogic
                 }
             }
 
-            ValidationHelper<ResourceManagerWrapperDelo>.ValidateValueEnum(PrjVisaSign.ReserveFolderFlag, nameof(PrjVisaSign.ReserveFolderFlag), new long?[] { MsRvFolderFlagEnum.Off, MsRvFolderFlagEnum.On });
+            ValidationHelper<ResourceManagerWrapperDelo>.ValidateValueEnum<IPrjVisaSign, long?>(PrjVisaSign.ReserveFolderFlag, nameof(PrjVisaSign.ReserveFolderFlag), new long?[] { MsRvFolderFlagEnum.Off, MsRvFolderFlagEnum.On });
 
             DataContextHelper.PrjVisaSignFunctions.CheckProtComment(PrjVisaSign);
         }
@@ -716,7 +713,7 @@ public abstract class PrjVisaSignMutationLogic : BasePrjMutationLogic
             return;
         }
 
-        var refFiles = await DataContextHelper.GetRefFileListAsync(PrjVisaSign, nameof(IRefFile.IsnPrjVisaSign), 5L, cancellationToken);
+        var refFiles = await DataContextHelper.GetRefFileListAsync(PrjVisaSign, nameof(IPrjVisaSign.IsnPrjVisaSign), 5L, cancellationToken);
         if (!refFiles.Any())
         {
             return;
