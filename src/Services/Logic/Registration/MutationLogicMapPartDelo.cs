@@ -97,6 +97,11 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
             new(_ => typeof(ArRcValueMutationLogic), [typeof(IArRcValue)]),
             new(_ => typeof(DocFolderItemMutationLogic), [typeof(IDocFolderItem)]),
             new(_ => typeof(DocDeletedMutationLogic), [typeof(IDocDeleted)]),
+            // a project's signature (Kind Sign) and visa share one row type
+            new(p => ((IPrjVisaSign)p).Kind == VisaSignKind.Sign ? typeof(PrjSignMutationLogic) : typeof(PrjVisaMutationLogic), [typeof(IPrjVisaSign)]),
+            new(_ => typeof(PrjNumcreationMutationLogic), [typeof(IPrjNumcreation)]),
+            new(_ => typeof(NumcreationMutationLogic), [typeof(INumcreation)]),
+            new(_ => typeof(InventoryMutationLogic), [typeof(IInventory)]),
         ];
 
         public IReadOnlyList<MutationLogicMapPartItem> SupportedTypes => _supportedTypes;
