@@ -63,6 +63,8 @@ public interface IPrjVisaSign : IKeyedEntity
     DateTime? ReceiveDate { get; set; }
 
     long? TermFlag { get; set; }
+
+    ICollection<IRefFile> RefFiles { get; set; }
 }
 
 [Display(Name = "PrjVisaSign_name", ResourceType = typeof(Resources))]
@@ -158,4 +160,7 @@ internal class PrjVisaSign : KeyedEntity, IPrjVisaSign
 
     [Display(Name = "PrjVisaSign_TermFlag_name", ResourceType = typeof(Resources))]
     public long? TermFlag { get; set; }
+
+    [NotMapped]
+    public ICollection<IRefFile> RefFiles { get; set; } = new List<IRefFile>();
 }

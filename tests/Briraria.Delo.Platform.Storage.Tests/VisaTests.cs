@@ -40,4 +40,24 @@ public class VisaTests(Database database)
             .Where(p => p.IsnDocgroup == 241001).Select(p => p.CurrentNumber).ToListAsync();
         Assert.Equal([7L], numbers);
     }
+
+    [Fact]
+    public async Task VisaOfAProjectNeedsTheRightToManageEndorsement()
+    {
+        await database.AddUserAsync(243, "0");
+        await database.SeedAsync(db =>
+        {
+            Database.Add<IDepartment>(db, p => { p.IsnNode = 243001; p.Due = "0.243.1."; p.IsNode = 1; p.ClassifName = "Viser 243"; p.Deleted = 0; });
+            Database.Add<IPrjRc>(db, p => { p.IsnPrj = 24301; p.CurrentFlag = 1; p.DueDocgroup = "0.243."; p.PrjStage = 1; });
+            Database.Add<IPrjRcReadView>(db, p => { p.IsnLclassif = 243; p.IsnPrj = 24301; });
+        });
+
+        // A reader of the project who is not its executor managing the endorsement is refused.
+        var refused = await Assert.ThrowsAsync<BusinessLogicException>(() => Database.MutateAsync(database.BehindTheGate, 243,
+            db => Database.Add<IPrjVisaSign>(db, p => { p.IsnPrjVisaSign = -10001; p.IsnPrj = 24301; p.Kind = VisaSignKind.Visa; p.DuePerson = "0.243.1."; })));
+        Assert.Equal("TASK_0", refused.GetCode());
+
+        await using var scope = database.Provider.CreateAsyncScope();
+        Assert.False(await scope.ServiceProvider.GetRequiredService<IDataContext>().PrjVisaSigns.AnyAsync(p => p.IsnPrj == 24301));
+    }
 }
