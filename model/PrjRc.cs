@@ -71,6 +71,10 @@ public interface IPrjRc : IKeyedEntity
     long? DelAfterReg { get; set; }
 
     ICollection<IProcessTask> ProcessTasks { get; set; }
+
+    long? ApplyExecEds { get; set; }
+
+    long? OrderNum { get; set; }
 }
 
 [Display(Name = "PrjRc_name", ResourceType = typeof(Resources))]
@@ -187,4 +191,10 @@ internal class PrjRc : KeyedEntity, IPrjRc
     public List<ProcessTask> ProcessTasks { get; set; } = new();
 
     ICollection<IProcessTask> IPrjRc.ProcessTasks { get => new CollectionAdapter<ProcessTask, IProcessTask>(ProcessTasks); set => ProcessTasks = value?.Cast<ProcessTask>().ToList(); }
+
+    [Display(Name = "PrjRc_ApplyExecEds_name", ResourceType = typeof(Resources))]
+    public long? ApplyExecEds { get; set; }
+
+    [Display(Name = "PrjRc_OrderNum_name", ResourceType = typeof(Resources))]
+    public long? OrderNum { get; set; }
 }

@@ -59,6 +59,14 @@ public interface IPrjVisaSign : IKeyedEntity
     long? ReserveFolderFlag { get; set; }
 
     long? AllowFileChange { get; set; }
+
+    string SysNote { get; set; }
+
+    long? Term { get; set; }
+
+    DateTime? ReceiveDate { get; set; }
+
+    ICollection<IRefFile> RefFiles { get; set; }
 }
 
 [Display(Name = "PrjVisaSign_name", ResourceType = typeof(Resources))]
@@ -148,4 +156,16 @@ internal class PrjVisaSign : KeyedEntity, IPrjVisaSign
 
     [Display(Name = "PrjVisaSign_AllowFileChange_name", ResourceType = typeof(Resources))]
     public long? AllowFileChange { get; set; }
+
+    [Display(Name = "PrjVisaSign_SysNote_name", ResourceType = typeof(Resources))]
+    public string SysNote { get; set; }
+
+    [Display(Name = "PrjVisaSign_Term_name", ResourceType = typeof(Resources))]
+    public long? Term { get; set; }
+
+    [Display(Name = "PrjVisaSign_ReceiveDate_name", ResourceType = typeof(Resources))]
+    public DateTime? ReceiveDate { get; set; }
+
+    [NotMapped]
+    public ICollection<IRefFile> RefFiles { get; set; } = new List<IRefFile>();
 }
