@@ -42,6 +42,8 @@ public partial class DataContext
 
     IQueryable<IDepartment> IDataContext.Departments => Set<Department>();
 
+    IQueryable<IDepartmentRepl> IDataContext.DepartmentRepls => Set<DepartmentRepl>();
+
     IQueryable<IDgFileCategory> IDataContext.DgFileCategory => Set<DgFileCategory>();
 
     IQueryable<IDgFileConstraint> IDataContext.DgFileConstraints => Set<DgFileConstraint>();
@@ -182,6 +184,8 @@ public partial class DataContext
 
     IQueryable<ISevRule> IDataContext.SevRules => Set<SevRule>();
 
+    IQueryable<ISstuDecisionHistory> IDataContext.SstuDecisionHistories => Set<SstuDecisionHistory>();
+
     IQueryable<IUfolder> IDataContext.Ufolders => Set<Ufolder>();
 
     IQueryable<IUfolderAccess> IDataContext.UfolderAccesses => Set<UfolderAccess>();
@@ -295,6 +299,8 @@ public partial class DataContext
 
     IRefVisa IDataContext.CreateRefVisa() => new RefVisa();
 
+    ISstuDecisionHistory IDataContext.CreateSstuDecisionHistory() => new SstuDecisionHistory();
+
     IUserCardDocgroup IDataContext.CreateUserCardDocgroup() => new UserCardDocgroup();
 
     IUserLists IDataContext.CreateUserLists() => new UserLists();
@@ -352,6 +358,7 @@ public partial class DataContext
         typeof(DepReestrType),
         typeof(DepReplace),
         typeof(Department),
+        typeof(DepartmentRepl),
         typeof(DgFileCategory),
         typeof(DgFileConstraint),
         typeof(DocDefaultValue),
@@ -499,6 +506,7 @@ public partial class DataContext
         typeof(SrchRequest),
         typeof(SrchView),
         typeof(SrchViewDesc),
+        typeof(SstuDecisionHistory),
         typeof(StatusExecCl),
         typeof(StatusReplyCl),
         typeof(Sttext),

@@ -11,6 +11,10 @@ public interface IDgFileConstraint : IKeyedEntity
     long? IsnDocgroup { get; set; }
 
     string Category { get; set; }
+
+    long? MaxSize { get; set; }
+
+    string Extensions { get; set; }
 }
 
 [Display(Name = "DgFileConstraint_name", ResourceType = typeof(Resources))]
@@ -22,4 +26,10 @@ internal class DgFileConstraint : KeyedEntity, IDgFileConstraint
 
     [Display(Name = "DgFileConstraint_Category_name", ResourceType = typeof(Resources))]
     public string Category { get; set; }
+
+    [Display(Name = "DgFileConstraint_MaxSize_name", ResourceType = typeof(Resources))]
+    public long? MaxSize { get; set; }
+
+    [Display(Name = "DgFileConstraint_Extensions_name", ResourceType = typeof(Resources))]
+    public string Extensions { get; set; }
 }

@@ -403,3 +403,13 @@ public enum BoolType
     False = 0,
     True = 1,
 }
+
+/// <summary>
+/// The status of one item of an operation's result protocol.
+/// </summary>
+public enum ResultStatusCategory
+{
+    Success = 0,
+    Warning = 1,
+    Error = 2,
+}

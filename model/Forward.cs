@@ -23,6 +23,8 @@ public interface IForward : IKeyedEntity
     long? KindDoc { get; set; }
 
     IDocRc DocRc { get; set; }
+
+    long? SendCardOnly { get; set; }
 }
 
 [Display(Name = "Forward_name", ResourceType = typeof(Resources))]
@@ -54,4 +56,7 @@ internal class Forward : KeyedEntity, IForward
     public DocRc DocRc { get; set; }
 
     IDocRc IForward.DocRc { get => DocRc; set => DocRc = (DocRc)value; }
+
+    [Display(Name = "Forward_SendCardOnly_name", ResourceType = typeof(Resources))]
+    public long? SendCardOnly { get; set; }
 }

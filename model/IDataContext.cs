@@ -46,6 +46,8 @@ public interface IDataContext : IDbContext
 
     IQueryable<IDepartment> Departments { get; }
 
+    IQueryable<IDepartmentRepl> DepartmentRepls { get; }
+
     IQueryable<IDgFileCategory> DgFileCategory { get; }
 
     IQueryable<IDgFileConstraint> DgFileConstraints { get; }
@@ -186,6 +188,8 @@ public interface IDataContext : IDbContext
 
     IQueryable<ISevRule> SevRules { get; }
 
+    IQueryable<ISstuDecisionHistory> SstuDecisionHistories { get; }
+
     IQueryable<IUfolder> Ufolders { get; }
 
     IQueryable<IUfolderAccess> UfolderAccesses { get; }
@@ -298,6 +302,8 @@ public interface IDataContext : IDbContext
     IRefSoisp CreateRefSoisp();
 
     IRefVisa CreateRefVisa();
+
+    ISstuDecisionHistory CreateSstuDecisionHistory();
 
     IUserCardDocgroup CreateUserCardDocgroup();
 

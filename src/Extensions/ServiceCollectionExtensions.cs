@@ -196,6 +196,13 @@ namespace Briraria.Delo.Platform.Storage.Extensions
             services.AddScoped<RefLinkVisitedNodesHelperService>();
             services.AddScoped<NumcreationDocRcHelperService>();
             services.AddScoped<DocRcBuilder>();
+            // host-facing services: group operations on marked cards, successor departments,
+            // the report scheduler's file storage, the SSTU fields of a card (one helper per card)
+            services.AddScoped<GroupOperationService>();
+            services.AddScoped<DepartmentHelperService>();
+            services.AddScoped<IReportStorageService, ReportStorageService>();
+            services.AddScoped<Func<IDocRc, SstuHelperService>>(sp =>
+                docRc => new SstuHelperService(sp.GetRequiredService<DataContextHelperService>(), docRc));
             services.AddScoped<IRefFileQueryRightsChecker, RefFileQueryRightsCheckerDelo>();
             services.AddSingleton<IQueryRightsCheckerMapPart, QueryRightsCheckerMapPartDelo>();
             services.AddSingleton<IQueryRightsCheckerMapPart, QueryRightsCheckerMapPartAppSettings>();

@@ -141,5 +141,14 @@ namespace Briraria.Delo.Platform.Storage.Extensions
 			// A null input makes IsMatch throw.
 			return EmailPattern.IsMatch(email);
 		}
+
+		/// <summary>
+		/// Whether two strings are equal ignoring case (ordinal); two nulls are equal, a null and a
+		/// string are not.
+		/// </summary>
+		public static bool EqualsInsensitive(this string value, string other)
+		{
+			return string.Equals(value, other, StringComparison.OrdinalIgnoreCase);
+		}
 	}
 }

@@ -156,7 +156,7 @@ namespace Briraria.Delo.Platform.Storage.Services
       }
 
       // This is a direct cast, not GetValueOrDefault. A non-string value throws here.
-      sstuDecision.BrirariaSstuStatus = (string)ar.___Item[SstuStatus];
+      sstuDecision.BrirariaSstuStatus = (string)ar[SstuStatus];
       sstuDecision.BrirariaSstuItem = _dataContextHelper.GetValueOrDefault<long?>(ar, SstuItem);
       sstuDecision.BrirariaSstuNeedReport = _dataContextHelper.GetValueOrDefault<long?>(ar, SstuNeedReport);
       sstuDecision.BrirariaSstuActions = _dataContextHelper.GetValueOrDefault<long?>(ar, SstuActions);
@@ -200,30 +200,30 @@ namespace Briraria.Delo.Platform.Storage.Services
       if (arLink != originalLink)
         return;
 
-      ar.___Item[SstuLink] = null;
+      ar[SstuLink] = null;
     }
 
     public void AdjustSstuNeedReport(IArRubricValue ar)
     {
       // This only applies when the item value equals 1. A null item returns early, before Convert
       // could treat it as zero.
-      if (ar.___Item[SstuItem] == null || Convert.ToInt64(ar.___Item[SstuItem]) != 1)
+      if (ar[SstuItem] == null || Convert.ToInt64(ar[SstuItem]) != 1)
         return;
 
       var original = _dataContextHelper.GetOriginalEntity(ar);
       // If the user has just switched the need-report value from 1 to 0, that choice is kept and
       // the value is not set back to 1.
-      if (Convert.ToInt64(original.___Item[SstuNeedReport]) == 1 && (long?)ar.___Item[SstuNeedReport] == 0)
+      if (Convert.ToInt64(original[SstuNeedReport]) == 1 && (long?)ar[SstuNeedReport] == 0)
         return;
       // The value is already 1, so there is nothing to raise.
-      if ((long?)ar.___Item[SstuNeedReport] == 1)
+      if ((long?)ar[SstuNeedReport] == 1)
         return;
 
       var arOrganiz = _dataContextHelper.GetValueOrDefault<string>(ar, SstuOrganiz);
       var originalOrganiz = _dataContextHelper.GetValueOrDefault<string>(original, SstuOrganiz);
       // A report is needed only if the status or the organisation changed. Null and empty are
       // treated as equal on both sides.
-      if (((string)ar.___Item[SstuStatus] ?? string.Empty) == ((string)original.___Item[SstuStatus] ?? string.Empty)
+      if (((string)ar[SstuStatus] ?? string.Empty) == ((string)original[SstuStatus] ?? string.Empty)
           && (arOrganiz ?? string.Empty) == (originalOrganiz ?? string.Empty))
         return;
 
@@ -248,8 +248,8 @@ namespace Briraria.Delo.Platform.Storage.Services
       // The report flag is raised when no send-report text exists, or when the status quoted
       // inside («…») differs from the current status. For example, "sent («X»)" with status "Y"
       // sets the flag. Text without both markers leaves statusVal null and changes nothing.
-      if (sendReport.Length == 0 || ((statusVal!=null) && !statusVal.Equals((string)ar.___Item[SstuStatus])))
-        ar.___Item[SstuNeedReport] = 1;
+      if (sendReport.Length == 0 || ((statusVal!=null) && !statusVal.Equals((string)ar[SstuStatus])))
+        ar[SstuNeedReport] = 1;
     }
   }
 }

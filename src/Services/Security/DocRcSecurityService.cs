@@ -133,6 +133,14 @@ namespace Briraria.Delo.Platform.Storage.Services.Security
         }
 
         /// <summary>
+        /// Acting on the card with the given card right from the card of the current view (the
+        /// view context's card, else the user's home card), which needs reading the card first: the
+        /// check of a group operation run from a list of cards.
+        /// </summary>
+        public Task<bool> CanEditVcModeAsync(CardRightBase right, CancellationToken cancellationToken = default)
+            => CanEditAsync(right, cancellationToken);
+
+        /// <summary>
         /// Forwarding the card to another card (ForwardRc) from the card the user works in, which
         /// needs reading the card first.
         /// </summary>
