@@ -176,7 +176,7 @@ namespace Briraria.Delo.Platform.Storage.Services
 
         public async Task<DocRcInstanceEnumerator> CreateDocRcInstanceEnumeratorAsync(IDocRc docRc, MarkMode markMode, CancellationToken cancellationToken = default)
         {
-            var refSends = (await GetEntitiesAsync<IRefSend>(cancellationToken, CacheUse.Normal, ("IsnDoc", docRc.IsnDoc))).ToList();
+            var refSends = (await GetEntitiesAsync<IRefSend>(cancellationToken, CacheUse.Normal, (nameof(IRefSend.IsnRefDoc), docRc.IsnDoc))).ToList();
             var journals = (await GetEntitiesAsync<IJournal>(cancellationToken, CacheUse.Normal, ("IsnDoc", docRc.IsnDoc))).ToList();
             return new DocRcInstanceEnumerator(docRc, true, refSends, journals, markMode);
         }

@@ -7,11 +7,12 @@ namespace Briraria.Platform.Storage.EntityFrameworkCore.TvpOperations;
 public static class TvpExtensions
 {
     /// <summary>
-    /// The keys as rows of KeyRecord, sent to PostgreSQL as one array parameter.
+    /// The keys as rows of KeyRecord, sent to PostgreSQL as one array parameter. The rows are read
+    /// as KeyRecord itself (its column Item1), not as scalars projected into it: EF Core cannot
+    /// join a table to a projected scalar query, but joins this one.
     /// </summary>
     public static IQueryable<KeyRecord<T>> AsQueryable<T>(this IEnumerable<T> keys, IDbContext db)
-        => db.Database.SqlQueryRaw<T>("SELECT unnest({0}) AS \"Value\"", keys.ToArray())
-            .Select(p => new KeyRecord<T> { Item1 = p });
+        => db.Database.SqlQueryRaw<KeyRecord<T>>("SELECT unnest({0}) AS \"Item1\"", new object[] { keys.ToArray() });
 
     /// <summary>
     /// Key records already built by the caller, as a query of the database (the same array
