@@ -445,3 +445,13 @@ public static class AllowToAddFileEnum
     public const long ZNotactive = 0;
     public const long ZActive = 1;
 }
+
+/// <summary>
+/// The status of one item of an operation's result protocol.
+/// </summary>
+public enum ResultStatusCategory
+{
+    Success = 0,
+    Warning = 1,
+    Error = 2,
+}

@@ -46,6 +46,8 @@ public interface IDataContext : IDbContext
 
     IQueryable<IDepartment> Departments { get; }
 
+    IQueryable<IDepartmentRepl> DepartmentRepls { get; }
+
     IQueryable<IDgFileCategory> DgFileCategory { get; }
 
     IQueryable<IDgFileConstraint> DgFileConstraints { get; }
@@ -196,6 +198,8 @@ public interface IDataContext : IDbContext
 
     IQueryable<ISevRule> SevRules { get; }
 
+    IQueryable<ISstuDecisionHistory> SstuDecisionHistories { get; }
+
     IQueryable<IUfolder> Ufolders { get; }
 
     IQueryable<IUfolderAccess> UfolderAccesses { get; }
@@ -310,6 +314,8 @@ public interface IDataContext : IDbContext
     IRefSoisp CreateRefSoisp();
 
     IRefVisa CreateRefVisa();
+
+    ISstuDecisionHistory CreateSstuDecisionHistory();
 
     IUserCardDocgroup CreateUserCardDocgroup();
 
