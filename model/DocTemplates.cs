@@ -32,12 +32,15 @@ public interface IDocTemplates : IKeyedEntity
     string DueOwner { get; set; }
 
     ISevAssociation SevAssociation { get; set; }
+
+    string Description { get; set; }
 }
 
 [Display(Name = "DocTemplates_name", ResourceType = typeof(Resources))]
 internal class DocTemplates : KeyedEntity, IDocTemplates
 {
     [Display(Name = "DocTemplates_IsnTemplate_name", ResourceType = typeof(Resources))]
+    [Key]
     public long? IsnTemplate { get; set; }
 
     [Display(Name = "DocTemplates_Filecontents_name", ResourceType = typeof(Resources))]
@@ -72,4 +75,7 @@ internal class DocTemplates : KeyedEntity, IDocTemplates
 
     [NotMapped]
     public ISevAssociation SevAssociation { get; set; }
+
+    [Display(Name = "DocTemplates_Description_name", ResourceType = typeof(Resources))]
+    public string Description { get; set; }
 }

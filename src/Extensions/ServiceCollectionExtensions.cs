@@ -92,6 +92,8 @@ namespace Briraria.Delo.Platform.Storage.Extensions
             // preview documents: the task passports of cards and projects
             services.AddScoped<Preview.IPassportBuilder<IDocRc>, Preview.DocRcPassportBuilder>();
             services.AddScoped<Preview.IPassportBuilder<IPrjRc>, Preview.PrjPassportBuilder>();
+            // the corner stamp of a department or docgroup, put into the filled documents
+            services.AddScoped<Preview.StampLoader>();
             services.AddSingleton<ISystemIdentityCfgDelo, SystemIdentityCfgDeloBase>();
             services.AddSingleton<IDocRcSecurityServiceOverride, DocRcSecurityServiceOverrideDelo>();
             services.AddSingleton<IPosFunctionsOverride, PosFunctionOverrideDelo>();
