@@ -12,6 +12,10 @@ public interface IBrirariaObject : IKeyedEntity
     string ObjectName { get; set; }
 
     string Comments { get; set; }
+
+    string NameDue { get; set; }
+
+    string NameIsn { get; set; }
 }
 
 [Display(Name = "BrirariaObject_name", ResourceType = typeof(Resources))]
@@ -26,4 +30,10 @@ internal class BrirariaObject : KeyedEntity, IBrirariaObject
 
     [Display(Name = "BrirariaObject_Comments_name", ResourceType = typeof(Resources))]
     public string Comments { get; set; }
+
+    [Display(Name = "BrirariaObject_NameDue_name", ResourceType = typeof(Resources))]
+    public string NameDue { get; set; }
+
+    [Display(Name = "BrirariaObject_NameIsn_name", ResourceType = typeof(Resources))]
+    public string NameIsn { get; set; }
 }

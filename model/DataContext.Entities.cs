@@ -194,6 +194,8 @@ public partial class DataContext
 
     IQueryable<ISevRule> IDataContext.SevRules => Set<SevRule>();
 
+    IQueryable<ISrchRequest> IDataContext.SrchRequests => Set<SrchRequest>();
+
     IQueryable<ISstuDecisionHistory> IDataContext.SstuDecisionHistories => Set<SstuDecisionHistory>();
 
     IQueryable<IUfolder> IDataContext.Ufolders => Set<Ufolder>();

@@ -455,3 +455,27 @@ public enum ResultStatusCategory
     Warning = 1,
     Error = 2,
 }
+
+/// <summary>
+/// How often a report claim (ReportClaim.Frequency) runs: once, or again and again on a schedule
+/// (a recurring claim waits for its next run).
+/// </summary>
+public enum ReportClaimFrequency
+{
+    Once = 0,
+    Daily = 1,
+    Weekly = 2,
+    Monthly = 3,
+}
+
+/// <summary>
+/// Where the report worker stands with a claim (ReportClaim.ReportStatus): waiting for its run,
+/// being built, done, or failed.
+/// </summary>
+public enum ReportClaimWorkStatus
+{
+    Waiting = 0,
+    InProgress = 1,
+    Done = 2,
+    Failed = 3,
+}

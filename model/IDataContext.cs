@@ -198,6 +198,8 @@ public interface IDataContext : IDbContext
 
     IQueryable<ISevRule> SevRules { get; }
 
+    IQueryable<ISrchRequest> SrchRequests { get; }
+
     IQueryable<ISstuDecisionHistory> SstuDecisionHistories { get; }
 
     IQueryable<IUfolder> Ufolders { get; }

@@ -9,7 +9,13 @@ public interface IReportClaim : IKeyedEntity
 {
     long? IsnReportClaim { get; set; }
 
-    long? IsnRequest { get; set; }
+    long IsnRequest { get; set; }
+
+    long? IsnUser { get; set; }
+
+    ReportClaimFrequency Frequency { get; set; }
+
+    ReportClaimWorkStatus ReportStatus { get; set; }
 }
 
 [Display(Name = "ReportClaim_name", ResourceType = typeof(Resources))]
@@ -20,5 +26,14 @@ internal class ReportClaim : KeyedEntity, IReportClaim
     public long? IsnReportClaim { get; set; }
 
     [Display(Name = "ReportClaim_IsnRequest_name", ResourceType = typeof(Resources))]
-    public long? IsnRequest { get; set; }
+    public long IsnRequest { get; set; }
+
+    [Display(Name = "ReportClaim_IsnUser_name", ResourceType = typeof(Resources))]
+    public long? IsnUser { get; set; }
+
+    [Display(Name = "ReportClaim_Frequency_name", ResourceType = typeof(Resources))]
+    public ReportClaimFrequency Frequency { get; set; }
+
+    [Display(Name = "ReportClaim_ReportStatus_name", ResourceType = typeof(Resources))]
+    public ReportClaimWorkStatus ReportStatus { get; set; }
 }

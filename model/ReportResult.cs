@@ -12,6 +12,8 @@ public interface IReportResult : IKeyedEntity
     long? IsnReportClaim { get; set; }
 
     string FilePath { get; set; }
+
+    long? IsnUser { get; set; }
 }
 
 [Display(Name = "ReportResult_name", ResourceType = typeof(Resources))]
@@ -26,4 +28,7 @@ internal class ReportResult : KeyedEntity, IReportResult
 
     [Display(Name = "ReportResult_FilePath_name", ResourceType = typeof(Resources))]
     public string FilePath { get; set; }
+
+    [Display(Name = "ReportResult_IsnUser_name", ResourceType = typeof(Resources))]
+    public long? IsnUser { get; set; }
 }

@@ -102,6 +102,7 @@ namespace Briraria.Delo.Platform.Storage.Extensions
             services.AddSingleton<IClassifFunctionsOverride, ClassifFunctionsOverrideDelo>();
             services.AddScoped<IDocRcFunctionsOverride, DocRcFunctionsOverrideDelo>();
             services.AddScoped<IRefFileFunctionsOverride, RefFileFunctionsOverrideDelo>();
+            services.AddScoped<IFdulzFunctionsOverride, FdulzFunctionsOverrideDelo>();
             services.AddSingleton<IProtocolFieldsGenerationLogicTypes, ProtocolFieldsGenerationLogicTypesDelo>();
             services.AddSingleton<MutationLogicOrderMap>();
             services.AddSingleton<SequenceMapRules>();
@@ -119,6 +120,8 @@ namespace Briraria.Delo.Platform.Storage.Extensions
             services.AddSingleton<AspectLogicTypesMap>();
             services.AddSingleton<IMutationLogicAspectMapPart, MutationLogicAspectMapPartDelo>();
             services.AddSingleton<IMutationLogicMapPart, MutationLogicMapPartDelo>();
+            // The report claims and results: a map part of their own.
+            services.AddSingleton<IMutationLogicMapPart, MutationLogicMapPartReports>();
             // The settings rows: the module's settings types (also told to the host's type map)
             // are saved by the settings logic, any other type is refused.
             services.AddSingleton(new AppSettingsTypeMappingServicePartDelo(

@@ -1,10 +1,11 @@
 // Stand-in for the host platform's own registrations (Briraria.Platform): what the host gives every
 // module: the pipelines, the shared cache, the model and table caches, the licence checker, the database clock, the settings and the shared
-// connection holder, logging and the daemons' dependencies, the blob API, the search indexer and the global cache invalidator.
+// connection holder, logging and the daemons' dependencies, the blob API, the search indexer, the file exchange gate and the global cache invalidator.
 using System.Data.Common;
 using Briraria.Platform.AppCache;
 using Briraria.Platform.AppSettings;
 using Briraria.Platform.DbDateTime;
+using Briraria.Platform.Fdulz.Abstractions;
 using Briraria.Platform.Host.Module.Daemons;
 using Briraria.Platform.Licensing.Abstractions;
 using Briraria.Platform.Logging;
@@ -39,6 +40,7 @@ public static class HostServiceCollectionExtensions
         services.AddSingleton<IBlobApi, BlobApi>();
         services.AddSingleton<IHandleStreamAccessor, HandleStreamAccessor>();
         services.AddSingleton<IPushObjectToIndexService, PushObjectToIndexService>();
+        services.AddSingleton<IFdulzClient, FdulzClient>();
         services.AddScoped<MutationPipeline>();
         services.AddScoped<QueryPipeline>();
         if (!services.Any(d => d.ServiceType == typeof(QueryMiddlewareTypes)))
