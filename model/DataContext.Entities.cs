@@ -166,6 +166,8 @@ public partial class DataContext
 
     IQueryable<IRefLink> IDataContext.RefLinks => Set<RefLink>();
 
+    IQueryable<IRefLinkOwner> IDataContext.RefLinkOwners => Set<RefLinkOwner>();
+
     IQueryable<IRefRubric> IDataContext.RefRubrics => Set<RefRubric>();
 
     IQueryable<IRefSend> IDataContext.RefSends => Set<RefSend>();
@@ -232,6 +234,8 @@ public partial class DataContext
 
     IQueryable<IWapiSessionStore> IDataContext.WapiSessionStores => Set<WapiSessionStore>();
     IAddress IDataContext.CreateAddress() => new Address();
+
+    IArPrjValue IDataContext.CreateArPrjValue() => new ArPrjValue();
 
     IArRcValue IDataContext.CreateArRcValue() => new ArRcValue();
 
@@ -303,6 +307,8 @@ public partial class DataContext
 
     IRefLink IDataContext.CreateRefLink() => new RefLink();
 
+    IRefLinkOwner IDataContext.CreateRefLinkOwner() => new RefLinkOwner();
+
     IRefRubric IDataContext.CreateRefRubric() => new RefRubric();
 
     IRefSend IDataContext.CreateRefSend() => new RefSend();
@@ -312,6 +318,8 @@ public partial class DataContext
     IRefVisa IDataContext.CreateRefVisa() => new RefVisa();
 
     ISstuDecisionHistory IDataContext.CreateSstuDecisionHistory() => new SstuDecisionHistory();
+
+    ITempRc IDataContext.CreateTempRc() => new TempRc();
 
     IUserCardDocgroup IDataContext.CreateUserCardDocgroup() => new UserCardDocgroup();
 

@@ -15,6 +15,8 @@ public interface IDgFileConstraint : IKeyedEntity
     long? MaxSize { get; set; }
 
     string Extensions { get; set; }
+
+    long? OneFile { get; set; }
 }
 
 [Display(Name = "DgFileConstraint_name", ResourceType = typeof(Resources))]
@@ -32,4 +34,7 @@ internal class DgFileConstraint : KeyedEntity, IDgFileConstraint
 
     [Display(Name = "DgFileConstraint_Extensions_name", ResourceType = typeof(Resources))]
     public string Extensions { get; set; }
+
+    [Display(Name = "DgFileConstraint_OneFile_name", ResourceType = typeof(Resources))]
+    public long? OneFile { get; set; }
 }

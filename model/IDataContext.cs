@@ -170,6 +170,8 @@ public interface IDataContext : IDbContext
 
     IQueryable<IRefLink> RefLinks { get; }
 
+    IQueryable<IRefLinkOwner> RefLinkOwners { get; }
+
     IQueryable<IRefRubric> RefRubrics { get; }
 
     IQueryable<IRefSend> RefSends { get; }
@@ -236,6 +238,8 @@ public interface IDataContext : IDbContext
 
     IQueryable<IWapiSessionStore> WapiSessionStores { get; }
     IAddress CreateAddress();
+
+    IArPrjValue CreateArPrjValue();
 
     IArRcValue CreateArRcValue();
 
@@ -307,6 +311,8 @@ public interface IDataContext : IDbContext
 
     IRefLink CreateRefLink();
 
+    IRefLinkOwner CreateRefLinkOwner();
+
     IRefRubric CreateRefRubric();
 
     IRefSend CreateRefSend();
@@ -316,6 +322,8 @@ public interface IDataContext : IDbContext
     IRefVisa CreateRefVisa();
 
     ISstuDecisionHistory CreateSstuDecisionHistory();
+
+    ITempRc CreateTempRc();
 
     IUserCardDocgroup CreateUserCardDocgroup();
 

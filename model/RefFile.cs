@@ -86,6 +86,12 @@ public interface IRefFile : IKeyedEntity
     ISevAssociation SevAssociation { get; set; }
 
     ISevAssociation SevAssociationEtag { get; set; }
+
+    long? Filesize { get; set; }
+
+    string Tag { get; set; }
+
+    long? IsnFileCategory { get; set; }
 }
 
 [Display(Name = "RefFile_name", ResourceType = typeof(Resources))]
@@ -218,4 +224,13 @@ internal class RefFile : KeyedEntity, IRefFile
 
     [NotMapped]
     public ISevAssociation SevAssociationEtag { get; set; }
+
+    [Display(Name = "RefFile_Filesize_name", ResourceType = typeof(Resources))]
+    public long? Filesize { get; set; }
+
+    [Display(Name = "RefFile_Tag_name", ResourceType = typeof(Resources))]
+    public string Tag { get; set; }
+
+    [Display(Name = "RefFile_IsnFileCategory_name", ResourceType = typeof(Resources))]
+    public long? IsnFileCategory { get; set; }
 }

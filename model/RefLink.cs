@@ -39,6 +39,8 @@ public interface IRefLink : IKeyedEntity
     long? TransparentPare { get; set; }
 
     IRefLink PareLink { get; set; }
+
+    IRefLinkOwner LinkedOwner { get; set; }
 }
 
 [Display(Name = "RefLink_name", ResourceType = typeof(Resources))]
@@ -94,4 +96,7 @@ internal class RefLink : KeyedEntity, IRefLink
 
     [NotMapped]
     public IRefLink PareLink { get; set; }
+
+    [NotMapped]
+    public IRefLinkOwner LinkedOwner { get; set; }
 }

@@ -16,5 +16,22 @@ namespace Briraria.Delo.Platform.Storage.Constants
         public const long RefFileUserAudit = 8;
         public const long RefFileBufMessage = 9;
         public const long RefFileVisaSignVersion = 10;
+
+        /// <summary>
+        /// The files that a copy puts on a temporary card first (the card's own kind).
+        /// </summary>
+        public const long Usual = RefFileTempRc;
+
+        /// <summary>
+        /// The signature sheets: the files of a visa or signature, whose sizes count apart from
+        /// the main files when files are copied.
+        /// </summary>
+        public const long RefSignaturepages = RefFileVisaSign;
+
+        /// <summary>
+        /// The versions of the signature sheets (files of a visa or signature version), counted
+        /// with the signature sheets.
+        /// </summary>
+        public const long ePl = RefFileVisaSignVersion;
     }
 }

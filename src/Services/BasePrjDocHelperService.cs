@@ -1,4 +1,5 @@
 using System.Linq.Expressions;
+using Briraria.Delo.Platform.Storage.Constants;
 using Briraria.Delo.Platform.Storage.Extensions;
 using Briraria.Delo.Platform.Storage.Helpers;
 using Briraria.Delo.Platform.Storage.Middlewares;
@@ -48,6 +49,16 @@ namespace Briraria.Delo.Platform.Storage.Services
         /// </summary>
         private long _alreadyLoadedMain = 0;
         private long _alreadyLoaded = 0;
+
+        /// <summary>
+        /// The record kinds that the links of a project and a link without a target carry: a
+        /// project (7) and a resolution (4), see <see cref="BaseDocKindDoc"/>.
+        /// </summary>
+        protected enum KindDoc : long
+        {
+            ходящий = BaseDocKindDoc.Prj,
+            резолюция = BaseDocKindDoc.Resolution,
+        }
 
         protected abstract long GetDefaultValue(Docgroup docgroup, string id);
 

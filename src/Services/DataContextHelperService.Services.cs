@@ -127,7 +127,7 @@ namespace Briraria.Delo.Platform.Storage.Services
         /// <summary>
         /// The links of a card or project (its key is the field keyName) of the given kind.
         /// </summary>
-        public async Task<IEnumerable<IRefLink>> GetRefLinkListAsync(IKeyedEntity doc, string keyName, long? kindDoc, CancellationToken cancellationToken = default, CacheUse cacheUse = CacheUse.Normal)
+        public async Task<ICollection<IRefLink>> GetRefLinkListAsync(IKeyedEntity doc, string keyName, long? kindDoc, CancellationToken cancellationToken = default, CacheUse cacheUse = CacheUse.Normal)
             => (await GetEntitiesAsync<IRefLink>(cancellationToken, cacheUse, ("IsnRefDoc", doc[keyName]), ("KindDoc", kindDoc))).ToList();
 
         /// <summary>

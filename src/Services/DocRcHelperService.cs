@@ -15,7 +15,7 @@ namespace Briraria.Delo.Platform.Storage.Services
     /// <summary>
     /// Fills one registration card: its rows, defaults and attributes.
     /// </summary>
-    public class DocRcHelperService
+    public class DocRcHelperService : BasePrjDocHelperService
     {
         private readonly IDataContext _dataContext;
         private readonly DataContextHelperService _dataContextHelper;
@@ -29,6 +29,7 @@ namespace Briraria.Delo.Platform.Storage.Services
         public DocRcHelperService(IDataContext dataContext, DataContextHelperService dataContextHelper, DocgroupCachingService docgroupCachingService,
             IMemoryCacheService<IDataContext> cache, DbModelCachingService<IDataContext> dbModelCachingService, IServiceProvider serviceProvider,
             IDbDateTime dbDateTime, IDocRc docRc)
+            : base(dataContext, dataContextHelper, cache, docgroupCachingService, serviceProvider)
         {
             _dataContext = dataContext;
             _dataContextHelper = dataContextHelper;
@@ -39,6 +40,12 @@ namespace Briraria.Delo.Platform.Storage.Services
             _dbDateTime = dbDateTime;
             _docRc = docRc;
         }
+
+        /// <summary>
+        /// A default value of the docgroup (by its id), 0 when the docgroup sets none.
+        /// </summary>
+        protected override long GetDefaultValue(Caching.Model.Docgroup docgroup, string id)
+            => docgroup.DocDefaultValues.GetValueAsNullableLong(id) ?? 0;
 
         /// <summary>
         /// The database clock.
@@ -200,44 +207,9 @@ namespace Briraria.Delo.Platform.Storage.Services
         /// link class's when none is given; a link without a target is never transparent. Null
         /// when isnCllink names no link class.
         /// </summary>
-        public async Task<IRefLink> AppendRefLinkAsync(long? isnCllink, IKeyedEntity? linked, long? transparent, long? transparentPare,
+        public Task<IRefLink> AppendRefLinkAsync(long? isnCllink, IKeyedEntity? linked, long? transparent, long? transparentPare,
             CancellationToken cancellationToken = default)
-        {
-            if (linked != null && ReferenceEquals(linked, _docRc))
-            {
-                throw new InvalidOperationException(Model.Localization.SystemErrors.DocCannotRefLinkItself);
-            }
-
-            var link = (await _cache.GetOrCreateTableAsync<ILinkCl>(cancellationToken)).FirstOrDefault(x => x.IsnLclassif == isnCllink);
-            if (link == null)
-            {
-                return null;
-            }
-
-            var row = _dataContext.CreateRefLink();
-            row.LinkCl = link;
-            row.IsnCllink = link.IsnLclassif;
-            row.KindDoc = _docRc.KindDoc;
-            row.IsnRefDoc = _docRc.IsnDoc;
-            row.Ordernum = NextOrdernum(_docRc.RefLinks.Select(r => r.Ordernum));
-            row.Owner = _docRc;
-            switch (linked)
-            {
-                case IDocRc doc:
-                    row.IsnLinkedDoc = doc.IsnDoc;
-                    row.KindLinkedDoc = doc.KindDoc;
-                    break;
-                case IPrjRc prj:
-                    row.IsnLinkedDoc = prj.IsnPrj;
-                    row.KindLinkedDoc = (long)LinkedDocType.Task;
-                    break;
-            }
-
-            row.Transparent = linked == null ? 0L : transparent ?? link.Transparent;
-            row.TransparentPare = linked == null ? 0L : transparentPare ?? row.Transparent;
-            AddRow(_docRc.RefLinks, row);
-            return row;
-        }
+            => AppendRefLinkAsync(_docRc, isnCllink, linked, transparent, transparentPare, cancellationToken);
 
         /// <summary>
         /// Adds a send row to an inner addressee (a department). With an enumerator, the row
@@ -333,50 +305,8 @@ namespace Briraria.Delo.Platform.Storage.Services
         /// card: only the attributes of the card's docgroup that are not marked no-copy, only
         /// where the column exists in both tables and the source value is set.
         /// </summary>
-        public async Task AppendArValuesAsync<T>(T? arValues, CancellationToken cancellationToken = default) where T : class, IKeyedEntity
-        {
-            if (arValues == null)
-            {
-                return;
-            }
-
-            var docgroup = await _docgroupCachingService.GetDocgroupAsync(_docRc.DueDocgroup, cancellationToken);
-            if (!docgroup.ArDocgroups.Any())
-            {
-                return;
-            }
-
-            var target = (IArRcValue)_dataContext.Create(typeof(IArRcValue));
-            if (_docRc.IsnDoc != null)
-            {
-                _dataContext.EnsureTracked(_docRc);
-            }
-
-            _docRc.ArRcValue = target;
-            _dataContext.SetAddedState(target);
-
-            var arDescript = await _dataContextHelper.ArDescriptCachingService.GetOrAddAsync(cancellationToken);
-            var dbModel = await _dataContextHelper.GetDbModelAsync(cancellationToken);
-            var sourceColumns = dbModel.GetTableColumns(typeof(T));
-            var targetColumns = dbModel.GetTableColumns(typeof(IArRcValue));
-
-            foreach (var arDocgroup in docgroup.ArDocgroups)
-            {
-                if (!arDescript.ArDescriptsById.TryGetValue(arDocgroup.IsnArDescript!.Value, out var eArDescript))
-                {
-                    throw new InvalidOperationException($"ArDescript not found (IsnArDescript = {arDocgroup.IsnArDescript!.Value})");
-                }
-
-                if (eArDescript.NoCopy == 0)
-                {
-                    var name = eArDescript.ApiName.AsPropertyName(eArDescript.GqlApiName);
-                    if (sourceColumns.Contains(name) && targetColumns.Contains(name) && arValues[name] != null)
-                    {
-                        target[name] = arValues[name];
-                    }
-                }
-            }
-        }
+        public Task AppendArValuesAsync<T>(T? arValues, CancellationToken cancellationToken = default) where T : class, IKeyedEntity
+            => AppendArValuesAsync(_docRc, arValues, cancellationToken);
 
         /// <summary>
         /// Copies the file rows of a project or card onto the card: a new row per file, in their
@@ -398,23 +328,7 @@ namespace Briraria.Delo.Platform.Storage.Services
                 .AsNoTracking()
                 .ToListAsync(context.CancellationToken);
 
-            foreach (var file in files)
-            {
-                var row = _dataContext.CreateRefFile();
-                row.IsnRefDoc = _docRc.IsnDoc;
-                row.KindDoc = _docRc.KindDoc;
-                row.Owner = _docRc;
-                row.Name = file.Name;
-                row.Description = file.Description;
-                row.Contents = file.Contents;
-                row.RefFileType = file.RefFileType;
-                row.IsnFileType = file.IsnFileType;
-                row.AccessMode = file.AccessMode;
-                row.Securlevel = file.Securlevel;
-                row.SendEnabled = file.SendEnabled;
-                row.Ordernum = NextOrdernum(_docRc.RefFiles.Select(r => r.Ordernum));
-                AddRow(_docRc.RefFiles, row);
-            }
+            await CopyRefFiles(_docRc, _docRc.DueDocgroup, files, context, withoutTempRc);
         }
 
         /// <summary>

@@ -12,5 +12,16 @@ namespace Briraria.Delo.Platform.Storage.Services
         /// </summary>
         public static IQueryable<IUserCabinet> UserCabinets(IUserCard userCard, IDataContext dataContext)
             => dataContext.UserCabinets.Where(p => p.IsnLclassif == userCard.IsnLclassif && p.Due == userCard.Due);
+
+        /// <summary>
+        /// The record that a link points at (its number, date and docgroup), by the link's
+        /// IsnLinkedDoc and KindLinkedDoc.
+        /// </summary>
+        public static IQueryable<IRefLinkOwner> LinkedOwner(IRefLink refLink, IDataContext dataContext)
+        {
+            var isnLinkedDoc = refLink.IsnLinkedDoc;
+            var kindLinkedDoc = refLink.KindLinkedDoc;
+            return dataContext.RefLinkOwners.Where(p => p.IsnLinkedDoc == isnLinkedDoc && p.KindLinkedDoc == kindLinkedDoc);
+        }
     }
 }

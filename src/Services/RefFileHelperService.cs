@@ -96,7 +96,7 @@ namespace Briraria.Delo.Platform.Storage.Services
         /// source (status and time), so they are checked again on the registered document; a
         /// restored version keeps them, its content being the same.
         /// </summary>
-        public async Task CopyEdsListNewAsync(IRefFile source, MutationContext context, bool isRegistration = true)
+        public async Task CopyEdsListNewAsync(IRefFile source, MiddlewareContextBase context, bool isRegistration = true)
         {
             var isnRefFile = source.IsnRefFile;
             var edsList = await _dataContext.RefFileEds.AsNoTracking()

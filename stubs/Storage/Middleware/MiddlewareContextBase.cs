@@ -8,6 +8,14 @@ public class MiddlewareContextBase : IMiddlewareContext
 {
     private readonly CallInfo _callInfo;
 
+    /// <summary>
+    /// A context that carries only its cancellation token (set by the initializer).
+    /// </summary>
+    public MiddlewareContextBase()
+        : this(null, null, null, null, default)
+    {
+    }
+
     public MiddlewareContextBase(ClaimsPrincipal user, IDictionary<string, object> userData, IDbContext db, CallInfo callInfo, CancellationToken cancellationToken)
     {
         User = user;
