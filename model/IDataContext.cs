@@ -170,6 +170,8 @@ public interface IDataContext : IDbContext
 
     IQueryable<IRefLink> RefLinks { get; }
 
+    IQueryable<IRefLinkOwner> RefLinkOwners { get; }
+
     IQueryable<IRefRubric> RefRubrics { get; }
 
     IQueryable<IRefSend> RefSends { get; }
@@ -238,6 +240,8 @@ public interface IDataContext : IDbContext
 
     IQueryable<IWapiSessionStore> WapiSessionStores { get; }
     IAddress CreateAddress();
+
+    IArPrjValue CreateArPrjValue();
 
     IArRcValue CreateArRcValue();
 
@@ -309,6 +313,8 @@ public interface IDataContext : IDbContext
 
     IRefLink CreateRefLink();
 
+    IRefLinkOwner CreateRefLinkOwner();
+
     IRefRubric CreateRefRubric();
 
     IRefSend CreateRefSend();
@@ -318,6 +324,8 @@ public interface IDataContext : IDbContext
     IRefVisa CreateRefVisa();
 
     ISstuDecisionHistory CreateSstuDecisionHistory();
+
+    ITempRc CreateTempRc();
 
     IUserCardDocgroup CreateUserCardDocgroup();
 
