@@ -49,6 +49,12 @@ public interface IRefSend : IKeyedEntity
     long? IsnAddress { get; set; }
 
     DateTime? SendDate { get; set; }
+
+    string DueOrganiz { get; set; }
+
+    string DueSendingDep { get; set; }
+
+    long? Answer { get; set; }
 }
 
 [Display(Name = "RefSend_name", ResourceType = typeof(Resources))]
@@ -125,4 +131,13 @@ internal class RefSend : KeyedEntity, IRefSend
 
     [Display(Name = "RefSend_SendDate_name", ResourceType = typeof(Resources))]
     public DateTime? SendDate { get; set; }
+
+    [Display(Name = "RefSend_DueOrganiz_name", ResourceType = typeof(Resources))]
+    public string DueOrganiz { get; set; }
+
+    [Display(Name = "RefSend_DueSendingDep_name", ResourceType = typeof(Resources))]
+    public string DueSendingDep { get; set; }
+
+    [Display(Name = "RefSend_Answer_name", ResourceType = typeof(Resources))]
+    public long? Answer { get; set; }
 }

@@ -21,6 +21,11 @@ namespace Briraria.Delo.Platform.Storage.Constants
         /// Nothing recorded for the logic yet: the same as NotPassed.
         /// </summary>
         NotSet = NotPassed,
+
+        /// <summary>
+        /// The logic has not processed the object yet: the same as NotPassed.
+        /// </summary>
+        NotProcessed = NotPassed,
         
         StraightPassed = 1,
         

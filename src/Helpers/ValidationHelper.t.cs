@@ -1,4 +1,5 @@
 using System;
+using System.Linq.Expressions;
 using System.Runtime.CompilerServices;
 
 using Briraria.Delo.Platform.Storage.Extensions;
@@ -230,6 +231,46 @@ namespace Briraria.Delo.Platform.Storage.Helpers
         {
             var (typeName, columnName) = NamesOf(valueExpression);
             ValidateValueEnum(value, typeName, columnName, allowed1, allowed2);
+        }
+
+        /// <summary>
+        /// Checks that the entity's column, named by the expression (p => p.Due), is filled; the
+        /// entity names the table (its main data-context interface).
+        /// </summary>
+        public static void ValidateValueRequired<T, TKey>(T entity, Expression<Func<T, TKey>> property, params TKey[] emptyValues)
+            where T : class, IKeyedEntity
+        {
+            var columnName = ColumnOf(property);
+            ValidateValueRequired(entity.GetDataContextMainInterface(), property.Compile()(entity), columnName, emptyValues);
+        }
+
+        /// <summary>
+        /// Checks that the entity's column, named by the expression (p => p.Kind), when set, is one
+        /// of the allowed values; the entity names the table (its main data-context interface).
+        /// </summary>
+        public static void ValidateValueEnum<T, TKey>(T entity, Expression<Func<T, TKey>> property, params TKey[] allowed)
+            where T : class, IKeyedEntity
+        {
+            var columnName = ColumnOf(property);
+            var typeName = entity.GetDataContextMainInterface().Name;
+            typeName = typeName.Substring(1, typeName.Length - 1);
+            ValidateValueEnum(property.Compile()(entity), typeName, columnName, allowed);
+        }
+
+        /// <summary>
+        /// The name of the member that an expression such as p => p.Due (or p => (long?)p.Kind) reads.
+        /// </summary>
+        private static string ColumnOf<T, TKey>(Expression<Func<T, TKey>> property)
+        {
+            var body = property.Body;
+            while (body is UnaryExpression unary && (unary.NodeType == ExpressionType.Convert || unary.NodeType == ExpressionType.ConvertChecked))
+            {
+                body = unary.Operand;
+            }
+
+            return body is MemberExpression member
+                ? member.Member.Name
+                : throw new ArgumentException("The expression does not name a column: " + property, nameof(property));
         }
 
         /// <summary>

@@ -73,6 +73,12 @@ namespace Briraria.Delo.Platform.Storage.Services
             => OrganizContactCachingService.GetContactAsync(isnContact, cancellationToken);
 
         /// <summary>
+        /// The organisation by its code, with its contacts, read through the organisation and contact cache.
+        /// </summary>
+        public Task<IOrganizCl> GetOrganizAsync(string due, CancellationToken cancellationToken = default)
+            => OrganizContactCachingService.GetOrganizAsync(due, cancellationToken);
+
+        /// <summary>
         /// The calendars of the card kinds: every kind works by the one working calendar.
         /// </summary>
         public CalendarCachingService MetadataCachingService => CalendarCachingService;
@@ -254,6 +260,30 @@ namespace Briraria.Delo.Platform.Storage.Services
                 query = query.Where(filter);
             var departments = await query.ToListAsync(cancellationToken);
             return departments.OrderBy(p => keys.IndexOf(p.IsnNode)).ToList();
+        }
+
+        /// <summary>
+        /// The classifier rows of T that a user list holds: the rows whose key column (keyColumn) is
+        /// the number of one of the list's items, in the order of the list. With onlyActive, rows
+        /// marked deleted (Deleted 1, where T has the column) are left out; with ordernum, only the
+        /// rows of that order number (where T has an Ordernum column: the main contact of an
+        /// organisation is its first).
+        /// </summary>
+        public async Task<List<T>> GetClassifFromUserList<T>(long isnList, string keyColumn, bool onlyActive, long? ordernum,
+            CacheUse cacheUse = CacheUse.Normal, CancellationToken cancellationToken = default) where T : class
+        {
+            var items = await GetEntitiesAsync<IListItems>(cancellationToken, cacheUse, ("IsnList", isnList));
+            var keys = items.Where(p => p.RefIsn != null).OrderBy(p => p.Weight).Select(p => p.RefIsn).ToList();
+            if (keys.Count == 0)
+                return new List<T>();
+            var query = DataContext.AsQueryable<T>().AsNoTracking().Where(p => keys.Contains(EF.Property<long?>(p, keyColumn)));
+            if (onlyActive && typeof(T).GetProperty("Deleted") != null)
+                query = query.Where(p => EF.Property<long?>(p, "Deleted") == null || EF.Property<long?>(p, "Deleted") == 0);
+            if (ordernum != null && typeof(T).GetProperty("Ordernum") != null)
+                query = query.Where(p => EF.Property<long?>(p, "Ordernum") == ordernum);
+            var rows = await query.ToListAsync(cancellationToken);
+            var key = typeof(T).GetProperty(keyColumn);
+            return rows.OrderBy(p => keys.IndexOf((long?)key?.GetValue(p))).ToList();
         }
 
         /// <summary>

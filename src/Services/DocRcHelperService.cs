@@ -467,6 +467,37 @@ namespace Briraria.Delo.Platform.Storage.Services
         }
 
         /// <summary>
+        /// Adds the journal row of an internal send of the card (one to a department, dated): an
+        /// interior row for the send's department on the send's date, from the card the user works
+        /// in. An original (FlagOriginal 1) carries its original number; a numbered copy
+        /// (FlagOriginal 0, Consists "N/M") is an exemplar copy named by its Consists.
+        /// </summary>
+        public Task<IJournal> AppendJournalAsync(IRefSend send, CancellationToken cancellationToken = default)
+        {
+            var row = _dataContext.CreateJournal();
+            row.IsnDoc = _docRc.IsnDoc;
+            row.KindDoc = _docRc.KindDoc;
+            row.RecType = JournalRecType.Interior;
+            row.DueAdresat = send.DueDep;
+            row.DueCorresp = _dataContextHelper.DeloContext?.ViewContext?.CurrentCardDue;
+            row.SendDate = send.SendDate;
+            var hasOrigNum = DocRcInstanceEnumerator.TryParseOrigNum(send.Consists?.Split('/')[0], out var origNum, true);
+            if (send.FlagOriginal == 1 && hasOrigNum)
+            {
+                row.OriginalNum = origNum;
+            }
+            else if (send.FlagOriginal == 0 && hasOrigNum && !string.IsNullOrEmpty(send.Consists))
+            {
+                row.OrigFlag = (long)OrigFlagType.ExemplarCopy;
+                row.OriginalNum = origNum;
+                row.CopyName = send.Consists;
+            }
+
+            _dataContext.SetAddedState(row);
+            return Task.FromResult(row);
+        }
+
+        /// <summary>
         /// Adds a forward of the card to the department.
         /// </summary>
         public Task<IForward> AppendForwardAsync(string dueAdresat, CancellationToken cancellationToken = default)

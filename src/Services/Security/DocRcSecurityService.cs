@@ -197,6 +197,32 @@ namespace Briraria.Delo.Platform.Storage.Services.Security
             => User.HasCardRight(CardRightDelo.MarkSend, CurrentCardDue, _docRc.DueDocgroup);
 
         /// <summary>
+        /// Marking the card as sent (MarkSend) in the card the user works in, which needs reading
+        /// the card first.
+        /// </summary>
+        public async Task<bool> CanMarkSendAsync(CancellationToken cancellationToken = default)
+        {
+            return await CanReadAsync(cancellationToken)
+                && await HasCardRightAsync(CardRightDelo.MarkSend, CurrentCardDue, cancellationToken);
+        }
+
+        /// <summary>
+        /// The request is made in the send view of this very card ("snd.ISN_DOC") and the user
+        /// reads the card.
+        /// </summary>
+        public async Task<bool> VcModeSndCanReadAsync(string vcMode, CancellationToken cancellationToken = default)
+        {
+            const string code = "snd.";
+            if (string.IsNullOrEmpty(vcMode) || !vcMode.StartsWith(code, StringComparison.OrdinalIgnoreCase)
+                || !long.TryParse(vcMode[code.Length..], out var isnDoc) || isnDoc <= 0 || isnDoc != _docRc.IsnDoc)
+            {
+                return false;
+            }
+
+            return await CanReadAsync(cancellationToken);
+        }
+
+        /// <summary>
         /// Access to the card through its docgroup alone: the user's docgroup access entries allow
         /// the card's docgroup and the user holds the card's security level.
         /// </summary>
