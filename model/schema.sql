@@ -137,3 +137,26 @@ begin
     end if;
 end;
 $$;
+
+-- The owner flags of a card's journal rows, recomputed after a journal row is saved: the department
+-- that now holds the original is the addressee of the latest row of an original (orig_flag not
+-- set: copies are journaled with their copy kind), which gets owner_flag 1; every other row of the
+-- card gets 0.
+create or replace function upd_journal_owner(p_isn_doc bigint)
+returns void
+language plpgsql as $$
+declare
+    v_owner bigint;
+begin
+    select j.isn_journal into v_owner
+    from journal j
+    where j.isn_doc = p_isn_doc and j.orig_flag is null
+    order by j.send_date desc nulls last, j.isn_journal desc
+    limit 1;
+
+    update journal j
+    set owner_flag = case when j.isn_journal = v_owner then 1 else 0 end
+    where j.isn_doc = p_isn_doc
+      and j.owner_flag is distinct from case when j.isn_journal = v_owner then 1 else 0 end;
+end;
+$$;

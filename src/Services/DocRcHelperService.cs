@@ -469,8 +469,8 @@ namespace Briraria.Delo.Platform.Storage.Services
         /// <summary>
         /// Adds the journal row of an internal send of the card (one to a department, dated): an
         /// interior row for the send's department on the send's date, from the card the user works
-        /// in. An original (FlagOriginal 1) carries its original number; a numbered copy
-        /// (FlagOriginal 0, Consists "N/M") is an exemplar copy named by its Consists.
+        /// in. A numbered copy (FlagOriginal 0, Consists "N/M") is an exemplar copy named by its
+        /// Consists.
         /// </summary>
         public Task<IJournal> AppendJournalAsync(IRefSend send, CancellationToken cancellationToken = default)
         {
@@ -481,16 +481,17 @@ namespace Briraria.Delo.Platform.Storage.Services
             row.DueAdresat = send.DueDep;
             row.DueCorresp = _dataContextHelper.DeloContext?.ViewContext?.CurrentCardDue;
             row.SendDate = send.SendDate;
-            var hasOrigNum = DocRcInstanceEnumerator.TryParseOrigNum(send.Consists?.Split('/')[0], out var origNum, true);
-            if (send.FlagOriginal == 1 && hasOrigNum)
-            {
-                row.OriginalNum = origNum;
-            }
-            else if (send.FlagOriginal == 0 && hasOrigNum && !string.IsNullOrEmpty(send.Consists))
+            // The journal gives an original no number; a numbered copy carries the original's
+            // number only when the card lists its originals (Specimen).
+            if (send.FlagOriginal == 0 && !string.IsNullOrEmpty(send.Consists)
+                && DocRcInstanceEnumerator.TryParseOrigNum(send.Consists.Split('/')[0], out var origNum, true))
             {
                 row.OrigFlag = (long)OrigFlagType.ExemplarCopy;
-                row.OriginalNum = origNum;
                 row.CopyName = send.Consists;
+                if (!string.IsNullOrEmpty(_docRc.Specimen))
+                {
+                    row.OriginalNum = origNum;
+                }
             }
 
             _dataContext.SetAddedState(row);

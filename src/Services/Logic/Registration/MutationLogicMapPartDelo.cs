@@ -53,6 +53,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
             new(_ => typeof(DosFolderItemMutationLogic), [typeof(IDosFolderItem)]),
             new(_ => typeof(DosJournalMutationLogic), [typeof(IDosJournal)]),
             new(_ => typeof(JournalMutationLogic), [typeof(IJournal)]),
+            new(_ => typeof(RefSendMutationLogic), [typeof(IRefSend)]),
             new(_ => typeof(RefLinkMutationLogic), [typeof(IRefLink)]),
             new(_ => typeof(DosNumcreationMutationLogic), [typeof(IDosNumcreation)]),
             new(_ => typeof(DosRubricMutationLogic), [typeof(IDosRubric)]),
