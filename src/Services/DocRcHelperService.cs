@@ -381,6 +381,38 @@ namespace Briraria.Delo.Platform.Storage.Services
         }
 
         /// <summary>
+        /// Adds the journal row of an internal send of the card (one to a department, dated): an
+        /// interior row for the send's department on the send's date, from the card the user works
+        /// in. A numbered copy (FlagOriginal 0, Consists "N/M") is an exemplar copy named by its
+        /// Consists.
+        /// </summary>
+        public Task<IJournal> AppendJournalAsync(IRefSend send, CancellationToken cancellationToken = default)
+        {
+            var row = _dataContext.CreateJournal();
+            row.IsnDoc = _docRc.IsnDoc;
+            row.KindDoc = _docRc.KindDoc;
+            row.RecType = JournalRecType.Interior;
+            row.DueAdresat = send.DueDep;
+            row.DueCorresp = _dataContextHelper.DeloContext?.ViewContext?.CurrentCardDue;
+            row.SendDate = send.SendDate;
+            // The journal gives an original no number; a numbered copy carries the original's
+            // number only when the card lists its originals (Specimen).
+            if (send.FlagOriginal == 0 && !string.IsNullOrEmpty(send.Consists)
+                && DocRcInstanceEnumerator.TryParseOrigNum(send.Consists.Split('/')[0], out var origNum, true))
+            {
+                row.OrigFlag = (long)OrigFlagType.ExemplarCopy;
+                row.CopyName = send.Consists;
+                if (!string.IsNullOrEmpty(_docRc.Specimen))
+                {
+                    row.OriginalNum = origNum;
+                }
+            }
+
+            _dataContext.SetAddedState(row);
+            return Task.FromResult(row);
+        }
+
+        /// <summary>
         /// Adds a forward of the card to the department.
         /// </summary>
         public Task<IForward> AppendForwardAsync(string dueAdresat, CancellationToken cancellationToken = default)
