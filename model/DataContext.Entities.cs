@@ -118,6 +118,8 @@ public partial class DataContext
 
     IQueryable<IPrjDefaultValue> IDataContext.PrjDefaultValues => Set<PrjDefaultValue>();
 
+    IQueryable<IPrjEndorseTask> IDataContext.PrjEndorseTasks => Set<PrjEndorseTask>();
+
     IQueryable<IPrjExec> IDataContext.PrjExecs => Set<PrjExec>();
 
     IQueryable<IPrjFolderItem> IDataContext.PrjFolderItems => Set<PrjFolderItem>();
@@ -125,6 +127,8 @@ public partial class DataContext
     IQueryable<IPrjForum> IDataContext.PrjForums => Set<PrjForum>();
 
     IQueryable<IPrjNumcreation> IDataContext.PrjNumcreations => Set<PrjNumcreation>();
+
+    IQueryable<IPrjPrepTask> IDataContext.PrjPrepTasks => Set<PrjPrepTask>();
 
     IQueryable<IPrjRc> IDataContext.PrjRcs => Set<PrjRc>();
 
@@ -135,6 +139,8 @@ public partial class DataContext
     IQueryable<IPrjRefSend> IDataContext.PrjRefSends => Set<PrjRefSend>();
 
     IQueryable<IPrjReturn> IDataContext.PrjReturns => Set<PrjReturn>();
+
+    IQueryable<IPrjSignTask> IDataContext.PrjSignTasks => Set<PrjSignTask>();
 
     IQueryable<IPrjVisaSign> IDataContext.PrjVisaSigns => Set<PrjVisaSign>();
 
@@ -276,6 +282,8 @@ public partial class DataContext
     IJournal IDataContext.CreateJournal() => new Journal();
 
     INtfyIndSubscription IDataContext.CreateNtfyIndSubscription() => new NtfyIndSubscription();
+
+    IPrjExec IDataContext.CreatePrjExec() => new PrjExec();
 
     IPrjFolderItem IDataContext.CreatePrjFolderItem() => new PrjFolderItem();
 

@@ -455,3 +455,35 @@ public enum ResultStatusCategory
     Warning = 1,
     Error = 2,
 }
+
+/// <summary>
+/// The status of a process task (IsnTaskStatus): 1 in work (a competitive task not taken yet),
+/// 2 taken by its executor, 3 completed, 4 completed automatically when the parent task closes,
+/// 5 cancelled.
+/// </summary>
+public enum TaskStatusCode : long
+{
+    InWork = 1,
+    Take = 2,
+    Complete = 3,
+    AutoCompletion = 4,
+    Cancel = 5,
+}
+
+/// <summary>
+/// The kind of object that a process task belongs to (KindObj): 7 a project.
+/// </summary>
+public enum ProcessKind : long
+{
+    PrjTask = 7,
+}
+
+/// <summary>
+/// How a prepare task grants one right of the project's executor row: not at all, or granted.
+/// The values are ordered: a child task may not grant more than its parent.
+/// </summary>
+public enum PrepTaskRightAssignType : long
+{
+    None = 0,
+    Assign = 1,
+}

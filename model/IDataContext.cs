@@ -122,6 +122,8 @@ public interface IDataContext : IDbContext
 
     IQueryable<IPrjDefaultValue> PrjDefaultValues { get; }
 
+    IQueryable<IPrjEndorseTask> PrjEndorseTasks { get; }
+
     IQueryable<IPrjExec> PrjExecs { get; }
 
     IQueryable<IPrjFolderItem> PrjFolderItems { get; }
@@ -129,6 +131,8 @@ public interface IDataContext : IDbContext
     IQueryable<IPrjForum> PrjForums { get; }
 
     IQueryable<IPrjNumcreation> PrjNumcreations { get; }
+
+    IQueryable<IPrjPrepTask> PrjPrepTasks { get; }
 
     IQueryable<IPrjRc> PrjRcs { get; }
 
@@ -139,6 +143,8 @@ public interface IDataContext : IDbContext
     IQueryable<IPrjRefSend> PrjRefSends { get; }
 
     IQueryable<IPrjReturn> PrjReturns { get; }
+
+    IQueryable<IPrjSignTask> PrjSignTasks { get; }
 
     IQueryable<IPrjVisaSign> PrjVisaSigns { get; }
 
@@ -280,6 +286,8 @@ public interface IDataContext : IDbContext
     IJournal CreateJournal();
 
     INtfyIndSubscription CreateNtfyIndSubscription();
+
+    IPrjExec CreatePrjExec();
 
     IPrjFolderItem CreatePrjFolderItem();
 

@@ -1,15 +1,40 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 using Briraria.Delo.Platform.Storage.Model.Properties;
 
 namespace Briraria.Delo.Platform.Storage.Model;
 
-public interface IPrjPrepTask : IKeyedEntity
+public interface IPrjPrepTask : IProcessTask
 {
     long? KindObj { get; set; }
 
     long? IsnObj { get; set; }
+
+    long? IsnProcessTask { get; set; }
+
+    IProcessTask ParentTask { get; set; }
+
+    ICollection<IProcessTaskCompetitor> ProcessTaskCompetitors { get; set; }
+
+    long? IsnPrjExec { get; set; }
+
+    IPrjExec PrjExec { get; set; }
+
+    PrepTaskRightAssignType? CanManageExec { get; set; }
+
+    PrepTaskRightAssignType? CanManageSign { get; set; }
+
+    PrepTaskRightAssignType? CanManageProcess { get; set; }
+
+    PrepTaskRightAssignType? CanManageEndorse { get; set; }
+
+    PrepTaskRightAssignType? CanWorkWithPrj { get; set; }
+
+    PrepTaskRightAssignType? CanWorkWithFiles { get; set; }
+
+    PrepTaskRightAssignType? CanReadPrjRc { get; set; }
 }
 
 [Display(Name = "PrjPrepTask_name", ResourceType = typeof(Resources))]
@@ -20,4 +45,86 @@ internal class PrjPrepTask : KeyedEntity, IPrjPrepTask
 
     [Display(Name = "PrjPrepTask_IsnObj_name", ResourceType = typeof(Resources))]
     public long? IsnObj { get; set; }
+
+    [Display(Name = "PrjPrepTask_IsnProcessTask_name", ResourceType = typeof(Resources))]
+    [Key]
+    public long? IsnProcessTask { get; set; }
+
+    [ForeignKey(nameof(IsnParentTask))]
+    public ProcessTask ParentTask { get; set; }
+
+    IProcessTask IPrjPrepTask.ParentTask { get => ParentTask; set => ParentTask = (ProcessTask)value; }
+
+    [ForeignKey("IsnProcessTask")]
+    public List<ProcessTaskCompetitor> ProcessTaskCompetitors { get; set; } = new();
+
+    ICollection<IProcessTaskCompetitor> IPrjPrepTask.ProcessTaskCompetitors { get => new CollectionAdapter<ProcessTaskCompetitor, IProcessTaskCompetitor>(ProcessTaskCompetitors); set => ProcessTaskCompetitors = value?.Cast<ProcessTaskCompetitor>().ToList(); }
+
+    [Display(Name = "PrjPrepTask_IsnPrjExec_name", ResourceType = typeof(Resources))]
+    public long? IsnPrjExec { get; set; }
+
+    [ForeignKey(nameof(IsnPrjExec))]
+    public PrjExec PrjExec { get; set; }
+
+    IPrjExec IPrjPrepTask.PrjExec { get => PrjExec; set => PrjExec = (PrjExec)value; }
+
+    [Display(Name = "PrjPrepTask_CanManageExec_name", ResourceType = typeof(Resources))]
+    public PrepTaskRightAssignType? CanManageExec { get; set; }
+
+    [Display(Name = "PrjPrepTask_CanManageSign_name", ResourceType = typeof(Resources))]
+    public PrepTaskRightAssignType? CanManageSign { get; set; }
+
+    [Display(Name = "PrjPrepTask_CanManageProcess_name", ResourceType = typeof(Resources))]
+    public PrepTaskRightAssignType? CanManageProcess { get; set; }
+
+    [Display(Name = "PrjPrepTask_CanManageEndorse_name", ResourceType = typeof(Resources))]
+    public PrepTaskRightAssignType? CanManageEndorse { get; set; }
+
+    [Display(Name = "PrjPrepTask_CanWorkWithPrj_name", ResourceType = typeof(Resources))]
+    public PrepTaskRightAssignType? CanWorkWithPrj { get; set; }
+
+    [Display(Name = "PrjPrepTask_CanWorkWithFiles_name", ResourceType = typeof(Resources))]
+    public PrepTaskRightAssignType? CanWorkWithFiles { get; set; }
+
+    [Display(Name = "PrjPrepTask_CanReadPrjRc_name", ResourceType = typeof(Resources))]
+    public PrepTaskRightAssignType? CanReadPrjRc { get; set; }
+
+    [Display(Name = "PrjPrepTask_Owner_name", ResourceType = typeof(Resources))]
+    public IKeyedEntity Owner { get; set; }
+
+    [Display(Name = "PrjPrepTask_IsnTaskStatus_name", ResourceType = typeof(Resources))]
+    public long? IsnTaskStatus { get; set; }
+
+    [Display(Name = "PrjPrepTask_IsnExec_name", ResourceType = typeof(Resources))]
+    public long? IsnExec { get; set; }
+
+    [Display(Name = "PrjPrepTask_IsnInstanceComponentParamExec_name", ResourceType = typeof(Resources))]
+    public long? IsnInstanceComponentParamExec { get; set; }
+
+    [Display(Name = "PrjPrepTask_Note_name", ResourceType = typeof(Resources))]
+    public string Note { get; set; }
+
+    [Display(Name = "PrjPrepTask_PlanDate_name", ResourceType = typeof(Resources))]
+    public DateTime? PlanDate { get; set; }
+
+    [Display(Name = "PrjPrepTask_IsnParentTask_name", ResourceType = typeof(Resources))]
+    public long? IsnParentTask { get; set; }
+
+    [Display(Name = "PrjPrepTask_IsCompetitive_name", ResourceType = typeof(Resources))]
+    public long? IsCompetitive { get; set; }
+
+    [Display(Name = "PrjPrepTask_AutoCompleteParentTask_name", ResourceType = typeof(Resources))]
+    public bool? AutoCompleteParentTask { get; set; }
+
+    [Display(Name = "PrjPrepTask_ApplyEds_name", ResourceType = typeof(Resources))]
+    public long? ApplyEds { get; set; }
+
+    [Display(Name = "PrjPrepTask_AllowFileChange_name", ResourceType = typeof(Resources))]
+    public long? AllowFileChange { get; set; }
+
+    [Display(Name = "PrjPrepTask_UpdWho_name", ResourceType = typeof(Resources))]
+    public long? UpdWho { get; set; }
+
+    [Display(Name = "PrjPrepTask_UpdDate_name", ResourceType = typeof(Resources))]
+    public DateTime? UpdDate { get; set; }
 }

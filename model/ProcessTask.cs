@@ -25,6 +25,20 @@ public interface IProcessTask : IKeyedEntity
     string Note { get; set; }
 
     DateTime? PlanDate { get; set; }
+
+    long? IsnParentTask { get; set; }
+
+    long? IsCompetitive { get; set; }
+
+    bool? AutoCompleteParentTask { get; set; }
+
+    long? ApplyEds { get; set; }
+
+    long? AllowFileChange { get; set; }
+
+    long? UpdWho { get; set; }
+
+    DateTime? UpdDate { get; set; }
 }
 
 [Display(Name = "ProcessTask_name", ResourceType = typeof(Resources))]
@@ -57,4 +71,25 @@ internal class ProcessTask : KeyedEntity, IProcessTask
 
     [Display(Name = "ProcessTask_PlanDate_name", ResourceType = typeof(Resources))]
     public DateTime? PlanDate { get; set; }
+
+    [Display(Name = "ProcessTask_IsnParentTask_name", ResourceType = typeof(Resources))]
+    public long? IsnParentTask { get; set; }
+
+    [Display(Name = "ProcessTask_IsCompetitive_name", ResourceType = typeof(Resources))]
+    public long? IsCompetitive { get; set; }
+
+    [Display(Name = "ProcessTask_AutoCompleteParentTask_name", ResourceType = typeof(Resources))]
+    public bool? AutoCompleteParentTask { get; set; }
+
+    [Display(Name = "ProcessTask_ApplyEds_name", ResourceType = typeof(Resources))]
+    public long? ApplyEds { get; set; }
+
+    [Display(Name = "ProcessTask_AllowFileChange_name", ResourceType = typeof(Resources))]
+    public long? AllowFileChange { get; set; }
+
+    [Display(Name = "ProcessTask_UpdWho_name", ResourceType = typeof(Resources))]
+    public long? UpdWho { get; set; }
+
+    [Display(Name = "ProcessTask_UpdDate_name", ResourceType = typeof(Resources))]
+    public DateTime? UpdDate { get; set; }
 }

@@ -15,6 +15,8 @@ public interface IProcessTaskCompetitor : IKeyedEntity
     long? IsnProcessTaskCompetitor { get; set; }
 
     long? IsnExec { get; set; }
+
+    IDepartment Exec { get; set; }
 }
 
 [Display(Name = "ProcessTaskCompetitor_name", ResourceType = typeof(Resources))]
@@ -34,4 +36,9 @@ internal class ProcessTaskCompetitor : KeyedEntity, IProcessTaskCompetitor
 
     [Display(Name = "ProcessTaskCompetitor_IsnExec_name", ResourceType = typeof(Resources))]
     public long? IsnExec { get; set; }
+
+    [ForeignKey(nameof(IsnExec))]
+    public Department Exec { get; set; }
+
+    IDepartment IProcessTaskCompetitor.Exec { get => Exec; set => Exec = (Department)value; }
 }

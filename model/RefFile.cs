@@ -86,6 +86,8 @@ public interface IRefFile : IKeyedEntity
     ISevAssociation SevAssociation { get; set; }
 
     ISevAssociation SevAssociationEtag { get; set; }
+
+    string Tag { get; set; }
 }
 
 [Display(Name = "RefFile_name", ResourceType = typeof(Resources))]
@@ -218,4 +220,7 @@ internal class RefFile : KeyedEntity, IRefFile
 
     [NotMapped]
     public ISevAssociation SevAssociationEtag { get; set; }
+
+    [Display(Name = "RefFile_Tag_name", ResourceType = typeof(Resources))]
+    public string Tag { get; set; }
 }

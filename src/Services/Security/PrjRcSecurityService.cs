@@ -28,6 +28,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Security
         private bool? _canExecProject;
         private bool? _canManageEndorse;
         private bool? _canManageSign;
+        private bool? _canManageExec;
 
         private User User => _dataContextHelper.User;
 
@@ -141,6 +142,16 @@ namespace Briraria.Delo.Platform.Storage.Services.Security
         {
             _canManageSign ??= await HasExecRowRightAsync(p => p.CanManageSign == 1, cancellationToken);
             return _canManageSign.Value;
+        }
+
+        /// <summary>
+        /// Managing the executors of the project (and the project's tasks): working as an
+        /// executor of the project in an executor's row that may manage executors.
+        /// </summary>
+        public async Task<bool> CanManageExecAsync(CancellationToken cancellationToken = default)
+        {
+            _canManageExec ??= await HasExecRowRightAsync(p => p.CanManageExec == 1, cancellationToken);
+            return _canManageExec.Value;
         }
 
         /// <summary>
