@@ -74,6 +74,9 @@ public partial class DataContext : DbContext, IDataContext, IDataContextCaching
         // A department's parent is found by the parent's number, not by its code.
         modelBuilder.Entity<Department>().HasOne(p => p.ParentNode).WithMany(p => p.ChildNodes)
             .HasForeignKey(p => p.IsnHighNode).HasPrincipalKey(p => p.IsnNode);
+        // A competitor of a process task names its executor department by the department's number.
+        modelBuilder.Entity<ProcessTaskCompetitor>().HasOne(p => p.Exec).WithMany()
+            .HasForeignKey(p => p.IsnExec).HasPrincipalKey(p => p.IsnNode);
 
         foreach (var entityType in modelBuilder.Model.GetEntityTypes())
         {
@@ -134,8 +137,11 @@ public partial class DataContext : DbContext, IDataContext, IDataContextCaching
         return true;
     }
 
+    // An entity that is a kind of another (IPrjEndorseTask : IProcessTask) also implements the
+    // other's interface: the class of the interface itself is the one that no kind of it implements.
     public IKeyedEntity Create(Type entityInterface)
-        => (IKeyedEntity)Activator.CreateInstance(EntityTypes.Concat(HostEntityTypes).Single(entityInterface.IsAssignableFrom), nonPublic: true);
+        => (IKeyedEntity)Activator.CreateInstance(EntityTypes.Concat(HostEntityTypes).Where(entityInterface.IsAssignableFrom)
+            .Single(t => !t.GetInterfaces().Any(i => i != entityInterface && entityInterface.IsAssignableFrom(i))), nonPublic: true);
 
     private static string SnakeCase(string name)
         => Regex.Replace(name, "(?<=[a-z0-9])(?=[A-Z])", "_").ToLowerInvariant();

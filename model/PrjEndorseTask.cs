@@ -18,6 +18,8 @@ public interface IPrjEndorseTask : IProcessTask
 
     long? IsnProcessTask { get; set; }
 
+    IKeyedEntity Owner { get; set; }
+
     IProcessTask ParentTask { get; set; }
 
     ICollection<IProcessTaskCompetitor> ProcessTaskCompetitors { get; set; }
@@ -44,6 +46,9 @@ internal class PrjEndorseTask : KeyedEntity, IPrjEndorseTask
     [Key]
     public long? IsnProcessTask { get; set; }
 
+    [NotMapped]
+    public IKeyedEntity Owner { get; set; }
+
     [ForeignKey(nameof(IsnParentTask))]
     public ProcessTask ParentTask { get; set; }
 
@@ -53,9 +58,6 @@ internal class PrjEndorseTask : KeyedEntity, IPrjEndorseTask
     public List<ProcessTaskCompetitor> ProcessTaskCompetitors { get; set; } = new();
 
     ICollection<IProcessTaskCompetitor> IPrjEndorseTask.ProcessTaskCompetitors { get => new CollectionAdapter<ProcessTaskCompetitor, IProcessTaskCompetitor>(ProcessTaskCompetitors); set => ProcessTaskCompetitors = value?.Cast<ProcessTaskCompetitor>().ToList(); }
-
-    [Display(Name = "PrjEndorseTask_Owner_name", ResourceType = typeof(Resources))]
-    public IKeyedEntity Owner { get; set; }
 
     [Display(Name = "PrjEndorseTask_IsnTaskStatus_name", ResourceType = typeof(Resources))]
     public long? IsnTaskStatus { get; set; }

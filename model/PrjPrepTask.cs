@@ -14,6 +14,8 @@ public interface IPrjPrepTask : IProcessTask
 
     long? IsnProcessTask { get; set; }
 
+    IKeyedEntity Owner { get; set; }
+
     IProcessTask ParentTask { get; set; }
 
     ICollection<IProcessTaskCompetitor> ProcessTaskCompetitors { get; set; }
@@ -49,6 +51,9 @@ internal class PrjPrepTask : KeyedEntity, IPrjPrepTask
     [Display(Name = "PrjPrepTask_IsnProcessTask_name", ResourceType = typeof(Resources))]
     [Key]
     public long? IsnProcessTask { get; set; }
+
+    [NotMapped]
+    public IKeyedEntity Owner { get; set; }
 
     [ForeignKey(nameof(IsnParentTask))]
     public ProcessTask ParentTask { get; set; }
@@ -88,9 +93,6 @@ internal class PrjPrepTask : KeyedEntity, IPrjPrepTask
 
     [Display(Name = "PrjPrepTask_CanReadPrjRc_name", ResourceType = typeof(Resources))]
     public PrepTaskRightAssignType? CanReadPrjRc { get; set; }
-
-    [Display(Name = "PrjPrepTask_Owner_name", ResourceType = typeof(Resources))]
-    public IKeyedEntity Owner { get; set; }
 
     [Display(Name = "PrjPrepTask_IsnTaskStatus_name", ResourceType = typeof(Resources))]
     public long? IsnTaskStatus { get; set; }

@@ -137,3 +137,12 @@ begin
     end if;
 end;
 $$;
+-- A process task's parent and a competitor's task may be a task of any kind (process, endorse,
+-- sign or prepare task, each of its own table): they name it by its number alone.
+alter table prj_endorse_task drop constraint if exists "FK_prj_endorse_task_process_task_isn_parent_task";
+alter table prj_sign_task drop constraint if exists "FK_prj_sign_task_process_task_isn_parent_task";
+alter table prj_prep_task drop constraint if exists "FK_prj_prep_task_process_task_isn_parent_task";
+alter table process_task_competitor drop constraint if exists "FK_process_task_competitor_prj_endorse_task_isn_process_task";
+alter table process_task_competitor drop constraint if exists "FK_process_task_competitor_prj_sign_task_isn_process_task";
+alter table process_task_competitor drop constraint if exists "FK_process_task_competitor_prj_prep_task_isn_process_task";
+alter table process_task_competitor drop constraint if exists "FK_process_task_competitor_department_isn_exec";
