@@ -40,6 +40,10 @@ public partial class DataContext
 
     IQueryable<ICustomStorage> IDataContext.CustomStorages => Set<CustomStorage>();
 
+    IQueryable<IDeloBlob> IDataContext.DeloBlobs => Set<DeloBlob>();
+
+    IQueryable<IDeloBlobContents> IDataContext.DeloBlobContents => Set<DeloBlobContents>();
+
     IQueryable<IDepartment> IDataContext.Departments => Set<Department>();
 
     IQueryable<IDepartmentRepl> IDataContext.DepartmentRepls => Set<DepartmentRepl>();
@@ -89,6 +93,8 @@ public partial class DataContext
     IQueryable<IExtProt> IDataContext.ExtProts => Set<ExtProt>();
 
     IQueryable<IFileCategoryCl> IDataContext.FileCategoryCls => Set<FileCategoryCl>();
+
+    IQueryable<IFileContents> IDataContext.FileContents => Set<FileContents>();
 
     IQueryable<IFolder> IDataContext.Folders => Set<Folder>();
 
@@ -161,6 +167,8 @@ public partial class DataContext
     IQueryable<IRefFileListTempRcReadView> IDataContext.RefFileListTempRcReadViews => Set<RefFileListTempRcReadView>();
 
     IQueryable<IRefFilePrjReadView> IDataContext.RefFilePrjReadViews => Set<RefFilePrjReadView>();
+
+    IQueryable<IRefFileReadView> IDataContext.RefFileReadViews => Set<RefFileReadView>();
 
     IQueryable<IRefLetter> IDataContext.RefLetters => Set<RefLetter>();
 
@@ -366,6 +374,8 @@ public partial class DataContext
         typeof(Contact),
         typeof(CustomStorage),
         typeof(DeliveryCl),
+        typeof(DeloBlob),
+        typeof(DeloBlobContents),
         typeof(DeloOwner),
         typeof(DepReestrType),
         typeof(DepReplace),
@@ -402,6 +412,7 @@ public partial class DataContext
         typeof(ExtProt),
         typeof(ExtProtOperTypes),
         typeof(FileCategoryCl),
+        typeof(FileContents),
         typeof(FileTypeCl),
         typeof(Folder),
         typeof(FormatCl),
@@ -472,6 +483,7 @@ public partial class DataContext
         typeof(RefFileListResolutionReadView),
         typeof(RefFileListTempRcReadView),
         typeof(RefFilePrjReadView),
+        typeof(RefFileReadView),
         typeof(RefLetter),
         typeof(RefLink),
         typeof(RefLinkOwner),

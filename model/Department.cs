@@ -1,4 +1,5 @@
 using Briraria.Platform.Storage;
+using Briraria.Platform.Storage.Blob;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
@@ -79,6 +80,10 @@ public interface IDepartment : IKeyedEntity
     DateTime? UpdDate { get; set; }
 
     long? NumcreationFlag { get; set; }
+
+    long? IsnPhoto { get; set; }
+
+    Handle PhotoContents { get; set; }
 }
 
 [Display(Name = "Department_name", ResourceType = typeof(Resources))]
@@ -199,4 +204,10 @@ internal class Department : KeyedEntity, IDepartment
 
     [Display(Name = "Department_NumcreationFlag_name", ResourceType = typeof(Resources))]
     public long? NumcreationFlag { get; set; }
+
+    [Display(Name = "Department_IsnPhoto_name", ResourceType = typeof(Resources))]
+    public long? IsnPhoto { get; set; }
+
+    [NotMapped]
+    public Handle PhotoContents { get; set; }
 }

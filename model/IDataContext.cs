@@ -44,6 +44,10 @@ public interface IDataContext : IDbContext
 
     IQueryable<ICustomStorage> CustomStorages { get; }
 
+    IQueryable<IDeloBlob> DeloBlobs { get; }
+
+    IQueryable<IDeloBlobContents> DeloBlobContents { get; }
+
     IQueryable<IDepartment> Departments { get; }
 
     IQueryable<IDepartmentRepl> DepartmentRepls { get; }
@@ -93,6 +97,8 @@ public interface IDataContext : IDbContext
     IQueryable<IExtProt> ExtProts { get; }
 
     IQueryable<IFileCategoryCl> FileCategoryCls { get; }
+
+    IQueryable<IFileContents> FileContents { get; }
 
     IQueryable<IFolder> Folders { get; }
 
@@ -165,6 +171,8 @@ public interface IDataContext : IDbContext
     IQueryable<IRefFileListTempRcReadView> RefFileListTempRcReadViews { get; }
 
     IQueryable<IRefFilePrjReadView> RefFilePrjReadViews { get; }
+
+    IQueryable<IRefFileReadView> RefFileReadViews { get; }
 
     IQueryable<IRefLetter> RefLetters { get; }
 

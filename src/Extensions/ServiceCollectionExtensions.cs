@@ -5,6 +5,8 @@ using Briraria.Delo.Platform.Storage.License;
 using Briraria.Delo.Platform.Storage.Middlewares;
 using Briraria.Delo.Platform.Storage.Model;
 using Briraria.Delo.Platform.Storage.Services;
+using Briraria.Delo.Platform.Storage.Services.Blob.BlobApiProcessors;
+using Briraria.Delo.Platform.Storage.Services.Blob.BusinessBlobApis;
 using Briraria.Delo.Platform.Storage.Services.Caching;
 using Briraria.Delo.Platform.Storage.Services.Caching.Daemons;
 using Briraria.Delo.Platform.Storage.Services.Logic;
@@ -22,6 +24,9 @@ using Briraria.Platform.Licensing.Services;
 using Briraria.Platform.Metadata;
 using Briraria.Platform.Middleware;
 using Briraria.Platform.Storage;
+using Briraria.Platform.Storage.Blob.BlobApiProcessors;
+using Briraria.Platform.Storage.Blob.BlobApiProcessors.DbProcessors;
+using Briraria.Platform.Storage.Blob.Web.Services;
 using Briraria.Platform.Storage.Middleware;
 using CacheExtProt.Model;
 using Microsoft.EntityFrameworkCore;
@@ -29,6 +34,7 @@ using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection.Extensions;
+using Npgsql;
 
 namespace Briraria.Delo.Platform.Storage.Extensions
 {
@@ -171,6 +177,23 @@ namespace Briraria.Delo.Platform.Storage.Extensions
             services.AddSingleton<Services.Daemons.FileDeleteHelperService>();
             services.AddSingleton<Services.Daemons.FileDeleteOptions>();
             services.AddHostedService<Services.Daemons.FileDeleteDaemon>();
+            // file contents through the blob APIs: the chunked contents of files (FileContentsDbUri)
+            // read and written by their own processor, the other addresses by the host's; the blob
+            // database is the module's; the business blob APIs of the department photo and the
+            // signature data, with the blob token that lets its holder past their rights check
+            services.AddLocalization();
+            services.AddOptions<BlobDbOptions>().Configure(options =>
+            {
+                options.ProviderType = HbmProviderType.PostgreSQL;
+                options.ConnectionString = connectionString;
+                options.ProviderFactory = NpgsqlFactory.Instance;
+            });
+            services.AddScoped<BlobApiFileContentsProcessor>();
+            services.AddScoped<BlobApiProcessorFactory, DeloBlobApiProcessorFactory>();
+            services.TryAddSingleton<IMimeMappingService, MimeMappingService>();
+            services.AddSingleton<BlobApiJsonWebToken>();
+            services.AddScoped<BaseBusinessBlobApi, DepartmentBusinessBlobApi>();
+            services.AddScoped<BaseBusinessBlobApi, RefFileEdsBusinessBlobApi>();
 
             // the mutation pipeline, outermost first: database errors translated; after the save the
             // finishing steps and the reset of the modified flags; before it the database user,

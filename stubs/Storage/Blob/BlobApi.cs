@@ -56,6 +56,11 @@ public class BlobInfo
     public string FileName { get; set; }
 
     public string ContentType { get; set; }
+
+    /// <summary>
+    /// Whether an upload writes the file before or after the entity's other properties.
+    /// </summary>
+    public FileToUploadSaveOrder SaveOrder { get; set; }
 }
 
 public interface IHandleStreamAccessor

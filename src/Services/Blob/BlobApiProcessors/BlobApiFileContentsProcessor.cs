@@ -1,7 +1,5 @@
-using Briraria.Delo.Platform.Storage.Extensions.FdulzConfiguration;
 using Briraria.Delo.Platform.Storage.Model;
 using Briraria.Delo.Platform.Storage.Services.Blob.BlobUris;
-using Briraria.Platform.AppSettings.Extensions;
 using Briraria.Platform.Metadata;
 using Briraria.Platform.Storage;
 using Briraria.Platform.Storage.Blob;
@@ -14,7 +12,6 @@ using System.Buffers;
 using System.Data.Common;
 using System.Runtime.CompilerServices;
 using IStorageDbContext = Briraria.Delo.Platform.Storage.Model.IDataContext;
-using PureIStorageDbContext = Briraria.Platform.Storage.IDataContext;
 
 namespace Briraria.Delo.Platform.Storage.Services.Blob.BlobApiProcessors;
 

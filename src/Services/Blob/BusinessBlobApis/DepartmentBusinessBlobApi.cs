@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Briraria.Delo.Platform.Storage.Model;
-using Briraria.Delo.Platform.Storage.Helpers.ErrorHelper;
+using Briraria.Delo.Platform.Storage.Helpers;
 using Briraria.Platform.AppCache;
 using Briraria.Platform.AppCache.Model;
 using Briraria.Platform.Storage;

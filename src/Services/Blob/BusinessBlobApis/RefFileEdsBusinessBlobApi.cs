@@ -2,7 +2,6 @@ using Briraria.Delo.Platform.Storage.Extensions;
 using Briraria.Delo.Platform.Storage.Helpers;
 using Briraria.Delo.Platform.Storage.Model;
 using Briraria.Delo.Platform.Storage.Services.Caching.Model;
-using Briraria.Delo.Platform.Storage.Services.Limitations.EntityRights;
 using Briraria.Platform.Storage.Blob;
 using Briraria.Platform.Storage.Blob.Web.Services;
 using Briraria.Platform.Storage.Exceptions;
