@@ -40,6 +40,10 @@ public partial class DataContext
 
     IQueryable<ICustomStorage> IDataContext.CustomStorages => Set<CustomStorage>();
 
+    IQueryable<IDeloBlob> IDataContext.DeloBlobs => Set<DeloBlob>();
+
+    IQueryable<IDeloBlobContents> IDataContext.DeloBlobContents => Set<DeloBlobContents>();
+
     IQueryable<IDepartment> IDataContext.Departments => Set<Department>();
 
     IQueryable<IDepartmentRepl> IDataContext.DepartmentRepls => Set<DepartmentRepl>();
@@ -89,6 +93,8 @@ public partial class DataContext
     IQueryable<IExtProt> IDataContext.ExtProts => Set<ExtProt>();
 
     IQueryable<IFileCategoryCl> IDataContext.FileCategoryCls => Set<FileCategoryCl>();
+
+    IQueryable<IFileContents> IDataContext.FileContents => Set<FileContents>();
 
     IQueryable<IFolder> IDataContext.Folders => Set<Folder>();
 
@@ -167,6 +173,8 @@ public partial class DataContext
     IQueryable<IRefFileListTempRcReadView> IDataContext.RefFileListTempRcReadViews => Set<RefFileListTempRcReadView>();
 
     IQueryable<IRefFilePrjReadView> IDataContext.RefFilePrjReadViews => Set<RefFilePrjReadView>();
+
+    IQueryable<IRefFileReadView> IDataContext.RefFileReadViews => Set<RefFileReadView>();
 
     IQueryable<IRefLetter> IDataContext.RefLetters => Set<RefLetter>();
 
@@ -384,6 +392,8 @@ public partial class DataContext
         typeof(Contact),
         typeof(CustomStorage),
         typeof(DeliveryCl),
+        typeof(DeloBlob),
+        typeof(DeloBlobContents),
         typeof(DeloOwner),
         typeof(DepReestrType),
         typeof(DepReplace),
@@ -420,6 +430,7 @@ public partial class DataContext
         typeof(ExtProt),
         typeof(ExtProtOperTypes),
         typeof(FileCategoryCl),
+        typeof(FileContents),
         typeof(FileTypeCl),
         typeof(Folder),
         typeof(FormatCl),
@@ -490,6 +501,7 @@ public partial class DataContext
         typeof(RefFileListResolutionReadView),
         typeof(RefFileListTempRcReadView),
         typeof(RefFilePrjReadView),
+        typeof(RefFileReadView),
         typeof(RefLetter),
         typeof(RefLink),
         typeof(RefLinkOwner),
