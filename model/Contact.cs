@@ -41,6 +41,8 @@ public interface IContact : IKeyedEntity
     DateTime? InsDate { get; set; }
 
     DateTime? UpdDate { get; set; }
+
+    long? IsOrganiz { get; set; }
 }
 
 [Display(Name = "Contact_name", ResourceType = typeof(Resources))]
@@ -99,4 +101,7 @@ internal class Contact : KeyedEntity, IContact
 
     [Display(Name = "Contact_UpdDate_name", ResourceType = typeof(Resources))]
     public DateTime? UpdDate { get; set; }
+
+    [Display(Name = "Contact_IsOrganiz_name", ResourceType = typeof(Resources))]
+    public long? IsOrganiz { get; set; }
 }

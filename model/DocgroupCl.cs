@@ -63,6 +63,8 @@ public interface IDocgroupCl : IKeyedEntity
     long? TestUniqFlag { get; set; }
 
     long? EDocument { get; set; }
+
+    string PrjShablon { get; set; }
 }
 
 [Display(Name = "DocgroupCl_name", ResourceType = typeof(Resources))]
@@ -159,4 +161,7 @@ internal class DocgroupCl : KeyedEntity, IDocgroupCl
 
     [Display(Name = "DocgroupCl_EDocument_name", ResourceType = typeof(Resources))]
     public long? EDocument { get; set; }
+
+    [Display(Name = "DocgroupCl_PrjShablon_name", ResourceType = typeof(Resources))]
+    public string PrjShablon { get; set; }
 }

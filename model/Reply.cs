@@ -31,6 +31,12 @@ public interface IReply : IKeyedEntity
     string Note { get; set; }
 
     DateTime? PlanDate { get; set; }
+
+    long? Normative { get; set; }
+
+    long? Exit { get; set; }
+
+    IDepartment Department { get; set; }
 }
 
 [Display(Name = "Reply_name", ResourceType = typeof(Resources))]
@@ -75,4 +81,15 @@ internal class Reply : KeyedEntity, IReply
 
     [Display(Name = "Reply_PlanDate_name", ResourceType = typeof(Resources))]
     public DateTime? PlanDate { get; set; }
+
+    [Display(Name = "Reply_Normative_name", ResourceType = typeof(Resources))]
+    public long? Normative { get; set; }
+
+    [Display(Name = "Reply_Exit_name", ResourceType = typeof(Resources))]
+    public long? Exit { get; set; }
+
+    [ForeignKey(nameof(Due))]
+    public Department Department { get; set; }
+
+    IDepartment IReply.Department { get => Department; set => Department = (Department)value; }
 }

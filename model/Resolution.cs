@@ -93,6 +93,8 @@ public interface IResolution : IKeyedEntity
     long? IsnStatusExec { get; set; }
 
     ICollection<IResolution> ChildResolutions { get; set; }
+
+    IDepartment AuthorDepartment { get; set; }
 }
 
 [Display(Name = "Resolution_name", ResourceType = typeof(Resources))]
@@ -243,4 +245,9 @@ internal class Resolution : KeyedEntity, IResolution
     public List<Resolution> ChildResolutions { get; set; } = new();
 
     ICollection<IResolution> IResolution.ChildResolutions { get => new CollectionAdapter<Resolution, IResolution>(ChildResolutions); set => ChildResolutions = value?.Cast<Resolution>().ToList(); }
+
+    [ForeignKey(nameof(Due))]
+    public Department AuthorDepartment { get; set; }
+
+    IDepartment IResolution.AuthorDepartment { get => AuthorDepartment; set => AuthorDepartment = (Department)value; }
 }

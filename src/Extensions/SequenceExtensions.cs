@@ -25,4 +25,19 @@ public static class SequenceExtensions
             yield return await selector(item, arg1, arg2, cancellationToken);
         }
     }
+
+    /// <summary>
+    /// Awaits the asynchronous function for each element in turn, with the same three extra
+    /// arguments, never two at once, and yields the results in the order of the source.
+    /// </summary>
+    public static async IAsyncEnumerable<TResult> SelectAsync<TSource, TArg1, TArg2, TArg3, TResult>(this IEnumerable<TSource> source,
+        Func<TSource, TArg1, TArg2, TArg3, CancellationToken, Task<TResult>> selector, TArg1 arg1, TArg2 arg2, TArg3 arg3,
+        [System.Runtime.CompilerServices.EnumeratorCancellation] CancellationToken cancellationToken = default)
+    {
+        foreach (var item in source)
+        {
+            cancellationToken.ThrowIfCancellationRequested();
+            yield return await selector(item, arg1, arg2, arg3, cancellationToken);
+        }
+    }
 }

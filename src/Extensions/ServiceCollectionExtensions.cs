@@ -217,6 +217,8 @@ namespace Briraria.Delo.Platform.Storage.Extensions
             services.AddScoped<RefLinkVisitedNodesHelperService>();
             services.AddScoped<NumcreationDocRcHelperService>();
             services.AddScoped<DocRcBuilder>();
+            services.AddScoped<NumcreationPrjRcHelperService>();
+            services.AddScoped<PrjRcBuilder>();
             // host-facing services: group operations on marked cards, successor departments,
             // the report scheduler's file storage, the SSTU fields of a card (one helper per card)
             services.AddScoped<GroupOperationService>();

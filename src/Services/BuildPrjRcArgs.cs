@@ -1,4 +1,3 @@
-using Briraria.Delo.Platform.Abstractions.Models;
 using Briraria.Delo.Platform.Storage.Model;
 using Microsoft.EntityFrameworkCore;
 using System;

@@ -40,6 +40,8 @@ namespace Briraria.Delo.Platform.Storage.Services
 
         public IDocRcFunctionsOverride DocRcFunctions => ServiceProvider.GetRequiredService<IDocRcFunctionsOverride>();
 
+        public IPrjRcFunctionsOverride PrjRcFunctions => ServiceProvider.GetRequiredService<IPrjRcFunctionsOverride>();
+
         public IRefSendFunctionsOverride RefSendFunctions => ServiceProvider.GetRequiredService<IRefSendFunctionsOverride>();
 
         public ISstuFunctionsOverride SstuFunctions => ServiceProvider.GetRequiredService<ISstuFunctionsOverride>();

@@ -1,14 +1,11 @@
 using Briraria.Delo.Platform.Storage.Model;
 using Briraria.Delo.Platform.Storage.Services.Caching;
-using FdulService;
-using Briraria.Delo.Platform.Storage.Model.Extensions;
 using Briraria.Delo.Platform.Storage.Services.Security;
 using Briraria.Platform.Storage.Exceptions;
 using Briraria.Delo.Platform.Storage.Extensions;
 using Briraria.Delo.Platform.Storage.Helpers;
 using Briraria.Platform.Storage.Middleware;
 using Microsoft.EntityFrameworkCore;
-using Briraria.Platform.AppCache.Extensions;
 
 namespace Briraria.Delo.Platform.Storage.Services;
 

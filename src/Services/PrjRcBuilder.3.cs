@@ -1,5 +1,3 @@
-using Briraria.Delo.Platform.Abstractions.Storage;
-using Briraria.Delo.Platform.Storage.Dicts;
 using Briraria.Delo.Platform.Storage.Extensions;
 using Briraria.Delo.Platform.Storage.Model;
 using Briraria.Platform.Storage.EntityFrameworkCore.TvpOperations;

@@ -135,7 +135,7 @@ namespace Briraria.Delo.Platform.Storage.Services
                 if (sourceRes != null)
                 {
                     // AuthorDepartment must be loaded, which the Include above ensures.
-                    ownDepExec = managementDeps.FirstOrDefault(p => p.IsnDepartment == sourceRes.AuthorDepartment.IsnDepartment);
+                    ownDepExec = managementDeps.FirstOrDefault(p => p.IsnNode == sourceRes.AuthorDepartment.IsnNode);
                 }
 
                 // Если не получилось определить по подразделению резолюции, получим первый попавшийся вариант.
@@ -219,7 +219,7 @@ namespace Briraria.Delo.Platform.Storage.Services
             }
 
             SendingType? duplicateSendingType = _user.UserParms.RsOuterDefaultSendingType();
-            Guid? duplicateSendingDelivery = _user.UserParms.RsOuterDefaultDelivery();
+            long? duplicateSendingDelivery = _user.UserParms.RsOuterDefaultDelivery();
 
             if (copyShablonChars[4] == '1')
             {
@@ -355,7 +355,7 @@ namespace Briraria.Delo.Platform.Storage.Services
             if (copyShablonChars[3] == '1')
             {
                 // Лист визирования
-                IEnumerable<IRefVisa> refVisas = await _dataContext
+                List<IRefVisa> refVisas = await _dataContext
                     .RefVisas
                     .Include(x => x.Person)
                     .Where(x => x.IsnDocOut == linkedDocRc.IsnDoc)
@@ -381,7 +381,7 @@ namespace Briraria.Delo.Platform.Storage.Services
             if (copyShablonChars[5] == '1')
             {
                 // Листы подписей
-                IEnumerable<IDocSign> docSigns = await _dataContext
+                List<IDocSign> docSigns = await _dataContext
                     .DocSigns
                     .Include(x => x.Person)
                     .Where(x => x.IsnDoc == linkedDocRc.IsnDoc)

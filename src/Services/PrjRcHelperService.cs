@@ -11,7 +11,7 @@ namespace Briraria.Delo.Platform.Storage.Services
     /// <summary>
     /// Fills one project: its rows, defaults and attributes.
     /// </summary>
-    public class PrjRcHelperService
+    public partial class PrjRcHelperService
     {
         private readonly IServiceProvider _serviceProvider;
         private readonly IDataContext _dataContext;
