@@ -88,8 +88,6 @@ internal class Reply : KeyedEntity, IReply
     [Display(Name = "Reply_Exit_name", ResourceType = typeof(Resources))]
     public long? Exit { get; set; }
 
-    [ForeignKey(nameof(Due))]
-    public Department Department { get; set; }
-
-    IDepartment IReply.Department { get => Department; set => Department = (Department)value; }
+    [NotMapped]
+    public IDepartment Department { get; set; }
 }

@@ -246,8 +246,6 @@ internal class Resolution : KeyedEntity, IResolution
 
     ICollection<IResolution> IResolution.ChildResolutions { get => new CollectionAdapter<Resolution, IResolution>(ChildResolutions); set => ChildResolutions = value?.Cast<Resolution>().ToList(); }
 
-    [ForeignKey(nameof(Due))]
-    public Department AuthorDepartment { get; set; }
-
-    IDepartment IResolution.AuthorDepartment { get => AuthorDepartment; set => AuthorDepartment = (Department)value; }
+    [NotMapped]
+    public IDepartment AuthorDepartment { get; set; }
 }

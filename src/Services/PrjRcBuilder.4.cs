@@ -98,10 +98,8 @@ namespace Briraria.Delo.Platform.Storage.Services
                     .Resolutions
                     .Where(p => p.IsnResolution == _regParams.IsnResolution)
                     .Include(p => p.DocRc)
-                    .Include(p => p.AuthorDepartment)
                     .Include(p => p.ParentResolution)
                     .Include(p => p.Replies)
-                        .ThenInclude(p => p.Department)
                     .AsSplitQuery()
                     .AsNoTracking()
                     .SingleOrDefaultAsync(ctx);
@@ -109,6 +107,14 @@ namespace Briraria.Delo.Platform.Storage.Services
                 if (sourceRes == null)
                 {
                     throw ErrorHelper.CommonBusinessError<BusinessLogicException>("ENTITY_NOT_FOUND", Resources.Resolution_name);
+                }
+
+                // The author and the replies' departments are read by their codes (the model links
+                // a resolution and a reply to a department by no key).
+                sourceRes.AuthorDepartment = await _dataContextHelperService.GetEntityByPrimaryKeyAsync<IDepartment>(sourceRes.Due, ctx);
+                foreach (IReply reply in sourceRes.Replies)
+                {
+                    reply.Department = await _dataContextHelperService.GetEntityByPrimaryKeyAsync<IDepartment>(reply.Due, ctx);
                 }
 
                 ResolutionSecurityService sourceResSecurity = _dataContextHelperService.ResolutionSecurity(sourceRes, sourceRes.DocRc);

@@ -4,6 +4,7 @@ using Briraria.Delo.Platform.Storage.Services;
 using Briraria.Platform.Storage.Exceptions;
 using Briraria.Platform.Storage.Extensions;
 using Briraria.Platform.Storage.Middleware;
+using LazyCache;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -69,5 +70,12 @@ public class ProjectBuilderTests(Database database)
 
         await using var check = database.Provider.CreateAsyncScope();
         Assert.False(await check.ServiceProvider.GetRequiredService<IDataContext>().PrjRcs.AnyAsync(p => p.DueDocgroup == "0.351."));
+
+        // The link classes were read whole into the shared table cache; drop it so that other
+        // tests that add link classes read the table anew.
+        foreach (var provider in new[] { database.Provider, database.BehindTheGate })
+        {
+            provider.GetRequiredService<IAppCache>().Remove($"Table:{typeof(IDataContext).FullName}:{typeof(ILinkCl).FullName}");
+        }
     }
 }
