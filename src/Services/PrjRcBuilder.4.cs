@@ -98,10 +98,8 @@ namespace Briraria.Delo.Platform.Storage.Services
                     .Resolutions
                     .Where(p => p.IsnResolution == _regParams.IsnResolution)
                     .Include(p => p.DocRc)
-                    .Include(p => p.AuthorDepartment)
                     .Include(p => p.ParentResolution)
                     .Include(p => p.Replies)
-                        .ThenInclude(p => p.Department)
                     .AsSplitQuery()
                     .AsNoTracking()
                     .SingleOrDefaultAsync(ctx);
@@ -109,6 +107,14 @@ namespace Briraria.Delo.Platform.Storage.Services
                 if (sourceRes == null)
                 {
                     throw ErrorHelper.CommonBusinessError<BusinessLogicException>("ENTITY_NOT_FOUND", Resources.Resolution_name);
+                }
+
+                // The author and the replies' departments are read by their codes (the model links
+                // a resolution and a reply to a department by no key).
+                sourceRes.AuthorDepartment = await _dataContextHelperService.GetEntityByPrimaryKeyAsync<IDepartment>(sourceRes.Due, ctx);
+                foreach (IReply reply in sourceRes.Replies)
+                {
+                    reply.Department = await _dataContextHelperService.GetEntityByPrimaryKeyAsync<IDepartment>(reply.Due, ctx);
                 }
 
                 ResolutionSecurityService sourceResSecurity = _dataContextHelperService.ResolutionSecurity(sourceRes, sourceRes.DocRc);
@@ -135,7 +141,7 @@ namespace Briraria.Delo.Platform.Storage.Services
                 if (sourceRes != null)
                 {
                     // AuthorDepartment must be loaded, which the Include above ensures.
-                    ownDepExec = managementDeps.FirstOrDefault(p => p.IsnDepartment == sourceRes.AuthorDepartment.IsnDepartment);
+                    ownDepExec = managementDeps.FirstOrDefault(p => p.IsnNode == sourceRes.AuthorDepartment.IsnNode);
                 }
 
                 // Если не получилось определить по подразделению резолюции, получим первый попавшийся вариант.
@@ -219,7 +225,7 @@ namespace Briraria.Delo.Platform.Storage.Services
             }
 
             SendingType? duplicateSendingType = _user.UserParms.RsOuterDefaultSendingType();
-            Guid? duplicateSendingDelivery = _user.UserParms.RsOuterDefaultDelivery();
+            long? duplicateSendingDelivery = _user.UserParms.RsOuterDefaultDelivery();
 
             if (copyShablonChars[4] == '1')
             {
@@ -355,7 +361,7 @@ namespace Briraria.Delo.Platform.Storage.Services
             if (copyShablonChars[3] == '1')
             {
                 // Лист визирования
-                IEnumerable<IRefVisa> refVisas = await _dataContext
+                List<IRefVisa> refVisas = await _dataContext
                     .RefVisas
                     .Include(x => x.Person)
                     .Where(x => x.IsnDocOut == linkedDocRc.IsnDoc)
@@ -381,7 +387,7 @@ namespace Briraria.Delo.Platform.Storage.Services
             if (copyShablonChars[5] == '1')
             {
                 // Листы подписей
-                IEnumerable<IDocSign> docSigns = await _dataContext
+                List<IDocSign> docSigns = await _dataContext
                     .DocSigns
                     .Include(x => x.Person)
                     .Where(x => x.IsnDoc == linkedDocRc.IsnDoc)
