@@ -69,4 +69,26 @@ public class QueryRightsTests(Database database)
 
         Assert.All([protocol, books, subscriptions], e => Assert.Equal("NO_RIGHT", e.GetCode()));
     }
+
+    [Fact]
+    public async Task ProjectTasksAndCompetitorsFollowTheProjectsReadView()
+    {
+        await database.AddUserAsync(34, "0");
+        await database.SeedAsync(db =>
+        {
+            Database.Add<IPrjRc>(db, p => { p.IsnPrj = 3401; p.CurrentFlag = 1; p.DueDocgroup = "0.34."; p.PrjStage = 1; });
+            Database.Add<IPrjRc>(db, p => { p.IsnPrj = 3402; p.CurrentFlag = 1; p.DueDocgroup = "0.34."; p.PrjStage = 1; });
+            Database.Add<IPrjRcReadView>(db, p => { p.IsnLclassif = 34; p.IsnPrj = 3401; });
+            Database.Add<IProcessTask>(db, p => { p.IsnProcessTask = 3411; p.KindObj = 7; p.IsnObj = 3401; });
+            Database.Add<IProcessTask>(db, p => { p.IsnProcessTask = 3412; p.KindObj = 7; p.IsnObj = 3402; });
+            Database.Add<IProcessTaskCompetitor>(db, p => { p.IsnProcessTaskCompetitor = 3421; p.IsnProcessTask = 3411; });
+            Database.Add<IProcessTaskCompetitor>(db, p => { p.IsnProcessTaskCompetitor = 3422; p.IsnProcessTask = 3412; });
+        });
+
+        var tasks = await database.QueryAsync("34", db => db.ProcessTasks.Where(p => p.IsnProcessTask > 3400 && p.IsnProcessTask < 3500));
+        var competitors = await database.QueryAsync("34", db => db.ProcessTaskCompetitors.Where(p => p.IsnProcessTaskCompetitor > 3400 && p.IsnProcessTaskCompetitor < 3500));
+
+        Assert.Equal([3411L], tasks.Select(p => p.IsnProcessTask.Value));
+        Assert.Equal([3421L], competitors.Select(p => p.IsnProcessTaskCompetitor.Value));
+    }
 }

@@ -33,6 +33,8 @@ namespace Briraria.Delo.Platform.Storage.Services.Rights
                                                       types: UserListsQueryRightsChecker.SupportedTypes),
                     new QueryRightsCheckerMapPartItem(checker: (provider, user) => new PrjQueryRightsChecker(provider, user),
                                                       types: PrjQueryRightsChecker.SupportedTypes),
+                    new QueryRightsCheckerMapPartItem(checker: (provider, user) => new PrjTaskQueryRightsChecker(provider, user),
+                                                      types: PrjTaskQueryRightsChecker.SupportedTypes),
                     new QueryRightsCheckerMapPartItem(checker: (provider, user) => new DocRcQueryRightsChecker(provider, user),
                                                       types: DocRcQueryRightsChecker.SupportedTypes),
                     new QueryRightsCheckerMapPartItem(checker: (provider, user) => new ResolutionQueryRightsChecker(provider, user),
