@@ -144,6 +144,8 @@ namespace Briraria.Delo.Platform.Storage.Extensions
             services.AddSingleton<DbLockTypesMap>();
             services.AddSingleton<IUnchangedEntitiesForLogicProcessor, UnchangedEntitiesForLogicProcessorDelo>();
             services.AddSingleton<IRefFileLogicDescriptor, RefFileLogicDescriptorDelo>();
+            // the certificate checks of a file's signature (through the crypto server)
+            services.AddSingleton<Cryptography.IEdsHelperService, Cryptography.EdsHelperService>();
             services.AddSingleton<IRefSendFunctionsOverride, RefSendFunctionsOverrideDelo>();
             services.AddScoped<IPrjVisaFunctionsOverride, PrjVisaFunctionsOverride>();
             services.AddSingleton<IPrjRcFunctionsOverride, PrjRcFunctionsOverrideDelo>();

@@ -1,3 +1,4 @@
+using Briraria.Delo.Platform.Storage.Extensions;
 using Briraria.Delo.Platform.Storage.Model;
 using Briraria.Platform.Storage.Exceptions;
 using Briraria.Platform.Storage.Extensions;
@@ -31,6 +32,23 @@ public class FileTests(Database database)
         await Database.MutateAsync(database.BehindTheGate, 201, AddFolder);
         var key = await ReadAsync(db => db.BufFolders.Where(p => p.Name == "Inbox 201").Select(p => p.IsnFolder).SingleAsync());
         Assert.Equal(await ReadAsync(db => db.Database.SqlQueryRaw<long>("select last_value as \"Value\" from seq_buf").SingleAsync()), key);
+    }
+
+    [Fact]
+    public async Task SignatureOfAnotherIsRemovedOnlyWithItsCertificateChecked()
+    {
+        await database.AddUserAsync(203, "0");
+        await database.SeedAsync(db =>
+        {
+            Database.Add<IRefFile>(db, p => { p.IsnRefFile = 20301; p.IsnRefDoc = 20300; p.RefFileType = Constants.RefFileType.RefFileTempRc; });
+            Database.Add<IRefFileEds>(db, p => { p.IsnRefFileEds = 20311; p.IsnRefFile = 20301; p.IdCertificate = "C-1"; });
+        });
+
+        // Not the administrator, and no signature given to check the certificate against.
+        var refused = await Assert.ThrowsAsync<BusinessLogicException>(() => Database.MutateAsync(database.BehindTheGate, 203,
+            db => db.SetDeletedState(db.RefFileEds.Single(p => p.IsnRefFileEds == 20311))));
+        Assert.Equal("EDS_CERT_UNABLE_TO_CHECK", refused.GetCode());
+        Assert.True(await ReadAsync(db => db.RefFileEds.AnyAsync(p => p.IsnRefFileEds == 20311)));
     }
 
     private async Task<T> ReadAsync<T>(Func<IDataContext, Task<T>> read)
