@@ -25,6 +25,8 @@ public interface IFormatCl : IKeyedEntity
     long? Deleted { get; set; }
 
     string Note { get; set; }
+
+    long? Protected { get; set; }
 }
 
 [Display(Name = "FormatCl_name", ResourceType = typeof(Resources))]
@@ -57,4 +59,7 @@ internal class FormatCl : KeyedEntity, IFormatCl
 
     [Display(Name = "FormatCl_Note_name", ResourceType = typeof(Resources))]
     public string Note { get; set; }
+
+    [Display(Name = "FormatCl_Protected_name", ResourceType = typeof(Resources))]
+    public long? Protected { get; set; }
 }

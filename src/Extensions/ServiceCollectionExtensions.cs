@@ -68,6 +68,8 @@ namespace Briraria.Delo.Platform.Storage.Extensions
             services.AddScoped<IDataContextCaching>(sp => sp.GetRequiredService<DataContext>());
             services.AddScoped<IDbContext>(sp => sp.GetRequiredService<DataContext>());
 
+            // the system parameters written through the operation's data context
+            services.AddScoped<SysParmsHelperService>();
             AddCachingService<SysParmsCachingService>(services);
             AddCachingService<UserCachingService>(services);
             AddCachingService<ArDescriptCachingService>(services);

@@ -33,6 +33,25 @@ public class ReferenceBookTests(Database database)
         Assert.All(folders, p => Assert.True(p.IsnFolder > 0));
     }
 
+    [Fact]
+    public async Task DefaultFormatBecomesTheSystemSaveFormat()
+    {
+        // Technical rights by position: 49 scan formats; stream scan rights by position: 2 administration.
+        await database.AddUserAsync(112, Admin, new string('0', 48) + "1");
+        await database.SeedAsync(db =>
+        {
+            db.UserCls.Single(p => p.IsnLclassif == 112).StreamScanRights = "01";
+            Database.Add<IUserParms>(db, p => { p.IsnUserOwner = -99; p.ParmName = "STREAMSCAN_FUNCTIONS"; p.ParmValue = "YES"; });
+            Database.Add<IUserParms>(db, p => { p.IsnUserOwner = -99; p.ParmName = "SAVEFORMAT"; p.ParmValue = "0"; });
+            Database.Add<IFormatCl>(db, p => { p.IsnLclassif = 11201; p.Note = "PDF"; p.FormatGname = "pdf"; p.FormatTname = "no"; p.Color = 0; p.Compr = 0; p.Prioritet = 0; p.Deleted = 0; });
+        });
+        database.Invalidate(nameof(IUserParms), -99L);
+
+        await Database.MutateAsync(database.BehindTheGate, 112, db => db.FormatCls.Single(p => p.IsnLclassif == 11201).Prioritet = 1);
+
+        Assert.Equal("11201", await ReadAsync(db => db.UserParms.Where(p => p.IsnUserOwner == -99 && p.ParmName == "SAVEFORMAT").Select(p => p.ParmValue).SingleAsync()));
+    }
+
     private async Task<T> ReadAsync<T>(Func<IDataContext, Task<T>> read)
     {
         await using var scope = database.Provider.CreateAsyncScope();
