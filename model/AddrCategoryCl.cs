@@ -19,6 +19,7 @@ public interface IAddrCategoryCl : IKeyedEntity
 internal class AddrCategoryCl : KeyedEntity, IAddrCategoryCl
 {
     [Display(Name = "AddrCategoryCl_IsnLclassif_name", ResourceType = typeof(Resources))]
+    [Key]
     public long? IsnLclassif { get; set; }
 
     [Display(Name = "AddrCategoryCl_Weight_name", ResourceType = typeof(Resources))]

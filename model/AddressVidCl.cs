@@ -16,6 +16,7 @@ public interface IAddressVidCl : IKeyedEntity
 internal class AddressVidCl : KeyedEntity, IAddressVidCl
 {
     [Display(Name = "AddressVidCl_IsnLclassif_name", ResourceType = typeof(Resources))]
+    [Key]
     public long? IsnLclassif { get; set; }
 
     [Display(Name = "AddressVidCl_Weight_name", ResourceType = typeof(Resources))]

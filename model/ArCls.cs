@@ -14,5 +14,6 @@ public interface IArCls : IKeyedEntity
 internal class ArCls : KeyedEntity, IArCls
 {
     [Display(Name = "ArCls_IsnLclassif_name", ResourceType = typeof(Resources))]
+    [Key]
     public long? IsnLclassif { get; set; }
 }

@@ -14,5 +14,6 @@ public interface IArClsControl : IKeyedEntity
 internal class ArClsControl : KeyedEntity, IArClsControl
 {
     [Display(Name = "ArClsControl_IsnControl_name", ResourceType = typeof(Resources))]
+    [Key]
     public long? IsnControl { get; set; }
 }

@@ -16,6 +16,7 @@ public interface IArClsField : IKeyedEntity
 internal class ArClsField : KeyedEntity, IArClsField
 {
     [Display(Name = "ArClsField_IsnField_name", ResourceType = typeof(Resources))]
+    [Key]
     public long? IsnField { get; set; }
 
     [Display(Name = "ArClsField_IsnClsObject_name", ResourceType = typeof(Resources))]

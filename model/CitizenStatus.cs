@@ -18,6 +18,7 @@ public interface ICitizenStatus : IKeyedEntity
 internal class CitizenStatus : KeyedEntity, ICitizenStatus
 {
     [Display(Name = "CitizenStatus_IsnCitStat_name", ResourceType = typeof(Resources))]
+    [Key]
     public long? IsnCitStat { get; set; }
 
     [Display(Name = "CitizenStatus_InsWho_name", ResourceType = typeof(Resources))]

@@ -19,6 +19,7 @@ public interface IDocvidCl : IKeyedEntity
 internal class DocvidCl : KeyedEntity, IDocvidCl
 {
     [Display(Name = "DocvidCl_IsnLclassif_name", ResourceType = typeof(Resources))]
+    [Key]
     public long? IsnLclassif { get; set; }
 
     [Display(Name = "DocvidCl_Weight_name", ResourceType = typeof(Resources))]

@@ -17,6 +17,7 @@ public interface IEdsCategoryCl : IKeyedEntity
 internal class EdsCategoryCl : KeyedEntity, IEdsCategoryCl
 {
     [Display(Name = "EdsCategoryCl_IsnLclassif_name", ResourceType = typeof(Resources))]
+    [Key]
     public long? IsnLclassif { get; set; }
 
     [NotMapped]

@@ -19,6 +19,7 @@ public interface IFileCategoryCl : IKeyedEntity
 internal class FileCategoryCl : KeyedEntity, IFileCategoryCl
 {
     [Display(Name = "FileCategoryCl_IsnLclassif_name", ResourceType = typeof(Resources))]
+    [Key]
     public long? IsnLclassif { get; set; }
 
     [Display(Name = "FileCategoryCl_Weight_name", ResourceType = typeof(Resources))]

@@ -19,6 +19,7 @@ public interface IFileTypeCl : IKeyedEntity
 internal class FileTypeCl : KeyedEntity, IFileTypeCl
 {
     [Display(Name = "FileTypeCl_IsnLclassif_name", ResourceType = typeof(Resources))]
+    [Key]
     public long? IsnLclassif { get; set; }
 
     [Display(Name = "FileTypeCl_Weight_name", ResourceType = typeof(Resources))]

@@ -16,6 +16,7 @@ public interface IMedoNodeCl : IKeyedEntity
 internal class MedoNodeCl : KeyedEntity, IMedoNodeCl
 {
     [Display(Name = "MedoNodeCl_IsnLclassif_name", ResourceType = typeof(Resources))]
+    [Key]
     public long? IsnLclassif { get; set; }
 
     [Display(Name = "MedoNodeCl_Weight_name", ResourceType = typeof(Resources))]

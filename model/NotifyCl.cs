@@ -19,6 +19,7 @@ public interface INotifyCl : IKeyedEntity
 internal class NotifyCl : KeyedEntity, INotifyCl
 {
     [Display(Name = "NotifyCl_IsnLclassif_name", ResourceType = typeof(Resources))]
+    [Key]
     public long? IsnLclassif { get; set; }
 
     [Display(Name = "NotifyCl_Weight_name", ResourceType = typeof(Resources))]

@@ -14,5 +14,6 @@ public interface INtfyEvent : IKeyedEntity
 internal class NtfyEvent : KeyedEntity, INtfyEvent
 {
     [Display(Name = "NtfyEvent_IsnEvent_name", ResourceType = typeof(Resources))]
+    [Key]
     public long? IsnEvent { get; set; }
 }

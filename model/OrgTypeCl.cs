@@ -19,6 +19,7 @@ public interface IOrgTypeCl : IKeyedEntity
 internal class OrgTypeCl : KeyedEntity, IOrgTypeCl
 {
     [Display(Name = "OrgTypeCl_IsnLclassif_name", ResourceType = typeof(Resources))]
+    [Key]
     public long? IsnLclassif { get; set; }
 
     [Display(Name = "OrgTypeCl_Weight_name", ResourceType = typeof(Resources))]

@@ -24,6 +24,7 @@ public interface IPrjStageCl : IKeyedEntity
 internal class PrjStageCl : KeyedEntity, IPrjStageCl
 {
     [Display(Name = "PrjStageCl_IsnLclassif_name", ResourceType = typeof(Resources))]
+    [Key]
     public long? IsnLclassif { get; set; }
 
     [Display(Name = "PrjStageCl_InsWho_name", ResourceType = typeof(Resources))]

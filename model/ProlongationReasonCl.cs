@@ -24,6 +24,7 @@ public interface IProlongationReasonCl : IKeyedEntity
 internal class ProlongationReasonCl : KeyedEntity, IProlongationReasonCl
 {
     [Display(Name = "ProlongationReasonCl_IsnLclassif_name", ResourceType = typeof(Resources))]
+    [Key]
     public long? IsnLclassif { get; set; }
 
     [Display(Name = "ProlongationReasonCl_Weight_name", ResourceType = typeof(Resources))]

@@ -19,6 +19,7 @@ public interface IReestrtypeCl : IKeyedEntity
 internal class ReestrtypeCl : KeyedEntity, IReestrtypeCl
 {
     [Display(Name = "ReestrtypeCl_IsnLclassif_name", ResourceType = typeof(Resources))]
+    [Key]
     public long? IsnLclassif { get; set; }
 
     [Display(Name = "ReestrtypeCl_Weight_name", ResourceType = typeof(Resources))]

@@ -21,6 +21,7 @@ public interface IResolutionCategoryCl : IKeyedEntity
 internal class ResolutionCategoryCl : KeyedEntity, IResolutionCategoryCl
 {
     [Display(Name = "ResolutionCategoryCl_IsnLclassif_name", ResourceType = typeof(Resources))]
+    [Key]
     public long? IsnLclassif { get; set; }
 
     [Display(Name = "ResolutionCategoryCl_Weight_name", ResourceType = typeof(Resources))]

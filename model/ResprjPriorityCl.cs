@@ -19,6 +19,7 @@ public interface IResprjPriorityCl : IKeyedEntity
 internal class ResprjPriorityCl : KeyedEntity, IResprjPriorityCl
 {
     [Display(Name = "ResprjPriorityCl_IsnLclassif_name", ResourceType = typeof(Resources))]
+    [Key]
     public long? IsnLclassif { get; set; }
 
     [Display(Name = "ResprjPriorityCl_Weight_name", ResourceType = typeof(Resources))]

@@ -19,6 +19,7 @@ public interface IResprjStatusCl : IKeyedEntity
 internal class ResprjStatusCl : KeyedEntity, IResprjStatusCl
 {
     [Display(Name = "ResprjStatusCl_IsnLclassif_name", ResourceType = typeof(Resources))]
+    [Key]
     public long? IsnLclassif { get; set; }
 
     [Display(Name = "ResprjStatusCl_Weight_name", ResourceType = typeof(Resources))]

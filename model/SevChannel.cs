@@ -17,6 +17,7 @@ public interface ISevChannel : IKeyedEntity
 internal class SevChannel : KeyedEntity, ISevChannel
 {
     [Display(Name = "SevChannel_IsnLclassif_name", ResourceType = typeof(Resources))]
+    [Key]
     public long? IsnLclassif { get; set; }
 
     [NotMapped]

@@ -14,5 +14,6 @@ public interface ISevCollision : IKeyedEntity
 internal class SevCollision : KeyedEntity, ISevCollision
 {
     [Display(Name = "SevCollision_CollisionCode_name", ResourceType = typeof(Resources))]
+    [Key]
     public string CollisionCode { get; set; }
 }

@@ -17,6 +17,7 @@ public interface ISevParticipant : IKeyedEntity
 internal class SevParticipant : KeyedEntity, ISevParticipant
 {
     [Display(Name = "SevParticipant_IsnLclassif_name", ResourceType = typeof(Resources))]
+    [Key]
     public long? IsnLclassif { get; set; }
 
     [NotMapped]

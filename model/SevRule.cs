@@ -19,6 +19,7 @@ public interface ISevRule : IKeyedEntity
 internal class SevRule : KeyedEntity, ISevRule
 {
     [Display(Name = "SevRule_IsnLclassif_name", ResourceType = typeof(Resources))]
+    [Key]
     public long? IsnLclassif { get; set; }
 
     [Display(Name = "SevRule_DueDep_name", ResourceType = typeof(Resources))]

@@ -30,5 +30,6 @@ internal class SevSubscribe : KeyedEntity, ISevSubscribe
     public IKeyedEntity Owner { get; set; }
 
     [Display(Name = "SevSubscribe_IsnSubscribe_name", ResourceType = typeof(Resources))]
+    [Key]
     public long? IsnSubscribe { get; set; }
 }

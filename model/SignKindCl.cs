@@ -19,6 +19,7 @@ public interface ISignKindCl : IKeyedEntity
 internal class SignKindCl : KeyedEntity, ISignKindCl
 {
     [Display(Name = "SignKindCl_IsnLclassif_name", ResourceType = typeof(Resources))]
+    [Key]
     public long? IsnLclassif { get; set; }
 
     [Display(Name = "SignKindCl_Weight_name", ResourceType = typeof(Resources))]

@@ -21,6 +21,7 @@ public interface ISrchViewDesc : IKeyedEntity
 internal class SrchViewDesc : KeyedEntity, ISrchViewDesc
 {
     [Display(Name = "SrchViewDesc_IsnViewDesc_name", ResourceType = typeof(Resources))]
+    [Key]
     public long? IsnViewDesc { get; set; }
 
     [Display(Name = "SrchViewDesc_IsnView_name", ResourceType = typeof(Resources))]

@@ -19,6 +19,7 @@ public interface IStatusExecCl : IKeyedEntity
 internal class StatusExecCl : KeyedEntity, IStatusExecCl
 {
     [Display(Name = "StatusExecCl_IsnLclassif_name", ResourceType = typeof(Resources))]
+    [Key]
     public long? IsnLclassif { get; set; }
 
     [Display(Name = "StatusExecCl_Weight_name", ResourceType = typeof(Resources))]

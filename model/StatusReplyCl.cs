@@ -19,6 +19,7 @@ public interface IStatusReplyCl : IKeyedEntity
 internal class StatusReplyCl : KeyedEntity, IStatusReplyCl
 {
     [Display(Name = "StatusReplyCl_IsnLclassif_name", ResourceType = typeof(Resources))]
+    [Key]
     public long? IsnLclassif { get; set; }
 
     [Display(Name = "StatusReplyCl_Weight_name", ResourceType = typeof(Resources))]

@@ -37,4 +37,19 @@ public class CachingTests(Database database)
         Assert.Equal("20", reloaded.PrjDefaultValues.GetValue("TERM"));
         Assert.Equal("30", reloadedByCode.PrjDefaultValues.GetValue("TERM"));
     }
+
+    [Fact]
+    public async Task FileCategoriesAreCachedUntilACategoryChanges()
+    {
+        var categories = database.Provider.GetRequiredService<FileCategoryCachingService>();
+        var before = (await categories.GetOrAddAsync()).Categories.Count;
+        await database.SeedAsync(db => Database.Add<IFileCategoryCl>(db, p => { p.IsnLclassif = 4101; p.Weight = 1; }));
+
+        var cached = (await categories.GetOrAddAsync()).Categories.Count;
+        database.Invalidate(nameof(IFileCategoryCl), 4101L);
+        var reloaded = (await categories.GetOrAddAsync()).Categories;
+
+        Assert.Equal(before, cached);
+        Assert.Contains(reloaded, p => p.IsnLclassif == 4101);
+    }
 }

@@ -19,14 +19,14 @@ namespace Briraria.Delo.Platform.Storage.Services.Caching
 		public FileCategoryCachingService(BaseCachingServiceDependencies deps) : base(deps, _entityInterfaces) { }
 
 		/// <summary>
-		/// Changes to library or parameter entities drop this cached snapshot; "new" hides the base
+		/// Changes to file categories or their docgroup links drop this cached snapshot; "new" hides the base
 		/// field, so the base only sees this map through the constructor.
 		/// </summary>
 		private new static readonly Dictionary<string, (string keyField, bool global)> _entityInterfaces =
 								new Dictionary<string, (string keyField, bool global)>
 								{
-									{ typeof(ILibLibrary).Name, (null, false) },
-									{ typeof(ILibParam).Name, (null, false) }
+									{ typeof(IFileCategoryCl).Name, (null, false) },
+									{ typeof(IDgFileCategory).Name, (null, false) }
 								};
 
         protected override string ServiceName => nameof(FileCategory);
