@@ -301,6 +301,8 @@ public partial class DataContext
 
     IPrjFolderItem IDataContext.CreatePrjFolderItem() => new PrjFolderItem();
 
+    IPrjRc IDataContext.CreatePrjRc() => new PrjRc();
+
     IPrjReturn IDataContext.CreatePrjReturn() => new PrjReturn();
 
     IPrjVisaSign IDataContext.CreatePrjVisaSign() => new PrjVisaSign();

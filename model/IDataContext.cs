@@ -305,6 +305,8 @@ public interface IDataContext : IDbContext
 
     IPrjFolderItem CreatePrjFolderItem();
 
+    IPrjRc CreatePrjRc();
+
     IPrjReturn CreatePrjReturn();
 
     IPrjVisaSign CreatePrjVisaSign();

@@ -31,6 +31,8 @@ public interface ILinkCl : IKeyedEntity
     string MedoId { get; set; }
 
     ILinkCl PareLinkCl { get; set; }
+
+    long? Nlink { get; set; }
 }
 
 [Display(Name = "LinkCl_name", ResourceType = typeof(Resources))]
@@ -74,4 +76,7 @@ internal class LinkCl : KeyedEntity, ILinkCl
     public LinkCl PareLinkCl { get; set; }
 
     ILinkCl ILinkCl.PareLinkCl { get => PareLinkCl; set => PareLinkCl = (LinkCl)value; }
+
+    [Display(Name = "LinkCl_Nlink_name", ResourceType = typeof(Resources))]
+    public long? Nlink { get; set; }
 }

@@ -39,6 +39,8 @@ public interface IPrjExec : IKeyedEntity
     string DuePerson { get; set; }
 
     long? CanManageProcess { get; set; }
+
+    string AddInfo { get; set; }
 }
 
 [Display(Name = "PrjExec_name", ResourceType = typeof(Resources))]
@@ -96,4 +98,7 @@ internal class PrjExec : KeyedEntity, IPrjExec
 
     [Display(Name = "PrjExec_CanManageProcess_name", ResourceType = typeof(Resources))]
     public long? CanManageProcess { get; set; }
+
+    [Display(Name = "PrjExec_AddInfo_name", ResourceType = typeof(Resources))]
+    public string AddInfo { get; set; }
 }

@@ -75,6 +75,16 @@ public interface IPrjRc : IKeyedEntity
     long? ApplyExecEds { get; set; }
 
     long? OrderNum { get; set; }
+
+    string Specimen { get; set; }
+
+    long? ApplyVisaEds { get; set; }
+
+    long? ApplySignEds { get; set; }
+
+    ICollection<IPrjRc> PrjRcVersions { get; set; }
+
+    ICollection<IRefFile> RefFiles { get; set; }
 }
 
 [Display(Name = "PrjRc_name", ResourceType = typeof(Resources))]
@@ -197,4 +207,19 @@ internal class PrjRc : KeyedEntity, IPrjRc
 
     [Display(Name = "PrjRc_OrderNum_name", ResourceType = typeof(Resources))]
     public long? OrderNum { get; set; }
+
+    [Display(Name = "PrjRc_Specimen_name", ResourceType = typeof(Resources))]
+    public string Specimen { get; set; }
+
+    [Display(Name = "PrjRc_ApplyVisaEds_name", ResourceType = typeof(Resources))]
+    public long? ApplyVisaEds { get; set; }
+
+    [Display(Name = "PrjRc_ApplySignEds_name", ResourceType = typeof(Resources))]
+    public long? ApplySignEds { get; set; }
+
+    [NotMapped]
+    public ICollection<IPrjRc> PrjRcVersions { get; set; } = new List<IPrjRc>();
+
+    [NotMapped]
+    public ICollection<IRefFile> RefFiles { get; set; } = new List<IRefFile>();
 }

@@ -60,9 +60,11 @@ public interface IPrjVisaSign : IKeyedEntity
 
     long? AllowFileChange { get; set; }
 
-    string SysNote { get; set; }
+    long? SysNote { get; set; }
 
     long? Term { get; set; }
+
+    long? PrjVersionFrom { get; set; }
 
     DateTime? ReceiveDate { get; set; }
 
@@ -158,10 +160,13 @@ internal class PrjVisaSign : KeyedEntity, IPrjVisaSign
     public long? AllowFileChange { get; set; }
 
     [Display(Name = "PrjVisaSign_SysNote_name", ResourceType = typeof(Resources))]
-    public string SysNote { get; set; }
+    public long? SysNote { get; set; }
 
     [Display(Name = "PrjVisaSign_Term_name", ResourceType = typeof(Resources))]
     public long? Term { get; set; }
+
+    [Display(Name = "PrjVisaSign_PrjVersionFrom_name", ResourceType = typeof(Resources))]
+    public long? PrjVersionFrom { get; set; }
 
     [Display(Name = "PrjVisaSign_ReceiveDate_name", ResourceType = typeof(Resources))]
     public DateTime? ReceiveDate { get; set; }

@@ -246,6 +246,7 @@ namespace Briraria.Delo.Platform.Storage.Extensions
             services.AddScoped<NumcreationDocRcHelperService>();
             services.AddScoped<DocRcBuilder>();
             services.AddScoped<NumcreationPrjRcHelperService>();
+            services.AddScoped<PrjRcRepository>();
             services.AddScoped<PrjRcBuilder>();
             // host-facing services: group operations on marked cards, successor departments,
             // the report scheduler's file storage, the SSTU fields of a card (one helper per card)

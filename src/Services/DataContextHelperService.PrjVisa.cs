@@ -87,6 +87,14 @@ namespace Briraria.Delo.Platform.Storage.Services
         }
 
         /// <summary>
+        /// How many subscriptions of the user to the changes of a project's files there are (see
+        /// <see cref="AddNtfyPrjFilesAsync"/>).
+        /// </summary>
+        public Task<int> CheckNtfyPrjFilesAsync(long isnPrj, long isnUser, CancellationToken cancellationToken = default)
+            => DataContext.NtfyIndSubscriptions.CountAsync(p => p.IsnObject == isnPrj && p.KindObj == 7L && p.IsnUser == isnUser
+                                                                && p.OperationCode == NtfyPrjFilesOperationCode, cancellationToken);
+
+        /// <summary>
         /// The operation of a subscription to the changes of a project's files.
         /// </summary>
         public const string NtfyPrjFilesOperationCode = "PRJ_FILES";

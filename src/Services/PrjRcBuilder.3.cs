@@ -1,6 +1,8 @@
 using Briraria.Delo.Platform.Storage.Extensions;
 using Briraria.Delo.Platform.Storage.Model;
 using Briraria.Platform.Storage.EntityFrameworkCore.TvpOperations;
+using Briraria.Platform.Storage;
+using Briraria.Platform.Storage.Middleware;
 using Microsoft.EntityFrameworkCore;
 using System;
 using System.Collections.Generic;
@@ -31,7 +33,7 @@ namespace Briraria.Delo.Platform.Storage.Services
             bool copyAllOldVisa, IEnumerable<long> isnPrjVisaSignsOld,
             bool copyAllVisa, IEnumerable<long> isnPrjVisaSigns,
             bool copySecondaryVisa, bool? withoutTempRc,
-            DataContext context)
+            MiddlewareContextBase context)
         {
             // The helper is bound to the new version, so every signature and file appended below
             // goes into prjRc.

@@ -18,7 +18,8 @@ namespace Briraria.Delo.Platform.Storage.Services;
 public partial class PrjRcBuilder(
     IDataContext dataContext,
     DataContextHelperService dataContextHelperService,
-    DocgroupCachingService docgroupCachingService)
+    DocgroupCachingService docgroupCachingService,
+    PrjRcRepository prjRcRepository)
 {
     /// <summary>
     /// The marker in a resolution's note that precedes the clause id copied into the project's
@@ -41,6 +42,8 @@ public partial class PrjRcBuilder(
     private readonly IDataContext _dataContext = dataContext;
     private readonly DataContextHelperService _dataContextHelperService = dataContextHelperService;
     private readonly DocgroupCachingService _docgroupCachingService = docgroupCachingService;
+    private readonly PrjRcRepository _prjRcRepository = prjRcRepository;
+    private UserRightsHelperService _userRightsHelperService;
     private User _user;
     private BuildPrjRcArgs _regParams;
     private MiddlewareContextBase context;

@@ -161,8 +161,8 @@ public partial class PrjRcBuilder
             
             // Visas and signatures are copied after the executors; the flags and id lists choose
             // which ones.
-            await CopyPrjVisaSignAsync(prjRc, originalPrjRc, copySecondaryVisa, withoutTempRc, isnPrjVisaSigns, 
-                context, copyAllVisa, copyAllOldVisa, isnPrjVisaSignsOld);
+            await CopyPrjVisaSignsAsync(originalPrjRc, prjRc, copyAllOldVisa, isnPrjVisaSignsOld, copyAllVisa, isnPrjVisaSigns, 
+                copySecondaryVisa, withoutTempRc, context);
 
             //Обнаружена NullPointer. Связто с тем, что слишком сложный запрос. Оптимизировал так, чтобы ошибка больше не обнаруживалась    
             originalPrjRc.PrjRefRubrics = await _dataContext.PrjRefRubrics

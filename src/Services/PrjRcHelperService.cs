@@ -23,6 +23,7 @@ namespace Briraria.Delo.Platform.Storage.Services
 
         public PrjRcHelperService(IServiceProvider serviceProvider, IDataContext dataContext, DataContextHelperService dataContextHelper,
             DocgroupCachingService docgroupCachingService, CalendarCachingService calendarCachingService, IMemoryCacheService<IDataContext> cache, IPrjRc prjRc)
+            : base(dataContext, dataContextHelper, cache, docgroupCachingService, serviceProvider)
         {
             _serviceProvider = serviceProvider;
             _dataContext = dataContext;

@@ -23,5 +23,27 @@ namespace Briraria.Delo.Platform.Storage.Services
             var kindLinkedDoc = refLink.KindLinkedDoc;
             return dataContext.RefLinkOwners.Where(p => p.IsnLinkedDoc == isnLinkedDoc && p.KindLinkedDoc == kindLinkedDoc);
         }
+
+        /// <summary>
+        /// The links of a project (its key, record kind 7).
+        /// </summary>
+        public static IQueryable<IRefLink> RefLinks(IPrjRc prjRc, IDataContext dataContext)
+        {
+            var isnPrj = prjRc.IsnPrj;
+            return dataContext.RefLinks.Where(p => p.IsnRefDoc == isnPrj && p.KindDoc == (long)LinkedDocType.Task);
+        }
+
+        /// <summary>
+        /// The link back from the linked record: the two records swapped, of the pair link type of
+        /// the link's type.
+        /// </summary>
+        public static IQueryable<IRefLink> PareLink(IRefLink refLink, IDataContext dataContext)
+        {
+            var isnRefDoc = refLink.IsnRefDoc;
+            var isnLinkedDoc = refLink.IsnLinkedDoc;
+            var isnCllink = refLink.IsnCllink;
+            return dataContext.RefLinks.Where(p => p.IsnRefDoc == isnLinkedDoc && p.IsnLinkedDoc == isnRefDoc
+                && dataContext.LinkCls.Any(l => l.IsnLclassif == isnCllink && l.IsnPareLink == p.IsnCllink));
+        }
     }
 }
