@@ -11,7 +11,20 @@ namespace Briraria.Platform.Storage;
 public abstract class KeyedEntity : IKeyedEntity
 {
     private static readonly ConcurrentDictionary<Type, PropertyInfo[]> KeyProperties = new();
+    private static readonly ConcurrentDictionary<Type, PropertyInfo[]> HandleProperties = new();
     private readonly HashSet<string> _modified = new();
+
+    /// <summary>
+    /// A new entity holds an empty handle in each of its contents columns, as the host gives it.
+    /// </summary>
+    protected KeyedEntity()
+    {
+        foreach (var property in HandleProperties.GetOrAdd(GetType(),
+                     t => t.GetProperties().Where(p => p.PropertyType == typeof(Blob.Handle) && p.CanWrite).ToArray()))
+        {
+            property.SetValue(this, new Blob.Handle());
+        }
+    }
 
     [NotMapped]
     public object this[string propertyName]

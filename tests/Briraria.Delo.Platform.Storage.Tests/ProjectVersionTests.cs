@@ -1,5 +1,6 @@
 using Briraria.Delo.Platform.Storage.Model;
 using Briraria.Delo.Platform.Storage.Services;
+using Briraria.Platform.Storage.Blob;
 using Briraria.Platform.Storage.Exceptions;
 using Briraria.Platform.Storage.Extensions;
 using Briraria.Platform.Storage.Middleware;
@@ -45,6 +46,12 @@ public class ProjectVersionTests(Database database)
                 });
             }
             Database.Add<IPrjRcReadView>(db, p => { p.IsnLclassif = id; p.IsnPrj = b + 3; });
+            Database.Add<IDgFileConstraint>(db, p => { p.IsnDocgroup = b; p.Category = "PRJ_RC"; p.Extensions = ".txt"; p.OneFile = 1; });
+            Database.Add<IRefFile>(db, p =>
+            {
+                p.IsnRefFile = b + 1; p.IsnObject = b + 3; p.IsnRefDoc = b + 3; p.KindDoc = 7; p.RefFileType = 4; p.Name = "Text.txt"; p.Ordernum = 1;
+                p.Contents = new Handle([4, 6, 1]);
+            });
             Database.Add<IPrjExec>(db, p =>
             {
                 p.IsnPrjExec = b + 1; p.IsnPrj = b + 3; p.DuePerson = Due(1); p.IsExec = 1; p.Ordernum = 1;
@@ -97,19 +104,23 @@ public class ProjectVersionTests(Database database)
     }
 
     [Fact]
-    public async Task NewVersionCopiesTheDraftsRowsAndVisas()
+    public async Task NewVersionCopiesTheDraftsRowsVisasAndFiles()
     {
         await SeedBatchAsync(461);
 
         var prjRc = await BuildAsync(461, (builder, context) => builder.BuildPrjRcVersionAsync(46103, copySecondaryVisa: false,
-            withoutFiles: true, withoutTempRc: true, isnPrjVisaSigns: [], context, copyAllVisa: true, copyAllOldVisa: true));
+            withoutFiles: null, withoutTempRc: true, isnPrjVisaSigns: [], context, copyAllVisa: true, copyAllOldVisa: true));
 
         Assert.Equal((46101L, 4L, 1L, "P-461", "Version 3"), (prjRc.IsnPrjBatch, prjRc.PrjVersion, prjRc.CurrentFlag, prjRc.FreeNum, prjRc.Annotat));
         Assert.Equal(3, prjRc.PrjRcVersions.Count);
         var exec = Assert.Single(prjRc.PrjExecs);
         Assert.Equal(("0.461.1.", 1L, 1L, 1L), (exec.DuePerson, exec.IsExec, exec.CanWorkWithPrj, exec.CanManageApproval));
         Assert.Equal("0.r461.", Assert.Single(prjRc.PrjRefRubrics).DueRubric);
-        Assert.Equal(("0.461.2.", "Send"), Assert.Single(prjRc.PrjRefSends) is var send ? (send.DueDep, send.Note) : default);
+        var send = Assert.Single(prjRc.PrjRefSends);
+        Assert.Equal(("0.461.2.", "Send"), (send.DueDep, send.Note));
+        var file = Assert.Single(prjRc.RefFiles);
+        Assert.Equal(("Text.txt", 4L), (file.Name, file.RefFileType));
+        Assert.Equal([4, 6, 1], file.Contents.Data);
 
         // The passed visa of the earlier versions comes once, from version 2, with its reply and
         // that version's number; the current visa comes without its secondary one.
