@@ -60,13 +60,15 @@ public interface IPrjVisaSign : IKeyedEntity
 
     long? AllowFileChange { get; set; }
 
-    string SysNote { get; set; }
+    long? SysNote { get; set; }
 
     long? Term { get; set; }
 
     DateTime? ReceiveDate { get; set; }
 
     ICollection<IRefFile> RefFiles { get; set; }
+
+    long? PrjVersionFrom { get; set; }
 }
 
 [Display(Name = "PrjVisaSign_name", ResourceType = typeof(Resources))]
@@ -158,7 +160,7 @@ internal class PrjVisaSign : KeyedEntity, IPrjVisaSign
     public long? AllowFileChange { get; set; }
 
     [Display(Name = "PrjVisaSign_SysNote_name", ResourceType = typeof(Resources))]
-    public string SysNote { get; set; }
+    public long? SysNote { get; set; }
 
     [Display(Name = "PrjVisaSign_Term_name", ResourceType = typeof(Resources))]
     public long? Term { get; set; }
@@ -168,4 +170,7 @@ internal class PrjVisaSign : KeyedEntity, IPrjVisaSign
 
     [NotMapped]
     public ICollection<IRefFile> RefFiles { get; set; } = new List<IRefFile>();
+
+    [Display(Name = "PrjVisaSign_PrjVersionFrom_name", ResourceType = typeof(Resources))]
+    public long? PrjVersionFrom { get; set; }
 }
