@@ -249,107 +249,107 @@ public partial class DataContext
     IQueryable<IWapiSession> IDataContext.WapiSessions => Set<WapiSession>();
 
     IQueryable<IWapiSessionStore> IDataContext.WapiSessionStores => Set<WapiSessionStore>();
-    IAddress IDataContext.CreateAddress() => new Address();
+    IAddress IDataContext.CreateAddress() => (IAddress)Create(typeof(IAddress));
 
-    IArPrjValue IDataContext.CreateArPrjValue() => new ArPrjValue();
+    IArPrjValue IDataContext.CreateArPrjValue() => (IArPrjValue)Create(typeof(IArPrjValue));
 
-    IArRcValue IDataContext.CreateArRcValue() => new ArRcValue();
+    IArRcValue IDataContext.CreateArRcValue() => (IArRcValue)Create(typeof(IArRcValue));
 
-    IArRubricValue IDataContext.CreateArRubricValue() => new ArRubricValue();
+    IArRubricValue IDataContext.CreateArRubricValue() => (IArRubricValue)Create(typeof(IArRubricValue));
 
-    IContact IDataContext.CreateContact() => new Contact();
+    IContact IDataContext.CreateContact() => (IContact)Create(typeof(IContact));
 
-    ICustomStorage IDataContext.CreateCustomStorage() => new CustomStorage();
+    ICustomStorage IDataContext.CreateCustomStorage() => (ICustomStorage)Create(typeof(ICustomStorage));
 
-    IDocExe IDataContext.CreateDocExe() => new DocExe();
+    IDocExe IDataContext.CreateDocExe() => (IDocExe)Create(typeof(IDocExe));
 
-    IDocFolderItem IDataContext.CreateDocFolderItem() => new DocFolderItem();
+    IDocFolderItem IDataContext.CreateDocFolderItem() => (IDocFolderItem)Create(typeof(IDocFolderItem));
 
-    IDocRc IDataContext.CreateDocRc() => new DocRc();
+    IDocRc IDataContext.CreateDocRc() => (IDocRc)Create(typeof(IDocRc));
 
-    IDocSign IDataContext.CreateDocSign() => new DocSign();
+    IDocSign IDataContext.CreateDocSign() => (IDocSign)Create(typeof(IDocSign));
 
-    IDocWho IDataContext.CreateDocWho() => new DocWho();
+    IDocWho IDataContext.CreateDocWho() => (IDocWho)Create(typeof(IDocWho));
 
-    IDosAcl IDataContext.CreateDosAcl() => new DosAcl();
+    IDosAcl IDataContext.CreateDosAcl() => (IDosAcl)Create(typeof(IDosAcl));
 
-    IDosDoc IDataContext.CreateDosDoc() => new DosDoc();
+    IDosDoc IDataContext.CreateDosDoc() => (IDosDoc)Create(typeof(IDosDoc));
 
-    IDosFolderItem IDataContext.CreateDosFolderItem() => new DosFolderItem();
+    IDosFolderItem IDataContext.CreateDosFolderItem() => (IDosFolderItem)Create(typeof(IDosFolderItem));
 
-    IDosJournal IDataContext.CreateDosJournal() => new DosJournal();
+    IDosJournal IDataContext.CreateDosJournal() => (IDosJournal)Create(typeof(IDosJournal));
 
-    IDosPrj IDataContext.CreateDosPrj() => new DosPrj();
+    IDosPrj IDataContext.CreateDosPrj() => (IDosPrj)Create(typeof(IDosPrj));
 
-    IDosRubric IDataContext.CreateDosRubric() => new DosRubric();
+    IDosRubric IDataContext.CreateDosRubric() => (IDosRubric)Create(typeof(IDosRubric));
 
-    IDossier IDataContext.CreateDossier() => new Dossier();
+    IDossier IDataContext.CreateDossier() => (IDossier)Create(typeof(IDossier));
 
-    IEvntQueueItem IDataContext.CreateEvntQueueItem() => new EvntQueueItem();
+    IEvntQueueItem IDataContext.CreateEvntQueueItem() => (IEvntQueueItem)Create(typeof(IEvntQueueItem));
 
-    IExtProt IDataContext.CreateExtProt() => new ExtProt();
+    IExtProt IDataContext.CreateExtProt() => (IExtProt)Create(typeof(IExtProt));
 
-    IFolder IDataContext.CreateFolder() => new Folder();
+    IFolder IDataContext.CreateFolder() => (IFolder)Create(typeof(IFolder));
 
-    IForward IDataContext.CreateForward() => new Forward();
+    IForward IDataContext.CreateForward() => (IForward)Create(typeof(IForward));
 
-    IJournal IDataContext.CreateJournal() => new Journal();
+    IJournal IDataContext.CreateJournal() => (IJournal)Create(typeof(IJournal));
 
-    INtfyIndSubscription IDataContext.CreateNtfyIndSubscription() => new NtfyIndSubscription();
+    INtfyIndSubscription IDataContext.CreateNtfyIndSubscription() => (INtfyIndSubscription)Create(typeof(INtfyIndSubscription));
 
-    IPrjExec IDataContext.CreatePrjExec() => new PrjExec();
+    IPrjExec IDataContext.CreatePrjExec() => (IPrjExec)Create(typeof(IPrjExec));
 
-    IPrjFolderItem IDataContext.CreatePrjFolderItem() => new PrjFolderItem();
+    IPrjFolderItem IDataContext.CreatePrjFolderItem() => (IPrjFolderItem)Create(typeof(IPrjFolderItem));
 
-    IPrjRc IDataContext.CreatePrjRc() => new PrjRc();
+    IPrjRc IDataContext.CreatePrjRc() => (IPrjRc)Create(typeof(IPrjRc));
 
-    IPrjReturn IDataContext.CreatePrjReturn() => new PrjReturn();
+    IPrjReturn IDataContext.CreatePrjReturn() => (IPrjReturn)Create(typeof(IPrjReturn));
 
-    IPrjVisaSign IDataContext.CreatePrjVisaSign() => new PrjVisaSign();
+    IPrjVisaSign IDataContext.CreatePrjVisaSign() => (IPrjVisaSign)Create(typeof(IPrjVisaSign));
 
-    IProlongation IDataContext.CreateProlongation() => new Prolongation();
+    IProlongation IDataContext.CreateProlongation() => (IProlongation)Create(typeof(IProlongation));
 
-    IProtInfo IDataContext.CreateProtInfo() => new ProtInfo();
+    IProtInfo IDataContext.CreateProtInfo() => (IProtInfo)Create(typeof(IProtInfo));
 
-    IProtWrite IDataContext.CreateProtWrite() => new ProtWrite();
+    IProtWrite IDataContext.CreateProtWrite() => (IProtWrite)Create(typeof(IProtWrite));
 
-    IRefAccessCard IDataContext.CreateRefAccessCard() => new RefAccessCard();
+    IRefAccessCard IDataContext.CreateRefAccessCard() => (IRefAccessCard)Create(typeof(IRefAccessCard));
 
-    IRefCorresp IDataContext.CreateRefCorresp() => new RefCorresp();
+    IRefCorresp IDataContext.CreateRefCorresp() => (IRefCorresp)Create(typeof(IRefCorresp));
 
-    IRefFile IDataContext.CreateRefFile() => new RefFile();
+    IRefFile IDataContext.CreateRefFile() => (IRefFile)Create(typeof(IRefFile));
 
-    IRefFileAccess IDataContext.CreateRefFileAccess() => new RefFileAccess();
+    IRefFileAccess IDataContext.CreateRefFileAccess() => (IRefFileAccess)Create(typeof(IRefFileAccess));
 
-    IRefFileEds IDataContext.CreateRefFileEds() => new RefFileEds();
+    IRefFileEds IDataContext.CreateRefFileEds() => (IRefFileEds)Create(typeof(IRefFileEds));
 
-    IRefLetter IDataContext.CreateRefLetter() => new RefLetter();
+    IRefLetter IDataContext.CreateRefLetter() => (IRefLetter)Create(typeof(IRefLetter));
 
-    IRefLink IDataContext.CreateRefLink() => new RefLink();
+    IRefLink IDataContext.CreateRefLink() => (IRefLink)Create(typeof(IRefLink));
 
-    IRefLinkOwner IDataContext.CreateRefLinkOwner() => new RefLinkOwner();
+    IRefLinkOwner IDataContext.CreateRefLinkOwner() => (IRefLinkOwner)Create(typeof(IRefLinkOwner));
 
-    IRefRubric IDataContext.CreateRefRubric() => new RefRubric();
+    IRefRubric IDataContext.CreateRefRubric() => (IRefRubric)Create(typeof(IRefRubric));
 
-    IRefSend IDataContext.CreateRefSend() => new RefSend();
+    IRefSend IDataContext.CreateRefSend() => (IRefSend)Create(typeof(IRefSend));
 
-    IRefSoisp IDataContext.CreateRefSoisp() => new RefSoisp();
+    IRefSoisp IDataContext.CreateRefSoisp() => (IRefSoisp)Create(typeof(IRefSoisp));
 
-    IRefVisa IDataContext.CreateRefVisa() => new RefVisa();
+    IRefVisa IDataContext.CreateRefVisa() => (IRefVisa)Create(typeof(IRefVisa));
 
-    ISstuDecisionHistory IDataContext.CreateSstuDecisionHistory() => new SstuDecisionHistory();
+    ISstuDecisionHistory IDataContext.CreateSstuDecisionHistory() => (ISstuDecisionHistory)Create(typeof(ISstuDecisionHistory));
 
-    ITempRc IDataContext.CreateTempRc() => new TempRc();
+    ITempRc IDataContext.CreateTempRc() => (ITempRc)Create(typeof(ITempRc));
 
-    IUserCardDocgroup IDataContext.CreateUserCardDocgroup() => new UserCardDocgroup();
+    IUserCardDocgroup IDataContext.CreateUserCardDocgroup() => (IUserCardDocgroup)Create(typeof(IUserCardDocgroup));
 
-    IUserLists IDataContext.CreateUserLists() => new UserLists();
+    IUserLists IDataContext.CreateUserLists() => (IUserLists)Create(typeof(IUserLists));
 
-    IUserParms IDataContext.CreateUserParms() => new UserParms();
+    IUserParms IDataContext.CreateUserParms() => (IUserParms)Create(typeof(IUserParms));
 
-    IUserTech IDataContext.CreateUserTech() => new UserTech();
+    IUserTech IDataContext.CreateUserTech() => (IUserTech)Create(typeof(IUserTech));
 
-    IWapiSessionStore IDataContext.CreateWapiSessionStore() => new WapiSessionStore();
+    IWapiSessionStore IDataContext.CreateWapiSessionStore() => (IWapiSessionStore)Create(typeof(IWapiSessionStore));
 
     private static readonly Type[] EntityTypes =
     [

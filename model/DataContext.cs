@@ -139,9 +139,19 @@ public partial class DataContext : DbContext, IDataContext, IDataContextCaching
 
     // An entity that is a kind of another (IPrjEndorseTask : IProcessTask) also implements the
     // other's interface: the class of the interface itself is the one that no kind of it implements.
+    // A new row whose number cannot be left empty (a long key) is held by a provisional key until the
+    // sequences number it; the factory's ones lie far below those that callers choose from -10000 down.
     public IKeyedEntity Create(Type entityInterface)
-        => (IKeyedEntity)Activator.CreateInstance(EntityTypes.Concat(HostEntityTypes).Where(entityInterface.IsAssignableFrom)
+    {
+        var entity = (IKeyedEntity)Activator.CreateInstance(EntityTypes.Concat(HostEntityTypes).Where(entityInterface.IsAssignableFrom)
             .Single(t => !t.GetInterfaces().Any(i => i != entityInterface && entityInterface.IsAssignableFrom(i))), nonPublic: true);
+        if (Model.FindEntityType(entity.GetType())?.FindPrimaryKey() is { Properties: [var number] } && number.ClrType == typeof(long)
+            && number.GetValueGenerationStrategy() == NpgsqlValueGenerationStrategy.None)
+            number.PropertyInfo!.SetValue(entity, _provisionalKey--);
+        return entity;
+    }
+
+    private long _provisionalKey = -1_000_000_000;
 
     private static string SnakeCase(string name)
         => Regex.Replace(name, "(?<=[a-z0-9])(?=[A-Z])", "_").ToLowerInvariant();

@@ -31,9 +31,9 @@ public class ResolutionTests(Database database)
             Database.Add<IResolution>(db, p => { p.IsnResolution = 19111; p.IsnRefDoc = 19101; p.KindResolution = ResolutionKind.Resolution; p.Due = "0.191."; p.Layer = 1; p.Weight = 3; });
         });
 
+        // No key given: the factory's provisional one holds the row until its sequence numbers it.
         void AddDraft(IDataContext db) => Database.Add<IResolution>(db, p =>
         {
-            p.IsnResolution = -10001;
             p.IsnRefDoc = 19101;
             p.KindResolution = ResolutionKind.Resolution;
             p.Due = "0.191.";
