@@ -11,6 +11,8 @@ public interface IDepartment : IKeyedEntity
 {
     string Due { get; set; }
 
+    string DueExt { get; set; }
+
     string Surname { get; set; }
 
     string Duty { get; set; }
@@ -92,6 +94,9 @@ internal class Department : KeyedEntity, IDepartment
     [Display(Name = "Department_Due_name", ResourceType = typeof(Resources))]
     [Key]
     public string Due { get; set; }
+
+    [Display(Name = "Department_DueExt_name", ResourceType = typeof(Resources))]
+    public string DueExt { get; set; }
 
     [Display(Name = "Department_Surname_name", ResourceType = typeof(Resources))]
     public string Surname { get; set; }

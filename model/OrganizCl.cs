@@ -20,9 +20,9 @@ public interface IOrganizCl : IKeyedEntity
 
     long? Weight { get; set; }
 
-    string TermExec { get; set; }
+    long? TermExec { get; set; }
 
-    string TermExecType { get; set; }
+    TermExecType? TermExecType { get; set; }
 
     IOrganizCl ParentNode { get; set; }
 
@@ -89,10 +89,10 @@ internal class OrganizCl : KeyedEntity, IOrganizCl
     public long? Weight { get; set; }
 
     [Display(Name = "OrganizCl_TermExec_name", ResourceType = typeof(Resources))]
-    public string TermExec { get; set; }
+    public long? TermExec { get; set; }
 
     [Display(Name = "OrganizCl_TermExecType_name", ResourceType = typeof(Resources))]
-    public string TermExecType { get; set; }
+    public TermExecType? TermExecType { get; set; }
 
     [ForeignKey(nameof(IsnHighNode))]
     public OrganizCl ParentNode { get; set; }

@@ -40,16 +40,16 @@ namespace Briraria.Delo.Platform.Storage.Extensions
             var calendar = await dbHelper.GetCalendarAsync(cancellationToken);
             var periodType = defaultValues.TermExecType().Value ==
                              TermExecType.WorkingTerm
-                ? PeriodType.WorkDays
-                : PeriodType.Days;
+                ? PeriodType.WorkingDay
+                : PeriodType.Day;
 
 
             // Every other term type, WorkingTerm included, ends on the computed day itself.
             FinishTermOn finishOn = defaultValues.TermExecType()!.Value switch
             {
-                TermExecType.EndDayBefore => FinishTermOn.EndDayBefore,
-                TermExecType.EndHoliday => FinishTermOn.EndHoliday,
-                _ => FinishTermOn.CurrentDay
+                TermExecType.EndDayBefore => FinishTermOn.FinishTermAtPrevWorkingDay,
+                TermExecType.EndHoliday => FinishTermOn.FinishTermAtNextWorkingDay,
+                _ => FinishTermOn.FinishTermAtCurDay
             };
 
             // Counting starts on sourceDate itself.
@@ -57,7 +57,7 @@ namespace Briraria.Delo.Platform.Storage.Extensions
                 sourceDate,
                 defaultValues.TermExec()!.Value,
                 periodType,
-                StartTermOn.CurrentDay,
+                StartTermOn.BeginCurDay,
                 finishOn);
         }
 
@@ -97,14 +97,14 @@ namespace Briraria.Delo.Platform.Storage.Extensions
 
             var periodType = organiz.TermExecType!.Value ==
                              TermExecType.WorkingTerm
-                ? PeriodType.WorkDays
-                : PeriodType.Days;
+                ? PeriodType.WorkingDay
+                : PeriodType.Day;
 
             FinishTermOn finishOn = organiz.TermExecType.Value switch
             {
-                TermExecType.EndDayBefore => FinishTermOn.EndDayBefore,
-                TermExecType.EndHoliday => FinishTermOn.EndHoliday,
-                _ => FinishTermOn.CurrentDay
+                TermExecType.EndDayBefore => FinishTermOn.FinishTermAtPrevWorkingDay,
+                TermExecType.EndHoliday => FinishTermOn.FinishTermAtNextWorkingDay,
+                _ => FinishTermOn.FinishTermAtCurDay
             };
 
             var calendar = await dbHelper.GetCalendarAsync(cancellationToken);
@@ -112,7 +112,7 @@ namespace Briraria.Delo.Platform.Storage.Extensions
                 sourceDate,
                 organiz.TermExec.Value,
                 periodType,
-                StartTermOn.CurrentDay,
+                StartTermOn.BeginCurDay,
                 finishOn);
         }
 

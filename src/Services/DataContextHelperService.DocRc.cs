@@ -93,29 +93,6 @@ namespace Briraria.Delo.Platform.Storage.Services
         }
 
         /// <summary>
-        /// The plan date of a letter from its sender's organization: the document date and the
-        /// organization's term of execution, in days; none when the organization gives no term.
-        /// </summary>
-        public async Task<DateTime?> GetDateFromOrganizAsync(string dueOrganiz, DateTime docDate, CancellationToken cancellationToken = default)
-        {
-            if (string.IsNullOrEmpty(dueOrganiz))
-                return null;
-            var organiz = await DataContext.OrganizCls.AsNoTracking().FirstOrDefaultAsync(p => p.Due == dueOrganiz, cancellationToken);
-            return long.TryParse(organiz?.TermExec, out var days) && days > 0 ? docDate.Date.AddDays(days) : null;
-        }
-
-        /// <summary>
-        /// The plan date from the docgroup's default term of execution (TERM_EXEC_W, in days);
-        /// none when the docgroup gives no term.
-        /// </summary>
-        public async Task<DateTime?> GetDateFromDocgroupAsync(string dueDocgroup, DateTime docDate, CancellationToken cancellationToken = default)
-        {
-            var docgroup = await GetDocgroupAsync(dueDocgroup, cancellationToken);
-            var days = docgroup?.DocDefaultValues?.TermExecW();
-            return days is > 0 ? docDate.Date.AddDays(days.Value) : null;
-        }
-
-        /// <summary>
         /// Changes the kind of a stored card at once, before its entity is saved with the kind.
         /// </summary>
         public Task<int> AdjustRcKindDocAsync(long isnDoc, long kindDoc, CancellationToken cancellationToken = default)

@@ -86,6 +86,12 @@ namespace Briraria.Delo.Platform.Storage.Services
         public CalendarCachingService MetadataCachingService => CalendarCachingService;
 
         /// <summary>
+        /// The working calendar by which terms are counted.
+        /// </summary>
+        public Task<Calendar> GetCalendarAsync(CancellationToken cancellationToken = default)
+            => CalendarCachingService.GetCalendarAsync(null, cancellationToken);
+
+        /// <summary>
         /// Whether the user reaches a file of the given secrecy level and access: the user holds
         /// the level, and a restricting access lists the user's department or one of the user's
         /// cards.

@@ -346,7 +346,7 @@ public partial class DocRcMutationLogic : BaseDocRcMutationLogic
                 if ((refCorresp is not null) && (refCorresp.DueOrganiz is not null))
                 {
                     planDate = await DataContextHelper
-                        .GetDateFromOrganizAsync(refCorresp.DueOrganiz, DocRc.DocDate, cancellationToken);
+                        .GetDateByOrganiz(refCorresp.DueOrganiz, DocRc.DocDate, cancellationToken);
                 }
 
                 // The organization's date takes priority; the document group date is used only
@@ -354,7 +354,7 @@ public partial class DocRcMutationLogic : BaseDocRcMutationLogic
                 if (planDate == null)
                 {
                     planDate = await DataContextHelper
-                        .GetDateFromDocgroupAsync(DocRc.DueDocgroup, DocRc.DocDate, cancellationToken);
+                        .GetDateByDocgroup(DocRc.DueDocgroup, DocRc.DocDate, cancellationToken);
                 }
 
                 // Only the plan date change is logged here; DocRc.PlanDate itself is not set in

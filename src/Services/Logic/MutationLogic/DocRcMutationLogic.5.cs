@@ -238,7 +238,7 @@ public partial class DocRcMutationLogic : BaseDocRcMutationLogic
                             cancellationToken: cancellationToken);
                 var correspsActualState = correspsActualStateIte.Where(p => DataContext.Entry(p).State != EntityState.Deleted);
                 var sender = correspsActualState.FirstOrDefault(p => p.CorrespKind == CorrespKind.Output);
-                var date = await DataContextHelper.GetDateFromOrganizAsync(sender.DueOrganiz, DocRc.DocDate, cancellationToken);
+                var date = await DataContextHelper.GetDateByOrganiz(sender.DueOrganiz, DocRc.DocDate, cancellationToken);
                 // The term is added to the sender's date only when the sending organization gives
                 // no date; otherwise PlanDate stays empty.
                 if (date == null && sender.CorrespDate != null)
