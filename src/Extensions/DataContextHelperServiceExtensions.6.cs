@@ -143,7 +143,7 @@ namespace Briraria.Delo.Platform.Storage.Extensions
                 {
                     // Narrows the lookup to this department. Without an executor argument,
                     // executors are not restricted.
-                    var departmentFilter = Helpers.Rights.Arguments.DepartmentFilter.ById(department.Id);
+                    var departmentFilter = Helpers.Rights.Arguments.DepartmentFilter.ById(department.IsnNode);
                     var executorsFilter = new Helpers.Rights.Arguments.ExecutorFilter()
                     {
                         ExecutorIds = string.IsNullOrWhiteSpace(executorIdArgumentValue)
