@@ -84,6 +84,8 @@ public interface IDepartment : IKeyedEntity
     long? IsnPhoto { get; set; }
 
     Handle PhotoContents { get; set; }
+
+    string DueExt { get; set; }
 }
 
 [Display(Name = "Department_name", ResourceType = typeof(Resources))]
@@ -210,4 +212,7 @@ internal class Department : KeyedEntity, IDepartment
 
     [NotMapped]
     public Handle PhotoContents { get; set; }
+
+    [Display(Name = "Department_DueExt_name", ResourceType = typeof(Resources))]
+    public string DueExt { get; set; }
 }
