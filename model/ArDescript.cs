@@ -36,6 +36,10 @@ public interface IArDescript : IKeyedEntity
 
     long? NoCopy { get; set; }
 
+    long? IsMultiline { get; set; }
+
+    long? UiReadonly { get; set; }
+
     ICollection<IArDocgroup> ArDocgroups { get; set; }
 }
 
@@ -86,6 +90,12 @@ internal class ArDescript : KeyedEntity, IArDescript
 
     [Display(Name = "ArDescript_NoCopy_name", ResourceType = typeof(Resources))]
     public long? NoCopy { get; set; }
+
+    [Display(Name = "ArDescript_IsMultiline_name", ResourceType = typeof(Resources))]
+    public long? IsMultiline { get; set; }
+
+    [Display(Name = "ArDescript_UiReadonly_name", ResourceType = typeof(Resources))]
+    public long? UiReadonly { get; set; }
 
     [InverseProperty("ArDescript")]
     public List<ArDocgroup> ArDocgroups { get; set; } = new();

@@ -169,3 +169,232 @@ alter table process_task_competitor drop constraint if exists "FK_process_task_c
 alter table process_task_competitor drop constraint if exists "FK_process_task_competitor_prj_sign_task_isn_process_task";
 alter table process_task_competitor drop constraint if exists "FK_process_task_competitor_prj_prep_task_isn_process_task";
 alter table process_task_competitor drop constraint if exists "FK_process_task_competitor_department_isn_exec";
+
+-- Joins the second record of a classifier into the main one (organizations, regions, rubrics,
+-- citizens, contacts, reply and execution statuses, project priorities; the table is named by the
+-- caller): the rows that refer to the second record by a foreign key, by its key or by its due, are
+-- made to refer to the main one, the rows that extend the second one to one (keyed by its key, its
+-- extra attributes) go with it, and the second record is deleted. The code is JOIN_OK, or
+-- JOIN_ERROR with the reason, and then nothing is changed. The dues referred to are read from the
+-- two records themselves; the due arguments are not needed.
+create or replace function join_classif(p_classif_name text, p_isn_main bigint, p_isn_second bigint, p_due_main text, p_due_second text)
+returns table (code text, message text)
+language plpgsql as $$
+declare
+    v_table regclass := lower(p_classif_name)::regclass;
+    v_key text;
+    v_ref record;
+    v_main text;
+    v_second text;
+begin
+    select a.attname into v_key
+    from pg_index i join pg_attribute a on a.attrelid = i.indrelid and a.attnum = any (i.indkey)
+    where i.indrelid = v_table and i.indisprimary
+    limit 1;
+    begin
+        if p_isn_main is not distinct from p_isn_second then
+            raise exception 'The record % cannot be joined into itself.', p_isn_main;
+        end if;
+        for v_ref in
+            select c.conrelid::regclass as tbl, a.attname as col, format_type(a.atttypid, a.atttypmod) as col_type, af.attname as ref_col,
+                   exists (select 1 from pg_index i where i.indrelid = c.conrelid and i.indisprimary and i.indkey::int2[] = c.conkey) as is_key
+            from pg_constraint c
+            join pg_attribute a on a.attrelid = c.conrelid and a.attnum = c.conkey[1]
+            join pg_attribute af on af.attrelid = c.confrelid and af.attnum = c.confkey[1]
+            where c.contype = 'f' and c.confrelid = v_table and cardinality(c.conkey) = 1
+        loop
+            execute format('select %I::text from %s where %I = $1', v_ref.ref_col, v_table, v_key) into v_main using p_isn_main;
+            execute format('select %I::text from %s where %I = $1', v_ref.ref_col, v_table, v_key) into v_second using p_isn_second;
+            if v_main is null or v_second is null then
+                raise exception 'The record % or % of % is not found.', p_isn_main, p_isn_second, v_table;
+            end if;
+            if v_ref.tbl = v_table then
+                execute format('select %I::text from %s where %I::text = $1 limit 1', v_key, v_table, v_ref.col) into v_second using v_second;
+                if v_second is not null then
+                    raise exception 'The record % of % has records under it.', p_isn_second, v_table;
+                end if;
+            elsif v_ref.is_key then
+                execute format('delete from %s where %I::text = $1', v_ref.tbl, v_ref.col) using v_second;
+            else
+                execute format('update %s set %I = $1::%s where %I::text = $2', v_ref.tbl, v_ref.col, v_ref.col_type, v_ref.col) using v_main, v_second;
+            end if;
+        end loop;
+        execute format('delete from %s where %I = $1', v_table, v_key) using p_isn_second;
+        if not found then
+            raise exception 'The record % of % is not found.', p_isn_second, v_table;
+        end if;
+        return query select 'JOIN_OK'::text, ''::text;
+    exception when others then
+        return query select 'JOIN_ERROR'::text, sqlerrm;
+    end;
+end;
+$$;
+
+-- Deletes a registration card logically: the card stays in doc_rc_ and is listed in doc_deleted
+-- with its docgroup, number and date, the reason, the time and the user on whose behalf the
+-- session works (pimp_impersonate), until it is restored or deleted for good.
+create or replace function rc_delete_logic(p_isn_doc bigint, p_reason text) returns void
+language sql as $$
+    insert into doc_deleted (isn_doc, due_docgroup, free_num, doc_date, del_date, reason, isn_user_del)
+    select d.isn_doc, d.due_docgroup, d.free_num, d.doc_date, localtimestamp, p_reason,
+           nullif(current_setting('delo.isn_user', true), '')::bigint
+    from doc_rc_ d
+    where d.isn_doc = p_isn_doc;
+$$;
+
+-- Restores a logically deleted registration card: it leaves doc_deleted.
+create or replace function rc_restore_logic(p_isn_doc bigint) returns void
+language sql as $$
+    delete from doc_deleted where isn_doc = p_isn_doc;
+$$;
+
+-- Whether the date of a project's visa or signature is protected from a change: with the system
+-- parameter PRJ_VS_DATE_PROTECTED on (Y or 1), the stored date is protected when it is older than
+-- PRJ_VS_DATE_PROTECTED_PAST_DAYS days (none: older than today), unless the visa's person belongs to
+-- the department PRJ_VS_DATE_EXCEPT_DEPT (its number; none: no department is excepted).
+create or replace function prj_vs_date_protected(p_isn_prj_visa_sign bigint) returns boolean
+language plpgsql as $$
+declare
+    v_rep_date timestamp;
+    v_due_person text;
+    v_except bigint;
+    v_days bigint;
+begin
+    if not exists (select 1 from user_parms where isn_user_owner = -99 and upper(parm_name) = 'PRJ_VS_DATE_PROTECTED'
+                   and left(parm_value, 1) in ('Y', 'y', '1')) then
+        return false;
+    end if;
+    select rep_date, due_person into v_rep_date, v_due_person from prj_visa_sign where isn_prj_visa_sign = p_isn_prj_visa_sign;
+    if v_rep_date is null then
+        return false;
+    end if;
+    select nullif(trim(parm_value), '')::bigint into v_except
+    from user_parms where isn_user_owner = -99 and upper(parm_name) = 'PRJ_VS_DATE_EXCEPT_DEPT';
+    if v_except is not null and exists (select 1 from department d where d.isn_node = v_except and v_due_person like d.due || '%') then
+        return false;
+    end if;
+    select nullif(trim(parm_value), '')::bigint into v_days
+    from user_parms where isn_user_owner = -99 and upper(parm_name) = 'PRJ_VS_DATE_PROTECTED_PAST_DAYS';
+    return v_rep_date::date < current_date - coalesce(v_days, 0)::integer;
+end;
+$$;
+
+-- The tables of the values of an extra attribute, by its owner (the first letter of its status,
+-- as the extra fields' mapping reads it): cards and projects (R), citizens (C), rubrics (T),
+-- organizations (O). The project table is the second name for cards only.
+create or replace function ar_field_tables(p_status text, p_own boolean, p_prj boolean) returns text[]
+language sql immutable as $$
+    select array_remove(array[
+        case when p_own then case left(p_status, 1) when 'R' then 'ar_rc_value' when 'C' then 'ar_citizen_value'
+                                                    when 'T' then 'ar_rubric_value' when 'O' then 'ar_organiz_value' end end,
+        case when p_prj and left(p_status, 1) = 'R' then 'ar_prj_value' end], null);
+$$;
+
+-- Creates the column of a new extra attribute (named by its api name, of its type) on the tables
+-- named in the comma-framed list: ",tname," the owner's table, ",prj_tname," the projects' table
+-- beside the cards'. 0 when it was created; 1 when the attribute or its type is unknown, 2 when the
+-- column is there already. The mode (1 from the caller, a new field) needs nothing more.
+create or replace function cr_ar_field(p_isn_ar_descript bigint, p_tables text, p_mode integer) returns integer
+language plpgsql as $$
+declare
+    v ar_descript%rowtype;
+    v_type text;
+    v_table text;
+begin
+    select * into v from ar_descript where isn_ar_descript = p_isn_ar_descript;
+    if not found then
+        return 1;
+    end if;
+    v_type := case lower(v.ar_type)
+        when 'text' then case when v.max_len > 0 then format('varchar(%s)', v.max_len) else 'text' end
+        when 'decimal' then case when v.max_len > 0 then format('numeric(%s,%s)', v.max_len, coalesce(v.ar_precision, 0)) else 'numeric' end
+        when 'flag' then 'integer'
+        when 'date' then 'timestamp'
+        when 'datetime' then 'timestamp'
+    end;
+    if v_type is null then
+        return 1;
+    end if;
+    foreach v_table in array ar_field_tables(v.status, position(',tname,' in p_tables) > 0, position(',prj_tname,' in p_tables) > 0) loop
+        execute format('alter table %I add column %I %s', v_table, lower(v.api_name), v_type);
+    end loop;
+    return 0;
+exception when duplicate_column then
+    return 2;
+end;
+$$;
+
+-- Drops the columns of an extra attribute from the tables of its owner and deletes the attribute
+-- with its list of values (the logic leaves the attribute's row to this routine). 0 when done, 1
+-- when the attribute is unknown.
+create or replace function drop_ar_field(p_isn_ar_descript bigint) returns integer
+language plpgsql as $$
+declare
+    v ar_descript%rowtype;
+    v_table text;
+begin
+    select * into v from ar_descript where isn_ar_descript = p_isn_ar_descript;
+    if not found then
+        return 1;
+    end if;
+    foreach v_table in array ar_field_tables(v.status, true, true) loop
+        execute format('alter table %I drop column if exists %I', v_table, lower(v.api_name));
+    end loop;
+    delete from ar_value_list where isn_ar_descript = p_isn_ar_descript;
+    delete from ar_descript where isn_ar_descript = p_isn_ar_descript;
+    return 0;
+end;
+$$;
+
+-- Moves into the cabinet what an official holds in the folders of other cabinets: the folder items
+-- of the projects that the official executes, endorses or signs, or competes for, and of the
+-- dossiers of the official's access rows, each into the cabinet's folder of the same kind (items of
+-- a kind that the cabinet has no folder of stay where they are).
+create or replace function dep_move_to_cabinet(p_due text, p_isn_cabinet bigint) returns void
+language plpgsql as $$
+begin
+    update prj_folder_item i
+    set isn_folder = (select min(t.isn_folder) from folder t where t.isn_cabinet = p_isn_cabinet and t.folder_kind = f.folder_kind)
+    from folder f
+    where f.isn_folder = i.isn_folder and f.isn_cabinet <> p_isn_cabinet
+      and exists (select 1 from folder t where t.isn_cabinet = p_isn_cabinet and t.folder_kind = f.folder_kind)
+      and (exists (select 1 from prj_exec e where e.isn_prj_exec = i.isn_prj_exec and e.due_person = p_due)
+        or exists (select 1 from prj_visa_sign v where v.isn_prj_visa_sign = i.isn_prj_visa_sign and v.due_person = p_due)
+        or exists (select 1 from process_task_competitor c join department d on d.isn_node = c.isn_exec
+                   where c.isn_process_task_competitor = i.isn_process_task_competitor and d.due = p_due));
+
+    update dos_folder_item i
+    set isn_folder = (select min(t.isn_folder) from folder t where t.isn_cabinet = p_isn_cabinet and t.folder_kind = f.folder_kind)
+    from folder f, dos_acl a
+    where f.isn_folder = i.isn_folder and f.isn_cabinet <> p_isn_cabinet
+      and a.isn_dos_acl = i.isn_dos_acl and a.due_dep = p_due
+      and exists (select 1 from folder t where t.isn_cabinet = p_isn_cabinet and t.folder_kind = f.folder_kind)
+      and not exists (select 1 from dos_folder_item x join folder t on t.isn_folder = x.isn_folder
+                      where t.isn_cabinet = p_isn_cabinet and x.isn_dos_acl = i.isn_dos_acl);
+end;
+$$;
+
+-- What the database does after a user record is saved: the user reads the registration cards
+-- registered in the user's cards (as rc_save gives a new card to the users of its card).
+create or replace function user_save(p_isn_user bigint) returns void
+language sql as $$
+    insert into doc_rc_read_view (isn_lclassif, isn_doc)
+    select distinct p_isn_user, r.isn_doc
+    from user_card uc
+    join department d on d.due = uc.due
+    join doc_rc_ r on r.isn_card_reg = d.isn_node
+    where uc.isn_lclassif = p_isn_user
+      and not exists (select 1 from doc_rc_read_view v where v.isn_lclassif = p_isn_user and v.isn_doc = r.isn_doc);
+$$;
+
+-- Copies the parameters of one owner (-99: the template) to another as the given user. The mode
+-- 2 (the one the logic uses) keeps what the receiver has already: only the parameters it lacks are
+-- copied.
+create or replace function copy_user_parm(p_isn_who bigint, p_isn_from bigint, p_isn_to bigint, p_mode bigint) returns void
+language sql as $$
+    insert into user_parms (isn_user_owner, parm_name, parm_value, parm_group)
+    select p_isn_to, f.parm_name, f.parm_value, f.parm_group
+    from user_parms f
+    where f.isn_user_owner = p_isn_from
+      and not exists (select 1 from user_parms t where t.isn_user_owner = p_isn_to and upper(t.parm_name) = upper(f.parm_name));
+$$;
