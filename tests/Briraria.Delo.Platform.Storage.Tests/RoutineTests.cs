@@ -2,9 +2,11 @@ using Briraria.Delo.Platform.Storage.CustomArguments;
 using Briraria.Delo.Platform.Storage.Extensions;
 using Briraria.Delo.Platform.Storage.Model;
 using Briraria.Delo.Platform.Storage.Services;
+using Briraria.Platform.AppCache;
 using Briraria.Platform.Storage.Exceptions;
 using Briraria.Platform.Storage.Extensions;
 using Briraria.Platform.Storage.Middleware;
+using LazyCache;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -243,6 +245,45 @@ public class RoutineTests(Database database)
         Assert.Equal([408004L, 408003L], folders);
     }
 
+    [Fact]
+    public async Task NewUserTakesTheTemplateParametersAndReadsTheCardsOfItsCard()
+    {
+        // Technical rights by position: 1 users, over every user.
+        await database.AddUserAsync(409, Admin, "1");
+        await database.SeedAsync(db =>
+        {
+            Database.Add<IDepartment>(db, p => { p.IsnNode = 409001; p.Due = "0.409."; p.IsNode = 0; p.CardFlag = 1; p.CardName = "Card 409"; p.ClassifName = "Card 409"; p.Deleted = 0; });
+            Database.Add<IDepartment>(db, p => { p.IsnNode = 409004; p.Due = "0.4090."; p.IsNode = 0; p.CardFlag = 1; p.CardName = "Card 4090"; p.ClassifName = "Card 4090"; p.Deleted = 0; });
+            Database.Add<IDocgroupCl>(db, p => { p.IsnNode = 409005; p.Due = "0.409.1."; p.IsNode = 1; p.RcType = 3; p.ClassifName = "Orders 409"; p.Shablon = "{2}"; p.AccessMode = 0; });
+            Database.Add<IDocRc>(db, p => { p.IsnDoc = 409002; p.DueDocgroup = "0.409.1."; p.DocDate = new DateTime(2026, 4, 9); p.IsnCardReg = 409001; p.KindDoc = 3; });
+            Database.Add<IDocRc>(db, p => { p.IsnDoc = 409003; p.DueDocgroup = "0.409.1."; p.DocDate = new DateTime(2026, 4, 9); p.IsnCardReg = 409004; p.KindDoc = 3; });
+            Database.Add<IUserParms>(db, p => { p.IsnUserOwner = -99; p.ParmName = "ROUTINE_409"; p.ParmValue = "template"; p.ParmGroup = "1"; });
+        });
+        // Users are administered the usual way (not by the security administrators alone).
+        await SetSysParmsAsync(("TECH_ADMIN_TYPE", "0"));
+        try
+        {
+            await Database.MutateAsync(database.BehindTheGate, 409, db =>
+            {
+                var user = Database.Add<IUserCl>(db, p => { p.IsnLclassif = -10001; p.ClassifName = "New 409"; p.SurnamePatron = "New 409"; p.Due = "0.409n."; p.DeloRights = "0"; p.AvSystems = "0"; });
+                Database.Add<IUserCard>(db, p => { p.UserCl = user; p.IsnLclassif = -10001; p.Due = "0.409."; p.HomeCard = 1; });
+            });
+        }
+        finally
+        {
+            await SetSysParmsAsync(("TECH_ADMIN_TYPE", null));
+        }
+
+        var key = await ReadAsync(db => db.UserCls.Where(p => p.ClassifName == "New 409").Select(p => p.IsnLclassif).SingleAsync());
+        var (parm, read) = await ReadAsync(async db => (
+            await db.UserParms.Where(p => p.IsnUserOwner == key && p.ParmName == "ROUTINE_409").Select(p => p.ParmValue).SingleOrDefaultAsync(),
+            await db.DocRcReadViews.Where(p => p.IsnLclassif == key).Select(p => p.IsnDoc).ToListAsync()));
+        // The template's parameter is the user's own now; the card registered in the user's card is
+        // read, the other is not.
+        Assert.Equal("template", parm);
+        Assert.Equal([409002L], read);
+    }
+
     /// <summary>
     /// Database.MutateAsync with the operation's arguments set first, as the host passes them.
     /// </summary>
@@ -283,6 +324,13 @@ public class RoutineTests(Database database)
                 Database.Add<IUserParms>(db, p => { p.IsnUserOwner = -99; p.ParmName = name; p.ParmValue = value; });
         }
         await db.SaveChangesAsync();
+        // The system parameters cached by the module behind the gate are dropped (as
+        // Database.Invalidate does for the other provider).
+        database.Invalidate(nameof(IUserParms), -99L);
+        var cache = database.BehindTheGate.GetRequiredService<IAppCache>();
+        foreach (var invalidator in database.BehindTheGate.GetServices<ICachingServiceInvalidator<IDataContext>>())
+            if (invalidator.TryGetCacheKey(nameof(IUserParms), -99L, out var key))
+                cache.Remove(key);
     }
 
     private async Task<T> ReadAsync<T>(Func<IDataContext, Task<T>> read)
