@@ -140,6 +140,37 @@ public class RoutineTests(Database database)
     }
 
     [Fact]
+    public async Task ProtectedVisaDateIsNotChanged()
+    {
+        // Absolute rights by position: 11 visas of projects, for the viser.
+        await database.AddUserAsync(410, "00000000001");
+        await database.SeedAsync(db =>
+        {
+            Database.Add<IUserDep>(db, p => { p.IsnLclassif = 410; p.FuncNum = 11; p.Due = "0.410.1."; p.Allowed = 1; });
+            Database.Add<IDepartment>(db, p => { p.IsnNode = 410001; p.Due = "0.410.1."; p.IsNode = 1; p.ClassifName = "Viser 410"; p.Deleted = 0; });
+            Database.Add<IVisaTypeCl>(db, p => { p.IsnLclassif = 410002; p.Weight = 1; p.ClassifName = "Agreed 410"; });
+            Database.Add<IPrjRc>(db, p => { p.IsnPrj = 410003; p.CurrentFlag = 1; p.DueDocgroup = "0.410."; p.PrjStage = 1; });
+            Database.Add<IPrjRcReadView>(db, p => { p.IsnLclassif = 410; p.IsnPrj = 410003; });
+            Database.Add<IPrjVisaSign>(db, p => { p.IsnPrjVisaSign = 410004; p.IsnPrj = 410003; p.Kind = VisaSignKind.Visa; p.DuePerson = "0.410.1."; p.Weight = 1; p.WaitFlag = 0; p.IsnVisaType = 410002; p.RepDate = DateTime.Today.AddDays(-10); });
+        });
+
+        await SetSysParmsAsync(("PRJ_VS_DATE_PROTECTED", "Y"));
+        try
+        {
+            // The viser may not put the date of a visa given ten days ago a day back.
+            var refused = await Assert.ThrowsAsync<BusinessLogicException>(() => Database.MutateAsync(database.BehindTheGate, 410,
+                db => db.PrjVisaSigns.Single(p => p.IsnPrjVisaSign == 410004).RepDate = DateTime.Today.AddDays(-11)));
+
+            Assert.Equal("TASK_102", refused.GetCode());
+        }
+        finally
+        {
+            await SetSysParmsAsync(("PRJ_VS_DATE_PROTECTED", null));
+        }
+        Assert.Equal(DateTime.Today.AddDays(-10), await ReadAsync(db => db.PrjVisaSigns.Where(p => p.IsnPrjVisaSign == 410004).Select(p => p.RepDate).SingleAsync()));
+    }
+
+    [Fact]
     public async Task VisaDateIsProtectedByTheSystemParametersOfTheDatabase()
     {
         await database.SeedAsync(db =>
