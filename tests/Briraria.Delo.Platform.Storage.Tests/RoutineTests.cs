@@ -234,15 +234,20 @@ public class RoutineTests(Database database)
     }
 
     [Fact]
-    public async Task ExtraAttributeOfAnUnknownTypeIsNotAdded()
+    public async Task ExtraAttributeThatCannotHaveItsColumnIsNotAdded()
     {
         await database.AddUserAsync(407, Admin, "0000000000000000001");
+        Task Add(string apiName, string arType) => Database.MutateAsync(database.BehindTheGate, 407,
+            db => Database.Add<IArDescript>(db, p => { p.IsnArDescript = -10001; p.ApiName = apiName; p.UiName = apiName; p.ArType = arType; p.Owner = "R"; p.Status = "R"; }));
 
-        var refused = await Assert.ThrowsAsync<BusinessLogicException>(() => Database.MutateAsync(database.BehindTheGate, 407,
-            db => Database.Add<IArDescript>(db, p => { p.IsnArDescript = -10001; p.ApiName = "COLOUR_407"; p.UiName = "Colour 407"; p.ArType = "colour"; p.Owner = "C"; p.Status = "C"; })));
+        // A type that has no column type, and the name of a column that the projects' values have.
+        var unknownType = await Assert.ThrowsAsync<BusinessLogicException>(() => Add("COLOUR_407", "colour"));
+        var takenName = await Assert.ThrowsAsync<BusinessLogicException>(() => Add("ISN_PRJ", "flag"));
 
-        Assert.Equal("AR_DESCRIPT_ADD_ERROR", refused.GetCode());
-        Assert.False(await ReadAsync(db => db.ArDescripts.AnyAsync(p => p.ApiName == "COLOUR_407")));
+        Assert.Equal(("AR_DESCRIPT_ADD_ERROR", "AR_DESCRIPT_ADD_ERROR"), (unknownType.GetCode(), takenName.GetCode()));
+        Assert.False(await ReadAsync(db => db.ArDescripts.AnyAsync(p => p.ApiName == "COLOUR_407" || p.ApiName == "ISN_PRJ")));
+        // The cards' values, which had got the column first, do not keep it.
+        Assert.Empty(await ReadAsync(db => db.Database.SqlQuery<string>($"select table_name as \"Value\" from information_schema.columns where column_name in ('isn_prj', 'colour_407') and table_name like 'ar_%' and table_name <> 'ar_prj_value'").ToListAsync()));
     }
 
     [Fact]
@@ -266,14 +271,23 @@ public class RoutineTests(Database database)
             Database.Add<IPrjExec>(db, p => { p.IsnPrjExec = 408010; p.IsnPrj = 408008; p.DuePerson = "0.408.2."; });
             Database.Add<IPrjFolderItem>(db, p => { p.IsnFolderItem = 408011; p.IsnPrj = 408008; p.IsnPrjExec = 408009; p.IsnFolder = 408003; });
             Database.Add<IPrjFolderItem>(db, p => { p.IsnFolderItem = 408012; p.IsnPrj = 408008; p.IsnPrjExec = 408010; p.IsnFolder = 408003; });
+            // The clerk's dossier is in the old cabinet's folder of a kind that the new one lacks.
+            Database.Add<IFolder>(db, p => { p.IsnFolder = 408013; p.IsnCabinet = 408001; p.FolderKind = CabinetFolderKind.MyFolder; p.UserCount = 1; });
+            Database.Add<IDossier>(db, p => { p.IsnDossier = 408014; p.FreeNum = "408"; });
+            Database.Add<IDosAcl>(db, p => { p.IsnDosAcl = 408015; p.IsnDossier = 408014; p.DueDep = "0.408.1."; });
+            Database.Add<IDosFolderItem>(db, p => { p.IsnFolderItem = 408016; p.IsnDosAcl = 408015; p.IsnFolder = 408013; });
         });
 
         await MutateAsync(408, db => db.Departments.Single(p => p.IsnNode == 408006).IsnCabinet = 408002,
             context => context.AddArgument(new CustomArgumentDepartmentCabinet { moveCabinet = true }));
 
-        // The clerk's item is in the new cabinet's folder of its kind; the other official's stays.
-        var folders = await ReadAsync(db => db.PrjFolderItems.Where(p => p.IsnPrj == 408008).OrderBy(p => p.IsnFolderItem).Select(p => p.IsnFolder).ToListAsync());
+        // The clerk's item is in the new cabinet's folder of its kind; the other official's stays,
+        // and so does the dossier, which has no folder of its kind to go to.
+        var (folders, dossierFolder) = await ReadAsync(async db => (
+            await db.PrjFolderItems.Where(p => p.IsnPrj == 408008).OrderBy(p => p.IsnFolderItem).Select(p => p.IsnFolder).ToListAsync(),
+            await db.DosFolderItems.Where(p => p.IsnFolderItem == 408016).Select(p => p.IsnFolder).SingleAsync()));
         Assert.Equal([408004L, 408003L], folders);
+        Assert.Equal(408013L, dossierFolder);
     }
 
     [Fact]
