@@ -37,6 +37,10 @@ public interface IArDescript : IKeyedEntity
     long? NoCopy { get; set; }
 
     ICollection<IArDocgroup> ArDocgroups { get; set; }
+
+    long? IsMultiline { get; set; }
+
+    long? UiReadonly { get; set; }
 }
 
 [Display(Name = "ArDescript_name", ResourceType = typeof(Resources))]
@@ -91,4 +95,10 @@ internal class ArDescript : KeyedEntity, IArDescript
     public List<ArDocgroup> ArDocgroups { get; set; } = new();
 
     ICollection<IArDocgroup> IArDescript.ArDocgroups { get => new CollectionAdapter<ArDocgroup, IArDocgroup>(ArDocgroups); set => ArDocgroups = value?.Cast<ArDocgroup>().ToList(); }
+
+    [Display(Name = "ArDescript_IsMultiline_name", ResourceType = typeof(Resources))]
+    public long? IsMultiline { get; set; }
+
+    [Display(Name = "ArDescript_UiReadonly_name", ResourceType = typeof(Resources))]
+    public long? UiReadonly { get; set; }
 }
