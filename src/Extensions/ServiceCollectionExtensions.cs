@@ -102,6 +102,9 @@ namespace Briraria.Delo.Platform.Storage.Extensions
             services.AddScoped<Preview.IPassportBuilder<IPrjRc>, Preview.PrjPassportBuilder>();
             // the corner stamp of a department or docgroup, put into the filled documents
             services.AddScoped<Preview.StampLoader>();
+            // a project's main file: added from the docgroup's template, filled from the passport
+            // and the stamp, and its clean copy (PDF) made
+            services.AddScoped<Preview.MainCleanCopyCreator>();
             services.AddSingleton<ISystemIdentityCfgDelo, SystemIdentityCfgDeloBase>();
             services.AddSingleton<IDocRcSecurityServiceOverride, DocRcSecurityServiceOverrideDelo>();
             services.AddSingleton<IPosFunctionsOverride, PosFunctionOverrideDelo>();

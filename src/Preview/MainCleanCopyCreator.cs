@@ -26,6 +26,8 @@ using FileAccessMode = Briraria.Delo.Platform.Storage.Model.FileAccessMode;
 
 namespace Briraria.Delo.Platform.Storage.Preview;
 
+using Settings = Briraria.Platform.Converter.Module.Settings;
+
 public class MainCleanCopyCreator
 {
     private readonly IDataContext _dataContext;
@@ -644,7 +646,7 @@ public class MainCleanCopyCreator
 
             // VerifyRights defaults to true when the context does not specify it.
             var mutationContext1 =
-                this._dataContext.CreateMutationContext(context.GetDeloContext().User, context.GetVerifyRights() ?? true,
+                MiddlewareHelper.CreateMutationContext(this._dataContext, context.GetDeloContext().User, context.GetVerifyRights() ?? true,
                     context.GetDeloContext().ViewContext, null, ExtProtOperationType.None, context.CancellationToken);
             this._handleStreamAccessor.SetSource(pdfRefFile.Contents, ms, mutationContext1);
             this._dataContext.SetAddedState(pdfRefFile);

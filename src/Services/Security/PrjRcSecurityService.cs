@@ -12,7 +12,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Security
     /// <summary>
     /// What the user may do with one project.
     /// </summary>
-    public class PrjRcSecurityService : RefFileSecurityServiceBase
+    public partial class PrjRcSecurityService : RefFileSecurityServiceBase
     {
         /// <summary>
         /// Owner kind of project files for the file security check.

@@ -1,6 +1,6 @@
 // Stand-in for the host platform's blob API (Briraria.Platform.Storage.Blob): reads, writes and
 // deletes the contents that a blob address names (files of the file system here), the description
-// of a blob (BlobInfo), and the reading of a handle's contents as a stream (IHandleStreamAccessor).
+// of a blob (BlobInfo), and the reading and setting of a handle's contents (IHandleStreamAccessor).
 using Briraria.Platform.Storage.Blob.BlobUris;
 using Briraria.Platform.Storage.Middleware;
 
@@ -66,6 +66,10 @@ public class BlobInfo
 public interface IHandleStreamAccessor
 {
     Task<Stream> GetStreamAsync(Handle handle, MiddlewareContextBase context);
+
+    void SetSource(Handle handle, Stream source, MiddlewareContextBase context);
+
+    void SetSource(Handle handle, Handle source, MiddlewareContextBase context);
 }
 
 /// <summary>
@@ -75,4 +79,8 @@ public class HandleStreamAccessor : IHandleStreamAccessor
 {
     public Task<Stream> GetStreamAsync(Handle handle, MiddlewareContextBase context)
         => Task.FromResult<Stream>(new MemoryStream(handle?.Data ?? [], false));
+
+    public void SetSource(Handle handle, Stream source, MiddlewareContextBase context) => handle.SetSource(source, context);
+
+    public void SetSource(Handle handle, Handle source, MiddlewareContextBase context) => handle.SetSource(source, context);
 }
