@@ -26,11 +26,43 @@ namespace Briraria.Delo.Platform.Storage.Services.Security
         private readonly Dictionary<(string question, long isnRefFile), bool> _answers = new();
 
         /// <summary>
+        /// May the user add a file of the given category to the owner.
+        /// </summary>
+        public Task<bool> CanAddFileAsync([DisallowNull] string category, CancellationToken cancellationToken = default)
+        {
+            return CanAddFileInnerAsync(category, cancellationToken);
+        }
+
+        /// <summary>
         /// May the user read (open, download) the file.
         /// </summary>
         public Task<bool> CanReadFileAsync(IRefFile refFile, CancellationToken cancellationToken = default)
         {
             return AskAsync(nameof(CanReadFileAsync), refFile, CanReadFileInnerAsync, cancellationToken);
+        }
+
+        /// <summary>
+        /// May the user delete the file.
+        /// </summary>
+        public Task<bool> CanDeleteFileAsync(IRefFile refFile, CancellationToken cancellationToken = default)
+        {
+            return AskAsync(nameof(CanDeleteFileAsync), refFile, CanDeleteFileInnerAsync, cancellationToken);
+        }
+
+        /// <summary>
+        /// May the user put new contents in the file.
+        /// </summary>
+        public Task<bool> CanEditFileContentAsync(IRefFile refFile, CancellationToken cancellationToken = default)
+        {
+            return AskAsync(nameof(CanEditFileContentAsync), refFile, CanEditFileContentInnerAsync, cancellationToken);
+        }
+
+        /// <summary>
+        /// May the user change the description of the file.
+        /// </summary>
+        public Task<bool> CanEditFileDescriptionAsync(IRefFile refFile, CancellationToken cancellationToken = default)
+        {
+            return AskAsync(nameof(CanEditFileDescriptionAsync), refFile, CanEditFileDescriptionInnerAsync, cancellationToken);
         }
 
         /// <summary>

@@ -71,6 +71,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
             new(_ => typeof(WapiSessionMutationLogic), [typeof(IWapiSession)]),
             new(_ => typeof(SttextListMutationLogic), SttextListMutationLogic.SupportedTypes),
             new(_ => typeof(UserMutationLogic), UserMutationLogic.SupportedTypes.Keys),
+            new(_ => typeof(RefFileMutationLogic), [typeof(IRefFile)]),
             new(_ => typeof(RefFileEdsMutationLogic), [typeof(IRefFileEds)]),
             new(_ => typeof(TempRcMutationLogic), [typeof(ITempRc)]),
             new(_ => typeof(BufFolderMutationLogic), BufFolderMutationLogic.SupportedTypes),

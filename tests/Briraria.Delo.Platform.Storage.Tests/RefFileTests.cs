@@ -1,0 +1,97 @@
+using Briraria.Delo.Platform.Storage.Model;
+using Briraria.Platform.Storage.Blob;
+using Briraria.Platform.Storage.Exceptions;
+using Briraria.Platform.Storage.Extensions;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace Briraria.Delo.Platform.Storage.Tests;
+
+/// <summary>
+/// Files of a registration card saved through the mutation pipeline behind the licence gate: each
+/// change is asked of the card's file rights.
+/// </summary>
+[Collection(nameof(Database))]
+public class RefFileTests(Database database)
+{
+    /// <summary>
+    /// A user who reads the card of the given id * 100 + 1 (docgroup 0.id.1.) and holds there the
+    /// card functions given as the positional flag string (13 add, 14 read, 15 update files).
+    /// </summary>
+    private async Task SeedCardAsync(long id, string funclist, Action<IDataContext> more = null)
+    {
+        await database.AddUserAsync(id, "0");
+        await database.SeedAsync(db =>
+        {
+            db.UserCards.Single(p => p.IsnLclassif == id).Funclist = funclist;
+            for (var n = 1; n <= funclist.Length; n++)
+            {
+                if (funclist[n - 1] == '1')
+                {
+                    var funcNum = n;
+                    Database.Add<IUserCardDocgroup>(db, p => { p.IsnLclassif = id; p.DueCard = $"0.{id}."; p.FuncNum = funcNum; p.Due = $"0.{id}.1."; p.Allowed = 1; });
+                }
+            }
+            Database.Add<IDocgroupCl>(db, p => { p.IsnNode = id * 100; p.Due = $"0.{id}.1."; p.ClassifName = $"Docgroup {id}"; });
+            Database.Add<IDocRc>(db, p => { p.IsnDoc = id * 100 + 1; p.KindDoc = 1; p.DueDocgroup = $"0.{id}.1."; });
+            Database.Add<IDocRcReadView>(db, p => { p.IsnLclassif = id; p.IsnDoc = id * 100 + 1; });
+            more?.Invoke(db);
+        });
+    }
+
+    [Fact]
+    public async Task FileAddedToACardTakesItsKeyAndTheCardAsOwnerOnlyWithTheAddRight()
+    {
+        await SeedCardAsync(481, new string('0', 12) + "1");
+        // Reads the same card, with no card functions.
+        await database.AddUserAsync(482, "0");
+        await database.SeedAsync(db => Database.Add<IDocRcReadView>(db, p => { p.IsnLclassif = 482; p.IsnDoc = 48101; }));
+        void AddFile(IDataContext db) => db.DocRcs.Single(p => p.IsnDoc == 48101).RefFiles
+            .Add(Database.Add<IRefFile>(db, p => { p.Name = "Order.txt"; p.Description = "Order 481"; p.Contents = new Handle([4, 8, 1]); }));
+
+        var refused = await Assert.ThrowsAsync<BusinessLogicException>(() => Database.MutateAsync(database.BehindTheGate, 482, AddFile));
+        Assert.Equal("REF_FILE_NO_ADD_RIGHT", refused.GetCode());
+        Assert.False(await ReadAsync(db => db.RefFiles.AnyAsync(p => p.Description == "Order 481")));
+
+        await Database.MutateAsync(database.BehindTheGate, 481, AddFile);
+
+        var file = await ReadAsync(db => db.RefFiles.SingleAsync(p => p.Description == "Order 481"));
+        Assert.Equal(await ReadAsync(db => db.Database.SqlQueryRaw<long>("select last_value as \"Value\" from seq_ref_file").SingleAsync()), file.IsnRefFile);
+        Assert.Equal((1L, 48101L, 48101L, 1L), (file.RefFileType, file.IsnObject, file.IsnRefDoc, file.KindDoc));
+        Assert.Equal([4, 8, 1], file.Contents.Data);
+    }
+
+    [Fact]
+    public async Task ContentsOfAFileLockedByAnotherUserAreNotReplacedEvenWithTheUpdateRight()
+    {
+        // 484 holds the lock of the first file.
+        await database.AddUserAsync(484, "0");
+        await SeedCardAsync(483, new string('0', 13) + "11", db =>
+        {
+            foreach (var (key, lockFlag) in new[] { (48311L, 1L), (48312L, 0L) })
+            {
+                Database.Add<IRefFile>(db, p =>
+                {
+                    p.IsnRefFile = key; p.IsnObject = 48301; p.IsnRefDoc = 48301; p.KindDoc = 1; p.RefFileType = 1; p.Name = $"{key}.txt";
+                    p.LockFlag = lockFlag; p.IsnUserLock = lockFlag == 1 ? 484 : null; p.Contents = new Handle([1]);
+                });
+            }
+        });
+        Action<IDataContext> Replace(long key) => db => db.RefFiles.Single(p => p.IsnRefFile == key).Contents = new Handle([4, 8, 3]);
+
+        var refused = await Assert.ThrowsAsync<BusinessLogicException>(() => Database.MutateAsync(database.BehindTheGate, 483, Replace(48311)));
+        Assert.Equal("REF_FILE_NO_EDIT_CONTENT_RIGHT", refused.GetCode());
+
+        await Database.MutateAsync(database.BehindTheGate, 483, Replace(48312));
+
+        var contents = await ReadAsync(db => db.RefFiles.Where(p => p.IsnRefFile == 48311 || p.IsnRefFile == 48312)
+            .OrderBy(p => p.IsnRefFile).Select(p => p.Contents).ToListAsync());
+        Assert.Equal([[1], [4, 8, 3]], contents.Select(p => p.Data));
+    }
+
+    private async Task<T> ReadAsync<T>(Func<IDataContext, Task<T>> read)
+    {
+        await using var scope = database.Provider.CreateAsyncScope();
+        return await read(scope.ServiceProvider.GetRequiredService<IDataContext>());
+    }
+}
