@@ -90,7 +90,7 @@ public class CleanCopyTests(Database database)
     [Fact]
     public async Task CleanCopyIsThePdfOfTheFilledMainFileWithTheAnnexesAndTakesThePlaceOfTheMainFile()
     {
-        await SeedProjectAsync(481, executor: false);
+        await SeedProjectAsync(481, executor: true);
         // An annex to be put into the clean copy (tagged "#сборка"); the other PDF is not.
         await database.SeedAsync(db => Database.Add<IRefFile>(db, p =>
         {
@@ -104,9 +104,7 @@ public class CleanCopyTests(Database database)
         var db = (IDataContext)context.Db;
         var project = await db.PrjRcs.AsNoTracking().SingleAsync(p => p.IsnPrj == 48101);
 
-        // The copy is made and handed to the save of its own; the pipeline maps no logic for files
-        // yet, so that save is refused and nothing reaches the database.
-        await Assert.ThrowsAsync<DeniedEntityAccessException>(() => scope.ServiceProvider.GetRequiredService<MainCleanCopyCreator>().FillAndCreateFromDraftAsync(project, context));
+        await scope.ServiceProvider.GetRequiredService<MainCleanCopyCreator>().FillAndCreateFromDraftAsync(project, context);
 
         var files = db.ChangeTracker.Entries<IRefFile>().Select(p => p.Entity).ToList();
         var copy = files.Single(p => p.Description == "Reply.pdf");
@@ -125,8 +123,8 @@ public class CleanCopyTests(Database database)
 
         await using var check = database.Provider.CreateAsyncScope();
         var stored = check.ServiceProvider.GetRequiredService<IDataContext>().RefFiles.Where(p => p.IsnObject == 48101);
-        Assert.False(await stored.AnyAsync(p => p.Description == "Reply.pdf"));
-        Assert.Equal(1L, (await stored.SingleAsync(p => p.IsnRefFile == 48101)).IsnFileType);
+        Assert.True(await stored.AnyAsync(p => p.Description == "Reply.pdf" && p.IsnRefFile > 0));
+        Assert.Equal(3L, (await stored.SingleAsync(p => p.IsnRefFile == 48101)).IsnFileType);
     }
 
     [Fact]
@@ -152,13 +150,14 @@ public class CleanCopyTests(Database database)
         Assert.DoesNotContain(((IDataContext)context.Db).ChangeTracker.Entries<IRefFile>(), p => p.State == EntityState.Added);
 
         // Its executor gets the filled copy, with the docgroup's stamp, as a new file in the main
-        // file's batch, handed to the save (which the pipeline refuses for want of a logic of files).
+        // file's batch, saved.
         await SeedProjectAsync(483, executor: true);
         await using var executorScope = database.BehindTheGate.CreateAsyncScope();
         var executorContext = await executorScope.ServiceProvider.GetRequiredService<IMiddlewareContextFactory>().CreateMutationContextAsync("483");
         executorScope.ServiceProvider.GetRequiredService<DataContextHelperService>().Init(executorContext);
-        await Assert.ThrowsAsync<DeniedEntityAccessException>(() => executorScope.ServiceProvider.GetRequiredService<MainCleanCopyCreator>().PrepareDocxFromDraftAsync(48301, executorContext));
-        var copy = ((IDataContext)executorContext.Db).ChangeTracker.Entries<IRefFile>().Single(p => p.State == EntityState.Added).Entity;
+        await executorScope.ServiceProvider.GetRequiredService<MainCleanCopyCreator>().PrepareDocxFromDraftAsync(48301, executorContext);
+        var copy = ((IDataContext)executorContext.Db).ChangeTracker.Entries<IRefFile>().Single(p => p.Entity.IsnRefFileBatch == 48301 && p.Entity.IsnRefFile != 48301).Entity;
+        Assert.True(copy.IsnRefFile > 0);
         Assert.Equal(("Reply.docx", 48301L, 48301L, 4L), (copy.Description, copy.IsnObject, copy.IsnRefFileBatch, copy.RefFileType));
         Assert.Equal("Summary: Reply 483", Text(new MemoryStream(copy.Contents.Data)));
         using var filled = WordprocessingDocument.Open(new MemoryStream(copy.Contents.Data), false);
