@@ -42,49 +42,49 @@ public class RefFileTests(Database database)
     [Fact]
     public async Task FileAddedToACardTakesItsKeyAndTheCardAsOwnerOnlyWithTheAddRight()
     {
-        await SeedCardAsync(481, new string('0', 12) + "1");
+        await SeedCardAsync(491, new string('0', 12) + "1");
         // Reads the same card, with no card functions.
-        await database.AddUserAsync(482, "0");
-        await database.SeedAsync(db => Database.Add<IDocRcReadView>(db, p => { p.IsnLclassif = 482; p.IsnDoc = 48101; }));
-        void AddFile(IDataContext db) => db.DocRcs.Single(p => p.IsnDoc == 48101).RefFiles
-            .Add(Database.Add<IRefFile>(db, p => { p.Name = "Order.txt"; p.Description = "Order 481"; p.Contents = new Handle([4, 8, 1]); }));
+        await database.AddUserAsync(492, "0");
+        await database.SeedAsync(db => Database.Add<IDocRcReadView>(db, p => { p.IsnLclassif = 492; p.IsnDoc = 49101; }));
+        void AddFile(IDataContext db) => db.DocRcs.Single(p => p.IsnDoc == 49101).RefFiles
+            .Add(Database.Add<IRefFile>(db, p => { p.Name = "Order.txt"; p.Description = "Order 491"; p.Contents = new Handle([4, 8, 1]); }));
 
-        var refused = await Assert.ThrowsAsync<BusinessLogicException>(() => Database.MutateAsync(database.BehindTheGate, 482, AddFile));
+        var refused = await Assert.ThrowsAsync<BusinessLogicException>(() => Database.MutateAsync(database.BehindTheGate, 492, AddFile));
         Assert.Equal("REF_FILE_NO_ADD_RIGHT", refused.GetCode());
-        Assert.False(await ReadAsync(db => db.RefFiles.AnyAsync(p => p.Description == "Order 481")));
+        Assert.False(await ReadAsync(db => db.RefFiles.AnyAsync(p => p.Description == "Order 491")));
 
-        await Database.MutateAsync(database.BehindTheGate, 481, AddFile);
+        await Database.MutateAsync(database.BehindTheGate, 491, AddFile);
 
-        var file = await ReadAsync(db => db.RefFiles.SingleAsync(p => p.Description == "Order 481"));
+        var file = await ReadAsync(db => db.RefFiles.SingleAsync(p => p.Description == "Order 491"));
         Assert.Equal(await ReadAsync(db => db.Database.SqlQueryRaw<long>("select last_value as \"Value\" from seq_ref_file").SingleAsync()), file.IsnRefFile);
-        Assert.Equal((1L, 48101L, 48101L, 1L), (file.RefFileType, file.IsnObject, file.IsnRefDoc, file.KindDoc));
+        Assert.Equal((1L, 49101L, 49101L, 1L), (file.RefFileType, file.IsnObject, file.IsnRefDoc, file.KindDoc));
         Assert.Equal([4, 8, 1], file.Contents.Data);
     }
 
     [Fact]
     public async Task ContentsOfAFileLockedByAnotherUserAreNotReplacedEvenWithTheUpdateRight()
     {
-        // 484 holds the lock of the first file.
-        await database.AddUserAsync(484, "0");
-        await SeedCardAsync(483, new string('0', 13) + "11", db =>
+        // 494 holds the lock of the first file.
+        await database.AddUserAsync(494, "0");
+        await SeedCardAsync(493, new string('0', 13) + "11", db =>
         {
-            foreach (var (key, lockFlag) in new[] { (48311L, 1L), (48312L, 0L) })
+            foreach (var (key, lockFlag) in new[] { (49311L, 1L), (49312L, 0L) })
             {
                 Database.Add<IRefFile>(db, p =>
                 {
-                    p.IsnRefFile = key; p.IsnObject = 48301; p.IsnRefDoc = 48301; p.KindDoc = 1; p.RefFileType = 1; p.Name = $"{key}.txt";
-                    p.LockFlag = lockFlag; p.IsnUserLock = lockFlag == 1 ? 484 : null; p.Contents = new Handle([1]);
+                    p.IsnRefFile = key; p.IsnObject = 49301; p.IsnRefDoc = 49301; p.KindDoc = 1; p.RefFileType = 1; p.Name = $"{key}.txt";
+                    p.LockFlag = lockFlag; p.IsnUserLock = lockFlag == 1 ? 494 : null; p.Contents = new Handle([1]);
                 });
             }
         });
         Action<IDataContext> Replace(long key) => db => db.RefFiles.Single(p => p.IsnRefFile == key).Contents = new Handle([4, 8, 3]);
 
-        var refused = await Assert.ThrowsAsync<BusinessLogicException>(() => Database.MutateAsync(database.BehindTheGate, 483, Replace(48311)));
+        var refused = await Assert.ThrowsAsync<BusinessLogicException>(() => Database.MutateAsync(database.BehindTheGate, 493, Replace(49311)));
         Assert.Equal("REF_FILE_NO_EDIT_CONTENT_RIGHT", refused.GetCode());
 
-        await Database.MutateAsync(database.BehindTheGate, 483, Replace(48312));
+        await Database.MutateAsync(database.BehindTheGate, 493, Replace(49312));
 
-        var contents = await ReadAsync(db => db.RefFiles.Where(p => p.IsnRefFile == 48311 || p.IsnRefFile == 48312)
+        var contents = await ReadAsync(db => db.RefFiles.Where(p => p.IsnRefFile == 49311 || p.IsnRefFile == 49312)
             .OrderBy(p => p.IsnRefFile).Select(p => p.Contents).ToListAsync());
         Assert.Equal([[1], [4, 8, 3]], contents.Select(p => p.Data));
     }
