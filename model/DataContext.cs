@@ -105,6 +105,8 @@ public partial class DataContext : DbContext, IDataContext, IDataContextCaching
         // numbers it, so its temporary key is marked temporary (the "Generator" annotation that
         // SequenceMapWare reads) and not written.
         modelBuilder.Entity<Ufolder>().Property(p => p.IsnRefUfolder).ValueGeneratedOnAdd().HasAnnotation("Generator", "identity").UseIdentityByDefaultColumn();
+        // So is a temporary card (no sequence names it).
+        modelBuilder.Entity<TempRc>().Property(p => p.IsnTempRc).ValueGeneratedOnAdd().HasAnnotation("Generator", "identity").UseIdentityByDefaultColumn();
     }
 
     /// <summary>

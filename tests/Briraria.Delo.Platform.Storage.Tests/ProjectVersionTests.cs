@@ -109,7 +109,7 @@ public class ProjectVersionTests(Database database)
         await SeedBatchAsync(461);
 
         var prjRc = await BuildAsync(461, (builder, context) => builder.BuildPrjRcVersionAsync(46103, copySecondaryVisa: false,
-            withoutFiles: null, withoutTempRc: true, isnPrjVisaSigns: [], context, copyAllVisa: true, copyAllOldVisa: true));
+            withoutFiles: null, withoutTempRc: false, isnPrjVisaSigns: [], context, copyAllVisa: true, copyAllOldVisa: true));
 
         Assert.Equal((46101L, 4L, 1L, "P-461", "Version 3"), (prjRc.IsnPrjBatch, prjRc.PrjVersion, prjRc.CurrentFlag, prjRc.FreeNum, prjRc.Annotat));
         Assert.Equal(3, prjRc.PrjRcVersions.Count);
@@ -118,8 +118,10 @@ public class ProjectVersionTests(Database database)
         Assert.Equal("0.r461.", Assert.Single(prjRc.PrjRefRubrics).DueRubric);
         var send = Assert.Single(prjRc.PrjRefSends);
         Assert.Equal(("0.461.2.", "Send"), (send.DueDep, send.Note));
+        // The file's copy is saved at once, on a temporary card, until the version is saved.
         var file = Assert.Single(prjRc.RefFiles);
-        Assert.Equal(("Text.txt", 4L), (file.Name, file.RefFileType));
+        Assert.Equal(("Text.txt", 7L), (file.Name, file.RefFileType));
+        Assert.True(file.IsnRefFile > 0);
         Assert.Equal([4, 6, 1], file.Contents.Data);
 
         // The passed visa of the earlier versions comes once, from version 2, with its reply and
