@@ -105,6 +105,47 @@ public class RoutineTests(Database database)
     }
 
     [Fact]
+    public async Task ContactsAreJoinedOnAnOrganizationLeftAsItIs()
+    {
+        await database.AddUserAsync(1443, Admin, "001");
+        await RootOrganizationAsync();
+        await database.SeedAsync(db =>
+        {
+            Database.Add<IOrganizCl>(db, p => { p.IsnNode = 144301; p.Due = "0.144301."; p.IsnHighNode = 0; p.Layer = 1; p.IsNode = 1; p.Deleted = 0; p.ClassifName = "Supplier 1443"; });
+            Database.Add<IContact>(db, p => { p.IsnContact = 144302; p.IsnOrganiz = 144301; p.Ordernum = 1; p.Surname = "Clerk 1443"; });
+            Database.Add<IContact>(db, p => { p.IsnContact = 144303; p.IsnOrganiz = 144301; p.Ordernum = 2; p.Surname = "Clerk 1443 again"; });
+        });
+
+        // The host asks for the join on the organization, which itself stays unchanged.
+        await MutateAsync(1443, db => db.OrganizCls.Single(p => p.IsnNode == 144301),
+            context => context.AddArgument(new CustomArgumentContactJoin { isnContact = 144302, isnContactsForJoin = [144303] }));
+
+        Assert.Equal([144302L], await ReadAsync(db => db.Contacts.Where(p => p.IsnOrganiz == 144301).Select(p => p.IsnContact).ToListAsync()));
+    }
+
+    [Fact]
+    public async Task OrganizationMovedToTheMiddleTakesItsNeighboursWeight()
+    {
+        await database.AddUserAsync(1442, Admin, "001");
+        await RootOrganizationAsync();
+        await database.SeedAsync(db => Database.Add<IOrganizCl>(db, p => { p.IsnNode = 144200; p.Due = "0.144200."; p.IsnHighNode = 0; p.Layer = 1; p.IsNode = 0; p.Deleted = 0; p.ClassifName = "Suppliers 1442"; }));
+        await database.SeedAsync(db =>
+        {
+            Database.Add<IOrganizCl>(db, p => { p.IsnNode = 144201; p.Due = "0.144200.144201."; p.IsnHighNode = 144200; p.Layer = 2; p.IsNode = 1; p.Deleted = 0; p.Weight = 3; p.ClassifName = "Supplier 1442"; });
+            Database.Add<IOrganizCl>(db, p => { p.IsnNode = 144202; p.Due = "0.144200.144202."; p.IsnHighNode = 144200; p.Layer = 2; p.IsNode = 1; p.Deleted = 0; p.Weight = 7; p.ClassifName = "Supplier 1442 too"; });
+        });
+
+        long weight = 0;
+        await HelperAsync(1442, async (helper, context) => weight = await helper.ChangeRecordWeightAsync(nameof(IOrganizCl), 144202, WeightChangeDirection.ToMiddle, context));
+
+        // The moved supplier now comes before the one whose weight it took, and the weight that it
+        // returns is the stored one.
+        var weights = await ReadAsync(db => db.OrganizCls.Where(p => p.IsnNode == 144201 || p.IsnNode == 144202).OrderBy(p => p.Weight).Select(p => new { p.IsnNode, p.Weight }).ToListAsync());
+        Assert.Equal([144202L, 144201L], weights.Select(p => p.IsnNode!.Value));
+        Assert.Equal(weights[0].Weight, weight);
+    }
+
+    [Fact]
     public async Task DeletedCardIsListedAsDeletedAndRestored()
     {
         // The user works in the card 0.404. and holds there DelRc (the fourth card function).

@@ -56,10 +56,9 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
 		        return Task.FromResult(false);
 	        }
 			
-			// Only entries in the Modified state can qualify here; added or deleted entries fall
-			// through to the classifier-join check, which also demands Modified, and so end up
-			// false.
-			if (entry.State == Microsoft.EntityFrameworkCore.EntityState.Modified &&
+			// Only entries in the Unchanged state can qualify here; other entries fall through to
+			// the classifier-join check, which also demands Unchanged, and so end up false.
+			if (entry.State == Microsoft.EntityFrameworkCore.EntityState.Unchanged &&
 			    _typesOfUnchangedEntities.Any(p => p.IsAssignableFrom(entry.Entity.GetDataContextMainInterface())))
 			{
 				var entity = entry.Entity;
@@ -151,7 +150,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
                 // The cast throws for an entry whose entity is not IKeyedEntity, so any type
                 // reaching this point while a classifier join is in the context must implement it.
                 IKeyedEntity entity = (IKeyedEntity)entry.Entity;
-                if (entry.State == Microsoft.EntityFrameworkCore.EntityState.Modified &&
+                if (entry.State == Microsoft.EntityFrameworkCore.EntityState.Unchanged &&
                     _classifForJoinTypes.ContainsKey(entity.GetDataContextMainInterface()))
                 {
                     // The key property is read by name from the dictionary, so each name must

@@ -225,12 +225,12 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
                            {
                              { nameof(IAddress.Ordernum), new WeightChangeLogic(new List<string>() { nameof(IAddress.IsnOwner), nameof(IAddress.KindOwner)}) }
 						   }) },
-      { nameof(IDocgroupCl), new WeightChangeParams(nameof(IDocgroupCl.Due), db => (db.AsQueryable<IDocgroupCl>() as IQueryable<IKeyedEntity>),
+      { nameof(IDocgroupCl), new WeightChangeParams(nameof(IDocgroupCl.IsnNode), db => (db.AsQueryable<IDocgroupCl>() as IQueryable<IKeyedEntity>),
                            new Dictionary<string, WeightChangeLogic>()
                            {
                              { nameof(IDocgroupCl.Weight), new WeightChangeLogic(new List<string>() { nameof(IDocgroupCl.IsnHighNode)}) }
 						   }) },
-      { nameof(IRubricCl), new WeightChangeParams(nameof(IRubricCl.Due), db => (db.AsQueryable<IRubricCl>() as IQueryable<IKeyedEntity>),
+      { nameof(IRubricCl), new WeightChangeParams(nameof(IRubricCl.IsnNode), db => (db.AsQueryable<IRubricCl>() as IQueryable<IKeyedEntity>),
                            new Dictionary<string, WeightChangeLogic>()
                            {
                              { nameof(IRubricCl.Weight), new WeightChangeLogic(new List<string>() { nameof(IRubricCl.IsnHighNode)}) }
@@ -245,7 +245,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
                            {
                              { nameof(ICitstatusCl.Weight), new WeightChangeLogic(new List<string>() { nameof(ICitstatusCl.IsnHighNode)}) }
 						   }) },
-      { nameof(IOrganizCl), new WeightChangeParams(nameof(IOrganizCl.Due), db => (db.AsQueryable<IOrganizCl>() as IQueryable<IKeyedEntity>),
+      { nameof(IOrganizCl), new WeightChangeParams(nameof(IOrganizCl.IsnNode), db => (db.AsQueryable<IOrganizCl>() as IQueryable<IKeyedEntity>),
                            new Dictionary<string, WeightChangeLogic>()
                            {
                              { nameof(IOrganizCl.Weight), new WeightChangeLogic(new List<string>() { nameof(IOrganizCl.IsnHighNode)}) }
