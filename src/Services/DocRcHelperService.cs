@@ -369,13 +369,18 @@ namespace Briraria.Delo.Platform.Storage.Services
                 row.DueAdresat = due;
             }
 
-            var instance = enumerator?.Next();
-            if (instance != null && instance.IsOriginal)
+            // Only the kinds whose rows carry a send date and a copy by the journal's rules get
+            // them (a notification row has neither).
+            if (recType is JournalRecType.Interior or JournalRecType.Registration or JournalRecType.DocumentDestruction)
             {
-                row.OriginalNum = instance.OriginalNum;
-            }
+                var instance = enumerator?.Next();
+                if (instance != null && instance.IsOriginal)
+                {
+                    row.OriginalNum = instance.OriginalNum;
+                }
 
-            row.SendDate = await _dbDateTime.UtcNowAsync(cancellationToken);
+                row.SendDate = await _dbDateTime.UtcNowAsync(cancellationToken);
+            }
             _dataContext.SetAddedState(row);
             return row;
         }

@@ -1,7 +1,9 @@
+using Briraria.Delo.Platform.Storage.CustomArguments;
 using Briraria.Delo.Platform.Storage.Extensions;
 using Briraria.Delo.Platform.Storage.Model;
 using Briraria.Platform.Storage.Exceptions;
 using Briraria.Platform.Storage.Extensions;
+using Briraria.Platform.Storage.Middleware;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -53,5 +55,47 @@ public class CardTests(Database database)
             Assert.Equal(172001, p.IsnCardReg);
             Assert.Equal(p.OrderNum.ToString(), p.FreeNum);
         });
+    }
+
+    [Fact]
+    public async Task SignerOfARedirectedDepartmentSendsTheJournalToTheRedirectionList()
+    {
+        // User 1444 registers letters of the docgroup 0.1444.1. in the card 0.1444.; by its rules
+        // the journal goes to the signers, and a signer of the departments of list 144421 sends it
+        // to the departments of list 144422 instead.
+        await database.AddUserAsync(1444, "1");
+        await database.SeedAsync(db =>
+        {
+            db.UserCards.Single(p => p.IsnLclassif == 1444).Funclist = "101";
+            Database.Add<IUserCardDocgroup>(db, p => { p.IsnLclassif = 1444; p.DueCard = "0.1444."; p.FuncNum = 3; p.Due = "0.1444.1."; p.Allowed = 1; });
+            Database.Add<IDepartment>(db, p => { p.IsnNode = 144401; p.Due = "0.1444."; p.DepartmentDue = "0.1444."; p.IsNode = 1; p.CardFlag = 1; p.CardName = "Card 1444"; p.ClassifName = "Card 1444"; p.Deleted = 0; });
+            Database.Add<IDepartment>(db, p => { p.IsnNode = 144411; p.Due = "0.1444.A."; p.IsNode = 0; p.ClassifName = "Signer 1444"; p.Deleted = 0; });
+            Database.Add<IDepartment>(db, p => { p.IsnNode = 144412; p.Due = "0.1444.B."; p.IsNode = 0; p.ClassifName = "Office 1444"; p.Deleted = 0; });
+            Database.Add<ISecurityCl>(db, p => { p.Securlevel = 1444; p.Weight = 1444; p.Deleted = 0; });
+            Database.Add<IDocgroupCl>(db, p => { p.IsnNode = 144402; p.Due = "0.1444.1."; p.IsNode = 1; p.RcType = 1; p.ClassifName = "Letters 1444"; p.Shablon = "{2}"; p.DocnumberFlag = 1; p.AccessMode = 0; });
+            foreach (var (id, value) in new[] { ("JOURNAL_FROM_WHO_W", "1"), ("JOURNAL_WHO_REDIRECTION_W", "144421"), ("JOURNAL_WHERE_REDIRECTION_W", "144422"), ("JOURNAL_PARM_W", "0"), ("SPECIMEN", "1") })
+                Database.Add<IDocDefaultValue>(db, p => { p.IsnDocgroup = 144402; p.DefaultId = id; p.Value = value; });
+            Database.Add<IUserLists>(db, p => { p.IsnList = 144421; p.IsnLclassif = 1444; });
+            Database.Add<IUserLists>(db, p => { p.IsnList = 144422; p.IsnLclassif = 1444; });
+            Database.Add<IDocRc>(db, p => { p.IsnDoc = 144403; p.KindDoc = 1; p.DueDocgroup = "0.1444.1."; p.DocDate = new DateTime(2026, 12, 4); p.Specimen = "1"; p.Securlevel = 1444; p.IsnDelivery = 0; p.IsnCardReg = 144401; p.AccessMode = 0; p.EDocument = 0; p.IsnDocvid = 0; p.DocYear = 2026; p.OrderNum = 144403; p.FreeNum = "144403"; });
+            Database.Add<IDocRcReadView>(db, p => { p.IsnLclassif = 1444; p.IsnDoc = 144403; });
+            Database.Add<IRefCorresp>(db, p => { p.IsnRefCorresp = 144404; p.IsnDocInp = 144403; p.CorrespKind = 1; p.CorrespDate = new DateTime(2026, 12, 1); });
+            Database.Add<IDocWho>(db, p => { p.IsnDocWho = 144405; p.IsnDoc = 144403; p.DuePerson = "0.1444.A."; p.Ordernum = 1; });
+        });
+        await database.SeedAsync(db => db.Database.ExecuteSqlInterpolated($"INSERT INTO list_items (isn_list, weight, ref_isn) VALUES ({144421L}, {1L}, {144411L}), ({144422L}, {1L}, {144412L})"));
+
+        // The stored letter is saved in the registration mode, as the host registers a draft.
+        await using (var scope = database.BehindTheGate.CreateAsyncScope())
+        {
+            var context = await scope.ServiceProvider.GetRequiredService<IMiddlewareContextFactory>().CreateMutationContextAsync("1444");
+            context.AddArgument(new CustomArgumentRcSaveMode { rcSaveMode = CustomArgumentRcSaveMode.RC_SAVE_MODE_REGISTR });
+            ((IDataContext)context.Db).DocRcs.Single(p => p.IsnDoc == 144403).Note = "Registered";
+            await scope.ServiceProvider.GetRequiredService<MutationPipeline>().ExecuteAsync(context);
+        }
+
+        await using var read = database.Provider.CreateAsyncScope();
+        var journal = await read.ServiceProvider.GetRequiredService<IDataContext>().Journals
+            .Where(p => p.IsnDoc == 144403).Select(p => p.DueAdresat).ToListAsync();
+        Assert.Equal(["0.1444.B."], journal);
     }
 }

@@ -158,16 +158,15 @@ public partial class DocRcMutationLogic : BaseDocRcMutationLogic
                     }
 
                     var depsForRedirect = new List<string>();
+                    var forRegDeps = new List<string>();
 
                     if (docRules.JournalWhereRedirectionW() is not null)
                     {
-                        depsForRedirect.AddRange((await DataContextHelper.GetDepartmentListItemsAsync(docRules.JournalWhereRedirectionW()!.Value, cancellationToken: cancellationToken)).Select(p => p.Due));
+                        forRegDeps.AddRange((await DataContextHelper.GetDepartmentListItemsAsync(docRules.JournalWhereRedirectionW()!.Value, cancellationToken: cancellationToken)).Select(p => p.Due));
                     }
 
-                    // forRegDeps is never filled, so a DocWho entry that matches the redirection
-                    // prefixes adds nothing to _depToJournal. Both redirection lists feed
-                    // depsForRedirect.
-                    var forRegDeps = new List<string>();
+                    // A DocWho entry that matches the redirection prefixes is replaced by the
+                    // departments of the where-redirection list.
 
                     if (docRules.JournalWhoRedirectionW() is not null)
                     {
