@@ -292,6 +292,31 @@ public class RoutineTests(Database database)
     }
 
     [Fact]
+    public async Task ExtraAttributeMovedToAnOwnerThatHasItsNameIsRefused()
+    {
+        await database.AddUserAsync(1445, Admin, "0000000000000000001");
+        await database.SeedAsync(db =>
+        {
+            Database.Add<IArDescript>(db, p => { p.IsnArDescript = 144501; p.ApiName = "CONTRACT_1445"; p.UiName = "Contract 1445"; p.ArType = "text"; p.Owner = "R"; p.MaxLen = 40; p.Status = "R"; p.IsMultiline = 0; p.UiReadonly = 0; p.NoCopy = 0; });
+            Database.Add<IArDescript>(db, p => { p.IsnArDescript = 144502; p.ApiName = "Contract_1445"; p.UiName = "Contract of a citizen 1445"; p.ArType = "text"; p.Owner = "C"; p.MaxLen = 40; p.Status = "C"; p.IsMultiline = 0; p.UiReadonly = 0; p.NoCopy = 0; });
+        });
+
+        // The rows are removed afterwards: the metadata of the extra attributes lists them all.
+        try
+        {
+            var refused = await Assert.ThrowsAsync<BusinessLogicException>(() => Database.MutateAsync(database.BehindTheGate, 1445,
+                db => db.ArDescripts.Single(p => p.IsnArDescript == 144502).Owner = "R"));
+
+            Assert.Equal("COLUMN_HAS_DOUBLE_VALUE", refused.GetCode());
+            Assert.Equal("C", await ReadAsync(db => db.ArDescripts.Where(p => p.IsnArDescript == 144502).Select(p => p.Owner).SingleAsync()));
+        }
+        finally
+        {
+            await database.SeedAsync(db => db.ArDescripts.Where(p => p.IsnArDescript == 144501 || p.IsnArDescript == 144502).ExecuteDelete());
+        }
+    }
+
+    [Fact]
     public async Task OfficialMovedToACabinetTakesTheItemsOfItsFoldersAlong()
     {
         // Technical rights by position: 10 departments and 18 cabinets, held below the root.

@@ -79,9 +79,8 @@ public class ClassifMutationLogic : BaseMutationLogic
   /// </summary>
   public static async Task CheckArDescriptAsync(EntityEntry entityEntry, IDataContext db, DataContextHelperService dataContextHelper, CancellationToken cancellationToken = default)
   {
-    // The uniqueness check runs only when IsAddOrDelete() is true for the entry's state; the
-    // Modified branch below depends on that helper's result.
-    if (entityEntry.State.IsAddOrDelete())
+    // The uniqueness check runs for added and modified entries.
+    if (entityEntry.State.IsAddOrUpdate())
     {
       var arDescript = (IArDescript)entityEntry.Entity;
 
