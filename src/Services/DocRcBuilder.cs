@@ -86,7 +86,7 @@ public class DocRcBuilder(
         }
 
 
-        if (_regParams.IsnLinkPrj > 0 && _regParams.IsnLinkDoc == 0)
+        if (_regParams.IsnLinkPrj > 0 && _regParams.IsnLinkDoc is null or 0)
         {
             await FillFromPrjRcAsync(docRc, context);
         }

@@ -78,4 +78,39 @@ public class ProjectBuilderTests(Database database)
             provider.GetRequiredService<IAppCache>().Remove($"Table:{typeof(IDataContext).FullName}:{typeof(ILinkCl).FullName}");
         }
     }
+
+    [Fact]
+    public async Task CardBuiltFromAProjectTakesTheProjectsKindAndLink()
+    {
+        // User 1446 works in the card 0.1446.; the project's kind of document is 144609.
+        await database.AddUserAsync(1446, "1");
+        await database.SeedAsync(db =>
+        {
+            Database.Add<IDepartment>(db, p => { p.IsnNode = 144601; p.Due = "0.1446."; p.IsNode = 1; p.CardFlag = 1; p.CardName = "Card 1446"; p.ClassifName = "Card 1446"; p.Deleted = 0; });
+            Database.Add<IDocgroupCl>(db, p => { p.IsnNode = 144602; p.Due = "0.1446.1."; p.IsNode = 1; p.RcType = 3; p.ClassifName = "Orders 1446"; p.Shablon = "{2}"; p.AccessMode = 0; });
+            Database.Add<IPrjRc>(db, p => { p.IsnPrj = 144603; p.DueDocgroup = "0.1446.1."; p.PrjDate = new DateTime(2026, 12, 1); p.PrjStage = 1; p.IsnDocvid = 144609; p.Annotat = "Order 1446"; });
+            Database.Add<ILinkCl>(db, p => { p.IsnLclassif = 144604; p.IsnPareLink = 144604; p.LinkDir = 1; p.LinkType = LinkType.Project; p.Transparent = 0; p.Deleted = 0; });
+        });
+        // The builder reads the link types as a whole table of the shared cache: the entry is
+        // dropped before and after, so that it holds the row seeded here and no other test reads
+        // it stale.
+        var linkTypesKey = $"Table:{typeof(IDataContext).FullName}:{typeof(ILinkCl).FullName}";
+        var appCache = database.BehindTheGate.GetRequiredService<IAppCache>();
+        appCache.Remove(linkTypesKey);
+        try
+        {
+            await using var scope = database.BehindTheGate.CreateAsyncScope();
+            var context = await scope.ServiceProvider.GetRequiredService<IMiddlewareContextFactory>().CreateMutationContextAsync("1446");
+            var docRc = await scope.ServiceProvider.GetRequiredService<DocRcBuilder>().BuildDocRcAsync(
+                new BuildDocRcArgs { DueDocgroup = "0.1446.1.", DocDate = new DateTime(2026, 12, 2), RegRcFromPrj = true, IsnLinkPrj = 144603 }, context);
+
+            Assert.Equal(144609, docRc.IsnDocvid);
+            var link = Assert.Single(docRc.RefLinks);
+            Assert.Equal((144603L, 144604L), (link.IsnLinkedDoc, link.IsnCllink));
+        }
+        finally
+        {
+            appCache.Remove(linkTypesKey);
+        }
+    }
 }
