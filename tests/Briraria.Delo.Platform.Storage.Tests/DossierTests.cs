@@ -1,4 +1,6 @@
+using System.Security.Claims;
 using Briraria.Delo.Platform.Storage.Model;
+using Briraria.Platform.Storage.Middleware;
 using Briraria.Platform.Storage.Exceptions;
 using Briraria.Platform.Storage.Extensions;
 using Microsoft.EntityFrameworkCore;
@@ -43,6 +45,29 @@ public class DossierTests(Database database)
         Assert.Equal((1L, $"AR-1-{date:d}", $"AR-1-{date:d}".ToUpper()), (dossier.OrderNum, dossier.FreeNum, dossier.FreeNumSearch));
         var owner = Assert.Single(acls);
         Assert.Equal(("0.D131.", 1L, "ULA", 0L), (owner.DueDep, owner.OwnerFlag, owner.Rights, owner.FolderFlag));
+    }
+
+    [Fact]
+    public async Task GivenNumberReservedForAnotherYearIsRefused()
+    {
+        await database.AddUserAsync(1447, AddDossier);
+        await database.SeedAsync(db =>
+        {
+            Database.Add<IDepartment>(db, p => { p.IsnNode = 144701; p.Due = "0.D1447."; p.IsNode = 1; p.Deleted = 0; p.ClassifName = "Archive 1447"; p.DepartmentIndex = "AR"; p.NumcreationFlag = 1; });
+            Database.Add<IUserDep>(db, p => { p.IsnLclassif = 1447; p.FuncNum = 13; p.Due = "0.D1447."; p.Deep = 0; p.Allowed = 1; });
+            // The session S1447 holds number 5 of the department's numbering for 2025 only.
+            Database.Add<IDosNumcreation>(db, p => { p.BaseId = "144701"; p.YearNumber = 2025; p.CurrentNumber = 5; p.UserId = "S1447"; });
+        });
+
+        // The host's operation carries the session of the user.
+        await using var scope = database.BehindTheGate.CreateAsyncScope();
+        var created = await scope.ServiceProvider.GetRequiredService<IMiddlewareContextFactory>().CreateMutationContextAsync("1447");
+        var context = new MutationContext(new ClaimsPrincipal(new ClaimsIdentity([new Claim(ClaimTypes.Sid, "S1447")], "test")), created.UserData, created.Db, default);
+        Database.Add<IDossier>((IDataContext)context.Db, p => { p.IsnDossier = -10001; p.DueOwner = "0.D1447."; p.DossierDate = new DateTime(2026, 3, 5); p.OrderNum = 5; p.Title = "Contracts 1447"; });
+
+        var refused = await Assert.ThrowsAsync<BusinessLogicException>(() => scope.ServiceProvider.GetRequiredService<MutationPipeline>().ExecuteAsync(context));
+
+        Assert.Equal("NUMCREATION_NOT_RESERVED", refused.GetCode());
     }
 
     private async Task<T> ReadAsync<T>(Func<IDataContext, Task<T>> read)

@@ -135,6 +135,7 @@ public class DossierMutationLogic : BaseMutationLogic {
                     string isnNode = ownerParent.IsnNode.ToString()!;
                     if (!await DataContext.DosNumcreations.Where(dn =>
                             dn.BaseId == isnNode
+                            && dn.YearNumber == _dossier.DossierDate.Year
                             && dn.CurrentNumber == _dossier.OrderNum
                             && dn.UserId == islSid //если есть вожможность последовательной регистрации с нескольких рабочих мест и записывать пользователей сессии (BLUE20130102-1319)
                     ).AnyAsync(cancellationToken)) {
