@@ -8,6 +8,8 @@ namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IRefFileAccess : IKeyedEntity
 {
+    long IsnFileaccess { get; set; }
+
     long? IsnRefFile { get; set; }
 
     string DueDep { get; set; }
@@ -18,6 +20,10 @@ public interface IRefFileAccess : IKeyedEntity
 [Display(Name = "RefFileAccess_name", ResourceType = typeof(Resources))]
 internal class RefFileAccess : KeyedEntity, IRefFileAccess
 {
+    [Display(Name = "RefFileAccess_IsnFileaccess_name", ResourceType = typeof(Resources))]
+    [Key]
+    public long IsnFileaccess { get; set; }
+
     [Display(Name = "RefFileAccess_IsnRefFile_name", ResourceType = typeof(Resources))]
     public long? IsnRefFile { get; set; }
 

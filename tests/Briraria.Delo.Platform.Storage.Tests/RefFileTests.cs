@@ -89,6 +89,54 @@ public class RefFileTests(Database database)
         Assert.Equal([[1], [4, 8, 3]], contents.Select(p => p.Data));
     }
 
+    [Fact]
+    public async Task FileAddedToACardIsSavedWithItsAccessRowsEachNumberedFromTheAccessSequence()
+    {
+        await SeedCardAsync(495, new string('0', 12) + "1");
+
+        await Database.MutateAsync(database.BehindTheGate, 495, db =>
+        {
+            var file = Database.Add<IRefFile>(db, p => { p.Name = "Access.txt"; p.Description = "Access 495"; p.Contents = new Handle([4, 9, 5]); });
+            db.DocRcs.Single(p => p.IsnDoc == 49501).RefFiles.Add(file);
+            foreach (var due in new[] { "0.495.", "0.496." })
+            {
+                file.RefFileAccesses.Add(Database.Add<IRefFileAccess>(db, p => { p.RefFile = file; p.DueDep = due; }));
+            }
+        });
+
+        var isnRefFile = await ReadAsync(db => db.RefFiles.Where(p => p.Description == "Access 495").Select(p => p.IsnRefFile).SingleAsync());
+        var accesses = await ReadAsync(db => db.RefFileAccesses.Where(p => p.IsnRefFile == isnRefFile).OrderBy(p => p.DueDep).ToListAsync());
+        var lastKey = await ReadAsync(db => db.Database.SqlQueryRaw<long>("select last_value as \"Value\" from seq_ref_file_access").SingleAsync());
+        Assert.Equal(["0.495.", "0.496."], accesses.Select(p => p.DueDep));
+        Assert.Equal([lastKey - 1, lastKey], accesses.Select(p => p.IsnFileaccess).Order());
+    }
+
+    [Fact]
+    public async Task AccessRowOfASavedFileIsAChangeOfTheFileAskedOfTheCardsFileRights()
+    {
+        // 497 only reads the files of its card, 498 also updates them.
+        foreach (var (id, funclist) in new[] { (497L, new string('0', 13) + "1"), (498L, new string('0', 13) + "11") })
+        {
+            await SeedCardAsync(id, funclist, db => Database.Add<IRefFile>(db, p =>
+            {
+                p.IsnRefFile = id * 100 + 11; p.IsnObject = id * 100 + 1; p.IsnRefDoc = id * 100 + 1; p.KindDoc = 1; p.RefFileType = 1; p.Name = $"{id}.txt"; p.Contents = new Handle([1]);
+            }));
+        }
+        Action<IDataContext> Allow(long key) => db =>
+        {
+            var file = db.RefFiles.Single(p => p.IsnRefFile == key);
+            file.RefFileAccesses.Add(Database.Add<IRefFileAccess>(db, p => { p.RefFile = file; p.DueDep = "0.499."; }));
+        };
+
+        var refused = await Assert.ThrowsAsync<BusinessLogicException>(() => Database.MutateAsync(database.BehindTheGate, 497, Allow(49711)));
+        Assert.Equal("REF_FILE_NO_EDIT_DESCRIPTION_RIGHT", refused.GetCode());
+
+        await Database.MutateAsync(database.BehindTheGate, 498, Allow(49811));
+
+        var saved = await ReadAsync(db => db.RefFileAccesses.Where(p => p.IsnRefFile == 49711 || p.IsnRefFile == 49811).Select(p => p.IsnRefFile).ToListAsync());
+        Assert.Equal([49811L], saved);
+    }
+
     private async Task<T> ReadAsync<T>(Func<IDataContext, Task<T>> read)
     {
         await using var scope = database.Provider.CreateAsyncScope();

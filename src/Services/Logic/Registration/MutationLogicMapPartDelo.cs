@@ -73,6 +73,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
             new(_ => typeof(UserMutationLogic), UserMutationLogic.SupportedTypes.Keys),
             new(_ => typeof(RefFileMutationLogic), [typeof(IRefFile)]),
             new(_ => typeof(RefFileEdsMutationLogic), [typeof(IRefFileEds)]),
+            new(_ => typeof(RefFileAccessMutationLogic), [typeof(IRefFileAccess)]),
             new(_ => typeof(TempRcMutationLogic), [typeof(ITempRc)]),
             new(_ => typeof(BufFolderMutationLogic), BufFolderMutationLogic.SupportedTypes),
             new(_ => typeof(BufMessageMutationLogic), BufMessageMutationLogic.SupportedTypes),
