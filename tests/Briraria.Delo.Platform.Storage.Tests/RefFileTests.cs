@@ -1,4 +1,6 @@
 using Briraria.Delo.Platform.Storage.Model;
+using Briraria.Delo.Platform.Storage.Services;
+using Briraria.Platform.Storage.Middleware;
 using Briraria.Platform.Storage.Blob;
 using Briraria.Platform.Storage.Exceptions;
 using Briraria.Platform.Storage.Extensions;
@@ -90,28 +92,6 @@ public class RefFileTests(Database database)
     }
 
     [Fact]
-    public async Task FileAddedToACardIsSavedWithItsAccessRowsEachNumberedFromTheAccessSequence()
-    {
-        await SeedCardAsync(495, new string('0', 12) + "1");
-
-        await Database.MutateAsync(database.BehindTheGate, 495, db =>
-        {
-            var file = Database.Add<IRefFile>(db, p => { p.Name = "Access.txt"; p.Description = "Access 495"; p.Contents = new Handle([4, 9, 5]); });
-            db.DocRcs.Single(p => p.IsnDoc == 49501).RefFiles.Add(file);
-            foreach (var due in new[] { "0.495.", "0.496." })
-            {
-                file.RefFileAccesses.Add(Database.Add<IRefFileAccess>(db, p => { p.RefFile = file; p.DueDep = due; }));
-            }
-        });
-
-        var isnRefFile = await ReadAsync(db => db.RefFiles.Where(p => p.Description == "Access 495").Select(p => p.IsnRefFile).SingleAsync());
-        var accesses = await ReadAsync(db => db.RefFileAccesses.Where(p => p.IsnRefFile == isnRefFile).OrderBy(p => p.DueDep).ToListAsync());
-        var lastKey = await ReadAsync(db => db.Database.SqlQueryRaw<long>("select last_value as \"Value\" from seq_ref_file_access").SingleAsync());
-        Assert.Equal(["0.495.", "0.496."], accesses.Select(p => p.DueDep));
-        Assert.Equal([lastKey - 1, lastKey], accesses.Select(p => p.IsnFileaccess).Order());
-    }
-
-    [Fact]
     public async Task AccessRowOfASavedFileIsAChangeOfTheFileAskedOfTheCardsFileRights()
     {
         // 497 only reads the files of its card, 498 also updates them.
@@ -135,6 +115,55 @@ public class RefFileTests(Database database)
 
         var saved = await ReadAsync(db => db.RefFileAccesses.Where(p => p.IsnRefFile == 49711 || p.IsnRefFile == 49811).Select(p => p.IsnRefFile).ToListAsync());
         Assert.Equal([49811L], saved);
+    }
+
+    [Fact]
+    public async Task NewProjectVersionsFileCopyIsSavedWithTheAccessListOfItsSource()
+    {
+        // 496 works with the current project 49601 as the executor of its department 0.496.1.;
+        // the project's file is open to that department and to 0.496.2.
+        await database.AddUserAsync(496, new string('0', 31) + "1");
+        await database.SeedAsync(db =>
+        {
+            db.UserCls.Single(p => p.IsnLclassif == 496).DueDep = "0.496.1.";
+            Database.Add<IDocgroupCl>(db, p => { p.IsnNode = 49600; p.Due = "0.496."; p.IsNode = 1; p.RcType = 3; p.ClassifName = "Projects 496"; });
+            foreach (var n in new[] { 1, 2 })
+            {
+                Database.Add<IDepartment>(db, p => { p.Due = $"0.496.{n}."; p.IsnNode = 4960 + n; p.Deleted = 0; p.ClassifName = $"Person {n}"; });
+            }
+            Database.Add<IPrjRc>(db, p =>
+            {
+                p.IsnPrj = 49601; p.IsnPrjBatch = 49601; p.PrjVersion = 1; p.CurrentFlag = 1; p.DueDocgroup = "0.496."; p.PrjDate = new DateTime(2024, 3, 1);
+                p.FreeNum = "P-496"; p.PrjStage = 1; p.IsnPrjStage = 1;
+            });
+            Database.Add<IPrjRcReadView>(db, p => { p.IsnLclassif = 496; p.IsnPrj = 49601; });
+            Database.Add<IDgFileConstraint>(db, p => { p.IsnDocgroup = 49600; p.Category = "PRJ_RC"; p.Extensions = ".txt"; p.OneFile = 1; });
+            var file = Database.Add<IRefFile>(db, p =>
+            {
+                p.IsnRefFile = 49601; p.IsnObject = 49601; p.IsnRefDoc = 49601; p.KindDoc = 7; p.RefFileType = 4; p.Name = "Text.txt"; p.Ordernum = 1;
+                p.AccessMode = FileAccessMode.SetAccess; p.Contents = new Handle([4, 9, 6]);
+            });
+            foreach (var n in new[] { 1, 2 })
+            {
+                Database.Add<IRefFileAccess>(db, p => { p.IsnFileaccess = 49600 + n; p.IsnRefFile = 49601; p.DueDep = $"0.496.{n}."; });
+            }
+            Database.Add<IPrjExec>(db, p =>
+            {
+                p.IsnPrjExec = 49601; p.IsnPrj = 49601; p.DuePerson = "0.496.1."; p.IsExec = 1; p.Ordernum = 1; p.CanWorkWithPrj = 1;
+            });
+        });
+
+        await using var scope = database.BehindTheGate.CreateAsyncScope();
+        var context = await scope.ServiceProvider.GetRequiredService<IMiddlewareContextFactory>().CreateMutationContextAsync("496");
+        var prjRc = await scope.ServiceProvider.GetRequiredService<PrjRcBuilder>().BuildPrjRcVersionAsync(49601, copySecondaryVisa: false,
+            withoutFiles: null, withoutTempRc: false, isnPrjVisaSigns: [], context, copyAllVisa: true, copyAllOldVisa: true);
+
+        var copy = Assert.Single(prjRc.RefFiles);
+        Assert.NotEqual(49601, copy.IsnRefFile);
+        var accesses = await ReadAsync(db => db.RefFileAccesses.Where(p => p.IsnRefFile == copy.IsnRefFile).OrderBy(p => p.DueDep).ToListAsync());
+        var lastKey = await ReadAsync(db => db.Database.SqlQueryRaw<long>("select last_value as \"Value\" from seq_ref_file_access").SingleAsync());
+        Assert.Equal(["0.496.1.", "0.496.2."], accesses.Select(p => p.DueDep));
+        Assert.Equal([lastKey - 1, lastKey], accesses.Select(p => p.IsnFileaccess).Order());
     }
 
     private async Task<T> ReadAsync<T>(Func<IDataContext, Task<T>> read)
