@@ -13,6 +13,8 @@ public interface IRefFileAccess : IKeyedEntity
     string DueDep { get; set; }
 
     IRefFile RefFile { get; set; }
+
+    long IsnFileaccess { get; set; }
 }
 
 [Display(Name = "RefFileAccess_name", ResourceType = typeof(Resources))]
@@ -28,4 +30,8 @@ internal class RefFileAccess : KeyedEntity, IRefFileAccess
     public RefFile RefFile { get; set; }
 
     IRefFile IRefFileAccess.RefFile { get => RefFile; set => RefFile = (RefFile)value; }
+
+    [Display(Name = "RefFileAccess_IsnFileaccess_name", ResourceType = typeof(Resources))]
+    [Key]
+    public long IsnFileaccess { get; set; }
 }
