@@ -33,6 +33,8 @@ public interface IRubricCl : IKeyedEntity
     string ClassifName { get; set; }
 
     ICollection<IClassifItemTag> ClassifItemTags { get; set; }
+
+    string RubricCode { get; set; }
 }
 
 [Display(Name = "RubricCl_name", ResourceType = typeof(Resources))]
@@ -81,4 +83,7 @@ internal class RubricCl : KeyedEntity, IRubricCl
 
     [NotMapped]
     public ICollection<IClassifItemTag> ClassifItemTags { get; set; } = new List<IClassifItemTag>();
+
+    [Display(Name = "RubricCl_RubricCode_name", ResourceType = typeof(Resources))]
+    public string RubricCode { get; set; }
 }

@@ -1,4 +1,6 @@
 using Briraria.Delo.Platform.Storage.Model;
+using Briraria.Platform.Storage.Exceptions;
+using Briraria.Platform.Storage.Extensions;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -50,6 +52,28 @@ public class ReferenceBookTests(Database database)
         await Database.MutateAsync(database.BehindTheGate, 112, db => db.FormatCls.Single(p => p.IsnLclassif == 11201).Prioritet = 1);
 
         Assert.Equal("11201", await ReadAsync(db => db.UserParms.Where(p => p.IsnUserOwner == -99 && p.ParmName == "SAVEFORMAT").Select(p => p.ParmValue).SingleAsync()));
+    }
+
+    [Fact]
+    public async Task RubricIsAddedUnderItsParentWithACodeNoOtherHolds()
+    {
+        // Technical rights by position: 8 rubrics; the right holds below the root.
+        await database.AddUserAsync(113, Admin, new string('0', 7) + "1");
+        await database.SeedAsync(db =>
+        {
+            Database.Add<IUserTech>(db, p => { p.IsnLclassif = 113; p.FuncNum = 8; p.Due = "0."; p.Allowed = 1; });
+            if (!db.RubricCls.Any(p => p.Due == "0."))
+                Database.Add<IRubricCl>(db, p => { p.IsnNode = 0; p.Due = "0."; p.Layer = 0; p.IsNode = 0; p.Deleted = 0; p.ClassifName = "Rubrics"; });
+        });
+        void AddRubric(IDataContext db) => Database.Add<IRubricCl>(db, p => { p.IsnNode = -10001; p.Due = "-10001"; p.IsnHighNode = 0; p.IsNode = 1; p.ClassifName = "Housing 113"; p.RubricCode = "R-113"; });
+
+        await Database.MutateAsync(database.BehindTheGate, 113, AddRubric);
+        var twice = await Assert.ThrowsAsync<BusinessLogicException>(() => Database.MutateAsync(database.BehindTheGate, 113, AddRubric));
+
+        var rubric = await ReadAsync(db => db.RubricCls.AsNoTracking().SingleAsync(p => p.RubricCode == "R-113"));
+        Assert.Equal(("Housing 113", 1L), (rubric.ClassifName, rubric.Layer));
+        Assert.StartsWith("0.", rubric.Due);
+        Assert.Equal("COLUMN_HAS_DOUBLE_VALUE", twice.GetCode());
     }
 
     private async Task<T> ReadAsync<T>(Func<IDataContext, Task<T>> read)
