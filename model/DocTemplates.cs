@@ -34,6 +34,10 @@ public interface IDocTemplates : IKeyedEntity
     ISevAssociation SevAssociation { get; set; }
 
     string Description { get; set; }
+
+    long? Deleted { get; set; }
+
+    long? Protected { get; set; }
 }
 
 [Display(Name = "DocTemplates_name", ResourceType = typeof(Resources))]
@@ -78,4 +82,10 @@ internal class DocTemplates : KeyedEntity, IDocTemplates
 
     [Display(Name = "DocTemplates_Description_name", ResourceType = typeof(Resources))]
     public string Description { get; set; }
+
+    [Display(Name = "DocTemplates_Deleted_name", ResourceType = typeof(Resources))]
+    public long? Deleted { get; set; }
+
+    [Display(Name = "DocTemplates_Protected_name", ResourceType = typeof(Resources))]
+    public long? Protected { get; set; }
 }

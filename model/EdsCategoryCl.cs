@@ -11,6 +11,12 @@ public interface IEdsCategoryCl : IKeyedEntity
     long? IsnLclassif { get; set; }
 
     ISevAssociation SevAssociation { get; set; }
+
+    string ClassifName { get; set; }
+
+    long? Deleted { get; set; }
+
+    long? Protected { get; set; }
 }
 
 [Display(Name = "EdsCategoryCl_name", ResourceType = typeof(Resources))]
@@ -22,4 +28,13 @@ internal class EdsCategoryCl : KeyedEntity, IEdsCategoryCl
 
     [NotMapped]
     public ISevAssociation SevAssociation { get; set; }
+
+    [Display(Name = "EdsCategoryCl_ClassifName_name", ResourceType = typeof(Resources))]
+    public string ClassifName { get; set; }
+
+    [Display(Name = "EdsCategoryCl_Deleted_name", ResourceType = typeof(Resources))]
+    public long? Deleted { get; set; }
+
+    [Display(Name = "EdsCategoryCl_Protected_name", ResourceType = typeof(Resources))]
+    public long? Protected { get; set; }
 }

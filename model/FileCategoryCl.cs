@@ -13,6 +13,12 @@ public interface IFileCategoryCl : IKeyedEntity
     long? Weight { get; set; }
 
     ISevAssociation SevAssociation { get; set; }
+
+    string Name { get; set; }
+
+    long? Deleted { get; set; }
+
+    long? Protected { get; set; }
 }
 
 [Display(Name = "FileCategoryCl_name", ResourceType = typeof(Resources))]
@@ -27,4 +33,13 @@ internal class FileCategoryCl : KeyedEntity, IFileCategoryCl
 
     [NotMapped]
     public ISevAssociation SevAssociation { get; set; }
+
+    [Display(Name = "FileCategoryCl_Name_name", ResourceType = typeof(Resources))]
+    public string Name { get; set; }
+
+    [Display(Name = "FileCategoryCl_Deleted_name", ResourceType = typeof(Resources))]
+    public long? Deleted { get; set; }
+
+    [Display(Name = "FileCategoryCl_Protected_name", ResourceType = typeof(Resources))]
+    public long? Protected { get; set; }
 }

@@ -33,6 +33,8 @@ public interface ILinkCl : IKeyedEntity
     ILinkCl PareLinkCl { get; set; }
 
     long? Nlink { get; set; }
+
+    string ClassifName { get; set; }
 }
 
 [Display(Name = "LinkCl_name", ResourceType = typeof(Resources))]
@@ -79,4 +81,7 @@ internal class LinkCl : KeyedEntity, ILinkCl
 
     [Display(Name = "LinkCl_Nlink_name", ResourceType = typeof(Resources))]
     public long? Nlink { get; set; }
+
+    [Display(Name = "LinkCl_ClassifName_name", ResourceType = typeof(Resources))]
+    public string ClassifName { get; set; }
 }

@@ -27,6 +27,12 @@ public interface INomenklCl : IKeyedEntity
     long? EDocument { get; set; }
 
     long? Closed { get; set; }
+
+    string ClassifName { get; set; }
+
+    long? Deleted { get; set; }
+
+    long? Protected { get; set; }
 }
 
 [Display(Name = "NomenklCl_name", ResourceType = typeof(Resources))]
@@ -64,4 +70,13 @@ internal class NomenklCl : KeyedEntity, INomenklCl
 
     [Display(Name = "NomenklCl_Closed_name", ResourceType = typeof(Resources))]
     public long? Closed { get; set; }
+
+    [Display(Name = "NomenklCl_ClassifName_name", ResourceType = typeof(Resources))]
+    public string ClassifName { get; set; }
+
+    [Display(Name = "NomenklCl_Deleted_name", ResourceType = typeof(Resources))]
+    public long? Deleted { get; set; }
+
+    [Display(Name = "NomenklCl_Protected_name", ResourceType = typeof(Resources))]
+    public long? Protected { get; set; }
 }

@@ -10,6 +10,8 @@ public interface INtfyPeriodicity : IKeyedEntity
     long? IsnPeriodicity { get; set; }
 
     long? Deleted { get; set; }
+
+    string Name { get; set; }
 }
 
 [Display(Name = "NtfyPeriodicity_name", ResourceType = typeof(Resources))]
@@ -21,4 +23,7 @@ internal class NtfyPeriodicity : KeyedEntity, INtfyPeriodicity
 
     [Display(Name = "NtfyPeriodicity_Deleted_name", ResourceType = typeof(Resources))]
     public long? Deleted { get; set; }
+
+    [Display(Name = "NtfyPeriodicity_Name_name", ResourceType = typeof(Resources))]
+    public string Name { get; set; }
 }

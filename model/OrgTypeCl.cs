@@ -13,6 +13,12 @@ public interface IOrgTypeCl : IKeyedEntity
     long? Weight { get; set; }
 
     ISevAssociation SevAssociation { get; set; }
+
+    string ClassifName { get; set; }
+
+    long? Deleted { get; set; }
+
+    long? Protected { get; set; }
 }
 
 [Display(Name = "OrgTypeCl_name", ResourceType = typeof(Resources))]
@@ -27,4 +33,13 @@ internal class OrgTypeCl : KeyedEntity, IOrgTypeCl
 
     [NotMapped]
     public ISevAssociation SevAssociation { get; set; }
+
+    [Display(Name = "OrgTypeCl_ClassifName_name", ResourceType = typeof(Resources))]
+    public string ClassifName { get; set; }
+
+    [Display(Name = "OrgTypeCl_Deleted_name", ResourceType = typeof(Resources))]
+    public long? Deleted { get; set; }
+
+    [Display(Name = "OrgTypeCl_Protected_name", ResourceType = typeof(Resources))]
+    public long? Protected { get; set; }
 }

@@ -18,6 +18,12 @@ public interface IProlongationReasonCl : IKeyedEntity
     DateTime? InsDate { get; set; }
 
     DateTime? UpdDate { get; set; }
+
+    string ClassifName { get; set; }
+
+    long? Deleted { get; set; }
+
+    long? Protected { get; set; }
 }
 
 [Display(Name = "ProlongationReasonCl_name", ResourceType = typeof(Resources))]
@@ -41,4 +47,13 @@ internal class ProlongationReasonCl : KeyedEntity, IProlongationReasonCl
 
     [Display(Name = "ProlongationReasonCl_UpdDate_name", ResourceType = typeof(Resources))]
     public DateTime? UpdDate { get; set; }
+
+    [Display(Name = "ProlongationReasonCl_ClassifName_name", ResourceType = typeof(Resources))]
+    public string ClassifName { get; set; }
+
+    [Display(Name = "ProlongationReasonCl_Deleted_name", ResourceType = typeof(Resources))]
+    public long? Deleted { get; set; }
+
+    [Display(Name = "ProlongationReasonCl_Protected_name", ResourceType = typeof(Resources))]
+    public long? Protected { get; set; }
 }

@@ -13,6 +13,16 @@ public interface IReestrtypeCl : IKeyedEntity
     long? Weight { get; set; }
 
     ISevAssociation SevAssociation { get; set; }
+
+    string ClassifName { get; set; }
+
+    long? Deleted { get; set; }
+
+    long? Protected { get; set; }
+
+    long? FlagType { get; set; }
+
+    long? GroupMail { get; set; }
 }
 
 [Display(Name = "ReestrtypeCl_name", ResourceType = typeof(Resources))]
@@ -27,4 +37,19 @@ internal class ReestrtypeCl : KeyedEntity, IReestrtypeCl
 
     [NotMapped]
     public ISevAssociation SevAssociation { get; set; }
+
+    [Display(Name = "ReestrtypeCl_ClassifName_name", ResourceType = typeof(Resources))]
+    public string ClassifName { get; set; }
+
+    [Display(Name = "ReestrtypeCl_Deleted_name", ResourceType = typeof(Resources))]
+    public long? Deleted { get; set; }
+
+    [Display(Name = "ReestrtypeCl_Protected_name", ResourceType = typeof(Resources))]
+    public long? Protected { get; set; }
+
+    [Display(Name = "ReestrtypeCl_FlagType_name", ResourceType = typeof(Resources))]
+    public long? FlagType { get; set; }
+
+    [Display(Name = "ReestrtypeCl_GroupMail_name", ResourceType = typeof(Resources))]
+    public long? GroupMail { get; set; }
 }

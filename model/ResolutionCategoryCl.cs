@@ -15,6 +15,12 @@ public interface IResolutionCategoryCl : IKeyedEntity
     ISevAssociation SevAssociation { get; set; }
 
     long? PlanProtected { get; set; }
+
+    string ClassifName { get; set; }
+
+    long? Deleted { get; set; }
+
+    long? Protected { get; set; }
 }
 
 [Display(Name = "ResolutionCategoryCl_name", ResourceType = typeof(Resources))]
@@ -32,4 +38,13 @@ internal class ResolutionCategoryCl : KeyedEntity, IResolutionCategoryCl
 
     [Display(Name = "ResolutionCategoryCl_PlanProtected_name", ResourceType = typeof(Resources))]
     public long? PlanProtected { get; set; }
+
+    [Display(Name = "ResolutionCategoryCl_ClassifName_name", ResourceType = typeof(Resources))]
+    public string ClassifName { get; set; }
+
+    [Display(Name = "ResolutionCategoryCl_Deleted_name", ResourceType = typeof(Resources))]
+    public long? Deleted { get; set; }
+
+    [Display(Name = "ResolutionCategoryCl_Protected_name", ResourceType = typeof(Resources))]
+    public long? Protected { get; set; }
 }

@@ -19,6 +19,14 @@ public interface ISecurityCl : IKeyedEntity
     long? Confidentional { get; set; }
 
     ISevAssociation SevAssociation { get; set; }
+
+    string GrifName { get; set; }
+
+    long? EdsFlag { get; set; }
+
+    long? EncryptFlag { get; set; }
+
+    long? Protected { get; set; }
 }
 
 [Display(Name = "SecurityCl_name", ResourceType = typeof(Resources))]
@@ -42,4 +50,16 @@ internal class SecurityCl : KeyedEntity, ISecurityCl
 
     [NotMapped]
     public ISevAssociation SevAssociation { get; set; }
+
+    [Display(Name = "SecurityCl_GrifName_name", ResourceType = typeof(Resources))]
+    public string GrifName { get; set; }
+
+    [Display(Name = "SecurityCl_EdsFlag_name", ResourceType = typeof(Resources))]
+    public long? EdsFlag { get; set; }
+
+    [Display(Name = "SecurityCl_EncryptFlag_name", ResourceType = typeof(Resources))]
+    public long? EncryptFlag { get; set; }
+
+    [Display(Name = "SecurityCl_Protected_name", ResourceType = typeof(Resources))]
+    public long? Protected { get; set; }
 }

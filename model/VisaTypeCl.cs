@@ -15,6 +15,10 @@ public interface IVisaTypeCl : IKeyedEntity
     string ClassifName { get; set; }
 
     ISevAssociation SevAssociation { get; set; }
+
+    long? Deleted { get; set; }
+
+    long? Protected { get; set; }
 }
 
 [Display(Name = "VisaTypeCl_name", ResourceType = typeof(Resources))]
@@ -32,4 +36,10 @@ internal class VisaTypeCl : KeyedEntity, IVisaTypeCl
 
     [NotMapped]
     public ISevAssociation SevAssociation { get; set; }
+
+    [Display(Name = "VisaTypeCl_Deleted_name", ResourceType = typeof(Resources))]
+    public long? Deleted { get; set; }
+
+    [Display(Name = "VisaTypeCl_Protected_name", ResourceType = typeof(Resources))]
+    public long? Protected { get; set; }
 }

@@ -161,4 +161,23 @@ public class MutationTests(Database database)
         await using var scope = database.Provider.CreateAsyncScope();
         return await read(scope.ServiceProvider.GetRequiredService<IDataContext>());
     }
+
+    [Fact]
+    public void EveryColumnThatTheValidationNamesIsAColumnOfItsEntity()
+    {
+        var validation = database.Provider.GetRequiredService<Services.Logic.AspectLogic.IValidationLogicTypes>().SupportedTypes;
+        var model = database.Provider.CreateScope().ServiceProvider.GetRequiredService<DataContext>().Model;
+
+        var missing = validation.SelectMany(rule =>
+        {
+            var info = rule.Value;
+            var named = new[] { info.ColumnsRequired, info.ColumnsCheckUniq, info.ColumnsCheckUniqCaseInsensitive, info.AdditionalFlagsForCheck }
+                .Where(p => p != null).SelectMany(p => p)
+                .Concat(new[] { info.CheckDeleted ? "Deleted" : null, info.CheckProtected ? "Protected" : null, info.CheckIsNode ? "IsNode" : null }.OfType<string>());
+            var entity = model.GetEntityTypes().Single(p => p.ClrType.Name == rule.Key.Name[1..]);
+            return named.Where(column => entity.FindProperty(column) == null).Select(column => $"{rule.Key.Name}.{column}");
+        }).ToList();
+
+        Assert.Empty(missing);
+    }
 }
