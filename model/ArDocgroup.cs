@@ -20,6 +20,8 @@ public interface IArDocgroup : IKeyedEntity
     IArDescript ArDescript { get; set; }
 
     long? IsnArDocgroup { get; set; }
+
+    long? IsDel { get; set; }
 }
 
 [Display(Name = "ArDocgroup_name", ResourceType = typeof(Resources))]
@@ -45,4 +47,7 @@ internal class ArDocgroup : KeyedEntity, IArDocgroup
 
     [Display(Name = "ArDocgroup_IsnArDocgroup_name", ResourceType = typeof(Resources))]
     public long? IsnArDocgroup { get; set; }
+
+    [Display(Name = "ArDocgroup_IsDel_name", ResourceType = typeof(Resources))]
+    public long? IsDel { get; set; }
 }

@@ -11,6 +11,10 @@ public interface IArPrjValue : IKeyedEntity
     long? IsnPrj { get; set; }
 
     IPrjRc PrjRc { get; set; }
+
+    long? IsnObject { get; set; }
+
+    string CharValue { get; set; }
 }
 
 [Display(Name = "ArPrjValue_name", ResourceType = typeof(Resources))]
@@ -24,4 +28,10 @@ internal class ArPrjValue : KeyedEntity, IArPrjValue
     public PrjRc PrjRc { get; set; }
 
     IPrjRc IArPrjValue.PrjRc { get => PrjRc; set => PrjRc = (PrjRc)value; }
+
+    [Display(Name = "ArPrjValue_IsnObject_name", ResourceType = typeof(Resources))]
+    public long? IsnObject { get; set; }
+
+    [Display(Name = "ArPrjValue_CharValue_name", ResourceType = typeof(Resources))]
+    public string CharValue { get; set; }
 }

@@ -82,6 +82,8 @@ public partial class DataContext
 
     IQueryable<IDosNumcreation> IDataContext.DosNumcreations => Set<DosNumcreation>();
 
+    IQueryable<IDosPrj> IDataContext.DosPrjs => Set<DosPrj>();
+
     IQueryable<IDosStatusCl> IDataContext.DosStatusCls => Set<DosStatusCl>();
 
     IQueryable<IDossier> IDataContext.Dossiers => Set<Dossier>();
@@ -249,105 +251,119 @@ public partial class DataContext
     IQueryable<IWapiSession> IDataContext.WapiSessions => Set<WapiSession>();
 
     IQueryable<IWapiSessionStore> IDataContext.WapiSessionStores => Set<WapiSessionStore>();
-    IAddress IDataContext.CreateAddress() => new Address();
 
-    IArPrjValue IDataContext.CreateArPrjValue() => new ArPrjValue();
+    IQueryable<INumerator> IDataContext.Numerators => Set<Numerator>();
 
-    IArRcValue IDataContext.CreateArRcValue() => new ArRcValue();
+    IQueryable<IAutonumCtrl> IDataContext.AutonumCtrls => Set<AutonumCtrl>();
 
-    IArRubricValue IDataContext.CreateArRubricValue() => new ArRubricValue();
+    IQueryable<IEvntObserved> IDataContext.EvntObserveds => Set<EvntObserved>();
 
-    IContact IDataContext.CreateContact() => new Contact();
+    IQueryable<ISgroup> IDataContext.Sgroups => Set<Sgroup>();
 
-    ICustomStorage IDataContext.CreateCustomStorage() => new CustomStorage();
+    IQueryable<ITolk> IDataContext.Tolks => Set<Tolk>();
 
-    IDocExe IDataContext.CreateDocExe() => new DocExe();
+    IQueryable<IDocgroupClAddition> IDataContext.DocgroupClAdditions => Set<DocgroupClAddition>();
+    IAddress IDataContext.CreateAddress() => (IAddress)Create(typeof(IAddress));
 
-    IDocFolderItem IDataContext.CreateDocFolderItem() => new DocFolderItem();
+    IArPrjValue IDataContext.CreateArPrjValue() => (IArPrjValue)Create(typeof(IArPrjValue));
 
-    IDocRc IDataContext.CreateDocRc() => new DocRc();
+    IArRcValue IDataContext.CreateArRcValue() => (IArRcValue)Create(typeof(IArRcValue));
 
-    IDocSign IDataContext.CreateDocSign() => new DocSign();
+    IArRubricValue IDataContext.CreateArRubricValue() => (IArRubricValue)Create(typeof(IArRubricValue));
 
-    IDocWho IDataContext.CreateDocWho() => new DocWho();
+    IContact IDataContext.CreateContact() => (IContact)Create(typeof(IContact));
 
-    IDosAcl IDataContext.CreateDosAcl() => new DosAcl();
+    ICustomStorage IDataContext.CreateCustomStorage() => (ICustomStorage)Create(typeof(ICustomStorage));
 
-    IDosDoc IDataContext.CreateDosDoc() => new DosDoc();
+    IDocExe IDataContext.CreateDocExe() => (IDocExe)Create(typeof(IDocExe));
 
-    IDosFolderItem IDataContext.CreateDosFolderItem() => new DosFolderItem();
+    IDocFolderItem IDataContext.CreateDocFolderItem() => (IDocFolderItem)Create(typeof(IDocFolderItem));
 
-    IDosJournal IDataContext.CreateDosJournal() => new DosJournal();
+    IDocRc IDataContext.CreateDocRc() => (IDocRc)Create(typeof(IDocRc));
 
-    IDosPrj IDataContext.CreateDosPrj() => new DosPrj();
+    IDocSign IDataContext.CreateDocSign() => (IDocSign)Create(typeof(IDocSign));
 
-    IDosRubric IDataContext.CreateDosRubric() => new DosRubric();
+    IDocWho IDataContext.CreateDocWho() => (IDocWho)Create(typeof(IDocWho));
 
-    IDossier IDataContext.CreateDossier() => new Dossier();
+    IDosAcl IDataContext.CreateDosAcl() => (IDosAcl)Create(typeof(IDosAcl));
 
-    IEvntQueueItem IDataContext.CreateEvntQueueItem() => new EvntQueueItem();
+    IDosDoc IDataContext.CreateDosDoc() => (IDosDoc)Create(typeof(IDosDoc));
 
-    IExtProt IDataContext.CreateExtProt() => new ExtProt();
+    IDosFolderItem IDataContext.CreateDosFolderItem() => (IDosFolderItem)Create(typeof(IDosFolderItem));
 
-    IFolder IDataContext.CreateFolder() => new Folder();
+    IDosJournal IDataContext.CreateDosJournal() => (IDosJournal)Create(typeof(IDosJournal));
 
-    IForward IDataContext.CreateForward() => new Forward();
+    IDosPrj IDataContext.CreateDosPrj() => (IDosPrj)Create(typeof(IDosPrj));
 
-    IJournal IDataContext.CreateJournal() => new Journal();
+    IDosRubric IDataContext.CreateDosRubric() => (IDosRubric)Create(typeof(IDosRubric));
 
-    INtfyIndSubscription IDataContext.CreateNtfyIndSubscription() => new NtfyIndSubscription();
+    IDossier IDataContext.CreateDossier() => (IDossier)Create(typeof(IDossier));
 
-    IPrjExec IDataContext.CreatePrjExec() => new PrjExec();
+    IEvntQueueItem IDataContext.CreateEvntQueueItem() => (IEvntQueueItem)Create(typeof(IEvntQueueItem));
 
-    IPrjFolderItem IDataContext.CreatePrjFolderItem() => new PrjFolderItem();
+    IExtProt IDataContext.CreateExtProt() => (IExtProt)Create(typeof(IExtProt));
 
-    IPrjReturn IDataContext.CreatePrjReturn() => new PrjReturn();
+    IFolder IDataContext.CreateFolder() => (IFolder)Create(typeof(IFolder));
 
-    IPrjVisaSign IDataContext.CreatePrjVisaSign() => new PrjVisaSign();
+    IForward IDataContext.CreateForward() => (IForward)Create(typeof(IForward));
 
-    IProlongation IDataContext.CreateProlongation() => new Prolongation();
+    IJournal IDataContext.CreateJournal() => (IJournal)Create(typeof(IJournal));
 
-    IProtInfo IDataContext.CreateProtInfo() => new ProtInfo();
+    INtfyIndSubscription IDataContext.CreateNtfyIndSubscription() => (INtfyIndSubscription)Create(typeof(INtfyIndSubscription));
 
-    IProtWrite IDataContext.CreateProtWrite() => new ProtWrite();
+    IPrjExec IDataContext.CreatePrjExec() => (IPrjExec)Create(typeof(IPrjExec));
 
-    IRefAccessCard IDataContext.CreateRefAccessCard() => new RefAccessCard();
+    IPrjFolderItem IDataContext.CreatePrjFolderItem() => (IPrjFolderItem)Create(typeof(IPrjFolderItem));
 
-    IRefCorresp IDataContext.CreateRefCorresp() => new RefCorresp();
+    IPrjReturn IDataContext.CreatePrjReturn() => (IPrjReturn)Create(typeof(IPrjReturn));
 
-    IRefFile IDataContext.CreateRefFile() => new RefFile();
+    IPrjVisaSign IDataContext.CreatePrjVisaSign() => (IPrjVisaSign)Create(typeof(IPrjVisaSign));
 
-    IRefFileAccess IDataContext.CreateRefFileAccess() => new RefFileAccess();
+    IProlongation IDataContext.CreateProlongation() => (IProlongation)Create(typeof(IProlongation));
 
-    IRefFileEds IDataContext.CreateRefFileEds() => new RefFileEds();
+    IProtInfo IDataContext.CreateProtInfo() => (IProtInfo)Create(typeof(IProtInfo));
 
-    IRefLetter IDataContext.CreateRefLetter() => new RefLetter();
+    IProtWrite IDataContext.CreateProtWrite() => (IProtWrite)Create(typeof(IProtWrite));
 
-    IRefLink IDataContext.CreateRefLink() => new RefLink();
+    IRefAccessCard IDataContext.CreateRefAccessCard() => (IRefAccessCard)Create(typeof(IRefAccessCard));
 
-    IRefLinkOwner IDataContext.CreateRefLinkOwner() => new RefLinkOwner();
+    IRefCorresp IDataContext.CreateRefCorresp() => (IRefCorresp)Create(typeof(IRefCorresp));
 
-    IRefRubric IDataContext.CreateRefRubric() => new RefRubric();
+    IRefFile IDataContext.CreateRefFile() => (IRefFile)Create(typeof(IRefFile));
 
-    IRefSend IDataContext.CreateRefSend() => new RefSend();
+    IRefFileAccess IDataContext.CreateRefFileAccess() => (IRefFileAccess)Create(typeof(IRefFileAccess));
 
-    IRefSoisp IDataContext.CreateRefSoisp() => new RefSoisp();
+    IRefFileEds IDataContext.CreateRefFileEds() => (IRefFileEds)Create(typeof(IRefFileEds));
 
-    IRefVisa IDataContext.CreateRefVisa() => new RefVisa();
+    IRefLetter IDataContext.CreateRefLetter() => (IRefLetter)Create(typeof(IRefLetter));
 
-    ISstuDecisionHistory IDataContext.CreateSstuDecisionHistory() => new SstuDecisionHistory();
+    IRefLink IDataContext.CreateRefLink() => (IRefLink)Create(typeof(IRefLink));
 
-    ITempRc IDataContext.CreateTempRc() => new TempRc();
+    IRefLinkOwner IDataContext.CreateRefLinkOwner() => (IRefLinkOwner)Create(typeof(IRefLinkOwner));
 
-    IUserCardDocgroup IDataContext.CreateUserCardDocgroup() => new UserCardDocgroup();
+    IRefRubric IDataContext.CreateRefRubric() => (IRefRubric)Create(typeof(IRefRubric));
 
-    IUserLists IDataContext.CreateUserLists() => new UserLists();
+    IRefSend IDataContext.CreateRefSend() => (IRefSend)Create(typeof(IRefSend));
 
-    IUserParms IDataContext.CreateUserParms() => new UserParms();
+    IRefSoisp IDataContext.CreateRefSoisp() => (IRefSoisp)Create(typeof(IRefSoisp));
 
-    IUserTech IDataContext.CreateUserTech() => new UserTech();
+    IRefVisa IDataContext.CreateRefVisa() => (IRefVisa)Create(typeof(IRefVisa));
 
-    IWapiSessionStore IDataContext.CreateWapiSessionStore() => new WapiSessionStore();
+    ISstuDecisionHistory IDataContext.CreateSstuDecisionHistory() => (ISstuDecisionHistory)Create(typeof(ISstuDecisionHistory));
+
+    ITempRc IDataContext.CreateTempRc() => (ITempRc)Create(typeof(ITempRc));
+
+    IUserCardDocgroup IDataContext.CreateUserCardDocgroup() => (IUserCardDocgroup)Create(typeof(IUserCardDocgroup));
+
+    IUserLists IDataContext.CreateUserLists() => (IUserLists)Create(typeof(IUserLists));
+
+    IUserParms IDataContext.CreateUserParms() => (IUserParms)Create(typeof(IUserParms));
+
+    IUserTech IDataContext.CreateUserTech() => (IUserTech)Create(typeof(IUserTech));
+
+    IWapiSessionStore IDataContext.CreateWapiSessionStore() => (IWapiSessionStore)Create(typeof(IWapiSessionStore));
+
+    ITolk IDataContext.CreateTolk() => (ITolk)Create(typeof(ITolk));
 
     private static readonly Type[] EntityTypes =
     [
@@ -584,5 +600,11 @@ public partial class DataContext
         typeof(VisaTypeCl),
         typeof(WapiSession),
         typeof(WapiSessionStore),
+        typeof(Numerator),
+        typeof(AutonumCtrl),
+        typeof(EvntObserved),
+        typeof(Sgroup),
+        typeof(Tolk),
+        typeof(DocgroupClAddition),
     ];
 }

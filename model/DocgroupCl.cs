@@ -65,6 +65,22 @@ public interface IDocgroupCl : IKeyedEntity
     long? EDocument { get; set; }
 
     string PrjShablon { get; set; }
+
+    long? PrjNumFlag { get; set; }
+
+    long? ProtectDelPrjStatus { get; set; }
+
+    long? PrjTestUniqFlag { get; set; }
+
+    long? PrjIsnSgroup { get; set; }
+
+    string ClfValue { get; set; }
+
+    long? IsnFileCategory { get; set; }
+
+    bool IsArchive { get; set; }
+
+    ICollection<IDocgroupClAddition> DocgroupClAdditions { get; set; }
 }
 
 [Display(Name = "DocgroupCl_name", ResourceType = typeof(Resources))]
@@ -164,4 +180,30 @@ internal class DocgroupCl : KeyedEntity, IDocgroupCl
 
     [Display(Name = "DocgroupCl_PrjShablon_name", ResourceType = typeof(Resources))]
     public string PrjShablon { get; set; }
+
+    [Display(Name = "DocgroupCl_PrjNumFlag_name", ResourceType = typeof(Resources))]
+    public long? PrjNumFlag { get; set; }
+
+    [Display(Name = "DocgroupCl_ProtectDelPrjStatus_name", ResourceType = typeof(Resources))]
+    public long? ProtectDelPrjStatus { get; set; }
+
+    [Display(Name = "DocgroupCl_PrjTestUniqFlag_name", ResourceType = typeof(Resources))]
+    public long? PrjTestUniqFlag { get; set; }
+
+    [Display(Name = "DocgroupCl_PrjIsnSgroup_name", ResourceType = typeof(Resources))]
+    public long? PrjIsnSgroup { get; set; }
+
+    [Display(Name = "DocgroupCl_ClfValue_name", ResourceType = typeof(Resources))]
+    public string ClfValue { get; set; }
+
+    [Display(Name = "DocgroupCl_IsnFileCategory_name", ResourceType = typeof(Resources))]
+    public long? IsnFileCategory { get; set; }
+
+    [Display(Name = "DocgroupCl_IsArchive_name", ResourceType = typeof(Resources))]
+    public bool IsArchive { get; set; }
+
+    [InverseProperty("DocgroupCl")]
+    public List<DocgroupClAddition> DocgroupClAdditions { get; set; } = new();
+
+    ICollection<IDocgroupClAddition> IDocgroupCl.DocgroupClAdditions { get => new CollectionAdapter<DocgroupClAddition, IDocgroupClAddition>(DocgroupClAdditions); set => DocgroupClAdditions = value?.Cast<DocgroupClAddition>().ToList(); }
 }

@@ -13,6 +13,10 @@ public interface IDosPrj : IKeyedEntity
     long? IsnPrj { get; set; }
 
     IDossier Dossier { get; set; }
+
+    long? IsnDosPrj { get; set; }
+
+    IPrjRc PrjRc { get; set; }
 }
 
 [Display(Name = "DosPrj_name", ResourceType = typeof(Resources))]
@@ -29,4 +33,12 @@ internal class DosPrj : KeyedEntity, IDosPrj
     public Dossier Dossier { get; set; }
 
     IDossier IDosPrj.Dossier { get => Dossier; set => Dossier = (Dossier)value; }
+
+    [Display(Name = "DosPrj_IsnDosPrj_name", ResourceType = typeof(Resources))]
+    public long? IsnDosPrj { get; set; }
+
+    [ForeignKey(nameof(IsnPrj))]
+    public PrjRc PrjRc { get; set; }
+
+    IPrjRc IDosPrj.PrjRc { get => PrjRc; set => PrjRc = (PrjRc)value; }
 }

@@ -218,6 +218,16 @@ public static class FileKind
     public const long FileShared = 5;
     public const long Version = 6;
     public const long VersionShared = 10;
+
+    /// <summary>
+    /// A project's text kept in the text storage (Tolk.FileKind) as RTF.
+    /// </summary>
+    public const long RTF = 101;
+
+    /// <summary>
+    /// A project's text kept in the text storage (Tolk.FileKind) as converted content.
+    /// </summary>
+    public const long PlainText = 100;
 }
 
 /// <summary>
@@ -510,4 +520,53 @@ public enum PrepTaskRightAssignType : long
 {
     None = 0,
     Assign = 1,
+}
+
+/// <summary>
+/// The kind of change a project draft's save makes (PrjRc.BusinessVersion): None until it is
+/// worked out, New for a new current draft of the batch, Version for a version that only keeps a
+/// text, Cls for a draft worked in the classic way, Bp for one driven by a business process.
+/// </summary>
+public enum PrjRcBusinessVersion
+{
+    None = 0,
+    New = 1,
+    Version = 2,
+    Cls = 3,
+    Bp = 4,
+}
+
+/// <summary>
+/// PrjRc.CurrentFlag: whether the draft is the current version of its batch.
+/// </summary>
+public enum CurrentFlag
+{
+    No = 0,
+    Yes = 1,
+}
+
+/// <summary>
+/// PrjExec.IsMain: whether the executor is a main one.
+/// </summary>
+public enum IsMain
+{
+    No = 0,
+    Yes = 1,
+}
+
+/// <summary>
+/// The module a document group belongs to: registration cards or projects.
+/// </summary>
+public enum Module
+{
+    Doc,
+    Prj,
+}
+
+/// <summary>
+/// The values of DocgroupCl.RcType, the kind of card a group registers (DocRcKind as a number).
+/// </summary>
+public static class DocgroupRcType
+{
+    public const long Outgoing = (long)DocRcKind.Outgoing;
 }

@@ -86,6 +86,8 @@ public interface IDataContext : IDbContext
 
     IQueryable<IDosNumcreation> DosNumcreations { get; }
 
+    IQueryable<IDosPrj> DosPrjs { get; }
+
     IQueryable<IDosStatusCl> DosStatusCls { get; }
 
     IQueryable<IDossier> Dossiers { get; }
@@ -253,6 +255,18 @@ public interface IDataContext : IDbContext
     IQueryable<IWapiSession> WapiSessions { get; }
 
     IQueryable<IWapiSessionStore> WapiSessionStores { get; }
+
+    IQueryable<INumerator> Numerators { get; }
+
+    IQueryable<IAutonumCtrl> AutonumCtrls { get; }
+
+    IQueryable<IEvntObserved> EvntObserveds { get; }
+
+    IQueryable<ISgroup> Sgroups { get; }
+
+    IQueryable<ITolk> Tolks { get; }
+
+    IQueryable<IDocgroupClAddition> DocgroupClAdditions { get; }
     IAddress CreateAddress();
 
     IArPrjValue CreateArPrjValue();
@@ -352,6 +366,8 @@ public interface IDataContext : IDbContext
     IUserTech CreateUserTech();
 
     IWapiSessionStore CreateWapiSessionStore();
+
+    ITolk CreateTolk();
 
     /// <summary>
     /// A new, untracked entity of the class that implements the entity interface.

@@ -39,6 +39,16 @@ public interface IPrjExec : IKeyedEntity
     string DuePerson { get; set; }
 
     long? CanManageProcess { get; set; }
+
+    long? DueDocSign { get; set; }
+
+    long? DueDocSignSheet { get; set; }
+
+    long? ExecutorRole { get; set; }
+
+    long? IsMain { get; set; }
+
+    long? ExecNumber { get; set; }
 }
 
 [Display(Name = "PrjExec_name", ResourceType = typeof(Resources))]
@@ -96,4 +106,19 @@ internal class PrjExec : KeyedEntity, IPrjExec
 
     [Display(Name = "PrjExec_CanManageProcess_name", ResourceType = typeof(Resources))]
     public long? CanManageProcess { get; set; }
+
+    [Display(Name = "PrjExec_DueDocSign_name", ResourceType = typeof(Resources))]
+    public long? DueDocSign { get; set; }
+
+    [Display(Name = "PrjExec_DueDocSignSheet_name", ResourceType = typeof(Resources))]
+    public long? DueDocSignSheet { get; set; }
+
+    [Display(Name = "PrjExec_ExecutorRole_name", ResourceType = typeof(Resources))]
+    public long? ExecutorRole { get; set; }
+
+    [Display(Name = "PrjExec_IsMain_name", ResourceType = typeof(Resources))]
+    public long? IsMain { get; set; }
+
+    [Display(Name = "PrjExec_ExecNumber_name", ResourceType = typeof(Resources))]
+    public long? ExecNumber { get; set; }
 }

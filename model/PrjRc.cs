@@ -75,6 +75,56 @@ public interface IPrjRc : IKeyedEntity
     long? ApplyExecEds { get; set; }
 
     long? OrderNum { get; set; }
+
+    long? PrjYear { get; set; }
+
+    PrjRcBusinessVersion? BusinessVersion { get; set; }
+
+    long? AuthorOrgUnitKind { get; set; }
+
+    string Numerator { get; set; }
+
+    string PrjSecurgroup { get; set; }
+
+    long? PrjDocIsnNum { get; set; }
+
+    string PrjDocNum { get; set; }
+
+    DateTime? PrjInnerDate { get; set; }
+
+    long? PrjInnerYear { get; set; }
+
+    string PrjInnerNum { get; set; }
+
+    string FreeNumSearch { get; set; }
+
+    string FreeNumSort { get; set; }
+
+    long? InsWho { get; set; }
+
+    DateTime? InsDate { get; set; }
+
+    DateTime? ToRegDate { get; set; }
+
+    long? ApplySignEds { get; set; }
+
+    ICollection<IPrjReturn> PrjReturns { get; set; }
+
+    long? HasText { get; set; }
+
+    long? HasFiles { get; set; }
+
+    long? Category { get; set; }
+
+    long? DocDirection { get; set; }
+
+    string BeginText { get; set; }
+
+    long? IsnNumBase { get; set; }
+
+    string Prjsuf { get; set; }
+
+    PrjTextRtf TextRtf { get; set; }
 }
 
 [Display(Name = "PrjRc_name", ResourceType = typeof(Resources))]
@@ -197,4 +247,81 @@ internal class PrjRc : KeyedEntity, IPrjRc
 
     [Display(Name = "PrjRc_OrderNum_name", ResourceType = typeof(Resources))]
     public long? OrderNum { get; set; }
+
+    [Display(Name = "PrjRc_PrjYear_name", ResourceType = typeof(Resources))]
+    public long? PrjYear { get; set; }
+
+    [Display(Name = "PrjRc_BusinessVersion_name", ResourceType = typeof(Resources))]
+    public PrjRcBusinessVersion? BusinessVersion { get; set; }
+
+    [Display(Name = "PrjRc_AuthorOrgUnitKind_name", ResourceType = typeof(Resources))]
+    public long? AuthorOrgUnitKind { get; set; }
+
+    [Display(Name = "PrjRc_Numerator_name", ResourceType = typeof(Resources))]
+    public string Numerator { get; set; }
+
+    [Display(Name = "PrjRc_PrjSecurgroup_name", ResourceType = typeof(Resources))]
+    public string PrjSecurgroup { get; set; }
+
+    [Display(Name = "PrjRc_PrjDocIsnNum_name", ResourceType = typeof(Resources))]
+    public long? PrjDocIsnNum { get; set; }
+
+    [Display(Name = "PrjRc_PrjDocNum_name", ResourceType = typeof(Resources))]
+    public string PrjDocNum { get; set; }
+
+    [Display(Name = "PrjRc_PrjInnerDate_name", ResourceType = typeof(Resources))]
+    public DateTime? PrjInnerDate { get; set; }
+
+    [Display(Name = "PrjRc_PrjInnerYear_name", ResourceType = typeof(Resources))]
+    public long? PrjInnerYear { get; set; }
+
+    [Display(Name = "PrjRc_PrjInnerNum_name", ResourceType = typeof(Resources))]
+    public string PrjInnerNum { get; set; }
+
+    [Display(Name = "PrjRc_FreeNumSearch_name", ResourceType = typeof(Resources))]
+    public string FreeNumSearch { get; set; }
+
+    [Display(Name = "PrjRc_FreeNumSort_name", ResourceType = typeof(Resources))]
+    public string FreeNumSort { get; set; }
+
+    [Display(Name = "PrjRc_InsWho_name", ResourceType = typeof(Resources))]
+    public long? InsWho { get; set; }
+
+    [Display(Name = "PrjRc_InsDate_name", ResourceType = typeof(Resources))]
+    public DateTime? InsDate { get; set; }
+
+    [Display(Name = "PrjRc_ToRegDate_name", ResourceType = typeof(Resources))]
+    public DateTime? ToRegDate { get; set; }
+
+    [Display(Name = "PrjRc_ApplySignEds_name", ResourceType = typeof(Resources))]
+    public long? ApplySignEds { get; set; }
+
+    [InverseProperty("PrjRc")]
+    public List<PrjReturn> PrjReturns { get; set; } = new();
+
+    ICollection<IPrjReturn> IPrjRc.PrjReturns { get => new CollectionAdapter<PrjReturn, IPrjReturn>(PrjReturns); set => PrjReturns = value?.Cast<PrjReturn>().ToList(); }
+
+    [Display(Name = "PrjRc_HasText_name", ResourceType = typeof(Resources))]
+    public long? HasText { get; set; }
+
+    [Display(Name = "PrjRc_HasFiles_name", ResourceType = typeof(Resources))]
+    public long? HasFiles { get; set; }
+
+    [Display(Name = "PrjRc_Category_name", ResourceType = typeof(Resources))]
+    public long? Category { get; set; }
+
+    [Display(Name = "PrjRc_DocDirection_name", ResourceType = typeof(Resources))]
+    public long? DocDirection { get; set; }
+
+    [Display(Name = "PrjRc_BeginText_name", ResourceType = typeof(Resources))]
+    public string BeginText { get; set; }
+
+    [Display(Name = "PrjRc_IsnNumBase_name", ResourceType = typeof(Resources))]
+    public long? IsnNumBase { get; set; }
+
+    [Display(Name = "PrjRc_Prjsuf_name", ResourceType = typeof(Resources))]
+    public string Prjsuf { get; set; }
+
+    [NotMapped]
+    public PrjTextRtf TextRtf { get; set; }
 }

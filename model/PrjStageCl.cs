@@ -18,6 +18,8 @@ public interface IPrjStageCl : IKeyedEntity
     DateTime? UpdDate { get; set; }
 
     string ClassifName { get; set; }
+
+    long? PrjStage { get; set; }
 }
 
 [Display(Name = "PrjStageCl_name", ResourceType = typeof(Resources))]
@@ -40,4 +42,7 @@ internal class PrjStageCl : KeyedEntity, IPrjStageCl
 
     [Display(Name = "PrjStageCl_ClassifName_name", ResourceType = typeof(Resources))]
     public string ClassifName { get; set; }
+
+    [Display(Name = "PrjStageCl_PrjStage_name", ResourceType = typeof(Resources))]
+    public long? PrjStage { get; set; }
 }

@@ -67,6 +67,12 @@ public interface IPrjVisaSign : IKeyedEntity
     DateTime? ReceiveDate { get; set; }
 
     ICollection<IRefFile> RefFiles { get; set; }
+
+    long? IsnVisaRoute { get; set; }
+
+    long? IsnSignRoute { get; set; }
+
+    long? AssistFlag { get; set; }
 }
 
 [Display(Name = "PrjVisaSign_name", ResourceType = typeof(Resources))]
@@ -168,4 +174,13 @@ internal class PrjVisaSign : KeyedEntity, IPrjVisaSign
 
     [NotMapped]
     public ICollection<IRefFile> RefFiles { get; set; } = new List<IRefFile>();
+
+    [Display(Name = "PrjVisaSign_IsnVisaRoute_name", ResourceType = typeof(Resources))]
+    public long? IsnVisaRoute { get; set; }
+
+    [Display(Name = "PrjVisaSign_IsnSignRoute_name", ResourceType = typeof(Resources))]
+    public long? IsnSignRoute { get; set; }
+
+    [Display(Name = "PrjVisaSign_AssistFlag_name", ResourceType = typeof(Resources))]
+    public long? AssistFlag { get; set; }
 }

@@ -27,6 +27,8 @@ public interface IRefUfolder : IKeyedEntity
     DateTime? CreateDate { get; set; }
 
     IUfolder Ufolder { get; set; }
+
+    long? Isn { get; set; }
 }
 
 [Display(Name = "RefUfolder_name", ResourceType = typeof(Resources))]
@@ -64,4 +66,7 @@ internal class RefUfolder : KeyedEntity, IRefUfolder
     public Ufolder Ufolder { get; set; }
 
     IUfolder IRefUfolder.Ufolder { get => Ufolder; set => Ufolder = (Ufolder)value; }
+
+    [Display(Name = "RefUfolder_Isn_name", ResourceType = typeof(Resources))]
+    public long? Isn { get; set; }
 }

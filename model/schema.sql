@@ -34,6 +34,7 @@ create sequence if not exists seq_ref_send;
 create sequence if not exists seq_ref_soisp;
 create sequence if not exists seq_ref_visa;
 create sequence if not exists seq_resolution;
+create sequence if not exists seq_tolk;
 create sequence if not exists seq_user_audit;
 create sequence if not exists seq_user_cert_profile;
 create sequence if not exists seq_user_cl;

@@ -14,6 +14,15 @@ namespace Briraria.Delo.Platform.Storage.Services
             => dataContext.UserCabinets.Where(p => p.IsnLclassif == userCard.IsnLclassif && p.Due == userCard.Due);
 
         /// <summary>
+        /// The links of a project (its own rows: IsnRefDoc its key, KindDoc 7).
+        /// </summary>
+        public static IQueryable<IRefLink> RefLinks(IPrjRc prjRc, IDataContext dataContext)
+        {
+            var isnPrj = prjRc.IsnPrj;
+            return dataContext.RefLinks.Where(p => p.IsnRefDoc == isnPrj && p.KindDoc == (long)LinkedDocType.Task);
+        }
+
+        /// <summary>
         /// The record that a link points at (its number, date and docgroup), by the link's
         /// IsnLinkedDoc and KindLinkedDoc.
         /// </summary>

@@ -19,6 +19,8 @@ public interface IDbContext : IDisposable, IAsyncDisposable
 
     EntityEntry<TEntity> Entry<TEntity>(TEntity entity) where TEntity : class;
 
+    EntityEntry Remove(object entity);
+
     Task<int> SaveChangesAsync(CancellationToken cancellationToken = default);
 }
 

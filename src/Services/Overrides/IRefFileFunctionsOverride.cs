@@ -13,5 +13,16 @@ namespace Briraria.Delo.Platform.Storage.Services.Overrides
         /// Both cards are optional and default to null, and the default body ignores them.
         /// </summary>
         Task CheckFilesSecurlevelAsync(IMiddlewareContext context, IPrjRc prjRc = null, IDocRc docRc = null) => Task.CompletedTask;
+
+        /// <summary>
+        /// Joins a new file to its library link: the link (when the file has one) takes the key of
+        /// the file as the getter reads it. callerInfo names the caller.
+        /// </summary>
+        async Task NewFileServiceSaveLinkAsync(IRefFile refFile, Func<long, Task<IRefFile>> getRefFile, string callerInfo)
+        {
+            var file = await getRefFile(refFile.IsnRefFile) ?? refFile;
+            if (refFile.LibFilelink is { } link)
+                link.IsnRefFile = file.IsnRefFile;
+        }
     }
 }

@@ -27,6 +27,12 @@ namespace Briraria.Delo.Platform.Storage.Services.Caching.Model
     public CardKind CardKind { get; private set; }
 
     /// <summary>
+    /// The module whose documents the group holds: "Prj" for a group that numbers projects
+    /// (PrjNumFlag 1), "Doc" otherwise.
+    /// </summary>
+    public string Module => DocgroupCl.PrjNumFlag == 1 ? nameof(Storage.Model.Module.Prj) : nameof(Storage.Model.Module.Doc);
+
+    /// <summary>
     /// The dictionaries and lists are stored as given, so the caller must not change them after
     /// construction.
     /// </summary>

@@ -64,8 +64,8 @@ public class DosPrjMutationLogic : BaseDossierDocsMutationLogic
     {
         if (entityEntry.State.IsAddOrUpdate())
         {
-            ValidationHelper<ResourceManagerWrapperDelo>.ValidateValueRequired(_dosPrj.IsnDossier, _dosPrj.Dossier, nameof(_dosPrj.IsnDossier));
-            ValidationHelper<ResourceManagerWrapperDelo>.ValidateValueRequired(_dosPrj.IsnPrj, nameof(_dosPrj.IsnPrj), 0);
+            ValidationHelper<ResourceManagerWrapperDelo>.ValidateValueRequired<IDosPrj, long?, IDossier>(_dosPrj.IsnDossier, _dosPrj.Dossier, nameof(_dosPrj.IsnDossier));
+            ValidationHelper<ResourceManagerWrapperDelo>.ValidateValueRequired<IDosPrj, long?>(_dosPrj.IsnPrj, nameof(_dosPrj.IsnPrj), 0);
 
             // Checked only when the project reference is new or changed, so existing links are not
             // rejected on unrelated edits.
@@ -152,17 +152,17 @@ public class DosPrjMutationLogic : BaseDossierDocsMutationLogic
             var str = string.Format(ProtMessages.DocNumber, Dossier.FreeNum, Dossier.DossierDate.ToString("d"));
             // On insert the project key is passed as a delegate, so it can be read after saving,
             // when the generated key is known.
-            this.ProtWrite.Write(_dosPrj, "P", "I", "I", "DOS", nalkey: () => _dosPrj.IsnPrj, osnKod: str);
+            this.ProtWrite.Write(_dosPrj, "P", "I", "I", "DOS", getRefIsn: () => _dosPrj.IsnPrj, operComment: str);
         }
         else if (entityEntry.State == EntityState.Modified)
         {
             var str = string.Format(ProtMessages.DocNumber, Dossier.FreeNum, Dossier.DossierDate.ToString("d"));
-            this.ProtWrite.Write(_dosPrj, "P", "U", "U", "DOS", _dosPrj.IsnPrj, osnKod: str);
+            this.ProtWrite.Write(_dosPrj, "P", "U", "U", "DOS", _dosPrj.IsnPrj, operComment: str);
         }
         else if (entityEntry.State == EntityState.Deleted)
         {
             var str = string.Format(ProtMessages.DocNumber, Dossier.FreeNum, Dossier.DossierDate.ToString("d"));
-            this.ProtWrite.Write(_dosPrj, "P", "D", "D", "DOS", _dosPrj.IsnPrj, osnKod: str);
+            this.ProtWrite.Write(_dosPrj, "P", "D", "D", "DOS", _dosPrj.IsnPrj, operComment: str);
         }
 
         return Task.CompletedTask;

@@ -124,14 +124,14 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
                            (p.IsnPrj != prjRc.IsnPrj) &&
                            p.IsnPrjBatch == prjRc.IsnPrjBatch &&
                            ((prjRc.CurrentFlag == 1 && p.CurrentFlag == 0) ||
-                            (prjRc.IsCurrent == 0 && p.IsCurrent == 1))
+                            (prjRc.CurrentFlag == 0 && p.CurrentFlag == 1))
                    )
                    ?? await dataContext.PrjRcs.SingleOrDefaultAsync(
                        p =>
                            (p.IsnPrj != prjRc.IsnPrj) &&
                            p.IsnPrjBatch == prjRc.IsnPrjBatch &&
                            ((prjRc.CurrentFlag == 1 && p.CurrentFlag == 0) ||
-                            (prjRc.IsCurrent == 0 && p.IsCurrent == 1)),
+                            (prjRc.CurrentFlag == 0 && p.CurrentFlag == 1)),
                        cancellationToken);
         }
         
@@ -187,7 +187,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
 
             // The group must belong to a module whose name starts with Prj. Otherwise the draft is
             // refused.
-            Docgroup = await DataContextHelper.GetDocgroupAsync(PrjRc.DueDocgroup, PrjRc, PrjRc.AuthorOrgUnitKind ?? 0, cancellationToken);
+            Docgroup = await DataContextHelper.GetDocgroupAsync(PrjRc.DueDocgroup, cancellationToken);
             if (!Docgroup.Module.StartsWith(nameof(Module.Prj)))
                 throw BusinessErrorLoc<BusinessLogicException>("OTHER_24");
 
@@ -243,8 +243,8 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
                         .QueryAsync<NumerFunction2Entry>($@"
                           SELECT IsnNum result_NUM, Flag result_Flag, resmessage
                           FROM table(ecmnumerfunction2({DataContext.CreateParameter(PrjRc.Numerator)},
-                                                       {DataContext.CreateParameter(DocgroupCl.Id)},
-                                                       {DataContext.CreateParameter(PrjRc.Prjdate)},
+                                                       {DataContext.CreateParameter(Docgroup.DocgroupCl.IsnNode)},
+                                                       {DataContext.CreateParameter(PrjRc.PrjDate)},
                                                        {DataContext.CreateParameter(PrjRc.PrjYear)},
                                                        {DataContext.CreateParameter(PrjRc.DueDocgroup)},
                                                        {DataContext.CreateParameter((int)NumeratorRouteKind.Prj)}))", cancellationToken);
@@ -257,7 +257,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
                     // function's own message becomes the error text.
                     if ((entry.ResultFlag == null) || (entry.ResultFlag != Numerator.Flag.OK))
                     {
-                        LogError($"Flag={entry.ResultFlag}, IsnNum={entry.ResultNum}, PrjRcdate={PrjRc.Prjdate}, PrjRcyear={PrjRc.PrjYear}, PrjRcDueDocgroup={PrjRc.DueDocgroup}, Numerator={PrjRc.Numerator}");
+                        LogError($"Flag={entry.ResultFlag}, IsnNum={entry.ResultNum}, PrjRcdate={PrjRc.PrjDate}, PrjRcyear={PrjRc.PrjYear}, PrjRcDueDocgroup={PrjRc.DueDocgroup}, Numerator={PrjRc.Numerator}");
                         throw new BusinessLogicException(entry.ResMessage ?? "");
                     }
 
@@ -309,9 +309,9 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
                                 Docgroup.DocgroupCl.ClfValue;
 
                             if (numberFlag == Constants.DocgroupCl.Number.Flag.YearShort)
-                                PrjRc.PrjDocNum += string.Join("", PrjRc.PrjYear!.Length <= 2
-                                    ? PrjRc.PrjYear[^1].ToString()
-                                    : PrjRc.PrjYear[^2..]);
+                                PrjRc.PrjDocNum += string.Join("", PrjRc.PrjYear.ToString()!.Length <= 2
+                                    ? PrjRc.PrjYear.ToString()![^1].ToString()
+                                    : PrjRc.PrjYear.ToString()![^2..]);
 
                             // Pads the number to nine digits, so 42 becomes "000000042".
                             PrjRc.PrjDocNum += PrjRc.PrjDocIsnNum!.Value.ToString().PadLeft(9, '0');
@@ -415,7 +415,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
                     // An unset inner date defaults to the draft date. An inner year of 0 defaults
                     // to the current year.
                     if (PrjRc.PrjInnerDate == default)
-                        PrjRc.PrjInnerDate = PrjRc.Prjdate;
+                        PrjRc.PrjInnerDate = PrjRc.PrjDate;
 
                     if (PrjRc.PrjInnerYear == 0)
                         PrjRc.PrjInnerYear = DateTimeOffset.Now.Year;
@@ -450,7 +450,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
 
             // The security-level check applies only when the system parameters say so.
             if ((await DataContextHelper.GetSysParmsAsync(cancellationToken)).PrjRcSecurlevelConsider() &&
-                !User.HasSecurAccess(PrjRc.Securlevel))
+                !User.HasSecurAccess(PrjRc.Securlevel.GetValueOrDefault()))
                 throw BusinessErrorLoc<BusinessLogicException>("OTHER_8");
 
             // Adding a version or restoring needs read and work rights on the draft. A plain add
@@ -530,7 +530,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
             {
                 if (_isVersionCreate)
                 {
-                    if (MutationAssistant.TryGetNewEntities<RefFile>(out var refFiles))
+                    if (MutationAssistant.TryGetNewEntities<IRefFile>(out var refFiles))
                     {
                         foreach (var refFile in refFiles)
                         {
@@ -556,7 +556,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
                 }
 
                 // Тексты
-                var textSrc = Context.GetArgument<PrjTextCustomArg>();
+                var textSrc = Context.GetValue<PrjTextCustomArg>();
                 if (PrjRc.TextRtf != null)
                 {
                     // When replacing the text while other versions exist, the current text is
@@ -586,11 +586,11 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
                         // The version label is cut to its first 100 characters. A missing
                         // direction shows as "<не задано>".
                         await DataContextHelper.TolkFunctions.TolkAddAsync(PrjRc.GetGlobalContentId(), string.Join("|", TolkKind.Ref, TolkSubKind.CrdPrj),
-                            new string(string.Concat("Версия документа", PrjRc.Prjdate != null ? " от " + PrjRc.Prjdate.Value.ToString("dd.MM.yyyy") : "", " ", string.Concat(new[]
+                            new string(string.Concat("Версия документа", PrjRc.PrjDate != null ? " от " + PrjRc.PrjDate.ToString("dd.MM.yyyy") : "", " ", string.Concat(new[]
                                 {
                                     PrjRc.DocDirection != null
                                         ? DataContextHelper.UfolderCacheService.GetUfolderAsString(PrjRc.DocDirection.Value)
-                                        : "<не задано>", PrjRc.Prjnum, PrjRc.BeginText
+                                        : "<не задано>", PrjRc.FreeNum, PrjRc.BeginText
                                 }))
                                 .Take(100).ToArray()), FileKind.RTF, true, GetMutationContext(),
                             cancellationToken);
@@ -598,7 +598,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
                 }
 
                 // Доп. файлы
-                var additionalSrc = Context.GetArgument<AdditionalFilesCustomArg>();
+                var additionalSrc = Context.GetValue<AdditionalFilesCustomArg>();
 
                 if (additionalSrc?.Files != null)
                 {
@@ -635,19 +635,19 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
                     // version that had text before.
                     if ((PrjRc.BusinessVersion == PrjRcBusinessVersion.New) && oldImage.TextRtf != null)
                         DataContext.EnsureTracked(
-                            await DataContextHelper.PrjRefFunctions.CreateAndSavePrjDocumentVersionCLOBAsync(PrjRc with
+                            await DataContextHelper.PrjRefFunctions.CreateAndSavePrjDocumentVersionCLOBAsync(Fill((IPrjRc)DataContext.Entry(PrjRc).CurrentValues.ToObject(), p =>
                                 {
-                                    PrjYear = oldImage.TextRtf.Year.ToString(),
-                                    Prjnum = oldImage.TextRtf.Num,
-                                    Prjsuf = oldImage.TextRtf.Suffix,
-                                    Comment = null
-                                },
+                                    p.PrjYear = oldImage.TextRtf.Year;
+                                    p.FreeNum = oldImage.TextRtf.Num;
+                                    p.Prjsuf = oldImage.TextRtf.Suffix;
+                                    p.Note = null;
+                                }),
                                 oldImage.TextRtf,
                                 cancellationToken));
                     // Транспортировка
                     await DataContextHelper.TransitionsSchemeHelper
                         .TransportAsync(PrjRc,
-                            Context.GetArgument<TransferProcessTransportCustomStorageArg>(),
+                            Context.GetValue<TransferProcessTransportCustomStorageArg>(),
                             GetMutationContext(), cancellationToken);
                 }
             }
@@ -700,12 +700,12 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
                 // are left as they are.
                 if (arPrjValue == null)
                 {
-                    await AddAsync(new ArPrjValue
+                    await AddAsync(Fill(DataContext.CreateArPrjValue(), p =>
                     {
-                        IsnPrj = PrjRc.IsnPrj,
-                        IsnObject = arDocgroup.IsnArDescript,
-                        CharValue = arDocgroup.DefaultValue
-                    }, GetMutationContext());
+                        p.IsnPrj = PrjRc.IsnPrj;
+                        p.IsnObject = arDocgroup.IsnArDescript;
+                        p.CharValue = arDocgroup.DefValue;
+                    }), GetMutationContext());
 
                     _arPrjValueUpdated = true;
                 }
@@ -732,20 +732,17 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
             await AfterMutationWithSaveAsync(cancellationToken);
             await OnPostMutationCoreAsync(DataContext.Entry(PrjRc), cancellationToken);
 
-            if (OriginalPrjRc.CurrentFlag == 0)
+            if ((OriginalPrjRc?.CurrentFlag ?? 0) == 0)
                 return;
 
-            var arg = Context.ContainsKey<CustomArgumentBpm>() ? Context.GetArgument<CustomArgumentBpm>() : null;
+            var arg = Context.ContainsKey<CustomArgumentBpm>() ? Context.GetValue<CustomArgumentBpm>() : null;
             var isBpm = arg?.IsBpm;
             if (isBpm == true)
                 return;
 
             await DataContext.PrjRcs
                 .Where(p => (p.IsnPrjBatch == OriginalPrjRc!.IsnPrjBatch || p.IsnNumBase == OriginalPrjRc!.IsnPrjBatch) && p.CurrentFlag == 1)
-                .UpdateAsync(_ => new PrjRc
-                {
-                    CurrentFlag = 0,
-                }, cancellationToken);
+                .ExecuteUpdateAsync(s => s.SetProperty(p => p.CurrentFlag, 0), cancellationToken);
         }
     }
 }

@@ -81,6 +81,9 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
             new(_ => typeof(PrjFolderItemMutationLogic), [typeof(IPrjFolderItem)]),
             new(_ => typeof(PrjForumMutationLogic), [typeof(IPrjForum)]),
             new(_ => typeof(ArPrjValueMutationLogic), [typeof(IArPrjValue)]),
+            new(_ => typeof(PrjRcMutationLogic), [typeof(IPrjRc)]),
+            new(_ => typeof(PrjExecMutationLogic), [typeof(IPrjExec)]),
+            new(_ => typeof(DosPrjMutationLogic), [typeof(IDosPrj)]),
             // rows of a registration card
             new(_ => typeof(DocExeMutationLogic), [typeof(IDocExe)]),
             new(_ => typeof(DocSignMutationLogic), [typeof(IDocSign)]),
