@@ -125,6 +125,14 @@ public interface IPrjRc : IKeyedEntity
     string Prjsuf { get; set; }
 
     PrjTextRtf TextRtf { get; set; }
+
+    ICollection<IInventory> Inventories { get; set; }
+
+    ICollection<IRefFile> RefFiles { get; set; }
+
+    ICollection<ISevReport> SevReports { get; set; }
+
+    ICollection<ISevSubscribe> SevSubscribes { get; set; }
 }
 
 [Display(Name = "PrjRc_name", ResourceType = typeof(Resources))]
@@ -324,4 +332,16 @@ internal class PrjRc : KeyedEntity, IPrjRc
 
     [NotMapped]
     public PrjTextRtf TextRtf { get; set; }
+
+    [NotMapped]
+    public ICollection<IInventory> Inventories { get; set; } = new List<IInventory>();
+
+    [NotMapped]
+    public ICollection<IRefFile> RefFiles { get; set; } = new List<IRefFile>();
+
+    [NotMapped]
+    public ICollection<ISevReport> SevReports { get; set; } = new List<ISevReport>();
+
+    [NotMapped]
+    public ICollection<ISevSubscribe> SevSubscribes { get; set; } = new List<ISevSubscribe>();
 }

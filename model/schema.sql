@@ -170,3 +170,17 @@ alter table process_task_competitor drop constraint if exists "FK_process_task_c
 alter table process_task_competitor drop constraint if exists "FK_process_task_competitor_prj_sign_task_isn_process_task";
 alter table process_task_competitor drop constraint if exists "FK_process_task_competitor_prj_prep_task_isn_process_task";
 alter table process_task_competitor drop constraint if exists "FK_process_task_competitor_department_isn_exec";
+
+-- Finishes the save of a project draft or of its rows (executors, visas and signatures, returns):
+-- the users whose department is an executor or a visa/sign person of the draft read it.
+create or replace function prj_save(p_isn_prj bigint) returns void
+language plpgsql as $$
+begin
+    insert into prj_rc_read_view (isn_lclassif, isn_prj)
+    select distinct u.isn_lclassif, p_isn_prj
+    from user_cl u
+    where u.due_dep in (select e.due_person from prj_exec e where e.isn_prj = p_isn_prj
+                        union select v.due_person from prj_visa_sign v where v.isn_prj = p_isn_prj)
+      and not exists (select 1 from prj_rc_read_view r where r.isn_lclassif = u.isn_lclassif and r.isn_prj = p_isn_prj);
+end;
+$$;

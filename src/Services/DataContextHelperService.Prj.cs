@@ -82,7 +82,7 @@ namespace Briraria.Delo.Platform.Storage.Services
 
         /// <summary>
         /// The kind of the author's organization unit of a new project: that of the current user's
-        /// department (IsNode: 1 a unit, 0 a person); none when the user has no department.
+        /// department (its IsNode); none when the user has no department.
         /// </summary>
         public async Task<long?> GetAuthorOrgUnitKindAsync(CancellationToken cancellationToken = default)
         {

@@ -422,7 +422,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
 
                     // An empty or blank inner number gets the next value after the current
                     // maximum.
-                    if (string.IsNullOrEmpty(PrjRc.PrjInnerNum!.Trim()))
+                    if (string.IsNullOrEmpty(PrjRc.PrjInnerNum?.Trim()))
                         PrjRc.PrjInnerNum = (await GetMaxPrjInnerNumAsync(cancellationToken)).ToString();
 
                 }

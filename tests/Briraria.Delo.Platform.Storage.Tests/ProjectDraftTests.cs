@@ -1,0 +1,103 @@
+using Briraria.Delo.Platform.Storage.Extensions;
+using Briraria.Delo.Platform.Storage.Model;
+using Briraria.Platform.Storage.Exceptions;
+using Briraria.Platform.Storage.Extensions;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace Briraria.Delo.Platform.Storage.Tests;
+
+/// <summary>
+/// Project drafts (PrjRc) and their executors saved through the mutation pipeline behind the
+/// licence gate.
+/// </summary>
+[Collection(nameof(Database))]
+public class ProjectDraftTests(Database database)
+{
+    /// <summary>
+    /// Both users work in the card 0.{id}., which is linked to an organization; the docgroup 0.{id}.1. numbers
+    /// drafts by the order number ("{2}", the organization code form of the registration
+    /// number) and demands unique free numbers; the counter of the drafts' registration numbers
+    /// stands at 41. Only the first user holds AddProject (the 29th right) for the docgroup.
+    /// </summary>
+    private async Task SeedAsync(long id)
+    {
+        await database.AddUserAsync(id, new string('0', 28) + "1");
+        await database.AddUserAsync(id + 1, new string('0', 28) + "1");
+        await database.SeedAsync(db =>
+        {
+            db.SetDeletedState(db.UserCards.Single(p => p.IsnLclassif == id + 1));
+            Database.Add<IUserCard>(db, p => { p.IsnLclassif = id + 1; p.Due = $"0.{id}."; p.HomeCard = 1; });
+            Database.Add<IOrganizCl>(db, p => { p.IsnNode = id * 1000; p.Due = $"ORG{id}"; p.IsNode = 1; p.Deleted = 0; p.ClassifName = $"Organization {id}"; });
+            Database.Add<IUserRightDocgroup>(db, p => { p.IsnLclassif = id; p.FuncNum = 29; p.Due = $"0.{id}."; p.Allowed = 1; });
+            Database.Add<IDepartment>(db, p => { p.IsnNode = id * 1000 + 1; p.Due = $"0.{id}."; p.IsNode = 1; p.CardFlag = 1; p.CardName = $"Card {id}"; p.ClassifName = $"Card {id}"; p.Deleted = 0; p.DueLinkOrganiz = $"ORG{id}"; });
+            Database.Add<IDepartment>(db, p => { p.IsnNode = id * 1000 + 3; p.Due = $"0.{id}.2."; p.IsnHighNode = id * 1000 + 1; p.IsNode = 1; p.ClassifName = $"Person {id}"; p.Deleted = 0; });
+            Database.Add<IDocgroupCl>(db, p => { p.IsnNode = id * 1000 + 2; p.Due = $"0.{id}.1."; p.IsNode = 1; p.RcType = 2; p.ClassifName = $"Drafts {id}"; p.PrjShablon = "{2}"; p.DocnumberFlag = 1; p.PrjNumFlag = 1; p.PrjTestUniqFlag = 1; });
+            if (!db.AutonumCtrls.Any(p => p.TabName == nameof(IPrjRc)))
+                Database.Add<IAutonumCtrl>(db, p => { p.TabName = nameof(IPrjRc); p.Value = 41; });
+        });
+    }
+
+    private static Action<IDataContext> Draft(long id, string freeNum = null) => db =>
+    {
+        var prjRc = Database.Add<IPrjRc>(db, p => { p.IsnPrj = -10001; p.DueDocgroup = $"0.{id}.1."; p.PrjDate = DateTime.Today; p.FreeNum = freeNum; p.Annotat = "Draft"; });
+        Database.Add<IPrjExec>(db, p => { p.IsnPrjExec = -10002; p.IsnPrj = -10001; p.PrjRc = prjRc; p.DuePerson = $"0.{id}.2."; p.IsAuthor = 1; p.IsMain = 1; });
+    };
+
+    [Fact]
+    public async Task DraftTakesItsKeyBatchVersionAndNumbersFromTheLogic()
+    {
+        await SeedAsync(881);
+
+        await Database.MutateAsync(database.BehindTheGate, 881, Draft(881));
+
+        await using var scope = database.Provider.CreateAsyncScope();
+        var db = scope.ServiceProvider.GetRequiredService<IDataContext>();
+        var prjRc = await db.PrjRcs.SingleAsync(p => p.DueDocgroup == "0.881.1.");
+        var autonum = await db.AutonumCtrls.SingleAsync(p => p.TabName == nameof(IPrjRc));
+        // The key from seq_docprj_rc starts its own batch as version 1, current; the order number
+        // is the first of the docgroup and the free number its template's; the registration
+        // number is the organization's code and the counter's next value, which the counter keeps.
+        Assert.True(prjRc.IsnPrj > 0);
+        Assert.Equal(prjRc.IsnPrj, prjRc.IsnPrjBatch);
+        Assert.Equal(1, prjRc.PrjVersion);
+        Assert.Equal(1, prjRc.CurrentFlag);
+        Assert.Equal(1, prjRc.OrderNum);
+        Assert.Equal("1", prjRc.FreeNum);
+        Assert.Equal(DateTime.Today.Year, prjRc.PrjYear);
+        Assert.Equal(autonum.Value, prjRc.PrjDocIsnNum);
+        Assert.Equal("ORG881" + autonum.Value.ToString().PadLeft(9, '0'), prjRc.PrjDocNum);
+        Assert.Equal(PrjRcBusinessVersion.Cls, prjRc.BusinessVersion);
+        // The executor row went through its own logic: its key from seq_prj_exec, and the author
+        // holds every management right.
+        var prjExec = await db.PrjExecs.SingleAsync(p => p.IsnPrj == prjRc.IsnPrj);
+        Assert.True(prjExec.IsnPrjExec > 0);
+        Assert.Equal(1, prjExec.IsExec);
+        Assert.Equal(1, prjExec.CanManageExec);
+    }
+
+    [Fact]
+    public async Task DraftIsRefusedWithoutTheAddProjectRightForItsDocgroup()
+    {
+        await SeedAsync(883);
+
+        var refused = await Assert.ThrowsAsync<BusinessLogicException>(() => Database.MutateAsync(database.BehindTheGate, 884, Draft(883)));
+        Assert.Equal("OTHER_7", refused.GetCode());
+
+        await using var scope = database.Provider.CreateAsyncScope();
+        Assert.False(await scope.ServiceProvider.GetRequiredService<IDataContext>().PrjRcs.AnyAsync(p => p.DueDocgroup == "0.883.1."));
+    }
+
+    [Fact]
+    public async Task DuplicateFreeNumberIsRefusedWhereTheDocgroupDemandsUniqueness()
+    {
+        await SeedAsync(885);
+        await Database.MutateAsync(database.BehindTheGate, 885, Draft(885, "A-1"));
+
+        var refused = await Assert.ThrowsAsync<BusinessLogicException>(() => Database.MutateAsync(database.BehindTheGate, 885, Draft(885, "A-1")));
+        Assert.Equal("OTHER_20", refused.GetCode());
+
+        await using var scope = database.Provider.CreateAsyncScope();
+        Assert.Equal(1, await scope.ServiceProvider.GetRequiredService<IDataContext>().PrjRcs.CountAsync(p => p.DueDocgroup == "0.885.1."));
+    }
+}
