@@ -68,7 +68,7 @@ public partial class DataContext : DbContext, IDataContext, IDataContextCaching
         modelBuilder.Entity<RefRubric>().HasOne(p => p.RubricCl).WithMany().HasForeignKey(p => p.DueRubric).HasPrincipalKey(p => p.Due);
         modelBuilder.Entity<PrjRefRubric>().HasOne(p => p.RubricCl).WithMany().HasForeignKey(p => p.DueRubric).HasPrincipalKey(p => p.Due);
         // A project's place in a dossier is the dossier's row of the project.
-        modelBuilder.Entity<PrjRc>().HasOne(p => p.DosPrj).WithOne().HasForeignKey<DosPrj>(p => p.IsnPrj);
+        modelBuilder.Entity<PrjRc>().HasOne(p => p.DosPrj).WithOne(p => p.PrjRc).HasForeignKey<DosPrj>(p => p.IsnPrj);
         // The history of a department's substitutions is kept to its column's length (the logic cuts it there).
         modelBuilder.Entity<DepReplace>().Property(p => p.History).HasMaxLength(2000);
         // A department's parent is found by the parent's number, not by its code.

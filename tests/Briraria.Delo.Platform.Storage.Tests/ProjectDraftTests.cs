@@ -18,20 +18,24 @@ public class ProjectDraftTests(Database database)
     /// Both users work in the card 0.{id}., which is linked to an organization; the docgroup 0.{id}.1. numbers
     /// drafts by the order number ("{2}", the organization code form of the registration
     /// number) and demands unique free numbers; the counter of the drafts' registration numbers
-    /// stands at 41. Only the first user holds AddProject (the 29th right) for the docgroup.
+    /// stands at 41. Only the first user holds AddProject (the 29th right) for the docgroup; both
+    /// hold ExecProject (the 32nd), and the first works in the department 0.{id}.2., the author of
+    /// the drafts.
     /// </summary>
     private async Task SeedAsync(long id)
     {
-        await database.AddUserAsync(id, new string('0', 28) + "1");
-        await database.AddUserAsync(id + 1, new string('0', 28) + "1");
+        await database.AddUserAsync(id, new string('0', 28) + "1001");
+        await database.AddUserAsync(id + 1, new string('0', 28) + "1001");
         await database.SeedAsync(db =>
         {
+            db.UserCls.Single(p => p.IsnLclassif == id).DueDep = $"0.{id}.2.";
             db.SetDeletedState(db.UserCards.Single(p => p.IsnLclassif == id + 1));
             Database.Add<IUserCard>(db, p => { p.IsnLclassif = id + 1; p.Due = $"0.{id}."; p.HomeCard = 1; });
             Database.Add<IOrganizCl>(db, p => { p.IsnNode = id * 1000; p.Due = $"ORG{id}"; p.IsNode = 1; p.Deleted = 0; p.ClassifName = $"Organization {id}"; });
             Database.Add<IUserRightDocgroup>(db, p => { p.IsnLclassif = id; p.FuncNum = 29; p.Due = $"0.{id}."; p.Allowed = 1; });
             Database.Add<IDepartment>(db, p => { p.IsnNode = id * 1000 + 1; p.Due = $"0.{id}."; p.IsNode = 1; p.CardFlag = 1; p.CardName = $"Card {id}"; p.ClassifName = $"Card {id}"; p.Deleted = 0; p.DueLinkOrganiz = $"ORG{id}"; });
             Database.Add<IDepartment>(db, p => { p.IsnNode = id * 1000 + 3; p.Due = $"0.{id}.2."; p.IsnHighNode = id * 1000 + 1; p.IsNode = 1; p.ClassifName = $"Person {id}"; p.Deleted = 0; });
+            Database.Add<IDepartment>(db, p => { p.IsnNode = id * 1000 + 4; p.Due = $"0.{id}.4."; p.IsnHighNode = id * 1000 + 1; p.IsNode = 1; p.ClassifName = $"Person {id} 4"; p.Deleted = 0; });
             Database.Add<IDocgroupCl>(db, p => { p.IsnNode = id * 1000 + 2; p.Due = $"0.{id}.1."; p.IsNode = 1; p.RcType = 2; p.ClassifName = $"Drafts {id}"; p.PrjShablon = "{2}"; p.DocnumberFlag = 1; p.PrjNumFlag = 1; p.PrjTestUniqFlag = 1; });
             if (!db.AutonumCtrls.Any(p => p.TabName == nameof(IPrjRc)))
                 Database.Add<IAutonumCtrl>(db, p => { p.TabName = nameof(IPrjRc); p.Value = 41; });
@@ -99,5 +103,32 @@ public class ProjectDraftTests(Database database)
 
         await using var scope = database.Provider.CreateAsyncScope();
         Assert.Equal(1, await scope.ServiceProvider.GetRequiredService<IDataContext>().PrjRcs.CountAsync(p => p.DueDocgroup == "0.885.1."));
+    }
+
+    [Fact]
+    public async Task ExecutorIsAddedToAStoredDraftOnlyByAnExecutorWhoManagesExecutors()
+    {
+        await SeedAsync(887);
+        await Database.MutateAsync(database.BehindTheGate, 887, Draft(887));
+        long isnPrj;
+        await using (var scope = database.Provider.CreateAsyncScope())
+            isnPrj = (await scope.ServiceProvider.GetRequiredService<IDataContext>().PrjRcs.SingleAsync(p => p.DueDocgroup == "0.887.1.")).IsnPrj!.Value;
+        // The second user reads the draft but is none of its executors.
+        await database.SeedAsync(db => Database.Add<IPrjRcReadView>(db, p => { p.IsnLclassif = 888; p.IsnPrj = isnPrj; }));
+        void AddExecutor(IDataContext db) => Database.Add<IPrjExec>(db, p => { p.IsnPrjExec = -10001; p.IsnPrj = isnPrj; p.DuePerson = "0.887.4."; });
+
+        var refused = await Assert.ThrowsAsync<BusinessLogicException>(() => Database.MutateAsync(database.BehindTheGate, 888, AddExecutor));
+        Assert.Equal("OTHER_4", refused.GetCode());
+
+        // The author's department manages the executors: the row takes its key and is an executor,
+        // and the draft stays the current one of its batch.
+        await Database.MutateAsync(database.BehindTheGate, 887, AddExecutor);
+
+        await using var check = database.Provider.CreateAsyncScope();
+        var db = check.ServiceProvider.GetRequiredService<IDataContext>();
+        var added = await db.PrjExecs.SingleAsync(p => p.IsnPrj == isnPrj && p.DuePerson == "0.887.4.");
+        Assert.True(added.IsnPrjExec > 0);
+        Assert.Equal(1, added.IsExec);
+        Assert.Equal(1, (await db.PrjRcs.SingleAsync(p => p.IsnPrj == isnPrj)).CurrentFlag);
     }
 }
