@@ -25,8 +25,6 @@ namespace Briraria.Delo.Platform.Storage.Services
 
         public TolkFunctions TolkFunctions => new(DataContext, this);
 
-        public TolkFunctions TolkFunctions2 => TolkFunctions;
-
         public FileStorageFunctions FileStorageFunctions => new(DataContext, this);
 
         public PrjRefFunctions PrjRefFunctions => new(DataContext, this);

@@ -131,4 +131,21 @@ public class ProjectDraftTests(Database database)
         Assert.Equal(1, added.IsExec);
         Assert.Equal(1, (await db.PrjRcs.SingleAsync(p => p.IsnPrj == isnPrj)).CurrentFlag);
     }
+
+    [Fact]
+    public async Task EditedDraftStaysTheCurrentOneWithItsNumbers()
+    {
+        await SeedAsync(889);
+        await Database.MutateAsync(database.BehindTheGate, 889, Draft(889));
+
+        await Database.MutateAsync(database.BehindTheGate, 889, db => db.PrjRcs.Single(p => p.DueDocgroup == "0.889.1.").Annotat = "Edited");
+
+        await using var scope = database.Provider.CreateAsyncScope();
+        var prjRc = await scope.ServiceProvider.GetRequiredService<IDataContext>().PrjRcs.SingleAsync(p => p.DueDocgroup == "0.889.1.");
+        Assert.Equal("Edited", prjRc.Annotat);
+        Assert.Equal(1, prjRc.CurrentFlag);
+        Assert.Equal(1, prjRc.PrjVersion);
+        Assert.Equal("1", prjRc.FreeNum);
+        Assert.StartsWith("ORG889", prjRc.PrjDocNum);
+    }
 }

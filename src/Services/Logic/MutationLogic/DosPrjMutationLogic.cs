@@ -89,7 +89,7 @@ public class DosPrjMutationLogic : BaseDossierDocsMutationLogic
                 // CurrentFlag has just moved from 0 to 1; the link on the last previous version is
                 // then dropped so only the new version stays linked.
                 if ((entryPrj.State == EntityState.Added && prjRc.IsnPrjBatch.HasValue)
-                    || (entryPrj.State == EntityState.Modified && (short)entryPrj.OriginalValues[nameof(IPrjRc.CurrentFlag)] == 0 && (short)entryPrj.CurrentValues[nameof(IPrjRc.CurrentFlag)] == 1))
+                    || (entryPrj.State == EntityState.Modified && (long?)entryPrj.OriginalValues[nameof(IPrjRc.CurrentFlag)] == 0 && (long?)entryPrj.CurrentValues[nameof(IPrjRc.CurrentFlag)] == 1))
                 {
                     // для пакетного прикрепления
                     var prjRcLast = await PrjRcMutationLogic.GetLastPrjRcAsync(prjRc, this.DataContext, this.DeloContext, cancellationToken);

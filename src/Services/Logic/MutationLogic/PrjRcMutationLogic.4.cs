@@ -49,11 +49,11 @@ namespace  Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
 
             _isVersionCreate = entityEntry.State == EntityState.Added && PrjRc.IsnPrjBatch != null;
 
-            // A restore is a Modified entry whose CurrentFlag goes from 0 to 1; the casts expect
-            // the column to hold a short.
+            // A restore is a Modified entry whose CurrentFlag goes from 0 to 1; the casts read the
+            // column's value (a long).
             if (entityEntry.State == EntityState.Modified &&
-                (short)entityEntry.OriginalValues[nameof(IPrjRc.CurrentFlag)] == 0 &&
-                (short)entityEntry.CurrentValues[nameof(IPrjRc.CurrentFlag)] == 1)
+                (long?)entityEntry.OriginalValues[nameof(IPrjRc.CurrentFlag)] == 0 &&
+                (long?)entityEntry.CurrentValues[nameof(IPrjRc.CurrentFlag)] == 1)
             {
                 _isRestore = true;
             }

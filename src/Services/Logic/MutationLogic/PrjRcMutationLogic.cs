@@ -565,7 +565,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
                     if (textSrc is { ReplaceText: true } && PrjRc.HasOtherVersions(DataContext))
                     {
                         await DataContextHelper.TolkFunctions.TolkMoveObject2StorageAsync(PrjRc.GetGlobalContentId(), FileKind.RTF, false, cancellationToken);
-                        await DataContextHelper.TolkFunctions2.TolkClearStorageAsync2(PrjRc.GetGlobalContentId(), FileKind.RTF, cancellationToken);
+                        await DataContextHelper.TolkFunctions.TolkClearStorageAsync2(PrjRc.GetGlobalContentId(), FileKind.RTF, cancellationToken);
                     }
                     else
                     {
@@ -723,8 +723,8 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
 
         /// <summary>
         /// Runs only when the original draft was current and the change does not come from BPM. It
-        /// clears the current flag on the whole batch and on rows whose IsnNumBase equals the
-        /// batch, directly in the database.
+        /// clears the current flag on the other drafts of the batch and on rows whose IsnNumBase
+        /// equals the batch, directly in the database; the saved draft stays current.
         /// </summary>
         public override async Task ApplyLogicReverseAsync(CancellationToken cancellationToken = default)
         {
@@ -741,7 +741,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
                 return;
 
             await DataContext.PrjRcs
-                .Where(p => (p.IsnPrjBatch == OriginalPrjRc!.IsnPrjBatch || p.IsnNumBase == OriginalPrjRc!.IsnPrjBatch) && p.CurrentFlag == 1)
+                .Where(p => p.IsnPrj != PrjRc.IsnPrj && (p.IsnPrjBatch == OriginalPrjRc!.IsnPrjBatch || p.IsnNumBase == OriginalPrjRc!.IsnPrjBatch) && p.CurrentFlag == 1)
                 .ExecuteUpdateAsync(s => s.SetProperty(p => p.CurrentFlag, 0), cancellationToken);
         }
     }
