@@ -26,7 +26,6 @@ internal class DosPrj : KeyedEntity, IDosPrj
     public long? IsnDossier { get; set; }
 
     [Display(Name = "DosPrj_IsnPrj_name", ResourceType = typeof(Resources))]
-    [Key]
     public long? IsnPrj { get; set; }
 
     [ForeignKey(nameof(IsnDossier))]
@@ -35,6 +34,7 @@ internal class DosPrj : KeyedEntity, IDosPrj
     IDossier IDosPrj.Dossier { get => Dossier; set => Dossier = (Dossier)value; }
 
     [Display(Name = "DosPrj_IsnDosPrj_name", ResourceType = typeof(Resources))]
+    [Key]
     public long? IsnDosPrj { get; set; }
 
     [ForeignKey(nameof(IsnPrj))]

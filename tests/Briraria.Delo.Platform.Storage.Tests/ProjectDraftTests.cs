@@ -1,5 +1,6 @@
 using Briraria.Delo.Platform.Storage.Extensions;
 using Briraria.Delo.Platform.Storage.Model;
+using Briraria.Platform.Storage;
 using Briraria.Platform.Storage.Exceptions;
 using Briraria.Platform.Storage.Extensions;
 using Microsoft.EntityFrameworkCore;
@@ -147,5 +148,43 @@ public class ProjectDraftTests(Database database)
         Assert.Equal(1, prjRc.PrjVersion);
         Assert.Equal("1", prjRc.FreeNum);
         Assert.StartsWith("ORG889", prjRc.PrjDocNum);
+    }
+
+    [Fact]
+    public async Task DraftFillingANomenclatureIsNotLinkedToADossier()
+    {
+        await SeedAsync(891);
+        await database.SeedAsync(db =>
+        {
+            // The first user works with the dossiers (the 14th right) of the archive department,
+            // which owns the dossier 891006.
+            db.UserCls.Single(p => p.IsnLclassif == 891).DeloRights = new string('0', 13) + "1" + new string('0', 14) + "1001";
+            Database.Add<IDepartment>(db, p => { p.IsnNode = 891005; p.Due = "0.D891."; p.IsNode = 1; p.Deleted = 0; p.ClassifName = "Archive"; });
+            Database.Add<IUserDep>(db, p => { p.IsnLclassif = 891; p.FuncNum = 14; p.Due = "0.D891."; p.Deep = 0; p.Allowed = 1; });
+            Database.Add<IDossier>(db, p => { p.IsnDossier = 891006; p.DueOwner = "0.D891."; p.DossierDate = DateTime.Today; p.FreeNum = "AR-1"; p.Title = "Drafts"; });
+            Database.Add<IDosAcl>(db, p => { p.IsnDosAcl = 891007; p.IsnDossier = 891006; p.DueDep = "0.D891."; p.OwnerFlag = 1; p.Rights = "ULA"; });
+            // The protocol's name of a new link.
+            if (!db.AsQueryable<IProtName>().Any(p => p.TableId == "P" && p.OperId == "I" && p.SuboperId == "I"))
+                Database.Add<IProtName>(db, p => { p.TableId = "P"; p.OperId = "I"; p.SuboperId = "I"; });
+        });
+        await Database.MutateAsync(database.BehindTheGate, 891, Draft(891));
+        await database.SeedAsync(db => db.PrjRcs.Single(p => p.DueDocgroup == "0.891.1.").IsnNomenkl = 891);
+        long isnPrj;
+        await using (var scope = database.Provider.CreateAsyncScope())
+            isnPrj = (await scope.ServiceProvider.GetRequiredService<IDataContext>().PrjRcs.SingleAsync(p => p.DueDocgroup == "0.891.1.")).IsnPrj!.Value;
+        void Link(IDataContext db) => Database.Add<IDosPrj>(db, p => { p.IsnDosPrj = -10001; p.IsnDossier = 891006; p.IsnPrj = isnPrj; });
+
+        // A draft that already files its documents by a nomenclature is refused.
+        var refused = await Assert.ThrowsAsync<BusinessLogicException>(() => Database.MutateAsync(database.BehindTheGate, 891, Link));
+        Assert.Equal("OTHER_132", refused.GetCode());
+
+        // Without it, the link is saved with its own key.
+        await database.SeedAsync(db => db.PrjRcs.Single(p => p.IsnPrj == isnPrj).IsnNomenkl = null);
+        await Database.MutateAsync(database.BehindTheGate, 891, Link);
+
+        await using var check = database.Provider.CreateAsyncScope();
+        var link = await check.ServiceProvider.GetRequiredService<IDataContext>().DosPrjs.SingleAsync(p => p.IsnPrj == isnPrj);
+        Assert.True(link.IsnDosPrj > 0);
+        Assert.Equal(891006, link.IsnDossier);
     }
 }

@@ -20,6 +20,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
             {typeof(IDosRubric), nameof(IDosRubric.IsnDosRubric)},
             {typeof(IDosJournal), nameof(IDosJournal.IsnDosJournal)},
             {typeof(IDosFolderItem), nameof(IDosFolderItem.IsnFolderItem)},
+            {typeof(IDosPrj), nameof(IDosPrj.IsnDosPrj)},
         };
 
         /// <inheritdoc/>
