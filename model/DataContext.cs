@@ -35,7 +35,18 @@ public partial class DataContext : DbContext, IDataContext, IDataContextCaching
         configurationBuilder.Conventions.Remove<NonNullableReferencePropertyConvention>();
         // Contents are stored as bytes; a handle counts as changed when it gets other contents.
         configurationBuilder.Properties<Handle>().HaveConversion<HandleConverter, HandleComparer>();
+        // A project's text is kept in one column as JSON (its text and its version's number).
+        configurationBuilder.Properties<PrjTextRtf>().HaveConversion<PrjTextRtfConverter, PrjTextRtfComparer>();
     }
+
+    private class PrjTextRtfConverter() : ValueConverter<PrjTextRtf, string>(
+        p => System.Text.Json.JsonSerializer.Serialize(p, (System.Text.Json.JsonSerializerOptions)null),
+        p => System.Text.Json.JsonSerializer.Deserialize<PrjTextRtf>(p, (System.Text.Json.JsonSerializerOptions)null));
+
+    private class PrjTextRtfComparer() : ValueComparer<PrjTextRtf>(
+        (a, b) => System.Text.Json.JsonSerializer.Serialize(a, (System.Text.Json.JsonSerializerOptions)null) == System.Text.Json.JsonSerializer.Serialize(b, (System.Text.Json.JsonSerializerOptions)null),
+        p => System.Text.Json.JsonSerializer.Serialize(p, (System.Text.Json.JsonSerializerOptions)null).GetHashCode(),
+        p => System.Text.Json.JsonSerializer.Deserialize<PrjTextRtf>(System.Text.Json.JsonSerializer.Serialize(p, (System.Text.Json.JsonSerializerOptions)null), (System.Text.Json.JsonSerializerOptions)null));
 
     private class HandleConverter() : ValueConverter<Handle, byte[]>(p => p.Data, p => new Handle(p));
 

@@ -330,7 +330,7 @@ internal class PrjRc : KeyedEntity, IPrjRc
     [Display(Name = "PrjRc_Prjsuf_name", ResourceType = typeof(Resources))]
     public string Prjsuf { get; set; }
 
-    [NotMapped]
+    [Display(Name = "PrjRc_TextRtf_name", ResourceType = typeof(Resources))]
     public PrjTextRtf TextRtf { get; set; }
 
     [NotMapped]
