@@ -27,10 +27,10 @@ namespace Briraria.Delo.Platform.Storage.Services.Caching.Model
     public CardKind CardKind { get; private set; }
 
     /// <summary>
-    /// The module whose documents the group holds: "Prj" for a group that numbers projects
-    /// (PrjNumFlag 1), "Doc" otherwise.
+    /// The module whose documents the group holds: "Prj" for a group with a template of project
+    /// numbers (PrjShablon), "Doc" otherwise.
     /// </summary>
-    public string Module => DocgroupCl.PrjNumFlag == 1 ? nameof(Storage.Model.Module.Prj) : nameof(Storage.Model.Module.Doc);
+    public string Module => string.IsNullOrEmpty(DocgroupCl.PrjShablon) ? nameof(Storage.Model.Module.Doc) : nameof(Storage.Model.Module.Prj);
 
     /// <summary>
     /// The dictionaries and lists are stored as given, so the caller must not change them after
