@@ -141,6 +141,7 @@ namespace Briraria.Delo.Platform.Storage.Services
             {
                 var source = await DataContext.RefFiles.AsNoTracking().SingleAsync(p => p.IsnRefFile == fileId, cancellationToken);
                 var copy = DataContext.CreateRefFile();
+                copy.IsnRefFile = await GetSeqAsync("seq_ref_file", cancellationToken);
                 copy.RefFileType = FileKind.File;
                 copy.IsnRefDoc = prjRc.IsnPrj;
                 copy.KindDoc = (long)LinkedDocType.Task;
