@@ -20,6 +20,8 @@ public partial class DataContext
 
     IQueryable<IArValueList> IDataContext.ArValueLists => Set<ArValueList>();
 
+    IQueryable<IAutonumCtrl> IDataContext.AutonumCtrls => Set<AutonumCtrl>();
+
     IQueryable<IBrirariaObject> IDataContext.BrirariaObjects => Set<BrirariaObject>();
 
     IQueryable<IBufFolder> IDataContext.BufFolders => Set<BufFolder>();
@@ -72,6 +74,8 @@ public partial class DataContext
 
     IQueryable<IDocgroupCl> IDataContext.DocgroupCls => Set<DocgroupCl>();
 
+    IQueryable<IDocgroupClAddition> IDataContext.DocgroupClAdditions => Set<DocgroupClAddition>();
+
     IQueryable<IDosAcl> IDataContext.DosAcls => Set<DosAcl>();
 
     IQueryable<IDosDoc> IDataContext.DosDocs => Set<DosDoc>();
@@ -82,6 +86,8 @@ public partial class DataContext
 
     IQueryable<IDosNumcreation> IDataContext.DosNumcreations => Set<DosNumcreation>();
 
+    IQueryable<IDosPrj> IDataContext.DosPrjs => Set<DosPrj>();
+
     IQueryable<IDosStatusCl> IDataContext.DosStatusCls => Set<DosStatusCl>();
 
     IQueryable<IDossier> IDataContext.Dossiers => Set<Dossier>();
@@ -89,6 +95,8 @@ public partial class DataContext
     IQueryable<IDossierReadView> IDataContext.DossierReadViews => Set<DossierReadView>();
 
     IQueryable<IEvntFeed> IDataContext.EvntFeeds => Set<EvntFeed>();
+
+    IQueryable<IEvntObserved> IDataContext.EvntObserveds => Set<EvntObserved>();
 
     IQueryable<IExtProt> IDataContext.ExtProts => Set<ExtProt>();
 
@@ -119,6 +127,8 @@ public partial class DataContext
     IQueryable<INtfyIndSubscription> IDataContext.NtfyIndSubscriptions => Set<NtfyIndSubscription>();
 
     IQueryable<INumcreation> IDataContext.Numcreations => Set<Numcreation>();
+
+    IQueryable<INumerator> IDataContext.Numerators => Set<Numerator>();
 
     IQueryable<IOrganizCl> IDataContext.OrganizCls => Set<OrganizCl>();
 
@@ -210,9 +220,13 @@ public partial class DataContext
 
     IQueryable<ISevRule> IDataContext.SevRules => Set<SevRule>();
 
+    IQueryable<ISgroup> IDataContext.Sgroups => Set<Sgroup>();
+
     IQueryable<ISrchRequest> IDataContext.SrchRequests => Set<SrchRequest>();
 
     IQueryable<ISstuDecisionHistory> IDataContext.SstuDecisionHistories => Set<SstuDecisionHistory>();
+
+    IQueryable<ITolk> IDataContext.Tolks => Set<Tolk>();
 
     IQueryable<IUfolder> IDataContext.Ufolders => Set<Ufolder>();
 
@@ -341,6 +355,8 @@ public partial class DataContext
 
     ITempRc IDataContext.CreateTempRc() => (ITempRc)Create(typeof(ITempRc));
 
+    ITolk IDataContext.CreateTolk() => (ITolk)Create(typeof(ITolk));
+
     IUserCardDocgroup IDataContext.CreateUserCardDocgroup() => (IUserCardDocgroup)Create(typeof(IUserCardDocgroup));
 
     IUserLists IDataContext.CreateUserLists() => (IUserLists)Create(typeof(IUserLists));
@@ -370,6 +386,7 @@ public partial class DataContext
         typeof(ArRcValue),
         typeof(ArRubricValue),
         typeof(ArValueList),
+        typeof(AutonumCtrl),
         typeof(BankRecvisit),
         typeof(BrirariaJob),
         typeof(BrirariaObject),
@@ -413,6 +430,7 @@ public partial class DataContext
         typeof(DocTemplates),
         typeof(DocWho),
         typeof(DocgroupCl),
+        typeof(DocgroupClAddition),
         typeof(DocvidCl),
         typeof(DosAcl),
         typeof(DosDoc),
@@ -427,6 +445,7 @@ public partial class DataContext
         typeof(DueGroup),
         typeof(EdsCategoryCl),
         typeof(EvntFeed),
+        typeof(EvntObserved),
         typeof(EvntQueueItem),
         typeof(EvntSubscription),
         typeof(ExtProt),
@@ -459,6 +478,7 @@ public partial class DataContext
         typeof(NtfySubscription),
         typeof(NtfyUserEmail),
         typeof(Numcreation),
+        typeof(Numerator),
         typeof(ObjTemplate),
         typeof(OrgTypeCl),
         typeof(OrganizCl),
@@ -539,6 +559,7 @@ public partial class DataContext
         typeof(SevRule),
         typeof(SevSubscribe),
         typeof(SevSyncReport),
+        typeof(Sgroup),
         typeof(ShablonDetail),
         typeof(SharedDocExecFirstView),
         typeof(SharedDocSignFirstView),
@@ -559,6 +580,7 @@ public partial class DataContext
         typeof(SttextList),
         typeof(SupportInfo),
         typeof(TempRc),
+        typeof(Tolk),
         typeof(Ufolder),
         typeof(UfolderAccess),
         typeof(UserAudit),

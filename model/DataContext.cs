@@ -35,7 +35,18 @@ public partial class DataContext : DbContext, IDataContext, IDataContextCaching
         configurationBuilder.Conventions.Remove<NonNullableReferencePropertyConvention>();
         // Contents are stored as bytes; a handle counts as changed when it gets other contents.
         configurationBuilder.Properties<Handle>().HaveConversion<HandleConverter, HandleComparer>();
+        // A project's text is kept in one column as JSON (its text and its version's number).
+        configurationBuilder.Properties<PrjTextRtf>().HaveConversion<PrjTextRtfConverter, PrjTextRtfComparer>();
     }
+
+    private class PrjTextRtfConverter() : ValueConverter<PrjTextRtf, string>(
+        p => System.Text.Json.JsonSerializer.Serialize(p, (System.Text.Json.JsonSerializerOptions)null),
+        p => System.Text.Json.JsonSerializer.Deserialize<PrjTextRtf>(p, (System.Text.Json.JsonSerializerOptions)null));
+
+    private class PrjTextRtfComparer() : ValueComparer<PrjTextRtf>(
+        (a, b) => System.Text.Json.JsonSerializer.Serialize(a, (System.Text.Json.JsonSerializerOptions)null) == System.Text.Json.JsonSerializer.Serialize(b, (System.Text.Json.JsonSerializerOptions)null),
+        p => System.Text.Json.JsonSerializer.Serialize(p, (System.Text.Json.JsonSerializerOptions)null).GetHashCode(),
+        p => System.Text.Json.JsonSerializer.Deserialize<PrjTextRtf>(System.Text.Json.JsonSerializer.Serialize(p, (System.Text.Json.JsonSerializerOptions)null), (System.Text.Json.JsonSerializerOptions)null));
 
     private class HandleConverter() : ValueConverter<Handle, byte[]>(p => p.Data, p => new Handle(p));
 
@@ -68,7 +79,7 @@ public partial class DataContext : DbContext, IDataContext, IDataContextCaching
         modelBuilder.Entity<RefRubric>().HasOne(p => p.RubricCl).WithMany().HasForeignKey(p => p.DueRubric).HasPrincipalKey(p => p.Due);
         modelBuilder.Entity<PrjRefRubric>().HasOne(p => p.RubricCl).WithMany().HasForeignKey(p => p.DueRubric).HasPrincipalKey(p => p.Due);
         // A project's place in a dossier is the dossier's row of the project.
-        modelBuilder.Entity<PrjRc>().HasOne(p => p.DosPrj).WithOne().HasForeignKey<DosPrj>(p => p.IsnPrj);
+        modelBuilder.Entity<PrjRc>().HasOne(p => p.DosPrj).WithOne(p => p.PrjRc).HasForeignKey<DosPrj>(p => p.IsnPrj);
         // The history of a department's substitutions is kept to its column's length (the logic cuts it there).
         modelBuilder.Entity<DepReplace>().Property(p => p.History).HasMaxLength(2000);
         // A department's parent is found by the parent's number, not by its code.

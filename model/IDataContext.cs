@@ -24,6 +24,8 @@ public interface IDataContext : IDbContext
 
     IQueryable<IArValueList> ArValueLists { get; }
 
+    IQueryable<IAutonumCtrl> AutonumCtrls { get; }
+
     IQueryable<IBrirariaObject> BrirariaObjects { get; }
 
     IQueryable<IBufFolder> BufFolders { get; }
@@ -76,6 +78,8 @@ public interface IDataContext : IDbContext
 
     IQueryable<IDocgroupCl> DocgroupCls { get; }
 
+    IQueryable<IDocgroupClAddition> DocgroupClAdditions { get; }
+
     IQueryable<IDosAcl> DosAcls { get; }
 
     IQueryable<IDosDoc> DosDocs { get; }
@@ -86,6 +90,8 @@ public interface IDataContext : IDbContext
 
     IQueryable<IDosNumcreation> DosNumcreations { get; }
 
+    IQueryable<IDosPrj> DosPrjs { get; }
+
     IQueryable<IDosStatusCl> DosStatusCls { get; }
 
     IQueryable<IDossier> Dossiers { get; }
@@ -93,6 +99,8 @@ public interface IDataContext : IDbContext
     IQueryable<IDossierReadView> DossierReadViews { get; }
 
     IQueryable<IEvntFeed> EvntFeeds { get; }
+
+    IQueryable<IEvntObserved> EvntObserveds { get; }
 
     IQueryable<IExtProt> ExtProts { get; }
 
@@ -123,6 +131,8 @@ public interface IDataContext : IDbContext
     IQueryable<INtfyIndSubscription> NtfyIndSubscriptions { get; }
 
     IQueryable<INumcreation> Numcreations { get; }
+
+    IQueryable<INumerator> Numerators { get; }
 
     IQueryable<IOrganizCl> OrganizCls { get; }
 
@@ -214,9 +224,13 @@ public interface IDataContext : IDbContext
 
     IQueryable<ISevRule> SevRules { get; }
 
+    IQueryable<ISgroup> Sgroups { get; }
+
     IQueryable<ISrchRequest> SrchRequests { get; }
 
     IQueryable<ISstuDecisionHistory> SstuDecisionHistories { get; }
+
+    IQueryable<ITolk> Tolks { get; }
 
     IQueryable<IUfolder> Ufolders { get; }
 
@@ -344,6 +358,8 @@ public interface IDataContext : IDbContext
     ISstuDecisionHistory CreateSstuDecisionHistory();
 
     ITempRc CreateTempRc();
+
+    ITolk CreateTolk();
 
     IUserCardDocgroup CreateUserCardDocgroup();
 

@@ -41,6 +41,16 @@ public interface IPrjExec : IKeyedEntity
     long? CanManageProcess { get; set; }
 
     string AddInfo { get; set; }
+
+    long? DueDocSign { get; set; }
+
+    long? DueDocSignSheet { get; set; }
+
+    long? ExecutorRole { get; set; }
+
+    long? IsMain { get; set; }
+
+    long? ExecNumber { get; set; }
 }
 
 [Display(Name = "PrjExec_name", ResourceType = typeof(Resources))]
@@ -101,4 +111,19 @@ internal class PrjExec : KeyedEntity, IPrjExec
 
     [Display(Name = "PrjExec_AddInfo_name", ResourceType = typeof(Resources))]
     public string AddInfo { get; set; }
+
+    [Display(Name = "PrjExec_DueDocSign_name", ResourceType = typeof(Resources))]
+    public long? DueDocSign { get; set; }
+
+    [Display(Name = "PrjExec_DueDocSignSheet_name", ResourceType = typeof(Resources))]
+    public long? DueDocSignSheet { get; set; }
+
+    [Display(Name = "PrjExec_ExecutorRole_name", ResourceType = typeof(Resources))]
+    public long? ExecutorRole { get; set; }
+
+    [Display(Name = "PrjExec_IsMain_name", ResourceType = typeof(Resources))]
+    public long? IsMain { get; set; }
+
+    [Display(Name = "PrjExec_ExecNumber_name", ResourceType = typeof(Resources))]
+    public long? ExecNumber { get; set; }
 }

@@ -69,6 +69,12 @@ public interface IPrjVisaSign : IKeyedEntity
     ICollection<IRefFile> RefFiles { get; set; }
 
     long? PrjVersionFrom { get; set; }
+
+    long? IsnVisaRoute { get; set; }
+
+    long? IsnSignRoute { get; set; }
+
+    long? AssistFlag { get; set; }
 }
 
 [Display(Name = "PrjVisaSign_name", ResourceType = typeof(Resources))]
@@ -173,4 +179,13 @@ internal class PrjVisaSign : KeyedEntity, IPrjVisaSign
 
     [Display(Name = "PrjVisaSign_PrjVersionFrom_name", ResourceType = typeof(Resources))]
     public long? PrjVersionFrom { get; set; }
+
+    [Display(Name = "PrjVisaSign_IsnVisaRoute_name", ResourceType = typeof(Resources))]
+    public long? IsnVisaRoute { get; set; }
+
+    [Display(Name = "PrjVisaSign_IsnSignRoute_name", ResourceType = typeof(Resources))]
+    public long? IsnSignRoute { get; set; }
+
+    [Display(Name = "PrjVisaSign_AssistFlag_name", ResourceType = typeof(Resources))]
+    public long? AssistFlag { get; set; }
 }

@@ -34,6 +34,7 @@ create sequence if not exists seq_ref_send;
 create sequence if not exists seq_ref_soisp;
 create sequence if not exists seq_ref_visa;
 create sequence if not exists seq_resolution;
+create sequence if not exists seq_tolk;
 create sequence if not exists seq_user_audit;
 create sequence if not exists seq_user_cert_profile;
 create sequence if not exists seq_user_cl;
@@ -397,4 +398,18 @@ language sql as $$
     from user_parms f
     where f.isn_user_owner = p_isn_from
       and not exists (select 1 from user_parms t where t.isn_user_owner = p_isn_to and upper(t.parm_name) = upper(f.parm_name));
+$$;
+
+-- Finishes the save of a project draft or of its rows (executors, visas and signatures, returns):
+-- the users whose department is an executor or a visa/sign person of the draft read it.
+create or replace function prj_save(p_isn_prj bigint) returns void
+language plpgsql as $$
+begin
+    insert into prj_rc_read_view (isn_lclassif, isn_prj)
+    select distinct u.isn_lclassif, p_isn_prj
+    from user_cl u
+    where u.due_dep in (select e.due_person from prj_exec e where e.isn_prj = p_isn_prj
+                        union select v.due_person from prj_visa_sign v where v.isn_prj = p_isn_prj)
+      and not exists (select 1 from prj_rc_read_view r where r.isn_lclassif = u.isn_lclassif and r.isn_prj = p_isn_prj);
+end;
 $$;

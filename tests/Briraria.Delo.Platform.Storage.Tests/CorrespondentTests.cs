@@ -93,7 +93,7 @@ public class CorrespondentTests(Database database)
         Assert.False(await scope.ServiceProvider.GetRequiredService<IDataContext>().PrjRefSends.AnyAsync(p => p.IsnRefDoc == 115304));
     }
 
-    [Fact(Skip = "The project's save ends in the database routine prj_save, not yet in schema.sql.")]
+    [Fact]
     public async Task AddresseeOfAProjectIsAddedByItsExecutor()
     {
         var add = await SeedProjectAsync(1155);

@@ -1,0 +1,190 @@
+using Briraria.Delo.Platform.Storage.Extensions;
+using Briraria.Delo.Platform.Storage.Model;
+using Briraria.Platform.Storage;
+using Briraria.Platform.Storage.Exceptions;
+using Briraria.Platform.Storage.Extensions;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace Briraria.Delo.Platform.Storage.Tests;
+
+/// <summary>
+/// Project drafts (PrjRc) and their executors saved through the mutation pipeline behind the
+/// licence gate.
+/// </summary>
+[Collection(nameof(Database))]
+public class ProjectDraftTests(Database database)
+{
+    /// <summary>
+    /// Both users work in the card 0.{id}., which is linked to an organization; the docgroup 0.{id}.1. numbers
+    /// drafts by the order number ("{2}", the organization code form of the registration
+    /// number) and demands unique free numbers; the counter of the drafts' registration numbers
+    /// stands at 41. Only the first user holds AddProject (the 29th right) for the docgroup; both
+    /// hold ExecProject (the 32nd), and the first works in the department 0.{id}.2., the author of
+    /// the drafts.
+    /// </summary>
+    private async Task SeedAsync(long id)
+    {
+        await database.AddUserAsync(id, new string('0', 28) + "1001");
+        await database.AddUserAsync(id + 1, new string('0', 28) + "1001");
+        await database.SeedAsync(db =>
+        {
+            db.UserCls.Single(p => p.IsnLclassif == id).DueDep = $"0.{id}.2.";
+            db.SetDeletedState(db.UserCards.Single(p => p.IsnLclassif == id + 1));
+            Database.Add<IUserCard>(db, p => { p.IsnLclassif = id + 1; p.Due = $"0.{id}."; p.HomeCard = 1; });
+            Database.Add<IOrganizCl>(db, p => { p.IsnNode = id * 1000; p.Due = $"ORG{id}"; p.IsNode = 1; p.Deleted = 0; p.ClassifName = $"Organization {id}"; });
+            Database.Add<IUserRightDocgroup>(db, p => { p.IsnLclassif = id; p.FuncNum = 29; p.Due = $"0.{id}."; p.Allowed = 1; });
+            Database.Add<IDepartment>(db, p => { p.IsnNode = id * 1000 + 1; p.Due = $"0.{id}."; p.IsNode = 1; p.CardFlag = 1; p.CardName = $"Card {id}"; p.ClassifName = $"Card {id}"; p.Deleted = 0; p.DueLinkOrganiz = $"ORG{id}"; });
+            Database.Add<IDepartment>(db, p => { p.IsnNode = id * 1000 + 3; p.Due = $"0.{id}.2."; p.IsnHighNode = id * 1000 + 1; p.IsNode = 1; p.ClassifName = $"Person {id}"; p.Deleted = 0; });
+            Database.Add<IDepartment>(db, p => { p.IsnNode = id * 1000 + 4; p.Due = $"0.{id}.4."; p.IsnHighNode = id * 1000 + 1; p.IsNode = 1; p.ClassifName = $"Person {id} 4"; p.Deleted = 0; });
+            Database.Add<IDocgroupCl>(db, p => { p.IsnNode = id * 1000 + 2; p.Due = $"0.{id}.1."; p.IsNode = 1; p.RcType = 2; p.ClassifName = $"Drafts {id}"; p.PrjShablon = "{2}"; p.DocnumberFlag = 1; p.PrjNumFlag = 1; p.PrjTestUniqFlag = 1; });
+            if (!db.AutonumCtrls.Any(p => p.TabName == nameof(IPrjRc)))
+                Database.Add<IAutonumCtrl>(db, p => { p.TabName = nameof(IPrjRc); p.Value = 41; });
+        });
+    }
+
+    private static Action<IDataContext> Draft(long id, string freeNum = null) => db =>
+    {
+        var prjRc = Database.Add<IPrjRc>(db, p => { p.IsnPrj = -10001; p.DueDocgroup = $"0.{id}.1."; p.PrjDate = DateTime.Today; p.FreeNum = freeNum; p.Annotat = "Draft"; });
+        Database.Add<IPrjExec>(db, p => { p.IsnPrjExec = -10002; p.IsnPrj = -10001; p.PrjRc = prjRc; p.DuePerson = $"0.{id}.2."; p.IsAuthor = 1; p.IsMain = 1; });
+    };
+
+    [Fact]
+    public async Task DraftTakesItsKeyBatchVersionAndNumbersFromTheLogic()
+    {
+        await SeedAsync(881);
+
+        await Database.MutateAsync(database.BehindTheGate, 881, Draft(881));
+
+        await using var scope = database.Provider.CreateAsyncScope();
+        var db = scope.ServiceProvider.GetRequiredService<IDataContext>();
+        var prjRc = await db.PrjRcs.SingleAsync(p => p.DueDocgroup == "0.881.1.");
+        var autonum = await db.AutonumCtrls.SingleAsync(p => p.TabName == nameof(IPrjRc));
+        // The key from seq_docprj_rc starts its own batch as version 1, current; the order number
+        // is the first of the docgroup and the free number its template's; the registration
+        // number is the organization's code and the counter's next value, which the counter keeps.
+        Assert.True(prjRc.IsnPrj > 0);
+        Assert.Equal(prjRc.IsnPrj, prjRc.IsnPrjBatch);
+        Assert.Equal(1, prjRc.PrjVersion);
+        Assert.Equal(1, prjRc.CurrentFlag);
+        Assert.Equal(1, prjRc.OrderNum);
+        Assert.Equal("1", prjRc.FreeNum);
+        Assert.Equal(DateTime.Today.Year, prjRc.PrjYear);
+        Assert.Equal(autonum.Value, prjRc.PrjDocIsnNum);
+        Assert.Equal("ORG881" + autonum.Value.ToString().PadLeft(9, '0'), prjRc.PrjDocNum);
+        Assert.Equal(PrjRcBusinessVersion.Cls, prjRc.BusinessVersion);
+        // The executor row went through its own logic: its key from seq_prj_exec, and the author
+        // holds every management right.
+        var prjExec = await db.PrjExecs.SingleAsync(p => p.IsnPrj == prjRc.IsnPrj);
+        Assert.True(prjExec.IsnPrjExec > 0);
+        Assert.Equal(1, prjExec.IsExec);
+        Assert.Equal(1, prjExec.CanManageExec);
+    }
+
+    [Fact]
+    public async Task DraftIsRefusedWithoutTheAddProjectRightForItsDocgroup()
+    {
+        await SeedAsync(883);
+
+        var refused = await Assert.ThrowsAsync<BusinessLogicException>(() => Database.MutateAsync(database.BehindTheGate, 884, Draft(883)));
+        Assert.Equal("OTHER_7", refused.GetCode());
+
+        await using var scope = database.Provider.CreateAsyncScope();
+        Assert.False(await scope.ServiceProvider.GetRequiredService<IDataContext>().PrjRcs.AnyAsync(p => p.DueDocgroup == "0.883.1."));
+    }
+
+    [Fact]
+    public async Task DuplicateFreeNumberIsRefusedWhereTheDocgroupDemandsUniqueness()
+    {
+        await SeedAsync(885);
+        await Database.MutateAsync(database.BehindTheGate, 885, Draft(885, "A-1"));
+
+        var refused = await Assert.ThrowsAsync<BusinessLogicException>(() => Database.MutateAsync(database.BehindTheGate, 885, Draft(885, "A-1")));
+        Assert.Equal("OTHER_20", refused.GetCode());
+
+        await using var scope = database.Provider.CreateAsyncScope();
+        Assert.Equal(1, await scope.ServiceProvider.GetRequiredService<IDataContext>().PrjRcs.CountAsync(p => p.DueDocgroup == "0.885.1."));
+    }
+
+    [Fact]
+    public async Task ExecutorIsAddedToAStoredDraftOnlyByAnExecutorWhoManagesExecutors()
+    {
+        await SeedAsync(887);
+        await Database.MutateAsync(database.BehindTheGate, 887, Draft(887));
+        long isnPrj;
+        await using (var scope = database.Provider.CreateAsyncScope())
+            isnPrj = (await scope.ServiceProvider.GetRequiredService<IDataContext>().PrjRcs.SingleAsync(p => p.DueDocgroup == "0.887.1.")).IsnPrj!.Value;
+        // The second user reads the draft but is none of its executors.
+        await database.SeedAsync(db => Database.Add<IPrjRcReadView>(db, p => { p.IsnLclassif = 888; p.IsnPrj = isnPrj; }));
+        void AddExecutor(IDataContext db) => Database.Add<IPrjExec>(db, p => { p.IsnPrjExec = -10001; p.IsnPrj = isnPrj; p.DuePerson = "0.887.4."; });
+
+        var refused = await Assert.ThrowsAsync<BusinessLogicException>(() => Database.MutateAsync(database.BehindTheGate, 888, AddExecutor));
+        Assert.Equal("OTHER_4", refused.GetCode());
+
+        // The author's department manages the executors: the row takes its key and is an executor,
+        // and the draft stays the current one of its batch.
+        await Database.MutateAsync(database.BehindTheGate, 887, AddExecutor);
+
+        await using var check = database.Provider.CreateAsyncScope();
+        var db = check.ServiceProvider.GetRequiredService<IDataContext>();
+        var added = await db.PrjExecs.SingleAsync(p => p.IsnPrj == isnPrj && p.DuePerson == "0.887.4.");
+        Assert.True(added.IsnPrjExec > 0);
+        Assert.Equal(1, added.IsExec);
+        Assert.Equal(1, (await db.PrjRcs.SingleAsync(p => p.IsnPrj == isnPrj)).CurrentFlag);
+    }
+
+    [Fact]
+    public async Task EditedDraftStaysTheCurrentOneWithItsNumbers()
+    {
+        await SeedAsync(889);
+        await Database.MutateAsync(database.BehindTheGate, 889, Draft(889));
+
+        await Database.MutateAsync(database.BehindTheGate, 889, db => db.PrjRcs.Single(p => p.DueDocgroup == "0.889.1.").Annotat = "Edited");
+
+        await using var scope = database.Provider.CreateAsyncScope();
+        var prjRc = await scope.ServiceProvider.GetRequiredService<IDataContext>().PrjRcs.SingleAsync(p => p.DueDocgroup == "0.889.1.");
+        Assert.Equal("Edited", prjRc.Annotat);
+        Assert.Equal(1, prjRc.CurrentFlag);
+        Assert.Equal(1, prjRc.PrjVersion);
+        Assert.Equal("1", prjRc.FreeNum);
+        Assert.StartsWith("ORG889", prjRc.PrjDocNum);
+    }
+
+    [Fact]
+    public async Task DraftFillingANomenclatureIsNotLinkedToADossier()
+    {
+        await SeedAsync(891);
+        await database.SeedAsync(db =>
+        {
+            // The first user works with the dossiers (the 14th right) of the archive department,
+            // which owns the dossier 891006.
+            db.UserCls.Single(p => p.IsnLclassif == 891).DeloRights = new string('0', 13) + "1" + new string('0', 14) + "1001";
+            Database.Add<IDepartment>(db, p => { p.IsnNode = 891005; p.Due = "0.D891."; p.IsNode = 1; p.Deleted = 0; p.ClassifName = "Archive"; });
+            Database.Add<IUserDep>(db, p => { p.IsnLclassif = 891; p.FuncNum = 14; p.Due = "0.D891."; p.Deep = 0; p.Allowed = 1; });
+            Database.Add<IDossier>(db, p => { p.IsnDossier = 891006; p.DueOwner = "0.D891."; p.DossierDate = DateTime.Today; p.FreeNum = "AR-1"; p.Title = "Drafts"; });
+            Database.Add<IDosAcl>(db, p => { p.IsnDosAcl = 891007; p.IsnDossier = 891006; p.DueDep = "0.D891."; p.OwnerFlag = 1; p.Rights = "ULA"; });
+            // The protocol's name of a new link.
+            if (!db.AsQueryable<IProtName>().Any(p => p.TableId == "P" && p.OperId == "I" && p.SuboperId == "I"))
+                Database.Add<IProtName>(db, p => { p.TableId = "P"; p.OperId = "I"; p.SuboperId = "I"; });
+        });
+        await Database.MutateAsync(database.BehindTheGate, 891, Draft(891));
+        await database.SeedAsync(db => db.PrjRcs.Single(p => p.DueDocgroup == "0.891.1.").IsnNomenkl = 891);
+        long isnPrj;
+        await using (var scope = database.Provider.CreateAsyncScope())
+            isnPrj = (await scope.ServiceProvider.GetRequiredService<IDataContext>().PrjRcs.SingleAsync(p => p.DueDocgroup == "0.891.1.")).IsnPrj!.Value;
+        void Link(IDataContext db) => Database.Add<IDosPrj>(db, p => { p.IsnDosPrj = -10001; p.IsnDossier = 891006; p.IsnPrj = isnPrj; });
+
+        // A draft that already files its documents by a nomenclature is refused.
+        var refused = await Assert.ThrowsAsync<BusinessLogicException>(() => Database.MutateAsync(database.BehindTheGate, 891, Link));
+        Assert.Equal("OTHER_132", refused.GetCode());
+
+        // Without it, the link is saved with its own key.
+        await database.SeedAsync(db => db.PrjRcs.Single(p => p.IsnPrj == isnPrj).IsnNomenkl = null);
+        await Database.MutateAsync(database.BehindTheGate, 891, Link);
+
+        await using var check = database.Provider.CreateAsyncScope();
+        var link = await check.ServiceProvider.GetRequiredService<IDataContext>().DosPrjs.SingleAsync(p => p.IsnPrj == isnPrj);
+        Assert.True(link.IsnDosPrj > 0);
+        Assert.Equal(891006, link.IsnDossier);
+    }
+}
