@@ -104,12 +104,15 @@ namespace Briraria.Delo.Platform.Storage.Services
         }
 
         /// <summary>
-        /// The children of a parent: the rows whose foreign key holds the parent's key.
+        /// The children of a parent: the rows whose foreign key holds the parent's key; none for no parent.
         /// </summary>
         public async Task<IEnumerable<T>> GetCollectionAsync<T>(string foreignKeyName, string parentObjectName, string parentKeyName, IKeyedEntity parentObj,
             string collectionName, bool writeSingleObjectToCache, CancellationToken cancellationToken, CacheUse cacheUse,
             Expression<Func<T, bool>> filter, Func<IEnumerable<T>, IEnumerable<T>> select) where T : class, IKeyedEntity
         {
+            // No parent has no children (callers may ask before they check the parent).
+            if (parentObj == null)
+                return [];
             var key = parentObj[parentKeyName];
             var filterKey = Filter<T>((foreignKeyName, key));
             var result = filter == null
@@ -138,7 +141,8 @@ namespace Briraria.Delo.Platform.Storage.Services
             }
 
             // What the operation tracks replaces the stored row of the same key, and what it adds
-            // is found as well.
+            // is found as well; a row marked deleted is found as it is tracked (its owner still
+            // reads it, and callers leave such rows out by their state).
             var tracked = DataContext.ChangeTracker.Entries().Where(p => p.Entity is T && p.State != EntityState.Detached).ToList();
             if (tracked.Count == 0)
                 return rows;
@@ -146,7 +150,7 @@ namespace Briraria.Delo.Platform.Storage.Services
             var match2 = filter2?.Compile() ?? (_ => true);
             Func<T, bool> match = p => match1(p) && match2(p);
             var deleted = tracked.Where(p => p.State == EntityState.Deleted).Select(p => (T)p.Entity).ToList();
-            var current = tracked.Where(p => p.State != EntityState.Deleted).Select(p => (T)p.Entity).Where(match).ToList();
+            var current = tracked.Select(p => (T)p.Entity).Where(match).ToList();
             return rows.Where(r => !current.Concat(deleted).Any(t => SameKey(t, r))).Concat(current).ToList();
         }
 

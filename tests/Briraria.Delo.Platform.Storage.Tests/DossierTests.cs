@@ -1,4 +1,6 @@
 using System.Security.Claims;
+using Briraria.Delo.Platform.Storage.CustomArguments;
+using Briraria.Delo.Platform.Storage.Extensions;
 using Briraria.Delo.Platform.Storage.Model;
 using Briraria.Platform.Storage.Middleware;
 using Briraria.Platform.Storage.Exceptions;
@@ -29,8 +31,9 @@ public class DossierTests(Database database)
             Database.Add<IUserDep>(db, p => { p.IsnLclassif = 131; p.FuncNum = 13; p.Due = "0.D131."; p.Deep = 0; p.Allowed = 1; });
             // The protocol's names of a new dossier and of its new access entry.
             Database.Add<IProtName>(db, p => { p.TableId = "DOS"; p.OperId = "I"; p.SuboperId = "I"; });
-            Database.Add<IProtName>(db, p => { p.TableId = "DOS"; p.OperId = "U"; p.SuboperId = "I"; });
         });
+        // (another test gives the second name as well)
+        await database.SeedAsync(db => db.Database.ExecuteSqlRaw("INSERT INTO prot_name (table_id, oper_id, suboper_id) VALUES ('DOS', 'U', 'I') ON CONFLICT DO NOTHING"));
         var date = new DateTime(2024, 3, 5);
         void AddDossierOf(IDataContext db) => Database.Add<IDossier>(db, p => { p.IsnDossier = -10001; p.DueOwner = "0.D131."; p.DossierDate = date; p.Title = "Contracts"; });
 
@@ -68,6 +71,52 @@ public class DossierTests(Database database)
         var refused = await Assert.ThrowsAsync<BusinessLogicException>(() => scope.ServiceProvider.GetRequiredService<MutationPipeline>().ExecuteAsync(context));
 
         Assert.Equal("NUMCREATION_NOT_RESERVED", refused.GetCode());
+    }
+
+    [Fact]
+    public async Task JoinedDossierLeavesItsAccessToTheMainOneAndItsAccessRowsAreProtocolled()
+    {
+        // Absolute rights by position: 14 work with dossiers.
+        await database.AddUserAsync(1711, new string('0', 13) + "1");
+        await database.SeedAsync(db =>
+        {
+            Database.Add<IDepartment>(db, p => { p.IsnNode = 171101; p.Due = "0.D1711."; p.IsNode = 1; p.Deleted = 0; p.ClassifName = "Archive 1711"; });
+            Database.Add<IDepartment>(db, p => { p.IsnNode = 171102; p.Due = "0.D1711.2."; p.IsNode = 1; p.Deleted = 0; p.ClassifName = "Office 1711"; });
+            Database.Add<IDepartment>(db, p => { p.IsnNode = 171103; p.Due = "0.D1711.3."; p.IsNode = 1; p.Deleted = 0; p.ClassifName = "Registry 1711"; });
+            // The right to work with dossiers holds for the archive and all under it.
+            Database.Add<IUserDep>(db, p => { p.IsnLclassif = 1711; p.FuncNum = 14; p.Due = "0.D1711."; p.Deep = 1; p.Allowed = 1; });
+            Database.Add<IDossier>(db, p => { p.IsnDossier = 171101; p.DueOwner = "0.D1711."; p.OrderNum = 1; p.FreeNum = "1711-1"; p.DossierDate = new DateTime(2024, 1, 1); p.Title = "Main"; });
+            Database.Add<IDossier>(db, p => { p.IsnDossier = 171102; p.DueOwner = "0.D1711."; p.OrderNum = 2; p.FreeNum = "1711-2"; p.DossierDate = new DateTime(2024, 1, 1); p.Title = "Second"; });
+            Database.Add<IDosAcl>(db, p => { p.IsnDosAcl = 171101; p.IsnDossier = 171101; p.DueDep = "0.D1711."; p.Rights = "ULA"; p.OwnerFlag = 1; p.FolderFlag = 0; });
+            Database.Add<IDosAcl>(db, p => { p.IsnDosAcl = 171102; p.IsnDossier = 171101; p.DueDep = "0.D1711.2."; p.Rights = "L"; p.OwnerFlag = 0; p.FolderFlag = 0; });
+            Database.Add<IDosAcl>(db, p => { p.IsnDosAcl = 171103; p.IsnDossier = 171102; p.DueDep = "0.D1711."; p.Rights = "ULA"; p.OwnerFlag = 1; p.FolderFlag = 0; });
+            Database.Add<IDosAcl>(db, p => { p.IsnDosAcl = 171104; p.IsnDossier = 171102; p.DueDep = "0.D1711.2."; p.Rights = "U"; p.OwnerFlag = 0; p.FolderFlag = 0; });
+            Database.Add<IDosAcl>(db, p => { p.IsnDosAcl = 171105; p.IsnDossier = 171102; p.DueDep = "0.D1711.3."; p.Rights = "A"; p.OwnerFlag = 0; p.FolderFlag = 0; });
+        });
+        // The protocol's names of the join or a changed access row, of a deleted dossier and of an
+        // added or deleted access row.
+        await database.SeedAsync(db => db.Database.ExecuteSqlRaw(
+            "INSERT INTO prot_name (table_id, oper_id, suboper_id) VALUES ('DOS', 'U', 'U'), ('DOS', 'D', 'D'), ('DOS', 'U', 'I'), ('DOS', 'U', 'D') ON CONFLICT DO NOTHING"));
+
+        // The host asks for the join on the main dossier, which itself stays unchanged.
+        await using (var scope = database.BehindTheGate.CreateAsyncScope())
+        {
+            var context = await scope.ServiceProvider.GetRequiredService<IMiddlewareContextFactory>().CreateMutationContextAsync("1711");
+            context.AddArgument(new CustomArgumentDossierJoin { isnDossier = 171101, isnDossiersForJoin = [171102] });
+            ((IDataContext)context.Db).Dossiers.Single(p => p.IsnDossier == 171101);
+            await scope.ServiceProvider.GetRequiredService<MutationPipeline>().ExecuteAsync(context);
+        }
+
+        var (dossiers, acls, protocol) = await ReadAsync(async db => (
+            await db.Dossiers.Where(p => p.IsnDossier == 171101 || p.IsnDossier == 171102).Select(p => p.IsnDossier).ToListAsync(),
+            await db.DosAcls.Where(p => p.IsnDossier == 171101 || p.IsnDossier == 171102).OrderBy(p => p.DueDep).Select(p => new { p.IsnDossier, p.DueDep, p.Rights }).ToListAsync(),
+            await db.Prots.Where(p => p.TableId == "DOS" && p.OperId == "U" && p.SuboperId == "D").Select(p => p.RefIsn).ToListAsync()));
+        // The second dossier is gone; the office's rights on it are added to its rights on the main
+        // dossier, the registry, which had no access to the main dossier, gets its own, and the
+        // removal of each of the second dossier's access rows is protocolled on that dossier.
+        Assert.Equal([171101L], dossiers);
+        Assert.Equal([(171101L, "0.D1711.", "ULA"), (171101L, "0.D1711.2.", "LU"), (171101L, "0.D1711.3.", "A")], acls.Select(p => (p.IsnDossier!.Value, p.DueDep, p.Rights)));
+        Assert.Equal([171102L, 171102L, 171102L], protocol);
     }
 
     private async Task<T> ReadAsync<T>(Func<IDataContext, Task<T>> read)
