@@ -112,6 +112,8 @@ public interface IDocRc : IKeyedEntity
 
     string FreeNumSearch { get; set; }
 
+    long? Deleted { get; set; }
+
     ICollection<IInventory> Inventories { get; set; }
 
     ICollection<ISevReport> SevReports { get; set; }
@@ -308,6 +310,9 @@ internal class DocRc : KeyedEntity, IDocRc
 
     [Display(Name = "DocRc_FreeNumSearch_name", ResourceType = typeof(Resources))]
     public string FreeNumSearch { get; set; }
+
+    [Display(Name = "DocRc_Deleted_name", ResourceType = typeof(Resources))]
+    public long? Deleted { get; set; }
 
     [NotMapped]
     public ICollection<IInventory> Inventories { get; set; } = new List<IInventory>();

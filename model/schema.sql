@@ -231,11 +231,12 @@ begin
 end;
 $$;
 
--- Deletes a registration card logically: the card stays in doc_rc_ and is listed in doc_deleted
--- with its docgroup, number and date, the reason, the time and the user on whose behalf the
--- session works (pimp_impersonate), until it is restored or deleted for good.
+-- Deletes a registration card logically: the card stays in doc_rc_, marked deleted (1), and is
+-- listed in doc_deleted with its docgroup, number and date, the reason, the time and the user on
+-- whose behalf the session works (pimp_impersonate), until it is restored or deleted for good.
 create or replace function rc_delete_logic(p_isn_doc bigint, p_reason text) returns void
 language sql as $$
+    update doc_rc_ set deleted = 1 where isn_doc = p_isn_doc;
     insert into doc_deleted (isn_doc, due_docgroup, free_num, doc_date, del_date, reason, isn_user_del)
     select d.isn_doc, d.due_docgroup, d.free_num, d.doc_date, localtimestamp, p_reason,
            nullif(current_setting('delo.isn_user', true), '')::bigint
@@ -243,9 +244,10 @@ language sql as $$
     where d.isn_doc = p_isn_doc;
 $$;
 
--- Restores a logically deleted registration card: it leaves doc_deleted.
+-- Restores a logically deleted registration card: it leaves doc_deleted and is no longer marked.
 create or replace function rc_restore_logic(p_isn_doc bigint) returns void
 language sql as $$
+    update doc_rc_ set deleted = 0 where isn_doc = p_isn_doc;
     delete from doc_deleted where isn_doc = p_isn_doc;
 $$;
 

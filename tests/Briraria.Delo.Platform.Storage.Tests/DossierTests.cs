@@ -2,6 +2,7 @@ using System.Security.Claims;
 using Briraria.Delo.Platform.Storage.CustomArguments;
 using Briraria.Delo.Platform.Storage.Extensions;
 using Briraria.Delo.Platform.Storage.Model;
+using Briraria.Delo.Platform.Storage.Services;
 using Briraria.Platform.Storage.Middleware;
 using Briraria.Platform.Storage.Exceptions;
 using Briraria.Platform.Storage.Extensions;
@@ -74,7 +75,7 @@ public class DossierTests(Database database)
     }
 
     [Fact]
-    public async Task JoinedDossierLeavesItsAccessToTheMainOneAndItsAccessRowsAreProtocolled()
+    public async Task JoinedDossierLeavesItsDocumentsAndAccessToTheMainOneAndItsRemovedRowsAreProtocolled()
     {
         // Absolute rights by position: 14 work with dossiers.
         await database.AddUserAsync(1711, new string('0', 13) + "1");
@@ -92,9 +93,17 @@ public class DossierTests(Database database)
             Database.Add<IDosAcl>(db, p => { p.IsnDosAcl = 171103; p.IsnDossier = 171102; p.DueDep = "0.D1711."; p.Rights = "ULA"; p.OwnerFlag = 1; p.FolderFlag = 0; });
             Database.Add<IDosAcl>(db, p => { p.IsnDosAcl = 171104; p.IsnDossier = 171102; p.DueDep = "0.D1711.2."; p.Rights = "U"; p.OwnerFlag = 0; p.FolderFlag = 0; });
             Database.Add<IDosAcl>(db, p => { p.IsnDosAcl = 171105; p.IsnDossier = 171102; p.DueDep = "0.D1711.3."; p.Rights = "A"; p.OwnerFlag = 0; p.FolderFlag = 0; });
+            // The second dossier holds a card, its main one, and a card deleted logically.
+            Database.Add<IDocgroupCl>(db, p => { p.IsnNode = 171101; p.Due = "0.1711."; p.IsNode = 1; p.RcType = 1; p.ClassifName = "Letters 1711"; p.AccessMode = 0; });
+            Database.Add<IDocRc>(db, p => { p.IsnDoc = 171101; p.KindDoc = 1; p.DueDocgroup = "0.1711."; p.DocDate = new DateTime(2024, 1, 2); p.FreeNum = "1711/7"; });
+            Database.Add<IDocRc>(db, p => { p.IsnDoc = 171102; p.KindDoc = 1; p.DueDocgroup = "0.1711."; p.DocDate = new DateTime(2024, 1, 2); p.FreeNum = "1711/8"; });
+            Database.Add<IDosDoc>(db, p => { p.IsnDosDoc = 171101; p.IsnDossier = 171102; p.IsnDoc = 171101; p.KindDoc = 1; p.MainFlag = 1; });
+            Database.Add<IDosDoc>(db, p => { p.IsnDosDoc = 171102; p.IsnDossier = 171102; p.IsnDoc = 171102; p.KindDoc = 1; p.MainFlag = 0; });
         });
+        await using (var scope = database.Provider.CreateAsyncScope())
+            await scope.ServiceProvider.GetRequiredService<DataContextHelperService>().RcDeleteLogicAsync(171102, "Duplicate");
         // The protocol's names of the join or a changed access row, of a deleted dossier and of an
-        // added or deleted access row.
+        // added or deleted access row or card link.
         await database.SeedAsync(db => db.Database.ExecuteSqlRaw(
             "INSERT INTO prot_name (table_id, oper_id, suboper_id) VALUES ('DOS', 'U', 'U'), ('DOS', 'D', 'D'), ('DOS', 'U', 'I'), ('DOS', 'U', 'D') ON CONFLICT DO NOTHING"));
 
@@ -107,16 +116,20 @@ public class DossierTests(Database database)
             await scope.ServiceProvider.GetRequiredService<MutationPipeline>().ExecuteAsync(context);
         }
 
-        var (dossiers, acls, protocol) = await ReadAsync(async db => (
+        var (dossiers, docs, acls, protocol) = await ReadAsync(async db => (
             await db.Dossiers.Where(p => p.IsnDossier == 171101 || p.IsnDossier == 171102).Select(p => p.IsnDossier).ToListAsync(),
+            await db.DosDocs.Where(p => p.IsnDoc == 171101 || p.IsnDoc == 171102).OrderBy(p => p.IsnDoc).Select(p => new { p.IsnDossier, p.IsnDoc, p.MainFlag }).ToListAsync(),
             await db.DosAcls.Where(p => p.IsnDossier == 171101 || p.IsnDossier == 171102).OrderBy(p => p.DueDep).Select(p => new { p.IsnDossier, p.DueDep, p.Rights }).ToListAsync(),
-            await db.Prots.Where(p => p.TableId == "DOS" && p.OperId == "U" && p.SuboperId == "D").Select(p => p.RefIsn).ToListAsync()));
-        // The second dossier is gone; the office's rights on it are added to its rights on the main
-        // dossier, the registry, which had no access to the main dossier, gets its own, and the
-        // removal of each of the second dossier's access rows is protocolled on that dossier.
+            await db.Prots.Where(p => p.TableId == "DOS" && p.OperId == "U" && p.SuboperId == "D").OrderBy(p => p.OperDescribe).Select(p => new { p.RefIsn, p.OperDescribe }).ToListAsync()));
+        // The second dossier is gone; its cards are in the main dossier, not as its main card; the
+        // office's rights on it are added to its rights on the main dossier, the registry, which
+        // had no access to the main dossier, gets its own; the removal of each of the second
+        // dossier's access rows and card links is protocolled on that dossier, but for the link of
+        // the deleted card.
         Assert.Equal([171101L], dossiers);
+        Assert.Equal([(171101L, 171101L, 0L), (171101L, 171102L, 0L)], docs.Select(p => (p.IsnDossier!.Value, p.IsnDoc!.Value, p.MainFlag!.Value)));
         Assert.Equal([(171101L, "0.D1711.", "ULA"), (171101L, "0.D1711.2.", "LU"), (171101L, "0.D1711.3.", "A")], acls.Select(p => (p.IsnDossier!.Value, p.DueDep, p.Rights)));
-        Assert.Equal([171102L, 171102L, 171102L], protocol);
+        Assert.Equal([(171102L, "ACL"), (171102L, "ACL"), (171102L, "ACL"), (171102L, "STV")], protocol.Select(p => (p.RefIsn!.Value, p.OperDescribe)));
     }
 
     private async Task<T> ReadAsync<T>(Func<IDataContext, Task<T>> read)
