@@ -140,18 +140,19 @@ namespace Briraria.Delo.Platform.Storage.Services
                     _localCache[key] = rows.Cast<IKeyedEntity>().ToList();
             }
 
-            // What the operation tracks replaces the stored row of the same key, and what it adds
-            // is found as well; a row marked deleted is found as it is tracked (its owner still
-            // reads it, and callers leave such rows out by their state).
+            // What the operation tracks replaces the stored row of the same key (a row changed so
+            // that it no longer matches is not found), and what it adds is found as well; a row
+            // marked deleted is found as it is tracked (its owner still reads it, and callers
+            // leave such rows out by their state).
             var tracked = DataContext.ChangeTracker.Entries().Where(p => p.Entity is T && p.State != EntityState.Detached).ToList();
             if (tracked.Count == 0)
                 return rows;
             var match1 = filter?.Compile() ?? (_ => true);
             var match2 = filter2?.Compile() ?? (_ => true);
             Func<T, bool> match = p => match1(p) && match2(p);
-            var deleted = tracked.Where(p => p.State == EntityState.Deleted).Select(p => (T)p.Entity).ToList();
-            var current = tracked.Select(p => (T)p.Entity).Where(match).ToList();
-            return rows.Where(r => !current.Concat(deleted).Any(t => SameKey(t, r))).Concat(current).ToList();
+            var all = tracked.Select(p => (T)p.Entity).ToList();
+            var current = all.Where(match).ToList();
+            return rows.Where(r => !all.Any(t => SameKey(t, r))).Concat(current).ToList();
         }
 
         private static bool SameKey(IKeyedEntity a, IKeyedEntity b)

@@ -93,6 +93,10 @@ public class DossierTests(Database database)
             Database.Add<IDosAcl>(db, p => { p.IsnDosAcl = 171103; p.IsnDossier = 171102; p.DueDep = "0.D1711."; p.Rights = "ULA"; p.OwnerFlag = 1; p.FolderFlag = 0; });
             Database.Add<IDosAcl>(db, p => { p.IsnDosAcl = 171104; p.IsnDossier = 171102; p.DueDep = "0.D1711.2."; p.Rights = "U"; p.OwnerFlag = 0; p.FolderFlag = 0; });
             Database.Add<IDosAcl>(db, p => { p.IsnDosAcl = 171105; p.IsnDossier = 171102; p.DueDep = "0.D1711.3."; p.Rights = "A"; p.OwnerFlag = 0; p.FolderFlag = 0; });
+            // The office files the second dossier in a folder of its cabinet.
+            Database.Add<ICabinet>(db, p => { p.IsnCabinet = 171101; p.Due = "0.D1711.2."; p.CabinetName = "Office 1711"; });
+            Database.Add<IFolder>(db, p => { p.IsnFolder = 171101; p.IsnCabinet = 171101; p.FolderKind = CabinetFolderKind.MyFolder; p.UserCount = 1; });
+            Database.Add<IDosFolderItem>(db, p => { p.IsnFolderItem = 171101; p.IsnDosAcl = 171104; p.IsnFolder = 171101; p.GreenFlag = 0; });
             // The second dossier holds a card, its main one, and a card deleted logically.
             Database.Add<IDocgroupCl>(db, p => { p.IsnNode = 171101; p.Due = "0.1711."; p.IsNode = 1; p.RcType = 1; p.ClassifName = "Letters 1711"; p.AccessMode = 0; });
             Database.Add<IDocRc>(db, p => { p.IsnDoc = 171101; p.KindDoc = 1; p.DueDocgroup = "0.1711."; p.DocDate = new DateTime(2024, 1, 2); p.FreeNum = "1711/7"; });
@@ -100,6 +104,7 @@ public class DossierTests(Database database)
             Database.Add<IDosDoc>(db, p => { p.IsnDosDoc = 171101; p.IsnDossier = 171102; p.IsnDoc = 171101; p.KindDoc = 1; p.MainFlag = 1; });
             Database.Add<IDosDoc>(db, p => { p.IsnDosDoc = 171102; p.IsnDossier = 171102; p.IsnDoc = 171102; p.KindDoc = 1; p.MainFlag = 0; });
         });
+        // The second card is deleted logically, as the card's deletion does it.
         await using (var scope = database.Provider.CreateAsyncScope())
             await scope.ServiceProvider.GetRequiredService<DataContextHelperService>().RcDeleteLogicAsync(171102, "Duplicate");
         // The protocol's names of the join or a changed access row, of a deleted dossier and of an
@@ -116,19 +121,21 @@ public class DossierTests(Database database)
             await scope.ServiceProvider.GetRequiredService<MutationPipeline>().ExecuteAsync(context);
         }
 
-        var (dossiers, docs, acls, protocol) = await ReadAsync(async db => (
+        var (dossiers, docs, acls, items, protocol) = await ReadAsync(async db => (
             await db.Dossiers.Where(p => p.IsnDossier == 171101 || p.IsnDossier == 171102).Select(p => p.IsnDossier).ToListAsync(),
             await db.DosDocs.Where(p => p.IsnDoc == 171101 || p.IsnDoc == 171102).OrderBy(p => p.IsnDoc).Select(p => new { p.IsnDossier, p.IsnDoc, p.MainFlag }).ToListAsync(),
             await db.DosAcls.Where(p => p.IsnDossier == 171101 || p.IsnDossier == 171102).OrderBy(p => p.DueDep).Select(p => new { p.IsnDossier, p.DueDep, p.Rights }).ToListAsync(),
-            await db.Prots.Where(p => p.TableId == "DOS" && p.OperId == "U" && p.SuboperId == "D").OrderBy(p => p.OperDescribe).Select(p => new { p.RefIsn, p.OperDescribe }).ToListAsync()));
+            await db.DosFolderItems.Where(p => p.IsnFolder == 171101).Select(p => p.IsnDosAcl).ToListAsync(),
+            await db.Prots.Where(p => p.TableId == "DOS" && p.OperId == "U" && p.SuboperId == "D" && p.RefIsn == 171102).OrderBy(p => p.OperDescribe).Select(p => new { p.RefIsn, p.OperDescribe }).ToListAsync()));
         // The second dossier is gone; its cards are in the main dossier, not as its main card; the
-        // office's rights on it are added to its rights on the main dossier, the registry, which
-        // had no access to the main dossier, gets its own; the removal of each of the second
-        // dossier's access rows and card links is protocolled on that dossier, but for the link of
-        // the deleted card.
+        // office's rights on it are added to its rights on the main dossier, and its folder files
+        // the main dossier now; the registry, which had no access to the main dossier, gets its
+        // own; the removal of each of the second dossier's access rows and card links is
+        // protocolled on that dossier, but for the link of the deleted card.
         Assert.Equal([171101L], dossiers);
         Assert.Equal([(171101L, 171101L, 0L), (171101L, 171102L, 0L)], docs.Select(p => (p.IsnDossier!.Value, p.IsnDoc!.Value, p.MainFlag!.Value)));
         Assert.Equal([(171101L, "0.D1711.", "ULA"), (171101L, "0.D1711.2.", "LU"), (171101L, "0.D1711.3.", "A")], acls.Select(p => (p.IsnDossier!.Value, p.DueDep, p.Rights)));
+        Assert.Equal([171102L], items);
         Assert.Equal([(171102L, "ACL"), (171102L, "ACL"), (171102L, "ACL"), (171102L, "STV")], protocol.Select(p => (p.RefIsn!.Value, p.OperDescribe)));
     }
 
