@@ -112,13 +112,13 @@ public interface IDocRc : IKeyedEntity
 
     string FreeNumSearch { get; set; }
 
-    long? Deleted { get; set; }
-
     ICollection<IInventory> Inventories { get; set; }
 
     ICollection<ISevReport> SevReports { get; set; }
 
     ICollection<ISevSubscribe> SevSubscribes { get; set; }
+
+    long? Deleted { get; set; }
 }
 
 [Display(Name = "DocRc_name", ResourceType = typeof(Resources))]
@@ -311,9 +311,6 @@ internal class DocRc : KeyedEntity, IDocRc
     [Display(Name = "DocRc_FreeNumSearch_name", ResourceType = typeof(Resources))]
     public string FreeNumSearch { get; set; }
 
-    [Display(Name = "DocRc_Deleted_name", ResourceType = typeof(Resources))]
-    public long? Deleted { get; set; }
-
     [NotMapped]
     public ICollection<IInventory> Inventories { get; set; } = new List<IInventory>();
 
@@ -322,4 +319,7 @@ internal class DocRc : KeyedEntity, IDocRc
 
     [NotMapped]
     public ICollection<ISevSubscribe> SevSubscribes { get; set; } = new List<ISevSubscribe>();
+
+    [Display(Name = "DocRc_Deleted_name", ResourceType = typeof(Resources))]
+    public long? Deleted { get; set; }
 }
