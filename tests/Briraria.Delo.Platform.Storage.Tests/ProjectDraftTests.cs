@@ -151,6 +151,35 @@ public class ProjectDraftTests(Database database)
     }
 
     [Fact]
+    public async Task DraftOfThePrefixAndYearFormLosesTheZeroPaddingOfItsNumber()
+    {
+        await SeedAsync(893);
+        await database.SeedAsync(db =>
+        {
+            // The docgroup's registration number is its prefix "0" and the year (the digit 0 at
+            // the template's place of the form; "{2}" gives the free number); the counter's next
+            // value is 7.
+            var docgroup = db.DocgroupCls.Single(p => p.Due == "0.893.1.");
+            docgroup.PrjShablon = "{0}{2}";
+            docgroup.ClfValue = "0";
+            db.AutonumCtrls.Single(p => p.TabName == nameof(IPrjRc)).Value = 6;
+        });
+
+        // The draft comes with its year, which the year form reads.
+        await Database.MutateAsync(database.BehindTheGate, 893, db =>
+        {
+            var prjRc = Database.Add<IPrjRc>(db, p => { p.IsnPrj = -10001; p.DueDocgroup = "0.893.1."; p.PrjDate = DateTime.Today; p.PrjYear = DateTime.Today.Year; p.Annotat = "Draft"; });
+            Database.Add<IPrjExec>(db, p => { p.IsnPrjExec = -10002; p.IsnPrj = -10001; p.PrjRc = prjRc; p.DuePerson = "0.893.2."; p.IsAuthor = 1; p.IsMain = 1; });
+        });
+
+        await using var scope = database.Provider.CreateAsyncScope();
+        var prjRc = await scope.ServiceProvider.GetRequiredService<IDataContext>().PrjRcs.SingleAsync(p => p.DueDocgroup == "0.893.1.");
+        // "0", the year's last two digits and "000000007" lose the padding.
+        Assert.Equal(7, prjRc.PrjDocIsnNum);
+        Assert.Equal("0" + DateTime.Today.ToString("yy") + "7", prjRc.PrjDocNum);
+    }
+
+    [Fact]
     public async Task DraftFillingANomenclatureIsNotLinkedToADossier()
     {
         await SeedAsync(891);
