@@ -99,6 +99,9 @@ namespace Briraria.Delo.Platform.Storage.Services
             if (navigation == null)
                 return null;
             var foreignKey = navigation.ForeignKey;
+            // The context's fix-up first: a row added with its parent in this operation holds the
+            // parent's temporary key until the parent's real key is carried into it.
+            DataContext.ChangeTracker.DetectChanges();
             var columns = foreignKey.PrincipalKey.Properties.Zip(foreignKey.Properties, (principal, dependent) => (principal.Name, entity[dependent.Name])).ToArray();
             return columns.Any(p => p.Item2 == null) ? null : await GetEntityAsync<T>(cancellationToken, cacheUse, columns);
         }

@@ -180,6 +180,36 @@ public class ProjectDraftTests(Database database)
     }
 
     [Fact]
+    public async Task DraftOfATemplateWithoutTheOrderNumberKeepsItsExecutor()
+    {
+        await SeedAsync(895);
+        // The docgroup's template holds no order number ("{2}", whose numbering reads carried
+        // the draft's key into the executor by the way); its registration number is the prefix
+        // "0" and the year.
+        await database.SeedAsync(db =>
+        {
+            var docgroup = db.DocgroupCls.Single(p => p.Due == "0.895.1.");
+            docgroup.PrjShablon = "{0}";
+            docgroup.ClfValue = "0";
+        });
+
+        await Database.MutateAsync(database.BehindTheGate, 895, db =>
+        {
+            var prjRc = Database.Add<IPrjRc>(db, p => { p.IsnPrj = -10001; p.DueDocgroup = "0.895.1."; p.PrjDate = DateTime.Today; p.PrjYear = DateTime.Today.Year; p.Annotat = "Draft"; });
+            Database.Add<IPrjExec>(db, p => { p.IsnPrjExec = -10002; p.IsnPrj = -10001; p.PrjRc = prjRc; p.DuePerson = "0.895.2."; p.IsAuthor = 1; p.IsMain = 1; });
+        });
+
+        // The executor, saved together with the draft, follows the draft's real key.
+        await using var scope = database.Provider.CreateAsyncScope();
+        var db = scope.ServiceProvider.GetRequiredService<IDataContext>();
+        var prjRc = await db.PrjRcs.SingleAsync(p => p.DueDocgroup == "0.895.1.");
+        Assert.True(prjRc.IsnPrj > 0);
+        var prjExec = await db.PrjExecs.SingleAsync(p => p.IsnPrj == prjRc.IsnPrj);
+        Assert.Equal("0.895.2.", prjExec.DuePerson);
+        Assert.True(prjExec.IsnPrjExec > 0);
+    }
+
+    [Fact]
     public async Task DraftFillingANomenclatureIsNotLinkedToADossier()
     {
         await SeedAsync(891);
