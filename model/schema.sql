@@ -415,3 +415,39 @@ begin
       and not exists (select 1 from prj_rc_read_view r where r.isn_lclassif = u.isn_lclassif and r.isn_prj = p_isn_prj);
 end;
 $$;
+
+-- The names of the system protocol's entries that the module writes (ProtWrite.Write and the data
+-- helper's WriteProtAsync), by table, operation and sub-operation: a protocol row needs its name.
+insert into prot_name (table_id, oper_id, suboper_id, describtion) values
+    ('D', 'D', 'D', 'Card deleted'),
+    ('D', 'U', 'U', 'Card changed'),
+    ('D', 'U', 'D', 'Card: a file removed'),
+    ('DOS', 'I', 'I', 'Dossier added'),
+    ('DOS', 'U', 'I', 'Dossier: a row added'),
+    ('DOS', 'U', 'U', 'Dossier changed'),
+    ('DOS', 'U', 'D', 'Dossier: a row removed'),
+    ('DOS', 'D', 'D', 'Dossier deleted'),
+    ('DOS', 'F', 'D', 'Dossier removed from a folder'),
+    ('DSC', 'I', 'I', 'Dossier status added'),
+    ('DSC', 'U', 'U', 'Dossier status changed'),
+    ('MIP', 'I', 'I', 'MIPA digest added'),
+    ('MIP', 'U', 'U', 'MIPA digest changed'),
+    ('MIP', 'D', 'D', 'MIPA digest deleted'),
+    ('R', 'U', 'I', 'Resolution: a repeat added'),
+    ('R', 'U', 'U', 'Resolution: a repeat changed'),
+    ('R', 'U', 'D', 'Resolution: a repeat removed'),
+    ('P', 'I', 'I', 'Project: an entry added'),
+    ('P', 'U', 'U', 'Project changed'),
+    ('P', 'D', 'D', 'Project: an entry removed'),
+    ('TAG', 'I', 'I', 'Tag added'),
+    ('TAG', 'U', 'U', 'Tag changed'),
+    ('TAG', 'D', 'D', 'Tag deleted'),
+    ('I', 'U', 'I', 'Organization: a tag added'),
+    ('I', 'U', 'D', 'Organization: a tag removed'),
+    ('Z', 'U', 'I', 'Correspondent: a tag added'),
+    ('Z', 'U', 'D', 'Correspondent: a tag removed'),
+    ('C', 'U', 'I', 'Citizen: a tag added'),
+    ('C', 'U', 'D', 'Citizen: a tag removed'),
+    ('RUB', 'U', 'I', 'Rubric: a tag added'),
+    ('RUB', 'U', 'D', 'Rubric: a tag removed')
+on conflict do nothing;

@@ -26,15 +26,6 @@ public class BlobTests(Database database)
     public async Task ContentsLetGoAreRemovedOnlyAfterTheOperationIsSaved()
     {
         await database.AddUserAsync(281, Admin, ClassifierRights);
-        await using (var scope = database.Provider.CreateAsyncScope())
-        {
-            var db = scope.ServiceProvider.GetRequiredService<IDataContext>();
-            if (!await db.AsQueryable<IProtName>().AnyAsync(p => p.TableId == "DSC" && p.OperId == "I" && p.SuboperId == "I"))
-            {
-                Database.Add<IProtName>(db, p => { p.TableId = "DSC"; p.OperId = "I"; p.SuboperId = "I"; });
-                await db.SaveChangesAsync();
-            }
-        }
 
         // refused at the licence gate: the contents and their record stay
         var refused = Path.GetTempFileName();

@@ -35,11 +35,6 @@ public class MutationTests(Database database)
     public async Task ClassifierIsAddedChangedAndDeletedWithItsProtocol()
     {
         await database.AddUserAsync(92, Admin, ClassifierRights);
-        await database.SeedAsync(db =>
-        {
-            Database.Add<IProtName>(db, p => { p.TableId = "DSC"; p.OperId = "I"; p.SuboperId = "I"; });
-            Database.Add<IProtName>(db, p => { p.TableId = "DSC"; p.OperId = "U"; p.SuboperId = "U"; });
-        });
         long key = 0;
 
         await Database.MutateAsync(database.BehindTheGate, 92,

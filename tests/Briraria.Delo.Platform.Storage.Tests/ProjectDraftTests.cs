@@ -222,9 +222,6 @@ public class ProjectDraftTests(Database database)
             Database.Add<IUserDep>(db, p => { p.IsnLclassif = 891; p.FuncNum = 14; p.Due = "0.D891."; p.Deep = 0; p.Allowed = 1; });
             Database.Add<IDossier>(db, p => { p.IsnDossier = 891006; p.DueOwner = "0.D891."; p.DossierDate = DateTime.Today; p.FreeNum = "AR-1"; p.Title = "Drafts"; });
             Database.Add<IDosAcl>(db, p => { p.IsnDosAcl = 891007; p.IsnDossier = 891006; p.DueDep = "0.D891."; p.OwnerFlag = 1; p.Rights = "ULA"; });
-            // The protocol's name of a new link.
-            if (!db.AsQueryable<IProtName>().Any(p => p.TableId == "P" && p.OperId == "I" && p.SuboperId == "I"))
-                Database.Add<IProtName>(db, p => { p.TableId = "P"; p.OperId = "I"; p.SuboperId = "I"; });
         });
         await Database.MutateAsync(database.BehindTheGate, 891, Draft(891));
         await database.SeedAsync(db => db.PrjRcs.Single(p => p.DueDocgroup == "0.891.1.").IsnNomenkl = 891);

@@ -53,20 +53,22 @@ public class ProtocolTests(Database database)
             Database.Add<IRefFile>(db, p => { p.IsnRefFile = 7101; p.KindDoc = 7; p.InsDate = new DateTime(2026, 1, 1); p.InsWho = 71; p.UpdDate = new DateTime(2026, 1, 2); p.UpdWho = 71; });
             Database.Add<IRefFile>(db, p => { p.IsnRefFile = 7102; p.KindDoc = 7; p.InsDate = new DateTime(2026, 1, 1); p.InsWho = 71; });
             Database.Add<IRefFilePrjReadView>(db, p => { p.IsnLclassif = 71; p.IsnRefFile = 7101; });
-            Database.Add<IProtName>(db, p => { p.TableId = "F"; p.OperId = "U"; p.SuboperId = "E"; p.Describtion = "File renamed"; });
+            Database.Add<IPrjRc>(db, p => p.IsnPrj = 5000001);
+            Database.Add<IPrjRcReadView>(db, p => { p.IsnLclassif = 71; p.IsnPrj = 5000001; });
         });
         await using var scope = database.Provider.CreateAsyncScope();
-        await scope.ServiceProvider.GetRequiredService<IDataContext>().Database
-            .ExecuteSqlInterpolatedAsync($"INSERT INTO prot (table_id, oper_id, suboper_id, ref_isn, user_isn) VALUES ({"F"}, {"U"}, {"E"}, {7101L}, {71L})");
+        // An entry of the file, and one of a project's file with its shipped name (P, D, D).
+        foreach (var (table, oper, refIsn) in new[] { ("F", (string)null, 7101L), ("P", "D", 5000001L) })
+            await scope.ServiceProvider.GetRequiredService<IDataContext>().Database
+                .ExecuteSqlInterpolatedAsync($"INSERT INTO prot (table_id, oper_id, suboper_id, oper_describe, ref_isn, user_isn) VALUES ({table}, {oper}, {oper}, {"FIP"}, {refIsn}, {71L})");
         var context = await scope.ServiceProvider.GetRequiredService<IMiddlewareContextFactory>().CreateQueryContextAsync<IProtView>("71");
         var helper = scope.ServiceProvider.GetRequiredService<DataContextHelperService>();
 
-        var view = await helper.GetProtView("PFIL", [new ProtViewInput(128, 7101), new ProtViewInput(128, 7102)], context).ToListAsync();
+        var view = await helper.GetProtView("PFIL", [new ProtViewInput(128, 7101), new ProtViewInput(128, 7102), new ProtViewInput(7, 5000001)], context).ToListAsync();
 
-        Assert.Equal(3, view.Count);
-        Assert.All(view, p => Assert.Equal(7101L, p.RefIsn));
+        Assert.Equal([7101L, 7101L, 7101L, 5000001L], view.Select(p => p.RefIsn).Order());
         Assert.All(view, p => Assert.Equal("Ivanova A.", p.UserName));
-        Assert.Equal("File renamed", Assert.Single(view, p => p.TableId == "F").Description);
+        Assert.Equal("Project: an entry removed", Assert.Single(view, p => p.TableId == "P").Description);
         Assert.Throws<InvalidOperationException>(() => helper.GetProtView("PDOC", [new ProtViewInput(128, 7101)], context));
     }
 }
