@@ -15,6 +15,8 @@ public interface IBufMessage : IKeyedEntity
     IBufFolder BufFolder { get; set; }
 
     long? StatusMessage { get; set; }
+
+    ICollection<IRefFile> RefFiles { get; set; }
 }
 
 [Display(Name = "BufMessage_name", ResourceType = typeof(Resources))]
@@ -34,4 +36,9 @@ internal class BufMessage : KeyedEntity, IBufMessage
 
     [Display(Name = "BufMessage_StatusMessage_name", ResourceType = typeof(Resources))]
     public long? StatusMessage { get; set; }
+
+    [ForeignKey("IsnObject")]
+    public List<RefFile> RefFiles { get; set; } = new();
+
+    ICollection<IRefFile> IBufMessage.RefFiles { get => new CollectionAdapter<RefFile, IRefFile>(RefFiles); set => RefFiles = value?.Cast<RefFile>().ToList(); }
 }

@@ -37,6 +37,8 @@ public interface IReply : IKeyedEntity
     long? Exit { get; set; }
 
     IDepartment Department { get; set; }
+
+    ICollection<IRefFile> RefFiles { get; set; }
 }
 
 [Display(Name = "Reply_name", ResourceType = typeof(Resources))]
@@ -90,4 +92,9 @@ internal class Reply : KeyedEntity, IReply
 
     [NotMapped]
     public IDepartment Department { get; set; }
+
+    [ForeignKey("IsnObject")]
+    public List<RefFile> RefFiles { get; set; } = new();
+
+    ICollection<IRefFile> IReply.RefFiles { get => new CollectionAdapter<RefFile, IRefFile>(RefFiles); set => RefFiles = value?.Cast<RefFile>().ToList(); }
 }

@@ -19,6 +19,8 @@ public interface IUserAudit : IKeyedEntity
     long? EventKind { get; set; }
 
     IUserCl UserUserCl { get; set; }
+
+    ICollection<IRefFile> RefFiles { get; set; }
 }
 
 [Display(Name = "UserAudit_name", ResourceType = typeof(Resources))]
@@ -44,4 +46,9 @@ internal class UserAudit : KeyedEntity, IUserAudit
     public UserCl UserUserCl { get; set; }
 
     IUserCl IUserAudit.UserUserCl { get => UserUserCl; set => UserUserCl = (UserCl)value; }
+
+    [ForeignKey("IsnObject")]
+    public List<RefFile> RefFiles { get; set; } = new();
+
+    ICollection<IRefFile> IUserAudit.RefFiles { get => new CollectionAdapter<RefFile, IRefFile>(RefFiles); set => RefFiles = value?.Cast<RefFile>().ToList(); }
 }
