@@ -19,6 +19,8 @@ public interface IDocExe : IKeyedEntity
     string DuePerson { get; set; }
 
     IDepartment Person { get; set; }
+
+    long? KindDoc { get; set; }
 }
 
 [Display(Name = "DocExe_name", ResourceType = typeof(Resources))]
@@ -46,4 +48,7 @@ internal class DocExe : KeyedEntity, IDocExe
     public Department Person { get; set; }
 
     IDepartment IDocExe.Person { get => Person; set => Person = (Department)value; }
+
+    [Display(Name = "DocExe_KindDoc_name", ResourceType = typeof(Resources))]
+    public long? KindDoc { get; set; }
 }

@@ -21,6 +21,8 @@ public interface IDocSign : IKeyedEntity
     IDepartment Person { get; set; }
 
     DateTime? SignDate { get; set; }
+
+    long? KindDoc { get; set; }
 }
 
 [Display(Name = "DocSign_name", ResourceType = typeof(Resources))]
@@ -51,4 +53,7 @@ internal class DocSign : KeyedEntity, IDocSign
 
     [Display(Name = "DocSign_SignDate_name", ResourceType = typeof(Resources))]
     public DateTime? SignDate { get; set; }
+
+    [Display(Name = "DocSign_KindDoc_name", ResourceType = typeof(Resources))]
+    public long? KindDoc { get; set; }
 }

@@ -19,6 +19,8 @@ public interface IDocWho : IKeyedEntity
     string DuePerson { get; set; }
 
     IDepartment Person { get; set; }
+
+    long? KindDoc { get; set; }
 }
 
 [Display(Name = "DocWho_name", ResourceType = typeof(Resources))]
@@ -46,4 +48,7 @@ internal class DocWho : KeyedEntity, IDocWho
     public Department Person { get; set; }
 
     IDepartment IDocWho.Person { get => Person; set => Person = (Department)value; }
+
+    [Display(Name = "DocWho_KindDoc_name", ResourceType = typeof(Resources))]
+    public long? KindDoc { get; set; }
 }
