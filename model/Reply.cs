@@ -12,7 +12,7 @@ public interface IReply : IKeyedEntity
 
     long? IsnReply { get; set; }
 
-    string OrderExec { get; set; }
+    long? OrderExec { get; set; }
 
     ICollection<IReminder> Reminders { get; set; }
 
@@ -52,7 +52,7 @@ internal class Reply : KeyedEntity, IReply
     public long? IsnReply { get; set; }
 
     [Display(Name = "Reply_OrderExec_name", ResourceType = typeof(Resources))]
-    public string OrderExec { get; set; }
+    public long? OrderExec { get; set; }
 
     public List<Reminder> Reminders { get; set; } = new();
 

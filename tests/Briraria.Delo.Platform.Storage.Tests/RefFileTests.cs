@@ -1,6 +1,7 @@
 using Briraria.Delo.Platform.Storage.Model;
 using Briraria.Delo.Platform.Storage.Services;
 using Briraria.Platform.Storage.Middleware;
+using Briraria.Platform.Storage;
 using Briraria.Platform.Storage.Blob;
 using Briraria.Platform.Storage.Exceptions;
 using Briraria.Platform.Storage.Extensions;
@@ -164,6 +165,30 @@ public class RefFileTests(Database database)
         var lastKey = await ReadAsync(db => db.Database.SqlQueryRaw<long>("select last_value as \"Value\" from seq_ref_file_access").SingleAsync());
         Assert.Equal(["0.496.1.", "0.496.2."], accesses.Select(p => p.DueDep));
         Assert.Equal([lastKey - 1, lastKey], accesses.Select(p => p.IsnFileaccess).Order());
+    }
+
+    [Fact]
+    public async Task OwnersOfFilesOtherThanCardsAreSaved()
+    {
+        // User 5011, an administrator (1), adds resolutions (5, 27, 28) and reads the buffer (technical right 35).
+        await database.AddUserAsync(5011, "10001" + new string('0', 21) + "11", new string('0', 34) + "1");
+        await database.SeedAsync(db =>
+        {
+            Database.Add<IDocRc>(db, p => { p.IsnDoc = 5000111; p.KindDoc = 1; });
+            Database.Add<IDocRcReadView>(db, p => { p.IsnLclassif = 5011; p.IsnDoc = 5000111; });
+            Database.Add<IBufFolder>(db, p => { p.IsnFolder = 5000112; p.KindFolder = BufFolderKind.Bkfi; p.Name = "Inbox 5011"; });
+        });
+
+        // A resolution with its executor's reply, and a buffer message.
+        await Database.MutateAsync(database.BehindTheGate, 5011, db =>
+        {
+            var resolution = Database.Add<IResolution>(db, p => { p.IsnRefDoc = 5000111; p.KindResolution = ResolutionKind.Resolution; p.Due = "0.5011."; p.ResolutionText = "Answer"; });
+            Database.Add<IReply>(db, p => { p.IsnReply = -10001; p.Resolution = resolution; p.Due = "0.5011."; });
+            Database.Add<IBufMessage>(db, p => { p.IsnMessage = -10002; p.IsnFolder = 5000112; });
+        });
+
+        Assert.True(await ReadAsync(db => db.AsQueryable<IReply>().AnyAsync(p => p.Resolution.IsnRefDoc == 5000111 && p.IsnReply > 0)));
+        Assert.True(await ReadAsync(db => db.AsQueryable<IBufMessage>().AnyAsync(p => p.IsnFolder == 5000112 && p.IsnMessage > 0)));
     }
 
     private async Task<T> ReadAsync<T>(Func<IDataContext, Task<T>> read)
