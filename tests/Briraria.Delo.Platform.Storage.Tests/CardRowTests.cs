@@ -33,4 +33,35 @@ public class CardRowTests(Database database)
         await using var scope = database.Provider.CreateAsyncScope();
         Assert.False(await scope.ServiceProvider.GetRequiredService<IDataContext>().AsQueryable<IAcquaintance>().AnyAsync(p => p.IsnDoc == 18101));
     }
+
+    [Fact]
+    public async Task ExecutorSignerAndAuthorAreAddedToCardsWithTheCardsKind()
+    {
+        // The user reads both cards and holds the edit right (3) for their docgroup in his home card.
+        await database.AddUserAsync(5001, "0");
+        await database.SeedAsync(db =>
+        {
+            db.UserCards.Single(p => p.IsnLclassif == 5001).Funclist = "001";
+            Database.Add<IUserCardDocgroup>(db, p => { p.IsnLclassif = 5001; p.DueCard = "0.5001."; p.FuncNum = 3; p.Due = "0.5001.1."; p.Allowed = 1; });
+            Database.Add<IDocgroupCl>(db, p => { p.IsnNode = 5000001; p.Due = "0.5001.1."; p.IsNode = 1; p.RcType = 3; p.ClassifName = "Docgroup 5001"; });
+            Database.Add<IDepartment>(db, p => { p.IsnNode = 5000002; p.Due = "0.5001.2."; p.IsNode = 1; p.ClassifName = "Person 5001"; p.Deleted = 0; });
+            Database.Add<IDocRc>(db, p => { p.IsnDoc = 5000003; p.KindDoc = 3; p.DueDocgroup = "0.5001.1."; });
+            Database.Add<IDocRc>(db, p => { p.IsnDoc = 5000004; p.KindDoc = 1; p.DueDocgroup = "0.5001.1."; });
+            foreach (var doc in new long[] { 5000003, 5000004 })
+                Database.Add<IDocRcReadView>(db, p => { p.IsnLclassif = 5001; p.IsnDoc = doc; });
+        });
+
+        await Database.MutateAsync(database.BehindTheGate, 5001, db =>
+        {
+            Database.Add<IDocExe>(db, p => { p.IsnDocExe = -10001; p.IsnDoc = 5000003; p.DuePerson = "0.5001.2."; });
+            Database.Add<IDocSign>(db, p => { p.IsnDocSign = -10002; p.IsnDoc = 5000003; p.DuePerson = "0.5001.2."; });
+            Database.Add<IDocWho>(db, p => { p.IsnDocWho = -10003; p.IsnDoc = 5000004; p.DuePerson = "0.5001.2."; });
+        });
+
+        await using var scope = database.Provider.CreateAsyncScope();
+        var read = scope.ServiceProvider.GetRequiredService<IDataContext>();
+        Assert.Equal(3L, (await read.AsQueryable<IDocExe>().SingleAsync(p => p.IsnDoc == 5000003)).KindDoc);
+        Assert.Equal(3L, (await read.AsQueryable<IDocSign>().SingleAsync(p => p.IsnDoc == 5000003)).KindDoc);
+        Assert.Equal(1L, (await read.AsQueryable<IDocWho>().SingleAsync(p => p.IsnDoc == 5000004)).KindDoc);
+    }
 }
