@@ -7,9 +7,13 @@ namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IAppHost : IKeyedEntity
 {
+    long? IsnAppHost { get; set; }
 }
 
 [Display(Name = "AppHost_name", ResourceType = typeof(Resources))]
 internal class AppHost : KeyedEntity, IAppHost
 {
+    [Display(Name = "AppHost_IsnAppHost_name", ResourceType = typeof(Resources))]
+    [Key]
+    public long? IsnAppHost { get; set; }
 }

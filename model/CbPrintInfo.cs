@@ -1,4 +1,5 @@
 using Briraria.Platform.Storage;
+using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
@@ -16,6 +17,7 @@ public interface ICbPrintInfo : IKeyedEntity
 }
 
 [Display(Name = "CbPrintInfo_name", ResourceType = typeof(Resources))]
+[PrimaryKey(nameof(IsnOwner), nameof(OwnerKind))]
 internal class CbPrintInfo : KeyedEntity, ICbPrintInfo
 {
     [Display(Name = "CbPrintInfo_IsnOwner_name", ResourceType = typeof(Resources))]

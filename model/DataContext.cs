@@ -118,6 +118,14 @@ public partial class DataContext : DbContext, IDataContext, IDataContextCaching
         modelBuilder.Entity<Ufolder>().Property(p => p.IsnRefUfolder).ValueGeneratedOnAdd().HasAnnotation("Generator", "identity").UseIdentityByDefaultColumn();
         // So is a temporary card (no sequence names it).
         modelBuilder.Entity<TempRc>().Property(p => p.IsnTempRc).ValueGeneratedOnAdd().HasAnnotation("Generator", "identity").UseIdentityByDefaultColumn();
+        // So are the rows that no sequence or generation list of the module names.
+        foreach (var (type, key) in new[] { (typeof(RefUfolder), "Isn"), (typeof(WapiSession), "IslSid"), (typeof(PackItems), "IsnPackitem"),
+                     (typeof(SupportInfo), "IsnSupportInfo"), (typeof(SevReport), "IsnSevReport"), (typeof(BrirariaJob), "IsnBrirariaJob"),
+                     (typeof(UserCertificate), "IsnUserCertificate"), (typeof(UserEditOrgType), "IsnUserEditOrgType"), (typeof(UserHistory), "IsnUserHistory"),
+                     (typeof(NtfyMsgText), "IsnNtfyMsgText"), (typeof(SevParticipantRule), "IsnSevParticipantRule"), (typeof(SevSyncReport), "IsnSevSyncReport"),
+                     (typeof(DepReestrType), "IsnDepReestrType"), (typeof(RdsExport), "IsnRdsExport"), (typeof(AppHost), "IsnAppHost"),
+                     (typeof(MedoDispatcherProt), "IsnMedoDispatcherProt") })
+            modelBuilder.Entity(type).Property(key).ValueGeneratedOnAdd().HasAnnotation("Generator", "identity").UseIdentityByDefaultColumn();
     }
 
     /// <summary>

@@ -7,9 +7,13 @@ namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IDepReestrType : IKeyedEntity
 {
+    long? IsnDepReestrType { get; set; }
 }
 
 [Display(Name = "DepReestrType_name", ResourceType = typeof(Resources))]
 internal class DepReestrType : KeyedEntity, IDepReestrType
 {
+    [Display(Name = "DepReestrType_IsnDepReestrType_name", ResourceType = typeof(Resources))]
+    [Key]
+    public long? IsnDepReestrType { get; set; }
 }

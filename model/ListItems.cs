@@ -1,4 +1,5 @@
 using Briraria.Platform.Storage;
+using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
@@ -18,6 +19,7 @@ public interface IListItems : IKeyedEntity
 }
 
 [Display(Name = "ListItems_name", ResourceType = typeof(Resources))]
+[PrimaryKey(nameof(IsnList), nameof(RefIsn))]
 internal class ListItems : KeyedEntity, IListItems
 {
     [Display(Name = "ListItems_IsnList_name", ResourceType = typeof(Resources))]

@@ -7,9 +7,13 @@ namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IMedoDispatcherProt : IKeyedEntity
 {
+    long? IsnMedoDispatcherProt { get; set; }
 }
 
 [Display(Name = "MedoDispatcherProt_name", ResourceType = typeof(Resources))]
 internal class MedoDispatcherProt : KeyedEntity, IMedoDispatcherProt
 {
+    [Display(Name = "MedoDispatcherProt_IsnMedoDispatcherProt_name", ResourceType = typeof(Resources))]
+    [Key]
+    public long? IsnMedoDispatcherProt { get; set; }
 }

@@ -23,6 +23,7 @@ public interface IPackItems : IKeyedEntity
 internal class PackItems : KeyedEntity, IPackItems
 {
     [Display(Name = "PackItems_IsnPackitem_name", ResourceType = typeof(Resources))]
+    [Key]
     public long? IsnPackitem { get; set; }
 
     [Display(Name = "PackItems_OrderNum_name", ResourceType = typeof(Resources))]

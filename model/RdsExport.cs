@@ -7,9 +7,13 @@ namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IRdsExport : IKeyedEntity
 {
+    long? IsnRdsExport { get; set; }
 }
 
 [Display(Name = "RdsExport_name", ResourceType = typeof(Resources))]
 internal class RdsExport : KeyedEntity, IRdsExport
 {
+    [Display(Name = "RdsExport_IsnRdsExport_name", ResourceType = typeof(Resources))]
+    [Key]
+    public long? IsnRdsExport { get; set; }
 }

@@ -35,7 +35,6 @@ public interface IRefUfolder : IKeyedEntity
 internal class RefUfolder : KeyedEntity, IRefUfolder
 {
     [Display(Name = "RefUfolder_IsnRefUfolder_name", ResourceType = typeof(Resources))]
-    [Key]
     public long? IsnRefUfolder { get; set; }
 
     [Display(Name = "RefUfolder_InsWho_name", ResourceType = typeof(Resources))]
@@ -68,5 +67,6 @@ internal class RefUfolder : KeyedEntity, IRefUfolder
     IUfolder IRefUfolder.Ufolder { get => Ufolder; set => Ufolder = (Ufolder)value; }
 
     [Display(Name = "RefUfolder_Isn_name", ResourceType = typeof(Resources))]
+    [Key]
     public long? Isn { get; set; }
 }

@@ -1,4 +1,5 @@
 using Briraria.Platform.Storage;
+using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.DataAnnotations;
 
 using Briraria.Delo.Platform.Storage.Model.Properties;
@@ -15,6 +16,7 @@ public interface ISevAssociation : IKeyedEntity
 }
 
 [Display(Name = "SevAssociation_name", ResourceType = typeof(Resources))]
+[PrimaryKey(nameof(ObjectId), nameof(ObjectName))]
 internal class SevAssociation : KeyedEntity, ISevAssociation
 {
     [Display(Name = "SevAssociation_ObjectId_name", ResourceType = typeof(Resources))]

@@ -8,6 +8,8 @@ namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface ISevReport : IKeyedEntity
 {
+    long? IsnSevReport { get; set; }
+
     long? KindDoc { get; set; }
 
     long? IsnDoc { get; set; }
@@ -22,6 +24,10 @@ public interface ISevReport : IKeyedEntity
 [Display(Name = "SevReport_name", ResourceType = typeof(Resources))]
 internal class SevReport : KeyedEntity, ISevReport
 {
+    [Display(Name = "SevReport_IsnSevReport_name", ResourceType = typeof(Resources))]
+    [Key]
+    public long? IsnSevReport { get; set; }
+
     [Display(Name = "SevReport_KindDoc_name", ResourceType = typeof(Resources))]
     public long? KindDoc { get; set; }
 

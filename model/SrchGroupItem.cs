@@ -1,4 +1,5 @@
 using Briraria.Platform.Storage;
+using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
@@ -18,6 +19,7 @@ public interface ISrchGroupItem : IKeyedEntity
 }
 
 [Display(Name = "SrchGroupItem_name", ResourceType = typeof(Resources))]
+[PrimaryKey(nameof(IsnGroup), nameof(IsnRequest))]
 internal class SrchGroupItem : KeyedEntity, ISrchGroupItem
 {
     [Display(Name = "SrchGroupItem_IsnGroup_name", ResourceType = typeof(Resources))]

@@ -7,6 +7,8 @@ namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface ISupportInfo : IKeyedEntity
 {
+    long? IsnSupportInfo { get; set; }
+
     long? InsWho { get; set; }
 
     long? UpdWho { get; set; }
@@ -19,6 +21,10 @@ public interface ISupportInfo : IKeyedEntity
 [Display(Name = "SupportInfo_name", ResourceType = typeof(Resources))]
 internal class SupportInfo : KeyedEntity, ISupportInfo
 {
+    [Display(Name = "SupportInfo_IsnSupportInfo_name", ResourceType = typeof(Resources))]
+    [Key]
+    public long? IsnSupportInfo { get; set; }
+
     [Display(Name = "SupportInfo_InsWho_name", ResourceType = typeof(Resources))]
     public long? InsWho { get; set; }
 

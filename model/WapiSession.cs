@@ -20,13 +20,13 @@ public interface IWapiSession : IKeyedEntity
 internal class WapiSession : KeyedEntity, IWapiSession
 {
     [Display(Name = "WapiSession_Uisn_name", ResourceType = typeof(Resources))]
-    [Key]
     public long Uisn { get; set; }
 
     [Display(Name = "WapiSession_App_name", ResourceType = typeof(Resources))]
     public string App { get; set; }
 
     [Display(Name = "WapiSession_IslSid_name", ResourceType = typeof(Resources))]
+    [Key]
     public long? IslSid { get; set; }
 
     [Display(Name = "WapiSession_DbSpid_name", ResourceType = typeof(Resources))]

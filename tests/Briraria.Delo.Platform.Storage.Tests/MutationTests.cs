@@ -1,6 +1,7 @@
 using Briraria.Delo.Platform.Storage.Extensions;
 using Briraria.Delo.Platform.Storage.Model;
 using Briraria.Platform.Licensing.Models;
+using Briraria.Platform.Storage;
 using Briraria.Platform.Storage.Exceptions;
 using Briraria.Platform.Storage.Extensions;
 using Microsoft.EntityFrameworkCore;
@@ -174,5 +175,47 @@ public class MutationTests(Database database)
         }).ToList();
 
         Assert.Empty(missing);
+    }
+
+    [Fact]
+    public async Task RowsOfTablesKeyedByTheirOwnColumnsAreSavedThroughTheirLogics()
+    {
+        // An administrator with every technical right.
+        await database.AddUserAsync(5020, Admin, new string('1', 70));
+        await database.SeedAsync(db =>
+        {
+            Database.Add<ICitizen>(db, p => { p.IsnCitizen = 5000201; p.CitizenSurname = "Petrov"; });
+            Database.Add<ISrchGroup>(db, p => { p.IsnGroup = 5000202; });
+            Database.Add<IUserLists>(db, p => { p.IsnList = 5000203; p.IsnLclassif = 5020; p.Name = "Mine"; });
+        });
+        Action<IDataContext>[] saves =
+        [
+            db => Database.Add<ISupportInfo>(db, p => { }),
+            db => Database.Add<ISupportInfo>(db, p => { }),
+            db => Database.Add<IAppHost>(db, p => { }),
+            db => Database.Add<ISevAssociation>(db, p => { p.ObjectId = "ISN#5000201"; p.ObjectName = "CITIZEN"; }),
+            db => Database.Add<ISevReport>(db, p => { p.KindDoc = 1; p.IsnDoc = 5000204; }),
+            db => Database.Add<IPackItems>(db, p => { p.OrderNum = 1; }),
+            db => Database.Add<IBrirariaJob>(db, p => { }),
+            db => Database.Add<IDepReestrType>(db, p => { }),
+            db => Database.Add<IRdsExport>(db, p => { }),
+            db => Database.Add<ISevParticipantRule>(db, p => { }),
+            db => Database.Add<ISevSyncReport>(db, p => { }),
+            db => Database.Add<ISrchGroupItem>(db, p => { p.IsnGroup = 5000202; p.IsnRequest = 5000205; p.Weight = 1; }),
+            db => Database.Add<INtfyMsgText>(db, p => { }),
+            db => Database.Add<ICbPrintInfo>(db, p => { p.IsnOwner = 5000201; p.OwnerKind = 109; }),
+            db => Database.Add<IListItems>(db, p => { p.IsnList = 5000203; p.RefIsn = 5000206; p.Weight = 1; }),
+            db => Database.Add<IUserCertificate>(db, p => p.IsnUser = 5020),
+            db => Database.Add<IUserEditOrgType>(db, p => p.IsnUser = 5020),
+            db => Database.Add<IUserHistory>(db, p => p.IsnLclassif = 5020),
+        ];
+        foreach (var save in saves)
+            await Database.MutateAsync(database.BehindTheGate, 5020, save);
+
+        // Rows that nothing else numbers take their numbers from the database; the dispatcher's
+        // protocol is refused by its logic.
+        Assert.Equal(2, await ReadAsync(db => db.AsQueryable<ISupportInfo>().Select(p => p.IsnSupportInfo).Where(p => p > 0).Distinct().CountAsync()));
+        var refused = await Assert.ThrowsAsync<InvalidOperationException>(() => Database.MutateAsync(database.BehindTheGate, 5020, db => Database.Add<IMedoDispatcherProt>(db, p => { })));
+        Assert.Equal(Model.Localization.SystemErrors.MedoDispatcherProtVerifyRightsError, refused.Message);
     }
 }

@@ -34,6 +34,49 @@ public class PersonalObjectTests(Database database)
         Assert.False(await ReadAsync(db => db.Ufolders.AnyAsync(p => p.FolderName == "Planted")));
     }
 
+    [Fact]
+    public async Task CardsArePutIntoTheUsersFolderEachUnderANumberOfItsOwn()
+    {
+        await database.AddUserAsync(5040, "0");
+        await database.SeedAsync(db =>
+        {
+            Database.Add<IUfolder>(db, p => { p.IsnRefUfolder = 5000401; p.IsnUser = 5040; p.FolderName = "Read later"; p.FolderKind = UserFolderKind.DocRcKind; });
+            Database.Add<IUfolderAccess>(db, p => { p.IsnUfolder = 5000401; p.IsnGrantee = 5040; p.CanUpdate = 1; });
+            foreach (var doc in new long[] { 5000402, 5000403 })
+            {
+                Database.Add<IDocRc>(db, p => { p.IsnDoc = doc; p.KindDoc = 1; });
+                Database.Add<IDocRcReadView>(db, p => { p.IsnLclassif = 5040; p.IsnDoc = doc; });
+            }
+        });
+
+        foreach (var doc in new long[] { 5000402, 5000403 })
+            await Database.MutateAsync(database.BehindTheGate, 5040,
+                db => Database.Add<IRefUfolder>(db, p => { p.Isn = -10001; p.IsnRefUfolder = 5000401; p.IsnRefDoc = doc; p.KindDoc = 1; }));
+
+        var rows = await ReadAsync(db => db.RefUfolders.Where(p => p.IsnRefUfolder == 5000401).OrderBy(p => p.IsnRefDoc).ToListAsync());
+        Assert.Equal([5000402L, 5000403L], rows.Select(p => p.IsnRefDoc!.Value));
+        Assert.All(rows, p => Assert.Equal(5040L, p.CreateWho));
+        Assert.Equal(2, rows.Select(p => p.Isn).Where(p => p > 0).Distinct().Count());
+    }
+
+    [Fact]
+    public async Task SessionsOfOneUserAreKeptApartByTheirNumbers()
+    {
+        // An administrator with the technical right of users (1).
+        await database.AddUserAsync(5041, "1", "1");
+        await database.AddUserAsync(5042, "0");
+
+        await Database.MutateAsync(database.BehindTheGate, 5041, db =>
+        {
+            Database.Add<IWapiSession>(db, p => { p.IslSid = -10001; p.Uisn = 5042; });
+            Database.Add<IWapiSession>(db, p => { p.IslSid = -10002; p.Uisn = 5042; p.App = "Web"; });
+        });
+
+        var sessions = await ReadAsync(db => db.WapiSessions.Where(p => p.Uisn == 5042).ToListAsync());
+        Assert.Equal([null, "Web"], sessions.Select(p => p.App).Order());
+        Assert.Equal(2, sessions.Select(p => p.IslSid).Where(p => p > 0).Distinct().Count());
+    }
+
     private async Task<T> ReadAsync<T>(Func<IDataContext, Task<T>> read)
     {
         await using var scope = database.Provider.CreateAsyncScope();
