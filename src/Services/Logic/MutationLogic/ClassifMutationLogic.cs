@@ -37,6 +37,7 @@ public class ClassifMutationLogic : BaseMutationLogic
     { typeof(ICalendarCl), TechRightDelo.CalendarSettings },
     { typeof(ICitstatusCl), TechRightDelo.Citstatuses },
     { typeof(IDeliveryCl), TechRightDelo.DeliveryTypes },
+    { typeof(IDocgroupCl), TechRightDelo.Docgroups },
     { typeof(IDocvidCl), TechRightDelo.DocVid },
     { typeof(IEdsCategoryCl), TechRightDelo.EdsCategory },
     { typeof(IFileTypeCl), TechRightDelo.FileTypes },
