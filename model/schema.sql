@@ -56,7 +56,8 @@ $$;
 
 -- Deletes a classifier row by its key: physically when nothing refers to it, else logically
 -- (deleted = 1) when the table has that flag. The code says which (DEL_PFYSIC, DEL_LOGIC) or
--- DEL_ERROR with the database's message.
+-- DEL_ERROR with the database's message. DEPARTMENT_LIST, the officials of the cabinets, is no table:
+-- the official of the due leaves its cabinet.
 create or replace function delete_classif(p_table text, p_id text, p_out_grid text)
 returns table (code text, message text)
 language plpgsql as $$
@@ -64,6 +65,11 @@ declare
     v_table text := lower(p_table);
     v_key text;
 begin
+    if v_table = 'department_list' then
+        update department set isn_cabinet = null where due = p_id;
+        return query select 'DEL_PFYSIC'::text, null::text;
+        return;
+    end if;
     select a.attname into v_key
     from pg_index i join pg_attribute a on a.attrelid = i.indrelid and a.attnum = any (i.indkey)
     where i.indrelid = v_table::regclass and i.indisprimary
@@ -216,6 +222,11 @@ begin
                 end if;
             elsif v_ref.is_key then
                 execute format('delete from %s where %I::text = $1', v_ref.tbl, v_ref.col) using v_second;
+            elsif v_ref.tbl = 'address'::regclass then
+                -- the moved addresses are numbered after the main record's own
+                update address set isn_owner = v_main::bigint,
+                    ordernum = ordernum + (select coalesce(max(a.ordernum), 0) from address a where a.isn_owner = v_main::bigint)
+                where isn_owner = v_second::bigint;
             else
                 execute format('update %s set %I = $1::%s where %I::text = $2', v_ref.tbl, v_ref.col, v_ref.col_type, v_ref.col) using v_main, v_second;
             end if;
