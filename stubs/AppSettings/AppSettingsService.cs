@@ -1,7 +1,7 @@
 // Stand-in for the host platform's settings service (Briraria.Platform.AppSettings): a settings
 // object by type and instance name, read from the configuration section
 // Briraria:<last part of the type's namespace>:<name> (ProtocolCfg "Default" ->
-// Briraria:ExtendedProtocol:Default); without one, the type's defaults. The settings types that the
+// Briraria:ExtendedProtocol:Default); without one, none (null). The settings types that the
 // modules store (their AppSettingsTypeMappingServicePart registrations) are searched for the
 // settings objects that they hold.
 using System.Reflection;
@@ -25,7 +25,7 @@ public class AppSettingsService(IConfiguration configuration = null, IEnumerable
     public Task<T> GetAsync<T>(string name, CancellationToken cancellationToken = default)
     {
         var section = configuration?.GetSection($"Briraria:{typeof(T).Namespace?.Split('.').Last()}:{name}");
-        return Task.FromResult(section != null && section.Exists() ? section.Get<T>() : Activator.CreateInstance<T>());
+        return Task.FromResult(section != null && section.Exists() ? section.Get<T>() : default);
     }
 
     public Task<IReadOnlyDictionary<string, T>> GetListByChildTypeAsync<T>(CancellationToken cancellationToken = default) where T : class
