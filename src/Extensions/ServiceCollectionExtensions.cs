@@ -156,7 +156,6 @@ namespace Briraria.Delo.Platform.Storage.Extensions
             services.AddSingleton<IPrjRcFunctionsOverride, PrjRcFunctionsOverrideDelo>();
             services.AddScoped<IPrjSignFunctionsOverride, PrjSignFunctionsOverride>();
             services.AddScoped<IPrjVisaSignFunctionsOverride, PrjVisaSignFunctionsOverrideDelo>();
-            services.AddScoped<IRefFileFunctionsOverride, RefFileFunctionsOverrideDelo>();
             services.AddSingleton<LicenseQueryChecker>();
             services.AddScoped<MutationLogicAspectBase, GenerationLogic>();
             services.AddScoped<MutationLogicAspectBase, ValidationLogic>();
