@@ -206,11 +206,14 @@ namespace Briraria.Delo.Platform.Storage.Extensions
             services.AddScoped<BaseBusinessBlobApi, DepartmentBusinessBlobApi>();
             services.AddScoped<BaseBusinessBlobApi, RefFileEdsBusinessBlobApi>();
 
-            // the mutation pipeline, outermost first: database errors translated; after the save the
-            // finishing steps and the reset of the modified flags; before it the database user,
-            // the targets that were not found, the split into one save per head, the removal of
-            // deleted files from their owners and the temporary keys; the business logic with the
-            // licence check around the save; the extended protocol of what was saved
+            // the mutation pipeline, outermost first: the extended protocol of the change as the
+            // caller made it (success, or failed with the error of any step); database errors
+            // translated; after the save the finishing steps and the reset of the modified flags;
+            // before it the database user, the targets that were not found, the split into one save
+            // per head, the removal of deleted files from their owners and the temporary keys; the
+            // keys pushed to the search index once the logic has succeeded; the business logic with
+            // the licence check around the save
+            services.AddTransient<IMiddleware<MutationContext>, ExtProtMutationWare>();
             services.AddTransient<IMiddleware<MutationContext>, DbExceptionWare>();
             // after everything else of the operation has succeeded: the file contents let go during
             // it and the report files of deleted search requests are removed
@@ -222,11 +225,10 @@ namespace Briraria.Delo.Platform.Storage.Extensions
             services.AddTransient<IMiddleware<MutationContext>, HeadMutationLogicWare>();
             services.AddTransient<IMiddleware<MutationContext>, ClearLocalCacheWare>();
             services.AddTransient<IMiddleware<MutationContext>, SequenceMapWare>();
-            services.AddTransient<IMiddleware<MutationContext>, MutationLogicWare>();
-            // the keys of what is saved, gathered once the logic has added its rows and the keys are
-            // real, are pushed to the search index after the save
+            // the keys of what is saved, gathered once they are real, are pushed to the search index
+            // after the logic, the save and the reverse logic have succeeded
             services.AddTransient<IMiddleware<MutationContext>, SearchIndexerMutationWare>();
-            services.AddTransient<IMiddleware<MutationContext>, ExtProtMutationWare>();
+            services.AddTransient<IMiddleware<MutationContext>, MutationLogicWare>();
             services.AddSingleton<ExtProtMap>();
             services.AddSingleton<ISystemNameService, DeloSystemNameService>();
             services.AddSingleton<ICultureSelectionService, CultureSelectionService>();

@@ -18,7 +18,7 @@ namespace Briraria.Delo.Platform.Storage.Middlewares
         private readonly IPushObjectToIndexService _pushObjectToIndexService;
         private readonly ILogger _logger;
 
-        private readonly Dictionary<System.Type, List<object[]>> _objectsToPush = new Dictionary<System.Type, List<object[]>>();
+        private readonly Dictionary<System.Type, List<IKeyedEntity>> _objectsToPush = new Dictionary<System.Type, List<IKeyedEntity>>();
 
         public SearchIndexerMutationWare(IPushObjectToIndexService pushObjectToIndexService, ILogger<SearchIndexerMutationWare> logger)
         {
@@ -28,8 +28,8 @@ namespace Briraria.Delo.Platform.Storage.Middlewares
 
         public async Task InvokeAsync(MutationContext context, Delegate<MutationContext> next)
         {
-            // Keys are gathered before the next step, while added and modified states are still
-            // visible.
+            // The entities are gathered before the next step, while added and modified states are
+            // still visible; their keys are read after it, when the logic has given the new ones.
             var entriesToPush = context.Db.ChangeTracker.Entries().Where(e => e.State.IsAddOrUpdate());
             foreach (var entry in entriesToPush)
             {
@@ -41,11 +41,11 @@ namespace Briraria.Delo.Platform.Storage.Middlewares
                 {
                     if (_objectsToPush.TryGetValue(type, out var objs))
                     {
-                        objs.Add(entity.KeyValues);
+                        objs.Add(entity);
                     }
                     else
                     {
-                        _objectsToPush.Add(type, new List<object[]> {entity.KeyValues});
+                        _objectsToPush.Add(type, new List<IKeyedEntity> {entity});
                     }
                 }
             }
@@ -58,6 +58,7 @@ namespace Briraria.Delo.Platform.Storage.Middlewares
 
         private void TryToPush(MutationContext context)
         {
+            var keysToPush = _objectsToPush.ToDictionary(p => p.Key, p => p.Value.Select(e => e.KeyValues).ToList());
             // It runs as fire-and-forget. Errors are logged at information level only, and the
             // context's cancellation token may already be cancelled when the push runs.
             Task.Run(
@@ -65,7 +66,7 @@ namespace Briraria.Delo.Platform.Storage.Middlewares
                 {
                     try
                     {
-                        foreach (var typeObjsPair in _objectsToPush)
+                        foreach (var typeObjsPair in keysToPush)
                         {
                             await _pushObjectToIndexService.TryPushAsync(
                                 typeObjsPair.Key, 

@@ -38,7 +38,7 @@ public class ExtProtTests(Database database)
     }
 
     /// <summary>
-    /// The rows are written in the background: the first of the result, within a few seconds.
+    /// The rows are written in the background: the first view of the result, within a few seconds.
     /// </summary>
     private async Task<IExtProt> WaitForRowAsync(string operResult)
     {
@@ -46,7 +46,7 @@ public class ExtProtTests(Database database)
         {
             await using var scope = database.Provider.CreateAsyncScope();
             var row = await scope.ServiceProvider.GetRequiredService<IDataContext>().ExtProts.AsNoTracking()
-                .FirstOrDefaultAsync(p => p.OperResult == operResult);
+                .FirstOrDefaultAsync(p => p.OperResult == operResult && p.OperName == ExtProtMessages.OperationView);
             if (row != null)
                 return row;
             await Task.Delay(100);
