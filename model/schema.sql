@@ -415,3 +415,21 @@ begin
       and not exists (select 1 from prj_rc_read_view r where r.isn_lclassif = u.isn_lclassif and r.isn_prj = p_isn_prj);
 end;
 $$;
+
+-- A file's signature count (ref_file.eds_cnt, read by the rules of signature checks) follows its
+-- signatures as they are added and removed.
+create or replace function ref_file_eds_cnt() returns trigger
+language plpgsql as $$
+declare
+    v_isn_ref_file bigint := case when tg_op = 'DELETE' then old.isn_ref_file else new.isn_ref_file end;
+begin
+    update ref_file set eds_cnt = (select count(*) from ref_file_eds e where e.isn_ref_file = v_isn_ref_file)
+    where isn_ref_file = v_isn_ref_file;
+    return null;
+end;
+$$;
+create or replace trigger ref_file_eds_cnt after insert or delete on ref_file_eds
+for each row execute function ref_file_eds_cnt();
+
+-- The file types that the logic names by their keys: 1, a document's main file.
+insert into file_type_cl (isn_lclassif, classif_name) values (1, 'Main file') on conflict do nothing;

@@ -63,6 +63,7 @@ namespace Briraria.Delo.Platform.Storage.Extensions
             var connectionString = configuration.GetConnectionString("Default");
             services.AddDbContext<DataContext>(DbContextOptionsHelper.DefaultOptionsAction((_, options) => options
                 .UseNpgsql(connectionString)
+                .AddInterceptors(Briraria.Platform.Storage.Blob.HandleEntityInterceptor.Instance)
                 .ReplaceService<IModelCustomizer, DeloModelCustomizer>()));
             services.AddScoped<IDataContext>(sp => sp.GetRequiredService<DataContext>());
             services.AddScoped<IDataContextCaching>(sp => sp.GetRequiredService<DataContext>());

@@ -319,6 +319,9 @@ public class MainCleanCopyCreator
         }
 
         var rf = this._dataContext.CreateRefFile();
+        // The file is named as the template's file.
+        rf.Name = docTemplateEntity.NameTemplate;
+        rf.Description = docTemplateEntity.NameTemplate;
         // The file is owned by a temporary card only when there is no draft and the file is being
         // saved. Otherwise it gets the draft file type, and it is owned only if a draft was
         // loaded.
@@ -418,6 +421,9 @@ public class MainCleanCopyCreator
         if (!withoutSave)
         {
             await this._dataContext.SaveChangesAsync(this._serviceProvider, mutationContext);
+            // The new file begins its own batch, named by the key that the save gave it.
+            rf.IsnRefFileBatch = rf.IsnRefFile;
+            await this._dataContext.SaveChangesAsync(this._serviceProvider, mutationContext.CreateMutationContext());
         }
 
         return rf;
@@ -634,6 +640,7 @@ public class MainCleanCopyCreator
             var pdfRefFile = this._dataContext.CreateRefFile();
             pdfRefFile.Description =
                 Path.GetFileNameWithoutExtension(origFile.Description) + ".pdf";
+            pdfRefFile.Name = Path.GetFileNameWithoutExtension(origFile.Name) + ".pdf";
             pdfRefFile.IsnObject = prjRc.IsnPrj;
             pdfRefFile.Owner = prjRc;
             pdfRefFile.IsnFileType = 1L;

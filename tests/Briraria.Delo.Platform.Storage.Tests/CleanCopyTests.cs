@@ -29,12 +29,13 @@ public class CleanCopyTests(Database database)
     /// A project of the user of the given id (ids based on id * 100) whose main file is a .docx
     /// with the bookmarks of the summary and the stamp, a PDF beside it that is no main file, and a stamp of the
     /// docgroup. With executor the user works with the project as its executor; else the user
-    /// only reads it.
+    /// only reads it. Without mainFile the project has no files, and its docgroup's main file
+    /// template is that .docx (ids based on key when given).
     /// </summary>
-    private async Task SeedProjectAsync(long id, bool executor)
+    private async Task SeedProjectAsync(long id, bool executor, bool mainFile = true, long? key = null)
     {
         await database.AddUserAsync(id, ExecProjectRights);
-        var b = id * 100;
+        var b = key ?? id * 100;
         await database.SeedAsync(db =>
         {
             db.UserCls.Single(p => p.IsnLclassif == id).DueDep = $"0.{id}.1.";
@@ -46,6 +47,12 @@ public class CleanCopyTests(Database database)
             if (executor)
             {
                 Database.Add<IPrjExec>(db, p => { p.IsnPrjExec = b + 1; p.IsnPrj = b + 1; p.DuePerson = $"0.{id}.1."; p.IsExec = 1; p.Ordernum = 1; p.CanWorkWithPrj = 1; });
+            }
+            if (!mainFile)
+            {
+                Database.Add<IDocTemplates>(db, p => { p.IsnTemplate = b + 2; p.NameTemplate = $"Reply {id}.docx"; p.Category = "Основной файл документа"; p.KindTemplate = 1; p.Filecontents = new Handle(Template()); });
+                Database.Add<IPrjDefaultValue>(db, p => { p.IsnDocgroup = b; p.DefaultId = "FILE"; p.Value = (b + 2).ToString(); });
+                return;
             }
             Database.Add<IRefFile>(db, p =>
             {
@@ -125,6 +132,40 @@ public class CleanCopyTests(Database database)
         var stored = check.ServiceProvider.GetRequiredService<IDataContext>().RefFiles.Where(p => p.IsnObject == 48101);
         Assert.True(await stored.AnyAsync(p => p.Description == "Reply.pdf" && p.IsnRefFile > 0));
         Assert.Equal(3L, (await stored.SingleAsync(p => p.IsnRefFile == 48101)).IsnFileType);
+    }
+
+    [Fact]
+    public async Task MainFileAddedFromTheDocgroupsTemplateIsAddedOnceAndItsCleanCopyAskedTwice()
+    {
+        await SeedProjectAsync(5510, executor: true, mainFile: false, key: 5501000);
+
+        // Each call in an operation of its own, as the host makes them.
+        async Task<T> CallAsync<T>(Func<MainCleanCopyCreator, IDataContext, MutationContext, Task<T>> call)
+        {
+            await using var scope = database.BehindTheGate.CreateAsyncScope();
+            var context = await scope.ServiceProvider.GetRequiredService<IMiddlewareContextFactory>().CreateMutationContextAsync("5510");
+            scope.ServiceProvider.GetRequiredService<DataContextHelperService>().Init(context);
+            return await call(scope.ServiceProvider.GetRequiredService<MainCleanCopyCreator>(), (IDataContext)context.Db, context);
+        }
+
+        var main = await CallAsync((creator, _, context) => creator.AddMainFileAsync(5501001, null, null, "0.5510.1.", context));
+        Assert.Equal(("Reply 5510.docx", "Reply 5510.docx", main.IsnRefFile, 1L), (main.Name, main.Description, main.IsnRefFileBatch, main.IsnFileType));
+        // A second main file is not added.
+        Assert.Null(await CallAsync((creator, _, context) => creator.AddMainFileAsync(5501001, null, null, "0.5510.1.", context)));
+
+        // The second time the main file is the clean copy, which is left as it is.
+        foreach (var _ in new[] { 1, 2 })
+        {
+            await CallAsync(async (creator, db, context) =>
+            {
+                await creator.FillAndCreateFromDraftAsync(await db.PrjRcs.AsNoTracking().SingleAsync(p => p.IsnPrj == 5501001), context);
+                return 0;
+            });
+        }
+
+        await using var check = database.Provider.CreateAsyncScope();
+        var stored = await check.ServiceProvider.GetRequiredService<IDataContext>().RefFiles.Where(p => p.IsnObject == 5501001).OrderBy(p => p.IsnFileType).ToListAsync();
+        Assert.Equal([("Reply 5510.pdf", "Reply 5510.pdf", 1L), ("Reply 5510.docx", "Reply 5510.docx", 3L)], stored.Select(p => (p.Name, p.Description, p.IsnFileType)));
     }
 
     [Fact]

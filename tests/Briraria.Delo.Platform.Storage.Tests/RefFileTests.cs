@@ -1,3 +1,4 @@
+using Briraria.Delo.Platform.Storage.Extensions;
 using Briraria.Delo.Platform.Storage.Model;
 using Briraria.Delo.Platform.Storage.Services;
 using Briraria.Platform.Storage.Middleware;
@@ -17,11 +18,14 @@ namespace Briraria.Delo.Platform.Storage.Tests;
 public class RefFileTests(Database database)
 {
     /// <summary>
-    /// A user who reads the card of the given id * 100 + 1 (docgroup 0.id.1.) and holds there the
-    /// card functions given as the positional flag string (13 add, 14 read, 15 update files).
+    /// A user who reads the card doc (by default id * 100 + 1; docgroup 0.(doc / 100).1., added with
+    /// the card when it is not there yet) and holds there the card functions given as the positional
+    /// flag string (13 add, 14 read, 15 update files).
     /// </summary>
-    private async Task SeedCardAsync(long id, string funclist, Action<IDataContext> more = null)
+    private async Task SeedCardAsync(long id, string funclist, Action<IDataContext> more = null, long? doc = null)
     {
+        var isnDoc = doc ?? id * 100 + 1;
+        var due = $"0.{isnDoc / 100}.1.";
         await database.AddUserAsync(id, "0");
         await database.SeedAsync(db =>
         {
@@ -31,12 +35,15 @@ public class RefFileTests(Database database)
                 if (funclist[n - 1] == '1')
                 {
                     var funcNum = n;
-                    Database.Add<IUserCardDocgroup>(db, p => { p.IsnLclassif = id; p.DueCard = $"0.{id}."; p.FuncNum = funcNum; p.Due = $"0.{id}.1."; p.Allowed = 1; });
+                    Database.Add<IUserCardDocgroup>(db, p => { p.IsnLclassif = id; p.DueCard = $"0.{id}."; p.FuncNum = funcNum; p.Due = due; p.Allowed = 1; });
                 }
             }
-            Database.Add<IDocgroupCl>(db, p => { p.IsnNode = id * 100; p.Due = $"0.{id}.1."; p.ClassifName = $"Docgroup {id}"; });
-            Database.Add<IDocRc>(db, p => { p.IsnDoc = id * 100 + 1; p.KindDoc = 1; p.DueDocgroup = $"0.{id}.1."; });
-            Database.Add<IDocRcReadView>(db, p => { p.IsnLclassif = id; p.IsnDoc = id * 100 + 1; });
+            if (!db.DocRcs.Any(p => p.IsnDoc == isnDoc))
+            {
+                Database.Add<IDocgroupCl>(db, p => { p.IsnNode = isnDoc - 1; p.Due = due; p.ClassifName = $"Docgroup {id}"; });
+                Database.Add<IDocRc>(db, p => { p.IsnDoc = isnDoc; p.KindDoc = 1; p.DueDocgroup = due; });
+            }
+            Database.Add<IDocRcReadView>(db, p => { p.IsnLclassif = id; p.IsnDoc = isnDoc; });
             more?.Invoke(db);
         });
     }
@@ -164,6 +171,82 @@ public class RefFileTests(Database database)
         var lastKey = await ReadAsync(db => db.Database.SqlQueryRaw<long>("select last_value as \"Value\" from seq_ref_file_access").SingleAsync());
         Assert.Equal(["0.496.1.", "0.496.2."], accesses.Select(p => p.DueDep));
         Assert.Equal([lastKey - 1, lastKey], accesses.Select(p => p.IsnFileaccess).Order());
+    }
+
+    [Fact]
+    public async Task FileOfAnAccessListIsReadChangedAndCopiedByTheCardsItNamesOnly()
+    {
+        // 5501 and 5502 read, add and update the files of card 5500101; its file is open to 5501's card only.
+        var rights = new string('0', 12) + "111";
+        await SeedCardAsync(5501, rights, db =>
+        {
+            Database.Add<IDepartment>(db, p => { p.Due = "0.5501."; p.IsnNode = 5500001; p.Deleted = 0; p.ClassifName = "Card 5501"; });
+            Database.Add<IRefFile>(db, p =>
+            {
+                p.IsnRefFile = 5500111; p.IsnObject = 5500101; p.IsnRefDoc = 5500101; p.KindDoc = 1; p.RefFileType = 1; p.Name = "Plan.txt"; p.Description = "Plan";
+                p.AccessMode = FileAccessMode.SetAccess; p.Contents = new Handle([5, 5, 1]);
+            });
+            Database.Add<IRefFileAccess>(db, p => { p.IsnFileaccess = 5500111; p.IsnRefFile = 5500111; p.DueDep = "0.5501."; });
+        }, doc: 5500101);
+        await SeedCardAsync(5502, rights, doc: 5500101);
+        Task<List<IRefFile>> List(long user) => database.QueryAsync(user.ToString(), db => db.RefFiles.Where(p => p.IsnRefDoc == 5500101),
+            query => query.SetRefFileTypeArgument(Constants.RefFileType.RefFileDoc));
+        Action<IDataContext> Rename(string description) => db => db.RefFiles.Single(p => p.IsnRefFile == 5500111).Description = description;
+        Task Copy(long user) => MutateWithAsync(user, (services, context) => services.GetRequiredService<MutationHelperService>().CopyRefFilesFromBuffer(5500101, 1,
+            new CustomArguments.CustomArgumentCopyRefFilesFromBuffer { RefFiles = [new CustomArguments.RefFileFromBuffer { IsnRefFile = 5500111 }] }, context));
+        // A new file of the card with the contents of the listed one.
+        void CopyContents(IDataContext db) => Database.Add<IRefFile>(db, p => { p.IsnObject = 5500101; p.RefFileType = 1; p.Name = "Plan.txt"; p.Description = "Plan 5502"; })
+            .Contents.SetSource(db.RefFiles.AsNoTracking().Single(p => p.IsnRefFile == 5500111).Contents, null);
+
+        Assert.Equal([5500111L], (await List(5501)).Select(p => p.IsnRefFile));
+        Assert.Empty(await List(5502));
+        var refused = await Assert.ThrowsAsync<BusinessLogicException>(() => Database.MutateAsync(database.BehindTheGate, 5502, Rename("Plan 5502")));
+        Assert.Equal("REF_FILE_NO_EDIT_DESCRIPTION_RIGHT", refused.GetCode());
+        refused = await Assert.ThrowsAsync<BusinessLogicException>(() => Copy(5502));
+        Assert.Equal("SFILE_13", refused.GetCode());
+        refused = await Assert.ThrowsAsync<BusinessLogicException>(() => Database.MutateAsync(database.BehindTheGate, 5502, CopyContents));
+        Assert.Equal("OTHER_34", refused.GetCode());
+
+        // The file is loaded without its access rows.
+        await Database.MutateAsync(database.BehindTheGate, 5501, Rename("Plan 5501"));
+        await Copy(5501);
+
+        var copy = await ReadAsync(db => db.RefFiles.SingleAsync(p => p.IsnObject == 5500101 && p.IsnRefFile != 5500111));
+        Assert.Equal("Plan 5501", await ReadAsync(db => db.RefFiles.Where(p => p.IsnRefFile == 5500111).Select(p => p.Description).SingleAsync()));
+        Assert.Equal(("Plan 5501", "0.5501."), (copy.Description, await ReadAsync(db => db.RefFileAccesses.Where(p => p.IsnRefFile == copy.IsnRefFile).Select(p => p.DueDep).SingleAsync())));
+        Assert.Equal([5, 5, 1], copy.Contents.Data);
+    }
+
+    [Fact]
+    public async Task FilesSignatureCountFollowsItsSignatures()
+    {
+        // 5504, an administrator, reads the files of its card.
+        await SeedCardAsync(5504, new string('0', 13) + "1", db =>
+        {
+            db.UserCls.Single(p => p.IsnLclassif == 5504).DeloRights = "1";
+            Database.Add<IRefFile>(db, p =>
+            {
+                p.IsnRefFile = 5500411; p.IsnObject = 5500401; p.IsnRefDoc = 5500401; p.KindDoc = 1; p.RefFileType = 1; p.Name = "Act.txt"; p.Contents = new Handle([1]);
+            });
+        }, doc: 5500401);
+        Task<long?> Count() => ReadAsync(db => db.RefFiles.Where(p => p.IsnRefFile == 5500411).Select(p => p.EdsCnt).SingleAsync());
+
+        await Database.MutateAsync(database.BehindTheGate, 5504,
+            db => Database.Add<IRefFileEds>(db, p => p.IsnRefFile = 5500411).EdsData.SetSource(new MemoryStream(new byte[] { 5, 5 }), null));
+        Assert.Equal(1L, await Count());
+        await Database.MutateAsync(database.BehindTheGate, 5504, db => db.SetDeletedState(db.RefFileEds.Single(p => p.IsnRefFile == 5500411)));
+        Assert.Equal(0L, await Count());
+    }
+
+    /// <summary>
+    /// Runs the module's own change as the user in a mutation context of its scope.
+    /// </summary>
+    private async Task MutateWithAsync(long userId, Func<IServiceProvider, MutationContext, Task> change)
+    {
+        await using var scope = database.BehindTheGate.CreateAsyncScope();
+        var context = await scope.ServiceProvider.GetRequiredService<IMiddlewareContextFactory>().CreateMutationContextAsync(userId.ToString());
+        scope.ServiceProvider.GetRequiredService<DataContextHelperService>().Init(context);
+        await change(scope.ServiceProvider, context);
     }
 
     private async Task<T> ReadAsync<T>(Func<IDataContext, Task<T>> read)

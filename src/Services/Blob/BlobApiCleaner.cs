@@ -10,6 +10,7 @@ using Briraria.Platform.Storage.Middleware;
 using Briraria.Delo.Platform.Storage.Extensions;
 using Briraria.Delo.Platform.Storage.Model;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using System.Collections.Generic;
 
@@ -27,13 +28,15 @@ namespace Briraria.Delo.Platform.Storage.Services.Blob
         private readonly IBlobApi _blobApi;
         private readonly IDataContext _db;
         private readonly ILogger<BlobApiCleaner> _logger;
+        private readonly IServiceScopeFactory _serviceScopeFactory;
         private readonly List<(long refFile, string serializedKey)> _filesForDelete = new List<(long refFile, string serializedKey)>();
 
-        public BlobApiCleaner(IBlobApi blobApi, IDataContext db, ILogger<BlobApiCleaner> logger)
+        public BlobApiCleaner(IBlobApi blobApi, IDataContext db, ILogger<BlobApiCleaner> logger, IServiceScopeFactory serviceScopeFactory)
         {
             _blobApi = blobApi;
             _db = db;
             _logger = logger;
+            _serviceScopeFactory = serviceScopeFactory;
         }
 
         /// <summary>
@@ -131,16 +134,19 @@ namespace Briraria.Delo.Platform.Storage.Services.Blob
                 var strKey = SerializeKey(fsUri);
 
                 // The in-memory list and the saved record both hold the key, so pending deletions
-                // are kept in the database and not only in this instance.
+                // are kept in the database and not only in this instance. The record is saved on
+                // its own, apart from the operation's changes.
                 _filesForDelete.Add((isnRefFile, strKey));
 
-                var cs = _db.CreateCustomStorage();
+                using var scope = _serviceScopeFactory.CreateScope();
+                var db = scope.ServiceProvider.GetRequiredService<IDataContext>();
+                var cs = db.CreateCustomStorage();
                 cs.ValueId = KEY;
                 cs.Ordernum = isnRefFile;
                 cs.Value = strKey;
-                _db.SetAddedState(cs);
+                db.SetAddedState(cs);
 
-                await _db.SaveChangesAsync(context.CancellationToken);
+                await db.SaveChangesAsync(context.CancellationToken);
             }
             else
             {

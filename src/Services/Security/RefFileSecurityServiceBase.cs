@@ -120,7 +120,8 @@ namespace Briraria.Delo.Platform.Storage.Services.Security
         /// </summary>
         protected async Task<bool> HasFileSecurAccessAsync(IRefFile refFile, long? isnObj, long kindObj, string dueDocgroup, CancellationToken cancellationToken = default)
         {
-            var accesses = refFile.RefFileAccesses?.Select(p => p.DueDep).ToList();
+            // The stored access rows (with the operation's own changes), whether the caller loaded them or not.
+            var accesses = (await DataContextHelper.GetCollectionAsync(refFile, p => p.RefFileAccesses, cancellationToken)).Select(p => p.DueDep).ToList();
             var result = await DataContextHelper.HasFileSecurAccessAsync(isnObj, kindObj, dueDocgroup, refFile.Securlevel, refFile.AccessMode, accesses, cancellationToken);
             return result.HasRight;
         }

@@ -65,9 +65,12 @@ public class RefFileQueryRightsCheckerDelo : IRefFileQueryRightsChecker
 				if (context.Source is IQueryable<IRefFile> refFile)
 				{
 					// Each filter is applied inside paging so that page counts reflect only the
-					// rows the user may read.
+					// rows the user may read. A file of a restricting access mode is read only by
+					// the departments and cards of its access list (the file's own read rule).
+					var dues = user.UserCardsByDue.Keys.Append(user.UserCl.DueDep).ToList();
 					context.Source = refFile.ModifyQueryInsidePaging(refFile => refFile
-						.Where(p => _dataContext.DocRcReadViews.Any(v => v.IsnLclassif == user.UserId && v.IsnDoc == p.IsnRefDoc))) as IQueryable<T>;
+						.Where(p => _dataContext.DocRcReadViews.Any(v => v.IsnLclassif == user.UserId && v.IsnDoc == p.IsnRefDoc))
+						.Where(p => p.AccessMode == null || p.AccessMode <= FileAccessMode.All || p.RefFileAccesses.Any(a => dues.Contains(a.DueDep)))) as IQueryable<T>;
 				}
 				else if (context.Source is IQueryable<IRefFileAccess> child)
 				{
