@@ -15,15 +15,14 @@ public abstract class KeyedEntity : IKeyedEntity
     private readonly HashSet<string> _modified = new();
 
     /// <summary>
-    /// A new entity holds an empty handle in each of its contents columns, as the host gives it,
-    /// registered with the entity.
+    /// A new entity holds an empty handle in each of its contents columns, as the host gives it.
     /// </summary>
     protected KeyedEntity()
     {
         foreach (var property in HandleProperties.GetOrAdd(GetType(),
                      t => t.GetProperties().Where(p => p.PropertyType == typeof(Blob.Handle) && p.CanWrite).ToArray()))
         {
-            property.SetValue(this, new Blob.Handle { Entity = this });
+            property.SetValue(this, new Blob.Handle());
         }
     }
 
