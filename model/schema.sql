@@ -415,3 +415,6 @@ begin
       and not exists (select 1 from prj_rc_read_view r where r.isn_lclassif = u.isn_lclassif and r.isn_prj = p_isn_prj);
 end;
 $$;
+
+-- The protocol codes of a card's plan date change and of its deletion for good.
+insert into prot_name (table_id, oper_id, suboper_id, describtion) values ('D', 'U', 'U', 'Plan date changed'), ('D', 'D', 'D', 'Card deleted') on conflict do nothing;

@@ -927,6 +927,7 @@ namespace Briraria.Delo.Platform.Storage.Services
 
         public async Task LogicalDeleteDocRcAsync(long isnDoc, string reason, string specMode, bool regMode, MiddlewareContextBase baseContext)
         {
+            _dataContextHelper.Init(baseContext);
             var docRc = await _dataContext.DocRcs.AsNoTracking().Where(p => p.IsnDoc == isnDoc).SingleOrDefaultAsync(baseContext.CancellationToken);
             if (docRc == null)
             {

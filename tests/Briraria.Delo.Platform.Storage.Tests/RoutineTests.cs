@@ -158,7 +158,8 @@ public class RoutineTests(Database database)
             Database.Add<IUserCardDocgroup>(db, p => { p.IsnLclassif = 404; p.DueCard = "0.404."; p.FuncNum = 4; p.Due = "0.404.1."; p.Allowed = 1; });
             Database.Add<IDepartment>(db, p => { p.IsnNode = 404001; p.Due = "0.404."; p.IsNode = 1; p.CardFlag = 1; p.CardName = "Card 404"; p.ClassifName = "Card 404"; p.Deleted = 0; });
             Database.Add<IDocgroupCl>(db, p => { p.IsnNode = 404002; p.Due = "0.404.1."; p.IsNode = 1; p.RcType = 3; p.ClassifName = "Orders 404"; p.Shablon = "{2}"; p.AccessMode = 0; });
-            Database.Add<IDocRc>(db, p => { p.IsnDoc = 404003; p.DueDocgroup = "0.404.1."; p.DocDate = new DateTime(2026, 4, 4); p.FreeNum = "4/404"; p.IsnCardReg = 404001; p.KindDoc = 3; });
+            Database.Add<ISecurityCl>(db, p => { p.Securlevel = 404; p.Weight = 404; p.Deleted = 0; });
+            Database.Add<IDocRc>(db, p => { p.IsnDoc = 404003; p.DueDocgroup = "0.404.1."; p.DocDate = new DateTime(2026, 4, 4); p.FreeNum = "4/404"; p.IsnCardReg = 404001; p.KindDoc = 3; p.Specimen = "1"; p.Securlevel = 404; p.AccessMode = 0; p.EDocument = 0; p.IsnDocvid = 0; });
             Database.Add<IDocRcReadView>(db, p => { p.IsnLclassif = 404; p.IsnDoc = 404003; });
         });
 
@@ -173,11 +174,17 @@ public class RoutineTests(Database database)
         Assert.False(await ReadAsync(db => db.DocsDeleted.AnyAsync(p => p.IsnDoc == 404003)));
         Assert.True(await ReadAsync(db => db.DocRcs.AnyAsync(p => p.IsnDoc == 404003)));
 
-        // Both are in the extended protocol (written in the background), which other tests read
-        // from its first row: the two rows are removed once they are there.
-        for (var i = 0; i < 50 && await ReadAsync(db => db.ExtProts.CountAsync(p => p.IsnObject == 404003)) < 2; i++)
+        // Deleted again, then for good: the card and its listing are gone.
+        await HelperAsync(404, (helper, context) => helper.LogicalDeleteDocRcAsync(404003, "Duplicate", null, false, context));
+        await HelperAsync(404, (helper, context) => helper.EndRcAsync(404003, "Duplicate", false, context));
+        Assert.False(await ReadAsync(db => db.DocsDeleted.AnyAsync(p => p.IsnDoc == 404003)));
+        Assert.False(await ReadAsync(db => db.DocRcs.AnyAsync(p => p.IsnDoc == 404003)));
+
+        // All four are in the extended protocol (written in the background), which other tests
+        // read from its first row: the rows are removed once they are there.
+        for (var i = 0; i < 50 && await ReadAsync(db => db.ExtProts.CountAsync(p => p.IsnObject == 404003)) < 4; i++)
             await Task.Delay(100);
-        Assert.Equal(2, await ReadAsync(db => db.ExtProts.Where(p => p.IsnObject == 404003).ExecuteDeleteAsync()));
+        Assert.Equal(4, await ReadAsync(db => db.ExtProts.Where(p => p.IsnObject == 404003).ExecuteDeleteAsync()));
     }
 
     [Fact]
@@ -414,7 +421,6 @@ public class RoutineTests(Database database)
     {
         await using var scope = database.BehindTheGate.CreateAsyncScope();
         var context = await scope.ServiceProvider.GetRequiredService<IMiddlewareContextFactory>().CreateMutationContextAsync(userId.ToString());
-        scope.ServiceProvider.GetRequiredService<DataContextHelperService>().Init(context);
         await call(scope.ServiceProvider.GetRequiredService<MutationHelperService>(), context);
     }
 
