@@ -1,4 +1,3 @@
-using Briraria.Delo.Platform.Storage.CustomArguments;
 using Briraria.Delo.Platform.Storage.Extensions;
 using Briraria.Delo.Platform.Storage.Helpers.Rights;
 using Briraria.Delo.Platform.Storage.Model;
@@ -25,7 +24,7 @@ public class TermTests(Database database)
     }
 
     [Fact]
-    public async Task LetterRegisteredGetsTheDocgroupDaysFromTheSendersDateOnlyWhenItsOrganizationGivesNoTerm()
+    public async Task NewLetterTakesItsSendersOrganizationTermElseTheDocgroupDaysFromTheSendersDate()
     {
         // The sender 0.231.7. gives no term itself; its parent 0.231. gives five working days.
         // The sender 0.232. gives none, so the docgroup's ten days count from its letter's date.
@@ -33,7 +32,8 @@ public class TermTests(Database database)
         await database.SeedAsync(db =>
         {
             db.UserCards.Single(p => p.IsnLclassif == 231).Funclist = "101";
-            Database.Add<IUserCardDocgroup>(db, p => { p.IsnLclassif = 231; p.DueCard = "0.231."; p.FuncNum = 3; p.Due = "0.231.1."; p.Allowed = 1; });
+            foreach (var funcNum in new[] { 1L, 3L })
+                Database.Add<IUserCardDocgroup>(db, p => { p.IsnLclassif = 231; p.DueCard = "0.231."; p.FuncNum = funcNum; p.Due = "0.231.1."; p.Allowed = 1; });
             Database.Add<IDepartment>(db, p => { p.IsnNode = 23101; p.Due = "0.231."; p.DepartmentDue = "0.231."; p.IsNode = 1; p.CardFlag = 1; p.CardName = "Card 231"; p.ClassifName = "Card 231"; p.Deleted = 0; });
             Database.Add<ISecurityCl>(db, p => { p.Securlevel = 231; p.Weight = 231; p.Deleted = 0; });
             Database.Add<IDocgroupCl>(db, p => { p.IsnNode = 23102; p.Due = "0.231.1."; p.IsNode = 1; p.RcType = 1; p.ClassifName = "Letters 231"; p.Shablon = "{2}"; p.DocnumberFlag = 1; p.AccessMode = 0; });
@@ -41,29 +41,22 @@ public class TermTests(Database database)
             Database.Add<IOrganizCl>(db, p => { p.IsnNode = 23110; p.Due = "0.231."; p.IsNode = 0; p.TermExec = 5; p.TermExecType = TermExecType.WorkingTerm; p.ClassifName = "Ministry 231"; p.Deleted = 0; });
             Database.Add<IOrganizCl>(db, p => { p.IsnNode = 23111; p.Due = "0.231.7."; p.IsnHighNode = 23110; p.IsNode = 1; p.ClassifName = "Office 231"; p.Deleted = 0; });
             Database.Add<IOrganizCl>(db, p => { p.IsnNode = 23112; p.Due = "0.232."; p.IsNode = 1; p.ClassifName = "Firm 232"; p.Deleted = 0; });
-            foreach (var (isnDoc, dueOrganiz) in new[] { (23121L, "0.231.7."), (23122L, "0.232.") })
-            {
-                Database.Add<IDocRc>(db, p => { p.IsnDoc = isnDoc; p.KindDoc = 1; p.DueDocgroup = "0.231.1."; p.DocDate = new DateTime(2026, 12, 4); p.Specimen = "1"; p.Securlevel = 231; p.IsnDelivery = 0; p.IsnCardReg = 23101; p.AccessMode = 0; p.EDocument = 0; p.IsnDocvid = 0; p.DocYear = 2026; p.OrderNum = isnDoc; p.FreeNum = isnDoc.ToString(); });
-                Database.Add<IDocRcReadView>(db, p => { p.IsnLclassif = 231; p.IsnDoc = isnDoc; });
-                Database.Add<IRefCorresp>(db, p => { p.IsnRefCorresp = isnDoc; p.IsnDocInp = isnDoc; p.CorrespKind = 1; p.DueOrganiz = dueOrganiz; p.CorrespDate = new DateTime(2026, 12, 1); });
-            }
         });
 
-        // The stored letters are saved in the registration mode, as the host registers a draft.
-        foreach (var isnDoc in new[] { 23121L, 23122L })
-        {
-            await using var scope = database.BehindTheGate.CreateAsyncScope();
-            var context = await scope.ServiceProvider.GetRequiredService<IMiddlewareContextFactory>().CreateMutationContextAsync("231");
-            context.AddArgument(new CustomArgumentRcSaveMode { rcSaveMode = CustomArgumentRcSaveMode.RC_SAVE_MODE_REGISTR });
-            ((IDataContext)context.Db).DocRcs.Single(p => p.IsnDoc == isnDoc).Note = "Registered";
-            await scope.ServiceProvider.GetRequiredService<MutationPipeline>().ExecuteAsync(context);
-        }
+        // Each letter is registered new with its sender, both dated Tuesday 1 December 2026.
+        foreach (var dueOrganiz in new[] { "0.231.7.", "0.232." })
+            await Database.MutateAsync(database.BehindTheGate, 231, db =>
+            {
+                var letter = Database.Add<IDocRc>(db, p => { p.IsnDoc = -10001; p.DueDocgroup = "0.231.1."; p.DocDate = new DateTime(2026, 12, 1); p.Specimen = "1"; p.Securlevel = 231; p.IsnDelivery = 0; p.EDocument = 0; p.IsnDocvid = 0; p.Annotat = dueOrganiz; });
+                Database.Add<IRefCorresp>(db, p => { p.IsnRefCorresp = -10002; p.DocRc = letter; p.CorrespKind = 1; p.DueOrganiz = dueOrganiz; p.CorrespDate = new DateTime(2026, 12, 1); });
+            });
 
         await using var read = database.Provider.CreateAsyncScope();
         var planDates = await read.ServiceProvider.GetRequiredService<IDataContext>().DocRcs.AsNoTracking()
-            .Where(p => p.DueDocgroup == "0.231.1.").ToDictionaryAsync(p => p.IsnDoc!.Value, p => p.PlanDate);
-        Assert.Null(planDates[23121]);
-        Assert.Equal(new DateTime(2026, 12, 11), planDates[23122]);
+            .Where(p => p.DueDocgroup == "0.231.1.").ToDictionaryAsync(p => p.Annotat, p => p.PlanDate);
+        // Five working days of the parent organization; ten calendar days of the docgroup.
+        Assert.Equal(new DateTime(2026, 12, 8), planDates["0.231.7."]);
+        Assert.Equal(new DateTime(2026, 12, 11), planDates["0.232."]);
     }
 
     [Fact]

@@ -357,11 +357,13 @@ public partial class DocRcMutationLogic : BaseDocRcMutationLogic
                         .GetDateByDocgroup(DocRc.DueDocgroup, DocRc.DocDate, cancellationToken);
                 }
 
-                // Only the plan date change is logged here; DocRc.PlanDate itself is not set in
-                // this method.
+                // A changed plan date is stored on the saved card (as a date: the card's plan date
+                // has no time) and protocolled.
                 if (planDate != null && DocRc.PlanDate != planDate)
                 {
                     ProtWrite.Write(DocRc, "D", "U", "U", "PLN", DocRc.IsnDoc, null, "", null, null);
+                    DocRc.PlanDate = planDate.Value.Date;
+                    await SaveChangesAsync(cancellationToken: cancellationToken);
                 }
             }
 
