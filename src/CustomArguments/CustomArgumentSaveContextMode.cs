@@ -7,12 +7,6 @@ namespace Briraria.Delo.Platform.Storage.CustomArguments
     public class CustomArgumentSaveContextMode
     {
         /// <summary>
-        /// The save deletes the projects of a card being deleted or registered, or returns them to
-        /// their preparation.
-        /// </summary>
-        public const string PrjsDeleting = "PRJS_DELETING";
-
-        /// <summary>
         /// The save creates the card's extra attribute values with their defaults.
         /// </summary>
         public const string ArCab = "AR_CAB";

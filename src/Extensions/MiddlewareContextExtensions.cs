@@ -635,10 +635,17 @@ public static class MiddlewareContextExtensions
     }
 
     /// <summary>
-    /// Marks a nested save as the one that deletes (or returns) the projects of a card.
+    /// Marks a nested save as the one in which a card's logic deletes, returns or registers the
+    /// card's projects: the project logics take it as their inner deletion and return, and as a
+    /// registration from the project whose checks the card's logic has made.
     /// </summary>
     public static void SetPrjsDeletingMode(this IMiddlewareContext context)
-        => context.AddArgument(new CustomArgumentSaveContextMode { Mode = CustomArgumentSaveContextMode.PrjsDeleting });
+    {
+        context.AddArgument(new CustomArgumentDeletePrjRcInner());
+        context.AddArgument(new CustomArgumentReturnPrjRcInner());
+        context.AddArgument(new CustomArgumentRegisterDocFromPrj());
+        context.AddArgument(new CustomArgumentRegisterDocFromPrjWithNoCheck());
+    }
 
     /// <summary>
     /// Marks a nested save as the one that creates a card's extra attribute values.

@@ -1,6 +1,8 @@
+using Briraria.Delo.Platform.Storage.CustomArguments;
 using Briraria.Delo.Platform.Storage.Extensions;
 using Briraria.Delo.Platform.Storage.Model;
 using Briraria.Delo.Platform.Storage.Services;
+using Briraria.Platform.Storage;
 using Briraria.Platform.Storage.Exceptions;
 using Briraria.Platform.Storage.Extensions;
 using Briraria.Platform.Storage.Middleware;
@@ -112,5 +114,62 @@ public class ProjectBuilderTests(Database database)
         {
             appCache.Remove(linkTypesKey);
         }
+    }
+
+    [Fact]
+    public async Task CardRegisteredFromAProjectPutsTheProjectAtStageNine()
+    {
+        // User 5200 registers in the card 0.5200. (RegDoc, the first card function) the cards of
+        // the docgroup 0.5200.1., whose project 5200003 at stage 7 it reads.
+        await database.AddUserAsync(5200, "1");
+        await database.SeedAsync(db =>
+        {
+            db.UserCards.Single(p => p.IsnLclassif == 5200).Funclist = "1";
+            Database.Add<IUserCardDocgroup>(db, p => { p.IsnLclassif = 5200; p.DueCard = "0.5200."; p.FuncNum = 1; p.Due = "0.5200.1."; p.Allowed = 1; });
+            Database.Add<IOrganizCl>(db, p => { p.IsnNode = 5200005; p.Due = "ORG5200"; p.IsNode = 1; p.Deleted = 0; p.ClassifName = "Organization 5200"; });
+            Database.Add<IDepartment>(db, p => { p.IsnNode = 5200001; p.Due = "0.5200."; p.IsNode = 1; p.CardFlag = 1; p.CardName = "Card 5200"; p.ClassifName = "Card 5200"; p.Deleted = 0; p.DueLinkOrganiz = "ORG5200"; });
+            Database.Add<ISecurityCl>(db, p => { p.Securlevel = 5200; p.Weight = 5200; p.Deleted = 0; });
+            Database.Add<IDocgroupCl>(db, p => { p.IsnNode = 5200002; p.Due = "0.5200.1."; p.IsNode = 1; p.RcType = 2; p.ClassifName = "Drafts 5200"; p.Shablon = "{2}"; p.PrjShablon = "{2}"; p.PrjNumFlag = 1; p.DocnumberFlag = 1; p.AccessMode = 0; });
+            Database.Add<IPrjRc>(db, p => { p.IsnPrj = 5200003; p.IsnPrjBatch = 5200003; p.PrjVersion = 1; p.CurrentFlag = 1; p.DueDocgroup = "0.5200.1."; p.PrjDate = new DateTime(2026, 12, 1); p.PrjStage = 7; p.IsnDocvid = 0; p.Securlevel = 5200; p.FreeNum = "5200"; p.PrjDocIsnNum = 5200; p.PrjYear = 2026; p.Annotat = "Answer 5200"; });
+            Database.Add<IDepartment>(db, p => { p.IsnNode = 5200006; p.Due = "0.5200.2."; p.IsnHighNode = 5200001; p.IsNode = 1; p.ClassifName = "Person 5200"; p.Deleted = 0; });
+            Database.Add<IPrjExec>(db, p => { p.IsnPrjExec = 5200007; p.IsnPrj = 5200003; p.DuePerson = "0.5200.2."; p.IsAuthor = 1; p.IsMain = 1; p.CanManageExec = 1; });
+            Database.Add<IPrjRcReadView>(db, p => { p.IsnLclassif = 5200; p.IsnPrj = 5200003; });
+            // A link type of the direct kind, which the builder takes where no project link type
+            // is found; the project stage classifier's row of stage 9, which the code names 10.
+            Database.Add<ILinkCl>(db, p => { p.IsnLclassif = 5200004; p.IsnPareLink = 5200004; p.LinkDir = 1; p.Transparent = 0; p.Deleted = 0; });
+            if (!db.AsQueryable<IPrjStageCl>().Any(p => p.IsnLclassif == 10))
+                Database.Add<IPrjStageCl>(db, p => { p.IsnLclassif = 10; p.PrjStage = 9; p.ClassifName = "Registered"; });
+        });
+        // The builder and the project logic read these as whole tables of the shared cache: the
+        // entries are dropped before and after, so that they hold the rows seeded here.
+        var tableKeys = new[] { typeof(ILinkCl), typeof(IPrjStageCl) }.Select(t => $"Table:{typeof(IDataContext).FullName}:{t.FullName}").ToArray();
+        var appCache = database.BehindTheGate.GetRequiredService<IAppCache>();
+        foreach (var key in tableKeys) appCache.Remove(key);
+        try
+        {
+            // The host builds the card from the project and saves it as registered from it.
+            await using var scope = database.BehindTheGate.CreateAsyncScope();
+            var context = await scope.ServiceProvider.GetRequiredService<IMiddlewareContextFactory>().CreateMutationContextAsync("5200");
+            var docRc = await scope.ServiceProvider.GetRequiredService<DocRcBuilder>().BuildDocRcAsync(new BuildDocRcArgs
+            {
+                DueDocgroup = "0.5200.1.", DocDate = new DateTime(2026, 12, 2), RegRcFromPrj = true, IsnLinkPrj = 5200003, PrjCopyParms = "ANNOTAT,SECURLEVEL",
+            }, context);
+            // The registrar fills what the card of the docgroup's kind needs beyond the project.
+            (docRc.Specimen, docRc.IsnDelivery, docRc.Iscollective, docRc.Anonim) = ("1", 0, 0, 1);
+            ((IDataContext)context.Db).SetAddedState(docRc);
+            context.AddArgument(new CustomArgumentRegisterDocFromPrj { isnPrj = 5200003 });
+            await scope.ServiceProvider.GetRequiredService<MutationPipeline>().ExecuteAsync(context);
+        }
+        finally
+        {
+            foreach (var key in tableKeys) appCache.Remove(key);
+        }
+
+        await using var check = database.Provider.CreateAsyncScope();
+        var db = check.ServiceProvider.GetRequiredService<IDataContext>();
+        var card = await db.DocRcs.AsNoTracking().SingleAsync(p => p.DueDocgroup == "0.5200.1.");
+        var project = await db.PrjRcs.AsNoTracking().SingleAsync(p => p.IsnPrj == 5200003);
+        Assert.Equal(("Answer 5200", (long?)5200), (card.Annotat, card.Securlevel));
+        Assert.Equal(((long?)9, (long?)10), (project.PrjStage, project.IsnPrjStage));
     }
 }
