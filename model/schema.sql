@@ -480,3 +480,5 @@ for each row execute function ref_file_eds_cnt();
 
 -- The file types that the logic names by their keys: 1, a document's main file.
 insert into file_type_cl (isn_lclassif, classif_name) values (1, 'Main file') on conflict do nothing;
+-- The project stage that the logic names by its key: 10, stage 9, a project registered as a card.
+insert into prj_stage_cl (isn_lclassif, prj_stage, classif_name) values (10, 9, 'Registered') on conflict do nothing;

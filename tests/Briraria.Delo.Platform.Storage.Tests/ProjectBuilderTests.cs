@@ -135,14 +135,12 @@ public class ProjectBuilderTests(Database database)
             Database.Add<IPrjExec>(db, p => { p.IsnPrjExec = 5200007; p.IsnPrj = 5200003; p.DuePerson = "0.5200.2."; p.IsAuthor = 1; p.IsMain = 1; p.CanManageExec = 1; });
             Database.Add<IPrjRcReadView>(db, p => { p.IsnLclassif = 5200; p.IsnPrj = 5200003; });
             // A link type of the direct kind, which the builder takes where no project link type
-            // is found; the project stage classifier's row of stage 9, which the code names 10.
+            // is found.
             Database.Add<ILinkCl>(db, p => { p.IsnLclassif = 5200004; p.IsnPareLink = 5200004; p.LinkDir = 1; p.Transparent = 0; p.Deleted = 0; });
-            if (!db.AsQueryable<IPrjStageCl>().Any(p => p.IsnLclassif == 10))
-                Database.Add<IPrjStageCl>(db, p => { p.IsnLclassif = 10; p.PrjStage = 9; p.ClassifName = "Registered"; });
         });
-        // The builder and the project logic read these as whole tables of the shared cache: the
-        // entries are dropped before and after, so that they hold the rows seeded here.
-        var tableKeys = new[] { typeof(ILinkCl), typeof(IPrjStageCl) }.Select(t => $"Table:{typeof(IDataContext).FullName}:{t.FullName}").ToArray();
+        // The builder reads link types as a whole table of the shared cache: the entry is dropped
+        // before and after, so that it holds the row seeded here.
+        var tableKeys = new[] { typeof(ILinkCl) }.Select(t => $"Table:{typeof(IDataContext).FullName}:{t.FullName}").ToArray();
         var appCache = database.BehindTheGate.GetRequiredService<IAppCache>();
         foreach (var key in tableKeys) appCache.Remove(key);
         try
