@@ -8,9 +8,9 @@ namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IDocRcReadView : IKeyedEntity
 {
-    long? IsnLclassif { get; set; }
+    long IsnLclassif { get; set; }
 
-    long? IsnDoc { get; set; }
+    long IsnDoc { get; set; }
 }
 
 [Display(Name = "DocRcReadView_name", ResourceType = typeof(Resources))]
@@ -18,8 +18,8 @@ public interface IDocRcReadView : IKeyedEntity
 internal class DocRcReadView : KeyedEntity, IDocRcReadView
 {
     [Display(Name = "DocRcReadView_IsnLclassif_name", ResourceType = typeof(Resources))]
-    public long? IsnLclassif { get; set; }
+    public long IsnLclassif { get; set; }
 
     [Display(Name = "DocRcReadView_IsnDoc_name", ResourceType = typeof(Resources))]
-    public long? IsnDoc { get; set; }
+    public long IsnDoc { get; set; }
 }

@@ -12,11 +12,13 @@ public interface IReply : IKeyedEntity
 
     long? IsnReply { get; set; }
 
-    string OrderExec { get; set; }
+    long? OrderExec { get; set; }
 
     ICollection<IReminder> Reminders { get; set; }
 
     IResolution Resolution { get; set; }
+
+    ICollection<IRefFile> RefFiles { get; set; }
 
     string Due { get; set; }
 
@@ -50,7 +52,7 @@ internal class Reply : KeyedEntity, IReply
     public long? IsnReply { get; set; }
 
     [Display(Name = "Reply_OrderExec_name", ResourceType = typeof(Resources))]
-    public string OrderExec { get; set; }
+    public long? OrderExec { get; set; }
 
     public List<Reminder> Reminders { get; set; } = new();
 
@@ -60,6 +62,11 @@ internal class Reply : KeyedEntity, IReply
     public Resolution Resolution { get; set; }
 
     IResolution IReply.Resolution { get => Resolution; set => Resolution = (Resolution)value; }
+
+    [ForeignKey("IsnRefDoc")]
+    public List<RefFile> RefFiles { get; set; } = new();
+
+    ICollection<IRefFile> IReply.RefFiles { get => new CollectionAdapter<RefFile, IRefFile>(RefFiles); set => RefFiles = value?.Cast<RefFile>().ToList(); }
 
     [Display(Name = "Reply_Due_name", ResourceType = typeof(Resources))]
     public string Due { get; set; }

@@ -415,3 +415,19 @@ begin
       and not exists (select 1 from prj_rc_read_view r where r.isn_lclassif = u.isn_lclassif and r.isn_prj = p_isn_prj);
 end;
 $$;
+
+-- Who reads a resolution: the users who read its card.
+drop table if exists resolution_read_short_view;
+create view resolution_read_short_view as
+    select v.isn_lclassif, r.isn_resolution from resolution r join doc_rc_read_view v on v.isn_doc = r.isn_ref_doc;
+
+-- Who reads a dossier: the users whose dossier-work departments (function 14) lie over or under a department of its access rows.
+drop table if exists dossier_read_view;
+create view dossier_read_view as
+    select distinct u.isn_lclassif, a.isn_dossier from dos_acl a join user_dep u on u.func_num = 14 and (starts_with(a.due_dep, u.due) or starts_with(u.due, a.due_dep));
+
+-- The record that a link names: a card by its key and kind, or a project (kind 7).
+drop table if exists ref_link_owner;
+create view ref_link_owner as
+    select isn_doc as isn_linked_doc, kind_doc as kind_linked_doc, due_docgroup, free_num, doc_date from doc_rc_
+    union all select isn_prj, 7, due_docgroup, free_num, prj_date from prj_rc;

@@ -126,7 +126,9 @@ namespace Briraria.Delo.Platform.Storage.Middlewares
             }
 
             // The helper cache is cleared before Init so that nothing is carried over from an
-            // earlier mutation into this context.
+            // earlier mutation into this context; a save nested in a logic gives the helper back to
+            // the operation that made it when it ends.
+            var outerContext = _dataContextHelperService.Context;
             _dataContextHelperService.ClearCache();
             _dataContextHelperService.Init(context);
             // A fresh state map is created for each mutation, keyed by entity name and key, so
@@ -137,6 +139,8 @@ namespace Briraria.Delo.Platform.Storage.Middlewares
             await ApplyAsync(context);
             await next(context);
             await ApplyReverseAsync(context);
+            if (outerContext != null)
+                _dataContextHelperService.Init(outerContext);
         }
         
         public async Task ApplyAsync(MutationContext context)

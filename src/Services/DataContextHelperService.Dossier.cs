@@ -44,9 +44,9 @@ namespace Briraria.Delo.Platform.Storage.Services
         /// <summary>
         /// The next dossier number of the numbering node for the year. A number given back earlier
         /// is used first (the smallest one, and its row is removed); otherwise the number follows
-        /// the greatest one that a dossier of the node holds for the year or that a DosNumcreation
-        /// row of the node and year holds. The node's numbering is locked for the rest of the
-        /// transaction.
+        /// the greatest one that a dossier of the node holds for the year (stored, or added in this
+        /// operation) or that a DosNumcreation row of the node and year holds. The node's numbering
+        /// is locked for the rest of the transaction.
         /// </summary>
         public async Task<long> GetDosNum2Async(long isnNode, int year, CancellationToken cancellationToken = default)
         {
@@ -67,7 +67,9 @@ namespace Briraria.Delo.Platform.Storage.Services
                 .Where(p => owners.Contains(p.DueOwner) && p.DossierDate.Year == year)
                 .MaxAsync(p => p.OrderNum, cancellationToken) ?? 0;
             var maxTaken = await numbers.MaxAsync(p => p.CurrentNumber, cancellationToken) ?? 0;
-            return Math.Max(maxDossier, maxTaken) + 1;
+            var maxAdded = DataContext.ChangeTracker.Entries<IDossier>().Where(p => p.State == EntityState.Added)
+                .Where(p => owners.Contains(p.Entity.DueOwner) && p.Entity.DossierDate.Year == year).Max(p => p.Entity.OrderNum) ?? 0;
+            return Math.Max(Math.Max(maxDossier, maxTaken), maxAdded) + 1;
         }
 
         /// <summary>

@@ -139,6 +139,46 @@ public class DossierTests(Database database)
         Assert.Equal([(171102L, "ACL"), (171102L, "ACL"), (171102L, "ACL"), (171102L, "STV")], protocol.Select(p => (p.RefIsn!.Value, p.OperDescribe)));
     }
 
+    [Fact]
+    public async Task DossiersSavedTogetherTakeTwoNumbersAndTheNumbersSetOrReservedAreCountedAndReleased()
+    {
+        // Absolute rights by position: 1 administrator, 13 add dossiers, 14 work with dossiers;
+        // technical rights by position: 10 departments.
+        await database.AddUserAsync(5410, "1" + new string('0', 11) + "11", "0000000001");
+        await database.SeedAsync(db =>
+        {
+            Database.Add<IDepartment>(db, p => { p.IsnNode = 5400010; p.Due = "0.D5410."; p.IsNode = 1; p.Deleted = 0; p.ClassifName = "Archive 5410"; p.NumcreationFlag = 1; });
+            Database.Add<IUserDep>(db, p => { p.IsnLclassif = 5410; p.FuncNum = 13; p.Due = "0.D5410."; p.Deep = 0; p.Allowed = 1; });
+            Database.Add<IUserDep>(db, p => { p.IsnLclassif = 5410; p.FuncNum = 14; p.Due = "0.D5410."; p.Deep = 0; p.Allowed = 1; });
+            Database.Add<IUserTech>(db, p => { p.IsnLclassif = 5410; p.FuncNum = 10; p.Due = "0."; p.Allowed = 1; });
+        });
+        var date = new DateTime(2026, 3, 5);
+        IDossier AddDossierOf(IDataContext db, long key, long orderNum = 0) => Database.Add<IDossier>(db, p => { p.IsnDossier = key; p.DueOwner = "0.D5410."; p.DossierDate = date; p.OrderNum = orderNum; p.Title = "Contracts 5410"; });
+        Task<List<long>> NumbersAsync() => ReadAsync(db => db.Dossiers.Where(p => p.DueOwner == "0.D5410.").Select(p => p.OrderNum!.Value).OrderBy(p => p).ToListAsync());
+
+        await Database.MutateAsync(database.BehindTheGate, 5410, db => { AddDossierOf(db, -10001); AddDossierOf(db, -10002); });
+        Assert.Equal([1L, 2L], await NumbersAsync());
+
+        // The administrator sets number 7 of the department's numbering by its node number.
+        await Database.MutateAsync(database.BehindTheGate, 5410, db => Database.Add<IDosNumcreation>(db, p => { p.BaseId = "5400010"; p.YearNumber = 2026; p.CurrentNumber = 7; }));
+        await Database.MutateAsync(database.BehindTheGate, 5410, db => AddDossierOf(db, -10001));
+        Assert.Equal([1L, 2L, 8L], await NumbersAsync());
+
+        // The session S5410 reserved number 9 and saves a dossier with it: the reservation is used up.
+        await database.SeedAsync(db => Database.Add<IDosNumcreation>(db, p => { p.BaseId = "5400010"; p.YearNumber = 2026; p.CurrentNumber = 9; p.UserId = "S5410"; }));
+        await using (var scope = database.BehindTheGate.CreateAsyncScope())
+        {
+            var created = await scope.ServiceProvider.GetRequiredService<IMiddlewareContextFactory>().CreateMutationContextAsync("5410");
+            var context = new MutationContext(new ClaimsPrincipal(new ClaimsIdentity([new Claim(ClaimTypes.Sid, "S5410")], "test")), created.UserData, created.Db, default);
+            AddDossierOf((IDataContext)context.Db, -10001, 9);
+            await scope.ServiceProvider.GetRequiredService<MutationPipeline>().ExecuteAsync(context);
+        }
+        Assert.Equal([1L, 2L, 8L, 9L], await NumbersAsync());
+        Assert.Equal([7L], await ReadAsync(db => db.DosNumcreations.Where(p => p.BaseId == "5400010").Select(p => p.CurrentNumber!.Value).ToListAsync()));
+        // The user reads the dossiers of the department, which its access rows give it.
+        Assert.Equal(4, (await database.QueryAsync<IDossier>("5410", db => db.Dossiers.Where(p => p.DueOwner == "0.D5410."))).Count);
+    }
+
     private async Task<T> ReadAsync<T>(Func<IDataContext, Task<T>> read)
     {
         await using var scope = database.Provider.CreateAsyncScope();

@@ -107,6 +107,8 @@ public class ProjectBuilderTests(Database database)
             Assert.Equal(144609, docRc.IsnDocvid);
             var link = Assert.Single(docRc.RefLinks);
             Assert.Equal((144603L, 144604L), (link.IsnLinkedDoc, link.IsnCllink));
+            // The link's owner is the project, read by its key and kind.
+            Assert.Equal(("0.1446.1.", new DateTime(2026, 12, 1)), (link.LinkedOwner.DueDocgroup, link.LinkedOwner.DocDate));
         }
         finally
         {

@@ -1,4 +1,5 @@
 using Briraria.Delo.Platform.Storage.Model;
+using Briraria.Platform.Storage;
 using Briraria.Platform.Storage.Exceptions;
 using Briraria.Platform.Storage.Extensions;
 using Microsoft.EntityFrameworkCore;
@@ -50,6 +51,43 @@ public class ResolutionTests(Database database)
         Assert.True(added.IsnResolution > 0);
         Assert.Equal((1L, 4L, 0L, 0L, 1L, "Prepare an answer"),
             (added.Layer, added.Weight, added.Approved, added.Confidentional, added.KindDoc, added.ResolutionText));
+    }
+
+    [Fact]
+    public async Task ResolutionWithAChildAndRepliesIsReadByTheCardsReadersAndItsAuthorRightHoldsForItsDepartmentsOnly()
+    {
+        // Absolute rights by position: 5 AddResolution, held by 5400 for its department and by
+        // 5401 with no department list.
+        await database.AddUserAsync(5400, "00001");
+        await database.AddUserAsync(5401, "00001");
+        await database.AddUserAsync(5402, "0");
+        await database.AddUserAsync(5403, "0");
+        await database.SeedAsync(db =>
+        {
+            Database.Add<IUserDep>(db, p => { p.IsnLclassif = 5400; p.FuncNum = 5; p.Due = "0.R5400."; p.Deep = 0; p.Allowed = 1; });
+            Database.Add<IDocRc>(db, p => { p.IsnDoc = 5400001; p.KindDoc = 1; });
+            foreach (var user in new long[] { 5400, 5401, 5402 })
+                Database.Add<IDocRcReadView>(db, p => { p.IsnLclassif = user; p.IsnDoc = 5400001; });
+        });
+        void AddResolution(IDataContext db)
+        {
+            var parent = Database.Add<IResolution>(db, p => { p.IsnRefDoc = 5400001; p.KindResolution = ResolutionKind.Resolution; p.Due = "0.R5400."; p.ResolutionText = "Answer"; });
+            Database.Add<IResolution>(db, p => { p.IsnRefDoc = 5400001; p.KindResolution = ResolutionKind.Resolution; p.Due = "0.R5400."; p.ParentResolution = parent; p.ResolutionText = "Draft it"; });
+            foreach (var due in new[] { "0.R5400.1.", "0.R5400.2." })
+                Database.Add<IReply>(db, p => { p.Resolution = parent; p.Due = due; });
+        }
+
+        var refused = await Assert.ThrowsAsync<BusinessLogicException>(() => Database.MutateAsync(database.BehindTheGate, 5401, AddResolution));
+        await Database.MutateAsync(database.BehindTheGate, 5400, AddResolution);
+
+        Assert.Equal("NO_RIGHT_DOUBLE", refused.GetCode());
+        // A reader of the card reads the resolutions and their replies; a user who does not read
+        // the card reads none.
+        var resolutions = await database.QueryAsync<IResolution>("5402", db => db.Resolutions.Where(p => p.IsnRefDoc == 5400001));
+        var replies = await database.QueryAsync<IReply>("5402", db => db.AsQueryable<IReply>().Where(p => p.Resolution.IsnRefDoc == 5400001));
+        Assert.Equal(["Answer", "Draft it"], resolutions.OrderBy(p => p.Layer).Select(p => p.ResolutionText));
+        Assert.Equal(["0.R5400.1.", "0.R5400.2."], replies.Select(p => p.Due).Order());
+        Assert.Empty(await database.QueryAsync<IResolution>("5403", db => db.Resolutions.Where(p => p.IsnRefDoc == 5400001)));
     }
 
     private async Task<T> ReadAsync<T>(Func<IDataContext, Task<T>> read)

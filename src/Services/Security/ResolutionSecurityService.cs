@@ -63,23 +63,6 @@ namespace Briraria.Delo.Platform.Storage.Services.Security
         }
 
         /// <summary>
-        /// The absolute right held for the department given; a right given without a department
-        /// list holds for every department.
-        /// </summary>
-        private bool HasRightForDue(AbsoluteRightBase right, string due)
-        {
-            if (!User.HasDeloRight(right))
-            {
-                return false;
-            }
-            if (!User.TryGetUserDepsHelper(right, out var helper) || !helper.Any)
-            {
-                return true;
-            }
-            return !string.IsNullOrEmpty(due) && helper.HasDueRight(due);
-        }
-
-        /// <summary>
         /// The user may write resolutions on behalf of the resolution's author (AddResolution for
         /// its department, or AddResolutionIsUnlim for every department).
         /// </summary>
@@ -89,7 +72,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Security
             {
                 return Task.FromResult(true);
             }
-            return Task.FromResult(HasRightForDue(AbsoluteRightDelo.AddResolution, _resolution.Due));
+            return _userRightsHelper.HasDeloRightForAsync(AbsoluteRightDelo.AddResolution, _resolution.Due, cancellationToken);
         }
 
         /// <summary>
@@ -102,7 +85,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Security
             {
                 return Task.FromResult(true);
             }
-            return Task.FromResult(HasRightForDue(AbsoluteRightDelo.AddResolutionProject, _resolution.Due));
+            return _userRightsHelper.HasDeloRightForAsync(AbsoluteRightDelo.AddResolutionProject, _resolution.Due, cancellationToken);
         }
 
         /// <summary>
@@ -122,7 +105,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Security
         public Task<bool> IsControllerAsync(CancellationToken cancellationToken = default)
         {
             var due = !string.IsNullOrEmpty(_resolution.DueController) ? _resolution.DueController : _resolution.Due;
-            return Task.FromResult(HasRightForDue(AbsoluteRightDelo.ControlResolution, due));
+            return _userRightsHelper.HasDeloRightForAsync(AbsoluteRightDelo.ControlResolution, due, cancellationToken);
         }
 
         /// <summary>
@@ -131,7 +114,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Security
         /// </summary>
         public Task<bool> CanReplyAsync(IReply reply, CancellationToken cancellationToken = default)
         {
-            return Task.FromResult(HasRightForDue(AbsoluteRightDelo.ExecResolution, reply.Due));
+            return _userRightsHelper.HasDeloRightForAsync(AbsoluteRightDelo.ExecResolution, reply.Due, cancellationToken);
         }
 
         private async Task<bool> IsAnyAuthorAsync(CancellationToken cancellationToken)

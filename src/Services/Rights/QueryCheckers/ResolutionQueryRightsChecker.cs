@@ -58,7 +58,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Rights.QueryCheckers
 														Expression.Property(Expression.Constant(this), nameof(UserId))),
 													Expression.Equal(
 														Expression.Convert(Expression.Property(v, "IsnResolution"), typeof(long?)),
-														Expression.Property(p, nameof(IResolution.IsnResolution)))),
+														Expression.Convert(Expression.Property(p, nameof(IResolution.IsnResolution)), typeof(long?)))),
 													v)
 												)),
 											p);
@@ -139,7 +139,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Rights.QueryCheckers
 														Expression.Property(Expression.Constant(this), nameof(UserId))),
 													Expression.Equal(
 														Expression.Convert(Expression.Property(v1, "IsnResolution"), typeof(long?)),
-														Expression.Property(p1, nameof(IResolution.IsnResolution)))),
+														Expression.Convert(Expression.Property(p1, nameof(IResolution.IsnResolution)), typeof(long?)))),
 													v1)
 												))
 												,
