@@ -431,3 +431,6 @@ drop table if exists ref_link_owner;
 create view ref_link_owner as
     select isn_doc as isn_linked_doc, kind_doc as kind_linked_doc, due_docgroup, free_num, doc_date from doc_rc_
     union all select isn_prj, 7, due_docgroup, free_num, prj_date from prj_rc;
+
+insert into prot_name (table_id, oper_id, suboper_id, describtion) values ('DOS', 'I', 'I', 'A dossier added') on conflict do nothing;
+insert into prot_name (table_id, oper_id, suboper_id, describtion) values ('DOS', 'U', 'I', 'A row of a dossier added') on conflict do nothing;

@@ -30,11 +30,7 @@ public class DossierTests(Database database)
             Database.Add<IDepartment>(db, p => { p.IsnNode = 131001; p.Due = "0.D131."; p.IsNode = 1; p.Deleted = 0; p.ClassifName = "Archive"; p.DepartmentIndex = "AR"; p.NumcreationFlag = 1; });
             // The right to add dossiers holds for that department.
             Database.Add<IUserDep>(db, p => { p.IsnLclassif = 131; p.FuncNum = 13; p.Due = "0.D131."; p.Deep = 0; p.Allowed = 1; });
-            // The protocol's names of a new dossier and of its new access entry.
-            Database.Add<IProtName>(db, p => { p.TableId = "DOS"; p.OperId = "I"; p.SuboperId = "I"; });
         });
-        // (another test gives the second name as well)
-        await database.SeedAsync(db => db.Database.ExecuteSqlRaw("INSERT INTO prot_name (table_id, oper_id, suboper_id) VALUES ('DOS', 'U', 'I') ON CONFLICT DO NOTHING"));
         var date = new DateTime(2024, 3, 5);
         void AddDossierOf(IDataContext db) => Database.Add<IDossier>(db, p => { p.IsnDossier = -10001; p.DueOwner = "0.D131."; p.DossierDate = date; p.Title = "Contracts"; });
 
