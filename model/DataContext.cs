@@ -118,6 +118,14 @@ public partial class DataContext : DbContext, IDataContext, IDataContextCaching
         modelBuilder.Entity<Ufolder>().Property(p => p.IsnRefUfolder).ValueGeneratedOnAdd().HasAnnotation("Generator", "identity").UseIdentityByDefaultColumn();
         // So is a temporary card (no sequence names it).
         modelBuilder.Entity<TempRc>().Property(p => p.IsnTempRc).ValueGeneratedOnAdd().HasAnnotation("Generator", "identity").UseIdentityByDefaultColumn();
+        // So are the rows that no sequence and no generation list names: classifier tags, stop
+        // lists, personal subscriptions, pass requests and MIPA digests (the protocol of a new tag
+        // or digest reads its key after the save).
+        modelBuilder.Entity<ClassifTagCl>().Property(p => p.IsnClassifTag).ValueGeneratedOnAdd().HasAnnotation("Generator", "identity").UseIdentityByDefaultColumn();
+        modelBuilder.Entity<PassStopList>().Property(p => p.IsnPassStopList).ValueGeneratedOnAdd().HasAnnotation("Generator", "identity").UseIdentityByDefaultColumn();
+        modelBuilder.Entity<NtfyIndSubscription>().Property(p => p.IsnNtfyIndSubscription).ValueGeneratedOnAdd().HasAnnotation("Generator", "identity").UseIdentityByDefaultColumn();
+        modelBuilder.Entity<RefAccessCard>().Property(p => p.IsnRefAccessCard).ValueGeneratedOnAdd().HasAnnotation("Generator", "identity").UseIdentityByDefaultColumn();
+        modelBuilder.Entity<MipaDigest>().Property(p => p.Id).ValueGeneratedOnAdd().HasAnnotation("Generator", "identity").UseIdentityByDefaultColumn();
     }
 
     /// <summary>
