@@ -461,6 +461,7 @@ public partial class DataContext
         typeof(LibFilelink),
         typeof(LibLibrary),
         typeof(LibParam),
+        typeof(Licensing.License),
         typeof(LinkCl),
         typeof(ListItems),
         typeof(MedoDispatcherProt),

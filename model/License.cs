@@ -1,4 +1,7 @@
 using Briraria.Platform.Storage;
+using System.ComponentModel.DataAnnotations;
+
+using Briraria.Delo.Platform.Storage.Model.Properties;
 
 namespace Briraria.Delo.Platform.Storage.Licensing;
 
@@ -7,4 +10,13 @@ namespace Briraria.Delo.Platform.Storage.Licensing;
 /// </summary>
 public interface ILicense : IKeyedEntity
 {
+    string SerialNumber { get; set; }
+}
+
+[Display(Name = "License_name", ResourceType = typeof(Resources))]
+internal class License : KeyedEntity, ILicense
+{
+    [Display(Name = "License_SerialNumber_name", ResourceType = typeof(Resources))]
+    [Key]
+    public string SerialNumber { get; set; }
 }
