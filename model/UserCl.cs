@@ -83,6 +83,7 @@ internal class UserCl : KeyedEntity, IUserCl
     public long? IsnLclassif { get; set; }
 
     [Display(Name = "UserCl_DeloRights_name", ResourceType = typeof(Resources))]
+    [MaxLength(52)]
     public string DeloRights { get; set; }
 
     [Display(Name = "UserCl_TechRights_name", ResourceType = typeof(Resources))]
