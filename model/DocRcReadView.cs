@@ -8,7 +8,7 @@ namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IDocRcReadView : IKeyedEntity
 {
-    long? IsnLclassif { get; set; }
+    long IsnLclassif { get; set; }
 
     long? IsnDoc { get; set; }
 }
@@ -18,7 +18,7 @@ public interface IDocRcReadView : IKeyedEntity
 internal class DocRcReadView : KeyedEntity, IDocRcReadView
 {
     [Display(Name = "DocRcReadView_IsnLclassif_name", ResourceType = typeof(Resources))]
-    public long? IsnLclassif { get; set; }
+    public long IsnLclassif { get; set; }
 
     [Display(Name = "DocRcReadView_IsnDoc_name", ResourceType = typeof(Resources))]
     public long? IsnDoc { get; set; }

@@ -8,7 +8,7 @@ namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IResolution : IKeyedEntity
 {
-    long IsnResolution { get; set; }
+    long? IsnResolution { get; set; }
 
     ResolutionKind KindResolution { get; set; }
 
@@ -102,7 +102,7 @@ internal class Resolution : KeyedEntity, IResolution
 {
     [Display(Name = "Resolution_IsnResolution_name", ResourceType = typeof(Resources))]
     [Key]
-    public long IsnResolution { get; set; }
+    public long? IsnResolution { get; set; }
 
     [Display(Name = "Resolution_KindResolution_name", ResourceType = typeof(Resources))]
     public ResolutionKind KindResolution { get; set; }

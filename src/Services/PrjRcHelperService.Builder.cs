@@ -245,7 +245,7 @@ namespace Briraria.Delo.Platform.Storage.Services
         public async Task<IResolution?> FindFirstResolutionAsync(IResolution resolution, CancellationToken cancellationToken = default)
         {
             var current = resolution;
-            var seen = new HashSet<long>();
+            var seen = new HashSet<long?>();
             while (current?.IsnParentResolution != null && seen.Add(current.IsnResolution))
             {
                 var isnParent = current.IsnParentResolution;
