@@ -1,6 +1,7 @@
 using Briraria.Platform.Storage;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
+using Microsoft.EntityFrameworkCore;
 
 using Briraria.Delo.Platform.Storage.Model.Properties;
 
@@ -27,6 +28,7 @@ internal class RefFileAccess : KeyedEntity, IRefFileAccess
     public string DueDep { get; set; }
 
     [ForeignKey(nameof(IsnRefFile))]
+    [DeleteBehavior(DeleteBehavior.Cascade)]
     public RefFile RefFile { get; set; }
 
     IRefFile IRefFileAccess.RefFile { get => RefFile; set => RefFile = (RefFile)value; }

@@ -2,6 +2,7 @@ using Briraria.Platform.Storage;
 using Briraria.Platform.Storage.Blob;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
+using Microsoft.EntityFrameworkCore;
 
 using Briraria.Delo.Platform.Storage.Model.Properties;
 
@@ -57,6 +58,7 @@ internal class RefFileEds : KeyedEntity, IRefFileEds
     public long IsnRefFileEds { get; set; }
 
     [ForeignKey(nameof(IsnRefFile))]
+    [DeleteBehavior(DeleteBehavior.Cascade)]
     public RefFile RefFile { get; set; }
 
     IRefFile IRefFileEds.RefFile { get => RefFile; set => RefFile = (RefFile)value; }

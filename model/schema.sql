@@ -93,6 +93,14 @@ alter table user_cabinet drop constraint if exists "FK_user_cabinet_cabinet_isn_
 alter table ref_link drop constraint if exists "FK_ref_link_doc_rc__isn_ref_doc";
 alter table ref_link drop constraint if exists "FK_ref_link_prj_rc_isn_ref_doc";
 
+-- An address belongs to an organization or to a citizen by the same number, IsnOwner, told apart by
+-- KindOwner: the organization that the model relates it to (ModelBuilderExtensions) is not required.
+alter table address drop constraint if exists "FK_address_organiz_cl_isn_owner";
+
+-- A project's row in a dossier is the model's one-to-one navigation; a second row of the project is
+-- refused by DosPrjMutationLogic itself (DOSPRJ_DOUBLE_PRJ), not by a unique index.
+drop index if exists "IX_dos_prj_isn_prj";
+
 -- What the database does after a resolution is saved (called from the resolution, reply,
 -- reminder and repeat logics with the resolution's key and the cabinet the change is made from):
 -- the layers of its descendants follow its own layer, and its replies without a plan date take
@@ -415,3 +423,6 @@ begin
       and not exists (select 1 from prj_rc_read_view r where r.isn_lclassif = u.isn_lclassif and r.isn_prj = p_isn_prj);
 end;
 $$;
+
+insert into prot_name (table_id, oper_id, suboper_id, describtion) values ('TAG', 'I', 'I', 'Tag added') on conflict do nothing;
+insert into prot_name (table_id, oper_id, suboper_id, describtion) values ('MIP', 'I', 'I', 'MIPA digest added') on conflict do nothing;
