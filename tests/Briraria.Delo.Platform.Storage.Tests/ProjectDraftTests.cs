@@ -210,7 +210,7 @@ public class ProjectDraftTests(Database database)
     }
 
     [Fact]
-    public async Task DraftFillingANomenclatureIsNotLinkedToADossier()
+    public async Task DraftIsLinkedToOneDossierAndNotWhileFillingANomenclature()
     {
         await SeedAsync(891);
         await database.SeedAsync(db =>
@@ -222,6 +222,8 @@ public class ProjectDraftTests(Database database)
             Database.Add<IUserDep>(db, p => { p.IsnLclassif = 891; p.FuncNum = 14; p.Due = "0.D891."; p.Deep = 0; p.Allowed = 1; });
             Database.Add<IDossier>(db, p => { p.IsnDossier = 891006; p.DueOwner = "0.D891."; p.DossierDate = DateTime.Today; p.FreeNum = "AR-1"; p.Title = "Drafts"; });
             Database.Add<IDosAcl>(db, p => { p.IsnDosAcl = 891007; p.IsnDossier = 891006; p.DueDep = "0.D891."; p.OwnerFlag = 1; p.Rights = "ULA"; });
+            Database.Add<IDossier>(db, p => { p.IsnDossier = 891008; p.DueOwner = "0.D891."; p.DossierDate = DateTime.Today; p.FreeNum = "AR-2"; p.Title = "Drafts 2"; });
+            Database.Add<IDosAcl>(db, p => { p.IsnDosAcl = 891009; p.IsnDossier = 891008; p.DueDep = "0.D891."; p.OwnerFlag = 1; p.Rights = "ULA"; });
             // The protocol's name of a new link.
             if (!db.AsQueryable<IProtName>().Any(p => p.TableId == "P" && p.OperId == "I" && p.SuboperId == "I"))
                 Database.Add<IProtName>(db, p => { p.TableId = "P"; p.OperId = "I"; p.SuboperId = "I"; });
@@ -231,19 +233,23 @@ public class ProjectDraftTests(Database database)
         long isnPrj;
         await using (var scope = database.Provider.CreateAsyncScope())
             isnPrj = (await scope.ServiceProvider.GetRequiredService<IDataContext>().PrjRcs.SingleAsync(p => p.DueDocgroup == "0.891.1.")).IsnPrj!.Value;
-        void Link(IDataContext db) => Database.Add<IDosPrj>(db, p => { p.IsnDosPrj = -10001; p.IsnDossier = 891006; p.IsnPrj = isnPrj; });
+        Action<IDataContext> Link(long isnDossier = 891006) => db => Database.Add<IDosPrj>(db, p => { p.IsnDosPrj = -10001; p.IsnDossier = isnDossier; p.IsnPrj = isnPrj; });
 
         // A draft that already files its documents by a nomenclature is refused.
-        var refused = await Assert.ThrowsAsync<BusinessLogicException>(() => Database.MutateAsync(database.BehindTheGate, 891, Link));
+        var refused = await Assert.ThrowsAsync<BusinessLogicException>(() => Database.MutateAsync(database.BehindTheGate, 891, Link()));
         Assert.Equal("OTHER_132", refused.GetCode());
 
         // Without it, the link is saved with its own key.
         await database.SeedAsync(db => db.PrjRcs.Single(p => p.IsnPrj == isnPrj).IsnNomenkl = null);
-        await Database.MutateAsync(database.BehindTheGate, 891, Link);
+        await Database.MutateAsync(database.BehindTheGate, 891, Link());
 
         await using var check = database.Provider.CreateAsyncScope();
         var link = await check.ServiceProvider.GetRequiredService<IDataContext>().DosPrjs.SingleAsync(p => p.IsnPrj == isnPrj);
         Assert.True(link.IsnDosPrj > 0);
         Assert.Equal(891006, link.IsnDossier);
+
+        // A link to a second dossier is refused by the link's own check.
+        var doubled = await Assert.ThrowsAsync<InvalidOperationException>(() => Database.MutateAsync(database.BehindTheGate, 891, Link(891008)));
+        Assert.Equal(Model.Localization.SystemErrors.DOSPRJ_DOUBLE_PRJ, doubled.Message);
     }
 }
