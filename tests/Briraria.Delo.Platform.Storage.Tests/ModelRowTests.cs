@@ -7,8 +7,8 @@ using Briraria.Platform.Storage;
 using Briraria.Platform.Storage.Blob;
 using Briraria.Platform.Storage.Exceptions;
 using Briraria.Platform.Storage.Extensions;
-using Microsoft.EntityFrameworkCore;
 using LazyCache;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace Briraria.Delo.Platform.Storage.Tests;
@@ -51,7 +51,7 @@ public class ModelRowTests(Database database)
             Database.Add<IDocRc>(db, p => { p.IsnDoc = 5100003; p.KindDoc = 1; p.DueDocgroup = "0.5100.1."; });
             Database.Add<IDocRcReadView>(db, p => { p.IsnLclassif = 5101; p.IsnDoc = 5100003; });
         });
-        // The first rows keep the provisional keys of the entity factory, the second ones take the caller's.
+        // The first rows come with the entity factory's provisional keys, the second ones with the caller's.
         Action<IDataContext> Add(string n, long key) => db =>
         {
             Database.Add<IClassifTagCl>(db, p => { if (key != 0) p.IsnClassifTag = key - 1; p.ClassifId = 104; p.Name = $"Tag 5100 {n}"; });
