@@ -210,6 +210,11 @@ begin
         if p_isn_main is not distinct from p_isn_second then
             raise exception 'The record % cannot be joined into itself.', p_isn_main;
         end if;
+        -- The addresses of the second record (an organization's, kind 106, or a citizen's, 109; no
+        -- foreign key names their owner) move to the main one, numbered after its own.
+        update address set isn_owner = p_isn_main,
+            ordernum = ordernum + (select coalesce(max(a.ordernum), 0) from address a where a.isn_owner = p_isn_main and a.kind_owner = address.kind_owner)
+        where isn_owner = p_isn_second and kind_owner = case v_table when 'organiz_cl'::regclass then 106 when 'citizen'::regclass then 109 end;
         for v_ref in
             select c.conrelid::regclass as tbl, a.attname as col, format_type(a.atttypid, a.atttypmod) as col_type, af.attname as ref_col,
                    exists (select 1 from pg_index i where i.indrelid = c.conrelid and i.indisprimary and i.indkey::int2[] = c.conkey) as is_key
@@ -230,11 +235,6 @@ begin
                 end if;
             elsif v_ref.is_key then
                 execute format('delete from %s where %I::text = $1', v_ref.tbl, v_ref.col) using v_second;
-            elsif v_ref.tbl = 'address'::regclass then
-                -- the moved addresses are numbered after the main record's own
-                update address set isn_owner = v_main::bigint,
-                    ordernum = ordernum + (select coalesce(max(a.ordernum), 0) from address a where a.isn_owner = v_main::bigint)
-                where isn_owner = v_second::bigint;
             else
                 execute format('update %s set %I = $1::%s where %I::text = $2', v_ref.tbl, v_ref.col, v_ref.col_type, v_ref.col) using v_main, v_second;
             end if;

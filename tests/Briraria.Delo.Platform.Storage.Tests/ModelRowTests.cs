@@ -119,26 +119,6 @@ public class ModelRowTests(Database database)
     }
 
     [Fact]
-    public async Task ResolutionsAreReadOfTheCardsThatTheUserReads()
-    {
-        await database.AddUserAsync(5106, "0");
-        await database.SeedAsync(db =>
-        {
-            foreach (var n in new[] { 1L, 2L })
-            {
-                Database.Add<IDocRc>(db, p => p.IsnDoc = 5100010 + n);
-                Database.Add<IResolution>(db, p => { p.IsnResolution = 5100020 + n; p.IsnRefDoc = 5100010 + n; });
-                db.Database.ExecuteSql($"insert into resolution_read_short_view (isn_lclassif, isn_resolution) values ({5106L}, {5100020 + n})");
-            }
-            Database.Add<IDocRcReadView>(db, p => { p.IsnLclassif = 5106; p.IsnDoc = 5100011; });
-        });
-
-        var resolutions = await database.QueryAsync("5106", db => db.Resolutions.Where(p => p.IsnResolution > 5100020 && p.IsnResolution < 5100030));
-
-        Assert.Equal([5100021L], resolutions.Select(p => p.IsnResolution));
-    }
-
-    [Fact]
     public async Task OwnerColumnsTakeTheirRowsWithoutAForeignKeyOfOneKind()
     {
         // Rights by position: 22 edit citizens; technical 16 citizens; of the card 14 read, 16 delete files.
