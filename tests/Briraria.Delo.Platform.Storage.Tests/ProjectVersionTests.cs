@@ -1,3 +1,4 @@
+using Briraria.Delo.Platform.Storage.Extensions;
 using Briraria.Delo.Platform.Storage.Model;
 using Briraria.Delo.Platform.Storage.Services;
 using Briraria.Platform.Storage.Blob;
@@ -5,6 +6,7 @@ using Briraria.Platform.Storage.Exceptions;
 using Briraria.Platform.Storage.Extensions;
 using Briraria.Platform.Storage.Middleware;
 using LazyCache;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace Briraria.Delo.Platform.Storage.Tests;
@@ -94,12 +96,19 @@ public class ProjectVersionTests(Database database)
         }
         finally
         {
-            // The link classes were read whole into the shared table cache; drop it so that other
-            // tests that add link classes read the table anew.
-            foreach (var provider in new[] { database.Provider, database.BehindTheGate })
-            {
-                provider.GetRequiredService<IAppCache>().Remove($"Table:{typeof(IDataContext).FullName}:{typeof(ILinkCl).FullName}");
-            }
+            DropLinkClasses();
+        }
+    }
+
+    /// <summary>
+    /// The link classes were read whole into the shared table cache; drop it so that other tests
+    /// that add link classes read the table anew.
+    /// </summary>
+    private void DropLinkClasses()
+    {
+        foreach (var provider in new[] { database.Provider, database.BehindTheGate })
+        {
+            provider.GetRequiredService<IAppCache>().Remove($"Table:{typeof(IDataContext).FullName}:{typeof(ILinkCl).FullName}");
         }
     }
 
@@ -160,5 +169,70 @@ public class ProjectVersionTests(Database database)
 
         var visa = Assert.Single(prjRc.PrjVisaSigns);
         Assert.Equal(("0.463.4.", "0.463.3."), (visa.DuePerson, visa.DuePersonParent));
+    }
+
+    [Fact]
+    public async Task NewVersionAndRestoreLeaveOneCurrentVersionWithTheBatchsNumbers()
+    {
+        // A draft numbered by its logic: the docgroup 0.5301.1. numbers by the order number ("{2}")
+        // and the organization's code; user 5301 (AddProject and ExecProject) is its author.
+        await database.AddUserAsync(5301, new string('0', 28) + "1001");
+        await database.SeedAsync(db =>
+        {
+            db.UserCls.Single(p => p.IsnLclassif == 5301).DueDep = "0.5301.2.";
+            Database.Add<IOrganizCl>(db, p => { p.IsnNode = 5301000; p.Due = "ORG5301"; p.IsNode = 1; p.Deleted = 0; p.ClassifName = "Organization 5301"; });
+            Database.Add<IUserRightDocgroup>(db, p => { p.IsnLclassif = 5301; p.FuncNum = 29; p.Due = "0.5301."; p.Allowed = 1; });
+            Database.Add<IDepartment>(db, p => { p.IsnNode = 5301001; p.Due = "0.5301."; p.IsNode = 1; p.CardFlag = 1; p.CardName = "Card 5301"; p.ClassifName = "Card 5301"; p.Deleted = 0; p.DueLinkOrganiz = "ORG5301"; });
+            Database.Add<IDepartment>(db, p => { p.IsnNode = 5301003; p.Due = "0.5301.2."; p.IsnHighNode = 5301001; p.IsNode = 1; p.ClassifName = "Person 5301"; p.Deleted = 0; });
+            Database.Add<IDocgroupCl>(db, p => { p.IsnNode = 5301002; p.Due = "0.5301.1."; p.IsNode = 1; p.RcType = 2; p.ClassifName = "Drafts 5301"; p.PrjShablon = "{2}"; p.DocnumberFlag = 1; p.PrjNumFlag = 1; });
+            if (!db.AutonumCtrls.Any(p => p.TabName == nameof(IPrjRc)))
+                Database.Add<IAutonumCtrl>(db, p => { p.TabName = nameof(IPrjRc); p.Value = 41; });
+        });
+        await Database.MutateAsync(database.BehindTheGate, 5301, db =>
+        {
+            var draft = Database.Add<IPrjRc>(db, p => { p.IsnPrj = -10001; p.DueDocgroup = "0.5301.1."; p.PrjDate = DateTime.Today; p.Annotat = "Draft"; });
+            Database.Add<IPrjExec>(db, p => { p.IsnPrjExec = -10002; p.IsnPrj = -10001; p.PrjRc = draft; p.DuePerson = "0.5301.2."; p.IsAuthor = 1; p.IsMain = 1; });
+        });
+        var first = await ReadBatchAsync();
+        Assert.NotNull(first[0].PrjDocNum);
+
+        // A new version, built and saved in one operation, is the batch's only current version.
+        await using (var scope = database.BehindTheGate.CreateAsyncScope())
+        {
+            var context = await scope.ServiceProvider.GetRequiredService<IMiddlewareContextFactory>().CreateMutationContextAsync("5301");
+            var version = await scope.ServiceProvider.GetRequiredService<PrjRcBuilder>().BuildPrjRcVersionAsync(first[0].IsnPrj!.Value,
+                copySecondaryVisa: false, withoutFiles: true, withoutTempRc: true, isnPrjVisaSigns: [], context);
+            ((IDataContext)context.Db).SetAddedState(version);
+            await scope.ServiceProvider.GetRequiredService<MutationPipeline>().ExecuteAsync(context);
+        }
+        DropLinkClasses();
+        AssertOneCurrent(await ReadBatchAsync(), 2);
+
+        // Version 1 restored (its values from the builder) is the only current one again.
+        await using (var scope = database.BehindTheGate.CreateAsyncScope())
+        {
+            var context = await scope.ServiceProvider.GetRequiredService<IMiddlewareContextFactory>().CreateMutationContextAsync("5301");
+            var restored = await scope.ServiceProvider.GetRequiredService<PrjRcBuilder>().RestorePrjRcAsync(first[0].IsnPrj!.Value, context);
+            var prjRc = ((IDataContext)context.Db).PrjRcs.Single(p => p.IsnPrj == restored.IsnPrj);
+            (prjRc.CurrentFlag, prjRc.PrjVersion, prjRc.Note) = (restored.CurrentFlag, restored.PrjVersion, restored.Note);
+            await scope.ServiceProvider.GetRequiredService<MutationPipeline>().ExecuteAsync(context);
+        }
+        DropLinkClasses();
+        AssertOneCurrent(await ReadBatchAsync(), 1);
+
+        void AssertOneCurrent(List<IPrjRc> batch, int current)
+        {
+            var prjRc = Assert.Single(batch, p => p.CurrentFlag == 1);
+            Assert.Equal(batch[current - 1].IsnPrj, prjRc.IsnPrj);
+            Assert.Equal((first[0].PrjDocNum, first[0].PrjDocIsnNum, first[0].PrjInnerNum, first[0].FreeNum),
+                (prjRc.PrjDocNum, prjRc.PrjDocIsnNum, prjRc.PrjInnerNum, prjRc.FreeNum));
+        }
+    }
+
+    /// <summary>The drafts of the docgroup 0.5301.1., in the order of their keys.</summary>
+    private async Task<List<IPrjRc>> ReadBatchAsync()
+    {
+        await using var scope = database.Provider.CreateAsyncScope();
+        return await scope.ServiceProvider.GetRequiredService<IDataContext>().PrjRcs.Where(p => p.DueDocgroup == "0.5301.1.").OrderBy(p => p.IsnPrj).ToListAsync();
     }
 }

@@ -228,6 +228,11 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
                     {
                         PrjRc.OrderNum = LastPrjRc.OrderNum;
                     }
+
+                    // The registration numbers are the batch's, kept as the free number is.
+                    PrjRc.PrjDocNum ??= LastPrjRc.PrjDocNum;
+                    PrjRc.PrjDocIsnNum ??= LastPrjRc.PrjDocIsnNum;
+                    PrjRc.PrjInnerNum ??= LastPrjRc.PrjInnerNum;
                 }
 
                 if (_isVersionCreate && string.IsNullOrEmpty(PrjRc.FreeNum))

@@ -722,9 +722,10 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
         }
 
         /// <summary>
-        /// Runs only when the original draft was current and the change does not come from BPM. It
-        /// clears the current flag on the other drafts of the batch and on rows whose IsnNumBase
-        /// equals the batch, directly in the database; the saved draft stays current.
+        /// Runs only when the saved draft is current (also a new version or a restored one) and the
+        /// change does not come from BPM. It clears the current flag on the other drafts of the
+        /// batch and on rows whose IsnNumBase equals the batch, directly in the database; the saved
+        /// draft stays current.
         /// </summary>
         public override async Task ApplyLogicReverseAsync(CancellationToken cancellationToken = default)
         {
@@ -732,7 +733,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
             await AfterMutationWithSaveAsync(cancellationToken);
             await OnPostMutationCoreAsync(DataContext.Entry(PrjRc), cancellationToken);
 
-            if ((OriginalPrjRc?.CurrentFlag ?? 0) == 0)
+            if ((PrjRc.CurrentFlag ?? 0) == 0)
                 return;
 
             var arg = Context.ContainsKey<CustomArgumentBpm>() ? Context.GetValue<CustomArgumentBpm>() : null;
@@ -741,7 +742,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
                 return;
 
             await DataContext.PrjRcs
-                .Where(p => p.IsnPrj != PrjRc.IsnPrj && (p.IsnPrjBatch == OriginalPrjRc!.IsnPrjBatch || p.IsnNumBase == OriginalPrjRc!.IsnPrjBatch) && p.CurrentFlag == 1)
+                .Where(p => p.IsnPrj != PrjRc.IsnPrj && (p.IsnPrjBatch == PrjRc.IsnPrjBatch || p.IsnNumBase == PrjRc.IsnPrjBatch) && p.CurrentFlag == 1)
                 .ExecuteUpdateAsync(s => s.SetProperty(p => p.CurrentFlag, 0), cancellationToken);
         }
     }
