@@ -88,6 +88,9 @@ public partial class DataContext : DbContext, IDataContext, IDataContextCaching
         // A competitor of a process task names its executor department by the department's number.
         modelBuilder.Entity<ProcessTaskCompetitor>().HasOne(p => p.Exec).WithMany()
             .HasForeignKey(p => p.IsnExec).HasPrincipalKey(p => p.IsnNode);
+        // The kinds of a process task (endorse, sign, prepare task) are process tasks, each in a
+        // table of its own that holds the process task's columns too.
+        modelBuilder.Entity<ProcessTask>().UseTpcMappingStrategy();
 
         foreach (var entityType in modelBuilder.Model.GetEntityTypes())
         {

@@ -26,14 +26,8 @@ public interface IPrjEndorseTask : IProcessTask
 }
 
 [Display(Name = "PrjEndorseTask_name", ResourceType = typeof(Resources))]
-internal class PrjEndorseTask : KeyedEntity, IPrjEndorseTask
+internal class PrjEndorseTask : ProcessTask, IPrjEndorseTask
 {
-    [Display(Name = "PrjEndorseTask_KindObj_name", ResourceType = typeof(Resources))]
-    public long? KindObj { get; set; }
-
-    [Display(Name = "PrjEndorseTask_IsnObj_name", ResourceType = typeof(Resources))]
-    public long? IsnObj { get; set; }
-
     [Display(Name = "PrjEndorseTask_IsnPrjVisaSign_name", ResourceType = typeof(Resources))]
     public long? IsnPrjVisaSign { get; set; }
 
@@ -42,56 +36,7 @@ internal class PrjEndorseTask : KeyedEntity, IPrjEndorseTask
 
     IPrjVisaSign IPrjEndorseTask.PrjVisaSign { get => PrjVisaSign; set => PrjVisaSign = (PrjVisaSign)value; }
 
-    [Display(Name = "PrjEndorseTask_IsnProcessTask_name", ResourceType = typeof(Resources))]
-    [Key]
-    public long? IsnProcessTask { get; set; }
-
-    [NotMapped]
-    public IKeyedEntity Owner { get; set; }
-
-    [ForeignKey(nameof(IsnParentTask))]
-    public ProcessTask ParentTask { get; set; }
-
     IProcessTask IPrjEndorseTask.ParentTask { get => ParentTask; set => ParentTask = (ProcessTask)value; }
 
-    [ForeignKey("IsnProcessTask")]
-    public List<ProcessTaskCompetitor> ProcessTaskCompetitors { get; set; } = new();
-
     ICollection<IProcessTaskCompetitor> IPrjEndorseTask.ProcessTaskCompetitors { get => new CollectionAdapter<ProcessTaskCompetitor, IProcessTaskCompetitor>(ProcessTaskCompetitors); set => ProcessTaskCompetitors = value?.Cast<ProcessTaskCompetitor>().ToList(); }
-
-    [Display(Name = "PrjEndorseTask_IsnTaskStatus_name", ResourceType = typeof(Resources))]
-    public long? IsnTaskStatus { get; set; }
-
-    [Display(Name = "PrjEndorseTask_IsnExec_name", ResourceType = typeof(Resources))]
-    public long? IsnExec { get; set; }
-
-    [Display(Name = "PrjEndorseTask_IsnInstanceComponentParamExec_name", ResourceType = typeof(Resources))]
-    public long? IsnInstanceComponentParamExec { get; set; }
-
-    [Display(Name = "PrjEndorseTask_Note_name", ResourceType = typeof(Resources))]
-    public string Note { get; set; }
-
-    [Display(Name = "PrjEndorseTask_PlanDate_name", ResourceType = typeof(Resources))]
-    public DateTime? PlanDate { get; set; }
-
-    [Display(Name = "PrjEndorseTask_IsnParentTask_name", ResourceType = typeof(Resources))]
-    public long? IsnParentTask { get; set; }
-
-    [Display(Name = "PrjEndorseTask_IsCompetitive_name", ResourceType = typeof(Resources))]
-    public long? IsCompetitive { get; set; }
-
-    [Display(Name = "PrjEndorseTask_AutoCompleteParentTask_name", ResourceType = typeof(Resources))]
-    public bool? AutoCompleteParentTask { get; set; }
-
-    [Display(Name = "PrjEndorseTask_ApplyEds_name", ResourceType = typeof(Resources))]
-    public long? ApplyEds { get; set; }
-
-    [Display(Name = "PrjEndorseTask_AllowFileChange_name", ResourceType = typeof(Resources))]
-    public long? AllowFileChange { get; set; }
-
-    [Display(Name = "PrjEndorseTask_UpdWho_name", ResourceType = typeof(Resources))]
-    public long? UpdWho { get; set; }
-
-    [Display(Name = "PrjEndorseTask_UpdDate_name", ResourceType = typeof(Resources))]
-    public DateTime? UpdDate { get; set; }
 }

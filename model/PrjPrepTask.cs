@@ -40,28 +40,9 @@ public interface IPrjPrepTask : IProcessTask
 }
 
 [Display(Name = "PrjPrepTask_name", ResourceType = typeof(Resources))]
-internal class PrjPrepTask : KeyedEntity, IPrjPrepTask
+internal class PrjPrepTask : ProcessTask, IPrjPrepTask
 {
-    [Display(Name = "PrjPrepTask_KindObj_name", ResourceType = typeof(Resources))]
-    public long? KindObj { get; set; }
-
-    [Display(Name = "PrjPrepTask_IsnObj_name", ResourceType = typeof(Resources))]
-    public long? IsnObj { get; set; }
-
-    [Display(Name = "PrjPrepTask_IsnProcessTask_name", ResourceType = typeof(Resources))]
-    [Key]
-    public long? IsnProcessTask { get; set; }
-
-    [NotMapped]
-    public IKeyedEntity Owner { get; set; }
-
-    [ForeignKey(nameof(IsnParentTask))]
-    public ProcessTask ParentTask { get; set; }
-
     IProcessTask IPrjPrepTask.ParentTask { get => ParentTask; set => ParentTask = (ProcessTask)value; }
-
-    [ForeignKey("IsnProcessTask")]
-    public List<ProcessTaskCompetitor> ProcessTaskCompetitors { get; set; } = new();
 
     ICollection<IProcessTaskCompetitor> IPrjPrepTask.ProcessTaskCompetitors { get => new CollectionAdapter<ProcessTaskCompetitor, IProcessTaskCompetitor>(ProcessTaskCompetitors); set => ProcessTaskCompetitors = value?.Cast<ProcessTaskCompetitor>().ToList(); }
 
@@ -93,40 +74,4 @@ internal class PrjPrepTask : KeyedEntity, IPrjPrepTask
 
     [Display(Name = "PrjPrepTask_CanReadPrjRc_name", ResourceType = typeof(Resources))]
     public PrepTaskRightAssignType? CanReadPrjRc { get; set; }
-
-    [Display(Name = "PrjPrepTask_IsnTaskStatus_name", ResourceType = typeof(Resources))]
-    public long? IsnTaskStatus { get; set; }
-
-    [Display(Name = "PrjPrepTask_IsnExec_name", ResourceType = typeof(Resources))]
-    public long? IsnExec { get; set; }
-
-    [Display(Name = "PrjPrepTask_IsnInstanceComponentParamExec_name", ResourceType = typeof(Resources))]
-    public long? IsnInstanceComponentParamExec { get; set; }
-
-    [Display(Name = "PrjPrepTask_Note_name", ResourceType = typeof(Resources))]
-    public string Note { get; set; }
-
-    [Display(Name = "PrjPrepTask_PlanDate_name", ResourceType = typeof(Resources))]
-    public DateTime? PlanDate { get; set; }
-
-    [Display(Name = "PrjPrepTask_IsnParentTask_name", ResourceType = typeof(Resources))]
-    public long? IsnParentTask { get; set; }
-
-    [Display(Name = "PrjPrepTask_IsCompetitive_name", ResourceType = typeof(Resources))]
-    public long? IsCompetitive { get; set; }
-
-    [Display(Name = "PrjPrepTask_AutoCompleteParentTask_name", ResourceType = typeof(Resources))]
-    public bool? AutoCompleteParentTask { get; set; }
-
-    [Display(Name = "PrjPrepTask_ApplyEds_name", ResourceType = typeof(Resources))]
-    public long? ApplyEds { get; set; }
-
-    [Display(Name = "PrjPrepTask_AllowFileChange_name", ResourceType = typeof(Resources))]
-    public long? AllowFileChange { get; set; }
-
-    [Display(Name = "PrjPrepTask_UpdWho_name", ResourceType = typeof(Resources))]
-    public long? UpdWho { get; set; }
-
-    [Display(Name = "PrjPrepTask_UpdDate_name", ResourceType = typeof(Resources))]
-    public DateTime? UpdDate { get; set; }
 }

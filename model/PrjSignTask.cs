@@ -26,14 +26,8 @@ public interface IPrjSignTask : IProcessTask
 }
 
 [Display(Name = "PrjSignTask_name", ResourceType = typeof(Resources))]
-internal class PrjSignTask : KeyedEntity, IPrjSignTask
+internal class PrjSignTask : ProcessTask, IPrjSignTask
 {
-    [Display(Name = "PrjSignTask_KindObj_name", ResourceType = typeof(Resources))]
-    public long? KindObj { get; set; }
-
-    [Display(Name = "PrjSignTask_IsnObj_name", ResourceType = typeof(Resources))]
-    public long? IsnObj { get; set; }
-
     [Display(Name = "PrjSignTask_IsnPrjVisaSign_name", ResourceType = typeof(Resources))]
     public long? IsnPrjVisaSign { get; set; }
 
@@ -42,56 +36,7 @@ internal class PrjSignTask : KeyedEntity, IPrjSignTask
 
     IPrjVisaSign IPrjSignTask.PrjVisaSign { get => PrjVisaSign; set => PrjVisaSign = (PrjVisaSign)value; }
 
-    [Display(Name = "PrjSignTask_IsnProcessTask_name", ResourceType = typeof(Resources))]
-    [Key]
-    public long? IsnProcessTask { get; set; }
-
-    [NotMapped]
-    public IKeyedEntity Owner { get; set; }
-
-    [ForeignKey(nameof(IsnParentTask))]
-    public ProcessTask ParentTask { get; set; }
-
     IProcessTask IPrjSignTask.ParentTask { get => ParentTask; set => ParentTask = (ProcessTask)value; }
 
-    [ForeignKey("IsnProcessTask")]
-    public List<ProcessTaskCompetitor> ProcessTaskCompetitors { get; set; } = new();
-
     ICollection<IProcessTaskCompetitor> IPrjSignTask.ProcessTaskCompetitors { get => new CollectionAdapter<ProcessTaskCompetitor, IProcessTaskCompetitor>(ProcessTaskCompetitors); set => ProcessTaskCompetitors = value?.Cast<ProcessTaskCompetitor>().ToList(); }
-
-    [Display(Name = "PrjSignTask_IsnTaskStatus_name", ResourceType = typeof(Resources))]
-    public long? IsnTaskStatus { get; set; }
-
-    [Display(Name = "PrjSignTask_IsnExec_name", ResourceType = typeof(Resources))]
-    public long? IsnExec { get; set; }
-
-    [Display(Name = "PrjSignTask_IsnInstanceComponentParamExec_name", ResourceType = typeof(Resources))]
-    public long? IsnInstanceComponentParamExec { get; set; }
-
-    [Display(Name = "PrjSignTask_Note_name", ResourceType = typeof(Resources))]
-    public string Note { get; set; }
-
-    [Display(Name = "PrjSignTask_PlanDate_name", ResourceType = typeof(Resources))]
-    public DateTime? PlanDate { get; set; }
-
-    [Display(Name = "PrjSignTask_IsnParentTask_name", ResourceType = typeof(Resources))]
-    public long? IsnParentTask { get; set; }
-
-    [Display(Name = "PrjSignTask_IsCompetitive_name", ResourceType = typeof(Resources))]
-    public long? IsCompetitive { get; set; }
-
-    [Display(Name = "PrjSignTask_AutoCompleteParentTask_name", ResourceType = typeof(Resources))]
-    public bool? AutoCompleteParentTask { get; set; }
-
-    [Display(Name = "PrjSignTask_ApplyEds_name", ResourceType = typeof(Resources))]
-    public long? ApplyEds { get; set; }
-
-    [Display(Name = "PrjSignTask_AllowFileChange_name", ResourceType = typeof(Resources))]
-    public long? AllowFileChange { get; set; }
-
-    [Display(Name = "PrjSignTask_UpdWho_name", ResourceType = typeof(Resources))]
-    public long? UpdWho { get; set; }
-
-    [Display(Name = "PrjSignTask_UpdDate_name", ResourceType = typeof(Resources))]
-    public DateTime? UpdDate { get; set; }
 }

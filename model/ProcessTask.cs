@@ -41,6 +41,10 @@ public interface IProcessTask : IKeyedEntity
     DateTime? UpdDate { get; set; }
 }
 
+/// <summary>
+/// A process task; the project's tasks (endorse, sign, prepare) are kinds of it, each in a table of
+/// its own that holds the process task's columns too.
+/// </summary>
 [Display(Name = "ProcessTask_name", ResourceType = typeof(Resources))]
 internal class ProcessTask : KeyedEntity, IProcessTask
 {
@@ -56,6 +60,13 @@ internal class ProcessTask : KeyedEntity, IProcessTask
 
     [NotMapped]
     public IKeyedEntity Owner { get; set; }
+
+    // A task's parent and a competitor's task may be a task of any kind.
+    [ForeignKey(nameof(IsnParentTask))]
+    public ProcessTask ParentTask { get; set; }
+
+    [InverseProperty(nameof(ProcessTaskCompetitor.ProcessTask))]
+    public List<ProcessTaskCompetitor> ProcessTaskCompetitors { get; set; } = new();
 
     [Display(Name = "ProcessTask_IsnTaskStatus_name", ResourceType = typeof(Resources))]
     public long? IsnTaskStatus { get; set; }

@@ -161,14 +161,9 @@ begin
       and j.owner_flag is distinct from case when j.isn_journal = v_owner then 1 else 0 end;
 end;
 $$;
--- A process task's parent and a competitor's task may be a task of any kind (process, endorse,
--- sign or prepare task, each of its own table): they name it by its number alone.
-alter table prj_endorse_task drop constraint if exists "FK_prj_endorse_task_process_task_isn_parent_task";
-alter table prj_sign_task drop constraint if exists "FK_prj_sign_task_process_task_isn_parent_task";
-alter table prj_prep_task drop constraint if exists "FK_prj_prep_task_process_task_isn_parent_task";
-alter table process_task_competitor drop constraint if exists "FK_process_task_competitor_prj_endorse_task_isn_process_task";
-alter table process_task_competitor drop constraint if exists "FK_process_task_competitor_prj_sign_task_isn_process_task";
-alter table process_task_competitor drop constraint if exists "FK_process_task_competitor_prj_prep_task_isn_process_task";
+-- A competitor names its executor department by the department's number alone. (A task's parent
+-- and a competitor's task may be a task of any kind, each of its own table: the model links them
+-- to the process task, and EF creates no foreign key for them.)
 alter table process_task_competitor drop constraint if exists "FK_process_task_competitor_department_isn_exec";
 
 -- Joins the second record of a classifier into the main one (organizations, regions, rubrics,

@@ -46,4 +46,55 @@ public class ProjectTaskTests(Database database)
         await using var scope = database.Provider.CreateAsyncScope();
         Assert.False(await scope.ServiceProvider.GetRequiredService<IDataContext>().PrjEndorseTasks.AnyAsync(p => p.IsnObj == 30101));
     }
+
+    [Fact]
+    public async Task EndorseSignAndPrepareTasksAreSavedWithTheirKeysAndRows()
+    {
+        await database.AddUserAsync(5310, "1", ProcessManageRights);
+        await database.SeedAsync(db =>
+        {
+            Database.Add<IDepartment>(db, p => { p.IsnNode = 5310001; p.Due = "0.5310.1."; p.IsNode = 1; p.ClassifName = "Person 5310"; p.Deleted = 0; });
+            foreach (var n in new[] { 2, 3, 4 })
+                Database.Add<IDepartment>(db, p => { p.IsnNode = 5310000 + n; p.Due = $"0.5310.{n}."; p.IsNode = 1; p.ClassifName = $"Person 5310 {n}"; p.Deleted = 0; });
+            Database.Add<IPrjRc>(db, p => { p.IsnPrj = 5310001; p.IsnPrjBatch = 5310001; p.CurrentFlag = 1; p.DueDocgroup = "0.5310."; p.PrjStage = 1; p.FreeNum = "P-5310"; p.PrjDate = new DateTime(2026, 3, 1); });
+            Database.Add<IPrjRcReadView>(db, p => { p.IsnLclassif = 5310; p.IsnPrj = 5310001; });
+            // Person 4 is the project's author.
+            Database.Add<IPrjExec>(db, p => { p.IsnPrjExec = 5310001; p.IsnPrj = 5310001; p.DuePerson = "0.5310.4."; p.IsAuthor = 1; p.IsExec = 1; p.CanManageExec = 1; p.Ordernum = 1; });
+        });
+        Action<IProcessTask> Fill(long isnExec) => p =>
+        {
+            p.IsnProcessTask = -10001; p.KindObj = 7; p.IsnObj = 5310001; p.IsnTaskStatus = 1; p.IsCompetitive = 0; p.IsnExec = isnExec; p.PlanDate = new DateTime(2026, 3, 10);
+        };
+
+        // Person 1 endorses and prepares, person 2 signs; the sign task is given with a competitor,
+        // person 3, who names it by its provisional key.
+        await Database.MutateAsync(database.BehindTheGate, 5310, db => Database.Add<IPrjEndorseTask>(db, Fill(5310001)));
+        await Database.MutateAsync(database.BehindTheGate, 5310, db =>
+        {
+            Database.Add<IPrjSignTask>(db, Fill(5310002));
+            Database.Add<IProcessTaskCompetitor>(db, p => { p.IsnProcessTaskCompetitor = -10002; p.IsnProcessTask = -10001; p.IsnExec = 5310003; });
+        });
+        await Database.MutateAsync(database.BehindTheGate, 5310, db => Database.Add<IPrjPrepTask>(db, Fill(5310001)));
+
+        await using var scope = database.Provider.CreateAsyncScope();
+        var db = scope.ServiceProvider.GetRequiredService<IDataContext>();
+        // Each task takes its key; the endorse task holds a visa, the sign task a signature, the
+        // prepare task an executor row of its executor.
+        var endorse = await db.PrjEndorseTasks.Include(p => p.PrjVisaSign).SingleAsync(p => p.IsnObj == 5310001);
+        Assert.True(endorse.IsnProcessTask > 0);
+        Assert.Equal((VisaSignKind.Visa, VisaSignSignType.None, "0.5310.1."), (endorse.PrjVisaSign.Kind, endorse.PrjVisaSign.SignType, endorse.PrjVisaSign.DuePerson));
+        var sign = await db.PrjSignTasks.Include(p => p.PrjVisaSign).SingleAsync(p => p.IsnObj == 5310001);
+        Assert.True(sign.IsnProcessTask > 0);
+        Assert.Equal((VisaSignKind.Sign, "0.5310.2."), (sign.PrjVisaSign.Kind, sign.PrjVisaSign.DuePerson));
+        var prepare = await db.PrjPrepTasks.Include(p => p.PrjExec).SingleAsync(p => p.IsnObj == 5310001);
+        Assert.True(prepare.IsnProcessTask > 0);
+        Assert.Equal("0.5310.1.", prepare.PrjExec.DuePerson);
+        // The competitor takes its key and reaches its sign task; the project's tasks are the
+        // three of every kind.
+        var competitor = await db.ProcessTaskCompetitors.Include(p => p.ProcessTask).SingleAsync(p => p.IsnExec == 5310003);
+        Assert.True(competitor.IsnProcessTaskCompetitor > 0);
+        Assert.Equal(sign.IsnProcessTask, Assert.IsAssignableFrom<IPrjSignTask>(competitor.ProcessTask).IsnProcessTask);
+        var tasks = (await db.PrjRcs.Include(p => p.ProcessTasks).SingleAsync(p => p.IsnPrj == 5310001)).ProcessTasks;
+        Assert.Equal([endorse.IsnProcessTask, sign.IsnProcessTask, prepare.IsnProcessTask], tasks.Select(p => p.IsnProcessTask).Order());
+    }
 }

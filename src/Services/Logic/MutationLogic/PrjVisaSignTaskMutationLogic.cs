@@ -79,7 +79,8 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
                 PrjVisaSign.TermDate = ProcessTask.PlanDate;
                 // The wait flag reuses the weight computed above.
                 PrjVisaSign.WaitFlag = PrjVisaSign.Weight;
-                PrjVisaSign.SignType = VisaSignSignType.Personal;
+                // A signature is signed in person; a visa holds no sign type.
+                PrjVisaSign.SignType = kind == VisaSignKind.Sign ? VisaSignSignType.Personal : VisaSignSignType.None;
                 PrjVisaSign.ReserveFolderFlag = 0;
                 PrjVisaSign.AllowFileChange = allowFileChange ?? 0;
 
