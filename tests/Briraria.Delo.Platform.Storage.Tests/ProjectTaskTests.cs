@@ -50,16 +50,17 @@ public class ProjectTaskTests(Database database)
     [Fact]
     public async Task EndorseSignAndPrepareTasksAreSavedWithTheirKeysAndRows()
     {
-        await database.AddUserAsync(5310, "1", ProcessManageRights);
+        // User 5310 (Admin and ExecProject) works in person 4's department, the project's author,
+        // who manages its endorsement.
+        await database.AddUserAsync(5310, "1" + new string('0', 30) + "1", ProcessManageRights);
         await database.SeedAsync(db =>
         {
-            Database.Add<IDepartment>(db, p => { p.IsnNode = 5310001; p.Due = "0.5310.1."; p.IsNode = 1; p.ClassifName = "Person 5310"; p.Deleted = 0; });
-            foreach (var n in new[] { 2, 3, 4 })
+            db.UserCls.Single(p => p.IsnLclassif == 5310).DueDep = "0.5310.4.";
+            foreach (var n in new[] { 1, 2, 3, 4, 5 })
                 Database.Add<IDepartment>(db, p => { p.IsnNode = 5310000 + n; p.Due = $"0.5310.{n}."; p.IsNode = 1; p.ClassifName = $"Person 5310 {n}"; p.Deleted = 0; });
             Database.Add<IPrjRc>(db, p => { p.IsnPrj = 5310001; p.IsnPrjBatch = 5310001; p.CurrentFlag = 1; p.DueDocgroup = "0.5310."; p.PrjStage = 1; p.FreeNum = "P-5310"; p.PrjDate = new DateTime(2026, 3, 1); });
             Database.Add<IPrjRcReadView>(db, p => { p.IsnLclassif = 5310; p.IsnPrj = 5310001; });
-            // Person 4 is the project's author.
-            Database.Add<IPrjExec>(db, p => { p.IsnPrjExec = 5310001; p.IsnPrj = 5310001; p.DuePerson = "0.5310.4."; p.IsAuthor = 1; p.IsExec = 1; p.CanManageExec = 1; p.Ordernum = 1; });
+            Database.Add<IPrjExec>(db, p => { p.IsnPrjExec = 5310001; p.IsnPrj = 5310001; p.DuePerson = "0.5310.4."; p.IsAuthor = 1; p.IsExec = 1; p.CanManageExec = 1; p.CanManageEndorse = 1; p.Ordernum = 1; });
         });
         Action<IProcessTask> Fill(long isnExec) => p =>
         {
@@ -75,12 +76,18 @@ public class ProjectTaskTests(Database database)
             Database.Add<IProcessTaskCompetitor>(db, p => { p.IsnProcessTaskCompetitor = -10002; p.IsnProcessTask = -10001; p.IsnExec = 5310003; });
         });
         await Database.MutateAsync(database.BehindTheGate, 5310, db => Database.Add<IPrjPrepTask>(db, Fill(5310001)));
+        // Person 5 endorses under the sign task, a parent of another kind.
+        await Database.MutateAsync(database.BehindTheGate, 5310, db => Database.Add<IPrjEndorseTask>(db, p =>
+        {
+            Fill(5310005)(p);
+            p.IsnParentTask = db.PrjSignTasks.Single(t => t.IsnObj == 5310001).IsnProcessTask;
+        }));
 
         await using var scope = database.Provider.CreateAsyncScope();
         var db = scope.ServiceProvider.GetRequiredService<IDataContext>();
         // Each task takes its key; the endorse task holds a visa, the sign task a signature, the
         // prepare task an executor row of its executor.
-        var endorse = await db.PrjEndorseTasks.Include(p => p.PrjVisaSign).SingleAsync(p => p.IsnObj == 5310001);
+        var endorse = await db.PrjEndorseTasks.Include(p => p.PrjVisaSign).SingleAsync(p => p.IsnObj == 5310001 && p.IsnParentTask == null);
         Assert.True(endorse.IsnProcessTask > 0);
         Assert.Equal((VisaSignKind.Visa, VisaSignSignType.None, "0.5310.1."), (endorse.PrjVisaSign.Kind, endorse.PrjVisaSign.SignType, endorse.PrjVisaSign.DuePerson));
         var sign = await db.PrjSignTasks.Include(p => p.PrjVisaSign).SingleAsync(p => p.IsnObj == 5310001);
@@ -89,12 +96,14 @@ public class ProjectTaskTests(Database database)
         var prepare = await db.PrjPrepTasks.Include(p => p.PrjExec).SingleAsync(p => p.IsnObj == 5310001);
         Assert.True(prepare.IsnProcessTask > 0);
         Assert.Equal("0.5310.1.", prepare.PrjExec.DuePerson);
-        // The competitor takes its key and reaches its sign task; the project's tasks are the
-        // three of every kind.
+        // The endorse subtask reaches its parent sign task; the competitor takes its key and reaches
+        // its sign task; the project's tasks are those of every kind.
+        var subtask = await db.PrjEndorseTasks.Include(p => p.ParentTask).SingleAsync(p => p.IsnExec == 5310005);
+        Assert.Equal(sign.IsnProcessTask, Assert.IsAssignableFrom<IPrjSignTask>(subtask.ParentTask).IsnProcessTask);
         var competitor = await db.ProcessTaskCompetitors.Include(p => p.ProcessTask).SingleAsync(p => p.IsnExec == 5310003);
         Assert.True(competitor.IsnProcessTaskCompetitor > 0);
         Assert.Equal(sign.IsnProcessTask, Assert.IsAssignableFrom<IPrjSignTask>(competitor.ProcessTask).IsnProcessTask);
         var tasks = (await db.PrjRcs.Include(p => p.ProcessTasks).SingleAsync(p => p.IsnPrj == 5310001)).ProcessTasks;
-        Assert.Equal([endorse.IsnProcessTask, sign.IsnProcessTask, prepare.IsnProcessTask], tasks.Select(p => p.IsnProcessTask).Order());
+        Assert.Equal([endorse.IsnProcessTask, sign.IsnProcessTask, prepare.IsnProcessTask, subtask.IsnProcessTask], tasks.Select(p => p.IsnProcessTask).Order());
     }
 }
