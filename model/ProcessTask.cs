@@ -41,10 +41,6 @@ public interface IProcessTask : IKeyedEntity
     DateTime? UpdDate { get; set; }
 }
 
-/// <summary>
-/// A process task; the project's tasks (endorse, sign, prepare) are kinds of it, each in a table of
-/// its own that holds the process task's columns too.
-/// </summary>
 [Display(Name = "ProcessTask_name", ResourceType = typeof(Resources))]
 internal class ProcessTask : KeyedEntity, IProcessTask
 {

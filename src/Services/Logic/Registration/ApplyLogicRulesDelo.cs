@@ -49,6 +49,8 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
             {typeof(IBankRecvisit), nameof(IBankRecvisit.IsnBankRecv)},
             {typeof(IOrgTypeCl), nameof(IOrgTypeCl.IsnLclassif)},
             {typeof(IPrjStageCl), nameof(IPrjStageCl.IsnLclassif)},
+            // The process tasks of every kind (and their competitors): a task's key is unique
+            // among all kinds, so one sequence numbers them.
             {typeof(IProcessTask), nameof(IProcessTask.IsnProcessTask)},
             {typeof(IPrjEndorseTask), nameof(IPrjEndorseTask.IsnProcessTask)},
             {typeof(IPrjSignTask), nameof(IPrjSignTask.IsnProcessTask)},
