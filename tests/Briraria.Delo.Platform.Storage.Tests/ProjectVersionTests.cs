@@ -196,29 +196,37 @@ public class ProjectVersionTests(Database database)
         var first = await ReadBatchAsync();
         Assert.NotNull(first[0].PrjDocNum);
 
-        // A new version, built and saved in one operation, is the batch's only current version.
-        await using (var scope = database.BehindTheGate.CreateAsyncScope())
-        {
-            var context = await scope.ServiceProvider.GetRequiredService<IMiddlewareContextFactory>().CreateMutationContextAsync("5301");
-            var version = await scope.ServiceProvider.GetRequiredService<PrjRcBuilder>().BuildPrjRcVersionAsync(first[0].IsnPrj!.Value,
-                copySecondaryVisa: false, withoutFiles: true, withoutTempRc: true, isnPrjVisaSigns: [], context);
-            ((IDataContext)context.Db).SetAddedState(version);
-            await scope.ServiceProvider.GetRequiredService<MutationPipeline>().ExecuteAsync(context);
-        }
-        DropLinkClasses();
+        // A new version, built and saved in one operation, is the batch's only current version;
+        // so is version 1 restored (its values from the builder), and a new version of the kind
+        // New (its logic also takes the flag from the old version in a save of its own).
+        await SaveAsync(async (builder, context) => ((IDataContext)context.Db).SetAddedState(await NewVersionAsync(builder, context)));
         AssertOneCurrent(await ReadBatchAsync(), 2);
-
-        // Version 1 restored (its values from the builder) is the only current one again.
-        await using (var scope = database.BehindTheGate.CreateAsyncScope())
+        await SaveAsync(async (builder, context) =>
         {
-            var context = await scope.ServiceProvider.GetRequiredService<IMiddlewareContextFactory>().CreateMutationContextAsync("5301");
-            var restored = await scope.ServiceProvider.GetRequiredService<PrjRcBuilder>().RestorePrjRcAsync(first[0].IsnPrj!.Value, context);
+            var restored = await builder.RestorePrjRcAsync(first[0].IsnPrj!.Value, context);
             var prjRc = ((IDataContext)context.Db).PrjRcs.Single(p => p.IsnPrj == restored.IsnPrj);
             (prjRc.CurrentFlag, prjRc.PrjVersion, prjRc.Note) = (restored.CurrentFlag, restored.PrjVersion, restored.Note);
-            await scope.ServiceProvider.GetRequiredService<MutationPipeline>().ExecuteAsync(context);
-        }
-        DropLinkClasses();
+        });
         AssertOneCurrent(await ReadBatchAsync(), 1);
+        await SaveAsync(async (builder, context) =>
+        {
+            var version = await NewVersionAsync(builder, context);
+            version.BusinessVersion = PrjRcBusinessVersion.New;
+            ((IDataContext)context.Db).SetAddedState(version);
+        });
+        AssertOneCurrent(await ReadBatchAsync(), 3);
+
+        Task<IPrjRc> NewVersionAsync(PrjRcBuilder builder, MiddlewareContextBase context) => builder.BuildPrjRcVersionAsync(first[0].IsnPrj!.Value,
+            copySecondaryVisa: false, withoutFiles: true, withoutTempRc: true, isnPrjVisaSigns: [], context);
+
+        async Task SaveAsync(Func<PrjRcBuilder, MiddlewareContextBase, Task> change)
+        {
+            await using var scope = database.BehindTheGate.CreateAsyncScope();
+            var context = await scope.ServiceProvider.GetRequiredService<IMiddlewareContextFactory>().CreateMutationContextAsync("5301");
+            await change(scope.ServiceProvider.GetRequiredService<PrjRcBuilder>(), context);
+            await scope.ServiceProvider.GetRequiredService<MutationPipeline>().ExecuteAsync(context);
+            DropLinkClasses();
+        }
 
         void AssertOneCurrent(List<IPrjRc> batch, int current)
         {

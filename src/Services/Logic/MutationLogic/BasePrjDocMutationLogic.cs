@@ -301,8 +301,8 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
             // exempt.
             if (PrjRc.CurrentFlag is 1)
                 return;
-            // This condition is already covered by the check above and never matches on its own.
-            if (OriginalPrjRc != null && OriginalPrjRc.CurrentFlag is 0 && PrjRc.CurrentFlag is 1)
+            // The current draft that gives its flag to a new version of its batch is exempt.
+            if (OriginalPrjRc != null && OriginalPrjRc.CurrentFlag is 1 && PrjRc.CurrentFlag is 0)
                 return;
             if (Context.ContainsKey<CustomArgumentDeleteChildLists>())
                 return;
