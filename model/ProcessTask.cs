@@ -57,6 +57,13 @@ internal class ProcessTask : KeyedEntity, IProcessTask
     [NotMapped]
     public IKeyedEntity Owner { get; set; }
 
+    // A task's parent and a competitor's task may be a task of any kind.
+    [ForeignKey(nameof(IsnParentTask))]
+    public ProcessTask ParentTask { get; set; }
+
+    [InverseProperty(nameof(ProcessTaskCompetitor.ProcessTask))]
+    public List<ProcessTaskCompetitor> ProcessTaskCompetitors { get; set; } = new();
+
     [Display(Name = "ProcessTask_IsnTaskStatus_name", ResourceType = typeof(Resources))]
     public long? IsnTaskStatus { get; set; }
 
