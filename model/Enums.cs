@@ -265,7 +265,8 @@ public enum VisaSignKind
 
 /// <summary>
 /// How a signature entry was signed. None is what a visa holds; SignType (SignTypeUnknown) is the
-/// value a new signature starts with until it is signed.
+/// value a new signature starts with until it is signed. Simple is Signed as the registration's
+/// check of the signatures names it (BasePrjDocMutationLogic.CheckPrjSignsAsync).
 /// </summary>
 public enum VisaSignSignType
 {
@@ -273,7 +274,7 @@ public enum VisaSignSignType
     SignTypeUnknown = 1,
     SignType = SignTypeUnknown,
     Signed = 2,
-    Simple = 3,
+    Simple = Signed,
     Personal = 4,
 }
 
@@ -296,13 +297,14 @@ public enum PassportType
 }
 
 /// <summary>
-/// How the card of a project is registered: by hand (Manual is the same), automatically, or by the
-/// series of the nomenclature.
+/// How the card of a project is registered: by hand, automatically (Manual is the same: the projects
+/// that BasePrjMutationLogic.PrjAutoReg registers after their signing), or by the series of the
+/// nomenclature.
 /// </summary>
 public enum AutoRegType
 {
     Hand = 1,
-    Manual = Hand,
+    Manual = Auto,
     Auto = 2,
     NomenklSeries = 3,
 }
@@ -565,8 +567,11 @@ public enum Module
 
 /// <summary>
 /// The values of DocgroupCl.RcType, the kind of card a group registers (DocRcKind as a number).
+/// Outgoing, the group of projects, registers the organization's own documents (kind 3, Internal):
+/// the only kind whose cards take the signers and executors that a registration copies from the
+/// project.
 /// </summary>
 public static class DocgroupRcType
 {
-    public const long Outgoing = (long)DocRcKind.Outgoing;
+    public const long Outgoing = (long)DocRcKind.Internal;
 }

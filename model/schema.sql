@@ -485,6 +485,8 @@ for each row execute function ref_file_eds_cnt();
 insert into file_type_cl (isn_lclassif, classif_name) values (1, 'Main file') on conflict do nothing;
 -- The project stage that the logic names by its key: 10, stage 9, a project registered as a card.
 insert into prj_stage_cl (isn_lclassif, prj_stage, classif_name) values (10, 9, 'Registered') on conflict do nothing;
+-- The counter of the projects' registration numbers, which the logic names by its table (IPrjRc).
+insert into autonum_ctrl (tab_name, value) values ('IPrjRc', 0) on conflict do nothing;
 
 -- Who reads a resolution: the users who read its card.
 drop table if exists resolution_read_short_view;

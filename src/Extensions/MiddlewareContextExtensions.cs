@@ -637,7 +637,8 @@ public static class MiddlewareContextExtensions
     /// <summary>
     /// Marks a nested save as the one in which a card's logic deletes, returns or registers the
     /// card's projects: the project logics take it as their inner deletion and return, and as a
-    /// registration from the project whose checks the card's logic has made.
+    /// registration from the project whose checks the card's logic has made (so the stage's check
+    /// of the signatures lets a project below stage 5 through, as the card's check let it).
     /// </summary>
     public static void SetPrjsDeletingMode(this IMiddlewareContext context)
     {
@@ -645,6 +646,7 @@ public static class MiddlewareContextExtensions
         context.AddArgument(new CustomArgumentReturnPrjRcInner());
         context.AddArgument(new CustomArgumentRegisterDocFromPrj());
         context.AddArgument(new CustomArgumentRegisterDocFromPrjWithNoCheck());
+        context.AddArgument(new CustomArgumentRegisterDocFromPrjInternal());
     }
 
     /// <summary>

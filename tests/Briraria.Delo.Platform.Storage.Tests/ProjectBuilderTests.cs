@@ -131,7 +131,7 @@ public class ProjectBuilderTests(Database database)
             Database.Add<IOrganizCl>(db, p => { p.IsnNode = 5200005; p.Due = "ORG5200"; p.IsNode = 1; p.Deleted = 0; p.ClassifName = "Organization 5200"; });
             Database.Add<IDepartment>(db, p => { p.IsnNode = 5200001; p.Due = "0.5200."; p.IsNode = 1; p.CardFlag = 1; p.CardName = "Card 5200"; p.ClassifName = "Card 5200"; p.Deleted = 0; p.DueLinkOrganiz = "ORG5200"; });
             Database.Add<ISecurityCl>(db, p => { p.Securlevel = 5200; p.Weight = 5200; p.Deleted = 0; });
-            Database.Add<IDocgroupCl>(db, p => { p.IsnNode = 5200002; p.Due = "0.5200.1."; p.IsNode = 1; p.RcType = 2; p.ClassifName = "Drafts 5200"; p.Shablon = "{2}"; p.PrjShablon = "{2}"; p.PrjNumFlag = 1; p.DocnumberFlag = 1; p.AccessMode = 0; });
+            Database.Add<IDocgroupCl>(db, p => { p.IsnNode = 5200002; p.Due = "0.5200.1."; p.IsNode = 1; p.RcType = 3; p.ClassifName = "Drafts 5200"; p.Shablon = "{2}"; p.PrjShablon = "{2}"; p.PrjNumFlag = 1; p.DocnumberFlag = 1; p.AccessMode = 0; });
             Database.Add<IPrjRc>(db, p => { p.IsnPrj = 5200003; p.IsnPrjBatch = 5200003; p.PrjVersion = 1; p.CurrentFlag = 1; p.DueDocgroup = "0.5200.1."; p.PrjDate = new DateTime(2026, 12, 1); p.PrjStage = 7; p.IsnDocvid = 0; p.Securlevel = 5200; p.FreeNum = "5200"; p.PrjDocIsnNum = 5200; p.PrjYear = 2026; p.Annotat = "Answer 5200"; });
             Database.Add<IDepartment>(db, p => { p.IsnNode = 5200006; p.Due = "0.5200.2."; p.IsnHighNode = 5200001; p.IsNode = 1; p.ClassifName = "Person 5200"; p.Deleted = 0; });
             Database.Add<IPrjExec>(db, p => { p.IsnPrjExec = 5200007; p.IsnPrj = 5200003; p.DuePerson = "0.5200.2."; p.IsAuthor = 1; p.IsMain = 1; p.CanManageExec = 1; });
@@ -154,8 +154,6 @@ public class ProjectBuilderTests(Database database)
             {
                 DueDocgroup = "0.5200.1.", DocDate = new DateTime(2026, 12, 2), RegRcFromPrj = true, IsnLinkPrj = 5200003, PrjCopyParms = "ANNOTAT,SECURLEVEL",
             }, context);
-            // The registrar fills what the card of the docgroup's kind needs beyond the project.
-            (docRc.Specimen, docRc.IsnDelivery, docRc.Iscollective, docRc.Anonim) = ("1", 0, 0, 1);
             ((IDataContext)context.Db).SetAddedState(docRc);
             context.AddArgument(new CustomArgumentRegisterDocFromPrj { isnPrj = 5200003 });
             await scope.ServiceProvider.GetRequiredService<MutationPipeline>().ExecuteAsync(context);
@@ -171,5 +169,63 @@ public class ProjectBuilderTests(Database database)
         var project = await db.PrjRcs.AsNoTracking().SingleAsync(p => p.IsnPrj == 5200003);
         Assert.Equal(("Answer 5200", (long?)5200), (card.Annotat, card.Securlevel));
         Assert.Equal(((long?)9, (long?)10), (project.PrjStage, project.IsnPrjStage));
+    }
+
+    [Fact]
+    public async Task SignedProjectOfAnAutoRegisteringDocgroupIsRegistered()
+    {
+        // User 5700 (AddProject, the 29th right, and ExecProject, the 32nd) works in the author
+        // department 0.5700.2. and registers in the card 0.5700. the cards of the docgroup
+        // 0.5700.1., which registers its projects automatically (a group of the organization's own
+        // documents, as a project's is).
+        await database.AddUserAsync(5700, new string('0', 28) + "1001");
+        await database.SeedAsync(db =>
+        {
+            db.UserCls.Single(p => p.IsnLclassif == 5700).DueDep = "0.5700.2.";
+            db.UserCards.Single(p => p.IsnLclassif == 5700).Funclist = "1";
+            Database.Add<IUserCardDocgroup>(db, p => { p.IsnLclassif = 5700; p.DueCard = "0.5700."; p.FuncNum = 1; p.Due = "0.5700.1."; p.Allowed = 1; });
+            Database.Add<IUserRightDocgroup>(db, p => { p.IsnLclassif = 5700; p.FuncNum = 29; p.Due = "0.5700."; p.Allowed = 1; });
+            Database.Add<IOrganizCl>(db, p => { p.IsnNode = 5700005; p.Due = "ORG5700"; p.IsNode = 1; p.Deleted = 0; p.ClassifName = "Organization 5700"; });
+            Database.Add<IDepartment>(db, p => { p.IsnNode = 5700001; p.Due = "0.5700."; p.IsNode = 1; p.CardFlag = 1; p.CardName = "Card 5700"; p.ClassifName = "Card 5700"; p.Deleted = 0; p.DueLinkOrganiz = "ORG5700"; });
+            Database.Add<IDepartment>(db, p => { p.IsnNode = 5700006; p.Due = "0.5700.2."; p.IsnHighNode = 5700001; p.IsNode = 1; p.ClassifName = "Person 5700"; p.Deleted = 0; });
+            Database.Add<IDocgroupCl>(db, p => { p.IsnNode = 5700002; p.Due = "0.5700.1."; p.IsNode = 1; p.RcType = 3; p.ClassifName = "Drafts 5700"; p.Shablon = "{2}"; p.PrjShablon = "{2}"; p.PrjNumFlag = 1; p.DocnumberFlag = 1; p.AccessMode = 0; p.PrjAutoReg = AutoRegType.Auto; });
+            Database.Add<ISecurityCl>(db, p => { p.Securlevel = 5700; p.Weight = 5700; p.Deleted = 0; });
+            Database.Add<ILinkCl>(db, p => { p.IsnLclassif = 5700004; p.IsnPareLink = 5700004; p.LinkDir = 1; p.Transparent = 0; p.Deleted = 0; });
+        });
+        var linkTypesKey = $"Table:{typeof(IDataContext).FullName}:{typeof(ILinkCl).FullName}";
+        var appCache = database.BehindTheGate.GetRequiredService<IAppCache>();
+        appCache.Remove(linkTypesKey);
+        long isnPrj;
+        try
+        {
+            // The draft is saved with its author, then signed by it.
+            await Database.MutateAsync(database.BehindTheGate, 5700, db =>
+            {
+                var prjRc = Database.Add<IPrjRc>(db, p => { p.IsnPrj = -10001; p.DueDocgroup = "0.5700.1."; p.PrjDate = DateTime.Today; p.Securlevel = 5700; p.Annotat = "Answer 5700"; });
+                Database.Add<IPrjExec>(db, p => { p.IsnPrjExec = -10002; p.IsnPrj = -10001; p.PrjRc = prjRc; p.DuePerson = "0.5700.2."; p.IsAuthor = 1; p.IsMain = 1; });
+            });
+            await using (var scope = database.Provider.CreateAsyncScope())
+                isnPrj = (await scope.ServiceProvider.GetRequiredService<IDataContext>().PrjRcs.SingleAsync(p => p.DueDocgroup == "0.5700.1.")).IsnPrj!.Value;
+            await Database.MutateAsync(database.BehindTheGate, 5700, db => Database.Add<IPrjVisaSign>(db, p =>
+            {
+                p.IsnPrjVisaSign = -10001; p.IsnPrj = isnPrj; p.Kind = VisaSignKind.Sign; p.DuePerson = "0.5700.2.";
+                p.SignType = VisaSignSignType.Signed; p.RepDate = DateTime.UtcNow;
+            }));
+        }
+        finally
+        {
+            appCache.Remove(linkTypesKey);
+        }
+
+        await using var check = database.Provider.CreateAsyncScope();
+        var db = check.ServiceProvider.GetRequiredService<IDataContext>();
+        // After the signing, the card registered from the project is linked to it (kind 7) and
+        // takes its signer; the project is at stage 9.
+        var card = await db.DocRcs.AsNoTracking().SingleAsync(p => p.DueDocgroup == "0.5700.1.");
+        var project = await db.PrjRcs.AsNoTracking().SingleAsync(p => p.IsnPrj == isnPrj);
+        Assert.Equal("Answer 5700", card.Annotat);
+        Assert.True(await db.RefLinks.AnyAsync(p => p.IsnRefDoc == card.IsnDoc && p.IsnLinkedDoc == isnPrj && p.KindLinkedDoc == 7));
+        Assert.Equal("0.5700.2.", (await db.DocSigns.SingleAsync(p => p.IsnDoc == card.IsnDoc)).DuePerson);
+        Assert.Equal(((AutoRegType?)AutoRegType.Auto, (long?)9, (long?)10), (project.AutoReg, project.PrjStage, project.IsnPrjStage));
     }
 }

@@ -18,10 +18,9 @@ public class ProjectDraftTests(Database database)
     /// <summary>
     /// Both users work in the card 0.{id}., which is linked to an organization; the docgroup 0.{id}.1. numbers
     /// drafts by the order number ("{2}", the organization code form of the registration
-    /// number) and demands unique free numbers; the counter of the drafts' registration numbers
-    /// stands at 41. Only the first user holds AddProject (the 29th right) for the docgroup; both
-    /// hold ExecProject (the 32nd), and the first works in the department 0.{id}.2., the author of
-    /// the drafts.
+    /// number) and demands unique free numbers. Only the first user holds AddProject (the 29th
+    /// right) for the docgroup; both hold ExecProject (the 32nd), and the first works in the
+    /// department 0.{id}.2., the author of the drafts.
     /// </summary>
     private async Task SeedAsync(long id)
     {
@@ -37,9 +36,7 @@ public class ProjectDraftTests(Database database)
             Database.Add<IDepartment>(db, p => { p.IsnNode = id * 1000 + 1; p.Due = $"0.{id}."; p.IsNode = 1; p.CardFlag = 1; p.CardName = $"Card {id}"; p.ClassifName = $"Card {id}"; p.Deleted = 0; p.DueLinkOrganiz = $"ORG{id}"; });
             Database.Add<IDepartment>(db, p => { p.IsnNode = id * 1000 + 3; p.Due = $"0.{id}.2."; p.IsnHighNode = id * 1000 + 1; p.IsNode = 1; p.ClassifName = $"Person {id}"; p.Deleted = 0; });
             Database.Add<IDepartment>(db, p => { p.IsnNode = id * 1000 + 4; p.Due = $"0.{id}.4."; p.IsnHighNode = id * 1000 + 1; p.IsNode = 1; p.ClassifName = $"Person {id} 4"; p.Deleted = 0; });
-            Database.Add<IDocgroupCl>(db, p => { p.IsnNode = id * 1000 + 2; p.Due = $"0.{id}.1."; p.IsNode = 1; p.RcType = 2; p.ClassifName = $"Drafts {id}"; p.PrjShablon = "{2}"; p.DocnumberFlag = 1; p.PrjNumFlag = 1; p.PrjTestUniqFlag = 1; });
-            if (!db.AutonumCtrls.Any(p => p.TabName == nameof(IPrjRc)))
-                Database.Add<IAutonumCtrl>(db, p => { p.TabName = nameof(IPrjRc); p.Value = 41; });
+            Database.Add<IDocgroupCl>(db, p => { p.IsnNode = id * 1000 + 2; p.Due = $"0.{id}.1."; p.IsNode = 1; p.RcType = 3; p.ClassifName = $"Drafts {id}"; p.PrjShablon = "{2}"; p.DocnumberFlag = 1; p.PrjNumFlag = 1; p.PrjTestUniqFlag = 1; });
         });
     }
 

@@ -184,9 +184,7 @@ public class ProjectVersionTests(Database database)
             Database.Add<IUserRightDocgroup>(db, p => { p.IsnLclassif = 5301; p.FuncNum = 29; p.Due = "0.5301."; p.Allowed = 1; });
             Database.Add<IDepartment>(db, p => { p.IsnNode = 5301001; p.Due = "0.5301."; p.IsNode = 1; p.CardFlag = 1; p.CardName = "Card 5301"; p.ClassifName = "Card 5301"; p.Deleted = 0; p.DueLinkOrganiz = "ORG5301"; });
             Database.Add<IDepartment>(db, p => { p.IsnNode = 5301003; p.Due = "0.5301.2."; p.IsnHighNode = 5301001; p.IsNode = 1; p.ClassifName = "Person 5301"; p.Deleted = 0; });
-            Database.Add<IDocgroupCl>(db, p => { p.IsnNode = 5301002; p.Due = "0.5301.1."; p.IsNode = 1; p.RcType = 2; p.ClassifName = "Drafts 5301"; p.PrjShablon = "{2}"; p.DocnumberFlag = 1; p.PrjNumFlag = 1; });
-            if (!db.AutonumCtrls.Any(p => p.TabName == nameof(IPrjRc)))
-                Database.Add<IAutonumCtrl>(db, p => { p.TabName = nameof(IPrjRc); p.Value = 41; });
+            Database.Add<IDocgroupCl>(db, p => { p.IsnNode = 5301002; p.Due = "0.5301.1."; p.IsNode = 1; p.RcType = 3; p.ClassifName = "Drafts 5301"; p.PrjShablon = "{2}"; p.DocnumberFlag = 1; p.PrjNumFlag = 1; });
         });
         await Database.MutateAsync(database.BehindTheGate, 5301, db =>
         {
