@@ -353,6 +353,16 @@ public enum UserListKind
 }
 
 /// <summary>
+/// The kind of a user audit event (UserAudit.EventKind), which its logic validates as an enum.
+/// Nothing in the tree names the kinds: this one, an event about the user record, and its number
+/// are the project's own.
+/// </summary>
+public enum UserAuditEventKind
+{
+    UserRecord = 1,
+}
+
+/// <summary>
 /// The kind of the objects a user folder (Ufolder.FolderKind) holds: registration cards, projects
 /// or resolutions; a link put into a folder must be of its kind.
 /// </summary>

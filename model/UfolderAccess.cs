@@ -1,6 +1,7 @@
 using Briraria.Platform.Storage;
 using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 using Briraria.Delo.Platform.Storage.Model.Properties;
 
@@ -37,4 +38,7 @@ internal class UfolderAccess : KeyedEntity, IUfolderAccess
 
     [Display(Name = "UfolderAccess_CanAdmin_name", ResourceType = typeof(Resources))]
     public long? CanAdmin { get; set; }
+
+    [ForeignKey(nameof(IsnUfolder))]
+    public Ufolder Ufolder { get; set; }
 }

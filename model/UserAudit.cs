@@ -16,7 +16,7 @@ public interface IUserAudit : IKeyedEntity
 
     DateTime? EventDate { get; set; }
 
-    long? EventKind { get; set; }
+    UserAuditEventKind? EventKind { get; set; }
 
     IUserCl UserUserCl { get; set; }
 
@@ -40,7 +40,7 @@ internal class UserAudit : KeyedEntity, IUserAudit
     public DateTime? EventDate { get; set; }
 
     [Display(Name = "UserAudit_EventKind_name", ResourceType = typeof(Resources))]
-    public long? EventKind { get; set; }
+    public UserAuditEventKind? EventKind { get; set; }
 
     [ForeignKey(nameof(IsnUser))]
     public UserCl UserUserCl { get; set; }

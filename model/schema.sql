@@ -504,3 +504,9 @@ create view ref_link_owner as
     select isn_doc as isn_linked_doc, kind_doc as kind_linked_doc, due_docgroup, free_num, doc_date from doc_rc_
     union all select isn_prj, 7, due_docgroup, free_num, prj_date from prj_rc;
 
+-- The registry of objects that the event queue names by table: a card (4, a document, as the queue
+-- writer names it) and a web session (our number).
+insert into briraria_object (isn_briraria_objects, object_name, comments, name_isn) values
+    (4, 'DOC_RC_', 'Registration card', 'ISN_DOC'),
+    (300, 'WAPI_SESSION', 'Web session', 'ISL_SID')
+on conflict do nothing;

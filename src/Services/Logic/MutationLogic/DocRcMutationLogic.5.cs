@@ -116,10 +116,12 @@ public partial class DocRcMutationLogic : BaseDocRcMutationLogic
                 }
 
                 // The scoped save raises the after-create events for the card again, because
-                // changing the kind is treated like creating a card of the new kind.
+                // changing the kind is treated like creating a card of the new kind; the events
+                // name the card's table, as the registry of objects does.
+                var tableName = (await this.DataContextHelper.GetDbModelAsync(cancellationToken)).GetTableDbNameByInterface(typeof(IDocRc));
                 await this.SaveScopedChangesAsync((IServiceProvider _) =>
                 {
-                    this.DataContext.AppendAfterCreateEventsLocal(nameof(DocRc), DocRc);
+                    this.DataContext.AppendAfterCreateEventsLocal(tableName, DocRc);
                     return Task.CompletedTask;
                 }, cancellationToken: cancellationToken);
             }

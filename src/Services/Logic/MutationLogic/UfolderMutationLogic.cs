@@ -93,6 +93,15 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
                 {
                     // Create and edit dates come from the database clock, not the client.
                     ufolder.CreateDate = await DbDateTime.UtcNowAsync(cancellationToken);
+                    // The owner holds every right of a new folder, unless the save sends its row.
+                    if (await DataContextHelper.GetEntityAsync<IUfolderAccess>(cancellationToken, ("IsnUfolder", ufolder.IsnRefUfolder), ("IsnGrantee", ufolder.IsnUser)) == null)
+                    {
+                        var ownerAccess = (IUfolderAccess)DataContext.Create(typeof(IUfolderAccess));
+                        ownerAccess.IsnUfolder = ufolder.IsnRefUfolder;
+                        ownerAccess.IsnGrantee = ufolder.IsnUser;
+                        ownerAccess.CanUpdate = ownerAccess.CanDelete = ownerAccess.CanAdmin = 1;
+                        DataContext.SetAddedState(ownerAccess);
+                    }
                 }
                 else if (entityEntry.State == Microsoft.EntityFrameworkCore.EntityState.Modified)
                 {

@@ -81,7 +81,8 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
             {typeof(IDosStatusCl), nameof(IDosStatusCl.IsnLclassif)},
             {typeof(ISevSubscribe), nameof(ISevSubscribe.IsnSubscribe)},
             {typeof(IProlongationReasonCl), nameof(IProlongationReasonCl.IsnLclassif)},
-            {typeof(ISrchRequest), nameof(ISrchRequest.IsnRequest)}
+            {typeof(ISrchRequest), nameof(ISrchRequest.IsnRequest)},
+            {typeof(IUserLists), nameof(IUserLists.IsnList)}
         };
 
         /// <summary>
