@@ -102,7 +102,9 @@ namespace Briraria.Delo.Platform.Storage.Services
             // The context's fix-up first: a row added with its parent in this operation holds the
             // parent's temporary key until the parent's real key is carried into it.
             DataContext.ChangeTracker.DetectChanges();
-            var columns = foreignKey.PrincipalKey.Properties.Zip(foreignKey.Properties, (principal, dependent) => (principal.Name, entity[dependent.Name])).ToArray();
+            // From the principal's side (a card's row of extra attributes) the row holding the key is read.
+            var (keys, values) = navigation.IsOnDependent ? (foreignKey.PrincipalKey.Properties, foreignKey.Properties) : (foreignKey.Properties, foreignKey.PrincipalKey.Properties);
+            var columns = keys.Zip(values, (key, value) => (key.Name, entity[value.Name])).ToArray();
             return columns.Any(p => p.Item2 == null) ? null : await GetEntityAsync<T>(cancellationToken, cacheUse, columns);
         }
 

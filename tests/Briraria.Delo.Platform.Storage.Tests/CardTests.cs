@@ -4,6 +4,7 @@ using Briraria.Delo.Platform.Storage.Model;
 using Briraria.Platform.Storage.Exceptions;
 using Briraria.Platform.Storage.Extensions;
 using Briraria.Platform.Storage.Middleware;
+using LazyCache;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -97,5 +98,59 @@ public class CardTests(Database database)
         var journal = await read.ServiceProvider.GetRequiredService<IDataContext>().Journals
             .Where(p => p.IsnDoc == 144403).Select(p => p.DueAdresat).ToListAsync();
         Assert.Equal(["0.1444.B."], journal);
+    }
+
+    [Fact]
+    public async Task OrderMovedInRegistrationToALettersDocgroupBecomesALetterAndIsQueuedAsANewCard()
+    {
+        // User 6000 registers and edits (RegDoc, EditRc) in the card 0.6000. the cards of the
+        // orders 0.6000.1. (kind 3) and of the letters 0.6000.2. (kind 1); the order 6000003 has
+        // a sender, as a letter needs; subscription 6000009 takes the queue's events.
+        await database.AddUserAsync(6000, "1");
+        await database.SeedAsync(db =>
+        {
+            db.UserCards.Single(p => p.IsnLclassif == 6000).Funclist = "101";
+            foreach (var func in new long[] { 1, 3 })
+                Database.Add<IUserCardDocgroup>(db, p => { p.IsnLclassif = 6000; p.DueCard = "0.6000."; p.FuncNum = func; p.Due = "0.6000."; p.Allowed = 1; });
+            Database.Add<IDepartment>(db, p => { p.IsnNode = 6000001; p.Due = "0.6000."; p.DepartmentDue = "0.6000."; p.IsNode = 1; p.CardFlag = 1; p.CardName = "Card 6000"; p.ClassifName = "Card 6000"; p.Deleted = 0; });
+            Database.Add<ISecurityCl>(db, p => { p.Securlevel = 6000; p.Weight = 6000; p.Deleted = 0; });
+            Database.Add<IDocgroupCl>(db, p => { p.IsnNode = 6000002; p.Due = "0.6000.1."; p.IsNode = 1; p.RcType = 3; p.ClassifName = "Orders 6000"; p.Shablon = "{2}"; p.DocnumberFlag = 1; p.AccessMode = 0; });
+            Database.Add<IDocgroupCl>(db, p => { p.IsnNode = 6000004; p.Due = "0.6000.2."; p.IsNode = 1; p.RcType = 1; p.ClassifName = "Letters 6000"; p.Shablon = "{2}"; p.DocnumberFlag = 1; p.AccessMode = 0; });
+            Database.Add<IDocRc>(db, p => { p.IsnDoc = 6000003; p.KindDoc = 3; p.DueDocgroup = "0.6000.1."; p.DocDate = new DateTime(2026, 12, 4); p.Specimen = "1"; p.Securlevel = 6000; p.IsnDelivery = 0; p.IsnCardReg = 6000001; p.AccessMode = 0; p.EDocument = 0; p.IsnDocvid = 0; p.DocYear = 2026; p.OrderNum = 6000003; p.FreeNum = "6000003"; });
+            Database.Add<IDocRcReadView>(db, p => { p.IsnLclassif = 6000; p.IsnDoc = 6000003; });
+            Database.Add<IRefCorresp>(db, p => { p.IsnRefCorresp = 6000005; p.IsnDocInp = 6000003; p.CorrespKind = CorrespKind.Output; p.CorrespDate = new DateTime(2026, 12, 1); });
+            Database.Add<IEvntSubscription>(db, p => p.IsnSubscription = 6000009);
+        });
+        // The queue writer reads the subscriptions as a whole table of the shared cache: the entry
+        // is dropped before and after, so that it holds the row seeded here only while it lives.
+        var subscriptionsKey = $"Table:{typeof(IDataContext).FullName}:{typeof(IEvntSubscription).FullName}";
+        var appCache = database.BehindTheGate.GetRequiredService<IAppCache>();
+        appCache.Remove(subscriptionsKey);
+        List<string> queued = null;
+        try
+        {
+            // Saved in the registration mode, the card moves to the letters (before the registry
+            // of objects named the card's table, the queue's flush failed).
+            await Database.MutateAsync(database.BehindTheGate, 6000,
+                db => db.DocRcs.Single(p => p.IsnDoc == 6000003).DueDocgroup = "0.6000.2.",
+                prepare: context => context.AddArgument(new CustomArgumentRcSaveMode { rcSaveMode = CustomArgumentRcSaveMode.RC_SAVE_MODE_REGISTR }));
+        }
+        finally
+        {
+            // The card's queue rows and the subscription are read and removed.
+            await database.SeedAsync(db =>
+            {
+                queued = db.Database.SqlQuery<string>($"SELECT concat_ws('|', kind_event, kind_object, flags) AS \"Value\" FROM evnt_queue_item WHERE object_id = {"ISN#6000003"} AND isn_subscription = {6000009L}").ToList();
+                db.Database.ExecuteSqlInterpolated($"DELETE FROM evnt_queue_item WHERE object_id = {"ISN#6000003"}");
+                db.Database.ExecuteSqlInterpolated($"DELETE FROM evnt_subscription WHERE isn_subscription = {6000009L}");
+            });
+            appCache.Remove(subscriptionsKey);
+        }
+
+        await using var scope = database.Provider.CreateAsyncScope();
+        var card = await scope.ServiceProvider.GetRequiredService<IDataContext>().DocRcs.AsNoTracking().SingleAsync(p => p.IsnDoc == 6000003);
+        Assert.Equal(("0.6000.2.", (long?)1), (card.DueDocgroup, card.KindDoc));
+        // Queued as a new card (event 0) of the registry's card object (4).
+        Assert.Equal(["0|4|,I_DOC_RC_,"], queued);
     }
 }
