@@ -174,48 +174,7 @@ public class ProjectBuilderTests(Database database)
     [Fact]
     public async Task SignedProjectOfAnAutoRegisteringDocgroupIsRegistered()
     {
-        // User 5700 (AddProject, the 29th right, and ExecProject, the 32nd) works in the author
-        // department 0.5700.2. and registers in the card 0.5700. the cards of the docgroup
-        // 0.5700.1., which registers its projects automatically (a group of the organization's own
-        // documents, as a project's is).
-        await database.AddUserAsync(5700, new string('0', 28) + "1001");
-        await database.SeedAsync(db =>
-        {
-            db.UserCls.Single(p => p.IsnLclassif == 5700).DueDep = "0.5700.2.";
-            db.UserCards.Single(p => p.IsnLclassif == 5700).Funclist = "1";
-            Database.Add<IUserCardDocgroup>(db, p => { p.IsnLclassif = 5700; p.DueCard = "0.5700."; p.FuncNum = 1; p.Due = "0.5700.1."; p.Allowed = 1; });
-            Database.Add<IUserRightDocgroup>(db, p => { p.IsnLclassif = 5700; p.FuncNum = 29; p.Due = "0.5700."; p.Allowed = 1; });
-            Database.Add<IOrganizCl>(db, p => { p.IsnNode = 5700005; p.Due = "ORG5700"; p.IsNode = 1; p.Deleted = 0; p.ClassifName = "Organization 5700"; });
-            Database.Add<IDepartment>(db, p => { p.IsnNode = 5700001; p.Due = "0.5700."; p.IsNode = 1; p.CardFlag = 1; p.CardName = "Card 5700"; p.ClassifName = "Card 5700"; p.Deleted = 0; p.DueLinkOrganiz = "ORG5700"; });
-            Database.Add<IDepartment>(db, p => { p.IsnNode = 5700006; p.Due = "0.5700.2."; p.IsnHighNode = 5700001; p.IsNode = 1; p.ClassifName = "Person 5700"; p.Deleted = 0; });
-            Database.Add<IDocgroupCl>(db, p => { p.IsnNode = 5700002; p.Due = "0.5700.1."; p.IsNode = 1; p.RcType = 3; p.ClassifName = "Drafts 5700"; p.Shablon = "{2}"; p.PrjShablon = "{2}"; p.PrjNumFlag = 1; p.DocnumberFlag = 1; p.AccessMode = 0; p.PrjAutoReg = AutoRegType.Auto; });
-            Database.Add<ISecurityCl>(db, p => { p.Securlevel = 5700; p.Weight = 5700; p.Deleted = 0; });
-            Database.Add<ILinkCl>(db, p => { p.IsnLclassif = 5700004; p.IsnPareLink = 5700004; p.LinkDir = 1; p.Transparent = 0; p.Deleted = 0; });
-        });
-        var linkTypesKey = $"Table:{typeof(IDataContext).FullName}:{typeof(ILinkCl).FullName}";
-        var appCache = database.BehindTheGate.GetRequiredService<IAppCache>();
-        appCache.Remove(linkTypesKey);
-        long isnPrj;
-        try
-        {
-            // The draft is saved with its author, then signed by it.
-            await Database.MutateAsync(database.BehindTheGate, 5700, db =>
-            {
-                var prjRc = Database.Add<IPrjRc>(db, p => { p.IsnPrj = -10001; p.DueDocgroup = "0.5700.1."; p.PrjDate = DateTime.Today; p.Securlevel = 5700; p.Annotat = "Answer 5700"; });
-                Database.Add<IPrjExec>(db, p => { p.IsnPrjExec = -10002; p.IsnPrj = -10001; p.PrjRc = prjRc; p.DuePerson = "0.5700.2."; p.IsAuthor = 1; p.IsMain = 1; });
-            });
-            await using (var scope = database.Provider.CreateAsyncScope())
-                isnPrj = (await scope.ServiceProvider.GetRequiredService<IDataContext>().PrjRcs.SingleAsync(p => p.DueDocgroup == "0.5700.1.")).IsnPrj!.Value;
-            await Database.MutateAsync(database.BehindTheGate, 5700, db => Database.Add<IPrjVisaSign>(db, p =>
-            {
-                p.IsnPrjVisaSign = -10001; p.IsnPrj = isnPrj; p.Kind = VisaSignKind.Sign; p.DuePerson = "0.5700.2.";
-                p.SignType = VisaSignSignType.Signed; p.RepDate = DateTime.UtcNow;
-            }));
-        }
-        finally
-        {
-            appCache.Remove(linkTypesKey);
-        }
+        var isnPrj = await SignAProjectOfAnAutoRegisteringDocgroupAsync(5700);
 
         await using var check = database.Provider.CreateAsyncScope();
         var db = check.ServiceProvider.GetRequiredService<IDataContext>();
@@ -227,5 +186,77 @@ public class ProjectBuilderTests(Database database)
         Assert.True(await db.RefLinks.AnyAsync(p => p.IsnRefDoc == card.IsnDoc && p.IsnLinkedDoc == isnPrj && p.KindLinkedDoc == 7));
         Assert.Equal("0.5700.2.", (await db.DocSigns.SingleAsync(p => p.IsnDoc == card.IsnDoc)).DuePerson);
         Assert.Equal(((AutoRegType?)AutoRegType.Auto, (long?)9, (long?)10), (project.AutoReg, project.PrjStage, project.IsnPrjStage));
+    }
+
+    [Fact]
+    public async Task FailedAutoRegistrationIsUndoneAloneAndTheSigningIsSaved()
+    {
+        // After the draft is written, its docgroup stops taking projects (PrjNumFlag 0): the
+        // registration saves the card, then the project's stage-9 save is refused (OTHER_71).
+        var isnPrj = await SignAProjectOfAnAutoRegisteringDocgroupAsync(5800, async () =>
+        {
+            await database.SeedAsync(db => db.DocgroupCls.Single(p => p.IsnNode == 5800002).PrjNumFlag = 0);
+            database.Invalidate(nameof(IDocgroupCl), "0.5800.1.");
+        });
+
+        await using var check = database.Provider.CreateAsyncScope();
+        var db = check.ServiceProvider.GetRequiredService<IDataContext>();
+        // The signing is saved; the card and whatever else the registration wrote are not, and the
+        // failure is in the protocol.
+        Assert.True(await db.PrjVisaSigns.AnyAsync(p => p.IsnPrj == isnPrj && p.SignType == VisaSignSignType.Signed));
+        Assert.False(await db.DocRcs.AnyAsync(p => p.DueDocgroup == "0.5800.1."));
+        Assert.NotEqual((long?)9, (await db.PrjRcs.SingleAsync(p => p.IsnPrj == isnPrj)).PrjStage);
+        Assert.True(await db.Prots.AnyAsync(p => p.TableId == "P" && p.OperDescribe == "AUT" && p.RefIsn == isnPrj));
+    }
+
+    /// <summary>
+    /// User n (AddProject, the 29th right, and ExecProject, the 32nd) works in the author department
+    /// 0.n.2. and registers in the card 0.n. the cards of the docgroup 0.n.1., which registers its
+    /// projects automatically (a group of the organization's own documents, as a project's is).
+    /// The user saves a draft of the docgroup as its author, then signs it; the draft's key.
+    /// </summary>
+    private async Task<long> SignAProjectOfAnAutoRegisteringDocgroupAsync(long n, Func<Task> beforeSigning = null)
+    {
+        await database.AddUserAsync(n, new string('0', 28) + "1001");
+        await database.SeedAsync(db =>
+        {
+            db.UserCls.Single(p => p.IsnLclassif == n).DueDep = $"0.{n}.2.";
+            db.UserCards.Single(p => p.IsnLclassif == n).Funclist = "1";
+            Database.Add<IUserCardDocgroup>(db, p => { p.IsnLclassif = n; p.DueCard = $"0.{n}."; p.FuncNum = 1; p.Due = $"0.{n}.1."; p.Allowed = 1; });
+            Database.Add<IUserRightDocgroup>(db, p => { p.IsnLclassif = n; p.FuncNum = 29; p.Due = $"0.{n}."; p.Allowed = 1; });
+            Database.Add<IOrganizCl>(db, p => { p.IsnNode = n * 1000 + 5; p.Due = $"ORG{n}"; p.IsNode = 1; p.Deleted = 0; p.ClassifName = $"Organization {n}"; });
+            Database.Add<IDepartment>(db, p => { p.IsnNode = n * 1000 + 1; p.Due = $"0.{n}."; p.IsNode = 1; p.CardFlag = 1; p.CardName = $"Card {n}"; p.ClassifName = $"Card {n}"; p.Deleted = 0; p.DueLinkOrganiz = $"ORG{n}"; });
+            Database.Add<IDepartment>(db, p => { p.IsnNode = n * 1000 + 6; p.Due = $"0.{n}.2."; p.IsnHighNode = n * 1000 + 1; p.IsNode = 1; p.ClassifName = $"Person {n}"; p.Deleted = 0; });
+            Database.Add<IDocgroupCl>(db, p => { p.IsnNode = n * 1000 + 2; p.Due = $"0.{n}.1."; p.IsNode = 1; p.RcType = 3; p.ClassifName = $"Drafts {n}"; p.Shablon = "{2}"; p.PrjShablon = "{2}"; p.PrjNumFlag = 1; p.DocnumberFlag = 1; p.AccessMode = 0; p.PrjAutoReg = AutoRegType.Auto; });
+            Database.Add<ISecurityCl>(db, p => { p.Securlevel = n; p.Weight = n; p.Deleted = 0; });
+            Database.Add<ILinkCl>(db, p => { p.IsnLclassif = n * 1000 + 4; p.IsnPareLink = n * 1000 + 4; p.LinkDir = 1; p.Transparent = 0; p.Deleted = 0; });
+        });
+        var linkTypesKey = $"Table:{typeof(IDataContext).FullName}:{typeof(ILinkCl).FullName}";
+        var appCache = database.BehindTheGate.GetRequiredService<IAppCache>();
+        appCache.Remove(linkTypesKey);
+        long isnPrj;
+        try
+        {
+            // The draft is saved with its author, then signed by it.
+            await Database.MutateAsync(database.BehindTheGate, n, db =>
+            {
+                var prjRc = Database.Add<IPrjRc>(db, p => { p.IsnPrj = -10001; p.DueDocgroup = $"0.{n}.1."; p.PrjDate = DateTime.Today; p.Securlevel = n; p.Annotat = $"Answer {n}"; });
+                Database.Add<IPrjExec>(db, p => { p.IsnPrjExec = -10002; p.IsnPrj = -10001; p.PrjRc = prjRc; p.DuePerson = $"0.{n}.2."; p.IsAuthor = 1; p.IsMain = 1; });
+            });
+            await using (var scope = database.Provider.CreateAsyncScope())
+                isnPrj = (await scope.ServiceProvider.GetRequiredService<IDataContext>().PrjRcs.SingleAsync(p => p.DueDocgroup == $"0.{n}.1.")).IsnPrj!.Value;
+            if (beforeSigning != null)
+                await beforeSigning();
+            await Database.MutateAsync(database.BehindTheGate, n, db => Database.Add<IPrjVisaSign>(db, p =>
+            {
+                p.IsnPrjVisaSign = -10001; p.IsnPrj = isnPrj; p.Kind = VisaSignKind.Sign; p.DuePerson = $"0.{n}.2.";
+                p.SignType = VisaSignSignType.Signed; p.RepDate = DateTime.UtcNow;
+            }));
+        }
+        finally
+        {
+            appCache.Remove(linkTypesKey);
+        }
+        return isnPrj;
     }
 }

@@ -1,6 +1,7 @@
 // Stand-in for the host platform's operation pipelines (Briraria.Platform.Storage.Middleware): a
 // mutation runs the registered IMiddleware<MutationContext> in registration order around the save,
-// in one transaction; a query runs the registered query middlewares around reading Source into Result.
+// in one transaction (a nested one in a savepoint of it); a query runs the registered query
+// middlewares around reading Source into Result.
 using Briraria.Platform.Middleware;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
@@ -9,10 +10,15 @@ namespace Briraria.Platform.Storage.Middleware;
 
 public class MutationPipeline(IEnumerable<IMiddleware<MutationContext>> middlewares)
 {
+    private const string NestedSavepoint = "nested_mutation";
+
     /// <summary>
     /// Runs the operation as one transaction of the database, so that a refusal after the save
     /// (a check of the reverse logic) leaves nothing of it; a run inside a transaction already
-    /// open (a save of the operation's own, a group of operations) joins it.
+    /// open (a save of the operation's own, a group of operations) joins it in a savepoint, so
+    /// that a failed run is undone alone and the open transaction goes on. Nested runs share the
+    /// savepoint's name: each releases its own before it ends, so the name is always the
+    /// innermost one's.
     /// </summary>
     public async Task ExecuteAsync(MutationContext context)
     {
@@ -23,9 +29,22 @@ public class MutationPipeline(IEnumerable<IMiddleware<MutationContext>> middlewa
             next = c => middleware.InvokeAsync(c, rest);
         }
         var database = context.Db.Database;
-        if (database.CurrentTransaction != null)
+        if (database.CurrentTransaction is { } open)
         {
-            await next(context);
+            await open.CreateSavepointAsync(NestedSavepoint, context.CancellationToken);
+            try
+            {
+                await next(context);
+            }
+            catch
+            {
+                await open.RollbackToSavepointAsync(NestedSavepoint, context.CancellationToken);
+                throw;
+            }
+            finally
+            {
+                await open.ReleaseSavepointAsync(NestedSavepoint, context.CancellationToken);
+            }
             return;
         }
         await using var transaction = await database.BeginTransactionAsync(context.CancellationToken);
