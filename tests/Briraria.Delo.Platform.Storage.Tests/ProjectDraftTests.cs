@@ -104,6 +104,16 @@ public class ProjectDraftTests(Database database)
     }
 
     [Fact]
+    public async Task DraftWithoutThePlanDateItsDocgroupDemandsIsRefused()
+    {
+        await SeedAsync(5950);
+        await database.SeedAsync(db => Database.Add<IPrjDefaultValue>(db, p => { p.IsnDocgroup = 5950002; p.DefaultId = "TERM_EXEC_M"; p.Value = "1"; }));
+
+        var refused = await Assert.ThrowsAsync<BusinessLogicException>(() => Database.MutateAsync(database.BehindTheGate, 5950, Draft(5950)));
+        Assert.Equal(("PRJ_MANDATORY_RULE", "Prj mandatory rule: TERM_EXEC_M"), (refused.GetCode(), refused.Message));
+    }
+
+    [Fact]
     public async Task ExecutorIsAddedToAStoredDraftOnlyByAnExecutorWhoManagesExecutors()
     {
         await SeedAsync(887);
