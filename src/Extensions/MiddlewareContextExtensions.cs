@@ -638,7 +638,9 @@ public static class MiddlewareContextExtensions
     /// Marks a nested save as the one in which a card's logic deletes, returns or registers the
     /// card's projects: the project logics take it as their inner deletion and return, and as a
     /// registration from the project whose checks the card's logic has made (so the stage's check
-    /// of the signatures lets a project below stage 5 through, as the card's check let it).
+    /// of the signatures lets a project below stage 5 through, as the card's check let it). The
+    /// project's logic passes it on to the save in which it deletes the links of a project so
+    /// registered, which the project's stage 9 would refuse otherwise.
     /// </summary>
     public static void SetPrjsDeletingMode(this IMiddlewareContext context)
     {

@@ -209,6 +209,31 @@ public class ProjectBuilderTests(Database database)
         Assert.True(await db.Prots.AnyAsync(p => p.TableId == "P" && p.OperDescribe == "AUT" && p.RefIsn == isnPrj));
     }
 
+    [Fact]
+    public async Task RegisteredProjectsLinksMoveToTheCard()
+    {
+        // Before the signing, the draft is linked (type 6100004, with its pair) to the stored card
+        // 6100007.
+        var isnPrj = await SignAProjectOfAnAutoRegisteringDocgroupAsync(6100, () => database.SeedAsync(db =>
+        {
+            var isnPrj = db.PrjRcs.Single(p => p.DueDocgroup == "0.6100.1.").IsnPrj;
+            Database.Add<IDocRc>(db, p => { p.IsnDoc = 6100007; p.KindDoc = 3; p.DueDocgroup = "0.6100.1."; p.DocDate = new DateTime(2026, 12, 1); p.FreeNum = "6100007"; });
+            Database.Add<IRefLink>(db, p => { p.IsnRefLink = 6100008; p.IsnRefDoc = isnPrj; p.KindDoc = 7; p.IsnLinkedDoc = 6100007; p.KindLinkedDoc = 3; p.IsnCllink = 6100004; p.Transparent = 0; p.Ordernum = 1; p.LinkedNum = "Order 6100007"; });
+            Database.Add<IRefLink>(db, p => { p.IsnRefLink = 6100009; p.IsnRefDoc = 6100007; p.KindDoc = 3; p.IsnLinkedDoc = isnPrj; p.KindLinkedDoc = 7; p.IsnCllink = 6100004; p.Transparent = 0; p.Ordernum = 1; p.LinkedNum = "Draft 6100"; });
+        }));
+
+        await using var check = database.Provider.CreateAsyncScope();
+        var db = check.ServiceProvider.GetRequiredService<IDataContext>();
+        // The card is registered with a copy of the link (and its pair); the project, at stage 9,
+        // loses the link and its pair, and keeps only the pair of the card's link to it.
+        var card = await db.DocRcs.AsNoTracking().SingleAsync(p => p.DueDocgroup == "0.6100.1." && p.IsnDoc != 6100007);
+        Assert.Equal((long?)9, (await db.PrjRcs.SingleAsync(p => p.IsnPrj == isnPrj)).PrjStage);
+        Assert.True(await db.RefLinks.AnyAsync(p => p.IsnRefDoc == card.IsnDoc && p.KindDoc == 3 && p.IsnLinkedDoc == 6100007 && p.IsnCllink == 6100004));
+        Assert.True(await db.RefLinks.AnyAsync(p => p.IsnRefDoc == 6100007 && p.IsnLinkedDoc == card.IsnDoc));
+        Assert.Equal(card.IsnDoc, (await db.RefLinks.SingleAsync(p => p.IsnRefDoc == isnPrj && p.KindDoc == 7)).IsnLinkedDoc);
+        Assert.False(await db.RefLinks.AnyAsync(p => p.IsnRefLink == 6100008 || p.IsnRefLink == 6100009));
+    }
+
     /// <summary>
     /// User n (AddProject, the 29th right, and ExecProject, the 32nd) works in the author department
     /// 0.n.2. and registers in the card 0.n. the cards of the docgroup 0.n.1., which registers its

@@ -55,8 +55,9 @@ public partial class PrjRcMutationLogic : BasePrjMutationLogic
                     foreach (var refLink in refLinks) DataContext.SetDeletedState(refLink);
 
                     // The late-mutation save keeps these link deletions out of the main mutation
-                    // pass.
-                    await SaveChangesAsync(LateMutation, cancellationToken);
+                    // pass; it is the registration's own save, so the project at stage 9 lets them
+                    // through.
+                    await SaveChangesAsync(context => { LateMutation(context); context.SetPrjsDeletingMode(); }, cancellationToken);
                 }
             }
 
