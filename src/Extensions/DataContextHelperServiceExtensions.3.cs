@@ -193,10 +193,10 @@ public static partial class DataContextHelperServiceExtensions
 
             if (dueArray.Length > 0)
             {
-                // The cache key is built from owner and rights only, not from categoryName or due.
+                // The cache key is built from owner and rights, the category name and the due list.
                 // Any change to what goes into the key changes which cached lists are shared
                 // between calls.
-                templList = (await dbHelper.ProlongCacheAsync<IDocTemplates>(DefaultHashKeyValues.GetDocTemplatesAsync, dbHelper.OwnerDue(), null, dbHelper.IgnoreRights(), providingFunc: async ct =>
+                templList = (await dbHelper.ProlongCacheAsync<IDocTemplates>(DefaultHashKeyValues.GetDocTemplatesAsync, dbHelper.OwnerDue(), categoryName + ":" + string.Join(",", dueArray), dbHelper.IgnoreRights(), providingFunc: async ct =>
                 {
                     return await dbHelper.DataContext.DocTemplates.Where(p => p.Categories == categoryName && dueArray.Contains(p.DueOwner))
                         .ToListFromCacheAsync(ct);
