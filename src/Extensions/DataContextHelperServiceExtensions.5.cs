@@ -208,9 +208,9 @@ namespace Briraria.Delo.Platform.Storage.Extensions
                 if (caseInsensitive && val is string v)
                 {
                     // Both sides are upper-cased so the comparison translates to the database
-                    // query; a null stored string makes the in-memory variant below throw.
+                    // query; the in-memory variant below treats a null stored string as no match.
                     searchExpr = p => ((string)p[param]).ToUpper() == v.ToUpper();
-                    searchEnumerableExpr = p => ((string)p[param]).ToUpper() == v.ToUpper();
+                    searchEnumerableExpr = p => ((string)p[param])?.ToUpper() == v.ToUpper();
                 }
                 else
                 {
@@ -268,7 +268,7 @@ namespace Briraria.Delo.Platform.Storage.Extensions
                 // of the due document group, e.g. 15, 03.04.2024, 2, name.
                 message = string.Format(ExtProtMessages.EXTPROT_2, prj.FreeNum, prj.PrjDate.ToString("dd.MM.yyyy"), prj.PrjVersion.ToString(), docgroup.DocgroupCl.ClassifName);
             }
-            return (7L, prj?.IsnPrj, message);
+            return (prj?.IsnPrj, 7L, message);
         }
 
         /// <summary>
