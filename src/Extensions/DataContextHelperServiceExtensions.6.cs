@@ -90,7 +90,7 @@ namespace Briraria.Delo.Platform.Storage.Extensions
             }
 
             // A zero term counts as no default term.
-            if (!organiz.TermExec.HasValue || organiz.TermExec == 0)
+            if (!organiz.TermExec.HasValue || organiz.TermExec == 0 || !organiz.TermExecType.HasValue)
             {
                 return null;
             }
@@ -135,11 +135,11 @@ namespace Briraria.Delo.Platform.Storage.Extensions
             var celaSlPS = "02.03.03.";
             foreach (var department in departments)
             {
-                if ((department.DueExt?.Length ?? 0) == celaSlPS.Length)
+                if (department.DueExt == celaSlPS)
                 {
                     leads.Add(department);
                 }
-                else if (department.DueExt![..^1] + "." == celaSlPS)
+                else if (department.DueExt?.StartsWith(celaSlPS) == true)
                 {
                     // Narrows the lookup to this department. Without an executor argument,
                     // executors are not restricted.
@@ -230,7 +230,7 @@ namespace Briraria.Delo.Platform.Storage.Extensions
                 // Takes the text after the first digit followed by a dot. For "12.Name" this gives
                 // "Name". A leading dot left over, as from "1..Name", is removed below.
                 var onlyTemplateName = Regex.Match(docTemplate.NameTemplate, @"(?<=\d\.)(.*)").Groups[1].Value;
-                if (onlyTemplateName?[0] == '.')
+                if (onlyTemplateName.StartsWith('.'))
                 {
                     onlyTemplateName = onlyTemplateName![1..];
                 }
@@ -244,7 +244,7 @@ namespace Briraria.Delo.Platform.Storage.Extensions
                 // below due. The row that comes first from the query wins; later duplicates are
                 // dropped.
                 if (!result.Any(x => Regex.Match(x.NameTemplate, @"(?<=\d\.)(.*)").Groups[1].Value == onlyTemplateName &&
-                    Regex.Match(x.DepartmentDue, @$"{due}(((\d+)*\.?)+)").Groups[1].Value == onlyTemplateDue))
+                    Regex.Match(x.DepartmentDue + ".", @$"{due}(((\d+)*\.?)+)").Groups[1].Value == onlyTemplateDue))
                 {
                     result.Add(docTemplate);
                 }

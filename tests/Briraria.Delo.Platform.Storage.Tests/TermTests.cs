@@ -121,7 +121,7 @@ public class TermTests(Database database)
     }
 
     [Fact]
-    public async Task ChiefGetsTheDepartmentsOfTheRightWhoseCodeIsOfTheLeadsLength()
+    public async Task ChiefGetsTheDepartmentsOfTheRightOfTheLeadsCodeOrBelowIt()
     {
         var right = AbsoluteRightDelo.ExecResolution;
         await database.AddUserAsync(235, "0");
@@ -130,7 +130,7 @@ public class TermTests(Database database)
             foreach (var (n, dueExt, deleted, held) in new[]
                 {
                     (1, "02.03.03.", 0L, true), (2, "07.01.02.", 0L, true), (3, "02.03.03.01.", 0L, true),
-                    (4, "02.03.03.", 1L, true), (5, "02.03.03.", 0L, false),
+                    (4, "02.03.03.", 1L, true), (5, "02.03.03.", 0L, false), (6, null, 0L, true),
                 })
             {
                 Database.Add<IDepartment>(db, p => { p.IsnNode = 23500 + n; p.Due = $"0.235.{n}."; p.DueExt = dueExt; p.IsNode = 1; p.ClassifName = $"Chief 235/{n}"; p.Deleted = deleted; });
@@ -141,7 +141,7 @@ public class TermTests(Database database)
 
         var leads = await WithHelperAsync(helper => right.GetDepartmentForChief(helper), "235");
 
-        Assert.Equal(["0.235.1.", "0.235.2."], leads.Select(p => p.Due).Order());
+        Assert.Equal(["0.235.1.", "0.235.3."], leads.Select(p => p.Due).Order());
     }
 
     [Fact]
