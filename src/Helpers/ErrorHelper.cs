@@ -4,6 +4,8 @@ using Briraria.Platform.Storage.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.Encodings.Web;
+using System.Text.Json;
 
 namespace Briraria.Delo.Platform.Storage.Helpers
 {
@@ -44,7 +46,7 @@ namespace Briraria.Delo.Platform.Storage.Helpers
 			where E : BusinessLogicException
 		{
 			string localizedMessage = MutationLogicBusinessErrorLocMessage(key, argsKeys);
-			string jsonError = $"{{ \"header\": \"{localizedMessage}\", \"message\": \"{message}\" }}";
+			string jsonError = $"{{ \"header\": \"{JsonEncodedText.Encode(localizedMessage, JavaScriptEncoder.UnsafeRelaxedJsonEscaping)}\", \"message\": \"{JsonEncodedText.Encode(message ?? string.Empty, JavaScriptEncoder.UnsafeRelaxedJsonEscaping)}\" }}";
 			E err = Activator.CreateInstance(typeof(E), jsonError) as E;
 			err.SetCode(key);
 			return err;
