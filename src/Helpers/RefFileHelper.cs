@@ -46,7 +46,7 @@ namespace Briraria.Delo.Platform.Storage.Helpers
             return refFileList
                 .Where(p =>
                         p.IsnFileType == FILE_TYPE_DRAFT &&
-                        RefFileHelper.MAIN_FILE_DOCX_NEW.IsMatch(p.Name) &&
+                        RefFileHelper.MAIN_FILE_DOCX_NEW.IsMatch(string.IsNullOrWhiteSpace(p.Name) ? p.Description : p.Name) &&
                         RefFileHelper.ChangeExtInDescription(p, PDF_EXT).Equals(refFile.Description, StringComparison.CurrentCultureIgnoreCase)
                     )
                 .FirstOrDefault();
