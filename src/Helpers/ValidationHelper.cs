@@ -70,7 +70,7 @@ namespace Briraria.Delo.Platform.Storage.Helpers
         public static void ValidateValueIsEmpty<TKey>(TKey value, Func<string> columnNameRes, Func<string> tableNameRes, params TKey[] emptyValues)
         {
             // проверяем, что заполненное значение не совпадает ни с одним из пустых значений
-            if (value != null && !value.Equals(string.Empty) && emptyValues.FirstOrDefault(key => value.Equals(key)) == null)
+            if (value != null && !value.Equals(string.Empty) && !emptyValues.Any(key => value.Equals(key)))
             {
                 // если так - выбрасываем исключение
                 throw new InvalidOperationException(string.Format(
