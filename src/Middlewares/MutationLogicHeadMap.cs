@@ -32,11 +32,11 @@ namespace Briraria.Delo.Platform.Storage.Middlewares
                         {
                             if (mutationLogicRulesModel.Value.ChildLists != null)
                             {
-                                rules.ChildLists.AddRange(mutationLogicRulesModel.Value.ChildLists);
+                                (rules.ChildLists ??= []).AddRange(mutationLogicRulesModel.Value.ChildLists);
                             }
                             if (mutationLogicRulesModel.Value.ChildEntities != null)
                             {
-                                rules.ChildEntities.AddRange(mutationLogicRulesModel.Value.ChildEntities);
+                                (rules.ChildEntities ??= []).AddRange(mutationLogicRulesModel.Value.ChildEntities);
                             }
 
                             // The first GetOrder found wins; later parts only fill it in when it
