@@ -104,6 +104,7 @@ public class MemoryCacheInvalidatorDaemon : Daemon
                     {
                         _globalCacheInvalidator.Invalidate<IDataContext, IDataContextCaching>();
                         await (globalDeloCacheInvalidator?.InvalidateAsync("mode_without_evnt") ?? Task.CompletedTask);
+                        _maxIslEvent = evntFeeds.Max(p => p.IslEvent).GetValueOrDefault() + 1;
                     }
                     else
                     {
