@@ -38,12 +38,15 @@ namespace Briraria.Delo.Platform.Storage.Services.Caching
 
         protected override async Task<Docgroup> GetFunc(IDataContextCaching dbContext, string due, CancellationToken cancellationToken)
         {
-            // If no group has this code, docgroupCl is null and the following queries throw on its
-            // IsnNode.
+            // If no group has this code, docgroupCl is null and no group is returned.
             var docgroupCl = await dbContext.DocgroupCls.Where(p => p.Due == due)
                 .Include(p => p.ParentNode)
                 .AsNoTracking()
                 .FirstOrDefaultAsync(cancellationToken);
+            if (docgroupCl == null)
+            {
+                return null!;
+            }
 
             var dgFileConstraints = await dbContext.DgFileConstraints.Where(p => p.IsnDocgroup == docgroupCl.IsnNode)
                 .AsNoTracking()
