@@ -29,10 +29,12 @@ public class EventCacheTests(Database database)
         await database.SeedAsync(db => db.EvntFeeds.ExecuteDelete());
         var fromCache = await events.GetAsync(11, 5);
         var pastTheCache = await events.GetAsync(13, 5);
+        var oneFromCache = await events.GetAsync(10, 1);
 
         Assert.Equal([11L], fromDatabase.Select(p => p.IslEvent));
         Assert.Equal([11L, 12L], fromCache.Select(p => p.IslEvent));
         Assert.Empty(pastTheCache);
+        Assert.Equal([10L], oneFromCache.Select(p => p.IslEvent));
         await Assert.ThrowsAsync<ArgumentException>(() => events.GetAsync(0, 10001));
     }
 }

@@ -32,7 +32,7 @@ internal class EventCache
     public bool IsFull => Count == _buffer.Length;
     public int Capacity => _buffer.Length;
 
-    private readonly ReaderWriterLockSlim _lock = new ReaderWriterLockSlim();
+    private readonly ReaderWriterLockSlim _lock = new ReaderWriterLockSlim(LockRecursionPolicy.SupportsRecursion);
 
     /// <summary>
     /// Fills the newest page first, then appends new pages in page-size chunks, evicting the oldest
@@ -40,20 +40,28 @@ internal class EventCache
     /// </summary>
     public void AddEvents(List<IEvntFeed> events)
     {
-        if (IsEmpty)
-            Enqueue(new EventCachePage(_pageSize));
-
-        var count = _buffer[_head].AddEvents(events);
-        if (count == events.Count)
-            return;
-
-        foreach (var chunk in events.Skip(count).Chunk(_pageSize))
+        _lock.EnterWriteLock();
+        try
         {
-            if (IsFull)
-                Dequeue();
+            if (IsEmpty)
+                Enqueue(new EventCachePage(_pageSize));
 
-            Enqueue(new EventCachePage(_pageSize));
-            _buffer[_head].AddEvents(chunk);
+            var count = _buffer[_head].AddEvents(events);
+            if (count == events.Count)
+                return;
+
+            foreach (var chunk in events.Skip(count).Chunk(_pageSize))
+            {
+                if (IsFull)
+                    Dequeue();
+
+                Enqueue(new EventCachePage(_pageSize));
+                _buffer[_head].AddEvents(chunk);
+            }
+        }
+        finally
+        {
+            _lock.ExitWriteLock();
         }
     }
 
@@ -95,8 +103,8 @@ internal class EventCache
             _lock.ExitReadLock();
         }
 
-        // The fragment limit is the sum of page counts, not the requested count.
-        cacheFragment = new(pages, from, sum);
+        // The fragment limit is the requested count, not the sum of page counts.
+        cacheFragment = new(pages, from, count);
         return true;
     }
 
