@@ -151,7 +151,7 @@ internal class EventCachingService : IEventCachingService, IEventCachingRefresha
             _logger.LogInformation("Получено {count} событий из кэша начиная с Isl {isl}", result.Count, from);
         }
 
-        return true;
+        return loaded || !_cache.IsEmpty;
     }
 
     /// <summary>
