@@ -136,6 +136,7 @@ namespace Briraria.Delo.Platform.Storage.Services
 				catch (Exception ex)
 				{
 					_logger.LogWarning(ex, "Ошибка при вызове GroupOperationService.ForwardRcAsync", Array.Empty<object>());
+					_dataContext.ChangeTracker.Clear();
 				}
 			}
 			result.PrepareFinalMessage(ready);
