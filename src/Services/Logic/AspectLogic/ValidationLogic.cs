@@ -303,10 +303,10 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.AspectLogic
                 _aspectLogicTypesMap.ValidationClassifJoinSupportedTypes.TryGetValue(entityType, out var getEntityFunc))
             {
                 var classifName = dbModel.GetTableDbNameByInterface(entityType).ToUpper();
-                // This lookup uses the runtime class, while the parent map is read elsewhere with
-                // the main interface type. Due is passed only when this lookup succeeds; otherwise
+                // This lookup uses the main interface type, as the parent map is read elsewhere
+                // with it. Due is passed only when this lookup succeeds; otherwise
                 // both due values are null.
-                var isDueExist = _aspectLogicTypesMap.ClassifGetParentMap.ContainsKey(entity.GetType());
+                var isDueExist = _aspectLogicTypesMap.ClassifGetParentMap.ContainsKey(entityType);
                 string dueMain = isDueExist ? (string)entity["Due"] : null;
 
                 var isnLclassifsForJoin = classifJoin.isnLclassifsForJoin;
