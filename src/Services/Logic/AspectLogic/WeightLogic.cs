@@ -178,6 +178,7 @@ public class WeightLogic(
 
         await _dataContext.SaveChangesAsync(cancellationToken);
         _children10.Clear();
+        _entitiesForCheckChildren10.Clear();
     }
 
     private void ClearData()
