@@ -49,6 +49,7 @@ public sealed class WeightParamsRecord
         WeightFieldName = weightFieldName;
         Extractor = extractor;
         GroupingExpression = groupingExpression;
+        ExcludeCondition = excludeCondition;
         ExcludeCondition2 = excludeCondition2;
         WhenGroupsFormed = whenGroupsFormed;
         ParentType = parentType;
