@@ -41,10 +41,10 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
             // pass.
             foreach (var due in _depToJournal.Distinct())
             {
-                // A department already counts as journaled only by an entry whose RecType is below
-                // CorrespNotify. A CorrespNotify or later entry does not stop a new one being
+                // A department already counts as journaled only by an entry whose RecType is
+                // CorrespNotify or below. A later entry does not stop a new one being
                 // added.
-                var journalsExists = journals.Any(p => p.DueAdresat == due && p.RecType < JournalRecType.CorrespNotify);
+                var journalsExists = journals.Any(p => p.DueAdresat == due && p.RecType <= JournalRecType.CorrespNotify);
    
                 if (journalsExists) continue;
 
