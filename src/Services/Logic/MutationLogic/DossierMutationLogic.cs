@@ -254,12 +254,12 @@ public class DossierMutationLogic : BaseMutationLogic {
             IDossier mainDos = await DataContextHelper.GetEntityByPrimaryKeyAsync<IDossier>(join.isnDossier, cancellationToken);
             // Main case file collections are read bypassing the cache, so duplicate checks see the
             // current database state rather than a cached copy.
-            IEnumerable<IDosRubric> mainDosRubrics = await DataContextHelper.GetCollectionAsync<IDossier, IDosRubric>(mainDos,
-                p => p.DosRubrics, cancellationToken, false, CacheUse.NoCache);
-            IEnumerable<IDosAcl> mainDosAcls = await DataContextHelper.GetCollectionAsync<IDossier, IDosAcl>(mainDos,
-                p => p.DosAcls, cancellationToken, false, CacheUse.NoCache);
-            IEnumerable<IDosDoc> mainDosDocs = await DataContextHelper.GetCollectionAsync<IDossier, IDosDoc>(mainDos,
-                p => p.DosDocs, cancellationToken, false, CacheUse.NoCache);
+            List<IDosRubric> mainDosRubrics = (await DataContextHelper.GetCollectionAsync<IDossier, IDosRubric>(mainDos,
+                p => p.DosRubrics, cancellationToken, false, CacheUse.NoCache)).ToList();
+            List<IDosAcl> mainDosAcls = (await DataContextHelper.GetCollectionAsync<IDossier, IDosAcl>(mainDos,
+                p => p.DosAcls, cancellationToken, false, CacheUse.NoCache)).ToList();
+            List<IDosDoc> mainDosDocs = (await DataContextHelper.GetCollectionAsync<IDossier, IDosDoc>(mainDos,
+                p => p.DosDocs, cancellationToken, false, CacheUse.NoCache)).ToList();
             foreach (long isnDos in join.isnDossiersForJoin) {
                 IDossier dos = await DataContextHelper.GetEntityByPrimaryKeyAsync<IDossier>(isnDos, cancellationToken);
                 protComment += " " + dos.FreeNum;
@@ -277,6 +277,7 @@ public class DossierMutationLogic : BaseMutationLogic {
                         newDosDoc.IsnDoc = dosDoc.IsnDoc;
                         newDosDoc.KindDoc = dosDoc.KindDoc;
                         newDosDoc.Note = dosDoc.Note;
+                        mainDosDocs.Add(newDosDoc);
                     }
                 }
                 foreach (IDosPrj dosPrj in await DataContextHelper.GetCollectionAsync<IDossier, IDosPrj>(dos, p => p.DosPrjs,
@@ -297,6 +298,7 @@ public class DossierMutationLogic : BaseMutationLogic {
                         DataContext.SetAddedState(newDosRubric);
                         newDosRubric.IsnDossier = mainDos.IsnDossier;
                         newDosRubric.DueRubric = dosRubric.DueRubric;
+                        mainDosRubrics.Add(newDosRubric);
                     }
                 }
                 foreach (IDosJournal dosJournal in await DataContextHelper.GetCollectionAsync<IDossier, IDosJournal>(dos,
@@ -356,6 +358,7 @@ public class DossierMutationLogic : BaseMutationLogic {
                         newDosAcl.IsnDossier = mainDos.IsnDossier;
                         newDosAcl.OwnerFlag = 0;
                         newDosAcl.Rights = dosAcl.Rights;
+                        mainDosAcls.Add(newDosAcl);
                     }
                     DataContext.SetDeletedState(dosAcl);
                 }
