@@ -52,6 +52,15 @@ public class ReferenceBookTests(Database database)
         await Database.MutateAsync(database.BehindTheGate, 112, db => db.FormatCls.Single(p => p.IsnLclassif == 11201).Prioritet = 1);
 
         Assert.Equal("11201", await ReadAsync(db => db.UserParms.Where(p => p.IsnUserOwner == -99 && p.ParmName == "SAVEFORMAT").Select(p => p.ParmValue).SingleAsync()));
+
+        // A new format added as the default takes its place.
+        await Database.MutateAsync(database.BehindTheGate, 112, db =>
+        {
+            db.FormatCls.Single(p => p.IsnLclassif == 11201).Prioritet = 0;
+            Database.Add<IFormatCl>(db, p => { p.IsnLclassif = -10001; p.Note = "PNG 112"; p.FormatGname = "png"; p.FormatTname = "no"; p.Color = 1; p.Compr = 0; p.Prioritet = 1; p.Deleted = 0; });
+        });
+        var added = await ReadAsync(db => db.FormatCls.Where(p => p.Note == "PNG 112").Select(p => p.IsnLclassif).SingleAsync());
+        Assert.Equal(added.ToString(), await ReadAsync(db => db.UserParms.Where(p => p.IsnUserOwner == -99 && p.ParmName == "SAVEFORMAT").Select(p => p.ParmValue).SingleAsync()));
     }
 
     [Fact]

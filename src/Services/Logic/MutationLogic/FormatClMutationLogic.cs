@@ -160,7 +160,7 @@ public class FormatClMutationLogic : BaseMutationLogic
 
             // A record that just became the default is copied into the system save format
             // parameter, keeping both in step.
-            if (entry.AnyFieldsChanged(nameof(FormatCl.Prioritet)) && FormatCl.Prioritet == 1L)
+            if ((entry.State == EntityState.Added || entry.AnyFieldsChanged(nameof(FormatCl.Prioritet))) && FormatCl.Prioritet == 1L)
             {
                 var sysParmsHelper = ServiceProvider.GetRequiredService<SysParmsHelperService>();
                 await sysParmsHelper.LoadAsync(cancellationToken);
