@@ -197,7 +197,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
                     throw BusinessErrorLoc<BusinessLogicException>("TASK_33", PrjRc.FreeNum, PrjRc.PrjDate.ToString("dd.MM.yyyy"));
                 }
 
-                if (await DataContext.PrjEndorseTasks.Where(p => p.IsnParentTask == ParentTask.IsnProcessTask
+                if (PrjEndorseTask.IsnExec != null && await DataContext.PrjEndorseTasks.Where(p => p.IsnParentTask == ParentTask.IsnProcessTask
                                                         && p.IsnExec == PrjEndorseTask.IsnExec
                                                         && p.IsnProcessTask != PrjEndorseTask.IsnProcessTask).AnyAsync(cancellationToken))
                 {
@@ -779,15 +779,16 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
                         // current value has already been cleared.
                         var editorCompetitor = competitors.Where(p => p.IsnExec == Original.IsnExec).FirstOrDefault();
 
-                        var competitorDepOriginal = await DataContextHelper.GetEntityFromReferenceAsync(editorCompetitor,
+                        var competitorDepOriginal = editorCompetitor == null ? null : await DataContextHelper.GetEntityFromReferenceAsync(editorCompetitor,
                             p => p.Exec, cancellationToken);
 
                         await ProcessTaskDeletePrjFolderItemAsync(null, PrjEndorseTask.IsnPrjVisaSign, null,
                             cancellationToken);
 
-                        await ProcessTaskCheckAndAddPrjFolderItemAsync(null, null, editorCompetitor.IsnProcessTaskCompetitor,
-                            competitorDepOriginal.IsnCabinet, CabinetFolderKind.ViewingByTask,
-                            cancellationToken: cancellationToken);
+                        if (editorCompetitor != null)
+                            await ProcessTaskCheckAndAddPrjFolderItemAsync(null, null, editorCompetitor.IsnProcessTaskCompetitor,
+                                competitorDepOriginal.IsnCabinet, CabinetFolderKind.ViewingByTask,
+                                cancellationToken: cancellationToken);
 
                         await SaveChangesAsync(cancellationToken: cancellationToken);
 
