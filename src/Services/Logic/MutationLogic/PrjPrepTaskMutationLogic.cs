@@ -674,6 +674,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
                 PrjExec.CanManageEndorse = PrjPrepTask.CanManageEndorse != PrepTaskRightAssignType.None ? 1 : 0;
                 PrjExec.CanWorkWithPrj = PrjPrepTask.CanWorkWithPrj != PrepTaskRightAssignType.None ? 1 : 0;
                 PrjExec.CanWorkWithFiles = PrjPrepTask.CanWorkWithFiles != PrepTaskRightAssignType.None ? 1 : 0;
+                PrjExec.CanManageApproval = Math.Min(Math.Min(PrjExec.CanManageSign.Value, PrjExec.CanManageProcess.Value), PrjExec.CanManageEndorse.Value);
                 PrjExec.FolderFlag = 1;
 
 
