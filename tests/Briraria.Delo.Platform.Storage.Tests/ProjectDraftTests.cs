@@ -187,6 +187,25 @@ public class ProjectDraftTests(Database database)
     }
 
     [Fact]
+    public async Task DraftsOfADocgroupWithAnOffsetAreNumberedInTurn()
+    {
+        await SeedAsync(897);
+        // The docgroup adds 1000 to the projects' counter, whose next value is 7.
+        await database.SeedAsync(db =>
+        {
+            db.DocgroupCls.Single(p => p.Due == "0.897.1.").ClfValue = "1000";
+            db.AutonumCtrls.Single(p => p.TabName == nameof(IPrjRc)).Value = 6;
+        });
+
+        await Database.MutateAsync(database.BehindTheGate, 897, Draft(897));
+        await Database.MutateAsync(database.BehindTheGate, 897, Draft(897));
+
+        await using var scope = database.Provider.CreateAsyncScope();
+        var numbers = await scope.ServiceProvider.GetRequiredService<IDataContext>().PrjRcs.Where(p => p.DueDocgroup == "0.897.1.").Select(p => p.PrjDocIsnNum).ToListAsync();
+        Assert.Equal([1007L, 1008L], numbers.Order());
+    }
+
+    [Fact]
     public async Task DraftOfATemplateWithoutTheOrderNumberKeepsItsExecutor()
     {
         await SeedAsync(895);

@@ -281,10 +281,10 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
                         if (autonum is < 000000000 or > 999999999999)
                             throw BusinessErrorLoc<BusinessLogicException>(tag: 30003, "OTHER_90", DocType.Prj);
                         
-                        // The stored counter receives the sum including the offset, so 1042 is
-                        // saved in the example above.
+                        // The stored counter receives the next counter value without the offset,
+                        // so 42 is saved in the example above.
                         if (autoNum != null)
-                            autoNum.Value = autonum;
+                            autoNum.Value = autoNum.Value.GetValueOrDefault() + 1;
 
                         PrjRc.PrjDocIsnNum = autonum;
                     }
