@@ -245,7 +245,7 @@ public class PrjSignTaskMutationLogic(IServiceProvider provider, IMiddlewareCont
                 await PrjVisaSignTaskDeletePrjVisaSignAsync(PrjSignTask, cancellationToken);
 
                 // Only approval tasks under this task whose status is not final are selected;
-                // these are set to status 3, and tasks already in a final status keep their
+                // these are set to status 5, and tasks already in a final status keep their
                 // status.
                 var prjEndorseTasks = await DataContext.PrjEndorseTasks.Where(p => p.IsnParentTask == PrjSignTask.IsnProcessTask)
                     .Join(DataContext.ProcessTaskStatusCls.Where(p => p.IsFinal == 0),
@@ -255,7 +255,7 @@ public class PrjSignTaskMutationLogic(IServiceProvider provider, IMiddlewareCont
                 {
                     foreach(var task in prjEndorseTasks)
                     {
-                        task.IsnTaskStatus = 3;
+                        task.IsnTaskStatus = 5;
                     }
                     await SaveChangesAsync(cancellationToken: cancellationToken);
                 }
