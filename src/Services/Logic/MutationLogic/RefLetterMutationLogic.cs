@@ -41,6 +41,12 @@ public class RefLetterMutationLogic : BaseDocRcMutationLogic
     /// <inheritdoc />
     protected override async Task CheckRightsAsync(EntityEntry entityEntry, CancellationToken cancellationToken = default)
     {
+        // While a citizen is being deleted the card is not loaded, so no card right is checked.
+        if (Context.ContainsKey<CustomArgumentDeleteCitizen>())
+        {
+            return;
+        }
+
         await base.CheckRightsAsync(entityEntry, cancellationToken);
 
         // Edit rights are not checked when the card itself is new in this save or is saved in
