@@ -221,10 +221,10 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
             if (checkRightAsSend && outerSendingByRule != null && GetAddressee(RefSend) == Addressee.Outer)
             {
                 checkRightAsSend = !outerSendingByRule.Any(p => p.IsnContact == RefSend.IsnContact);
-                if (!checkRightAsSend)
+                if (checkRightAsSend)
                 {
                     var organiz = await DataContextHelper.GetOrganizAsync(RefSend.DueOrganiz, cancellationToken);
-                    checkRightAsSend = !outerSendingByRule.Any(p => p.IsnOrganiz == organiz.IsnNode);
+                    checkRightAsSend = !outerSendingByRule.Any(p => p.IsnOrganiz == organiz?.IsnNode);
                 }
 
                 if (!checkRightAsSend)
