@@ -121,8 +121,11 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
 
             // весь документ
             var docRes = await DataContext.Resolutions.Where(p => p.IsnRefDoc == Resolution.IsnRefDoc && p.IsnParentResolution == Resolution.IsnParentResolution).AsNoTracking().ToListAsync(cancellationToken);
-            // An existing weight is kept; only a resolution without one gets a computed position.
-            if (Resolution.Weight == null)
+            // An existing weight is kept unless the resolution is being sent or moved to another
+            // parent; otherwise only a resolution without one gets a computed position.
+            if (Resolution.Weight == null || (OriginalResolution != null &&
+                (Resolution.IsnParentResolution != OriginalResolution.IsnParentResolution ||
+                 (Resolution.SendDate != null && OriginalResolution.SendDate == null))))
             {
                 string numID = "";
                 if (Resolution.IsItem())
