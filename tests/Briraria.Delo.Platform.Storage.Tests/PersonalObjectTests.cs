@@ -116,6 +116,10 @@ public class PersonalObjectTests(Database database)
         Assert.True(list.IsnList > 0);
         Assert.Equal(list.IsnList, list.RefIsnList);
         Assert.Equal([5900001L, 5900002L], list.ListItems.Select(p => p.RefIsn!.Value).Order());
+
+        // Its owner deletes it, with its items, through the classifier routine.
+        await Database.MutateAsync(database.BehindTheGate, 5900, db => db.SetDeletedState(db.UserLists.Include(p => p.ListItems).Single(p => p.IsnLclassif == 5900)));
+        Assert.False(await ReadAsync(db => db.UserLists.AnyAsync(p => p.IsnLclassif == 5900)));
     }
 
     [Fact]

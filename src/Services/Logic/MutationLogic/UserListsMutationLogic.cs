@@ -378,6 +378,10 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
                         {
                             throw ErrorHelper.CommonBusinessError<BusinessLogicException>("LOGIC_DELETE_EXCEPTION");
                         }
+                        else if (err.ToLower().IndexOf("del_pfysic") == -1)
+                        {
+                            throw ErrorHelper.CommonBusinessError<BusinessLogicException>("CLASSIF_DELETE_EXCEPTION", errMsg);
+                        }
                         else
                         {
                             // The row is already gone in the database, so the list, its items and
@@ -408,6 +412,10 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
                             if (err.ToLower().IndexOf("del_logic") != -1)
                             {
                                 throw ErrorHelper.CommonBusinessError<BusinessLogicException>("LOGIC_DELETE_EXCEPTION");
+                            }
+                            else if (err.ToLower().IndexOf("del_pfysic") == -1)
+                            {
+                                throw ErrorHelper.CommonBusinessError<BusinessLogicException>("CLASSIF_DELETE_EXCEPTION", errMsg);
                             }
                             else
                             {
