@@ -311,9 +311,9 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
           new WeightParamsRecord("Weight", async (dch, entry, ct) =>
           {
             var current = (IArClsField)entry.Entity;
-            // The collection is read with the current entity as parent object and IsnField as both
-            // keys. Rows that share the current IsnClsObject are then dropped.
-            return (await dch.GetCollectionAsync<IArClsField>("IsnField", parentKey: "IsnField", parentObj: current, cacheUse: CacheUse.Normal, ct: ct)).Where(p => p.IsnClsObject != current.IsnClsObject);
+            // The collection is read with the current entity as parent object and IsnClsObject as both
+            // keys. The current row is then dropped by its IsnField.
+            return (await dch.GetCollectionAsync<IArClsField>("IsnClsObject", parentKey: "IsnClsObject", parentObj: current, cacheUse: CacheUse.Normal, ct: ct)).Where(p => p.IsnField != current.IsnField);
           }, groupingExpression: (obj1, obj2) => ((IArClsField)obj1).IsnClsObject == ((IArClsField)obj2).IsnClsObject)
         }
       },
