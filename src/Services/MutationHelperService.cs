@@ -244,10 +244,13 @@ namespace Briraria.Delo.Platform.Storage.Services
                 prjFolderItem.IsnFolder = folder.IsnFolder.Value;
                 prjFolderItem.GreenFlag = 1;
                 _dataContext.SetAddedState(prjFolderItem);
-                // When no executor id is given, this looks up null and then uses the result as-is.
-                var prjExec = await _dataContextHelper.GetEntityByPrimaryKeyAsync<IPrjExec>(isnPrjExec, cancellationToken);
-                _dataContext.EnsureTracked(prjExec);
-                prjExec.FolderFlag = 1;
+                // The executor's folder flag is set only when an executor id is given.
+                if (isnPrjExec.HasValue)
+                {
+                    var prjExec = await _dataContextHelper.GetEntityByPrimaryKeyAsync<IPrjExec>(isnPrjExec, cancellationToken);
+                    _dataContext.EnsureTracked(prjExec);
+                    prjExec.FolderFlag = 1;
+                }
             }
             return prjFolderItem;
         }
