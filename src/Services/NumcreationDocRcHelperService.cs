@@ -320,7 +320,7 @@ namespace Briraria.Delo.Platform.Storage.Services
                     continue;
                 }
 
-                if (elems.Any(elem => linkedDG.DocgroupCl.Shablon.Contains(elem)))
+                if (elems.Any(elem => linkedDG.DocgroupCl.Shablon?.Contains(elem) == true))
                 {
                     return (rl, linkedDoc);
                 }
@@ -380,10 +380,10 @@ namespace Briraria.Delo.Platform.Storage.Services
             {
                 var dataContext = provider.GetRequiredService<IDataContext>();
 
+                dataContext.EnsureTracked(refLink);
                 foreach (var link in refLinks)
                 {
                     dataContext.EnsureTracked(link);
-                    dataContext.EnsureTracked(refLink);
                     link.RegCount = 0;
                 }
 
@@ -500,7 +500,7 @@ namespace Briraria.Delo.Platform.Storage.Services
                 + 1;
             
             
-            await UpdateRegCountAsync(linkDoc, refLink, (int)count,cancellationToken);
+            await UpdateRegCountAsync(docRc, refLink, (int)count,cancellationToken);
             return count;
         }
     }
