@@ -18,6 +18,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 
+using System.Data.Common;
 using System.Security.Cryptography;
 using System.Text;
 
@@ -104,6 +105,9 @@ internal class ExtProtWriteDelo : IExtProtWrite
             ExtProtOperation.CustomOper => ExtProtMessages.OperationExecute,
             _ => throw new InvalidOperationException()
         };
+
+    private static bool IsTransient(Exception ex)
+        => ex is DbException { IsTransient: true } || ex.InnerException is DbException { IsTransient: true };
 
     /// <summary>
     /// Добавление строки в буфер (базу еще не сэйвили)
@@ -299,6 +303,7 @@ internal class ExtProtWriteDelo : IExtProtWrite
         }
 
         var app = GetApp();
+        var extProtContext = _extProtContext;
 
         var task1 = Task.Run(async () =>
         {
@@ -314,7 +319,7 @@ internal class ExtProtWriteDelo : IExtProtWrite
                         db,
                         contextUserId,
                         remoteIpAddress,
-                        _extProtContext,
+                        extProtContext,
                         copyInfo,
                         operResult,
                         message,
@@ -326,6 +331,8 @@ internal class ExtProtWriteDelo : IExtProtWrite
                     catch (Exception ex)
                     {
                         _logger.LogError(ex, ExtProtMessages.LogError);
+                        if (!IsTransient(ex))
+                            break;
                         await Task.Delay(500);
                     }
                 }
@@ -374,6 +381,7 @@ internal class ExtProtWriteDelo : IExtProtWrite
         }
 
         var app = GetApp();
+        var extProtContext = _extProtContext;
 
         var task = Task.Run(async () =>
         {
@@ -391,7 +399,7 @@ internal class ExtProtWriteDelo : IExtProtWrite
                                 db,
                                 contextUserId,
                                 remoteIpAddress,
-                                _extProtContext,
+                                extProtContext,
                                 item,
                                 operResult,
                                 message,
@@ -403,6 +411,8 @@ internal class ExtProtWriteDelo : IExtProtWrite
                     catch (Exception ex)
                     {
                         _logger.LogError(ex, ExtProtMessages.LogError);
+                        if (!IsTransient(ex))
+                            break;
                         await Task.Delay(500);
                     }
                 }
