@@ -35,12 +35,15 @@ public class ReestrNewHelperService
             string dep = (await _dataContextHelper.DepartmentCachingService.GetDepartmentAsync(user.DueDep, token)).Dep.Due;
             depDue = IdentityHelper.GetParentDue(dep);
         }
-        // The parent Due is returned only when the upward search finds no department with the
-        // expedition flag; otherwise, or when the user has no DueDep, the fallback "0." is used.
-        if (!string.IsNullOrEmpty(depDue) &&
-            string.IsNullOrEmpty(await GetExpDueAsync(depDue, token)))
+        // The department with the expedition flag found by the upward search is returned; when none
+        // is found, or when the user has no DueDep, the fallback "0." is used.
+        if (!string.IsNullOrEmpty(depDue))
         {
-            return depDue;
+            string expDue = await GetExpDueAsync(depDue, token);
+            if (!string.IsNullOrEmpty(expDue))
+            {
+                return expDue;
+            }
         }
 
         // отправка из вышестоящего по умолчанию
@@ -83,10 +86,10 @@ public class ReestrNewHelperService
         foreach (var id in ids)
         {
             var list = await _dataContext.RefSends
-                .Where(p => p.IsnReestr == _reestr.IsnReestr)
+                .Where(p => p.IsnReestr == _reestr.IsnReestr && p.IsnRefDoc == id)
                 .Join(_dataContext.RefSends.Where(r => r.IsnReestr == _reestr.IsnReestr),
-                    r1 => r1.IsnRefDoc,
-                    r2 => r2.IsnRefDoc,
+                    r1 => r1.IsnRefSend,
+                    r2 => r2.IsnRefSend,
                     (r1, r2) => r1)
                 .SelectMany(refSend => _dataContext.SendPackages
                     .Where(sp => sp.IsnReestr == _reestr.IsnReestr && sp.PackItems.Any(pi => pi.IsnRefSend == refSend.IsnRefSend))
