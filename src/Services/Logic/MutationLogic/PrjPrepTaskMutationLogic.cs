@@ -318,7 +318,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
 
             // Only one unfinished child task per executor is allowed under the same parent. The
             // task itself is excluded so that re-saving does not count it as a duplicate.
-            if (await DataContext.PrjPrepTasks.Where(p =>
+            if (PrjPrepTask.IsnExec != null && await DataContext.PrjPrepTasks.Where(p =>
                         p.IsnParentTask == ParentTask.IsnProcessTask &&
                         p.IsnExec == PrjPrepTask.IsnExec &&
                         p.IsnProcessTask != PrjPrepTask.IsnProcessTask)
