@@ -67,7 +67,7 @@ namespace Briraria.Delo.Platform.Storage.Extensions
             {
                 // Cast to object so Entry accepts TChild, which has no class constraint. Every
                 // child is marked Added whatever its current state.
-                dataContext.Entry((object)child).State = EntityState.Added;
+                dataContext.Entry(child).State = EntityState.Added;
             }
         }
 

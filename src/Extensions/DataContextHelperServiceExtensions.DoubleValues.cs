@@ -192,7 +192,7 @@ namespace Briraria.Delo.Platform.Storage.Extensions
                 // Tracked modified entities are excluded from the database query by primary key,
                 // because their stored values may be stale; they are compared through their
                 // in-memory state in addedEntities instead.
-                query = query.Where(changedEntitiesCollection, p => e => p[primaryKey] != ((IKeyedEntity)e)[primaryKey]);
+                query = query.Where(changedEntitiesCollection, p => e => p[primaryKey] != e[primaryKey]);
             }
 
             foreach (var (param, paramObj, useField, value) in columns)

@@ -23,8 +23,8 @@ namespace Briraria.Delo.Platform.Storage.Extensions
 				.Where(x => x.Category == categoryName)
 				.Where(x => EF.Functions.Like(dueFilter, x.DepartmentDue + "%"));
 			var kindQuery = isResource
-				? query.Where(x => x.KindTemplate != (long?)0)
-				: query.Where(x => x.KindTemplate == (long?)0);
+				? query.Where(x => x.KindTemplate != 0)
+				: query.Where(x => x.KindTemplate == 0);
 			// For each template name, the greatest DepartmentDue wins, meaning the deepest
 			// matching department overrides its parents.
 			var templates = await kindQuery
@@ -78,7 +78,7 @@ namespace Briraria.Delo.Platform.Storage.Extensions
 			// Ids with no matching file row are dropped, so the result can be shorter than the
 			// input.
 			var isnRefFileTypes = await dbHelper.DataContext.RefFiles.Join(
-					   ((IDbContext)dbHelper.DataContext).AsQueryable(keys),
+					   dbHelper.DataContext.AsQueryable(keys),
 					   r => r.IsnRefFile,
 					   s => s.Item1,
 					   (r, s) => r

@@ -211,7 +211,7 @@ namespace Briraria.Delo.Platform.Storage.Extensions
                 throw new InvalidOperationException($"Code {oper} is not recognized as valid prot code.");
             }
 
-            ((IMiddlewareContext)baseContext).SetVerifyRights(verifyRights: false);
+            baseContext.SetVerifyRights(verifyRights: false);
             // Rights checking is switched off on the context just before returning. The read-view
             // joins above are the only access filter left on this query.
             return source;

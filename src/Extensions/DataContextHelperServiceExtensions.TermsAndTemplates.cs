@@ -186,8 +186,8 @@ namespace Briraria.Delo.Platform.Storage.Extensions
                 .Where(x => x.NameTemplate == name)
                 .Where(x => EF.Functions.Like(due, x.DepartmentDue + "%"))
                 .Where(x => (isResource
-                    ? x.KindTemplate != (long?)0
-                    : x.KindTemplate == (long?)0))
+                    ? x.KindTemplate != 0
+                    : x.KindTemplate == 0))
                 .OrderByDescending(x => x.DepartmentDue)
                 .FirstOrDefaultAsync(cancellationToken);
         }
@@ -220,8 +220,8 @@ namespace Briraria.Delo.Platform.Storage.Extensions
 
             // The kind filter runs in memory on the rows already loaded.
             var filtered = rowList.Where(x => (isResource
-                ? x.KindTemplate != (long?)0
-                : x.KindTemplate == (long?)0));
+                ? x.KindTemplate != 0
+                : x.KindTemplate == 0));
 
             var result = new List<IDocTemplates>();
 

@@ -68,7 +68,7 @@ namespace Briraria.Delo.Platform.Storage.Extensions
             {
                 // The cast to object is needed because TChild has no class constraint and the
                 // generic Entry requires one.
-                dataContext.Entry((object)child).State = Microsoft.EntityFrameworkCore.EntityState.Added;
+                dataContext.Entry(child).State = Microsoft.EntityFrameworkCore.EntityState.Added;
             }
         }
 

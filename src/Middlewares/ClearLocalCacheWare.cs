@@ -21,7 +21,7 @@ namespace Briraria.Delo.Platform.Storage.Middlewares
             // удаляем связи файла в БД ссылок на объекты (обратная связь для удалённых файлов)
             foreach (var owner in context.Db.ChangeTracker.Get<IRefFile>(p => p.State == EntityState.Deleted))
             {
-                var ownerBriraria = (IKeyedEntity)owner.Owner;
+                var ownerBriraria = owner.Owner;
                 if (ownerBriraria != null)
                 {
                     ((IEnumerable<IRefFile>)ownerBriraria["RefFiles"]).Remove(owner);
@@ -31,7 +31,7 @@ namespace Briraria.Delo.Platform.Storage.Middlewares
             // удаляем связи объекта в БД ссылок на связанные объекты (обратная связь для удалённых объектов)
             foreach (var owner in context.Db.ChangeTracker.Get<IRefLink>(p => p.State == EntityState.Deleted))
             {
-                var ownerBriraria = (IKeyedEntity)owner.Owner;
+                var ownerBriraria = owner.Owner;
                 if (ownerBriraria != null)
                 {
                     ((IEnumerable<IRefLink>)ownerBriraria["RefLinks"]).Remove(owner);
@@ -41,7 +41,7 @@ namespace Briraria.Delo.Platform.Storage.Middlewares
             // удаляем связи объекта в БД адресов (обратная связь для удалённых объектов)
             foreach (var owner in context.Db.ChangeTracker.Get<IAddress>(p => p.State == EntityState.Deleted))
             {
-                var ownerBriraria = (IKeyedEntity)owner.Owner;
+                var ownerBriraria = owner.Owner;
                 if (ownerBriraria != null)
                 {
                     ((IEnumerable<IAddress>)ownerBriraria["Addresses"]).Remove(owner);

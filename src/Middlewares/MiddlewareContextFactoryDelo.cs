@@ -53,7 +53,7 @@ namespace Briraria.Delo.Platform.Storage.Middlewares
             var user = await _userCachingService.GetUserAsync(userIdResult, cancellationToken);
             // Same parsing rule as for mutations; the query context is built with no view context
             // and the true flag.
-            return MiddlewareHelper.CreateQueryContext<TEntity>(_dataContext, user, true, (ViewContext)null, userData, ExtProtOperationType.None, cancellationToken);
+            return MiddlewareHelper.CreateQueryContext<TEntity>(_dataContext, user, true, null, userData, ExtProtOperationType.None, cancellationToken);
         }
     }
 }

@@ -43,7 +43,7 @@ namespace Briraria.Delo.Platform.Storage.Preview
                 {
                     IDocSign docSign => (docSign.DuePerson, docSign.SignDate),
                     IPrjVisaSign visaSign => (visaSign.DuePerson, visaSign.RepDate),
-                    _ => (null, (DateTime?)null),
+                    _ => (null, null),
                 };
                 if (string.IsNullOrEmpty(due))
                     continue;

@@ -290,7 +290,7 @@ public class MainCleanCopyCreator
                 .Where(p =>
                     p
                         .Category == "Основной файл документа" &&
-                    p.KindTemplate == (long?)1 &&
+                    p.KindTemplate == 1 &&
                     p.NameTemplate == docTemplateEntity.NameTemplate)
                 .Where(p => EF.Functions.Like(duePerson, p.DepartmentDue + "%"))
                 .OrderByDescending(p => p.DepartmentDue)
@@ -389,13 +389,13 @@ public class MainCleanCopyCreator
         {
             fileTypeClEntity =
                 (await this._dataContextHelper.Cache.GetOrCreateTableAsync<IFileTypeCl>(context.CancellationToken))
-                .First(p => p.IsnLclassif == (long?)1);
+                .First(p => p.IsnLclassif == 1);
         }
 
         PrjRcHelperService.SetRefFileAttributesByFileTypeCl(rf, fileTypeClEntity);
         // There can be only one main file per entity. Any previous main file loses its type when
         // the result will be saved. With withoutSave, existing files are left untouched.
-        if (rf.IsnFileType == (long?)1)
+        if (rf.IsnFileType == 1)
         {
             rf.Ordernum = 1;
             if (allFilesInEntity.IsNullOrEmpty() == false && !withoutSave)

@@ -303,7 +303,7 @@ namespace Briraria.Delo.Platform.Storage.Services
                                 // Inside the scoped save the copies are created as ordinary files
                                 // owned by the temporary record; refFileType is still passed on to
                                 // drive the per-type copy rules.
-                                refFile.RefFileType = (long)RefFileType.Usual;
+                                refFile.RefFileType = RefFileType.Usual;
 
                                 await AppendToRefFileAsync(refFile, refFileType, dataContextHelper, refFileOld, saveContext, onlyAttachedEds);
                                 newRefFiles.Add(refFile);
@@ -359,7 +359,7 @@ namespace Briraria.Delo.Platform.Storage.Services
                     return false;
                 }
             }
-            else if (refFileType == (long)RefFileType.ePl || refFileType == (long)RefFileType.RefSignaturepages)
+            else if (refFileType == RefFileType.ePl || refFileType == RefFileType.RefSignaturepages)
             {
                 _alreadyLoaded += refFileOld.Filesize ?? 0;
                 if (constraint.MaxSize.HasValue && constraint.MaxSize * 1024 < _alreadyLoaded)
@@ -411,7 +411,7 @@ namespace Briraria.Delo.Platform.Storage.Services
             await refFileHelperService.CopyRefFileAccessesAsync(fileOld, context.CancellationToken);
             await refFileHelperService.CopyEdsListNewAsync(fileOld, context, onlyAttachedEds);
 
-            ((Handle)refFile.Contents).SetSource((Handle)fileOld.Contents, context);
+            refFile.Contents.SetSource(fileOld.Contents, context);
 
             dataContextHelper.DataContext.SetAddedState(refFile);
         }

@@ -207,7 +207,7 @@ namespace Briraria.Delo.Platform.Storage.Services
             var from = new DateTime(year, 1, 1);
             var to = from.AddYears(1);
             var max = await DataContext.DocRcs.Where(p => p.DueDocgroup.StartsWith(dueDocgroup) && p.DocDate >= from && p.DocDate < to)
-                .MaxAsync(p => (long?)p.OrderNum, cancellationToken);
+                .MaxAsync(p => p.OrderNum, cancellationToken);
             return ((max ?? 0) + 1, year);
         }
 

@@ -687,7 +687,7 @@ namespace Briraria.Delo.Platform.Storage.Services
 
             var docRcBuilder = _serviceProvider.GetRequiredService<DocRcBuilder>();
 
-            var context = MiddlewareHelper.CreateBaseContext(_dataContext, (User) baseContext.GetDeloContext().User, true,
+            var context = MiddlewareHelper.CreateBaseContext(_dataContext, baseContext.GetDeloContext().User, true,
                 baseContext.GetDeloContext().ViewContext, null, ExtProtOperationType.None, baseContext.CancellationToken);
 
             var now = await _dataContextHelper.DbDateTime.UtcNowAsync(baseContext.CancellationToken);
@@ -738,7 +738,7 @@ namespace Briraria.Delo.Platform.Storage.Services
             }
 
             _dataContext.SetAddedState(docRc);
-            var contextRcReg = MiddlewareHelper.CreateMutationContext(_dataContext, (User)baseContext.GetDeloContext().User, false,
+            var contextRcReg = MiddlewareHelper.CreateMutationContext(_dataContext, baseContext.GetDeloContext().User, false,
                 baseContext.GetDeloContext().ViewContext, context.UserData, ExtProtOperationType.None, baseContext.CancellationToken);
 
             // The argument is set on the save context so that a nested call to this method from

@@ -50,7 +50,7 @@ public abstract class NumcreationBase
             return s;
         // Each digit run is padded to 10 characters: "A-12/3" becomes "A-0000000012/0000000003",
         // so numbers sort as text in numeric order.
-        return string.Join("", NumcreationBase.ParseFreeNumSort.Split(s).Select<string>((Func<string, char, int, string>) NumcreationBase.ReplicateNum, '0', 10));
+        return string.Join("", NumcreationBase.ParseFreeNumSort.Split(s).Select<string>(ReplicateNum, '0', 10));
     }
 
     public static bool UseOrderNum(string template)
@@ -96,7 +96,7 @@ public abstract class NumcreationBase
         // none has one, the empty or null index of the last department reached is returned.
         while (string.IsNullOrEmpty(departmentAsync.DepartmentIndex) && departmentAsync.IsnHighNode.GetValueOrDefault() != 0L)
         {
-            departmentAsync = await this.DataContextHelper.GetEntityFromReferenceAsync<IDepartment, IDepartment>(departmentAsync, (System.Linq.Expressions.Expression<Func<IDepartment, IDepartment>>) (p => p.ParentNode), cancellationToken);
+            departmentAsync = await this.DataContextHelper.GetEntityFromReferenceAsync<IDepartment, IDepartment>(departmentAsync, p => p.ParentNode, cancellationToken);
         }
         return departmentAsync.DepartmentIndex;
     }

@@ -500,7 +500,7 @@ namespace Briraria.Delo.Platform.Storage.Services
                 + 1;
             
             
-            await UpdateRegCountAsync(docRc, refLink, (int)count,cancellationToken);
+            await UpdateRegCountAsync(docRc, refLink, count, cancellationToken);
             return count;
         }
     }

@@ -31,8 +31,8 @@ namespace Briraria.Delo.Platform.Storage.Services.Blob
         {
             while (Code > 255)
             {
-                _stack[Index++] = (byte) _char[Code];
-                Code = (ushort) _strCode[Code];
+                _stack[Index++] = _char[Code];
+                Code = _strCode[Code];
             }
 
             _stack[Index++] = (byte) Code;
@@ -126,7 +126,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Blob
 
                 // The last stack entry is the first character of the decoded string, and it
                 // becomes C for the next table entry.
-                C = (byte) _stack[i - 1];
+                C = _stack[i - 1];
 
                 if (lCounter + i > uncompressed.Length)
                 {
@@ -136,7 +136,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Blob
                 // Pops the reversed stack so the bytes come out in the right order.
                 while (i > 0)
                 {
-                    uncompressed[lCounter++] = (byte) _stack[--i];
+                    uncompressed[lCounter++] = _stack[--i];
                 }
 
                 // Once the table is full, no new codes are added and existing ones are still

@@ -191,10 +191,10 @@ internal class MutationLogicFactory
     }
 
     public IEnumerable<MutationLogicAspectBase> GetAspectLogicsFirst(EntityEntry entityEntry) =>
-        GetAspectLogics(true, entityEntry) as IEnumerable<MutationLogicAspectBase>;
+        GetAspectLogics(true, entityEntry);
 
     public IEnumerable<MutationLogicAspectBase> GetAspectLogics(EntityEntry entityEntry) =>
-        GetAspectLogics(false, entityEntry) as IEnumerable<MutationLogicAspectBase>;
+        GetAspectLogics(false, entityEntry);
 
     /// <summary>
     /// Collecting aspects also records reverse ones in the shared dictionaries, so reverse lists

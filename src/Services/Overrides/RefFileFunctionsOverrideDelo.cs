@@ -21,7 +21,7 @@ internal class RefFileFunctionsOverrideDelo : IRefFileFunctionsOverride
         var sysParms = await _dataContextHelper.GetSysParmsAsync(context.CancellationToken);
         if(sysParms.PrjGroupFileProtected() is { } idList and > 0)
         {
-            var docgroupList = await _dataContextHelper.GetEntityByPrimaryKeyAsync<IUserLists>((object)idList, context.CancellationToken);
+            var docgroupList = await _dataContextHelper.GetEntityByPrimaryKeyAsync<IUserLists>(idList, context.CancellationToken);
             // A configured id that points at no list makes the check fail rather than fall back to
             // true; otherwise the project's group must start with one listed group's code, so a
             // parent group covers its children.

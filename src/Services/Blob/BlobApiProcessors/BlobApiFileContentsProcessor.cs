@@ -66,7 +66,7 @@ public class BlobApiFileContentsProcessor(IServiceProvider provider,
             {
                 DbParameter parameter = sqlCommand.CreateParameter();
                 parameter.ParameterName = prefix + dbUri.PKColumns[i];
-                parameter.Value = ((object[])dbUri.PKValues)[i];
+                parameter.Value = dbUri.PKValues[i];
                 sqlCommand.Parameters.Add(parameter);
             }
             if (connection.State != System.Data.ConnectionState.Open)
@@ -137,7 +137,7 @@ public class BlobApiFileContentsProcessor(IServiceProvider provider,
                 // Numbering starts at 1 and rises by one per chunk. The MemoryStream wraps the
                 // pooled buffer without copying it, so each chunk must be fully saved before the
                 // next read overwrites the buffer.
-                yield return (GetDbUri(dbUri, (long?)((object[])dbUri.PKValues)[0], ++chunkIndex), new MemoryStream(buffer, 0, read));
+                yield return (GetDbUri(dbUri, (long?)dbUri.PKValues[0], ++chunkIndex), new MemoryStream(buffer, 0, read));
             }
         }
         finally

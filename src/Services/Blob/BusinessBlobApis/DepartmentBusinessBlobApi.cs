@@ -72,7 +72,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Blob.BusinessBlobApis
             var deloBlobPkName = dbModel.GetTableDbColumns(typeof(IDeloBlob))["IsnBlob"];
             var deloBlobContentsColumnName = dbModel.GetTableDbColumns(typeof(IDeloBlobContents))["Contents"];
                 
-            return new BlobInfo((global::Briraria.Platform.Storage.Blob.Handle)department.PhotoContents)
+            return new BlobInfo(department.PhotoContents)
                 {
                     Uri = new DbUri
                     {

@@ -44,7 +44,7 @@ public class RefFileEdsBusinessBlobApi : DeloBusinessBlobApiBase<IRefFileEds>
     {
         // PKValues is expected to be an object array whose first element is the record key; any
         // other shape fails the cast here.
-        long? isnRefFileEds = (long?)((object[])clientHandle.PKValues)[0];
+        long? isnRefFileEds = (long?)clientHandle.PKValues[0];
 
         return await _dataContextHelper.GetEntityByPrimaryKeyAsync<IRefFileEds>(
             isnRefFileEds,
@@ -116,10 +116,10 @@ public class RefFileEdsBusinessBlobApi : DeloBusinessBlobApiBase<IRefFileEds>
     {
         // The URI points at the existing EdsData handle, so CreateNewOnSave is turned off and a
         // save writes into that handle rather than creating a new one.
-        var uri = ((Handle)eds.EdsData).CreateUri(_dataContext);
+        var uri = eds.EdsData.CreateUri(_dataContext);
         uri.CreateNewOnSave = false;
 
-        return Task.FromResult(new BlobInfo((Handle)eds.EdsData)
+        return Task.FromResult(new BlobInfo(eds.EdsData)
         {
             Uri = uri,
             ContentType = MediaTypeNames.Application.Octet,

@@ -38,7 +38,7 @@ public class UserParms : BaseParms
             newParm.ParmName = parmName;
             newParm.ParmGroup = sysParm.ParmGroup;
             newParm.ParmValue = value;
-            ((IDataContext)db).SetAddedState(newParm);
+            db.SetAddedState(newParm);
         }
         else
         {

@@ -89,7 +89,7 @@ public class ClassifCheckDueLogic : MutationLogicAspectBase
             // Throws if the main interface has no entry in ClassifDueSupportedTypes, so only
             // configured types may reach this aspect.
             var classifDueSupported = _aspectLogicTypesMap.ClassifDueSupportedTypes[mainInterface!];
-            var name = ((object)entity).GetType().Name;
+            var name = entity.GetType().Name;
 
             // Проверяем право доступа на карточку ТОЛЬКО для сущностей, поддерживающих аспект валидации по обязательным полям.
             if (classifDueSupported.ConsiderUserGroup)

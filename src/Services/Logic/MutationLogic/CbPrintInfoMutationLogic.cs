@@ -62,7 +62,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
             var printInfo = (ICbPrintInfo)entityEntry.Entity;
             // The owner is loaded by kind when the navigation is not populated: departments and
             // organizations by IsnNode, citizens and contacts by primary key.
-            IKeyedEntity? owner = (IKeyedEntity?)printInfo.Owner;
+            IKeyedEntity? owner = printInfo.Owner;
             if (owner == null && printInfo.OwnerKind != null)
             {
                 switch (printInfo.OwnerKind!.Value)

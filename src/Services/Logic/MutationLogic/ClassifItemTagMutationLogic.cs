@@ -30,7 +30,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
         {
             var classifItemTag = (IClassifItemTag)entityEntry.Entity;
 
-            var owner = (IKeyedEntity?)classifItemTag.Owner;
+            var owner = classifItemTag.Owner;
             if (owner is null && classifItemTag.KindOwner.HasValue)
             {
                 owner = (ClassifKindsEnum)classifItemTag.KindOwner.Value switch

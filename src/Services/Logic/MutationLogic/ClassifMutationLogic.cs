@@ -162,7 +162,7 @@ public class ClassifMutationLogic : BaseMutationLogic
   /// </summary>
   private async Task<string> GetRegionFullPathAsync(IRegionCl region, string fullPath, CancellationToken cancellationToken = default)
   {
-    var parentRegion = await DataContextHelper.GetEntityFromReferenceAsync(region, p => p.ParentNode, cancellationToken) as IRegionCl;
+    var parentRegion = await DataContextHelper.GetEntityFromReferenceAsync(region, p => p.ParentNode, cancellationToken);
     if (parentRegion != null && string.IsNullOrWhiteSpace(parentRegion.ClassifName) == false)
     {
       fullPath = parentRegion.ClassifName + @"/" + fullPath;
@@ -250,7 +250,7 @@ public class ClassifMutationLogic : BaseMutationLogic
                 (gj, j) => j)
           .Join(DataContext.DosAcls, j => j.IsnDossier, a => a.IsnDossier, (j, a) => a)
           .Join(DataContext.Departments.Where(d => d.IsnCabinet != null), a => a.DueDep, d => d.Due, (a, d) => new { IsnDosAcl = a.IsnDosAcl, IsnCabinet = d.IsnCabinet })
-          .Join(DataContext.Folders.Where(f => (int)f.FolderKind == 10 && f.UserCount > 0), d => d.IsnCabinet, f => (long?)f.IsnCabinet, (d, f) => new
+          .Join(DataContext.Folders.Where(f => (int)f.FolderKind == 10 && f.UserCount > 0), d => d.IsnCabinet, f => f.IsnCabinet, (d, f) => new
           {
             IsnDosAcl = d.IsnDosAcl,
             IsnFolder = f.IsnFolder

@@ -35,7 +35,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
 				throw ErrorHelper.CommonBusinessError<Briraria.Platform.Storage.Exceptions.BusinessLogicException>("CLASSIF_NO_RIGHT_FOR", (TechRightNames.Departments));
 			}
 			// The replacing department needs its own rights check; an empty DueReplace skips it.
-			if (!string.IsNullOrEmpty(depReplace.DueReplace) && !(await UserRightsHelperService.HasTechRightForAsync(TechRightDelo.Departments, (string)depReplace.DueReplace, cancellationToken)))
+			if (!string.IsNullOrEmpty(depReplace.DueReplace) && !(await UserRightsHelperService.HasTechRightForAsync(TechRightDelo.Departments, depReplace.DueReplace, cancellationToken)))
 			{
 				throw ErrorHelper.CommonBusinessError<Briraria.Platform.Storage.Exceptions.BusinessLogicException>("CLASSIF_NO_RIGHT_FOR_DEP_REPLACE", TechRightNames.Departments);
 			}
@@ -77,7 +77,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
 							.Append(((DateTime.Today > oldReplace.EndDate) ? oldReplace.EndDate : DateTime.Today)!.Value.ToString("dd/MM/yyyy"));
 						if (!string.IsNullOrEmpty(oldReplace.Reason))
 						{
-							historyBuilder.Append('(').Append((string)oldReplace.Reason).Append(')');
+							historyBuilder.Append('(').Append(oldReplace.Reason).Append(')');
 						}
 						if (!string.IsNullOrEmpty(oldReplace.History))
 						{

@@ -51,7 +51,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
 		protected override async Task ApplyPostLogicAsync(EntityEntry entityEntry, CancellationToken cancellationToken = default(CancellationToken))
 		{
 			// The DOC_RC_ row is read untracked with raw SQL; a missing row stops the deletion.
-			_docRc = await ((IDbContext)DataContext).FromSqlInterpolated<IDocRc>($"select * from DOC_RC_ where ISN_DOC = {_docDeleted.IsnDoc}").AsNoTracking().SingleOrDefaultAsync(cancellationToken);
+			_docRc = await DataContext.FromSqlInterpolated<IDocRc>($"select * from DOC_RC_ where ISN_DOC = {_docDeleted.IsnDoc}").AsNoTracking().SingleOrDefaultAsync(cancellationToken);
 			if (_docRc == null)
 			{
 				throw ErrorHelper.CommonBusinessError<BusinessLogicException>("ENTITY_NOT_FOUND", (object)Resources.DocRc_name);

@@ -71,7 +71,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
 			IDocFolderItem newValue = (IDocFolderItem)entityEntry.Entity;
 			if (entityEntry.State.IsUpdateOrUnchanged() && _acceptForExec)
 			{
-				newValue.AcceptForExecWho = (long)UserId;
+				newValue.AcceptForExecWho = UserId;
 				// The acceptance time comes from the database clock in UTC, not from the app
 				// server.
 				newValue.AcceptForExecDate = await DbDateTime.UtcNowAsync(cancellationToken);

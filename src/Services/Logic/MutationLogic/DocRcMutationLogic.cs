@@ -96,7 +96,7 @@ public partial class DocRcMutationLogic : BaseDocRcMutationLogic
         // original copy with that number exists in the copy list. Contains on "n," keeps each
         // number once; for example, 3 and 5 give "3,5," before trimming.
         foreach (var json in (await DataContextHelper.GetCollectionAsync(DocRc, p => p.Journals, cancellationToken))
-                 .Where(j => ((IDbContext)DataContext).Entry(j).State != EntityState.Deleted && j.OriginalNum > 0 && !enumerator.DocRcInstanceList.Exists(d => d.IsOriginal && d.OriginalNum == j.OriginalNum) && !journalMessage.Contains(j.OriginalNum + ",")))
+                 .Where(j => DataContext.Entry(j).State != EntityState.Deleted && j.OriginalNum > 0 && !enumerator.DocRcInstanceList.Exists(d => d.IsOriginal && d.OriginalNum == j.OriginalNum) && !journalMessage.Contains(j.OriginalNum + ",")))
         {
             journalMessage += json.OriginalNum + ",";
         }
@@ -110,7 +110,7 @@ public partial class DocRcMutationLogic : BaseDocRcMutationLogic
         // Only unsent, undeleted send records whose consists value cannot be marked against the
         // copy list are reported.
         foreach (var rs in (await DataContextHelper.GetCollectionAsync(DocRc, p => p.RefSends, cancellationToken))
-                 .Where(r => ((IDbContext)DataContext).Entry(r).State != EntityState.Deleted &&
+                 .Where(r => DataContext.Entry(r).State != EntityState.Deleted &&
                              !r.SendDate.HasValue &&
                              !enumerator.CanMark(r.Consists)))
         {

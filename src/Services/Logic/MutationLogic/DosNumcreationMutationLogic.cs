@@ -39,7 +39,7 @@ public class DosNumcreationMutationLogic : BaseMutationLogic
 
         // Checks that BaseId points to an existing department; a missing one is reported as an
         // invalid column of the counter, not as a null reference later.
-        var department = await this.DataContextHelper.GetDepartmentAsync(long.TryParse(_numcreation.BaseId, out var isnNode) ? isnNode : (long?)null, cancellationToken);
+        var department = await this.DataContextHelper.GetDepartmentAsync(long.TryParse(_numcreation.BaseId, out var isnNode) ? isnNode : null, cancellationToken);
         if (department == null)
         {
             throw new InvalidOperationException(string.Format(SystemErrors.COLUMN_INVALID, Resources.DosNumcreation_BaseId_name, Resources.DosNumcreation_name));
@@ -53,7 +53,7 @@ public class DosNumcreationMutationLogic : BaseMutationLogic
 
         // Looked up again rather than cached from the pre-logic step; the existence check there
         // means department is not null here.
-        var department = await this.DataContextHelper.GetDepartmentAsync(long.TryParse(_numcreation.BaseId, out var isnNode) ? isnNode : (long?)null, cancellationToken);
+        var department = await this.DataContextHelper.GetDepartmentAsync(long.TryParse(_numcreation.BaseId, out var isnNode) ? isnNode : null, cancellationToken);
         // The right is checked on the parent of the counter's department, except for the root due
         // "0.", which has no parent and is checked on itself.
         var depDue = department.Dep.Due == "0." ? department.Dep.Due : IdentityHelper.GetParentDue(department.Dep.Due);

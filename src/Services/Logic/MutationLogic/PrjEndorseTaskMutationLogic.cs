@@ -1350,7 +1350,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
             // edit, even when the task row itself is unchanged.
             foreach (var item in PrjEndorseTask.ProcessTaskCompetitors)
             {
-                var entryProcessTaskCompetitor = ((IDbContext)DataContext).Entry(item);
+                var entryProcessTaskCompetitor = DataContext.Entry(item);
                 if (entryProcessTaskCompetitor.AnyFieldsChanged(nameof(IProcessTaskCompetitor.IsnExec), nameof(IProcessTaskCompetitor.IsnProcessTask))
                     || entryProcessTaskCompetitor.State == EntityState.Added || entryProcessTaskCompetitor.State == EntityState.Deleted)
                 {

@@ -1344,7 +1344,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
 
             if (PrjPrepTask.IsnParentTask != null)
             {
-                ParentTask = (IProcessTask)await DataContextHelper.GetEntityFromReferenceAsync(PrjPrepTask,
+                ParentTask = await DataContextHelper.GetEntityFromReferenceAsync(PrjPrepTask,
                     p => p.ParentTask,
                     cancellationToken);
 
@@ -1396,7 +1396,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
 
             if (PrjPrepTask.IsnPrjExec != null)
             {
-                var prjExec = (IPrjExec)await DataContextHelper.GetEntityFromReferenceAsync(PrjPrepTask,
+                var prjExec = await DataContextHelper.GetEntityFromReferenceAsync(PrjPrepTask,
                     p => p.PrjExec,
                     cancellationToken);
                 PrjExec = prjExec;

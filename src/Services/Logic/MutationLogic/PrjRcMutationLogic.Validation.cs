@@ -185,7 +185,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
                             {
                                 long isnNumBase = await GetIsnNumBaseAsync(cancellationToken);
                                 if (!await DataContext.PrjNumcreations.AnyAsync(p => p.IsnDocgroup == _docgroupClDocnumberFlagIsnNode
-                                        && p.YearNumber == (long)PrjRc.PrjDate.Year
+                                        && p.YearNumber == PrjRc.PrjDate.Year
                                         && p.CurrentNumber == PrjRc.OrderNum
                                         && p.UserId == islSid
                                         && p.IsnNumBase == isnNumBase,

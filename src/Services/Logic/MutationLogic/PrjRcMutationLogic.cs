@@ -384,7 +384,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
                         else
                             nLen = PrjRc.PrjDocNum.Length - 9 - Docgroup.DocgroupCl.ClfValue!.Length;
 
-                        var numStr = PrjRc.PrjDocNum.Substring((int)(PrjRc.PrjDocNum.Length - 9), 9);
+                        var numStr = PrjRc.PrjDocNum.Substring(PrjRc.PrjDocNum.Length - 9, 9);
 
                         if (Numerator.IsValid(numStr))
                         {
@@ -405,8 +405,8 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
                                 }
                                 else
                                 {
-                                    PrjRc.PrjDocNum = PrjRc.PrjDocNum.Substring(0, (int)(PrjRc.PrjDocNum.Length - 9)) +
-                                                      PrjRc.PrjDocNum.Substring((int)(PrjRc.PrjDocNum.Length - num.Length), num.Length);
+                                    PrjRc.PrjDocNum = PrjRc.PrjDocNum.Substring(0, PrjRc.PrjDocNum.Length - 9) +
+                                                      PrjRc.PrjDocNum.Substring(PrjRc.PrjDocNum.Length - num.Length, num.Length);
                                 }
                             }
                         }

@@ -283,7 +283,7 @@ public class RefLinkMutationLogic : BasePrjDocMutationLogic
 
         // The description is filled in only when the caller neither supplied one nor marked
         // LinkedNum as modified, so an intentional empty value is left as it is.
-        if (entityEntry.State == EntityState.Added && string.IsNullOrEmpty(RefLink.LinkedNum) && !RefLink.IsModified(p => p.LinkedNum) && !((MemberEntry)entityEntry.Property("LinkedNum")).IsModified)
+        if (entityEntry.State == EntityState.Added && string.IsNullOrEmpty(RefLink.LinkedNum) && !RefLink.IsModified(p => p.LinkedNum) && !entityEntry.Property("LinkedNum").IsModified)
         {
             DocgroupCachingService service = ServiceProvider.GetRequiredService<DocgroupCachingService>();
             if (DocPrjHelper.IsPrjRcKindDoc(RefLink.KindLinkedDoc))
@@ -353,7 +353,7 @@ public class RefLinkMutationLogic : BasePrjDocMutationLogic
             if (pareRefLink != null)
             {
                 DataContext.SetDeletedState(pareRefLink);
-                await ((IDbContext)DataContext).SaveChangesAsync(cancellationToken);
+                await DataContext.SaveChangesAsync(cancellationToken);
             }
         }
         else if (first.State == EntityState.Added && !Context.ContainsKey<CustomArgumentPareRefLinkSkip>() && RefLink.IsnLinkedDoc.HasValue && RefLink.KindLinkedDoc.HasValue && await DataContextHelper.GetPareRefLinkAsync(RefLink, cancellationToken) == null)

@@ -189,7 +189,7 @@ public class ReplyMutationLogic : BasePrjDocMutationLogic
 		// Once a sent resolution has any stored reply with a report date, replies cannot be added
 		// or removed and executors cannot be reordered or re-flagged. Replies added in this same
 		// save do not count. Skipped when the resolution itself is added or deleted.
-		if (OriginalResolution != null && OriginalResolution.SendDate.HasValue && SysParms.ResolutionReplyProtected() && !ResolutionEntry.State.IsAddOrDelete() && (entityEntry.State.IsAddOrDelete() || (entityEntry.State == EntityState.Modified && entityEntry.AnyFieldsChanged("OrderExec", "MainFlag"))) && (await DataContextHelper.GetCollectionAsync(Resolution, (IResolution p) => p.Replies, cancellationToken)).Any((IReply p) => p.ReplyDate.HasValue && ((IDbContext)DataContext).Entry(p).State != EntityState.Added))
+		if (OriginalResolution != null && OriginalResolution.SendDate.HasValue && SysParms.ResolutionReplyProtected() && !ResolutionEntry.State.IsAddOrDelete() && (entityEntry.State.IsAddOrDelete() || (entityEntry.State == EntityState.Modified && entityEntry.AnyFieldsChanged("OrderExec", "MainFlag"))) && (await DataContextHelper.GetCollectionAsync(Resolution, (IResolution p) => p.Replies, cancellationToken)).Any((IReply p) => p.ReplyDate.HasValue && DataContext.Entry(p).State != EntityState.Added))
 		{
 			throw BusinessErrorLoc<BusinessLogicException>("RESOLUTION_NO_EDIT_REPLY");
 		}

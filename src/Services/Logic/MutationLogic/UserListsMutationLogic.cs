@@ -150,7 +150,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
                 {
                     // A root list of another user: the caller may still delete it, or edit its
                     // items, if the caller's own copy grants CanDelete or CanEdit.
-                    var parentCanChange = await DataContextHelper.GetFirstEntityAsync<IUserLists>(cancellationToken, ("RefIsnList", (object)UserList.IsnList), ("IsnLclassif", UserId));
+                    var parentCanChange = await DataContextHelper.GetFirstEntityAsync<IUserLists>(cancellationToken, ("RefIsnList", UserList.IsnList), ("IsnLclassif", UserId));
                     if (parentCanChange != null)
                     {
                         var state = userListEntry.State;

@@ -340,7 +340,7 @@ public partial class UserMutationLogic : BaseMutationLogic
     var dbModel = await DataContextHelper.GetDbModelAsync(cancellationToken);
     var length = dbModel.GetColumnLengthByTypeAndColumnName(typeof(IUserCard), nameof(IUserCard.Funclist));
 
-    ValidateRightsString(entityEntry, nameof(IUserCard.Funclist), (int)length, _mask012);
+    ValidateRightsString(entityEntry, nameof(IUserCard.Funclist), length, _mask012);
 
     var department = await DataContextHelper.GetDepartmentAsync(userCard.Due, cancellationToken);
 
@@ -565,23 +565,23 @@ public partial class UserMutationLogic : BaseMutationLogic
 
     var avSystemsLength = dbModel.GetColumnLengthByTypeAndColumnName(typeof(IUserCl), nameof(IUserCl.AvSystems));
     
-    ValidateRightsString(ModifiedUserEntry, nameof(IUserCl.AvSystems), (int)avSystemsLength, _mask01);
+    ValidateRightsString(ModifiedUserEntry, nameof(IUserCl.AvSystems), avSystemsLength, _mask01);
     
     var deloRightsLength = dbModel.GetColumnLengthByTypeAndColumnName(typeof(IUserCl), nameof(IUserCl.DeloRights));
     
-    ValidateRightsString(ModifiedUserEntry, nameof(IUserCl.DeloRights), (int)deloRightsLength, _mask012);
+    ValidateRightsString(ModifiedUserEntry, nameof(IUserCl.DeloRights), deloRightsLength, _mask012);
     
     var techRightsLength = dbModel.GetColumnLengthByTypeAndColumnName(typeof(IUserCl), nameof(IUserCl.TechRights));
     
-    ValidateRightsString(ModifiedUserEntry, nameof(IUserCl.TechRights), (int)techRightsLength, _mask01);
+    ValidateRightsString(ModifiedUserEntry, nameof(IUserCl.TechRights), techRightsLength, _mask01);
     
     var streamScanrightsLength = dbModel.GetColumnLengthByTypeAndColumnName(typeof(IUserCl), nameof(IUserCl.StreamScanRights));
     
-    ValidateRightsString(ModifiedUserEntry, nameof(IUserCl.StreamScanRights), (int)streamScanrightsLength, _mask01);
+    ValidateRightsString(ModifiedUserEntry, nameof(IUserCl.StreamScanRights), streamScanrightsLength, _mask01);
     
     var archiveRigthsLength = dbModel.GetColumnLengthByTypeAndColumnName(typeof(IUserCl), nameof(IUserCl.ArchiveRigths));
     
-    ValidateRightsString(ModifiedUserEntry, nameof(IUserCl.ArchiveRigths), (int)archiveRigthsLength, _mask01);
+    ValidateRightsString(ModifiedUserEntry, nameof(IUserCl.ArchiveRigths), archiveRigthsLength, _mask01);
     
     // Empty or blank name means logical deletion: the user must be Deleted, passwordless, have no
     // OracleId and all rights strings must be only '0' or spaces.
@@ -831,10 +831,10 @@ public partial class UserMutationLogic : BaseMutationLogic
             item.Due = "0.";
             // A new root row is denied when narrower rows already exist for this right, so it does
             // not widen them; otherwise it grants all.
-            item.Allowed = (long)(list.Any(utl => utl.FuncNum - 1 == position
+            item.Allowed = list.Any(utl => utl.FuncNum - 1 == position
                                                   && utl.Due != "0.")
               ? NullableBool.False
-              : NullableBool.True);
+              : NullableBool.True;
             item.ClassifId = GetClsID(position + 1);
 
             DataContext.SetAddedState(item);
@@ -1228,7 +1228,7 @@ public partial class UserMutationLogic : BaseMutationLogic
           // admin outside this user's scope loses rights they do not hold themselves, and their
           // department rows are rechecked below.
           var length = dbModel.GetColumnLengthByTypeAndColumnName(typeof(IUserCl), nameof(IUserCl.DeloRights)) + 1;
-          var list2 = Enumerable.Range(1, (int)length).Except(rights.Select(p => (int)p).ToArray())
+          var list2 = Enumerable.Range(1, length).Except(rights.Select(p => (int)p).ToArray())
             .Where(IsRightNumberChanged);
           
           if (list2.Any())

@@ -48,7 +48,7 @@ internal class MutationLogicOrderMapPartDelo : MutationLogicOrderMapPartBase
         {
             // Falls back to the original IsnHighNode when the current value is null, so a node
             // whose parent reference was just cleared still follows its old parent.
-            long? isnHighNode = (long?)entity["IsnHighNode"] ?? (entry.OriginalValues["IsnHighNode"] == null ? (long?)null : Convert.ToInt64(entry.OriginalValues["IsnHighNode"]));
+            long? isnHighNode = (long?)entity["IsnHighNode"] ?? (entry.OriginalValues["IsnHighNode"] == null ? null : Convert.ToInt64(entry.OriginalValues["IsnHighNode"]));
             // A root node with neither a parent object nor a parent key keeps the base order.
             if (entity["ParentNode"] == null && isnHighNode == null)
             {

@@ -48,7 +48,7 @@ internal class RefFileLogicDescriptorDelo : IRefFileLogicDescriptor
             typeof(IDocRc),
             new RefFilePolymorphicCorrectorInfo(
                 "IsnDoc",
-                (long)RefFileType.RefFileDoc,
+                RefFileType.RefFileDoc,
                 "IsnDoc",
                 obj => ((IDocRc)obj).KindDoc ?? default,
                 null)
@@ -57,7 +57,7 @@ internal class RefFileLogicDescriptorDelo : IRefFileLogicDescriptor
             typeof(IResolution),
             new RefFilePolymorphicCorrectorInfo(
                 "IsnResolution",
-                (long)RefFileType.RefFileResolution,
+                RefFileType.RefFileResolution,
                 "IsnResolution",
                 obj => 4,
                 null)
@@ -66,7 +66,7 @@ internal class RefFileLogicDescriptorDelo : IRefFileLogicDescriptor
             typeof(IReply),
             new RefFilePolymorphicCorrectorInfo(
                 "IsnReply",
-                (long)RefFileType.RefFileReply,
+                RefFileType.RefFileReply,
                 "IsnResolution",
                 obj => 4,
                 async (dch, e, ct) =>
@@ -83,7 +83,7 @@ internal class RefFileLogicDescriptorDelo : IRefFileLogicDescriptor
             typeof(ITempRc),
             new RefFilePolymorphicCorrectorInfo(
                 "IsnTempRc",
-                (long)RefFileType.RefFileTempRc,
+                RefFileType.RefFileTempRc,
                 "IsnTempRc",
                 obj => 701,
                 null)
@@ -92,7 +92,7 @@ internal class RefFileLogicDescriptorDelo : IRefFileLogicDescriptor
             typeof(IUserAudit),
             new RefFilePolymorphicCorrectorInfo(
                 "IsnEvent",
-                (long)RefFileType.RefFileUserAudit,
+                RefFileType.RefFileUserAudit,
                 "IsnEvent",
                 obj => 587,
                 null)
@@ -101,7 +101,7 @@ internal class RefFileLogicDescriptorDelo : IRefFileLogicDescriptor
             typeof(IBufMessage),
             new RefFilePolymorphicCorrectorInfo(
                 "IsnMessage",
-                (long)RefFileType.RefFileBufMessage,
+                RefFileType.RefFileBufMessage,
                 "IsnMessage",
                 obj => 702,
                 null)
@@ -114,15 +114,15 @@ internal class RefFileLogicDescriptorDelo : IRefFileLogicDescriptor
     /// </summary>
     private static readonly Dictionary<string, long> _map = new()
     {
-        {"RefFileDoc",              (long)RefFileType.RefFileDoc               },
-        {"RefFileResolution",       (long)RefFileType.RefFileResolution        },
-        {"RefFileReply",            (long)RefFileType.RefFileReply             },
+        {"RefFileDoc",              RefFileType.RefFileDoc               },
+        {"RefFileResolution",       RefFileType.RefFileResolution        },
+        {"RefFileReply",            RefFileType.RefFileReply             },
         {"RefFilePrj",              4                                          },
         {"RefFileVisaSign",         5                                          },
         {"RefFilePrjVersion",       6                                          },
-        {"RefFileTempRc",           (long)RefFileType.RefFileTempRc            },
-        {"RefFileUserAudit",        (long)RefFileType.RefFileUserAudit         },
-        {"RefFileBufMessage",       (long)RefFileType.RefFileBufMessage        },
+        {"RefFileTempRc",           RefFileType.RefFileTempRc            },
+        {"RefFileUserAudit",        RefFileType.RefFileUserAudit         },
+        {"RefFileBufMessage",       RefFileType.RefFileBufMessage        },
         {"RefFileVisaSignVersion",  10                                         },
     };
     public Dictionary<Type, RefFilePolymorphicCorrectorInfo> Info => _info;
@@ -138,7 +138,7 @@ internal class RefFileLogicDescriptorDelo : IRefFileLogicDescriptor
         RefFileSecurityServiceBase security = null;
         switch (refFile.RefFileType)
         {
-            case (long)RefFileType.RefFileDoc:
+            case RefFileType.RefFileDoc:
                 {
                     var resolution = await dataContextHelper.GetEntityByPrimaryKeyAsync<IDocRc>(
                         refFile.IsnObject,
@@ -147,8 +147,8 @@ internal class RefFileLogicDescriptorDelo : IRefFileLogicDescriptor
                 }
                 break;
             // The original and duplicate project card types share the project card check.
-            case (long)RefFileType.RefFilePrj:
-            case (long)RefFileType.RefFilePrjVersion:
+            case RefFileType.RefFilePrj:
+            case RefFileType.RefFilePrjVersion:
                 {
                     var resolution = await dataContextHelper.GetEntityByPrimaryKeyAsync<IPrjRc>(
                         refFile.IsnObject,
@@ -157,8 +157,8 @@ internal class RefFileLogicDescriptorDelo : IRefFileLogicDescriptor
                 }
                 break;
             // A visa sign and its versions are checked through the project that owns the sign.
-            case (long)RefFileType.RefFileVisaSign:
-            case (long)RefFileType.RefFileVisaSignVersion:
+            case RefFileType.RefFileVisaSign:
+            case RefFileType.RefFileVisaSignVersion:
                 {
                     var sign = await dataContextHelper.GetEntityByPrimaryKeyAsync<IPrjVisaSign>(
                         refFile.IsnObject,
@@ -167,7 +167,7 @@ internal class RefFileLogicDescriptorDelo : IRefFileLogicDescriptor
                     security = dataContextHelper.PrjRcSecurity(prj);
                 }
                 break;
-            case (long)RefFileType.RefFileTempRc:
+            case RefFileType.RefFileTempRc:
                 {
                     var tempRc = await dataContextHelper.GetEntityByPrimaryKeyAsync<ITempRc>(
                         refFile.IsnObject,
@@ -175,7 +175,7 @@ internal class RefFileLogicDescriptorDelo : IRefFileLogicDescriptor
                     security = dataContextHelper.TempRcSecurity(tempRc);
                 }
                 break;
-            case (long)RefFileType.RefFileBufMessage:
+            case RefFileType.RefFileBufMessage:
                 {
                     var bufMessage = await dataContextHelper.GetEntityByPrimaryKeyAsync<IBufMessage>(
                         refFile.IsnObject,
@@ -186,7 +186,7 @@ internal class RefFileLogicDescriptorDelo : IRefFileLogicDescriptor
                     security = dataContextHelper.BufFolderSecurity(bufFolder);
                 }
                 break;
-            case (long)RefFileType.RefFileUserAudit:
+            case RefFileType.RefFileUserAudit:
                 {
                     var userAudit = await dataContextHelper.GetEntityByPrimaryKeyAsync<IUserAudit>(
                         refFile.IsnObject,
@@ -194,7 +194,7 @@ internal class RefFileLogicDescriptorDelo : IRefFileLogicDescriptor
                     security = dataContextHelper.UserAuditSecurity(userAudit);
                 }
                 break;
-            case (long)RefFileType.RefFileResolution:
+            case RefFileType.RefFileResolution:
                 {
                     var resolution = await dataContextHelper.GetEntityByPrimaryKeyAsync<IResolution>(
                         refFile.IsnObject,
@@ -204,7 +204,7 @@ internal class RefFileLogicDescriptorDelo : IRefFileLogicDescriptor
                     security = dataContextHelper.ResolutionSecurity(resolution, doc);
                 }
                 break;
-            case (long)RefFileType.RefFileReply:
+            case RefFileType.RefFileReply:
                 {
                     var reply = await dataContextHelper.GetEntityByPrimaryKeyAsync<IReply>(
                         refFile.IsnObject,

@@ -348,7 +348,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
               // avoids a lookup and keeps an owner that exists only in the context. Otherwise the
               // organization is loaded by IsnNode, not by primary key.
               if (current.Owner != null && current.Owner is IOrganizCl)
-                ownerEntity = (IKeyedEntity)current.Owner;
+                ownerEntity = current.Owner;
               else
                 ownerEntity = await dch.GetEntityByKeyAsync<IOrganizCl>("IsnNode", current.IsnOwner, ct);
             }
@@ -357,7 +357,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
               parentObjKey = "IsnCitizen";
               // Citizens are loaded by primary key, unlike organizations above.
               if (current.Owner != null && current.Owner is ICitizen)
-                ownerEntity = (IKeyedEntity)current.Owner;
+                ownerEntity = current.Owner;
               else
                 ownerEntity = await dch.GetEntityByPrimaryKeyAsync<ICitizen>(current.IsnOwner, ct);
             }
@@ -750,7 +750,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
             {
               parentObjKey = "IsnPrj";
               if (refLink.Owner != null && refLink.Owner is IPrjRc)
-                ownerObj = (IKeyedEntity) refLink.Owner;
+                ownerObj =  refLink.Owner;
               else
                 ownerObj = await dch.GetEntityByPrimaryKeyAsync<IPrjRc>(refLink.IsnRefDoc, ct);
             }
@@ -758,7 +758,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
             {
               parentObjKey = "IsnDoc";
               if (refLink.Owner != null && refLink.Owner is IDocRc)
-                ownerObj = (IKeyedEntity) refLink.Owner;
+                ownerObj =  refLink.Owner;
               else
                 ownerObj = await dch.GetEntityByPrimaryKeyAsync<IDocRc>(refLink.IsnRefDoc, ct);
             }
@@ -792,7 +792,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
             {
               parentObjKey = "IsnPrj";
               if (refFile.MainOwner != null && refFile.MainOwner is IPrjRc)
-                ownerObj = (IKeyedEntity) refFile.MainOwner;
+                ownerObj =  refFile.MainOwner;
               else
                 ownerObj = await dch.GetEntityByPrimaryKeyAsync<IPrjRc>(refFile.IsnRefDoc, ct);
             }
@@ -800,7 +800,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
             {
               parentObjKey = "IsnDoc";
               if (refFile.MainOwner != null && refFile.MainOwner is IDocRc)
-                ownerObj = (IKeyedEntity)refFile.MainOwner;
+                ownerObj = refFile.MainOwner;
               else
                 ownerObj = await dch.GetEntityByPrimaryKeyAsync<IDocRc>(refFile.IsnRefDoc, ct);
             }
@@ -808,7 +808,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
             {
               parentObjKey = "IsnResolution";
               if (refFile.MainOwner != null && refFile.MainOwner is IResolution)
-                ownerObj = (IKeyedEntity)refFile.MainOwner;
+                ownerObj = refFile.MainOwner;
               else
                 ownerObj = await dch.GetEntityByPrimaryKeyAsync<IResolution>(refFile.IsnRefDoc, ct);
             }
@@ -816,7 +816,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
             {
               parentObjKey = "IsnTempRc";
               if (refFile.MainOwner != null && refFile.MainOwner is ITempRc)
-                ownerObj = (IKeyedEntity)refFile.MainOwner;
+                ownerObj = refFile.MainOwner;
               else
                 ownerObj = await dch.GetEntityByPrimaryKeyAsync<ITempRc>(refFile.IsnRefDoc, ct);
             }
@@ -824,7 +824,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
             {
               parentObjKey = "IsnEvent";
               if (refFile.MainOwner != null && refFile.MainOwner is IUserAudit)
-                ownerObj = (IKeyedEntity)refFile.MainOwner;
+                ownerObj = refFile.MainOwner;
               else
                 ownerObj = await dch.GetEntityByPrimaryKeyAsync<IUserAudit>(refFile.IsnRefDoc, ct);
             }
@@ -832,7 +832,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.Registration
             {
               parentObjKey = "IsnMessage";
               if (refFile.MainOwner != null && refFile.MainOwner is IBufMessage)
-                ownerObj = (IKeyedEntity)refFile.MainOwner;
+                ownerObj = refFile.MainOwner;
               else
                 ownerObj = await dch.GetEntityByPrimaryKeyAsync<IBufMessage>(refFile.IsnRefDoc, ct);
             }

@@ -123,14 +123,14 @@ namespace Briraria.Delo.Platform.Storage.Services.Rights.QueryCheckers
             // meets all checks, or if the user has a read-view row for it; the batch clause lets
             // one registered version open every draft in that batch.
             Expression<Func<IPrjRc, bool>> searchExpr = p => dataContext.PrjRcs
-                    .Where(cur => cur.IsnPrjBatch == p.IsnPrjBatch && cur.CurrentFlag == (long?)1 && (cur.PrjStage == (long?)7 || cur.PrjStage == (long?)8))
-                    .Where(cur => (!prjSecurlevelConsider || dataContext.UserSecurs.Any(us => us.IsnLclassif == (long?)userId && us.Securlevel == cur.Securlevel))
+                    .Where(cur => cur.IsnPrjBatch == p.IsnPrjBatch && cur.CurrentFlag == 1 && (cur.PrjStage == 7 || cur.PrjStage == 8))
+                    .Where(cur => (!prjSecurlevelConsider || dataContext.UserSecurs.Any(us => us.IsnLclassif == userId && us.Securlevel == cur.Securlevel))
                         && dataContext.UserCards
-                            .Any(uc => uc.IsnLclassif == (long?)userId && uc.UserCardDocgroups.Where(ucd => ucd.IsnLclassif == (long?)userId && ucd.FuncNum == (long?)1 && EF.Functions.Like(cur.DueDocgroup, ucd.Due + "%")).OrderByDescending(ucd => ucd.Due.Length)
-                                .Select(ucd => ucd.Allowed).DefaultIfEmpty().FirstOrDefault() == (long?)1)
+                            .Any(uc => uc.IsnLclassif == userId && uc.UserCardDocgroups.Where(ucd => ucd.IsnLclassif == userId && ucd.FuncNum == 1 && EF.Functions.Like(cur.DueDocgroup, ucd.Due + "%")).OrderByDescending(ucd => ucd.Due.Length)
+                                .Select(ucd => ucd.Allowed).DefaultIfEmpty().FirstOrDefault() == 1)
                         && (prjRegLimitNo || dataContext.PrjVisaSigns.Any(vs => (int)vs.Kind == 1 && vs.IsnPrj == cur.IsnPrj && dataContext.UserCards
-                            .Any(uc => uc.IsnLclassif == (long?)userId && uc.Due == vs.PersonDepartment.DepartmentDue && uc.UserCardDocgroups.Where(ucd => ucd.IsnLclassif == (long?)userId && ucd.FuncNum == (long?)1 && EF.Functions.Like(cur.DueDocgroup, ucd.Due + "%")).OrderByDescending(ucd => ucd.Due.Length)
-                                .Select(ucd => ucd.Allowed).DefaultIfEmpty().FirstOrDefault() == (long?)1))))
+                            .Any(uc => uc.IsnLclassif == userId && uc.Due == vs.PersonDepartment.DepartmentDue && uc.UserCardDocgroups.Where(ucd => ucd.IsnLclassif == userId && ucd.FuncNum == 1 && EF.Functions.Like(cur.DueDocgroup, ucd.Due + "%")).OrderByDescending(ucd => ucd.Due.Length)
+                                .Select(ucd => ucd.Allowed).DefaultIfEmpty().FirstOrDefault() == 1))))
                     .Any()
                 || dataContext.PrjRcReadViews
                     .Any(v => v.IsnPrj == p.IsnPrj &&
