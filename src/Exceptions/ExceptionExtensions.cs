@@ -89,11 +89,10 @@ namespace Briraria.Delo.Platform.Storage.Exceptions
             if (ex.Number == 20000)
             {
                 int ind;
-                var str1 = ex.Message;
-                var str2 = str1[10..];
+                var text = ex.Message[10..];
 
-                ind = str2.IndexOf("ORA");
-                var businessEx = new BusinessLogicException((ind >= 0 ? str2[..ind] : str2).Trim(), ex);
+                ind = text.IndexOf("ORA");
+                var businessEx = new BusinessLogicException((ind >= 0 ? text[..ind] : text).Trim(), ex);
                 businessEx.SetCode(BusinessCode);
                 return businessEx;
             }

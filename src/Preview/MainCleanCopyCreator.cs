@@ -611,9 +611,9 @@ public class MainCleanCopyCreator
         {
             try
             {
-                using (var word1 = await PrepareToDocxAsync(passport, prjRc, origFile, context))
+                using (var docx = await PrepareToDocxAsync(passport, prjRc, origFile, context))
                 {
-                    Prepare2Pdf.Run(word1, passport, ms, attachFilesStream,
+                    Prepare2Pdf.Run(docx, passport, ms, attachFilesStream,
                         Settings.Current.PdfTaskFormat,
                         Settings.Current.PdfVersion,
                         Settings.Current.PdfExportOptimize);
@@ -698,10 +698,10 @@ public class MainCleanCopyCreator
         tempStream.Position = 0L;
         var doc = new Aspose.Words.Document();
         doc.RemoveAllChildren();
-        var b = new Aspose.Words.DocumentBuilder(doc);
+        var builder = new Aspose.Words.DocumentBuilder(doc);
         using (var sr = new StreamReader(input))
         {
-            b.InsertHtml(await sr.ReadToEndAsync());
+            builder.InsertHtml(await sr.ReadToEndAsync());
         }
 
         var saveOptions = new Aspose.Words.Saving.PdfSaveOptions();

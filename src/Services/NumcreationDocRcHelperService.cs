@@ -313,8 +313,7 @@ namespace Briraria.Delo.Platform.Storage.Services
                     continue;
                 }
 
-                var f = await DataContextHelper.GetDocgroupAsync(linkedDoc.DueDocgroup, cancellationToken);
-                Docgroup linkedDG = f;
+                Docgroup linkedDG = await DataContextHelper.GetDocgroupAsync(linkedDoc.DueDocgroup, cancellationToken);
                 if (linkedDG == null)
                 {
                     continue;

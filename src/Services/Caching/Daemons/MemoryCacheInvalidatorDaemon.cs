@@ -123,7 +123,7 @@ public class MemoryCacheInvalidatorDaemon : Daemon
                             // retried.
                             var brirariaObject = brirariaObjects.BrirariaObjectsById[kindObject];
                             var t = dbModel.GetTableInterfaceByName(brirariaObject.ObjectName);
-                            var invlidatorId = t.Name;
+                            var invalidatorId = t.Name;
                             object key;
                             // "ISN#123" yields numeric key 123; a non-numeric suffix skips the
                             // event.
@@ -132,7 +132,7 @@ public class MemoryCacheInvalidatorDaemon : Daemon
                                 var isnStr = feed.ObjectId[4..];
                                 if (!long.TryParse(isnStr, out var isn))
                                     continue;
-                                invlidatorId = ReplaceInterface(invlidatorId, isnStr);
+                                invalidatorId = ReplaceInterface(invalidatorId, isnStr);
                                 key = isn;
                             }
                             else
@@ -141,7 +141,7 @@ public class MemoryCacheInvalidatorDaemon : Daemon
                                 key = keyStr;
                             }
                             
-                            Invalidate(cachingServiceInvalidators, _cache, invlidatorId, key);
+                            Invalidate(cachingServiceInvalidators, _cache, invalidatorId, key);
                             
                             // Per-entity invalidators need a single-column key, since only that
                             // column is filled on the stub entity.

@@ -64,7 +64,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.AspectLogic
                 {
                     // Deletion is done by the database procedure, not by the context; the first
                     // returned value is a result code and the second is a message.
-                    var (item1, item2) = await _dataContextHelper.DeleteClassifAsync(
+                    var (code, message) = await _dataContextHelper.DeleteClassifAsync(
                         tableName: dbModel.GetTableDbNameByInterface(mainInterface!).ToUpper(),
                         entityId: classifEntity[classifValidation.IsnLclassif]!.ToString()!,
                         outGrid: "ISN,SD,MSG",
@@ -72,8 +72,8 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.AspectLogic
 
                     // A result containing "del_pfysic" or "del_logic" counts as success; any other
                     // result is reported with the procedure's message.
-                    if (item1.ToLower().IndexOf("del_pfysic") != -1 ||
-                        item1.ToLower().IndexOf("del_logic") != -1)
+                    if (code.ToLower().IndexOf("del_pfysic") != -1 ||
+                        code.ToLower().IndexOf("del_logic") != -1)
                     {
                         // Detached so the context does not try to delete a row the procedure has
                         // already removed or marked.
@@ -81,7 +81,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.AspectLogic
                     }
                     else
                     {
-                        throw ErrorHelper.CommonBusinessError<BusinessLogicException>("CLASSIF_DELETE_EXCEPTION", item2);
+                        throw ErrorHelper.CommonBusinessError<BusinessLogicException>("CLASSIF_DELETE_EXCEPTION", message);
                     }
                 }
             }

@@ -154,7 +154,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
                 {
                     // True when a project is being sent in this save, so the tie on date is not
                     // broken by key and the resolution lands after siblings sent on the same date.
-                    bool isNull = OriginalResolution != null && Resolution.SendDate != null && OriginalResolution.SendDate == null;
+                    bool isBeingSent = OriginalResolution != null && Resolution.SendDate != null && OriginalResolution.SendDate == null;
 
                     long curWeight = 0, prevWeight = 0;
                     bool flagOut = false;      // выход из цикла, если нужная позиция найдена
@@ -174,7 +174,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
                             // key, unless the resolution is being sent right now, in which case it
                             // goes after the others with the same date.
                             flagOut = res.ResolutionDate > Resolution.ResolutionDate ||
-                                       (res.ResolutionDate == Resolution.ResolutionDate && !isNull &&
+                                       (res.ResolutionDate == Resolution.ResolutionDate && !isBeingSent &&
                                         res.IsnResolution > Resolution.IsnResolution);
                         }
 

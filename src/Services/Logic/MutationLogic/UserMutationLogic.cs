@@ -1228,16 +1228,16 @@ public partial class UserMutationLogic : BaseMutationLogic
           // admin outside this user's scope loses rights they do not hold themselves, and their
           // department rows are rechecked below.
           var length = dbModel.GetColumnLengthByTypeAndColumnName(typeof(IUserCl), nameof(IUserCl.DeloRights)) + 1;
-          var list2 = Enumerable.Range(1, length).Except(rights.Select(p => (int)p).ToArray())
+          var changedRights = Enumerable.Range(1, length).Except(rights.Select(p => (int)p).ToArray())
             .Where(IsRightNumberChanged);
           
-          if (list2.Any())
+          if (changedRights.Any())
           {
             await CheckBaseUserRightsAsync(DataContextHelper.UserClFunctions.GetCheckRightsType(), cancellationToken);
             
             if (!await IsMyUserAsync(cancellationToken))
             {
-              clearAbsoluteRightsList = list2.Where(CurrentUserLacksRight).Select(p => (long)p).ToList();
+              clearAbsoluteRightsList = changedRights.Where(CurrentUserLacksRight).Select(p => (long)p).ToList();
             }
           }
         }
