@@ -116,7 +116,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
                 // When the executor changes while the task is in status 2 and the user has the
                 // user-level right, all further edit checks are skipped. This is the hand-over
                 // path, and CheckPrjEndorseTaskTransfer validates it instead.
-                if (entry.AnyFieldsChanged(nameof(PrjEndorseTask.IsnExec)) && PrjEndorseTask.IsnTaskStatus == 2 && _isUserTaskRight)
+                if (entry.AnyFieldsChanged(nameof(PrjEndorseTask.IsnExec)) && PrjEndorseTask.IsnTaskStatus == (long)TaskStatusCode.Take && _isUserTaskRight)
                 {
                     return;
                 }
@@ -142,7 +142,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
                     // Editing needs the all-tasks right or the parent-task right. The one
                     // exception is a competitive task still in status 1.
                     if (!_isAllTaskRight && !_isParentTaskRight
-                        && !(PrjEndorseTask.IsCompetitive == 1 && PrjEndorseTask.IsnTaskStatus == 1))
+                        && !(PrjEndorseTask.IsCompetitive == 1 && PrjEndorseTask.IsnTaskStatus == (long)TaskStatusCode.InWork))
                     {
                         throw BusinessErrorLoc<BusinessLogicException>("TASK_0");
                     }
@@ -157,12 +157,12 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
                     // The executor or the competitor list can be changed only on a subtask
                     // (ParentTask is set) that is still in status 1.
                     if (entry.AnyFieldsChanged(nameof(PrjEndorseTask.IsnExec)) &&
-                        (PrjEndorseTask.IsnTaskStatus != 1 || ParentTask == null))
+                        (PrjEndorseTask.IsnTaskStatus != (long)TaskStatusCode.InWork || ParentTask == null))
                     {
                         throw BusinessErrorLoc<BusinessLogicException>("TASK_49");
                     }
 
-                    if (IsCompetitorsChange && (PrjEndorseTask.IsnTaskStatus != 1 || ParentTask == null))
+                    if (IsCompetitorsChange && (PrjEndorseTask.IsnTaskStatus != (long)TaskStatusCode.InWork || ParentTask == null))
                     {
                         throw BusinessErrorLoc<BusinessLogicException>("TASK_49");
                     }
@@ -214,7 +214,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
             {
                 // Taking a task means moving it to status 2. This is only allowed from status 1,
                 // and for a competitive task only by one of its listed competitors.
-                if (PrjEndorseTask.IsnTaskStatus == 2)
+                if (PrjEndorseTask.IsnTaskStatus == (long)TaskStatusCode.Take)
                 {
                     if (!_isUserTaskRight)
                     {
@@ -225,7 +225,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
                     {
                         throw BusinessErrorLoc<BusinessLogicException>("TASK_32", PrjRc.FreeNum, PrjRc.PrjDate.ToString("dd.MM.yyyy"));
                     }
-                    if (Original.IsnTaskStatus != 1)
+                    if (Original.IsnTaskStatus != (long)TaskStatusCode.InWork)
                     {
                         throw BusinessErrorLoc<BusinessLogicException>("TASK_31", PrjRc.FreeNum, PrjRc.PrjDate.ToString("dd.MM.yyyy"));
                     }
@@ -242,7 +242,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
                 // A return clears the executor and puts status back to 1. It is valid only for a
                 // competitive task that was in status 2 and has not been approved yet (the
                 // approval record has no RepDate).
-                if (PrjEndorseTask.IsnTaskStatus == 1 && entry.AnyFieldsChanged(nameof(PrjEndorseTask.IsnExec)))
+                if (PrjEndorseTask.IsnTaskStatus == (long)TaskStatusCode.InWork && entry.AnyFieldsChanged(nameof(PrjEndorseTask.IsnExec)))
                 {
                     if (PrjEndorseTask.IsnExec == null)
                     {
@@ -250,7 +250,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
                         {
                             throw BusinessErrorLoc<BusinessLogicException>("TASK_32", PrjRc.FreeNum, PrjRc.PrjDate.ToString("dd.MM.yyyy"));
                         }
-                        if (Original.IsnTaskStatus != 2)
+                        if (Original.IsnTaskStatus != (long)TaskStatusCode.Take)
                         {
                             throw BusinessErrorLoc<BusinessLogicException>("TASK_34", PrjRc.FreeNum, PrjRc.PrjDate.ToString("dd.MM.yyyy"));
                         }
@@ -281,13 +281,13 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
                     // This early return must match the one in PrjEndorseTaskTransferAsync, so that
                     // a manager's reassignment skips both the check and the rework of the approval
                     // record.
-                    if (PrjEndorseTask.IsnTaskStatus == 1 && (_isAllTaskRight || _isParentTaskRight)) return;
+                    if (PrjEndorseTask.IsnTaskStatus == (long)TaskStatusCode.InWork && (_isAllTaskRight || _isParentTaskRight)) return;
 
                     if (!_isUserTaskRight)
                     {
                         throw BusinessErrorLoc<BusinessLogicException>("TASK_32", PrjRc.FreeNum, PrjRc.PrjDate.ToString("dd.MM.yyyy"));
                     }
-                    if (PrjEndorseTask.IsnTaskStatus != 2)
+                    if (PrjEndorseTask.IsnTaskStatus != (long)TaskStatusCode.Take)
                     {
                         throw BusinessErrorLoc<BusinessLogicException>("TASK_37", PrjRc.FreeNum, PrjRc.PrjDate.ToString("dd.MM.yyyy"));
                     }
@@ -312,7 +312,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
                 // Approving (status 3) needs an approval record that has a date and a visa type,
                 // whose department is the current executor's, and a previous status that is not
                 // final.
-                if (PrjEndorseTask.IsnTaskStatus == 3)
+                if (PrjEndorseTask.IsnTaskStatus == (long)TaskStatusCode.Complete)
                 {
                     if (!_isUserTaskRight)
                     {
@@ -346,7 +346,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
             {
                 // Status 4 set by an auto-endorse argument needs a visa type. It must also not
                 // come from a status that is already final.
-                if (PrjEndorseTask.IsnTaskStatus == 4                                           //4. Автоматическое визирование при закрытии родительской задачи.
+                if (PrjEndorseTask.IsnTaskStatus == (long)TaskStatusCode.AutoCompletion                                           //4. Автоматическое визирование при закрытии родительской задачи.
                     && (Context.ContainsKey<CustomArgumentAutoEndorse>() || Context.ContainsKey<CustomArgumentAutoEndorseParent>()))
                 {
                     if ((await Cache.GetOrCreateTableAsync<IProcessTaskStatusCl>(cancellationToken)).Where(p => p.IsnLclassif == Original.IsnTaskStatus && p.IsFinal == 1).Any())
@@ -380,7 +380,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
                 // Status 4 without CustomArgumentAutoEndorse is the auto-complete path. This
                 // includes the parent-endorse argument, so both this check and the one above can
                 // run in the same save.
-                if (PrjEndorseTask.IsnTaskStatus == 4                       //4. Автоматическое визирование при закрытии родительской задачи.
+                if (PrjEndorseTask.IsnTaskStatus == (long)TaskStatusCode.AutoCompletion                       //4. Автоматическое визирование при закрытии родительской задачи.
                     && !Context.ContainsKey<CustomArgumentAutoEndorse>())   //5.	Обработка создания визы у системных экземпляров задачи.
                 {
                     if ((await Cache.GetOrCreateTableAsync<IProcessTaskStatusCl>(cancellationToken)).Where(p => p.IsnLclassif == Original.IsnTaskStatus && p.IsFinal == 1).Any())
@@ -400,7 +400,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
                 // Cancelling a subtask needs the parent right, and cancelling a top-level task
                 // needs the all-tasks right. In both cases the task must not be final and must not
                 // be approved yet.
-                if (PrjEndorseTask.IsnTaskStatus == 5)
+                if (PrjEndorseTask.IsnTaskStatus == (long)TaskStatusCode.Cancel)
                 {
                     if (ParentTask != null)
                     {
@@ -437,7 +437,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
                 // Restoring means going back to status 1 with the executor unchanged. It is only
                 // allowed on subtasks that are currently in status 5, because a top-level task is
                 // always rejected.
-                if (PrjEndorseTask.IsnTaskStatus == 1 && !entry.AnyFieldsChanged(nameof(PrjEndorseTask.IsnExec)))
+                if (PrjEndorseTask.IsnTaskStatus == (long)TaskStatusCode.InWork && !entry.AnyFieldsChanged(nameof(PrjEndorseTask.IsnExec)))
                 {
                     if (ParentTask != null)
                     {
@@ -450,7 +450,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
                     {
                         throw BusinessErrorLoc<BusinessLogicException>("TASK_47", CurrentDep.ClassifName);
                     }
-                    if (Original.IsnTaskStatus != 5)
+                    if (Original.IsnTaskStatus != (long)TaskStatusCode.Cancel)
                     {
                         throw BusinessErrorLoc<BusinessLogicException>("TASK_48", CurrentDep.ClassifName);
                     }
@@ -475,7 +475,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
                     throw BusinessErrorLoc<BusinessLogicException>("TASK_45", CurrentDep.ClassifName);
                 }
 
-                if (Original.IsnTaskStatus != 1)
+                if (Original.IsnTaskStatus != (long)TaskStatusCode.InWork)
                 {
                     throw BusinessErrorLoc<BusinessLogicException>("TASK_44", PrjRc.FreeNum, PrjRc.PrjDate.ToString("dd.MM.yyyy"));
                 }
@@ -515,10 +515,10 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
                     }
                 }
                 // Adding a subtask moves a parent that is still in status 1 to status 2.
-                if (ParentTask?.IsnTaskStatus == 1)
+                if (ParentTask?.IsnTaskStatus == (long)TaskStatusCode.InWork)
                 {
                     DataContext.EnsureTracked(ParentTask);
-                    ParentTask.IsnTaskStatus = 2;
+                    ParentTask.IsnTaskStatus = (long)TaskStatusCode.Take;
 
                     await SaveChangesAsync(cancellationToken: cancellationToken);
                 }
@@ -659,7 +659,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
                 // When a competitive task is taken, the taker gets the approval record. The
                 // taker's competitor item is replaced by a record-based item, and the other
                 // competitors' items are removed.
-                if (PrjEndorseTask.IsnTaskStatus == 2 && PrjEndorseTask.IsCompetitive == 1)
+                if (PrjEndorseTask.IsnTaskStatus == (long)TaskStatusCode.Take && PrjEndorseTask.IsCompetitive == 1)
                 {
                     await PrjVisaSignTaskCheckAndAddPrjVisaSignAsync(
                             VisaSignKind.ToSign,
@@ -726,7 +726,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
             {
                 foreach (var endorseTask in endorseTasks)
                 {
-                    endorseTask.IsnTaskStatus = 5;
+                    endorseTask.IsnTaskStatus = (long)TaskStatusCode.Cancel;
                 }
 
                 await SaveChangesAsync(cancellationToken: cancellationToken);
@@ -737,7 +737,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
             // A competitive task that was never taken has no approval record, only per-competitor
             // folder items, so those items are what gets removed. In every other case the item
             // attached to the approval record is removed.
-            if (PrjEndorseTask.IsCompetitive == 1 && Original.IsnTaskStatus == 1)
+            if (PrjEndorseTask.IsCompetitive == 1 && Original.IsnTaskStatus == (long)TaskStatusCode.InWork)
             {
                 var delProcessTask = Entries.Get<IProcessTaskCompetitor>().ToList();
                 foreach (var processTask in delProcessTask)
@@ -763,7 +763,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
             {
                 if (PrjEndorseTask.IsCompetitive == 1
                     && baseEntry.AnyFieldsChanged(nameof(PrjEndorseTask.IsnTaskStatus))
-                    && PrjEndorseTask.IsnTaskStatus == 1
+                    && PrjEndorseTask.IsnTaskStatus == (long)TaskStatusCode.InWork
                     && baseEntry.AnyFieldsChanged(nameof(PrjEndorseTask.IsnExec)))
                 {
                     // A return gives the task back to the whole competitor pool. Subtasks are
@@ -817,7 +817,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
                 {
                     // Same manager shortcut as in CheckPrjEndorseTaskTransfer. A reassignment in
                     // status 1 needs no change to the approval record.
-                    if (PrjEndorseTask.IsnTaskStatus == 1 && (_isAllTaskRight || _isParentTaskRight)) return;
+                    if (PrjEndorseTask.IsnTaskStatus == (long)TaskStatusCode.InWork && (_isAllTaskRight || _isParentTaskRight)) return;
 
                     var isCloseChild = false;
                     var isTransferVisa = false;
@@ -880,7 +880,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
 
             if (baseEntry.State == EntityState.Modified && baseEntry.AnyFieldsChanged(nameof(PrjEndorseTask.IsnTaskStatus)))
             {
-                if (PrjEndorseTask.IsnTaskStatus == 3)
+                if (PrjEndorseTask.IsnTaskStatus == (long)TaskStatusCode.Complete)
                 {
                     // Removing the approved task from the cabinet is optional and only happens
                     // when CustomArgumentRemoveFromCabinet is passed. Subtasks are cancelled in
@@ -947,7 +947,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
 
             if (baseEntry.State == EntityState.Modified && baseEntry.AnyFieldsChanged(nameof(PrjEndorseTask.IsnTaskStatus)))
             {
-                if (PrjEndorseTask.IsnTaskStatus == 4                                           //4. Автоматическое визирование при закрытии родительской задачи.
+                if (PrjEndorseTask.IsnTaskStatus == (long)TaskStatusCode.AutoCompletion                                           //4. Автоматическое визирование при закрытии родительской задачи.
                     && Context.TryGetValue(out CustomArgumentAutoEndorse autoEndorse))          //App.Visa, clVisaTaskToDraft.IsAutoVisa (Visar).
                 {
                     await PrjEndorseTaskDeletePrjFolderItemFinalAsync(cancellationToken);
@@ -966,7 +966,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
             {
                 if (baseEntry.AnyFieldsChanged(nameof(PrjEndorseTask.IsnTaskStatus)))
                 {
-                    if (PrjEndorseTask.IsnTaskStatus == 4                                       //4. Автоматическое визирование при закрытии родительской задачи.
+                    if (PrjEndorseTask.IsnTaskStatus == (long)TaskStatusCode.AutoCompletion                                       //4. Автоматическое визирование при закрытии родительской задачи.
                         && Context.TryGetValue(out CustomArgumentAutoEndorseParent autoEndorseParent))   //App.Visa, clVisaTaskToDraft.IsAutoVisa (Visar).
                     {
                         await PrjEndorseTaskCreateOrUpdateVisaSignAsync(autoEndorseParent.isnVisaType, cancellationToken);
@@ -1011,7 +1011,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
 
             if (baseEntry.State == EntityState.Modified && baseEntry.AnyFieldsChanged(nameof(PrjEndorseTask.IsnTaskStatus)))
             {
-                if (PrjEndorseTask.IsnTaskStatus == 4                                           //4. Автоматическое визирование при закрытии родительской задачи.
+                if (PrjEndorseTask.IsnTaskStatus == (long)TaskStatusCode.AutoCompletion                                           //4. Автоматическое визирование при закрытии родительской задачи.
                     && !Context.ContainsKey<CustomArgumentAutoEndorse>())       //5.	Обработка создания визы у системных экземпляров задачи.
                 {
                     await PrjEndorseTaskDeletePrjFolderItemFinalAsync(cancellationToken);
@@ -1027,7 +1027,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
 
             if (baseEntry.State == EntityState.Modified && baseEntry.AnyFieldsChanged(nameof(PrjEndorseTask.IsnTaskStatus)))
             {
-                if (PrjEndorseTask.IsnTaskStatus == 5)
+                if (PrjEndorseTask.IsnTaskStatus == (long)TaskStatusCode.Cancel)
                 {
                     await PrjEndorseTaskDeletePrjFolderItemFinalAsync(cancellationToken);
 
@@ -1044,7 +1044,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
 
             if (baseEntry.State == EntityState.Modified && baseEntry.AnyFieldsChanged(nameof(PrjEndorseTask.IsnTaskStatus)))
             {
-                if (PrjEndorseTask.IsnTaskStatus == 1
+                if (PrjEndorseTask.IsnTaskStatus == (long)TaskStatusCode.InWork
                     && !baseEntry.AnyFieldsChanged(nameof(PrjEndorseTask.IsnExec)))
                 {
                     if (PrjEndorseTask.IsCompetitive == 1 && PrjEndorseTask.IsnExec == null)
@@ -1103,7 +1103,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
                 // all subtasks and passes the system argument along, so each of them skips the
                 // user checks.
                 var childTasks = await DataContext.PrjEndorseTasks
-                    .Where(p => p.IsnParentTask == prjEndorseTask.IsnProcessTask && p.IsnTaskStatus == 1).ToListAsync(cancellationToken);
+                    .Where(p => p.IsnParentTask == prjEndorseTask.IsnProcessTask && p.IsnTaskStatus == (long)TaskStatusCode.InWork).ToListAsync(cancellationToken);
 
                 if (childTasks.Any())
                 {
@@ -1291,9 +1291,9 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
                 // exceptions: cancelling to status 5, a competitive task being taken from status 1
                 // to status 2, and a competitive task staying in or returning to status 1. In
                 // those cases PrjVisaSign can still be null.
-                if (PrjEndorseTask.IsnTaskStatus != 5                      //5. Закрытие (аннулирование) визирующей задачи
-                    && !(PrjEndorseTask.IsCompetitive == 1 && Original.IsnTaskStatus == 1 && PrjEndorseTask.IsnTaskStatus == 2)      //Возврат и Взятие
-                    && !(PrjEndorseTask.IsCompetitive == 1 && PrjEndorseTask.IsnTaskStatus == 1)      //Переуступка
+                if (PrjEndorseTask.IsnTaskStatus != (long)TaskStatusCode.Cancel                      //5. Закрытие (аннулирование) визирующей задачи
+                    && !(PrjEndorseTask.IsCompetitive == 1 && Original.IsnTaskStatus == (long)TaskStatusCode.InWork && PrjEndorseTask.IsnTaskStatus == (long)TaskStatusCode.Take)      //Возврат и Взятие
+                    && !(PrjEndorseTask.IsCompetitive == 1 && PrjEndorseTask.IsnTaskStatus == (long)TaskStatusCode.InWork)      //Переуступка
                     && PrjVisaSign == null)
                 {
                     throw new InvalidOperationException(string.Format(SystemErrors.EXEC_NOT_FOUND, Model.Properties.Resources.PrjEndorseTask_name));

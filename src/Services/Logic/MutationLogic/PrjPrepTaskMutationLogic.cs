@@ -221,7 +221,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
                     // competitive task still in status 1, which candidates may edit.
                     if(!_isAllTaskRight && !_isParentTaskRight && 
                        (PrjPrepTask.IsCompetitive != 1 ||
-                        PrjPrepTask.IsnTaskStatus != 1))
+                        PrjPrepTask.IsnTaskStatus != (long)TaskStatusCode.InWork))
                     {
                         throw BusinessErrorLoc<BusinessLogicException>("TASK_0");
                     }
@@ -740,7 +740,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
             // A competitive task still in status 1 has no PrjExec, only candidate folder entries.
             // Those entries are removed here instead of any rights.
             if (PrjPrepTask.IsCompetitive  == 1 &&
-                Original.IsnTaskStatus == 1)
+                Original.IsnTaskStatus == (long)TaskStatusCode.InWork)
             {
                 if (isRemoveFolder)
                 {
@@ -1422,9 +1422,9 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
             // competitive task moving from status 1 to Take, because its PrjExec is only created
             // later, in PrjPrepTaskTakeAsync.
             if (entityEntry.State == EntityState.Modified &&
-                (PrjPrepTask.IsCompetitive == 0 && PrjPrepTask.IsnTaskStatus == 1 ||
+                (PrjPrepTask.IsCompetitive == 0 && PrjPrepTask.IsnTaskStatus == (long)TaskStatusCode.InWork ||
                  PrjPrepTask.IsnTaskStatus == (long)TaskStatusCode.Take) && !(PrjPrepTask.IsCompetitive == 1 &&
-                     Original.IsnTaskStatus == 1 && PrjPrepTask.IsnTaskStatus == (long)TaskStatusCode.Take) &&
+                     Original.IsnTaskStatus == (long)TaskStatusCode.InWork && PrjPrepTask.IsnTaskStatus == (long)TaskStatusCode.Take) &&
                 PrjExec == null)
             {
                 throw new InvalidOperationException(string.Format(

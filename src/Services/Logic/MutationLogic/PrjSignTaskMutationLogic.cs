@@ -105,14 +105,14 @@ public class PrjSignTaskMutationLogic(IServiceProvider provider, IMiddlewareCont
     {
         if (entry.State == EntityState.Modified && entry.AnyFieldsChanged(nameof(PrjSignTask.IsnTaskStatus)))
         {
-            if (PrjSignTask.IsnTaskStatus == 2)
+            if (PrjSignTask.IsnTaskStatus == (long)TaskStatusCode.Take)
             {
                 if (!_isUserTaskRight)
                 {
                     throw BusinessErrorLoc<BusinessLogicException>("TASK_70", PrjRc.FreeNum, PrjRc.PrjDate.ToString("dd.MM.yyyy"));
                 }
                 // Status 2 can be set only from status 1.
-                if (Original.IsnTaskStatus != 1)
+                if (Original.IsnTaskStatus != (long)TaskStatusCode.InWork)
                 {
                     throw BusinessErrorLoc<BusinessLogicException>("TASK_61", PrjRc.FreeNum, PrjRc.PrjDate.ToString("dd.MM.yyyy"));
                 }
@@ -127,7 +127,7 @@ public class PrjSignTaskMutationLogic(IServiceProvider provider, IMiddlewareCont
     {
         if (entry.State == EntityState.Modified && entry.AnyFieldsChanged(nameof(PrjSignTask.IsnTaskStatus)))
         {
-            if (PrjSignTask.IsnTaskStatus == 5)
+            if (PrjSignTask.IsnTaskStatus == (long)TaskStatusCode.Cancel)
             {
                 if (!_isAllTaskRight)
                 {
@@ -144,7 +144,7 @@ public class PrjSignTaskMutationLogic(IServiceProvider provider, IMiddlewareCont
     {
         if (entry.State == EntityState.Modified && entry.AnyFieldsChanged(nameof(PrjSignTask.IsnTaskStatus)))
         {
-            if (PrjSignTask.IsnTaskStatus == 3)
+            if (PrjSignTask.IsnTaskStatus == (long)TaskStatusCode.Complete)
             {
                 if (!_isUserTaskRight)
                 {
@@ -187,7 +187,7 @@ public class PrjSignTaskMutationLogic(IServiceProvider provider, IMiddlewareCont
         var entry = Entries.FirstOrDefault(p => p.IsBase);
         if (entry.State == EntityState.Modified && entry.AnyFieldsChanged(nameof(PrjSignTask.IsnTaskStatus)))
         {
-            if (PrjSignTask.IsnTaskStatus == 3) //Завершить
+            if (PrjSignTask.IsnTaskStatus == (long)TaskStatusCode.Complete) //Завершить
             {
                 // The folder entry is removed on completion only when the caller passes
                 // CustomArgumentRemoveFromCabinet.
@@ -236,7 +236,7 @@ public class PrjSignTaskMutationLogic(IServiceProvider provider, IMiddlewareCont
         var entry = Entries.FirstOrDefault(p => p.IsBase);
         if (entry.State == EntityState.Modified && entry.AnyFieldsChanged(nameof(PrjSignTask.IsnTaskStatus)))
         {
-            if (PrjSignTask.IsnTaskStatus == 5)
+            if (PrjSignTask.IsnTaskStatus == (long)TaskStatusCode.Cancel)
             {
                 await ProcessTaskDeletePrjFolderItemAsync(null, PrjSignTask.IsnPrjVisaSign, default, cancellationToken);
                 await SaveChangesAsync(cancellationToken: cancellationToken);
@@ -255,7 +255,7 @@ public class PrjSignTaskMutationLogic(IServiceProvider provider, IMiddlewareCont
                 {
                     foreach(var task in prjEndorseTasks)
                     {
-                        task.IsnTaskStatus = 5;
+                        task.IsnTaskStatus = (long)TaskStatusCode.Cancel;
                     }
                     await SaveChangesAsync(cancellationToken: cancellationToken);
                 }
@@ -338,7 +338,7 @@ public class PrjSignTaskMutationLogic(IServiceProvider provider, IMiddlewareCont
 
         // An existing task must already point to a signing record unless this change moves it to
         // status 5, so cancel can still pass once the record is gone.
-        if (entityEntry.State == EntityState.Modified && PrjSignTask.IsnTaskStatus != 5
+        if (entityEntry.State == EntityState.Modified && PrjSignTask.IsnTaskStatus != (long)TaskStatusCode.Cancel
             && PrjVisaSign == null)
         {
             throw new InvalidOperationException(string.Format(SystemErrors.EXEC_NOT_FOUND, Briraria.Delo.Platform.Storage.Model.Properties.Resources.PrjSignTask_name));
