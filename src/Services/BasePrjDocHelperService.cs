@@ -56,8 +56,8 @@ namespace Briraria.Delo.Platform.Storage.Services
         /// </summary>
         protected enum KindDoc : long
         {
-            ходящий = BaseDocKindDoc.Prj,
-            резолюция = BaseDocKindDoc.Resolution,
+            Prj = BaseDocKindDoc.Prj,
+            Resolution = BaseDocKindDoc.Resolution,
         }
 
         protected abstract long GetDefaultValue(Docgroup docgroup, string id);
@@ -449,10 +449,10 @@ namespace Briraria.Delo.Platform.Storage.Services
                         if (p.IsnPrj != null && !p.RefLinks.Any())
                         {
                             p.RefLinks = await DataContextHelper.GetRefLinkListAsync(p, nameof(IPrjRc.IsnPrj),
-                                (long)KindDoc.ходящий, cancellationToken, cacheUse: CacheUse.NoCache);
+                                (long)KindDoc.Prj, cancellationToken, cacheUse: CacheUse.NoCache);
                         }
 
-                        result.KindDoc = (long)KindDoc.ходящий;
+                        result.KindDoc = (long)KindDoc.Prj;
                         result.IsnRefDoc = p.IsnPrj;
                         result.Ordernum = (p.RefLinks.Max(x => x.Ordernum) ?? 0) + 1;
                         p.RefLinks.Add(result);
@@ -482,7 +482,7 @@ namespace Briraria.Delo.Platform.Storage.Services
             if (linked == null)
             {
                 result.Transparent = 0;
-                result.KindLinkedDoc = (long)KindDoc.резолюция;
+                result.KindLinkedDoc = (long)KindDoc.Resolution;
                 result.PareLink = DataContext.CreateRefLink();
                 result.LinkedOwner = DataContext.CreateRefLinkOwner();
 
@@ -515,15 +515,15 @@ namespace Briraria.Delo.Platform.Storage.Services
                         var linkedDocgroup = await DocgroupCachingService.GetDocgroupAsync(linkedRc.DueDocgroup, cancellationToken);
 
                         result.IsnLinkedDoc = linkedRc.IsnPrj;
-                        result.KindLinkedDoc = (long)KindDoc.ходящий;
+                        result.KindLinkedDoc = (long)KindDoc.Prj;
 
                         result.LinkedNum = DocPrjHelper.GetLinkDescription(linkedRc.FreeNum,
                             linkedRc.PrjDate, linkedDocgroup.DocgroupCl.ClassifName);
 
                         resultPare.IsnRefDoc = linkedRc.IsnPrj;
-                        resultPare.KindDoc = (long)KindDoc.ходящий;
+                        resultPare.KindDoc = (long)KindDoc.Prj;
 
-                        var refLinks = await DataContextHelper.GetRefLinkListAsync(linkedRc, nameof(IPrjRc.IsnPrj), (long)KindDoc.ходящий, cancellationToken);
+                        var refLinks = await DataContextHelper.GetRefLinkListAsync(linkedRc, nameof(IPrjRc.IsnPrj), (long)KindDoc.Prj, cancellationToken);
                         resultPare.Ordernum = (refLinks.Max(x => x.Ordernum) ?? 0) + 1;
                         refLinks.Add(resultPare);
                         break;
@@ -544,7 +544,7 @@ namespace Briraria.Delo.Platform.Storage.Services
             {
                 case IPrjRc p:
                     {
-                        resultPare.KindLinkedDoc = (long)KindDoc.ходящий;
+                        resultPare.KindLinkedDoc = (long)KindDoc.Prj;
                         resultPare.IsnLinkedDoc = p.IsnPrj;
 
                         var docgroup = await DocgroupCachingService.GetDocgroupAsync(p.DueDocgroup, cancellationToken);
