@@ -154,8 +154,7 @@ namespace Briraria.Delo.Platform.Storage.Services
 				}
 
 				var depDue = entityDep.DepartmentDue;
-				bool res = userTech?.FirstOrDefault(ut => ut.Due == depDue) != null;
-				return res;
+				return userTech?.FirstOrDefault(ut => ut.Due == depDue) != null;
 			}
 
 			if (right == TechRightDelo.Rubrics
