@@ -97,6 +97,11 @@ public class TermTests(Database database)
         // An organization without a term takes its nearest ancestor's: nine working days.
         Assert.Equal(new DateTime(2031, 3, 21, 10, 0, 0), dates["0.233.6.9."]);
         Assert.Null(dates["0.239."]);
+
+        // No working days added to a UTC time give that time as it was.
+        var utc = new DateTime(2031, 3, 7, 10, 0, 0, DateTimeKind.Utc);
+        var unmoved = await WithHelperAsync(async helper => (await helper.GetCalendarAsync()).AddWorkingDays(utc, 0));
+        Assert.Equal((utc, DateTimeKind.Utc), (unmoved, unmoved.Kind));
     }
 
     [Fact]

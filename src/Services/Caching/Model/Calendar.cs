@@ -66,7 +66,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Caching.Model
       }
 
       if (days == 0)
-        return sourceDate;
+        return sourceDateIsLocal ? sourceDate.ToUniversalTime() : sourceDate;
 
       NearDirection direction = days > 0 ? NearDirection.Next : NearDirection.Previous;
 
