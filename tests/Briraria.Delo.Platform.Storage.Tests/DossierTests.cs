@@ -23,13 +23,15 @@ public class DossierTests(Database database)
     [Fact]
     public async Task NewDossierIsNumberedAndOwnedByItsDepartment()
     {
-        await database.AddUserAsync(131, AddDossier);
+        await database.AddUserAsync(131, AddDossier + "1");
         await database.AddUserAsync(132, "1");
         await database.SeedAsync(db =>
         {
             Database.Add<IDepartment>(db, p => { p.IsnNode = 131001; p.Due = "0.D131."; p.IsNode = 1; p.Deleted = 0; p.ClassifName = "Archive"; p.DepartmentIndex = "AR"; p.NumcreationFlag = 1; });
             // The right to add dossiers holds for that department.
             Database.Add<IUserDep>(db, p => { p.IsnLclassif = 131; p.FuncNum = 13; p.Due = "0.D131."; p.Deep = 0; p.Allowed = 1; });
+            // So does the right to work with them (14), by which its owner edits it.
+            Database.Add<IUserDep>(db, p => { p.IsnLclassif = 131; p.FuncNum = 14; p.Due = "0.D131."; p.Deep = 0; p.Allowed = 1; });
         });
         var date = new DateTime(2024, 3, 5);
         void AddDossierOf(IDataContext db) => Database.Add<IDossier>(db, p => { p.IsnDossier = -10001; p.DueOwner = "0.D131."; p.DossierDate = date; p.Title = "Contracts"; });
@@ -45,6 +47,10 @@ public class DossierTests(Database database)
         Assert.Equal((1L, $"AR-1-{date:d}", $"AR-1-{date:d}".ToUpper()), (dossier.OrderNum, dossier.FreeNum, dossier.FreeNumSearch));
         var owner = Assert.Single(acls);
         Assert.Equal(("0.D131.", 1L, "ULA", 0L), (owner.DueDep, owner.OwnerFlag, owner.Rights, owner.FolderFlag));
+
+        // A number changed later is searched by as it is now.
+        await Database.MutateAsync(database.BehindTheGate, 131, db => db.Dossiers.Single(p => p.IsnDossier == dossier.IsnDossier).FreeNum = "ar-7");
+        Assert.Equal("AR-7", await ReadAsync(db => db.Dossiers.Where(p => p.IsnDossier == dossier.IsnDossier).Select(p => p.FreeNumSearch).SingleAsync()));
     }
 
     [Fact]

@@ -153,13 +153,11 @@ public class DossierMutationLogic : BaseMutationLogic {
                     freeNumPrefix = freeNumPrefix + '-';
                 _dossier.FreeNum = $"{freeNumPrefix}{_dossier.OrderNum}-{_dossier.DossierDate:d}";
             }
-
-            // Upper-case copy used for searching; it is refreshed only when the case file is
-            // added.
-            _dossier.FreeNumSearch = _dossier.FreeNum?.ToUpper();
         }
 
         if (entityEntry.State.IsAddOrUpdate()) {
+            // Upper-case copy used for searching, refreshed with the number.
+            _dossier.FreeNumSearch = _dossier.FreeNum?.ToUpper();
             ValidationHelper<ResourceManagerWrapperDelo>.ValidateValueRequired<IDossier, string>(_dossier.FreeNum, nameof(_dossier.FreeNum));
             ValidationHelper<ResourceManagerWrapperDelo>.ValidateValueRequired<IDossier, long?>(_dossier.OrderNum, nameof(_dossier.OrderNum));
         }
