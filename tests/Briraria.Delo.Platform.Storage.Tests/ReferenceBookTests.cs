@@ -1,4 +1,5 @@
 using Briraria.Delo.Platform.Storage.Model;
+using Briraria.Platform.Storage;
 using Briraria.Platform.Storage.Exceptions;
 using Briraria.Platform.Storage.Extensions;
 using Microsoft.EntityFrameworkCore;
@@ -61,6 +62,50 @@ public class ReferenceBookTests(Database database)
         });
         var added = await ReadAsync(db => db.FormatCls.Where(p => p.Note == "PNG 112").Select(p => p.IsnLclassif).SingleAsync());
         Assert.Equal(added.ToString(), await ReadAsync(db => db.UserParms.Where(p => p.IsnUserOwner == -99 && p.ParmName == "SAVEFORMAT").Select(p => p.ParmValue).SingleAsync()));
+    }
+
+    [Fact]
+    public async Task CitizensFirstEmailIsItsAddressAndAnEmptiedOneIsNotSaved()
+    {
+        // Technical rights by position: 16 citizens.
+        await database.AddUserAsync(6400, Admin, new string('0', 15) + "1");
+        await database.SeedAsync(db =>
+        {
+            Database.Add<ICitizen>(db, p => { p.IsnCitizen = 6400001; p.CitizenSurname = "Citizen 6400"; p.EMail = "a@example.org"; p.Deleted = 0; });
+            Database.Add<ICitizenEmail>(db, p => { p.IsnCitizenEmail = 6400002; p.IsnCitizen = 6400001; p.Ordernum = 1; p.Email = "a@example.org"; });
+        });
+        Task ChangeAsync(string email) => Database.MutateAsync(database.BehindTheGate, 6400,
+            db => db.CitizenEmails.Single(p => p.IsnCitizenEmail == 6400002).Email = email);
+        Task<(string, string)> AddressesAsync() => ReadAsync(async db => (
+            (await db.AsQueryable<ICitizen>().SingleAsync(p => p.IsnCitizen == 6400001)).EMail,
+            (await db.CitizenEmails.SingleAsync(p => p.IsnCitizenEmail == 6400002)).Email));
+
+        await ChangeAsync("b@example.org");
+        Assert.Equal(("b@example.org", "b@example.org"), await AddressesAsync());
+
+        // A row with neither address nor note is dropped from the save; the citizen keeps its address.
+        await ChangeAsync(" ");
+        Assert.Equal(("b@example.org", "b@example.org"), await AddressesAsync());
+    }
+
+    [Fact]
+    public async Task ContactsPrintSettingsNeedTheRightToEditItsOrganization()
+    {
+        // Technical rights by position: 3 organizations.
+        await database.AddUserAsync(6401, "0");
+        await database.AddUserAsync(6402, Admin, "001");
+        await database.SeedAsync(db =>
+        {
+            Database.Add<IOrganizCl>(db, p => { p.IsnNode = 6401001; p.Due = "0.6401."; p.IsNode = 1; p.ClassifName = "Organization 6401"; p.Deleted = 0; });
+            Database.Add<IContact>(db, p => { p.IsnContact = 6401002; p.IsnOrganiz = 6401001; });
+        });
+        void PrintInfo(IDataContext db) => Database.Add<ICbPrintInfo>(db, p => { p.IsnOwner = 6401002; p.OwnerKind = 630; });
+
+        var refused = await Assert.ThrowsAsync<BusinessLogicException>(() => Database.MutateAsync(database.BehindTheGate, 6401, PrintInfo));
+        await Database.MutateAsync(database.BehindTheGate, 6402, PrintInfo);
+
+        Assert.Equal("ORGANIZ_CL_NO_EDIT_RIGHT", refused.GetCode());
+        Assert.True(await ReadAsync(db => db.AsQueryable<ICbPrintInfo>().AnyAsync(p => p.IsnOwner == 6401002 && p.OwnerKind == 630)));
     }
 
     [Fact]

@@ -84,6 +84,9 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
                         break;
                 }
             }
+            // A contact's settings are guarded by the rights on its organization.
+            if (owner is IContact contact)
+                owner = await DataContextHelper.GetEntityFromReferenceAsync(contact, p => p.OrganizCl, cancellationToken);
 
             // Rights are only checked for an owner that is neither added nor deleted in this save;
             // an owner being created or removed is expected to be checked by its own rules.

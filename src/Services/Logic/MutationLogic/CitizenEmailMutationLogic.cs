@@ -125,7 +125,8 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
             // SaveChangesAsync.
             DataContext.EnsureTracked(_citizen);
 
-            if (citizenEmail.State.IsAddOrUpdate())
+            // A row dropped from the save in post logic leaves the citizen's address as it is.
+            if (citizenEmail.State.IsAddOrUpdate() && DataContext.Entry(_citizenEmail).State != EntityState.Detached)
                 _citizen.EMail = _citizenEmail.Email;
             else if (citizenEmail.State == EntityState.Deleted)
             {
