@@ -1,8 +1,10 @@
+using System.Net;
 using Briraria.Delo.Platform.Storage.Constants;
 using Briraria.Delo.Platform.Storage.Exceptions;
 using Briraria.Delo.Platform.Storage.Extensions;
 using Briraria.Delo.Platform.Storage.Model;
 using Briraria.Delo.Platform.Storage.Model.Localization;
+using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -17,11 +19,18 @@ public class ExtProtTests(Database database)
         await database.AddUserAsync(80, "1");
         await database.SeedAsync(db => Database.Add<ICustomStorage>(db, p => { p.ValueId = "DeloWeb.Hotkeys.Default"; p.Ordernum = 1; p.Value = "x"; }));
 
-        var read = await database.QueryAsync("80", db => db.CustomStorages.Where(p => p.ValueId == "DeloWeb.Hotkeys.Default"),
-            q => q.GetDeloContext().ExtProtOperationType = ExtProtOperationType.View);
+        // The call comes from another machine, with a forwarded-address header of its own.
+        var read = await database.QueryAsync("80", db => db.CustomStorages.Where(p => p.ValueId == "DeloWeb.Hotkeys.Default"), q =>
+        {
+            q.GetDeloContext().ExtProtOperationType = ExtProtOperationType.View;
+            var call = database.Provider.GetRequiredService<IHttpContextAccessor>().HttpContext!;
+            call.Connection.RemoteIpAddress = IPAddress.Parse("192.0.2.7");
+            call.Request.Headers["X-Forwarded-For"] = "198.51.100.9";
+        });
 
         Assert.Single(read);
-        var row = await WaitForRowAsync(ExtProtMessages.ExtProtResultSuccess);
+        // The protocol names the machine that called, not the one its header names.
+        var row = await WaitForRowAsync(ExtProtMessages.ExtProtResultSuccess, "192.0.2.7");
         Assert.Equal(ExtProtMessages.OperationView, row.OperName);
     }
 
@@ -38,15 +47,16 @@ public class ExtProtTests(Database database)
     }
 
     /// <summary>
-    /// The rows are written in the background: the first view of the result, within a few seconds.
+    /// The rows are written in the background: the first view of the result from the machine (a
+    /// call of the host's stand-in comes from this one), within a few seconds.
     /// </summary>
-    private async Task<IExtProt> WaitForRowAsync(string operResult)
+    private async Task<IExtProt> WaitForRowAsync(string operResult, string machine = "127.0.0.1")
     {
         for (var i = 0; i < 50; i++)
         {
             await using var scope = database.Provider.CreateAsyncScope();
             var row = await scope.ServiceProvider.GetRequiredService<IDataContext>().ExtProts.AsNoTracking()
-                .FirstOrDefaultAsync(p => p.OperResult == operResult && p.OperName == ExtProtMessages.OperationView);
+                .FirstOrDefaultAsync(p => p.OperResult == operResult && p.OperName == ExtProtMessages.OperationView && p.Machine == machine);
             if (row != null)
                 return row;
             await Task.Delay(100);

@@ -19,6 +19,7 @@ using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 
 using System.Data.Common;
+using System.Net;
 using System.Security.Cryptography;
 using System.Text;
 
@@ -73,7 +74,9 @@ internal class ExtProtWriteDelo : IExtProtWrite
             return _machine;
 
         const string XForwardedForHeader = "X-Forwarded-For";
-        if (_accessor.HttpContext.Request.Headers.TryGetValue(XForwardedForHeader, out var header))
+        // The header names the client only when a proxy on this machine forwards the call.
+        if (_accessor.HttpContext.Connection.RemoteIpAddress is { } peer && IPAddress.IsLoopback(peer)
+            && _accessor.HttpContext.Request.Headers.TryGetValue(XForwardedForHeader, out var header))
         {
             _logger.LogDebug(string.Format(ExtProtMessages.RemoteIpAddressHeader, XForwardedForHeader));
             var h = header[0]!;
