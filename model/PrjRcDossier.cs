@@ -7,9 +7,12 @@ namespace Briraria.Delo.Platform.Storage.Model;
 
 public interface IPrjRcDossier : IKeyedEntity
 {
+    long? IsnPrj { get; set; }
 }
 
 [Display(Name = "PrjRcDossier_name", ResourceType = typeof(Resources))]
 internal class PrjRcDossier : KeyedEntity, IPrjRcDossier
 {
+    [Display(Name = "PrjRcDossier_IsnPrj_name", ResourceType = typeof(Resources))]
+    public long? IsnPrj { get; set; }
 }

@@ -1,8 +1,10 @@
 using Briraria.Delo.Platform.Storage.Extensions;
 using Briraria.Delo.Platform.Storage.Model;
+using Briraria.Platform.Storage;
 using Briraria.Platform.Storage.Exceptions;
 using Briraria.Platform.Storage.Extensions;
 using Briraria.Platform.Storage.Middleware;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace Briraria.Delo.Platform.Storage.Tests;
@@ -71,7 +73,7 @@ public class QueryRightsTests(Database database)
     }
 
     [Fact]
-    public async Task ProjectTasksAndCompetitorsFollowTheProjectsReadView()
+    public async Task ProjectTasksCompetitorsAndDossierEntriesFollowTheProjectsReadView()
     {
         await database.AddUserAsync(34, "0");
         await database.SeedAsync(db =>
@@ -84,11 +86,15 @@ public class QueryRightsTests(Database database)
             Database.Add<IProcessTaskCompetitor>(db, p => { p.IsnProcessTaskCompetitor = 3421; p.IsnProcessTask = 3411; });
             Database.Add<IProcessTaskCompetitor>(db, p => { p.IsnProcessTaskCompetitor = 3422; p.IsnProcessTask = 3412; });
         });
+        await database.SeedAsync(db => db.Database.ExecuteSqlInterpolated($"INSERT INTO prj_rc_dossier (isn_prj) VALUES ({3401L}), ({3402L})"));
 
         var tasks = await database.QueryAsync("34", db => db.ProcessTasks.Where(p => p.IsnProcessTask > 3400 && p.IsnProcessTask < 3500));
         var competitors = await database.QueryAsync("34", db => db.ProcessTaskCompetitors.Where(p => p.IsnProcessTaskCompetitor > 3400 && p.IsnProcessTaskCompetitor < 3500));
 
         Assert.Equal([3411L], tasks.Select(p => p.IsnProcessTask.Value));
         Assert.Equal([3421L], competitors.Select(p => p.IsnProcessTaskCompetitor.Value));
+        // So do a project's dossier entries.
+        var dossierEntries = await database.QueryAsync("34", db => db.AsQueryable<IPrjRcDossier>().Where(p => p.IsnPrj > 3400 && p.IsnPrj < 3500));
+        Assert.Equal([3401L], dossierEntries.Select(p => p.IsnPrj.Value));
     }
 }

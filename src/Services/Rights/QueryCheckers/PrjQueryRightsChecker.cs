@@ -89,6 +89,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Rights.QueryCheckers
                     IQueryable<IPrjFolderItem> q => q.ModifyQueryInsidePaging(prj => prj.Join(DataContext.PrjRcs.Where(searchExpr), prj => prj.IsnPrj, v => v.IsnPrj, (prj, v) => prj)) as IQueryable<T>,
                     IQueryable<IPrjRefRubric> q => q.ModifyQueryInsidePaging(prj => prj.Join(DataContext.PrjRcs.Where(searchExpr), prj => prj.IsnRefPrj, v => v.IsnPrj, (prj, v) => prj)) as IQueryable<T>,
                     IQueryable<IArPrjValue> q => q.ModifyQueryInsidePaging(prj => prj.Join(DataContext.PrjRcs.Where(searchExpr), prj => prj.IsnPrj, v => v.IsnPrj, (prj, v) => prj)) as IQueryable<T>,
+                    IQueryable<IPrjRcDossier> q => q.ModifyQueryInsidePaging(prj => prj.Join(DataContext.PrjRcs.Where(searchExpr), prj => prj.IsnPrj, v => v.IsnPrj, (prj, v) => prj)) as IQueryable<T>,
                     _ => throw WrongTypeException<T>(nameof(AddRightsCheckInnerAsync)),
                 };
             }
