@@ -1,4 +1,5 @@
 using Briraria.Delo.Platform.Storage.Model;
+using Briraria.Delo.Platform.Storage.Model.Localization;
 using Briraria.Platform.Storage;
 using Briraria.Platform.Storage.Exceptions;
 using Briraria.Platform.Storage.Extensions;
@@ -88,6 +89,26 @@ public class ResolutionTests(Database database)
         Assert.Equal(["Answer", "Draft it"], resolutions.OrderBy(p => p.Layer).Select(p => p.ResolutionText));
         Assert.Equal(["0.R5400.1.", "0.R5400.2."], replies.Select(p => p.Due).Order());
         Assert.Empty(await database.QueryAsync<IResolution>("5403", db => db.Resolutions.Where(p => p.IsnRefDoc == 5400001)));
+    }
+
+    [Fact]
+    public async Task RepeatCalendarOfAnItemIsRefusedAndOfASentResolutionIsSaved()
+    {
+        await database.AddUserAsync(6300, AuthorRights);
+        await database.SeedAsync(db =>
+        {
+            Database.Add<IDocRc>(db, p => { p.IsnDoc = 6300001; p.KindDoc = 1; });
+            Database.Add<IDocRcReadView>(db, p => { p.IsnLclassif = 6300; p.IsnDoc = 6300001; });
+            Database.Add<IResolution>(db, p => { p.IsnResolution = 6300011; p.IsnRefDoc = 6300001; p.KindResolution = ResolutionKind.Item; p.Due = "0.6300."; p.Layer = 1; p.Weight = 1; });
+            Database.Add<IResolution>(db, p => { p.IsnResolution = 6300012; p.IsnRefDoc = 6300001; p.KindResolution = ResolutionKind.Resolution; p.SendDate = DateTime.Today; p.Due = "0.6300."; p.Layer = 1; p.Weight = 2; });
+        });
+        Action<IDataContext> AddCalendar(long isnResolution) => db => Database.Add<IRepeatRes>(db, p => p.IsnActiveResolution = isnResolution);
+
+        var refused = await Assert.ThrowsAsync<InvalidOperationException>(() => Database.MutateAsync(database.BehindTheGate, 6300, AddCalendar(6300011)));
+        await Database.MutateAsync(database.BehindTheGate, 6300, AddCalendar(6300012));
+
+        Assert.Equal(SystemErrors.REPEAT_RES_ITEM_INVALID, refused.Message);
+        Assert.Equal([6300012L], await ReadAsync(db => db.AsQueryable<IRepeatRes>().Where(p => p.IsnActiveResolution >= 6300011 && p.IsnActiveResolution <= 6300012).Select(p => p.IsnActiveResolution.Value).ToListAsync()));
     }
 
     private async Task<T> ReadAsync<T>(Func<IDataContext, Task<T>> read)

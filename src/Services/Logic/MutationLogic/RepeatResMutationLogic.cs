@@ -63,7 +63,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
 
             if (entityEntry.State.IsAddOrUpdate())
             {
-                if (Resolution.KindResolution == ResolutionKind.Registration)
+                if (Resolution.KindResolution == ResolutionKind.Item)
                 {
                     throw new InvalidOperationException(SystemErrors.REPEAT_RES_ITEM_INVALID);
                 }
