@@ -900,9 +900,9 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
         private async Task PrjEndorseTaskCreateOrUpdateVisaSignAsync(long? isnVisaType, CancellationToken cancellationToken = default)
         {
             // With no approval record, the first competitor by key becomes the executor, and a
-            // record is created with today's date and the given visa type. If there are no
-            // competitors, GetDepartmentAsync gets a null key, and when it returns null nothing is
-            // created.
+            // record is created with today's date and the given visa type and linked to the task.
+            // If there are no competitors, GetDepartmentAsync gets a null key, and when it returns
+            // null nothing is created.
             if (PrjVisaSign == null)
             {
                 var competitors = await DataContextHelper.GetCollectionAsync(PrjEndorseTask, p => p.ProcessTaskCompetitors,
@@ -922,6 +922,8 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
                         isnVisaType,
                         MutationLogicErrors.MVISA_1,
                         cancellationToken);
+                    PrjEndorseTask.IsnPrjVisaSign = PrjVisaSign.IsnPrjVisaSign;
+                    await DataContext.SaveChangesAsync(cancellationToken);
                 }
             }
             else
