@@ -111,6 +111,10 @@ public class DossierTests(Database database)
             Database.Add<IDosAcl>(db, p => { p.IsnDosAcl = 171106; p.IsnDossier = 171103; p.DueDep = "0.D1711."; p.Rights = "ULA"; p.OwnerFlag = 1; p.FolderFlag = 0; });
             Database.Add<IDosAcl>(db, p => { p.IsnDosAcl = 171107; p.IsnDossier = 171103; p.DueDep = "0.D1711.3."; p.Rights = "L"; p.OwnerFlag = 0; p.FolderFlag = 0; });
             Database.Add<IDosDoc>(db, p => { p.IsnDosDoc = 171103; p.IsnDossier = 171103; p.IsnDoc = 171101; p.KindDoc = 1; p.MainFlag = 0; });
+            // The registry files the third dossier in a folder of its cabinet.
+            Database.Add<ICabinet>(db, p => { p.IsnCabinet = 171102; p.Due = "0.D1711.3."; p.CabinetName = "Registry 1711"; });
+            Database.Add<IFolder>(db, p => { p.IsnFolder = 171102; p.IsnCabinet = 171102; p.FolderKind = CabinetFolderKind.MyFolder; p.UserCount = 1; });
+            Database.Add<IDosFolderItem>(db, p => { p.IsnFolderItem = 171102; p.IsnDosAcl = 171107; p.IsnFolder = 171102; p.GreenFlag = 0; });
         });
         // The second card is deleted logically, as the card's deletion does it.
         await using (var scope = database.Provider.CreateAsyncScope())
@@ -128,17 +132,17 @@ public class DossierTests(Database database)
             await db.Dossiers.Where(p => p.IsnDossier >= 171101 && p.IsnDossier <= 171103).Select(p => p.IsnDossier).ToListAsync(),
             await db.DosDocs.Where(p => p.IsnDoc == 171101 || p.IsnDoc == 171102).OrderBy(p => p.IsnDoc).Select(p => new { p.IsnDossier, p.IsnDoc, p.MainFlag }).ToListAsync(),
             await db.DosAcls.Where(p => p.IsnDossier == 171101 || p.IsnDossier == 171102).OrderBy(p => p.DueDep).Select(p => new { p.IsnDossier, p.DueDep, p.Rights }).ToListAsync(),
-            await db.DosFolderItems.Where(p => p.IsnFolder == 171101).Select(p => p.IsnDosAcl).ToListAsync(),
+            await db.DosFolderItems.Where(p => p.IsnFolder == 171101 || p.IsnFolder == 171102).OrderBy(p => p.IsnFolder).Select(p => new { p.DosAcl.IsnDossier, p.DosAcl.DueDep }).ToListAsync(),
             await db.Prots.Where(p => p.TableId == "DOS" && p.OperId == "U" && p.SuboperId == "D" && p.RefIsn == 171102).OrderBy(p => p.OperDescribe).Select(p => new { p.RefIsn, p.OperDescribe }).ToListAsync()));
         // The joined dossiers are gone; their cards are in the main dossier once, not as its main
         // card; the office's rights on the second are added to its rights on the main dossier, and
         // its folder files the main dossier now; the registry, which had no access to the main
-        // dossier, gets one row with the rights of both; the removal of each of the second dossier's access rows and card links is
+        // dossier, gets one row with the rights of both, by which its folder files the main dossier; the removal of each of the second dossier's access rows and card links is
         // protocolled on that dossier, but for the link of the deleted card.
         Assert.Equal([171101L], dossiers);
         Assert.Equal([(171101L, 171101L, 0L), (171101L, 171102L, 0L)], docs.Select(p => (p.IsnDossier!.Value, p.IsnDoc!.Value, p.MainFlag!.Value)));
         Assert.Equal([(171101L, "0.D1711.", "ULA"), (171101L, "0.D1711.2.", "LU"), (171101L, "0.D1711.3.", "LA")], acls.Select(p => (p.IsnDossier!.Value, p.DueDep, p.Rights)));
-        Assert.Equal([171102L], items);
+        Assert.Equal([(171101L, "0.D1711.2."), (171101L, "0.D1711.3.")], items.Select(p => (p.IsnDossier!.Value, p.DueDep)));
         Assert.Equal([(171102L, "ACL"), (171102L, "ACL"), (171102L, "ACL"), (171102L, "STV")], protocol.Select(p => (p.RefIsn!.Value, p.OperDescribe)));
     }
 

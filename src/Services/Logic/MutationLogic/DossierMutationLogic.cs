@@ -343,7 +343,12 @@ public class DossierMutationLogic : BaseMutationLogic {
                                 DataContext.SetDeletedState(dosFolderItem);
                             } else {
                                 DataContext.EnsureTracked(dosFolderItem);
-                                dosFolderItem.IsnDosAcl = mainDosAcl.IsnDosAcl;
+                                // An entry added for an earlier joined file has no number yet: the
+                                // item is pointed at the entry itself.
+                                if (mainDosAcl.IsnDosAcl == null)
+                                    DataContext.Entry(dosFolderItem).Reference(nameof(IDosFolderItem.DosAcl)).CurrentValue = mainDosAcl;
+                                else
+                                    dosFolderItem.IsnDosAcl = mainDosAcl.IsnDosAcl;
                             }
                         }
                     } else {
