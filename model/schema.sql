@@ -487,6 +487,9 @@ insert into file_type_cl (isn_lclassif, classif_name) values (1, 'Main file') on
 insert into prj_stage_cl (isn_lclassif, prj_stage, classif_name) values (10, 9, 'Registered') on conflict do nothing;
 -- The counter of the projects' registration numbers, which the logic names by its table (IPrjRc).
 insert into autonum_ctrl (tab_name, value) values ('IPrjRc', 0) on conflict do nothing;
+-- The statuses of a process task (TaskStatusCode): in work and taken are open; completed, completed
+-- automatically and cancelled are final.
+insert into process_task_status_cl (isn_lclassif, is_final) values (1, 0), (2, 0), (3, 1), (4, 1), (5, 1) on conflict do nothing;
 
 -- Who reads a resolution: the users who read its card.
 drop table if exists resolution_read_short_view;

@@ -31,8 +31,7 @@ public static class DbContextExtensions
     /// </summary>
     public static IQueryable<T> AsQueryable<T>(this IDbContext context) where T : class
     {
-        var type = context.Model.GetEntityTypes().Select(p => p.ClrType).Single(typeof(T).IsAssignableFrom);
-        var set = typeof(DbContext).GetMethod(nameof(DbContext.Set), Type.EmptyTypes)!.MakeGenericMethod(type);
+        var set = typeof(DbContext).GetMethod(nameof(DbContext.Set), Type.EmptyTypes)!.MakeGenericMethod(EntityClass<T>(context));
         return (IQueryable<T>)set.Invoke(context, null)!;
     }
 
@@ -42,9 +41,19 @@ public static class DbContextExtensions
     /// </summary>
     public static IQueryable<T> FromSqlInterpolated<T>(this IDbContext context, FormattableString sql) where T : class
     {
-        var type = context.Model.GetEntityTypes().Select(p => p.ClrType).Single(typeof(T).IsAssignableFrom);
+        var type = EntityClass<T>(context);
         var set = typeof(DbContext).GetMethod(nameof(DbContext.Set), Type.EmptyTypes)!.MakeGenericMethod(type).Invoke(context, null)!;
         var fromSql = typeof(RelationalQueryableExtensions).GetMethod(nameof(RelationalQueryableExtensions.FromSqlInterpolated))!.MakeGenericMethod(type);
         return (IQueryable<T>)fromSql.Invoke(null, [set, sql])!;
+    }
+
+    /// <summary>
+    /// The entity class that implements T; of a hierarchy of such classes (the kinds of a process
+    /// task), its root, whose table holds them all.
+    /// </summary>
+    private static Type EntityClass<T>(IDbContext context)
+    {
+        var types = context.Model.GetEntityTypes().Select(p => p.ClrType).Where(typeof(T).IsAssignableFrom).ToList();
+        return types.Single(p => types.All(p.IsAssignableFrom));
     }
 }

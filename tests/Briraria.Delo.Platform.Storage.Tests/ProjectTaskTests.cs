@@ -1,3 +1,4 @@
+using Briraria.Delo.Platform.Storage.Extensions;
 using Briraria.Delo.Platform.Storage.Model;
 using Briraria.Platform.Storage.Exceptions;
 using Briraria.Platform.Storage.Extensions;
@@ -45,6 +46,62 @@ public class ProjectTaskTests(Database database)
 
         await using var scope = database.Provider.CreateAsyncScope();
         Assert.False(await scope.ServiceProvider.GetRequiredService<IDataContext>().PrjEndorseTasks.AnyAsync(p => p.IsnObj == 30101));
+    }
+
+    [Fact]
+    public async Task EndorseSubtaskIsDeletedWithItsVisaAndCancelledWithItsParent()
+    {
+        // User 6410 (Admin, 11 endorsing projects for the persons under 0.6410., ExecProject) works
+        // in person 4's department, the project's author, who manages its endorsement.
+        var rights = ("1" + new string('0', 30) + "1").ToCharArray();
+        rights[10] = '1';
+        await database.AddUserAsync(6410, new string(rights), ProcessManageRights);
+        await database.SeedAsync(db =>
+        {
+            db.UserCls.Single(p => p.IsnLclassif == 6410).DueDep = "0.6410.4.";
+            Database.Add<IUserDep>(db, p => { p.IsnLclassif = 6410; p.FuncNum = 11; p.Due = "0.6410."; p.Deep = 1; p.Allowed = 1; });
+            foreach (var n in new[] { 1, 2, 3, 4 })
+                Database.Add<IDepartment>(db, p => { p.IsnNode = 6410000 + n; p.Due = $"0.6410.{n}."; p.IsNode = 1; p.ClassifName = $"Person 6410 {n}"; p.Deleted = 0; });
+            Database.Add<IDocgroupCl>(db, p => { p.IsnNode = 6410009; p.Due = "0.6410."; p.IsNode = 1; p.RcType = 3; p.ClassifName = "Outgoing 6410"; });
+            Database.Add<IPrjRc>(db, p => { p.IsnPrj = 6410001; p.IsnPrjBatch = 6410001; p.CurrentFlag = 1; p.DueDocgroup = "0.6410."; p.PrjStage = 1; p.FreeNum = "P-6410"; p.PrjDate = new DateTime(2026, 3, 1); });
+            Database.Add<IPrjRcReadView>(db, p => { p.IsnLclassif = 6410; p.IsnPrj = 6410001; });
+            Database.Add<IPrjExec>(db, p => { p.IsnPrjExec = 6410001; p.IsnPrj = 6410001; p.DuePerson = "0.6410.4."; p.IsAuthor = 1; p.IsExec = 1; p.CanManageExec = 1; p.CanManageEndorse = 1; p.Ordernum = 1; });
+        });
+        Task Change(Action<IDataContext> change) => Database.MutateAsync(database.BehindTheGate, 6410, change);
+        Action<IDataContext> Give(long isnExec, long? isnParentTask = null) => db => Database.Add<IPrjEndorseTask>(db, p =>
+        {
+            p.IsnProcessTask = -10001; p.KindObj = 7; p.IsnObj = 6410001; p.IsnTaskStatus = 1; p.IsCompetitive = 0; p.IsnExec = isnExec; p.PlanDate = new DateTime(2026, 3, 10);
+            p.IsnParentTask = isnParentTask == null ? null : db.PrjEndorseTasks.Single(t => t.IsnProcessTask == isnParentTask).IsnProcessTask;
+        });
+        // The executors of the project's endorse tasks with their statuses, and the visas it holds.
+        async Task<string> ReadAsync()
+        {
+            await using var scope = database.Provider.CreateAsyncScope();
+            var db = scope.ServiceProvider.GetRequiredService<IDataContext>();
+            var tasks = await db.PrjEndorseTasks.Where(p => p.IsnObj == 6410001).OrderBy(p => p.IsnExec).Select(p => p.IsnExec + ":" + p.IsnTaskStatus).ToListAsync();
+            return string.Join(" ", tasks) + "; visas " + await db.PrjVisaSigns.CountAsync(p => p.IsnPrj == 6410001);
+        }
+
+        // Person 1 endorses; persons 2 and 3 endorse under that task.
+        await Change(Give(6410001));
+        var parent = await ReadParentAsync();
+        await Change(Give(6410002, parent));
+        await Change(Give(6410003, parent));
+        Assert.Equal("6410001:2 6410002:1 6410003:1; visas 3", await ReadAsync());
+
+        // A subtask not begun is deleted with its visa.
+        await Change(db => db.SetDeletedState(db.PrjEndorseTasks.Single(p => p.IsnExec == 6410002)));
+        Assert.Equal("6410001:2 6410003:1; visas 2", await ReadAsync());
+
+        // The cancelled task cancels its open subtask; neither keeps its visa.
+        await Change(db => db.PrjEndorseTasks.Single(p => p.IsnProcessTask == parent).IsnTaskStatus = (long)TaskStatusCode.Cancel);
+        Assert.Equal("6410001:5 6410003:5; visas 0", await ReadAsync());
+
+        async Task<long> ReadParentAsync()
+        {
+            await using var scope = database.Provider.CreateAsyncScope();
+            return (await scope.ServiceProvider.GetRequiredService<IDataContext>().PrjEndorseTasks.SingleAsync(p => p.IsnObj == 6410001)).IsnProcessTask!.Value;
+        }
     }
 
     [Fact]

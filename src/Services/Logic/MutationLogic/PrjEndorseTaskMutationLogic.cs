@@ -1031,11 +1031,13 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
             {
                 if (PrjEndorseTask.IsnTaskStatus == (long)TaskStatusCode.Cancel)
                 {
+                    // The subtasks first: deleting this task's visa deletes the visas under it,
+                    // which their open subtasks still name.
+                    await PrjEndorseTaskCancelChildAsync(cancellationToken);
+
                     await PrjEndorseTaskDeletePrjFolderItemFinalAsync(cancellationToken);
 
                     await PrjVisaSignTaskDeletePrjVisaSignAsync(PrjEndorseTask, cancellationToken);
-
-                    await PrjEndorseTaskCancelChildAsync(cancellationToken);
                 }
             }
         }
@@ -1095,9 +1097,10 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
         {
             var baseEntry = Entries.FirstOrDefault(p => p.IsBase);
 
-            // For deletions, the values are read from the original snapshot, because the current
-            // values belong to an entity that is being removed.
-            IPrjEndorseTask prjEndorseTask = (IPrjEndorseTask)baseEntry.Original;
+            // For deletions, the values are read from the original snapshot (the base entry keeps
+            // only their dictionaries), because the current values belong to an entity that is
+            // being removed.
+            IPrjEndorseTask prjEndorseTask = Original;
             if (baseEntry.State == EntityState.Deleted
                     && !Context.ContainsKey<CustomArgumentTaskSystemOperation>())
             {
@@ -1126,7 +1129,7 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
         {
             var baseEntry = Entries.FirstOrDefault(p => p.IsBase);
 
-            IPrjEndorseTask prjEndorseTask = (IPrjEndorseTask)baseEntry.Original;
+            IPrjEndorseTask prjEndorseTask = Original;
             if (baseEntry.State == EntityState.Deleted
                     && Context.ContainsKey<CustomArgumentTaskSystemOperation>())  //Database.clDeloTask.cs.DeleteTask
             {

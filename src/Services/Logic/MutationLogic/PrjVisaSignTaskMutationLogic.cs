@@ -2,6 +2,7 @@ using Briraria.Delo.Platform.Storage.CustomArguments;
 using Briraria.Delo.Platform.Storage.Extensions;
 using Briraria.Delo.Platform.Storage.Model;
 using Briraria.Platform.Storage.Middleware;
+using Microsoft.EntityFrameworkCore;
 using System.Threading.Tasks;
 using System.Threading;
 using System.Linq;
@@ -115,21 +116,25 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
         {
             if (PrjVisaSign != null)
             {
-                DataContext.EnsureTracked(processTask);
-
-                if (processTask is IPrjEndorseTask endorseTask)
+                // The row of a task deleted in this operation is gone, and with it its reference.
+                if (Entries.FirstOrDefault(p => p.IsBase)?.State != EntityState.Deleted)
                 {
-                    endorseTask.IsnPrjVisaSign = null;
-                }
-                else
-                if (processTask is IPrjSignTask signTask)
-                {
-                    signTask.IsnPrjVisaSign = null;
-                }
+                    DataContext.EnsureTracked(processTask);
 
-                // Clearing the reference is saved first, so the delete is not blocked by a row
-                // that still points at the record.
-                await DataContext.SaveChangesAsync(cancellationToken);
+                    if (processTask is IPrjEndorseTask endorseTask)
+                    {
+                        endorseTask.IsnPrjVisaSign = null;
+                    }
+                    else
+                    if (processTask is IPrjSignTask signTask)
+                    {
+                        signTask.IsnPrjVisaSign = null;
+                    }
+
+                    // Clearing the reference is saved first, so the delete is not blocked by a row
+                    // that still points at the record.
+                    await DataContext.SaveChangesAsync(cancellationToken);
+                }
                 DataContext.SetDeletedState(PrjVisaSign);
 
                 await SaveChangesAsync(context => context.AddArgument(new CustomArgumentLogicFromTask()), cancellationToken);
