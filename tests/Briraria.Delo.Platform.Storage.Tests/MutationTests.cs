@@ -33,6 +33,31 @@ public class MutationTests(Database database)
     }
 
     [Fact]
+    public async Task DossierStatusThatNoLongerClearsCabinetsFilesItsDossiersWhereTheirAccessRowsFileThem()
+    {
+        await database.AddUserAsync(6420, Admin, ClassifierRights);
+        await database.SeedAsync(db =>
+        {
+            Database.Add<IDosStatusCl>(db, p => { p.IsnLclassif = 6420001; p.ClassifName = "Closed 6420"; p.ClearCabinet = 1; p.Deleted = 0; p.Protected = 0; });
+            Database.Add<IDossier>(db, p => { p.IsnDossier = 6420001; p.DueOwner = "0.6420.1."; p.OrderNum = 1; p.FreeNum = "6420-1"; p.DossierDate = new DateTime(2024, 1, 1); p.Title = "Closed 6420"; });
+            Database.Add<IDosJournal>(db, p => { p.IsnDosJournal = 6420001; p.IsnDossier = 6420001; p.IsnDosStatus = 6420001; });
+            // Two departments with a folder of their cabinets in use; the first files the dossier
+            // (FolderFlag 1), the second only reads it.
+            foreach (var n in new[] { 1L, 2L })
+            {
+                Database.Add<ICabinet>(db, p => { p.IsnCabinet = 6420000 + n; p.Due = $"0.6420.{n}."; p.CabinetName = $"Cabinet 6420 {n}"; });
+                Database.Add<IFolder>(db, p => { p.IsnFolder = 6420000 + n; p.IsnCabinet = 6420000 + n; p.FolderKind = CabinetFolderKind.MyFolder; p.UserCount = 1; });
+                Database.Add<IDepartment>(db, p => { p.IsnNode = 6420000 + n; p.Due = $"0.6420.{n}."; p.IsNode = 1; p.Deleted = 0; p.ClassifName = $"Department 6420 {n}"; p.IsnCabinet = 6420000 + n; });
+                Database.Add<IDosAcl>(db, p => { p.IsnDosAcl = 6420000 + n; p.IsnDossier = 6420001; p.DueDep = $"0.6420.{n}."; p.Rights = "L"; p.OwnerFlag = 2 - n; p.FolderFlag = 2 - n; });
+            }
+        });
+
+        await Database.MutateAsync(database.BehindTheGate, 6420, db => db.DosStatusCls.Single(p => p.IsnLclassif == 6420001).ClearCabinet = 0);
+
+        Assert.Equal([6420001L], await ReadAsync(db => db.DosFolderItems.Where(p => p.IsnFolder > 6420000 && p.IsnFolder < 6420010).Select(p => p.IsnDosAcl!.Value).ToListAsync()));
+    }
+
+    [Fact]
     public async Task ClassifierIsAddedChangedAndDeletedWithItsProtocol()
     {
         await database.AddUserAsync(92, Admin, ClassifierRights);

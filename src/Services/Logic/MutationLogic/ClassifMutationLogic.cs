@@ -211,7 +211,8 @@ public class ClassifMutationLogic : BaseMutationLogic
     if (_updateDosStatusClClearCabinet)
     {
       // A value of 1 removes the folder items of every dossier whose latest journal entry has this
-      // status. Any other value adds such items to cabinet folders instead.
+      // status. Any other value adds such items to the cabinet folders of the departments whose
+      // access rows file the dossier (FolderFlag 1) instead.
       if (_dosStatusCl.ClearCabinet == 1)
       {
         List<IDosFolderItem> dosFolderItems = await DataContext.DosFolderItems
@@ -248,7 +249,7 @@ public class ClassifMutationLogic : BaseMutationLogic
                 gj => gj.IsnDosJournal,
                 j => j.IsnDosJournal,
                 (gj, j) => j)
-          .Join(DataContext.DosAcls, j => j.IsnDossier, a => a.IsnDossier, (j, a) => a)
+          .Join(DataContext.DosAcls.Where(a => a.FolderFlag == 1), j => j.IsnDossier, a => a.IsnDossier, (j, a) => a)
           .Join(DataContext.Departments.Where(d => d.IsnCabinet != null), a => a.DueDep, d => d.Due, (a, d) => new { IsnDosAcl = a.IsnDosAcl, IsnCabinet = d.IsnCabinet })
           .Join(DataContext.Folders.Where(f => (int)f.FolderKind == 10 && f.UserCount > 0), d => d.IsnCabinet, f => f.IsnCabinet, (d, f) => new
           {
