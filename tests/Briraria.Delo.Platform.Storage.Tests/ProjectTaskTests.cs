@@ -49,7 +49,7 @@ public class ProjectTaskTests(Database database)
     }
 
     [Fact]
-    public async Task EndorseSubtaskIsDeletedWithItsVisaAndCancelledWithItsParent()
+    public async Task EndorseSubtaskIsDeletedOrCancelledAndRestoredWithItsVisaAndCancelledWithItsParent()
     {
         // User 6410 (Admin, 11 endorsing projects for the persons under 0.6410., ExecProject) works
         // in person 4's department, the project's author, who manages its endorsement.
@@ -93,6 +93,12 @@ public class ProjectTaskTests(Database database)
         await Change(db => db.SetDeletedState(db.PrjEndorseTasks.Single(p => p.IsnExec == 6410002)));
         Assert.Equal("6410001:2 6410003:1; visas 2", await ReadAsync());
 
+        // A cancelled subtask loses its visa and gets a new one when it is restored.
+        await Change(db => db.PrjEndorseTasks.Single(p => p.IsnExec == 6410003).IsnTaskStatus = (long)TaskStatusCode.Cancel);
+        Assert.Equal("6410001:2 6410003:5; visas 1", await ReadAsync());
+        await Change(db => db.PrjEndorseTasks.Single(p => p.IsnExec == 6410003).IsnTaskStatus = (long)TaskStatusCode.InWork);
+        Assert.Equal("6410001:2 6410003:1; visas 2", await ReadAsync());
+
         // The cancelled task cancels its open subtask; neither keeps its visa.
         await Change(db => db.PrjEndorseTasks.Single(p => p.IsnProcessTask == parent).IsnTaskStatus = (long)TaskStatusCode.Cancel);
         Assert.Equal("6410001:5 6410003:5; visas 0", await ReadAsync());
@@ -102,6 +108,51 @@ public class ProjectTaskTests(Database database)
             await using var scope = database.Provider.CreateAsyncScope();
             return (await scope.ServiceProvider.GetRequiredService<IDataContext>().PrjEndorseTasks.SingleAsync(p => p.IsnObj == 6410001)).IsnProcessTask!.Value;
         }
+    }
+
+    [Fact]
+    public async Task PrepareSubtaskIsCancelledAndRestoredWithItsExecutorRow()
+    {
+        // User 6430 (Admin, ExecProject for the persons under 0.6430.) works in person 4's
+        // department, the project's author, who manages its executors.
+        await database.AddUserAsync(6430, "1" + new string('0', 30) + "1", ProcessManageRights);
+        await database.SeedAsync(db =>
+        {
+            db.UserCls.Single(p => p.IsnLclassif == 6430).DueDep = "0.6430.4.";
+            Database.Add<IUserDep>(db, p => { p.IsnLclassif = 6430; p.FuncNum = 32; p.Due = "0.6430."; p.Deep = 1; p.Allowed = 1; });
+            foreach (var n in new[] { 1, 2, 4 })
+                Database.Add<IDepartment>(db, p => { p.IsnNode = 6430000 + n; p.Due = $"0.6430.{n}."; p.IsNode = 1; p.ClassifName = $"Person 6430 {n}"; p.Deleted = 0; });
+            Database.Add<IDocgroupCl>(db, p => { p.IsnNode = 6430009; p.Due = "0.6430."; p.IsNode = 1; p.RcType = 3; p.ClassifName = "Outgoing 6430"; });
+            Database.Add<IPrjRc>(db, p => { p.IsnPrj = 6430001; p.IsnPrjBatch = 6430001; p.CurrentFlag = 1; p.DueDocgroup = "0.6430."; p.PrjStage = 1; p.FreeNum = "P-6430"; p.PrjDate = new DateTime(2026, 3, 1); });
+            Database.Add<IPrjRcReadView>(db, p => { p.IsnLclassif = 6430; p.IsnPrj = 6430001; });
+            Database.Add<IPrjExec>(db, p => { p.IsnPrjExec = 6430001; p.IsnPrj = 6430001; p.DuePerson = "0.6430.4."; p.IsAuthor = 1; p.IsExec = 1; p.CanManageExec = 1; p.Ordernum = 1; });
+        });
+        Task Change(Action<IDataContext> change) => Database.MutateAsync(database.BehindTheGate, 6430, change);
+        async Task<(long?, long?)> SubtaskAsync()
+        {
+            await using var scope = database.Provider.CreateAsyncScope();
+            var task = await scope.ServiceProvider.GetRequiredService<IDataContext>().PrjPrepTasks.Include(p => p.PrjExec).SingleAsync(p => p.IsnExec == 6430002);
+            return (task.IsnTaskStatus, task.PrjExec?.IsnPrjExec);
+        }
+
+        // Person 1 prepares the project, person 2 under that task.
+        await Change(db => Database.Add<IPrjPrepTask>(db, p =>
+        {
+            p.IsnProcessTask = -10001; p.KindObj = 7; p.IsnObj = 6430001; p.IsnTaskStatus = 1; p.IsCompetitive = 0; p.IsnExec = 6430001; p.PlanDate = new DateTime(2026, 3, 10);
+        }));
+        await Change(db => Database.Add<IPrjPrepTask>(db, p =>
+        {
+            p.IsnProcessTask = -10001; p.KindObj = 7; p.IsnObj = 6430001; p.IsnTaskStatus = 1; p.IsCompetitive = 0; p.IsnExec = 6430002; p.PlanDate = new DateTime(2026, 3, 10);
+            p.IsnParentTask = db.PrjPrepTasks.Single(t => t.IsnExec == 6430001).IsnProcessTask;
+        }));
+
+        // The cancelled subtask loses its executor row and gets a new one when it is restored.
+        await Change(db => db.PrjPrepTasks.Single(p => p.IsnExec == 6430002).IsnTaskStatus = (long)TaskStatusCode.Cancel);
+        Assert.Equal(((long?)TaskStatusCode.Cancel, null), await SubtaskAsync());
+        await Change(db => db.PrjPrepTasks.Single(p => p.IsnExec == 6430002).IsnTaskStatus = (long)TaskStatusCode.InWork);
+        var (status, executorRow) = await SubtaskAsync();
+        Assert.Equal((long)TaskStatusCode.InWork, status);
+        Assert.NotNull(executorRow);
     }
 
     [Fact]

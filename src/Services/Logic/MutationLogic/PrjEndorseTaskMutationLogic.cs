@@ -1292,13 +1292,15 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
 
             if (entityEntry.State == EntityState.Modified)
             {
-                // A task that is being changed must already have its approval record, with three
+                // A task that is being changed must already have its approval record, with four
                 // exceptions: cancelling to status 5, a competitive task being taken from status 1
-                // to status 2, and a competitive task staying in or returning to status 1. In
+                // to status 2, a competitive task staying in or returning to status 1, and a
+                // cancelled task being restored to status 1 (its recovery makes a new record). In
                 // those cases PrjVisaSign can still be null.
                 if (PrjEndorseTask.IsnTaskStatus != (long)TaskStatusCode.Cancel                      //5. Закрытие (аннулирование) визирующей задачи
                     && !(PrjEndorseTask.IsCompetitive == 1 && Original.IsnTaskStatus == (long)TaskStatusCode.InWork && PrjEndorseTask.IsnTaskStatus == (long)TaskStatusCode.Take)      //Возврат и Взятие
                     && !(PrjEndorseTask.IsCompetitive == 1 && PrjEndorseTask.IsnTaskStatus == (long)TaskStatusCode.InWork)      //Переуступка
+                    && !(Original.IsnTaskStatus == (long)TaskStatusCode.Cancel && PrjEndorseTask.IsnTaskStatus == (long)TaskStatusCode.InWork)
                     && PrjVisaSign == null)
                 {
                     throw new InvalidOperationException(string.Format(SystemErrors.EXEC_NOT_FOUND, Model.Properties.Resources.PrjEndorseTask_name));

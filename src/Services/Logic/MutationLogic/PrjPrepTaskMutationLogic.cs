@@ -1418,13 +1418,15 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
             }
 
             // Throws when a modified task that should already have draft access has no PrjExec: a
-            // non-competitive task in status 1, or any task in Take. One case is exempt: a
+            // non-competitive task in status 1, or any task in Take. Two cases are exempt: a
             // competitive task moving from status 1 to Take, because its PrjExec is only created
-            // later, in PrjPrepTaskTakeAsync.
+            // later, in PrjPrepTaskTakeAsync, and a cancelled task restored to status 1, whose
+            // PrjExec PrjPrepTaskRecoveryAsync creates anew.
             if (entityEntry.State == EntityState.Modified &&
                 (PrjPrepTask.IsCompetitive == 0 && PrjPrepTask.IsnTaskStatus == (long)TaskStatusCode.InWork ||
                  PrjPrepTask.IsnTaskStatus == (long)TaskStatusCode.Take) && !(PrjPrepTask.IsCompetitive == 1 &&
                      Original.IsnTaskStatus == (long)TaskStatusCode.InWork && PrjPrepTask.IsnTaskStatus == (long)TaskStatusCode.Take) &&
+                !(Original.IsnTaskStatus == (long)TaskStatusCode.Cancel && PrjPrepTask.IsnTaskStatus == (long)TaskStatusCode.InWork) &&
                 PrjExec == null)
             {
                 throw new InvalidOperationException(string.Format(
