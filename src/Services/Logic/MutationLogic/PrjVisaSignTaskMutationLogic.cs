@@ -109,8 +109,8 @@ namespace Briraria.Delo.Platform.Storage.Services.Logic.MutationLogic
         }
 
         /// <summary>
-        /// Detaches the task from its record before deleting the record, then forgets the cached
-        /// reference so a later check-and-add can create a new one.
+        /// Detaches the task (one still stored) from its record before deleting the record, then
+        /// forgets the cached reference so a later check-and-add can create a new one.
         /// </summary>
         protected async Task PrjVisaSignTaskDeletePrjVisaSignAsync(IProcessTask processTask, CancellationToken cancellationToken = default)
         {
